@@ -1,0 +1,41 @@
+using System;
+using TalbeTia.UI;
+using Jet.Encryption;
+using Telrirex.Scheduler;
+
+namespace Telrirex.Scheduler.Elevation {
+    /// <summary>
+    /// Helper process that raises one scheduled task to highest privileges; takes exactly three
+    /// arguments: task id, encrypted machine name, encrypted client path.
+    /// </summary>
+    class Program {
+        static void Main ( string [] args) {
+            const int expectedArgumentCount = 3;
+            const ulong decryptionKey = 4353992509381601693ul;
+
+            if ( args.Length == expectedArgumentCount ) {
+                string taskId        = args [ 0];
+                string machineName   = args [ 1];
+                string clientAssPath = args [ 2];
+
+                // Decryption runs outside the try, so a failure here is not shown through
+                // ErrorHandler.
+                machineName = machineName.Decrypt ( decryptionKey);
+                clientAssPath = clientAssPath.Decrypt ( decryptionKey);
+
+                // Failures are reported to the user rather than rethrown.
+                try {
+                    JetTaskScheduler.SetHighestPrivilegeLevel ( taskId, machineName, clientAssPath);
+                }
+                catch ( Exception e) {
+                    ErrorHandler.ShowError ( e);
+                }
+            }
+            else {
+                ErrorHandler.ShowError ( new InvalidOperationException ( String.Format (
+                    "Incorrect number of arguments.  Expected {0} arguments; actual was {1} arguments.",
+                    expectedArgumentCount, args.Length)));
+            }
+        }
+    }
+}

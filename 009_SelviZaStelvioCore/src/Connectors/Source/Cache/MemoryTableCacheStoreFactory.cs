@@ -1,0 +1,17 @@
+namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
+{
+	using Configuration;
+
+	public class MemoryTableCacheStoreFactory : ITableCacheStoreFactory
+	{
+		/// <summary>
+		/// Settings are ignored. Each call returns a new, empty store that shares nothing with
+		/// others.
+		/// </summary>
+		public ITableCacheStore Create(SettingsBase settings)
+		{
+			var tableCacheStore = new MemoryTableCacheStore();
+			return tableCacheStore;
+		}
+	}
+}

@@ -1,0 +1,10 @@
+namespace SelviZa.Stelvio.Core.Module
+{
+    /// <summary>
+    /// Resolves services from the dependency container.
+    /// </summary>
+    public interface IContainerProvider
+    {
+        T Resolve<T>();
+    }
+}

@@ -1,0 +1,29 @@
+namespace BelviDor.Accounts.Data.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Infrastructure;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class Initial : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(Initial));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201901172141280_Initial"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

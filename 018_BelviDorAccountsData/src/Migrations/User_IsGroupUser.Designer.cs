@@ -1,0 +1,28 @@
+namespace BelviDor.Accounts.Data.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class User_IsGroupUser : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(User_IsGroupUser));
+        
+        string IMigrationMetadata.Id
+        {
+            get { return "201901242219365_User_IsGroupUser"; }
+        }
+        
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

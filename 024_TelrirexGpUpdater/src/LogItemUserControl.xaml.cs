@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using Telrirex.Data;
+using TalbeTia.UI.Forms.Base;
+
+namespace Telrirex.GpUpdater
+{
+    /// <summary>
+    /// Outcome recorded against each log entry.
+    /// </summary>
+    internal enum LogItemResult
+    {
+        Success,
+        Warning,
+        Failure,
+        Information
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Linq;
+using Awesomium.Core;
+using Telrirex.Services.Shared.Models;
+
+namespace Telrirex.DashboardBuilder.JSWrappers {
+  /// <summary>
+  /// Fills an existing browser-side visual with performance tile fields and returns that same
+  /// object, so callers can chain it after creating the visual.
+  /// </summary>
+  internal static class PerformanceTileExtensions {
+    public static JSObject ToJSObject(this PerformanceTile performanceTile, JSObject jsVisual) {
+      if (performanceTile == null) {
+        throw new ArgumentNullException("performanceTile");
+      }
+      if (jsVisual == null) {
+        throw new ArgumentNullException("jsVisual");
+      }
+      dynamic o = jsVisual;
+      o.measure = performanceTile.Measure;
+      o.targetMeasure = performanceTile.TargetMeasure;
+      o.targetValue = performanceTile.TargetValue;
+      // Each filter becomes its own browser object; a null TargetDimensionFilters list throws
+      // here, before the description is written.
+      o.targetDimensionFilters = performanceTile.TargetDimensionFilters.Select(f => f.ToJSObject()).ToArray();
+      o.targetDescription = performanceTile.TargetDescription;
+      return jsVisual;
+    }
+  }
+}

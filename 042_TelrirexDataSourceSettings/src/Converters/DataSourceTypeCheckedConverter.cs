@@ -1,0 +1,35 @@
+using GartaDex;
+using System;
+using System.Reflection;
+using System.Windows.Data;
+
+namespace Telrirex.DataSourceSettings.Converters
+{
+    [Obfuscation(Exclude = true)]
+    internal class DataSourceTypeCheckedConverter : IValueConverter
+    {
+        /// <summary>
+        /// True only when the parameter name matches the given source type; an unknown parameter or
+        /// a null value that fails to unbox never yields true.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            DataSourceType type = (DataSourceType)value;
+            // The parameter texts are matched case-sensitively and must stay in step with the
+            // names used in the view bindings.
+            return ("CFront".Equals(parameter) && type == DataSourceType.CFront)
+                || ("WebService".Equals(parameter) && type == DataSourceType.NavWebService)
+                || ("NavSql".Equals(parameter) && type == DataSourceType.NavSql)
+                || ("NavRemoteDataService".Equals(parameter) && type == DataSourceType.NavRemoteDataService)
+                || ("NavSqlMultitenant".Equals(parameter) && type == DataSourceType.BusinessCentralSql)
+                || ("GP".Equals(parameter) && type == DataSourceType.GP)
+                || ("GpRemoteDataService".Equals(parameter) && type == DataSourceType.GPRemoteServices);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace Telrirex.DynamicWebServices
+{
+	internal enum HttpRequestType
+	{
+		get,
+		post
+	}
+}

@@ -1,0 +1,11 @@
+using System.Reflection;
+
+namespace Telrirex.Framework
+{
+    [Obfuscation(Exclude = true)]
+    internal enum AuthenticationTypes
+    {
+        Excel,
+        Domain
+    }
+}

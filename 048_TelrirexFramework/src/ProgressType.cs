@@ -1,0 +1,16 @@
+using System.Reflection;
+
+namespace Telrirex.Framework
+{
+    [Obfuscation(Exclude = true)]
+    internal enum ProgressType
+    {
+        Activity,
+        CellAddress,
+        Formula,
+        SqlQuery,
+        CurrentKey,
+        RecordsMatched,
+        RecordsScanned
+    }
+}

@@ -1,0 +1,30 @@
+using Telrirex.Services.Shared.Models;
+using GartaDex.Resources;
+
+namespace PririNor.Web.Areas.Reports.Models
+{
+    internal static class ReportStatusExtensions
+    {
+        #region Public Methods
+
+        public static string ToCaptionString(this ReportStatus status)
+        {
+            switch (status)
+            {
+                case ReportStatus.Running:
+                    return StringResources.RunningCaption;
+                case ReportStatus.Completed:
+                    return StringResources.CompleteCaption;
+                case ReportStatus.Failed:
+                case ReportStatus.ExecProcessStatusFailed:
+                    return StringResources.ErrorCaption;
+                case ReportStatus.Cancelled:
+                    return StringResources.CancelledCaption;
+                default:
+                    return StringResources.NeverRunCaption;
+            }
+        }
+
+        #endregion
+    }
+}

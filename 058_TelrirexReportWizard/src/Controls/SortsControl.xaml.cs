@@ -1,0 +1,25 @@
+using System.Reflection;
+using System.Windows.Controls.Primitives;
+
+namespace Telrirex.ReportWizard.Controls
+{
+    [Obfuscation(Exclude = true)]
+    public partial class SortsControl
+    {
+        public SortsControl()
+        {
+            InitializeComponent();
+            // Scrolls to the bottom only when rows are added, so a new sort comes into view.
+            // Removals leave the position alone.
+            ItemsList.ItemContainerGenerator.ItemsChanged += ItemContainerGenerator_ItemsChanged;
+		}
+
+        private void ItemContainerGenerator_ItemsChanged(object sender, ItemsChangedEventArgs e)
+        {
+            if (e.Action == System.Windows.Controls.Primitives.ItemsChangeAction.Add)
+            {
+                Scroller.ScrollToBottom();
+            }
+        }
+	}
+}

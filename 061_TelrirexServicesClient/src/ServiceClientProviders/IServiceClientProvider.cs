@@ -1,0 +1,21 @@
+using Telrirex.Services.Client.Clients;
+using GartaDex.Security;
+
+namespace Telrirex.Services.Client.ServiceClientProviders
+{
+    /// <summary>
+    /// Hands out one typed client per back-end service.
+    /// </summary>
+    interface IServiceClientProvider
+    {
+        DataSourceServiceClient GetDataSourceServiceClient();
+        AppRegistrationServiceClient GetAppRegistrationServiceClient();
+        PlatformServiceClient GetPlatformServiceClient();
+        ReportServiceClient GetReportServiceClient();
+        SystemServiceClient GetSystemServiceClient();
+        MsalCacheServiceClient GetMsalCacheServiceClient();
+        ActivationServiceProxyClient GetActivationServiceClient();
+        BelviDor.Accounts.Client.AccountServiceClient GetAccountServiceClient();
+        FileStreamServiceClient GetFileStreamServiceClient();
+    }
+}

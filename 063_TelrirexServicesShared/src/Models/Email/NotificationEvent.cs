@@ -1,0 +1,21 @@
+namespace Telrirex.Services.Shared.Models.Email
+{
+	/// <summary>
+	/// None is 0, so an unset event maps to no notification.
+	/// </summary>
+	public enum NotificationEvent
+	{
+		None,
+		BudgetAssignmentSubmission,
+		BudgetAssignmentApproval,
+		BudgetAssignmentRejection,
+		BudgetAssignmentApprovalRejection,
+		BudgetAssignmentNameChange,
+		BudgetAssignmentSend,
+		BudgetAssignmentDeletion,
+		BudgetAssignmentChange,
+		BudgetAssignmentUserRemoval,
+		BudgetAssignmentComment,
+		BudgetOwnerChange
+	}
+}

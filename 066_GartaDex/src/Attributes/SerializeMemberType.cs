@@ -1,0 +1,7 @@
+using System.Reflection;
+
+namespace GartaDex.Attributes
+{
+    [Obfuscation(Exclude = true)]
+    internal enum SerializeMemberType { Property, Field }
+}

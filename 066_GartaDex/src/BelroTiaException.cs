@@ -1,0 +1,27 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace GartaDex
+{
+    /// <summary>
+    /// Marked serializable and given the serialization constructor, so instances can be serialized
+    /// across AppDomain boundaries.
+    /// </summary>
+    [Serializable]
+    class BelroTiaException : Exception
+    {
+        public BelroTiaException()
+        { }
+
+        public BelroTiaException(string message)
+            : base(message)
+        { }
+
+        public BelroTiaException(string message, Exception inner)
+            : base(message, inner)
+        { }
+        protected BelroTiaException(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        { }
+    }
+}

@@ -1,0 +1,65 @@
+using GartaDex.Attributes;
+
+namespace GartaDex
+{
+    /// <summary>
+    /// Members have no explicit numbers, so inserting or reordering one shifts every later value
+    /// and changes what any stored integer means.
+    /// </summary>
+    public enum DataSourceType
+    {
+        [ResourceKey("DataSourceType_Navision", null, null)]
+        Navision,
+
+        [ResourceKey("DataSourceType_Universal", null, null)]
+        Universal,
+
+        [ResourceKey("DataSourceType_GreatPlains", null, null)]
+        GreatPlains,
+
+        [ResourceKey("DataSourceType_Warehouse", null, null)]
+        Warehouse,
+
+        [ResourceKey("DataSourceType_Cube", null, null)]
+        Cube,
+
+        [ResourceKey("DataSourceType_NavisionWebService2", null, null)]
+        NavisionWebService,
+        [ResourceKey("DataSourceType_NavisionSql2", null, null)]
+        NavisionSql,
+        [ResourceKey("DataSourceType_NavisionSqlMultitenant2", null, null)]
+        NavisionSqlMultitenant,
+        [ResourceKey("DataSourceType_NavisionRemoteDataService2", null, null)]
+        NavisionRemoteDataService,
+
+        /// <summary>
+        /// This is the only member without a ResourceKey, so it has no display text to look up.
+        /// </summary>
+        NoDataSource,
+
+        [ResourceKey("DataSourceType_GreatPlainsRemoteDataService", null, null)]
+        GreatPlainsRemoteDataService,
+
+        [ResourceKey("DataSourceType_WarehouseRemoteDataService", null, null)]
+        WarehouseRemoteDataService,
+
+        [ResourceKey("DataSourceType_BusinessCentralSql", null, null)]
+        BusinessCentralSql,
+
+        [ResourceKey("DataSourceType_BusinessCentralSqlMultitenant", null, null)]
+        BusinessCentralSqlMultitenant,
+
+        [ResourceKey("DataSourceType_BusinessCentralWebServiceCloud", null, null)]
+        BusinessCentralWebServicesCloud,
+
+        [ResourceKey("DataSourceType_BusinessCentralWebServiceOnPrem", null, null)]
+        BusinessCentralWebServicesOnPrem,
+
+        [ResourceKey("DataSourceType_CloudConnector", null, null)]
+        CloudConnector,
+
+        [ResourceKey("DataSourceType_SynapseWithFandSC", null, null)]
+        SynapseWithFandSC
+
+    }
+}

@@ -1,0 +1,15 @@
+namespace GartaDex
+{
+    /// <summary>
+    /// Values are implicit; add new editions at the end so stored or compared integers keep their
+    /// meaning.
+    /// </summary>
+    public enum EditionType
+    {
+        Professional,
+        Express,
+        SimulatedExpress,
+        JetFinancials,
+        SimulatedFinancials
+    }
+}

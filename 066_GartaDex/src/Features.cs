@@ -1,0 +1,18 @@
+using System;
+using System.Reflection;
+
+namespace GartaDex
+{
+    /// <summary>
+    /// This is a Flags enum, so every new member needs its own power of two, for example 4 next, to
+    /// stay combinable with Financials | TestFeature = 3.
+    /// </summary>
+    [Obfuscation(Exclude = true)]
+    [Flags]
+    public enum Features
+    {
+        Financials = 1,
+
+        TestFeature = 2
+    }
+}

@@ -1,0 +1,7 @@
+using System.Reflection;
+
+namespace GartaDex
+{
+    [Obfuscation(Exclude = true)]
+    enum NumberFormats { General, Accounting, Date, Text, Number, Percent }
+}

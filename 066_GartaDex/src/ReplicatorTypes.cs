@@ -1,0 +1,15 @@
+using System.Reflection;
+
+
+
+namespace GartaDex
+{
+    [Obfuscation(Exclude = true)]
+    enum ReplicatorTypes
+    {
+        None,
+        Rows,
+        Columns,
+        Sheets
+    }
+}
