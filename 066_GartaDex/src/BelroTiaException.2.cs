@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using MsalShared;
+using static GartaDex.MsalShared;
 
 namespace GartaDex
 {
