@@ -34,7 +34,7 @@ namespace SelviZa.Stelvio.Logging
 
             var (messageTemplateFinal, propertyValuesFinal) = EnrichMessageWithProperties(additionalProperties, messageTemplate, propertyValues);
 
-            _activityLogger.Write(LogEventLevel.Debug, messageTemplateFinal, propertyValuesFinal);
+            _activityLogger.Write(LogEventLevel.Information, messageTemplateFinal, propertyValuesFinal);
         }
 
         public void Activity(string activityTag)
@@ -83,6 +83,11 @@ namespace SelviZa.Stelvio.Logging
             _eventLogger.Exception(exception, messageTemplateFinal, propertyValuesFinal);
         }
         
+        public IDisposable PushProperty(string name, object value, bool destructureObjects = true)
+        {
+            return _eventLogger.PushProperty(name, value, destructureObjects);
+        }
+
         public bool IsEnabledForLevel(LogEventLevel level)
         {
             return _eventLogger.IsEnabledForLevel(level);

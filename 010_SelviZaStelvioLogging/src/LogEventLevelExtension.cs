@@ -18,15 +18,15 @@ namespace SelviZa.Stelvio.Logging
             switch (logEventLevel)
             {
                 case LogEventLevel.Verbose:
-                    return AbstractionsLevel.Verbose;
+                    return AbstractionsLevel.Detailed;
                 case LogEventLevel.Information:
-                    return AbstractionsLevel.Debug;
+                    return AbstractionsLevel.Information;
                 case LogEventLevel.Warning:
-                    return AbstractionsLevel.Info;
+                    return AbstractionsLevel.Warning;
                 case LogEventLevel.Error:
                     return AbstractionsLevel.Error;
                 case LogEventLevel.Debug:
-                    return AbstractionsLevel.Verbose;
+                    return AbstractionsLevel.Detailed;
                 case LogEventLevel.Fatal:
                     return AbstractionsLevel.Error;
                 default:
@@ -42,11 +42,11 @@ namespace SelviZa.Stelvio.Logging
         {
             switch (level)
             {
-                case AbstractionsLevel.Verbose:
+                case AbstractionsLevel.Detailed:
                     return SerilogLevel.Verbose;
-                case AbstractionsLevel.Debug:
+                case AbstractionsLevel.Information:
                     return SerilogLevel.Information;
-                case AbstractionsLevel.Info:
+                case AbstractionsLevel.Warning:
                     return SerilogLevel.Warning;
                 case AbstractionsLevel.Error:
                     return SerilogLevel.Error;

@@ -90,15 +90,15 @@ namespace SelviZa.Stelvio.Logging
             switch (logEventLevel)
             {
                 case LogEventLevel.Verbose:
-                    return AbstractionsLevel.Verbose;
+                    return AbstractionsLevel.Detailed;
                 case LogEventLevel.Information:
-                    return AbstractionsLevel.Debug;
+                    return AbstractionsLevel.Information;
                 case LogEventLevel.Warning:
-                    return AbstractionsLevel.Info;
+                    return AbstractionsLevel.Warning;
                 case LogEventLevel.Error:
                     return AbstractionsLevel.Error;
                 case LogEventLevel.Debug:
-                    return AbstractionsLevel.Verbose;
+                    return AbstractionsLevel.Detailed;
                 case LogEventLevel.Fatal:
                     return AbstractionsLevel.Error;
                 default:

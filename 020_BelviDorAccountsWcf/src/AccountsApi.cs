@@ -38,6 +38,7 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService = groupService ?? throw new ArgumentNullException(nameof(groupService));
         }
 
+        [OperationContract]
         [WebInvoke(Method = "GET", UriTemplate = "users")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public Response<PageModel<UserModel>> GetUsers()
@@ -48,6 +49,7 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
+        [OperationContract]
         [WebInvoke(Method = "GET", UriTemplate = "users/{userUuid}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public Response<UserModel> GetUsersUserId(string userUuid)
@@ -65,6 +67,7 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "users")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void ProvisionAccounts(UserProvisionModel[] users)
@@ -79,6 +82,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.ProvisionAccounts(CurrentPrincipal.TenantUuid, users);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "DELETE", UriTemplate = "users/{userUuid}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteUser(string userUuid)
@@ -94,6 +98,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.DeprovisionAccounts(CurrentPrincipal.TenantUuid, CurrentPrincipal.UserUuid, new[] { validatedUserUuid });
         }
 
+        [OperationContract]
         [WebInvoke(Method = "DELETE", UriTemplate = "users")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteUsers(Guid[] userUuids)
@@ -107,6 +112,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.DeprovisionAccounts(CurrentPrincipal.TenantUuid, CurrentPrincipal.UserUuid, userUuids);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/role")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutUsersRole(string userUuid, RoleModel roleModel)
@@ -124,6 +130,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdateUserRole(validatedUserUuid, roleModel);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/permissions")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutUsersPermissions(string userUuid, PermissionsModel permissionModel)
@@ -141,6 +148,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdatePermissions(validatedUserUuid, permissionModel);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/profile")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutUserProfile(string userUuid, ProfileModel profile)
@@ -158,6 +166,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdateUserProfile(validatedUserUuid, profile);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "DELETE", UriTemplate = "users/{userUuid}/logins/{loginType}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteLogin(string userUuid, string loginType)
@@ -177,6 +186,7 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.DeleteLogin(validatedUserUuid, loginTypeEnum);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/login/jet/password")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void UpdatePassword(string userUuid, string password)
@@ -190,12 +200,13 @@ namespace BelviDor.Accounts.Wcf
             // rule is left to the service.
             if (string.IsNullOrWhiteSpace(password))
             {
-                throw new InvalidPasswordException();
+                throw new InvalidPasswordFormatException();
             }
 
             this.UserService.UpdatePassword(validatedUserUuid, password);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "GET", UriTemplate = "groups")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public Response<PageModel<GroupModel>> GetGroups()
@@ -206,6 +217,7 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "groups")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PostGroups(GroupProvisionModel[] groups)
@@ -218,6 +230,7 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.ProvisionGroups(CurrentPrincipal.TenantUuid, groups);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "DELETE", UriTemplate = "groups/{groupUuid}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteGroup(string groupUuid)
@@ -232,6 +245,7 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.DeleteGroups(CurrentPrincipal.TenantUuid, new[] { validatedGroupUuid });
         }
 
+        [OperationContract]
         [WebInvoke(Method = "DELETE", UriTemplate = "groups")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteGroups(Guid[] groupUuids)
@@ -244,6 +258,7 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.DeleteGroups(CurrentPrincipal.TenantUuid, groupUuids);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "groups/{groupUuid}/role")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutGroupRole(string groupUuid, RoleModel roleModel)
@@ -269,6 +284,7 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.UpdateRole(validateGroupUuid, roleModel);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "groups/{groupUuid}/permissions")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutGroupPermissions(string groupUuid, PermissionsModel permissionModel)
@@ -292,6 +308,7 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.UpdatePermissions(validateGroupUuid, permissionModel);
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/logins")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutLogin(string userUuid, LoginModel loginModel)
@@ -308,6 +325,7 @@ namespace BelviDor.Accounts.Wcf
         /// Unlike the admin routes, the "my/..." routes take no user id. The target is always the
         /// caller's own UserUuid from the principal.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "GET", UriTemplate = "my/profile")]
         [PrincipalPermission(SecurityAction.Demand, Role = "user")]
         public Response<ProfileModel> GetMyProfile()
@@ -318,13 +336,14 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
+        [OperationContract]
         [WebInvoke(Method = "PUT", UriTemplate = "my/login/jet/password")]
         [PrincipalPermission(SecurityAction.Demand, Role = "user")]
         public void UserUpdatePassword(string password)
         {
             if (string.IsNullOrWhiteSpace(password))
             {
-                throw new InvalidPasswordException();
+                throw new InvalidPasswordFormatException();
             }
 
             // Users can only change their own password here. Changing another user's password goes
@@ -336,6 +355,7 @@ namespace BelviDor.Accounts.Wcf
         /// These last three operations are for the identity server acting on a user's behalf, so
         /// there is no tenant user on the thread principal.
         /// </summary>
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "validate")]
         [PrincipalPermission(SecurityAction.Demand, Role = "idsrv_to_service")]
         public Response<UserValidationModel> ValidateJstUser(UserValidationRequestModel validationRequest)
@@ -353,6 +373,7 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "validatelogin")]
         [PrincipalPermission(SecurityAction.Demand, Role = "idsrv_to_service")]
         public Response<CredentialsValidationResponseModel> ValidateLogin(CredentialsValidationRequestModel credentials)
@@ -370,6 +391,7 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
+        [OperationContract]
         [WebInvoke(Method = "POST", UriTemplate = "getroles")]
         [PrincipalPermission(SecurityAction.Demand, Role = "idsrv_to_service")]
         public Response<UserRolesResponseModel> GetUserRoles(UserRolesRequestModel rolesRequest)

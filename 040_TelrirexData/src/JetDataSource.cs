@@ -6,7 +6,6 @@ using System.Linq;
 using Telrirex.Data.Local;
 using Telrirex.Data.Nav;
 using Telrirex.Data.Shared;
-using Telrirex.Data.Shared.Extensions;
 using Telrirex.Data.Shared.Local;
 using Telrirex.Services.Shared.Models;
 using GartaDex;

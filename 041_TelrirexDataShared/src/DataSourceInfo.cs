@@ -132,7 +132,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.LocalPath, "myFavoriteTablesPath")]
-        [DefaultScope(SettingScope.Local)]
+        [DefaultScope(SettingScope.User)]
         public virtual string FavoriteTablesPath
         {
             get
@@ -163,7 +163,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.LocalPath, "myDrilldownViewsPath")]
-        [DefaultScope(SettingScope.Local)]
+        [DefaultScope(SettingScope.User)]
         public virtual string DrilldownViewsPath
         {
             get
@@ -189,7 +189,7 @@ namespace Telrirex.Data.Shared
 
         [DataMember]
         [Serialize(SerializeMemberType.Property, null)]
-        [DefaultScope(SettingScope.LocalOrRemote)]
+        [DefaultScope(SettingScope.Machine)]
         public virtual SettingValue<string> DefaultCompany
         {
             // The base type keeps no company: every read returns a new empty value and writes are
@@ -206,7 +206,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.Property, null)]
-        [DefaultScope(SettingScope.LocalOrRemote)]
+        [DefaultScope(SettingScope.Machine)]
         public virtual SettingValue<bool> DisplayEmptyTables
         {
             get
@@ -226,7 +226,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.Property, null)]
-        [DefaultScope(SettingScope.LocalOrRemote)]
+        [DefaultScope(SettingScope.Machine)]
         public virtual SettingValue<bool> DisplayRecordCount
         {
             get
@@ -246,7 +246,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.Property, null)]
-        [DefaultScope(SettingScope.LocalOrRemote)]
+        [DefaultScope(SettingScope.Machine)]
         public virtual SettingValue<bool> DisplayFavorites
         {
             get
@@ -273,7 +273,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.Property, null)]
-        [DefaultScope(SettingScope.LocalOrRemote, SettingScope.Remote)]
+        [DefaultScope(SettingScope.Machine, SettingScope.Shared)]
         public virtual SettingValue<bool> BlankFilterMatchesNull
         {
             get
@@ -293,7 +293,7 @@ namespace Telrirex.Data.Shared
         }
 
         [Serialize(SerializeMemberType.Property, null)]
-        [DefaultScope(SettingScope.LocalOrRemote)]
+        [DefaultScope(SettingScope.Machine)]
         public virtual SettingValue<TableListFilter> TableListFilter
         {
             get
@@ -618,32 +618,32 @@ namespace Telrirex.Data.Shared
         {
             switch (type)
             {
-                case DataSourceType.CFront:
+                case DataSourceType.Navision:
                     return new NavCFrontDataSourceInfo(name, isShared);
                 case DataSourceType.SynapseWithFandSC:
                     return new SynapseWithFandSCDataSourceInfo(name, isShared, type);
-                case DataSourceType.Ado:
+                case DataSourceType.Universal:
                     return new AdoDataSourceInfo(name, isShared);
-                case DataSourceType.Gp:
+                case DataSourceType.GreatPlains:
                     return new GpDataSourceInfo(name, isShared);
                 case DataSourceType.Warehouse:
                     return new WarehouseDataSourceInfo(name, isShared);
                 case DataSourceType.Cube:
                     return new CubeDataSourceInfo(name, isShared);
-                case DataSourceType.WebService:
-                case DataSourceType.BusinessCentralWebServices:
-                case DataSourceType.NavOnlineWebServices:
+                case DataSourceType.NavisionWebService:
+                case DataSourceType.BusinessCentralWebServicesOnPrem:
+                case DataSourceType.BusinessCentralWebServicesCloud:
                     return new NavWebServiceDataSourceInfo(name, isShared, type);
-                case DataSourceType.Sql:
-                case DataSourceType.LocalDB:
+                case DataSourceType.NavisionSql:
+                case DataSourceType.NavisionSqlMultitenant:
                 case DataSourceType.BusinessCentralSql:
-                case DataSourceType.NavOnlineSql:
+                case DataSourceType.BusinessCentralSqlMultitenant:
                     return new NavSqlDataSourceInfo(name, isShared, type);
-                case DataSourceType.NasPlugin:
+                case DataSourceType.NavisionRemoteDataService:
                     return new NavRemoteServiceDataSourceInfo(name, isShared);
-                case DataSourceType.GpService:
+                case DataSourceType.GreatPlainsRemoteDataService:
                     return new GpRemoteServiceDataSourceInfo(name, isShared);
-                case DataSourceType.WarehouseService:
+                case DataSourceType.WarehouseRemoteDataService:
                     return new WarehouseRemoteServiceDataSourceInfo(name, isShared);
                 case DataSourceType.CloudConnector:
                     return new CloudConnectorDataSourceInfo(name, isShared);
@@ -661,30 +661,30 @@ namespace Telrirex.Data.Shared
         {
             switch (settings.Type)
             {
-                case DataSourceType.CFront:
+                case DataSourceType.Navision:
                     return new NavCFrontDataSourceInfo(settings);
-                case DataSourceType.Ado:
+                case DataSourceType.Universal:
                     return new AdoDataSourceInfo(settings);
-                case DataSourceType.Gp:
+                case DataSourceType.GreatPlains:
                     return new GpDataSourceInfo(settings);
                 case DataSourceType.Warehouse:
                     return new WarehouseDataSourceInfo(settings);
                 case DataSourceType.Cube:
                     return new CubeDataSourceInfo(settings);
-                case DataSourceType.WebService:
-                case DataSourceType.BusinessCentralWebServices:
-                case DataSourceType.NavOnlineWebServices:
+                case DataSourceType.NavisionWebService:
+                case DataSourceType.BusinessCentralWebServicesOnPrem:
+                case DataSourceType.BusinessCentralWebServicesCloud:
                     return new NavWebServiceDataSourceInfo(settings);
-                case DataSourceType.Sql:
-                case DataSourceType.LocalDB:
+                case DataSourceType.NavisionSql:
+                case DataSourceType.NavisionSqlMultitenant:
                 case DataSourceType.BusinessCentralSql:
-                case DataSourceType.NavOnlineSql:
+                case DataSourceType.BusinessCentralSqlMultitenant:
                     return new NavSqlDataSourceInfo(settings);
-                case DataSourceType.NasPlugin:
+                case DataSourceType.NavisionRemoteDataService:
                     return new NavRemoteServiceDataSourceInfo(settings);
-                case DataSourceType.GpService:
+                case DataSourceType.GreatPlainsRemoteDataService:
                     return new GpRemoteServiceDataSourceInfo(settings);
-                case DataSourceType.WarehouseService:
+                case DataSourceType.WarehouseRemoteDataService:
                     return new WarehouseRemoteServiceDataSourceInfo(settings);
                 case DataSourceType.CloudConnector:
                     return new CloudConnectorDataSourceInfo(settings);

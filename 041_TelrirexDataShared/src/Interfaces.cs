@@ -214,14 +214,14 @@ namespace Telrirex.Data.Shared
     /// a value for a connection point, which we do if we are using an existing master service url as the server name
     /// </summary>
     [Serialize(SerializeMemberType.AlwaysCopy)]
-    [DefaultScope(SettingScope.User, SettingScope.Database)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     SettingValue<string> Server { get; set; }
 
     /// <summary>
     /// Implementers carry the same serialization and scope attributes as their properties.
     /// </summary>
     [Serialize(SerializeMemberType.AlwaysCopy)]
-    [DefaultScope(SettingScope.User, SettingScope.Database)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     SettingValue<int> Port { get; set; }
 
     /// <summary>
@@ -229,7 +229,7 @@ namespace Telrirex.Data.Shared
     /// format of server property is sufficient to replace headache of master service setting
     /// </summary>
     [Serialize(SerializeMemberType.AlwaysCopy)]
-    [DefaultScope(SettingScope.User, SettingScope.Database)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     SettingValue<string> Instance { get; set; }
 
     /// <summary>
@@ -250,7 +250,7 @@ namespace Telrirex.Data.Shared
     Dictionary<string, bool> TemporaryCertificates { get; }
 
     [Serialize(SerializeMemberType.AlwaysCopy)]
-    [DefaultScope(SettingScope.User, SettingScope.Database)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     SettingValue<string> AllowedCertificateThumbprint { get; set; }
   }
 

@@ -122,7 +122,7 @@ namespace Telrirex.Data.Shared
         /// <value>
         ///   <c>true</c> if [blank filter matches null]; otherwise, <c>false</c>.
         /// </value>
-        [DefaultScope(SettingScope.User, SettingScope.DataSource)]
+        [DefaultScope(SettingScope.User, SettingScope.Shared)]
         public override Services.Shared.Models.SettingValue<bool> BlankFilterMatchesNull
         {
             // The getter ignores anything stored by the setter, so this setting always reads false

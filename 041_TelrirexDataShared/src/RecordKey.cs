@@ -191,7 +191,7 @@ namespace Telrirex.Data.Shared
                     return value;
                 }
 
-                var split = key.Split(",", "\"", true);
+                var split = key.Split(",", "\"", true, false);
 
                 // After the three header parts there must be at least one pair and the count must
                 // be even; for example 5 or 7 parts pass, while 4 or 6 throw.

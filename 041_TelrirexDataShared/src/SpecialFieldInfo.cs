@@ -293,7 +293,7 @@ namespace Telrirex.Data.Shared
 	        // Filters are rebuilt through Add, so report-option and date flags on string filters
 	        // are not copied.
 	        var clone = new SpecialFieldInfo(this.Id, this.Name, this.Type, this.ReverseSign);
-	        this.Filters.ForEach(filter => clone.Filters.Add(filter.Field, filter.Value));
+	        this.Filters.ForEach<StringFilterPair>(filter => clone.Filters.Add(filter.Field, filter.Value));
 	        return clone;
 	    }
 	    /// <summary>

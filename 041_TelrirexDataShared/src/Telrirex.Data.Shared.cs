@@ -1591,7 +1591,7 @@ namespace Telrirex.Data.Shared
             // Empty or null text selects Balance. Any other text must name a GLQueryTypes member.
             var result = string.IsNullOrEmpty(value)
                 ? GLQueryTypes.Balance
-                : value.ParseEnumValue(GLQueryTypes.Unknown);
+                : JetTags.ParseEnumValue(value, GLQueryTypes.Unknown);
 
             // Unknown is the fallback for unrecognized text. It is rejected here, so callers never
             // receive it.

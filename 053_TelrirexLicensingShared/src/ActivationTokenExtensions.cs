@@ -11,7 +11,7 @@ namespace Telrirex.Licensing.Shared
         public static string GetUnlicensedMessage(this ActivationToken token)
         {
             if ((token.UnlicensedReason == default) && 
-                token.TelrirexCspLicensedFeatures.TryGetValue((int)CspTerminalType.All, out var evalFeatures))
+                token.JetCspLicensedFeatures.TryGetValue((int)CspTerminalType.All, out var evalFeatures))
             {
                 return GetUnlicensedMessage(((UnlicensedReason)evalFeatures.UnlicensedReason));
             }

@@ -145,9 +145,9 @@ namespace Telrirex.Licensing.Shared
 
         private bool IsLicenseExpired()
         {
-            if (Token.LicenseType == LicenseType.TelrirexCloudSpLicense)
+            if (Token.LicenseType == LicenseType.JetCsp)
             {
-                return Token.TelrirexCspLicensedFeatures.TryGetValue((int)CspTerminalType.All, out var evalFeatures) &&
+                return Token.JetCspLicensedFeatures.TryGetValue((int)CspTerminalType.All, out var evalFeatures) &&
                     evalFeatures.ExpirationDate.HasValue &&
                     DateTime.UtcNow > evalFeatures.ExpirationDate.Value;
             }

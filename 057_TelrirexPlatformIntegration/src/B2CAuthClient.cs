@@ -9,9 +9,7 @@ using SelviZa.Stelvio.Auth.Common;
 using IdentityModel;
 using Telrirex.PlatformIntegration.Models.Authentication;
 using Telrirex.PlatformIntegration.Models.Configs;
-using Telrirex.PlatformIntegration.Models.Platform;
 using GartaDex;
-using Telrirex.PlatformIntegration.Services;
 
 namespace Telrirex.PlatformIntegration
 {

@@ -3,8 +3,6 @@ using Grpc.Core;
 using Grpc.Net.Client;
 using Grpc.Net.Client.Web;
 using IdentityModel.Client;
-using SelviZa.CloudPlatform.Platform.Common.Grpc.Services;
-using SelviZa.Stelvio.Auth.Client;
 using SelviZa.Stelvio.Auth.Client.B2C;
 using SelviZa.Stelvio.Auth.Common;
 using Telrirex.PlatformIntegration.Authentication;
@@ -571,7 +569,7 @@ namespace Telrirex.PlatformIntegration
             response.Users.ForEach(s => cachedPlatformLicenseInfo.ProcessUser(s.FirstName, s.LastName, s.Licenses.ToList()));
             cachedPlatformLicenseInfo.SigninMethodFederated = response.Users
                 .Where(user => user.OrganizationId == authResult.User.OrganizationId &&  new MailAddress(user.Email)?.Host == new MailAddress(cloudUser.Email)?.Host)
-                .All(user => user.SignInMethod == SignInMethodDto.Federated);
+                .All(user => user.SignInMethod == SignInMethodDto.SigninMethodFederated);
             cachedPlatformLicenseInfo.AuthenticatedUserEmail = cloudUser.Email;
             cachedPlatformLicenseInfo.OrgName = cloudUser.OrganizationName;
             cachedPlatformLicenseInfo.OrgId = authResult.AuthenticationResult.ClaimsPrincipal.Claims.FirstOrDefault(u => u.Type == "organizationId")?.Value;

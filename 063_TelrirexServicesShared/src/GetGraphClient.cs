@@ -83,7 +83,7 @@ namespace Telrirex.Services.Shared
                 // Graph's shares endpoint takes the URL as unpadded base64url prefixed with "u!".
                 // For example, base64 "ab+/c==" becomes "u!ab-_c".
                 var encodedUrl = "u!" + base64Value.TrimEnd('=').Replace('/', '_').Replace('+', '-');
-                newGetFileStream = await frameworkGraphClient.Shares[encodedUrl].DriveItem.Content.Request().GetAsync();
+                newGetFileStream = await frameworkGraphClient.Shares[encodedUrl].DriveItem.Content.GetAsync();
             }
             catch (Exception ex)
             {
@@ -128,13 +128,11 @@ namespace Telrirex.Services.Shared
 
             try
             {
-                frameworkGraphClient = new GraphServiceClient(MSGraphURL, new DelegateAuthenticationProvider((requestMessage) =>
-                {
-                    // Every request sends the token from the sign-in that built this client;
-                    // signing in again builds a new client.
-                    requestMessage.Headers.Authorization = new AuthenticationHeaderValue("bearer", accessToken);
-                    return Task.CompletedTask;
-                }));
+                // Every request sends the token from the sign-in that built this client;
+                // signing in again builds a new client.
+                var httpClient = new System.Net.Http.HttpClient();
+                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("bearer", accessToken);
+                frameworkGraphClient = new GraphServiceClient(httpClient, null, MSGraphURL);
 
                 return true;
 

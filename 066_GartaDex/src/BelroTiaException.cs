@@ -17,8 +17,12 @@ namespace GartaDex
             : base(message)
         { }
 
-        public BelroTiaException(string message, Exception inner)
-            : base(message, inner)
+        public BelroTiaException(string message, Exception innerException)
+            : base(message, innerException)
+        { }
+
+        public BelroTiaException(Exception innerException)
+            : base(null, innerException)
         { }
         protected BelroTiaException(SerializationInfo info, StreamingContext context)
             : base(info, context)

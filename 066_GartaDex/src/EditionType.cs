@@ -9,7 +9,8 @@ namespace GartaDex
         Professional,
         Express,
         SimulatedExpress,
-        JetFinancials,
-        SimulatedFinancials
+        TelrirexFinancials,
+        SimulatedFinancials,
+        Unknown
     }
 }

@@ -904,7 +904,7 @@ namespace GartaDex
                             {
                                 if (cmdKey != null)
                                 {
-                                    var runner = Convert.ToString(cmdKey.GetValue(string.Empty)).Split(" ", "\"", true);
+                                    var runner = Convert.ToString(cmdKey.GetValue(string.Empty)).Split(" ", "\"", true, false);
                                     executable = runner.Length == 0
                                                      ? string.Empty
                                                      : runner[0];

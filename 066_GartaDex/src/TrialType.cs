@@ -7,6 +7,7 @@ namespace GartaDex
     {
         PreTrial,
         ActiveTrial,
-        ExpiredTrial
+        ExpiredTrial,
+        Unknown
     }
 }

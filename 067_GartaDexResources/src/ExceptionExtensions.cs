@@ -21,13 +21,13 @@ public static class ExceptionExtensions
         {
             // Telrirex exceptions always use their own message, even when a stack trace is
             // requested.
-            return ((BelroTiaException)exception).GetTelrirexErrorMessage();
+            return ((BelroTiaException)exception).GetJetErrorMessage();
         }
         // Reflection calls wrap thrown exceptions in TargetInvocationException, so the Telrirex
         // message is taken from the inner exception; only one level is unwrapped.
         if (exception is TargetInvocationException && exception.InnerException is BelroTiaException)
         {
-            return ((BelroTiaException)exception.InnerException).GetTelrirexErrorMessage();
+            return ((BelroTiaException)exception.InnerException).GetJetErrorMessage();
         }
         if (!includeStackTrace)
         {

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using GartaDex.Resources.Properties;
-
 namespace GartaDex.Resources
 {
     /// <summary>

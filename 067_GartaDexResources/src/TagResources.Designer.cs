@@ -9,7 +9,7 @@ namespace GartaDex.Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    public class TagResources {
+    public partial class TagResources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         

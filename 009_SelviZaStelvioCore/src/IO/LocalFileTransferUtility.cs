@@ -25,10 +25,10 @@ namespace SelviZa.Stelvio.Core.IO
         /// </summary>
         public Task UploadAsync(string sourceFilePath, string targetFilePath, CancellationToken cancellationToken)
         {
-            _logger.Event(LogEventLevel.Verbose, "Upload: From {SourceFile} to {TargetFile}", sourceFilePath, targetFilePath);
+            _logger.Event(LogEventLevel.Detailed, "Upload: From {SourceFile} to {TargetFile}", sourceFilePath, targetFilePath);
             if (!_fileSystem.File.Exists(sourceFilePath))
             {
-                _logger.Event(LogEventLevel.Debug, "Source file missing {SourceFile}", sourceFilePath);
+                _logger.Event(LogEventLevel.Information, "Source file missing {SourceFile}", sourceFilePath);
                 throw new InvalidOperationException("File does not exist: " + sourceFilePath);
             }
 

@@ -1,6 +1,4 @@
 using SelviZa.Stelvio.Core.Configuration;
-using SelviZa.Stelvio.Core.Logging;
-using SelviZa.Stelvio.Core.Remoting;
 using System;
 
 namespace SelviZa.Stelvio.Core.Replication

@@ -6,6 +6,7 @@ namespace SelviZa.Stelvio.Core.Utils
     public enum HostServiceType
     {
         Replication,
-        Reporting
+        Reporting,
+        DataAccess
     }
 }

@@ -5,7 +5,6 @@ using System.Data;
 using System.Text;
 using Telrirex.Data.Shared.Ado;
 using GartaDex;
-using GartaDex.Diagnostics;
 
 namespace Telrirex.Data.Ado
 {

@@ -8,13 +8,8 @@ using System.Runtime.Serialization;
 using ADODB;
 using Microsoft.Data.SqlClient;
 using GartaDex;
-using GartaDex.Utils;
-using GartaDex.Notifications;
-using GartaDex.Reflection;
 using Telrirex.Data.Shared;
-using Telrirex.Data.Shared.Expression;
 using Telrirex.Data.Shared.Ado;
-using Telrirex.Data.Shared.Ado.Schema;
 using Telrirex.Services.Shared.Models;
 
 namespace Telrirex.Data.Ado {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telrirex.Data.Ado.Querying;
 using GartaDex;
 
 namespace Telrirex.Data.Ado

@@ -3,7 +3,6 @@ using System.Data;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
-using Telrirex.Data.Ado.Querying;
 using Telrirex.Data.Shared;
 using GartaDex;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Text;
-using Telrirex.Data.Ado.Querying;
 using Telrirex.Data.Shared;
 using GartaDex;
 

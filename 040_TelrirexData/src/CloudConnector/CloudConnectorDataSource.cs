@@ -1,7 +1,6 @@
 using Telrirex.Data.Ado;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.CloudConnector;
-using Telrirex.Data.Shared.Security;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using GartaDex.Resources;

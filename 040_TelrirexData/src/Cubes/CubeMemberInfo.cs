@@ -1,5 +1,4 @@
 using GartaDex;
-using GartaDex.Collections;
 using GartaDex.Resources;
 using System.Collections.Generic;
 using System.Diagnostics;

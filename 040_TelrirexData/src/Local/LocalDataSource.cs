@@ -11,10 +11,8 @@ using Telrirex.Data.Ado;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Data.Shared.Local;
-using Telrirex.Data.Shared.SpecialFields;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
-using GartaDex.Linq;
 
 namespace Telrirex.Data.Local
 {
@@ -759,6 +757,16 @@ namespace Telrirex.Data.Local
 			// Lists only companies that have a cached data source.
 			return SqliteDataSources.Keys.ToArray();
 		}
+
+		// Queries run through ExecuteQuery on the company's SQLite source, so these are not reached.
+		protected override int QueryCount(ITableQuery query) => throw new NotSupportedException();
+		protected override double QuerySum(IListQuery query) => throw new NotSupportedException();
+		protected override object[] QueryValues(ILimitableQuery query) => throw new NotSupportedException();
+		protected override object[] QueryRecords(ILimitableQuery query) => throw new NotSupportedException();
+		protected override object QueryValue(IIndexableQuery query) => throw new NotSupportedException();
+		protected override object QueryRecord(IIndexableQuery query) => throw new NotSupportedException();
+		protected override object QueryField(RecordKey key, string field, StringFilterCollection flowFilters) => throw new NotSupportedException();
+		protected override object[,] QueryLookup(ILimitableQuery query) => throw new NotSupportedException();
 
 		protected override void Dispose(bool disposing)
 		{

@@ -79,7 +79,7 @@ namespace Telrirex.Data.Nav
                 throw new NavClientVersionUnsupportedException();
             }
 
-            myTelrirexFront = TelrirexFrontFactory.CreateTelrirexFront(clientVersion, GetDriverType(info.ServerType), CFrontInfo.CFrontDirectory, CFrontInfo.CFrontTempFilesDirectory, useAppDomain);
+            myTelrirexFront = JetFrontFactory.CreateJetFront(clientVersion, GetDriverType(info.ServerType), CFrontInfo.CFrontDirectory, CFrontInfo.CFrontTempFilesDirectory, useAppDomain);
         }
 
         public override string CurrentCompany

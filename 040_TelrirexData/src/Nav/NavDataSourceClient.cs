@@ -18,13 +18,10 @@ using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Nav;
 using Telrirex.Services.Shared;
 using GartaDex;
-using DataColumn = Telrirex.Data.Shared.DataColumn;
-using DataTable = Telrirex.Data.Shared.DataTable;
 using EventArgs = System.EventArgs;
 using IListQuery = Telrirex.Data.Shared.IListQuery;
 using IQuery = Telrirex.Data.Shared.IQuery;
 using QueryInfo = Telrirex.Data.Shared.QueryInfo;
-using QueryManager = Telrirex.Data.Shared.QueryManager;
 
 namespace Telrirex.Data.Nav
 {

@@ -13,10 +13,8 @@ using System.IO;
 using GartaDex;
 using GartaDex.Resources;
 using Telrirex.Data.Shared;
-using Telrirex.Data.Shared.Metadata;
 using Telrirex.Data.Shared.Nav;
 using Telrirex.Data.Shared.Nav.Resources;
-using Telrirex.Data.Shared.Nav.WebServices;
 using Telrirex.Data.Ado;
 
 namespace Telrirex.Data.Nav

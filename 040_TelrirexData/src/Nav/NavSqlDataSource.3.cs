@@ -12,7 +12,6 @@ namespace Telrirex.Data.Nav
     using Shared.Nav;
     using Ado;
     using Shared;
-    using Shared.ServiceInterfaces;
     using GartaDex;
     using System.IO.Compression;
 

@@ -7,7 +7,6 @@ using Telrirex.Data.Shared.Nav;
 using GartaDex;
 using System.Data;
 using System.Text;
-using GartaDex.Security;
 
 namespace Telrirex.Data.Nav
 {

@@ -4,6 +4,7 @@ using System.Linq;
 using GartaDex;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Ado;
+using Index = Telrirex.Data.Ado.Index;
 
 namespace Telrirex.Data.Nav
 {

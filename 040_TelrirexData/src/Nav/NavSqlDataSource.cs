@@ -6,8 +6,6 @@ using System.Data;
 using GartaDex;
 using System.Globalization;
 using Telrirex.Data.Ado;
-using Telrirex.Data.Nav.BackwardsCompatibility;
-using Telrirex.Data.Nav.Cache.SqliteCache;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Data.Shared.Nav;
@@ -20,7 +18,6 @@ using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Xsl;
 using ICSharpCode.SharpZipLib.Zip;
-using Telrirex.Data.Nav.SchemaUtilities;
 using Microsoft.Data.SqlClient;
 
 namespace Telrirex.Data.Nav

@@ -43,7 +43,7 @@ namespace Telrirex.Data.Shared.Ado
 
         [Serialize(SerializeMemberType.None)]
         [Encrypt]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public AdoConnectionStringSetting AdoConnectionString
         {
             get
@@ -70,7 +70,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit)]
+        [DefaultScope(SettingScope.Shared)]
         public SettingValue<bool> FriendlyNames
         {
             get
@@ -90,7 +90,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit)]
+        [DefaultScope(SettingScope.Shared)]
         public SettingValue<string> FriendlyGroupName
         {
             get
@@ -113,7 +113,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit)]
+        [DefaultScope(SettingScope.Shared)]
         public SettingValue<SchemaObjectDisplayFormat> FriendlyNameDisplayFormat
         {
             get
@@ -136,7 +136,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public virtual SettingValue<bool> TrimTrailingSpaces
         {
             get
@@ -156,7 +156,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<bool> CaseSensitiveSchema
         {
             get
@@ -176,7 +176,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<int> CommandTimeout
         {
             get
@@ -196,7 +196,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> QuotePrefix
         {
             get
@@ -216,7 +216,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> QuoteSuffix
         {
             get
@@ -236,7 +236,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> LikePercent
         {
             get
@@ -256,7 +256,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> EscapePercentPrefix
         {
             get
@@ -276,7 +276,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> EscapePercentSuffix
         {
             get
@@ -296,7 +296,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> LikeUnderscore
         {
             get
@@ -316,7 +316,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> EscapeUnderscorePrefix
         {
             get
@@ -336,7 +336,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> EscapeUnderscoreSuffix
         {
             get
@@ -356,7 +356,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> DatePrefix
         {
             get
@@ -376,7 +376,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> DateSuffix
         {
             get
@@ -396,7 +396,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> DBTrue
         {
             get
@@ -416,7 +416,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> DBFalse
         {
             get
@@ -436,7 +436,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> TrimFormatString
         {
             get
@@ -456,7 +456,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> DateFormat
         {
             get
@@ -476,7 +476,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<bool> ShowBinaryFieldsInDrilldown
         {
             get
@@ -496,7 +496,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> UnicodeLiteralEscape
         {
             get
@@ -516,7 +516,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         [Serialize(SerializeMemberType.None)]
-        [DefaultScope(SettingScope.Edit, SettingScope.Getter)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<bool> UseNoLockHint
         {
             get
@@ -626,7 +626,7 @@ namespace Telrirex.Data.Shared.Ado
         }
 
         public AdoDataSourceInfo(string name, bool isShared = false)
-            : base(name, DataSourceType.Ado, isShared)
+            : base(name, DataSourceType.Universal, isShared)
         {
         }
 
@@ -699,7 +699,7 @@ namespace Telrirex.Data.Shared.Ado
             AdoConnectionString = new AdoConnectionStringSetting();
             FriendlyNames = false;
             FriendlyGroupName = string.Empty;
-            FriendlyNameDisplayFormat = SchemaObjectDisplayFormat.Original;
+            FriendlyNameDisplayFormat = SchemaObjectDisplayFormat.Name;
             TrimTrailingSpaces = false;
             CaseSensitiveSchema = false;
             // Default command timeout of 300. For example, a query that runs longer than 300 is

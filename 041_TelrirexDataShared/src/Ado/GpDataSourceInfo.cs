@@ -19,7 +19,7 @@ namespace Telrirex.Data.Shared.Ado
 
 		private SettingValue<string> myDynamicsDb;
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<string> DynamicsDb
 		{
 			get
@@ -48,7 +48,7 @@ namespace Telrirex.Data.Shared.Ado
 		#region Constructor
 
 		public GpDataSourceInfo(string name, bool isShared = false)
-			: base(name, DataSourceType.GP, isShared)
+			: base(name, DataSourceType.GreatPlains, isShared)
 		{
 		}
 

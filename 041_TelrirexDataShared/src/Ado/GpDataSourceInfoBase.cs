@@ -29,7 +29,7 @@ namespace Telrirex.Data.Shared.Ado
 		#region Properties
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<string> Server
 		{
 			get
@@ -51,7 +51,7 @@ namespace Telrirex.Data.Shared.Ado
 		}
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public override SettingValue<string> DefaultCompany
 		{
 			get
@@ -72,7 +72,7 @@ namespace Telrirex.Data.Shared.Ado
 			}
 		}
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public virtual SettingValue<bool> WindowsAuthentication
 		{
 			get { return myWindowsAuthentication; }
@@ -87,7 +87,7 @@ namespace Telrirex.Data.Shared.Ado
 		}
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public virtual SettingValue<SqlAuthenticationMethod> SqlAuthenticationMethodType
 		{
 			get { return mySqlAuthenticationMethod; }
@@ -103,7 +103,7 @@ namespace Telrirex.Data.Shared.Ado
 
 		[Serialize]
 		[Encrypt]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public SettingValue<string> UserId
 		{
 			get { return myUserId ?? (myUserId = string.Empty); }
@@ -119,7 +119,7 @@ namespace Telrirex.Data.Shared.Ado
 
 		[Serialize]
 		[Encrypt]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public SettingValue<string> Password
 		{
 			get { return myPassword ?? (myPassword = string.Empty); }
@@ -197,7 +197,7 @@ namespace Telrirex.Data.Shared.Ado
 			Password = string.Empty;
 			DisplayEmptyTables = false;
 			DisplayRecordCount = true;
-			TableListFilter = TableListFilter.Views;
+			TableListFilter = Telrirex.Data.Shared.TableListFilter.Views;
 			TrimTrailingSpaces = true;
 		}
 		#endregion

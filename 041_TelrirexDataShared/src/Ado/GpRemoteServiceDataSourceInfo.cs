@@ -30,7 +30,7 @@ namespace Telrirex.Data.Shared.Ado
 
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<int> Port
 		{
 			get
@@ -49,7 +49,7 @@ namespace Telrirex.Data.Shared.Ado
 		}
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<string> Instance
 		{
 			get
@@ -67,7 +67,7 @@ namespace Telrirex.Data.Shared.Ado
 			}
 		}
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared, SettingScope.Shared)]
 		public SettingValue<int> Timeout
 		{
 			get
@@ -86,7 +86,7 @@ namespace Telrirex.Data.Shared.Ado
 		}
 		[Serialize]
 		[Encrypt]
-		[DefaultScope(SettingScope.Configuration, SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared, SettingScope.Shared)]
 		public SettingValue<string> Domain
 		{
 			get
@@ -114,7 +114,7 @@ namespace Telrirex.Data.Shared.Ado
 
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<string> AllowedCertificateThumbprint
 		{
 			get
@@ -139,7 +139,7 @@ namespace Telrirex.Data.Shared.Ado
 		#region Constructor
 
 		public GpRemoteServiceDataSourceInfo(string name, bool isShared = false)
-			: base(name, DataSourceType.GPRemote, isShared)
+			: base(name, DataSourceType.GreatPlainsRemoteDataService, isShared)
 		{
 		}
 
@@ -161,7 +161,7 @@ namespace Telrirex.Data.Shared.Ado
 		#endregion
 		#region WindowsAuthentication
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public override SettingValue<bool> WindowsAuthentication
 		{
 			get { return false; }

@@ -23,7 +23,7 @@ namespace Telrirex.Data.Shared.Ado
 		#region Properties
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<string> Database
 		{
 			get

@@ -28,7 +28,7 @@ namespace Telrirex.Data.Shared.Ado
 		#region Properties
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration, SettingScope.None)]
+		[DefaultScope(SettingScope.Shared, SettingScope.User)]
 		public SettingValue<string> Server
 		{
 			get
@@ -49,7 +49,7 @@ namespace Telrirex.Data.Shared.Ado
 			}
 		}
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public virtual SettingValue<bool> WindowsAuthentication
 		{
 			get { return myWindowsAuthentication; }
@@ -64,7 +64,7 @@ namespace Telrirex.Data.Shared.Ado
 		}
 
 		[Serialize]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public virtual SettingValue<SqlAuthenticationMethod> SqlAuthenticationMethodType
 		{
 			get { return mySqlAuthenticationMethod; }
@@ -80,7 +80,7 @@ namespace Telrirex.Data.Shared.Ado
 
 		[Serialize]
 		[Encrypt]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public SettingValue<string> UserId
 		{
 			get
@@ -103,7 +103,7 @@ namespace Telrirex.Data.Shared.Ado
 
 		[Serialize]
 		[Encrypt]
-		[DefaultScope(SettingScope.Configuration)]
+		[DefaultScope(SettingScope.Shared)]
 		public SettingValue<string> Password
 		{
 			get

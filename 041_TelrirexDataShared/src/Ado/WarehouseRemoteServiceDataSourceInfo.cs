@@ -19,7 +19,7 @@ namespace Telrirex.Data.Shared.Ado
     /// </summary>
     private SettingValue<int> myPort;
     [Serialize( SerializeMemberType.AlwaysCopy )]
-    [DefaultScope( SettingScope.User, SettingScope.Database )]
+    [DefaultScope( SettingScope.User, SettingScope.Shared )]
     public SettingValue<int> Port
     {
       get
@@ -45,7 +45,7 @@ namespace Telrirex.Data.Shared.Ado
 
     private SettingValue<string> myInstance;
     [Serialize( SerializeMemberType.AlwaysCopy )]
-    [DefaultScope( SettingScope.User, SettingScope.Database )]
+    [DefaultScope( SettingScope.User, SettingScope.Shared )]
     public SettingValue<string> Instance
     {
       get
@@ -135,7 +135,7 @@ namespace Telrirex.Data.Shared.Ado
 
     private SettingValue<string> myAllowedCertificateThumbprint;
     [Serialize( SerializeMemberType.AlwaysCopy )]
-    [DefaultScope( SettingScope.User, SettingScope.Database )]
+    [DefaultScope( SettingScope.User, SettingScope.Shared )]
     public SettingValue<string> AllowedCertificateThumbprint
     {
       get
@@ -158,7 +158,7 @@ namespace Telrirex.Data.Shared.Ado
     }
 
     public WarehouseRemoteServiceDataSourceInfo( string name, bool isShared = false )
-      : base( name, DataSourceType.WarehouseRemoteService, isShared )
+      : base( name, DataSourceType.WarehouseRemoteDataService, isShared )
     {
     }
 

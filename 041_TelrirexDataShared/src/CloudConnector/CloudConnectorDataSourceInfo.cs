@@ -36,7 +36,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
 #region Properties
 
     [Serialize]
-    [DefaultScope(Local, Global)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     public SettingValue<string> Server
     {
         get
@@ -55,7 +55,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
 
     [Serialize]
     [Encrypt]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> UserId
     {
         get
@@ -74,7 +74,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
 
     [Serialize]
     [Encrypt]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> Password
     {
         get
@@ -93,7 +93,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
 
     [Serialize]
     [Encrypt]
-    [DefaultScope(Local, Local)]
+    [DefaultScope(SettingScope.User, SettingScope.User)]
     public SettingValue<string> Domain
     {
         get
@@ -113,7 +113,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
     }
 
     [Serialize]
-    [DefaultScope(Local, Global)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     public SettingValue<string> Database
     {
         get
@@ -131,7 +131,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> PortNumber
     {
         get
@@ -150,7 +150,7 @@ internal class CloudConnectorDataSourceInfo : AdoDataSourceInfo
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> HostName
     {
         get

@@ -53,7 +53,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
 #region Properties
 
     [Serialize]
-    [DefaultScope(Local, Global)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     public SettingValue<string> Server
     {
         get
@@ -73,7 +73,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
     }
 
     [Serialize]
-    [DefaultScope(Local, Global)]
+    [DefaultScope(SettingScope.User, SettingScope.Shared)]
     public SettingValue<string> Database
     {
         get
@@ -91,7 +91,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<CubeAuthenticationType> AuthenticationType
     {
         get
@@ -113,7 +113,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<bool> WindowsAuthentication
     {
         get
@@ -133,7 +133,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public virtual SettingValue<SqlAuthenticationMethod> SqlAuthenticationMethodType
     {
         get
@@ -152,7 +152,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
 
     [Serialize]
     [Encrypt]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> Domain
     {
         get
@@ -171,7 +171,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
 
     [Serialize]
     [Encrypt]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> UserId
     {
         get
@@ -192,7 +192,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
 
     [Serialize]
     [Encrypt]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<string> Password
     {
         get
@@ -210,7 +210,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<bool> LookupSelectsValueKeys
     {
         get
@@ -228,7 +228,7 @@ internal class CubeDataSourceInfo : DataSourceInfo, IAuthenticationTypeInfo<Cube
     }
 
     [Serialize]
-    [DefaultScope(Local)]
+    [DefaultScope(SettingScope.User)]
     public SettingValue<int> PivotTableDrilldownLimit
     {
         get

@@ -5,10 +5,10 @@ namespace Telrirex.Data.Shared.Local
     internal class LocalDataSourceInfo : DataSourceInfo
     {
         /// <summary>
-        /// The local source is created with DataSourceType.Local and false for the base flag.
+        /// The local source is created with DataSourceType.Universal and false for the base flag.
         /// </summary>
         public LocalDataSourceInfo(string name, int maxFilterLength)
-            : base(name, DataSourceType.Local, false)
+            : base(name, DataSourceType.Universal, false)
         {
             this.MaxFilterLength = maxFilterLength;
         }

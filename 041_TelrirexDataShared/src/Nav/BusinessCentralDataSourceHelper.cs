@@ -18,7 +18,7 @@ namespace Telrirex.Data.Shared.Nav
             // Business Central with Access Control Service takes the tenant from the configured
             // Dynamics365AuthenticationTenant instead of the sign-in result, and keeps the stored
             // user.
-            var isUserAccessControlService = dataSourceInfoAuthenticationType == NavWebServiceAuthenticationType.AccessControlService && dataSourceInfo.Type == DataSourceType.BusinessCentral;
+            var isUserAccessControlService = dataSourceInfoAuthenticationType == NavWebServiceAuthenticationType.AccessControlService && dataSourceInfo.Type == DataSourceType.BusinessCentralWebServicesCloud;
 
             if (!isUserAccessControlService)
             {
@@ -38,7 +38,7 @@ namespace Telrirex.Data.Shared.Nav
             {
                 // When the current path can't be parsed, only non-NAV types (such as Business
                 // Central) fall back to a v1.0 path; NAV types keep their value unchanged.
-                if (dataSourceInfo.Type != DataSourceType.NavWebService && dataSourceInfo.Type != DataSourceType.NavService)
+                if (dataSourceInfo.Type != DataSourceType.NavisionWebService && dataSourceInfo.Type != DataSourceType.BusinessCentralWebServicesOnPrem)
                 {
                     dataSourceInfo.WebServiceInstance = $"/{ApiV1String}/{tenant}";
                     dataSourceInfo.WebClientDrilldownInstance = tenant;

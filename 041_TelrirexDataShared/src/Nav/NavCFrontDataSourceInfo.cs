@@ -299,7 +299,7 @@ namespace Telrirex.Data.Shared.Nav
 
         #endregion
 
-        public NavCFrontDataSourceInfo(String name, Boolean isShared = false) : base(name, DataSourceType.Nav, isShared) { }
+        public NavCFrontDataSourceInfo(String name, Boolean isShared = false) : base(name, DataSourceType.Navision, isShared) { }
         public NavCFrontDataSourceInfo(String name, NavCFrontDataSourceInfo copyFrom) : base(name, copyFrom)
         {
             // Each setting is cloned so the copy and the source can be edited independently; going

@@ -73,7 +73,7 @@ namespace Telrirex.Data.Shared.Nav
                     // a text or comment node, fails on the null attribute.
                     var calcFormulaLineAttribute =
                         ((XmlNode)childNode).Attributes[XmlCalcFormulaLineAttribute];
-                    this.Add(calcFormulaLineAttribute.GetStringAttributeValue());
+                    this.Add(XmlUtility.GetStringAttributeValue(calcFormulaLineAttribute));
                 }
             }
         }

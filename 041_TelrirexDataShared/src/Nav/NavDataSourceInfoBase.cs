@@ -43,7 +43,7 @@ namespace Telrirex.Data.Shared.Nav
 
 		#region Properties
 
-		[Serialize, DefaultScope(SettingScope.Workbook)]
+		[Serialize, DefaultScope(SettingScope.User)]
 		public virtual SettingValue<bool> WindowsAuthentication
 		{
 			get { return myWindowsAuthentication; }
@@ -59,7 +59,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook)]
+		[Serialize, DefaultScope(SettingScope.User)]
 		public virtual SettingValue<SqlAuthenticationMethod> SqlAuthenticationMethodType
 		{
 			get => mySqlAuthenticationMethod;
@@ -87,7 +87,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook)]
+		[Serialize, DefaultScope(SettingScope.User)]
 		public SettingValue<NavSchemaObjectDropFormat> DropFormat
 		{
 			get { return myDropFormat; }
@@ -101,7 +101,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public SettingValue<string> WebServiceServer
 		{
 			get { return myWebServiceServer; }
@@ -115,7 +115,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public SettingValue<int> WebServicePort
 		{
 			get { return myWebServicePort; }
@@ -129,7 +129,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public SettingValue<string> WebServiceInstance
 		{
 			get { return myWebServiceInstance; }
@@ -143,7 +143,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public SettingValue<int> WebServiceTimeout
 		{
 			get { return myWebServiceTimeout; }
@@ -157,7 +157,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public SettingValue<bool> WebServiceUsesSsl
 		{
 			get { return myWebServiceUsesSsl; }
@@ -171,7 +171,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook)]
+		[Serialize, DefaultScope(SettingScope.User)]
 		public SettingValue<NavKeyAlgorithm> KeyAlgorithm
 		{
 			get { return myKeyAlgorithm; }
@@ -185,7 +185,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		[Upgrade( "UseGridDrilldown", typeof( bool ), false, "ConvertUseGridDrilldownToDrilldownType" )]
 		public SettingValue<NavDrilldownType> DrilldownType
 		{
@@ -234,7 +234,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, Encrypt, DefaultScope(SettingScope.Workbook)]
+		[Serialize, Encrypt, DefaultScope(SettingScope.User)]
 		public virtual SettingValue<string> UserId
 		{
 			get { return myUserId; }
@@ -248,7 +248,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, Encrypt, DefaultScope(SettingScope.Workbook)]
+		[Serialize, Encrypt, DefaultScope(SettingScope.User)]
 		public virtual SettingValue<string> Password
 		{
 			get { return myPassword; }
@@ -262,7 +262,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public virtual SettingValue<bool> UseSoapEnabled
 		{
 			get { return myUseSoapEnabled; }
@@ -278,7 +278,7 @@ namespace Telrirex.Data.Shared.Nav
 			}
 		}
 
-		[Serialize, DefaultScope(SettingScope.Workbook, SettingScope.Computer)]
+		[Serialize, DefaultScope(SettingScope.User, SettingScope.Machine)]
 		public virtual SettingValue<bool> UseOdataEnabled
 		{
 			get { return myUseOdataEnabled; }
@@ -387,7 +387,7 @@ namespace Telrirex.Data.Shared.Nav
 
 		#region Overrides
 
-		[Serialize, DefaultScope(SettingScope.Workbook)]
+		[Serialize, DefaultScope(SettingScope.User)]
 		public override SettingValue<string> DefaultCompany
 		{
 			get { return myDefaultCompany; }
@@ -564,11 +564,11 @@ namespace Telrirex.Data.Shared.Nav
 		/// </summary>
 		public virtual void SetBusinessCentralType()
 		{
-			if (Type == DataSourceType.NavODBCUpgraded)
+			if (Type == DataSourceType.NavisionSqlMultitenant)
 			{
-				Type = DataSourceType.BusinessCentralODBCUpgraded;
+				Type = DataSourceType.BusinessCentralSqlMultitenant;
 			}
-			else if (Type == DataSourceType.NavDbFile)
+			else if (Type == DataSourceType.NavisionSql)
 			{
 				Type = DataSourceType.BusinessCentralSql;
 			}

@@ -232,9 +232,9 @@ namespace Telrirex.Data.Shared.Nav
 			// child node and skip the ones that are not fields.
 			if (element != null && element.Name == XmlStartElement)
 			{
-				int number = element.Attributes[XmlNumberAttribute].GetIntAttributeValue();
-				string name = element.Attributes[XmlNameAttribute].GetStringAttributeValue();
-				string calcFormulaTable = element.Attributes[XmlCalcFormulaTableAttribute].GetStringAttributeValue();
+				int number = XmlUtility.GetIntAttributeValue(element.Attributes[XmlNumberAttribute]);
+				string name = XmlUtility.GetStringAttributeValue(element.Attributes[XmlNameAttribute]);
+				string calcFormulaTable = XmlUtility.GetStringAttributeValue(element.Attributes[XmlCalcFormulaTableAttribute]);
 
 				// The table attribute is set after construction because the constructor always
 				// resets it to empty.

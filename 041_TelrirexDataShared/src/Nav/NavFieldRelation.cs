@@ -78,10 +78,10 @@ namespace Telrirex.Data.Shared.Nav
 			XmlAttribute fieldAttribute = element.Attributes[XmlFieldAttribute];
 			// A relation element without its own field attribute takes the parent field's name,
 			// which defaults to empty.
-			string field = fieldAttribute != null ? fieldAttribute.GetStringAttributeValue() : fieldName;
+			string field = fieldAttribute != null ? XmlUtility.GetStringAttributeValue(fieldAttribute) : fieldName;
 			// A missing name attribute is passed straight to GetStringAttributeValue as a null
 			// attribute.
-			string relatedField = element.Attributes[XmlRelatedFieldAttribute].GetStringAttributeValue();
+			string relatedField = XmlUtility.GetStringAttributeValue(element.Attributes[XmlRelatedFieldAttribute]);
 			return new NavFieldRelation(field, relatedField);
 		}
 		

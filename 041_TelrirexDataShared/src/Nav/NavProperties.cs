@@ -43,7 +43,7 @@ namespace Telrirex.Data.Shared.Nav
         {
             // Only the plain Synapse type defaults to Dynamics 365; every other type, including
             // SynapseWithFandSC, starts as Office 365.
-            AuthenticationType = dataSourceType == DataSourceType.Synapse ? NavWebServiceAuthenticationType.Dynamics365 : NavWebServiceAuthenticationType.Office365;
+            AuthenticationType = dataSourceType == DataSourceType.SynapseWithFandSC ? NavWebServiceAuthenticationType.Dynamics365 : NavWebServiceAuthenticationType.Office365;
 
             // Each setting is looked up by name; a missing setting gives null rather than
             // throwing.
@@ -81,7 +81,7 @@ namespace Telrirex.Data.Shared.Nav
         /// <param name="callerIsJetHub">Indicates if the caller assembly is Jet or not</param>
         public Microsoft365AuthenticationProps(DataSourceType dataSourceType, NavWebServiceAuthenticationType authenticationType, string tenantId, string dynamics365TenantId, string applicationId, string redirectUri, string secret, string microsoft365AccountId, string userId, string password, bool callerIsJetHub)
         {
-            AuthenticationType = dataSourceType == DataSourceType.Synapse ? NavWebServiceAuthenticationType.Dynamics365 : NavWebServiceAuthenticationType.Office365;
+            AuthenticationType = dataSourceType == DataSourceType.SynapseWithFandSC ? NavWebServiceAuthenticationType.Dynamics365 : NavWebServiceAuthenticationType.Office365;
 
             Microsoft365AccountId = microsoft365AccountId;
 
@@ -96,7 +96,7 @@ namespace Telrirex.Data.Shared.Nav
 
             // The enum is wrapped in a SettingValue so both constructors share one comparison path
             // in AssignAdditionalParameters.
-            AssignAdditionalParameters(new SettingValue<string>(authenticationType.ToString(), SettingScope.Org), Dynamics365TenantId, callerIsJetHub);
+            AssignAdditionalParameters(new SettingValue<string>(authenticationType.ToString(), SettingScope.Shared), Dynamics365TenantId, callerIsJetHub);
         }
 
         /// <summary>

@@ -339,7 +339,7 @@ namespace Telrirex.Data.Shared.Nav
     }
 
     public NavRemoteServiceDataSourceInfo(string name, bool isShared = false)
-      : base(name, DataSourceType.NavRemoteService, isShared)
+      : base(name, DataSourceType.NavisionRemoteDataService, isShared)
     {
     }
 

@@ -16,7 +16,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myServer;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> Server
         {
             get
@@ -41,7 +41,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myDatabase;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> Database
         {
             get
@@ -63,7 +63,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<int> myCommandTimeout;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<int> CommandTimeout
         {
             get
@@ -87,7 +87,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<NavSqlAuthenticationType> myAuthenticationType;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<NavSqlAuthenticationType> AuthenticationType
         {
             get
@@ -110,7 +110,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<NavSqlUserRoleType> myUserRoleType;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<NavSqlUserRoleType> UserRoleType
         {
             get
@@ -135,7 +135,7 @@ namespace Telrirex.Data.Shared.Nav
         /// their storage stays in the base class.
         /// </summary>
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         [Encrypt]
         public override SettingValue<string> UserId
         {
@@ -144,7 +144,7 @@ namespace Telrirex.Data.Shared.Nav
         }
 
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         [Encrypt]
         public override SettingValue<string> Password
         {
@@ -158,7 +158,7 @@ namespace Telrirex.Data.Shared.Nav
         /// unlike the other settings.
         /// </summary>
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server)]
+        [DefaultScope(SettingScope.Shared)]
         [Encrypt]
         public SettingValue<string> NavUserId
         {
@@ -181,7 +181,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myNavPassword;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server)]
+        [DefaultScope(SettingScope.Shared)]
         [Encrypt]
         public SettingValue<string> NavPassword
         {
@@ -204,7 +204,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myMultitenantAppServer;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> MultitenantAppServer
         {
             get
@@ -226,7 +226,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myMultitenantAppDatabase;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> MultitenantAppDatabase
         {
             get
@@ -248,7 +248,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<int> myMultitenantAppCommandTimeout;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<int> MultitenantAppCommandTimeout
         {
             get
@@ -270,7 +270,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<NavSqlAuthenticationType> myMultitenantAppAuthenticationType;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<NavSqlAuthenticationType> MultitenantAppAuthenticationType
         {
             get
@@ -292,7 +292,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myMultitenantAppDomain;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         [Encrypt]
         public SettingValue<string> MultitenantAppDomain
         {
@@ -315,7 +315,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myMultitenantAppUserId;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         [Encrypt]
         public SettingValue<string> MultitenantAppUserId
         {
@@ -338,7 +338,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myMultitenantAppPassword;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         [Encrypt]
         public SettingValue<string> MultitenantAppPassword
         {
@@ -361,7 +361,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<string> myApplicationIntent;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<string> ApplicationIntent
         {
             get
@@ -383,7 +383,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember] private SettingValue<bool> myUseNoLockHint;
         [SerializeAttribute]
-        [DefaultScope(SettingScope.Server, SettingScope.Service)]
+        [DefaultScope(SettingScope.Shared, SettingScope.User)]
         public SettingValue<bool> UseNoLockHint
         {
             get
@@ -433,13 +433,13 @@ namespace Telrirex.Data.Shared.Nav
         /// The default type is NavSql; the other allowed types pick per-company or multitenant
         /// layouts.
         /// </summary>
-        public NavSqlDataSourceInfo(string name, bool isShared = false, DataSourceType type = DataSourceType.NavSql)
+        public NavSqlDataSourceInfo(string name, bool isShared = false, DataSourceType type = DataSourceType.NavisionSql)
             : base(name, type, isShared)
         {
             // Only the four NavSql data source types are accepted; any other type throws before
             // the object is used.
-            if (type != DataSourceType.NavSql && type != DataSourceType.NavSqlMultitenant
-                && type != DataSourceType.NavSqlPerCompany && type != DataSourceType.NavSqlPerCompanyMultitenant)
+            if (type != DataSourceType.NavisionSql && type != DataSourceType.NavisionSqlMultitenant
+                && type != DataSourceType.BusinessCentralSql && type != DataSourceType.BusinessCentralSqlMultitenant)
             {
                 throw new ArgumentException("Invalid data source type for a NavSqlDataSourceInfo.");
             }
@@ -545,7 +545,7 @@ namespace Telrirex.Data.Shared.Nav
 
                     // Single-database types ignore the multitenant application authentication
                     // type.
-                    if (Type == DataSourceType.NavSql || Type == DataSourceType.NavSqlPerCompany)
+                    if (Type == DataSourceType.NavisionSql || Type == DataSourceType.BusinessCentralSql)
                     {
                         if (AuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser)
                             return true;
@@ -553,7 +553,7 @@ namespace Telrirex.Data.Shared.Nav
 
                     // Multitenant sources open two connections, tenant and application, so
                     // impersonation is needed if either one of them uses the current Windows user.
-                    if ((Type == DataSourceType.NavSqlMultitenant || Type == DataSourceType.NavSqlPerCompanyMultitenant)
+                    if ((Type == DataSourceType.NavisionSqlMultitenant || Type == DataSourceType.BusinessCentralSqlMultitenant)
                         && (AuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser
                             || MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser))
                     {

@@ -27,7 +27,7 @@ namespace Telrirex.Data.Shared.Nav
         [DataMember]
         private SettingValue<string> myWebServiceCodeunit = CodeUnitName;
 
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> WebServiceCodeunit
         {
             get
@@ -39,7 +39,7 @@ namespace Telrirex.Data.Shared.Nav
                 // Null or empty input falls back to the default codeunit name; a null value gets
                 // Local scope, an empty one keeps its own scope.
                 var newValue = string.IsNullOrEmpty(value) ?
-                    new SettingValue<string> { Value = CodeUnitName, Scope = value == null ? SettingScope.Local : value.Scope } :
+                    new SettingValue<string> { Value = CodeUnitName, Scope = value == null ? SettingScope.User : value.Scope } :
                     value;
                 if (myWebServiceCodeunit != newValue)
                 {
@@ -52,7 +52,7 @@ namespace Telrirex.Data.Shared.Nav
         [DataMember]
         private SettingValue<double> myPageSizeV2;
 
-        [Serialize, DefaultScope(SettingScope.Local), Upgrade("PageSize", typeof(double), false, "UpgradePageSize")]
+        [Serialize, DefaultScope(SettingScope.User), Upgrade("PageSize", typeof(double), false, "UpgradePageSize")]
         public SettingValue<double> PageSizeV2
         {
             get
@@ -75,7 +75,7 @@ namespace Telrirex.Data.Shared.Nav
         /// This property exposes myMaxMessageSize, declared further down; the field just above
         /// belongs to MaxRequestDuration.
         /// </summary>
-        [Serialize, DefaultScope(SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.Shared)]
         public SettingValue<int> MaxMessageSize
         {
             get
@@ -98,7 +98,7 @@ namespace Telrirex.Data.Shared.Nav
         /// This property exposes myMaxRequestDuration, declared further up, not the field just
         /// above.
         /// </summary>
-        [Serialize, DefaultScope(SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.Shared)]
         public SettingValue<int> MaxRequestDuration
         {
             get
@@ -118,7 +118,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<NavWebServiceAuthenticationType> myAuthenticationType;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<NavWebServiceAuthenticationType> AuthenticationType
         {
             get
@@ -134,7 +134,7 @@ namespace Telrirex.Data.Shared.Nav
                     // is raised, so listeners see the new Type already in place.
                     if (value.Value == NavWebServiceAuthenticationType.Dynamics365)
                     {
-                        Type = DataSourceType.NavDataServiceOData;
+                        Type = DataSourceType.BusinessCentralWebServicesCloud;
                     }
                     OnPropertyChanged("AuthenticationType");
                     myAuthenticationType = value;
@@ -144,7 +144,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myOffice365AzureActiveDirectoryTenantId;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> Office365AzureActiveDirectoryTenantId
         {
             get
@@ -163,7 +163,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myDynamics365AuthenticationTenant;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> Dynamics365AuthenticationTenant
         {
             get
@@ -182,7 +182,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myOffice365ClientApplicationId;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> Office365ClientApplicationId
         {
             get
@@ -201,7 +201,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myOffice365ClientApplicationUri;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> Office365ClientApplicationUri
         {
             get
@@ -220,7 +220,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myOffice365ServerApplicationIdUri;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> Office365ServerApplicationIdUri
         {
             get
@@ -239,7 +239,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myMicrosoft365UserAccountId;
-        [Serialize, DefaultScope(SettingScope.Local), Encrypt]
+        [Serialize, DefaultScope(SettingScope.User), Encrypt]
         public SettingValue<string> Microsoft365UserAccountId
         {
             get
@@ -260,7 +260,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myMicrosoft365AzureActiveDirectorySecret;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global), Encrypt]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared), Encrypt]
         public SettingValue<string> Microsoft365AzureActiveDirectorySecret
         {
             get
@@ -279,14 +279,14 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myTenantId;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> TenantId
         {
             get
             {
                 // Cloud sources (NavDataServiceOData) always read back an empty tenant, whatever
                 // is stored; the stored value is kept and returned again if Type changes.
-                return this.Type == DataSourceType.NavDataServiceOData ? (SettingValue<string>)string.Empty : this.myTenantId;
+                return this.Type == DataSourceType.BusinessCentralWebServicesCloud ? (SettingValue<string>)string.Empty : this.myTenantId;
             }
             set
             {
@@ -302,7 +302,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myAICollectionId;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> AICollectionId
         {
             get
@@ -321,7 +321,7 @@ namespace Telrirex.Data.Shared.Nav
 
         [DataMember]
         private SettingValue<string> myAICollectionLastConfigured;
-        [Serialize, DefaultScope(SettingScope.Local, SettingScope.Global)]
+        [Serialize, DefaultScope(SettingScope.User, SettingScope.Shared)]
         public SettingValue<string> AICollectionLastConfigured
         {
             get
@@ -356,16 +356,16 @@ namespace Telrirex.Data.Shared.Nav
         {
         }
 
-        public NavWebServiceDataSourceInfo(string name, bool isShared = false, DataSourceType type = DataSourceType.NavDataServiceSoap)
+        public NavWebServiceDataSourceInfo(string name, bool isShared = false, DataSourceType type = DataSourceType.NavisionWebService)
             : base(name, type, isShared)
         {
             // Only the three web service types are accepted; any other type throws
             // ArgumentException after the base constructor has already run.
             switch (type)
             {
-                case DataSourceType.NavDataServiceSoap:
-                case DataSourceType.NavDataServiceOData:
-                case DataSourceType.BcDataServiceOData:
+                case DataSourceType.NavisionWebService:
+                case DataSourceType.BusinessCentralWebServicesCloud:
+                case DataSourceType.BusinessCentralWebServicesOnPrem:
                     break;
                 default:
                     throw new ArgumentException("Invalid data source type for a NavWebServiceDataSourceInfo.");
@@ -407,7 +407,7 @@ namespace Telrirex.Data.Shared.Nav
             // matching what the AuthenticationType setter does on assignment.
             if (AuthenticationType == NavWebServiceAuthenticationType.Dynamics365)
             {
-                Type = DataSourceType.NavDataServiceOData;
+                Type = DataSourceType.BusinessCentralWebServicesCloud;
             }
         }
 
@@ -512,14 +512,14 @@ namespace Telrirex.Data.Shared.Nav
             UseOdataEnabled = false;
 
             // Only the cloud type gets the Business Central server, port and sign-in defaults.
-            if (Type == DataSourceType.NavDataServiceOData)
+            if (Type == DataSourceType.BusinessCentralWebServicesCloud)
             {
                 LoadBusinessCentralCloudDefaultValues();
             }
 
             // Both OData types switch from SOAP to OData and use a page size of 10 instead of
             // 1000.
-            if (Type == DataSourceType.NavDataServiceOData || Type == DataSourceType.BcDataServiceOData)
+            if (Type == DataSourceType.BusinessCentralWebServicesCloud || Type == DataSourceType.BusinessCentralWebServicesOnPrem)
             {
                 UseSoapEnabled = false;
                 UseOdataEnabled = true;
@@ -538,24 +538,24 @@ namespace Telrirex.Data.Shared.Nav
         {
             base.LoadDefaultScopes();
 
-            if (Type == DataSourceType.NavDataServiceOData)
+            if (Type == DataSourceType.BusinessCentralWebServicesCloud)
             {
-                WebServiceServer.Scope = SettingScope.Local;
+                WebServiceServer.Scope = SettingScope.User;
                 // TenantId here is the empty value built by the getter for cloud sources, so
                 // setting its scope does not reach the stored field.
-                TenantId.Scope = SettingScope.Local;
-                WebServicePort.Scope = SettingScope.Local;
-                WebServiceInstance.Scope = SettingScope.Local;
-                Microsoft365UserAccountId.Scope = SettingScope.Local;
-                DrilldownType.Scope = SettingScope.Local;
-                DrilldownServer.Scope = SettingScope.Local;
-                WebClientDrilldownPort.Scope = SettingScope.Local;
-                WebClientDrilldownInstance.Scope = SettingScope.Local;
-                WebClientDrilldownRegionFormat.Scope = SettingScope.Local;
-                UseSoapEnabled.Scope = SettingScope.Local;
-                UseOdataEnabled.Scope = SettingScope.Local;
-                AICollectionId.Scope = SettingScope.Local;
-                AICollectionLastConfigured.Scope = SettingScope.Local;
+                TenantId.Scope = SettingScope.User;
+                WebServicePort.Scope = SettingScope.User;
+                WebServiceInstance.Scope = SettingScope.User;
+                Microsoft365UserAccountId.Scope = SettingScope.User;
+                DrilldownType.Scope = SettingScope.User;
+                DrilldownServer.Scope = SettingScope.User;
+                WebClientDrilldownPort.Scope = SettingScope.User;
+                WebClientDrilldownInstance.Scope = SettingScope.User;
+                WebClientDrilldownRegionFormat.Scope = SettingScope.User;
+                UseSoapEnabled.Scope = SettingScope.User;
+                UseOdataEnabled.Scope = SettingScope.User;
+                AICollectionId.Scope = SettingScope.User;
+                AICollectionLastConfigured.Scope = SettingScope.User;
             }
         }
 
@@ -579,9 +579,9 @@ namespace Telrirex.Data.Shared.Nav
         /// </summary>
         public override void SetBusinessCentralType()
         {
-            if (this.Type == DataSourceType.NavDataServiceSoap)
+            if (this.Type == DataSourceType.NavisionWebService)
             {
-                this.Type = this.AuthenticationType.Value == NavWebServiceAuthenticationType.Dynamics365 ? DataSourceType.NavDataServiceOData : DataSourceType.BcDataServiceOData;
+                this.Type = this.AuthenticationType.Value == NavWebServiceAuthenticationType.Dynamics365 ? DataSourceType.BusinessCentralWebServicesCloud : DataSourceType.BusinessCentralWebServicesOnPrem;
             }
             else
             {
@@ -627,7 +627,7 @@ namespace Telrirex.Data.Shared.Nav
             var previousDoubleValue = (double)previousValue;
             // A stored page size of 1000 on a cloud source becomes 0.1; every other value and
             // every other source type passes through unchanged.
-            if (this.Type == DataSourceType.NavDataServiceOData && previousDoubleValue == 1000)
+            if (this.Type == DataSourceType.BusinessCentralWebServicesCloud && previousDoubleValue == 1000)
             {
                 return 0.1;
             }

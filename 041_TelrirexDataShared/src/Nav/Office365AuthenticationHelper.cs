@@ -19,7 +19,7 @@ namespace Telrirex.Data.Shared.Nav
         {
             var authenticationValid = true;
 
-            if (dataSourceInfo.Type == DataSourceType.NavWebService || dataSourceInfo.Type == DataSourceType.NavService || dataSourceInfo.Type == DataSourceType.BusinessCentral || dataSourceInfo.Type == DataSourceType.SynapseWithFandSC)
+            if (dataSourceInfo.Type == DataSourceType.NavisionWebService || dataSourceInfo.Type == DataSourceType.BusinessCentralWebServicesOnPrem || dataSourceInfo.Type == DataSourceType.BusinessCentralWebServicesCloud || dataSourceInfo.Type == DataSourceType.SynapseWithFandSC)
             {
                 Office365AuthenticationProvider provider = null;
                 NavWebServiceAuthenticationType authenticationType;
@@ -41,7 +41,7 @@ namespace Telrirex.Data.Shared.Nav
                 }
                 // Access Control Service needs no interactive sign-in, except for Business
                 // Central, which still goes on to the checks below.
-                if (authenticationType == NavWebServiceAuthenticationType.AccessControlService && dataSourceInfo.Type != DataSourceType.BusinessCentral)
+                if (authenticationType == NavWebServiceAuthenticationType.AccessControlService && dataSourceInfo.Type != DataSourceType.BusinessCentralWebServicesCloud)
                 {
                     return true;
                 }

@@ -1,7 +1,7 @@
 namespace Telrirex.Data.Shared.Nav
 {
     using GartaDex;
-    using GartaDex.MsalShared;
+    using static GartaDex.MsalShared;
     using Microsoft.Identity.Client;
     using System;
     using System.Diagnostics.CodeAnalysis;
@@ -187,7 +187,7 @@ namespace Telrirex.Data.Shared.Nav
             MsalErrorCode = GartaDex.MsalShared.MsalErrorCodes.None;
             // This constructor has no data source callback, so every call treats the connection as
             // Microsoft 365.
-            GetCurrentDataSourceType = () => DataSourceType.Microsoft365;
+            GetCurrentDataSourceType = () => DataSourceType.BusinessCentralWebServicesCloud;
             MsalCaller = msalCaller;
             // Missing optional callbacks become functions that return an empty string. Later code
             // can call them without null checks, and an empty result selects the fallback
@@ -254,7 +254,7 @@ namespace Telrirex.Data.Shared.Nav
             GetDynamics365AuthenticationTenant = dynamics365AuthenticationTenant ?? throw new ArgumentNullException("dynamics365AuthenticationTenant");
             Func<DataSourceType> getCurrentDataSourceType = () =>
             {
-                return DataSourceType.Microsoft365;
+                return DataSourceType.BusinessCentralWebServicesCloud;
             };
 
             Func<DataSourceType> self = getCurrentDataSourceType;
@@ -474,7 +474,7 @@ namespace Telrirex.Data.Shared.Nav
 
             switch (dataSourceType)
             {
-                case DataSourceType.Microsoft365:
+                case DataSourceType.BusinessCentralWebServicesCloud:
                     // The tenant and client ID fall back when either is empty. For Bi callers
                     // without local settings, a missing secret also triggers the fallback.
                     if (string.IsNullOrEmpty(tenant) || string.IsNullOrEmpty(clientId) || (!MsalSettings.UseLocalSettings && MsalCaller == Caller.Bi && string.IsNullOrEmpty(appSecret)))
@@ -495,7 +495,7 @@ namespace Telrirex.Data.Shared.Nav
                         }
                     }
                     break;
-                case DataSourceType.Dynamics365FandSC:
+                case DataSourceType.SynapseWithFandSC:
                     // For this data source, "tenant" carries the service URL, not a directory
                     // tenant. An empty URL is rejected here.
                     tenant = GetDynamics365FandSCUrl();
@@ -521,7 +521,7 @@ namespace Telrirex.Data.Shared.Nav
 
                 var (clientId, tenant) = this.AssignAuthenticationValues(dataSourceType);
 
-                if (dataSourceType == DataSourceType.Dynamics365FandSC && string.IsNullOrEmpty(tenant))
+                if (dataSourceType == DataSourceType.SynapseWithFandSC && string.IsNullOrEmpty(tenant))
                     throw new NavWebServiceOffice365AuthorizationEmptyConfigurationException();
 
                 // A client ID that is empty or only whitespace cannot identify the application, so
@@ -537,7 +537,7 @@ namespace Telrirex.Data.Shared.Nav
                 else
                     AuthenticationResult = MsalSettings.UseCentralizedSettings && !string.IsNullOrEmpty(GetAzureActiveDirectoryApplicationSecret())
                         ? AuthenticationContext.GetAccessTokenByUserAccountId(GetMicrosoft365AccountId(), clientId, GetAzureActiveDirectoryApplicationSecret(), tenant, RedirectUrl(), null)
-                        : AuthenticationContext.GetAccessToken(clientId, tenant, GetMicrosoft365AccountId(), true, dataSourceType == DataSourceType.Dynamics365FandSC, true, null);
+                        : AuthenticationContext.GetAccessToken(clientId, tenant, GetMicrosoft365AccountId(), true, dataSourceType == DataSourceType.SynapseWithFandSC, true, null);
             }
             catch (MsalException ex)
             {
@@ -571,10 +571,10 @@ namespace Telrirex.Data.Shared.Nav
             if (MsalErrorCode == MsalErrorCodes.InteractionRequired)
                 throw new NavWebServiceOffice365AuthorizationMultiFactorAuthenticationException(ex);
 
-            if (MsalErrorCode == MsalErrorCodes.AadConsentRequired)
+            if (MsalErrorCode == MsalErrorCodes.AADUserConsentRequired)
                 throw new NavWebServiceOffice365AuthorizationAadConsentRequiredException(ex);
 
-            if (MsalErrorCode == MsalErrorCodes.ConsentRequired)
+            if (MsalErrorCode == MsalErrorCodes.WSTrustADFSConfigurationError)
                 throw new NavWebServiceOffice365AuthorizationWsTrustAdfsException(ex);
 
             if (MsalErrorCode != MsalErrorCodes.AuthenticationCanceled)
@@ -583,7 +583,7 @@ namespace Telrirex.Data.Shared.Nav
             if (MsalErrorCode == MsalErrorCodes.AuthenticationCanceled)
                 throw new BelroTiaException(ex.Message);
 
-            if (MsalErrorCode != MsalErrorCodes.NotCatalogued)
+            if (MsalErrorCode != MsalErrorCodes.UndefinedError)
                 throw new NavWebServiceOffice365AuthorizationNotAuthorizedException(ex);
         }
 
@@ -610,15 +610,15 @@ namespace Telrirex.Data.Shared.Nav
                     MsalErrorCode = MsalErrorCodes.AuthenticationCanceled;
                     break;
                 case "AADUserConsentRequired":
-                    MsalErrorCode = MsalErrorCodes.AadConsentRequired;
+                    MsalErrorCode = MsalErrorCodes.AADUserConsentRequired;
                     break;
                 case "WSTrustADFSConfigurationError":
                     // A WS-Trust ADFS configuration error is stored as ConsentRequired and later
                     // turned into the ADFS exception.
-                    MsalErrorCode = MsalErrorCodes.ConsentRequired;
+                    MsalErrorCode = MsalErrorCodes.WSTrustADFSConfigurationError;
                     break;
                 default:
-                    MsalErrorCode = MsalErrorCodes.NotCatalogued;
+                    MsalErrorCode = MsalErrorCodes.UndefinedError;
                     break;
             }
         }
@@ -646,7 +646,7 @@ namespace Telrirex.Data.Shared.Nav
                 case NavWebServiceAuthenticationType.AccessControlService:
                     var dataSourceType = GetCurrentDataSourceType();
                     // App-to-app tokens are issued only for Microsoft 365 data sources.
-                    if (dataSourceType != DataSourceType.Microsoft365)
+                    if (dataSourceType != DataSourceType.BusinessCentralWebServicesCloud)
                         throw new InvalidOperationException("The Microsoft365AuthenticationProvider only supports Microsoft 365 authentication types.");
 
                     AuthenticationResult = GetServiceToServiceOAuthToken();
@@ -729,10 +729,10 @@ namespace Telrirex.Data.Shared.Nav
                 var authenticationContextWrapper = new AuthenticationContextWrapper(this.MsalSettings, GetCurrentDataSourceType());
                 // For Dynamics365FandSC the tenant slot carries the service URL. For other data
                 // sources it carries the server tenant.
-                var authenticationProperties = new Microsoft365AuthenticationProps(GetCurrentDataSourceType(), GetCurrentAuthenticationType(), GetCurrentDataSourceType() != DataSourceType.Dynamics365FandSC ? GetTenant() : GetDynamics365FandSCUrl(), GetDynamics365AuthenticationTenant(), GetClientApplicationId(), MsalSettings.RedirectUri, GetAzureActiveDirectoryApplicationSecret is null ? "" : GetAzureActiveDirectoryApplicationSecret(), GetMicrosoft365AccountId(), UserName(), Password(), MsalCaller == Caller.Bi);
+                var authenticationProperties = new Microsoft365AuthenticationProps(GetCurrentDataSourceType(), GetCurrentAuthenticationType(), GetCurrentDataSourceType() != DataSourceType.SynapseWithFandSC ? GetTenant() : GetDynamics365FandSCUrl(), GetDynamics365AuthenticationTenant(), GetClientApplicationId(), MsalSettings.RedirectUri, GetAzureActiveDirectoryApplicationSecret is null ? "" : GetAzureActiveDirectoryApplicationSecret(), GetMicrosoft365AccountId(), UserName(), Password(), MsalCaller == Caller.Bi);
 
                 // We'll keep this logic just in case the client is using the old dynamics 365 settings from their on-premise connections
-                if (GetCurrentDataSourceType() == DataSourceType.Microsoft365 && !authenticationProperties.UseMFAConfiguration && EnvironmentUtility.TryGetMicrosoft365ApplicationId(out string appId))
+                if (GetCurrentDataSourceType() == DataSourceType.BusinessCentralWebServicesCloud && !authenticationProperties.UseMFAConfiguration && EnvironmentUtility.TryGetMicrosoft365ApplicationId(out string appId))
                 {
                     this.CurrentClientApplicationId = appId;
                     authenticationProperties.ApplicationId = appId;
@@ -750,7 +750,7 @@ namespace Telrirex.Data.Shared.Nav
                 // Either missing selects standard acquisition.
                 return MsalSettings.UseCentralizedSettings && !string.IsNullOrEmpty(authenticationProperties.Secret)
                          ? authenticationContextWrapper.GetAccessTokenByUserAccountId(authenticationProperties.Microsoft365AccountId, authenticationProperties.ApplicationId, authenticationProperties.Secret, authenticationProperties.TenantId, authenticationProperties.RedirectUri, customScope)
-                         : authenticationContextWrapper.GetAccessToken(authenticationProperties.ApplicationId, authenticationProperties.TenantId, authenticationProperties.Microsoft365AccountId, MsalCaller != Caller.Bi && PreloadingDataSourceSchema == false, GetCurrentDataSourceType() == DataSourceType.Dynamics365FandSC, true, customScope);
+                         : authenticationContextWrapper.GetAccessToken(authenticationProperties.ApplicationId, authenticationProperties.TenantId, authenticationProperties.Microsoft365AccountId, MsalCaller != Caller.Bi && PreloadingDataSourceSchema == false, GetCurrentDataSourceType() == DataSourceType.SynapseWithFandSC, true, customScope);
             }
             catch (MsalException ex)
             {

@@ -47,7 +47,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
         /// Microsoft365AuthenticationProps, so renaming this property changes which stored setting
         /// is picked up there.
         /// </summary>
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<string> Office365ClientApplicationId
         {
             get => myOffice365ClientApplicationId;
@@ -66,7 +66,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
         /// Virtual so a derived source can override it; stored encrypted at org scope and read back
         /// under the literal name "UserId".
         /// </summary>
-        [DefaultScope(SettingScope.Org), Serialize, Encrypt]
+        [DefaultScope(SettingScope.Shared), Serialize, Encrypt]
         public virtual SettingValue<string> UserId
         {
             get => myUserId;
@@ -83,7 +83,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
         /// Stored encrypted at org scope; read back under the literal name "Password", so the name
         /// must stay as is.
         /// </summary>
-        [DefaultScope(SettingScope.Org), Serialize, Encrypt]
+        [DefaultScope(SettingScope.Shared), Serialize, Encrypt]
         public virtual SettingValue<string> Password
         {
             get => myPassword;
@@ -96,7 +96,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org), Serialize, Encrypt]
+        [DefaultScope(SettingScope.Shared), Serialize, Encrypt]
         public SettingValue<string> AccessToken
         {
             get => myAccessToken;
@@ -109,7 +109,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<string> Dynamics365FandSCUrl
         {
             get => myDynamics365FandSCUrl;
@@ -122,7 +122,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<string> Dynamics365FandSCClientID
         {
             get => myDynamics365FandSCClientID;
@@ -135,7 +135,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<string> Office365AzureActiveDirectoryTenantId
         {
             get => myOffice365AzureActiveDirectoryTenantId;
@@ -148,7 +148,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<string> Dynamics365AuthenticationTenant
         {
             get => myDynamics365AuthenticationTenant;
@@ -161,7 +161,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<string> Office365ServerApplicationIdUri
         {
             get => myOffice365ServerApplicationIdUri;
@@ -174,7 +174,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             }
         }
 
-        [DefaultScope(SettingScope.Org), Serialize, Encrypt]
+        [DefaultScope(SettingScope.Shared), Serialize, Encrypt]
         public SettingValue<string> Microsoft365UserAccountId
         {
             get => myMicrosoft365UserAccountId;
@@ -216,7 +216,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
         /// </summary>
         public DataProviders Provider => ConnectionStringBuilder.ProviderType;
 
-        [DefaultScope(SettingScope.Org, SettingScope.Global), Serialize]
+        [DefaultScope(SettingScope.Shared, SettingScope.Shared), Serialize]
         public SettingValue<NavWebServiceAuthenticationType> AuthenticationType
         {
             get => myAuthenticationType;
@@ -366,17 +366,17 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
 
             // Narrowing to org scope applies only to the plain Synapse type; Password is not
             // listed, so its scope is left as the attribute gives it.
-            if (Type == DataSourceType.Synapse)
+            if (Type == DataSourceType.SynapseWithFandSC)
             {
-                Office365ClientApplicationId.Scope = SettingScope.Org;
-                UserId.Scope = SettingScope.Org;
-                AccessToken.Scope = SettingScope.Org;
-                Dynamics365FandSCUrl.Scope = SettingScope.Org;
-                Dynamics365FandSCClientID.Scope = SettingScope.Org;
-                Office365AzureActiveDirectoryTenantId.Scope = SettingScope.Org;
-                Dynamics365AuthenticationTenant.Scope = SettingScope.Org;
-                Office365ServerApplicationIdUri.Scope = SettingScope.Org;
-                Microsoft365UserAccountId.Scope = SettingScope.Org;
+                Office365ClientApplicationId.Scope = SettingScope.Shared;
+                UserId.Scope = SettingScope.Shared;
+                AccessToken.Scope = SettingScope.Shared;
+                Dynamics365FandSCUrl.Scope = SettingScope.Shared;
+                Dynamics365FandSCClientID.Scope = SettingScope.Shared;
+                Office365AzureActiveDirectoryTenantId.Scope = SettingScope.Shared;
+                Dynamics365AuthenticationTenant.Scope = SettingScope.Shared;
+                Office365ServerApplicationIdUri.Scope = SettingScope.Shared;
+                Microsoft365UserAccountId.Scope = SettingScope.Shared;
             }
         }
 

@@ -265,11 +265,11 @@ namespace Telrirex.Data.Shared.Wrappers
 		/// </summary>
 		private string GetAuthority(string tenant = "")
 		{
-			if (myDataSourceType == DataSourceType.Business_Central_Online || myDataSourceType == DataSourceType.Dynamics_365_For_Retail)
+			if (myDataSourceType == DataSourceType.BusinessCentralWebServicesCloud || myDataSourceType == DataSourceType.SynapseWithFandSC)
 			{
 				if (string.IsNullOrEmpty(tenant))
 				{
-					return myDataSourceType == DataSourceType.Dynamics_365_For_Retail ? dynamics365PublicCloudAuthenticationEndpoint_Organizations : dynamics365PublicCloudAuthenticationEndpoint_Common;
+					return myDataSourceType == DataSourceType.SynapseWithFandSC ? dynamics365PublicCloudAuthenticationEndpoint_Organizations : dynamics365PublicCloudAuthenticationEndpoint_Common;
 				}
 				return string.Format(dynamics365PublicCloudAuthenticationEndpoint_Tenant, tenant);
 			}
@@ -314,18 +314,18 @@ namespace Telrirex.Data.Shared.Wrappers
 				{
 					if ((ex.InnerException as MsalClientException)?.ErrorCode == "parsing_wstrust_response_failed")
 					{
-						throw new MsalException(MsalShared.MsalErrorCodes.multifactor_authentication_failed.ToString(), ex.Message);
+						throw new MsalException("multifactor_authentication_failed", ex.Message);
 					}
 					else if ((ex.InnerException as MsalClientException)?.ErrorCode == "authentication_canceled")
 					{
-						throw new MsalException(MsalShared.MsalErrorCodes.authentication_canceled.ToString(), StringResources.Office365LoginCancelledMessage);
+						throw new MsalException("authentication_canceled", StringResources.Office365LoginCancelledMessage);
 					}
 					else if ((ex.InnerException as MsalUiRequiredException)?.Classification == UiRequiredExceptionClassification.ConsentRequired)
 					{
-						throw new MsalException(MsalShared.MsalErrorCodes.ConsentRequired.ToString(), ex.Message);
+						throw new MsalException("ConsentRequired", ex.Message);
 					}
 				}
-				throw new MsalException(MsalShared.MsalErrorCodes.MsalGeneralError.ToString(), ex.Message);
+				throw new MsalException("MsalGeneralError", ex.Message);
 			}
 		}
 	}

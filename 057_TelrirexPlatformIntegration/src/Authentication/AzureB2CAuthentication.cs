@@ -49,7 +49,7 @@ namespace Telrirex.PlatformIntegration.Authentication
         {            
             // Defaults read the file configuration, so the parameterless constructor works without
             // injected dependencies.
-            myConfigVariables = configVariables ?? new PlatformEnvironment(new FileCloudConfigurationVariables());
+            myConfigVariables = configVariables ?? new PlatformEnvironment(new FileCloudConfigurationVariables(s => s));
             myTokenResolver = tokenResolver ?? new TokenResolver();
 
             myGetTokenAsApplicationAdapter = getTokenAsApplicationAdapter ?? new ApplicationTokenServiceAdapter(myConfigVariables, confidentialClient);

@@ -9,7 +9,7 @@ namespace Telrirex.Services.Shared.Attributes
     /// Holds a contract type and the client and dispatch inspector types to pair with it; only the
     /// constructor assigns them.
     /// </summary>
-    internal class TelrirexServiceContractBehaviorAttribute : Attribute, IContractBehaviorAttribute
+    internal class TelrirexServiceContractBehaviorAttribute : Attribute, IContractBehaviorAttribute, IContractBehavior
     {
         public Type TargetContract { get; private set; }
 
@@ -23,6 +23,27 @@ namespace Telrirex.Services.Shared.Attributes
             TargetContract = targetContract;
             ClientMessageInspectorType = clientMessageInspectorType;
             DispatchMessageInspectorType = dispatchMessageInspectorType;
+        }
+
+        public void AddBindingParameters(ContractDescription contractDescription, ServiceEndpoint endpoint, BindingParameterCollection bindingParameters)
+        {
+        }
+
+        /// <summary>
+        /// A new inspector instance is made for each client runtime and each dispatch runtime.
+        /// </summary>
+        public void ApplyClientBehavior(ContractDescription contractDescription, ServiceEndpoint endpoint, ClientRuntime clientRuntime)
+        {
+            clientRuntime.ClientMessageInspectors.Add((IClientMessageInspector)Activator.CreateInstance(ClientMessageInspectorType));
+        }
+
+        public void ApplyDispatchBehavior(ContractDescription contractDescription, ServiceEndpoint endpoint, DispatchRuntime dispatchRuntime)
+        {
+            dispatchRuntime.MessageInspectors.Add((IDispatchMessageInspector)Activator.CreateInstance(DispatchMessageInspectorType));
+        }
+
+        public void Validate(ContractDescription contractDescription, ServiceEndpoint endpoint)
+        {
         }
     }
 }

@@ -7,7 +7,7 @@ namespace Telrirex.Services.Shared.Models
 {
     internal static class JsonUtility
         {
-        public static string ToJson(object toConvert)
+        public static string ToJson(this object toConvert)
             {
             if (toConvert == null) throw new ArgumentNullException("toConvert");
 
@@ -24,7 +24,7 @@ namespace Telrirex.Services.Shared.Models
             }
         }
 
-        public static T FromJson<T>(string json)
+        public static T FromJson<T>(this string json)
             {
             if (json == null) throw new ArgumentNullException("json");
 

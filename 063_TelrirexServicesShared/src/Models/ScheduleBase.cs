@@ -36,7 +36,7 @@ namespace Telrirex.Services.Shared.Models
             get => myStartTime == null ? DateTime.UtcNow : myStartTime;
             // Stored values are always UTC, so subclasses may pass StartTime straight to
             // ConvertTimeFromUtc.
-            set => myStartTime = value == null ? value : value.Value.ConvertToUTC();
+            set => myStartTime = value == null ? value : DateUtility.ConvertToUTC(value.Value);
         }
 
 		/// <summary>

@@ -61,9 +61,9 @@ namespace Telrirex.Services.Shared.Models
                 Recurrence = GetRecurrence((RecurrenceType)recurrenceTypeId, recurrence);
                 RecurrenceType = (RecurrenceType)recurrenceTypeId;
             }
-            LastRunTime = lastRunTime.HasValue ? lastRunTime.Value.ConvertToUTC() : lastRunTime;
-            NextRunTime = nextRunTime.HasValue ? nextRunTime.Value.ConvertToUTC() : nextRunTime;
-            LastUpdated = lastUpdated.HasValue ? lastUpdated.Value.ConvertToUTC() : lastUpdated;
+            LastRunTime = lastRunTime.HasValue ? DateUtility.ConvertToUTC(lastRunTime.Value) : lastRunTime;
+            NextRunTime = nextRunTime.HasValue ? DateUtility.ConvertToUTC(nextRunTime.Value) : nextRunTime;
+            LastUpdated = lastUpdated.HasValue ? DateUtility.ConvertToUTC(lastUpdated.Value) : lastUpdated;
         }
 
         /// <summary>
@@ -75,17 +75,17 @@ namespace Telrirex.Services.Shared.Models
             //Convert to utc for backwards compatibility in case value was serialized as local
             if (LastRunTime.HasValue && LastRunTime.Value.Kind != DateTimeKind.Utc)
             {
-                LastRunTime = LastRunTime.Value.ConvertToUTC();
+                LastRunTime = DateUtility.ConvertToUTC(LastRunTime.Value);
             }
 
             if (NextRunTime.HasValue && NextRunTime.Value.Kind != DateTimeKind.Utc)
             {
-                NextRunTime = NextRunTime.Value.ConvertToUTC();
+                NextRunTime = DateUtility.ConvertToUTC(NextRunTime.Value);
             }
 
             if (LastUpdated.HasValue && LastUpdated.Value.Kind != DateTimeKind.Utc)
             {
-                LastUpdated = LastUpdated.Value.ConvertToUTC();
+                LastUpdated = DateUtility.ConvertToUTC(LastUpdated.Value);
             }
         }
 
@@ -156,7 +156,7 @@ namespace Telrirex.Services.Shared.Models
             }
             //convert StartTime to utc
             schedule.StartTime = schedule.StartTime.HasValue
-                ? schedule.StartTime.Value.ConvertToUTC()
+                ? DateUtility.ConvertToUTC(schedule.StartTime.Value)
                 : schedule.StartTime;
             return schedule;
         }

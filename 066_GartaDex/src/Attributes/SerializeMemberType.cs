@@ -3,5 +3,5 @@ using System.Reflection;
 namespace GartaDex.Attributes
 {
     [Obfuscation(Exclude = true)]
-    internal enum SerializeMemberType { Property, Field }
+    internal enum SerializeMemberType { Property, Field, None, AlwaysCopy, LocalPath, ServerSetting }
 }

@@ -5,7 +5,6 @@ using System.Security.Principal;
 using System.Security.Claims;
 using GartaDex.DomainManagement;
 using System.Security.Cryptography;
-using GartaDex.ApplicationStateRoaming;
 
 namespace GartaDex.Identity
 {

@@ -5,7 +5,7 @@ namespace Microsoft.CodeAnalysis
     /// <summary>
     /// This attribute is used to mark types that are embedded from other assemblies.
     /// </summary>
-    internal sealed class EmbeddedAttribute : Attribute
+    internal sealed partial class EmbeddedAttribute : Attribute
     {
     }
 }

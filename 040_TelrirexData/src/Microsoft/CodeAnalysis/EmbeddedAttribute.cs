@@ -9,6 +9,6 @@ namespace Microsoft.CodeAnalysis;
 [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Delegate | AttributeTargets.Enum | AttributeTargets.Struct, AllowMultiple = false, Inherited = false)]
 [ExcludeFromCodeCoverage]
 [DebuggerNonUserCode]
-internal sealed class EmbeddedAttribute : Attribute
+internal sealed partial class EmbeddedAttribute : Attribute
 {
 }

@@ -32,8 +32,8 @@ namespace Telrirex.Data.Nav.CFront
         private static string GetLastErrorMessage()
         {
             byte[] buffer = new byte[Convert.ToInt32(NavisionSize.MaxMessageLength, CultureInfo.InvariantCulture)];
-            // Any driver type other than None uses the SQL entry points.
-            if (CFWrapper.DriverType != CFrontDriverType.None)
+            // Any driver type other than Native uses the SQL entry points.
+            if (CFWrapper.DriverType != NavisionDriverType.Native)
             {
                 NativeMethods.GetLastErrorMessageSQL(buffer, buffer.Length);
             }
@@ -46,7 +46,7 @@ namespace Telrirex.Data.Nav.CFront
 
         internal void HideMessageHandler(bool hideError)
         {
-            if (CFWrapper.DriverType != CFrontDriverType.None)
+            if (CFWrapper.DriverType != NavisionDriverType.Native)
             {
                 NativeMethods.HideMessageShowHandlerSQL(hideError);
             }
@@ -59,7 +59,7 @@ namespace Telrirex.Data.Nav.CFront
         internal void SetExceptionHandler()
         {
             exceptionHandlerDelegate = new ExeceptionHandlerDelegate(CustomExceptionHandler);
-            if (CFWrapper.DriverType != CFrontDriverType.None)
+            if (CFWrapper.DriverType != NavisionDriverType.Native)
             {
                 NativeMethods.SetExceptionHandlerSQL(exceptionHandlerDelegate);
             }

@@ -59,7 +59,7 @@ namespace Telrirex.Services.Shared.Models.Email
             Status = assignment.Status;
             // DeadlineDay and DeadlineTime get the same rounded value, and later code combines the
             // date of one with the time of the other.
-            DeadlineDay = DeadlineTime = assignment.Deadline.ToNextHalfHourIncrement();
+            DeadlineDay = DeadlineTime = DateUtility.ToNextHalfHourIncrement(assignment.Deadline);
             BudgetingAmount = assignment.BudgetingAmount;
 
             Files = assignment.Files;

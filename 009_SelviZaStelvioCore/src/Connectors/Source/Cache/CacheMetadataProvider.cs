@@ -97,7 +97,7 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 
 		private void Log(string message)
 		{
-			_logger?.Event(LogEventLevel.Verbose, message);
+			_logger?.Event(LogEventLevel.Detailed, message);
 		}
 	}
 }

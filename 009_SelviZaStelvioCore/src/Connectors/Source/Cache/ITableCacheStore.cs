@@ -11,6 +11,6 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 
         Task SetTableAsync(string tableName, Replication.Table table);
 
-        Task<(bool foundTable, Replication.Table table)> TryGetTableAsync(string tableName);
+        Task<(bool success, Replication.Table table)> TryGetTableAsync(string tableName);
     }
 }

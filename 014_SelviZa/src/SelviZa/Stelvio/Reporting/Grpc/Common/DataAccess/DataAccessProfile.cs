@@ -25,14 +25,14 @@ namespace SelviZa.Stelvio.Reporting.Grpc.Common.DataAccess
             // resolved once per profile instance and reused by every map below.
             _typeAndStringConverter =
                 new CachedTypeAndStringConverter(
-                    new ComposedTypeAndStringConverter(primitivesAndLoadTypesConverter, knownTypeConverter));
+                    new ComposedTypeAndStringConverter(new[] { primitivesAndLoadTypesConverter, knownTypeConverter }));
 
             IObjectMapper primitivesObjectFactory = new PrimitiveObjectMapper();
             IObjectMapper enumObjectFactory = new EnumObjectMapper(_typeAndStringConverter);
 
             // The primitive mapper is consulted before the enum mapper. The enum mapper needs the
             // type converter to resolve enum types from their names.
-            IObjectMapper objectFactory = new ComposedObjectMapper(primitivesObjectFactory, enumObjectFactory);
+            IObjectMapper objectFactory = new ComposedObjectMapper(new[] { primitivesObjectFactory, enumObjectFactory });
 
             // Registering both directions lets AutoMapper convert any Type member to a string and
             // back, as ColumnDefinition.DataType to DataColumn.DataType does.

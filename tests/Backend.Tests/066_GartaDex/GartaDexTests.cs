@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using GartaDex;
+using Jet.Encryption;
+using Xunit;
+using static GartaDex.MsalShared;
+
+namespace Backend.Tests.GartaDexPart
+{
+    public class GartaDexTests : IDisposable
+    {
+        private readonly string myFolder = Path.Combine(Path.GetTempPath(), "GartaDexTests" + Guid.NewGuid().ToString("N"));
+
+        public GartaDexTests() => Directory.CreateDirectory(myFolder);
+
+        public void Dispose() => Directory.Delete(myFolder, true);
+
+        [Fact]
+        public void Encrypt_round_trips_and_repeats_but_another_key_does_not_read_it()
+        {
+            var cipher = "p@ss wörd".Encrypt(42UL);
+
+            Assert.NotEqual("p@ss wörd", cipher);
+            Assert.Equal(cipher, "p@ss wörd".Encrypt(42UL));
+            Assert.Equal("p@ss wörd", cipher.Decrypt(42UL));
+            Assert.Equal("p@ss wörd", Telrirex.Encryption.StringEncryption.Decrypt("p@ss wörd".Encrypt("salt", 42UL), "salt", 42UL));
+            string wrong;
+            try { wrong = cipher.Decrypt(43UL); } catch (CryptographicException) { wrong = null; }
+            Assert.NotEqual("p@ss wörd", wrong);
+        }
+
+        [Fact]
+        public void Settings_file_keeps_serialized_members_and_stores_the_refresh_token_encrypted()
+        {
+            var path = Path.Combine(myFolder, "Settings.xml");
+            var saved = new JetSettingsForMsal { JetHubUri = "https://hub/", ConfigurationServicePort = 8080, RefreshToken = "secret-token", UseWindowsAuth = false, RedirectUri = "not saved" };
+            new JetXmlSerializer().Serialize(path, saved);
+
+            var loaded = new JetSettingsForMsal();
+            new JetXmlSerializer().Deserialize(path, loaded);
+
+            Assert.DoesNotContain("secret-token", File.ReadAllText(path));
+            Assert.Equal(("https://hub/", 8080, "secret-token", false, (string)null), (loaded.JetHubUri, loaded.ConfigurationServicePort, loaded.RefreshToken, loaded.UseWindowsAuth, loaded.RedirectUri));
+            Assert.True(new JetXmlSerializer().GetSettingExists(path, nameof(JetSettingsForMsal.RefreshToken)));
+        }
+
+        [Fact]
+        public void Unreadable_settings_file_is_reported_as_corrupt()
+        {
+            var path = Path.Combine(myFolder, "Settings.xml");
+            File.WriteAllText(path, "<settings><JetHubUri>");
+
+            var exception = Assert.Throws<CorruptSettingsFileException>(() => new JetXmlSerializer().Deserialize(path, new JetSettingsForMsal()));
+            Assert.Equal(path, exception.Path);
+        }
+
+        [Fact]
+        public void Exception_info_text_brings_back_the_type_and_its_data()
+        {
+            var text = new MsalAuthenticationFailedException("sign-in failed", 7, "Sales", MsalErrorCodes.InvalidGrant).Serialize().ToString();
+
+            var exception = Assert.IsType<MsalAuthenticationFailedException>(ExceptionInfo.Parse(text).Deserialize());
+            Assert.Equal(("sign-in failed", 7L, "Sales", MsalErrorCodes.InvalidGrant), (exception.Message, exception.DataSourceId, exception.DataSourceName, exception.MsalErrorCode));
+        }
+
+        [Theory]
+        [InlineData("'My Sheet'!$B$3", "My Sheet", 2, 3, AddressMode.Absolute)]
+        [InlineData("c$7", "", 3, 7, AddressMode.RowAbsolute)]
+        public void Cell_reference_is_parsed_into_sheet_column_row_and_mode(string reference, string sheet, int column, int row, AddressMode mode)
+        {
+            Assert.True(ExcelReference.ParseString(reference, out var sheetName, out var location, out var addressMode));
+            Assert.Equal((sheet, column, row, mode), (sheetName, location.Start.X, location.Start.Y, addressMode));
+        }
+
+        [Fact]
+        public void Column_past_XFD_is_not_a_reference()
+        {
+            Assert.False(ExcelReference.ParseString("XFE1", out _, out _, out AddressMode _));
+        }
+    }
+}
