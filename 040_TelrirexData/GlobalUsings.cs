@@ -2,3 +2,4 @@
 global using TelrirexDataSource = Telrirex.Data.JetDataSource;
 global using ITelrirexDataSource = Telrirex.Data.IJetDataSource;
 global using ITelrirexFront = Telrirex.Data.Nav.IJetFront;
+global using DataServiceContractBehaviorAttribute = Telrirex.Services.Shared.Attributes.TelrirexServiceContractBehaviorAttribute;

@@ -691,7 +691,7 @@ namespace Telrirex.Data
                 throw new KeysNotSupportedException();
             }
 
-            if (query.LimitType == QueryLimitType.Percentage)
+            if (query.LimitType == QueryLimitType.Percent)
             {
                 if (!Info.SupportsLimitPercentage)
                 {

@@ -136,12 +136,12 @@ namespace Telrirex.Data
                             // If no handler sets Items, an empty list is passed to the field
                             // dictionary.
                             FieldDictionary fieldDictionary = CreateFieldDictionary(e.Items);
-                            foreach (FieldInfo field in fieldDictionary)
+                            foreach (FieldInfo @field in fieldDictionary)
                             {
                                 // Handlers are attached only to fields loaded here. A dictionary
                                 // assigned through the setter is used as given.
-                                field.ValueCaptionsRequested += Field_ValueCaptionsRequested;
-                                field.FavoritesChanged += Field_FavoritesChanged;
+                                @field.ValueCaptionsRequested += Field_ValueCaptionsRequested;
+                                @field.FavoritesChanged += Field_FavoritesChanged;
                             }
 
                             // Assigned only after the handlers are wired, so other threads never
@@ -214,9 +214,9 @@ namespace Telrirex.Data
         {
             get
             {
-                foreach (FieldInfo field in Fields)
+                foreach (FieldInfo @field in Fields)
                 {
-                    if (field.IsFavorite)
+                    if (@field.IsFavorite)
                         return true;
                 }
                 return false;

@@ -59,7 +59,15 @@ namespace GartaDex
         CloudConnector,
 
         [ResourceKey("DataSourceType_SynapseWithFandSC", null, null)]
-        SynapseWithFandSC
+        SynapseWithFandSC,
 
+        NavModernDeployment,
+        NavisionOdbc,
+        NavWebServices,
+        BusinessCentral,
+        BusinessCentralOnline,
+        NavBusinessCentral,
+        NavBusinessCentralOnline,
+        GreatPlainsOdata
     }
 }

@@ -14,6 +14,17 @@ namespace GartaDex
         User,
 
         [ResourceKey("SettingScope_Machine", null, null)]
-        Machine
+        Machine,
+
+        None,
+        MachineUser,
+        Server,
+        Global,
+        Common,
+        DataSource,
+        Local,
+        ReportSpecific,
+        Jcm,
+        ShareWithAllDataSources
     }
 }

@@ -209,7 +209,7 @@ namespace Telrirex.Telemetry
                 SystemInfoEvent systemInfo = new SystemInfoEvent
                 {
                     Region = Thread.CurrentThread.CurrentCulture.EnglishName,
-                    TelrirexVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+                    JetVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString(),
                     Bitness = IntPtr.Size == 8 ? (byte)64 : (byte)32,
                     OSVersion = Environment.OSVersion.VersionString,
                     Engine = Engine,

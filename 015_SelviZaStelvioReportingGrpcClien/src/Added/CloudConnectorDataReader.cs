@@ -1,5 +1,6 @@
 using AutoMapper;
 using Grpc.Core;
+using Nito.AsyncEx;
 using SelviZa.Stelvio.Reporting.Abstractions;
 using SelviZa.Stelvio.Reporting.Common.Ado;
 using SelviZa.Stelvio.Reporting.Common.Grpc;
@@ -9,6 +10,7 @@ using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
+using System.Threading;
 
 namespace SelviZa.Stelvio.Reporting.GrpcClient
 {
@@ -34,7 +36,9 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
             _mapper = mapper ?? throw new ArgumentNullException(nameof(mapper));
             _closeWithReader = closeWithReader;
 
-            if (!CloudConnectorConnection.TryReadStream(_stream) || _stream.Current.ActionCase != QueryResult.ActionOneofCase.MetaData)
+            // The first read is not guarded like the later ones, so that an error of the command
+            // (a bad query, say) reaches the caller instead of looking like an empty result.
+            if (!AsyncContext.Run(() => _stream.MoveNext(CancellationToken.None)) || _stream.Current.ActionCase != QueryResult.ActionOneofCase.MetaData)
             {
                 throw new InvalidOperationException("The result stream did not start with the column metadata.");
             }

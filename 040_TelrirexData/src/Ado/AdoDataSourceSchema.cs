@@ -204,7 +204,7 @@ namespace Telrirex.Data.Ado
 		public string FormatField(AdoTableInfo table, FieldInfo field, FieldFormats format, bool isTimeField = false)
 		{
 			// Unqualified returns the raw name with no quoting, cast, trim or time conversion.
-			if (format == FieldFormats.Unqualified)
+			if (format == FieldFormats.None)
 			{
 				return field.Name;
 			}

@@ -44,7 +44,7 @@ namespace Telrirex.Data.Ado
 		{
 		}
 
-		public AdoTableInfo(string name, string caption, string catalog, string schema, bool caseSensitive, bool isView, uint? recordCount)
+		public AdoTableInfo(string name, string caption, string catalog, string schema, bool caseSensitive, bool isView, uint? recordCount = null)
 			: base(name, caption, recordCount, isView)
 		{
 			Catalog = catalog;
@@ -114,7 +114,7 @@ namespace Telrirex.Data.Ado
 
 		#region Methods
 
-		public AdoTableInfo Clone(string schema)
+		public AdoTableInfo Clone(string schema = null)
 		{
 			var table = new AdoTableInfo(Name)
 			{

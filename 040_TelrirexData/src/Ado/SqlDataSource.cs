@@ -282,7 +282,7 @@ namespace Telrirex.Data.Ado {
             // unchanged.
             if( IsSql2012OrNewer ) {
                 var connectionString = new AdoConnectionStringSetting( ((SettingCollection<string>) Info.AdoConnectionString).Clone() );
-                ((SettingCollection<string>) connectionString.Values)[ "provider" ].Value.Value = "MSOLEDBSQL";
+                connectionString.Values[ "provider" ].Value.Value = "MSOLEDBSQL";
                 return (string) connectionString;
             }
 

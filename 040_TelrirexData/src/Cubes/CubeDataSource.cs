@@ -33,6 +33,7 @@ using AdomdException = Microsoft.AnalysisServices.AdomdClient.AdomdException;
 using Axis = Microsoft.AnalysisServices.AdomdClient.Axis;
 using MemberCollection = Microsoft.AnalysisServices.AdomdClient.MemberCollection;
 using Tuple = Microsoft.AnalysisServices.AdomdClient.Tuple;
+using TupleCollection = Microsoft.AnalysisServices.AdomdClient.TupleCollection;
 using AdomdDataReader = Microsoft.AnalysisServices.AdomdClient.AdomdDataReader;
 
 namespace Telrirex.Data.Cubes
@@ -641,7 +642,7 @@ namespace Telrirex.Data.Cubes
             // A record limit reaches MDX only when duplicates are kept. Otherwise de-duplication
             // could leave fewer rows than requested. A percentage limit always goes to MDX because
             // it cannot be re-applied later.
-            int queryLimit = query.IncludeDuplicates || query.LimitType == QueryLimitType.Percentage ? query.Limit : 0;
+            int queryLimit = query.IncludeDuplicates || query.LimitType == QueryLimitType.Percent ? query.Limit : 0;
             
             // Create the query
             string queryString = this.BuildRecordQueryString(query, out var fields, out var manualSort, 0, queryLimit, query.LimitType);
@@ -696,7 +697,7 @@ namespace Telrirex.Data.Cubes
 
                 // A record limit stops once enough rows have been collected. A percentage limit
                 // was already applied in MDX.
-                if (query.Limit > 0 && lookupResults.Count == query.Limit && query.LimitType == QueryLimitType.Records)
+                if (query.Limit > 0 && lookupResults.Count == query.Limit && query.LimitType == QueryLimitType.Items)
                 {
                     break;
                 }
@@ -1096,7 +1097,7 @@ namespace Telrirex.Data.Cubes
         /// <param name="limit">The limit.</param>
         /// <param name="limitType">Defines how the limit is applied. By percentage for top/bottom percentage, by records for top/bottom record count, and unknown for unknown.</param>
         /// <returns>The MDX query string which should be executed.</returns>
-        private string BuildRecordQueryString(IListQuery query, out List<CubeMemberInfo> fields, out bool manualSort, int recordNumber = 0, int limit = 0, QueryLimitType limitType = QueryLimitType.Records)
+        private string BuildRecordQueryString(IListQuery query, out List<CubeMemberInfo> fields, out bool manualSort, int recordNumber = 0, int limit = 0, QueryLimitType limitType = QueryLimitType.Items)
         {
             var table = this.FindTable(query.Table);
 
@@ -1190,7 +1191,7 @@ namespace Telrirex.Data.Cubes
         /// <returns>The MDX query string.</returns>
         private string BuildQueryString(TableInfo table, IEnumerable<CubeMemberInfo> fields, CubeFilterSet filterSet, int recordNumber = 0, bool isDrilldownQuery = false)
         {
-            return BuildQueryString(table, fields, filterSet, out _, recordNumber, 0, QueryLimitType.Records, isDrilldownQuery);
+            return BuildQueryString(table, fields, filterSet, out _, recordNumber, 0, QueryLimitType.Items, isDrilldownQuery);
         }
 
         /// <summary>
@@ -1205,7 +1206,7 @@ namespace Telrirex.Data.Cubes
         /// <param name="limitType">Type of limiting to apply to number of rows returned</param>
         /// <param name="isDrilldownQuery">Indicates whether this query is going to be used in a DRILLTHROUGH query rather than a SELECT query</param>
         /// <returns>The MDX query string.</returns>
-        private string BuildQueryString(TableInfo table, IEnumerable<CubeMemberInfo> fields, CubeFilterSet filterSet, out bool manualSortRequired, int recordNumber = 0, int limit = 0, QueryLimitType limitType = QueryLimitType.Records, bool isDrilldownQuery = false)
+        private string BuildQueryString(TableInfo table, IEnumerable<CubeMemberInfo> fields, CubeFilterSet filterSet, out bool manualSortRequired, int recordNumber = 0, int limit = 0, QueryLimitType limitType = QueryLimitType.Items, bool isDrilldownQuery = false)
         {
             // Any sort field makes the caller sort in memory. The flag is cleared only when the
             // limit can be pushed into MDX with TOP or BOTTOM on a single measure.
@@ -1320,7 +1321,7 @@ namespace Telrirex.Data.Cubes
             // For example, a limit of 10 with Percentage and a descending sort produces
             // TOPPERCENT(set, 10, [Measure]). With Records and an ascending sort it produces
             // BOTTOMCOUNT.
-            string limitFunction = limitType == QueryLimitType.Percentage ? "PERCENT" : "COUNT";
+            string limitFunction = limitType == QueryLimitType.Percent ? "PERCENT" : "COUNT";
 
             set = sort.Descending ? string.Format("TOP{0}({1}, {2}, {3})", limitFunction, set, limit, sort.Field.Name)
                                   : string.Format("BOTTOM{0}({1}, {2}, {3})", limitFunction, set, limit, sort.Field.Name);
@@ -1669,7 +1670,7 @@ namespace Telrirex.Data.Cubes
 
             // Only parent-child and user hierarchies return tuples for each drilled level.
             // Attribute hierarchies never take the multi-level path.
-            if (hierarchy.MemberType == MemberType.Hierarchy && (hierarchy.HierarchyType == HierarchyType.NaturalParentChild || hierarchy.HierarchyType == HierarchyType.Cubemul))
+            if (hierarchy.MemberType == MemberType.Hierarchy && (hierarchy.HierarchyType == HierarchyType.ParentChild || hierarchy.HierarchyType == HierarchyType.User))
             {
                 // There will be multiple rows returned from the hierarchy if the last level in the user hierarchy
                 // does not match the last level in the query hierarchy.
@@ -1921,7 +1922,7 @@ namespace Telrirex.Data.Cubes
             string firstValue = field.Values.First().Key;
             // For parent-child and user hierarchies, an open-ended range is allowed only on date
             // levels. A leading Unknown member is skipped when a second key exists.
-            if (member.HierarchyType == HierarchyType.NaturalParentChild || member.HierarchyType == HierarchyType.Cubemul)
+            if (member.HierarchyType == HierarchyType.ParentChild || member.HierarchyType == HierarchyType.User)
             {
                 if (!this.CubeSchema.FieldIsDate(field))
                 {
@@ -1949,7 +1950,7 @@ namespace Telrirex.Data.Cubes
         {
             CubeMemberInfo member = field.Parent;
             string lastValue = field.Values.Last().Key;
-            if (member.HierarchyType == HierarchyType.NaturalParentChild || member.HierarchyType == HierarchyType.Cubemul)
+            if (member.HierarchyType == HierarchyType.ParentChild || member.HierarchyType == HierarchyType.User)
             {
                 if (!this.CubeSchema.FieldIsDate(field))
                 {
@@ -2675,7 +2676,7 @@ namespace Telrirex.Data.Cubes
         {
             //Note that the caption is also used as the associated table name. This way, the field captions will default on the list to
             // field captions of "<table name>.<field name>", which is a little more descriptive of fields.
-            var dimensionMembers = new CubeMemberInfo(dimension.UniqueName, dimension.Name, dimension.Caption, (int)dimension.DimensionType, MemberType.Dimension, HierarchyType.NotSet, null, false, MemberNumberFormat.GeneralNumber, null);
+            var dimensionMembers = new CubeMemberInfo(dimension.UniqueName, dimension.Name, dimension.Caption, (int)dimension.DimensionType, MemberType.Dimension, HierarchyType.Attribute, null, false, MemberNumberFormat.GeneralNumber, null);
             foreach (Hierarchy hierarchy in dimension.Hierarchies)
             {
                 var level = this.LoadHierarchy(dimensionMembers, hierarchy, fields, table);
@@ -2729,9 +2730,9 @@ namespace Telrirex.Data.Cubes
             // Any origin other than these three throws, which stops the field list from loading.
             switch (origin)
             {
-                case HierarchyOrigin.AttributeHierarchy: return HierarchyType.NotSet;
-                case HierarchyOrigin.ParentChildHierarchy: return HierarchyType.NaturalParentChild;
-                case HierarchyOrigin.UserHierarchy: return HierarchyType.Cubemul;
+                case HierarchyOrigin.AttributeHierarchy: return HierarchyType.Attribute;
+                case HierarchyOrigin.ParentChildHierarchy: return HierarchyType.ParentChild;
+                case HierarchyOrigin.UserHierarchy: return HierarchyType.User;
                 default: throw new ArgumentException(string.Format("Hierarchy origin '{0}' was not recognized.", origin));
             }
         }
@@ -2893,7 +2894,7 @@ namespace Telrirex.Data.Cubes
                                 this.GetNumberFormat(measure, out numberFormat, out formatString);
                                 // A measure with an expression counts as calculated, and
                                 // UseWhereTerm relies on that flag.
-                                var cubeMember = new CubeMemberInfo(measure.UniqueName, measure.Name, measure.Caption, 2, MemberType.Measure, HierarchyType.NotSet, null, !string.IsNullOrEmpty(measure.Expression), numberFormat, formatString);
+                                var cubeMember = new CubeMemberInfo(measure.UniqueName, measure.Name, measure.Caption, 2, MemberType.Measure, HierarchyType.Attribute, null, !string.IsNullOrEmpty(measure.Expression), numberFormat, formatString);
 
                                 cubeMember.IsFavorite = this.IsFavorite(table, cubeMember);
 

@@ -104,7 +104,7 @@ namespace Telrirex.Data.Cubes
 
         // Initializes a new instance of CubeLevelInfo.
         public CubeLevelInfo(string uniqueName, string name, string caption, int fieldType, CubeMemberInfo parent, string cubeName, int levelNumber = 0)
-            : base(uniqueName, name, caption, fieldType, MemberType.Level, HierarchyType.Standard, parent)
+            : base(uniqueName, name, caption, fieldType, MemberType.Level, HierarchyType.Attribute, parent)
         {
             CubeName = cubeName;
             LevelNumber = levelNumber;

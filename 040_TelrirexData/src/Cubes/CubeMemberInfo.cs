@@ -93,7 +93,7 @@ namespace Telrirex.Data.Cubes
         public string FormatString { get; set; }
 
         // Initializes a new instance of CubeFieldInfo.
-        public CubeMemberInfo(string uniqueName, string name, string caption, int fieldType, MemberType memberType, HierarchyType hierarchyType = HierarchyType.Standard, CubeMemberInfo parent = null, bool isCalculated = false, MemberNumberFormat numberFormat = MemberNumberFormat.General, string formatString = null)
+        public CubeMemberInfo(string uniqueName, string name, string caption, int fieldType, MemberType memberType, HierarchyType hierarchyType = HierarchyType.Attribute, CubeMemberInfo parent = null, bool isCalculated = false, MemberNumberFormat numberFormat = MemberNumberFormat.GeneralNumber, string formatString = null)
             : base(uniqueName, caption, fieldType)
         {
             NonUniqueName = name;

@@ -5,6 +5,7 @@ namespace Telrirex.Data.Nav
     using System.Diagnostics;
     using System.Linq;
     using System.Reflection;
+    using FieldInfo = Telrirex.Data.FieldInfo;
     using System.Runtime.Serialization;
     using System.Xml.Linq;
 

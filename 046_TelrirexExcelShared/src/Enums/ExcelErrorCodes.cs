@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using GartaDex.Extensions;
+using static GartaDex.Extensions;
 using GartaDex.Resources;
 
 namespace Telrirex.Excel.Shared.Enums

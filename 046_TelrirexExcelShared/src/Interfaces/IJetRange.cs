@@ -71,7 +71,7 @@ namespace Telrirex.Excel.Shared.Interfaces
         /// <param name="external">
         /// Whether address should be external to document. Default is false
         /// </param>
-        string GetAddress(AddressMode addressMode = AddressMode.RangeAbsolute | AddressMode.SheetAbsolute, bool external = false);
+        string GetAddress(AddressMode addressMode = AddressMode.Absolute, bool external = false);
 
         /// <summary>
         /// Returns true if this range intersects any of the given ranges.

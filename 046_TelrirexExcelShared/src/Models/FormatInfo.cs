@@ -136,7 +136,7 @@ namespace Telrirex.Excel.Shared.Models
             Bold = false;
             Italics = false;
             Indent = 0;
-            NumberFormat = NumberFormats.Format_Automatic;
+            NumberFormat = NumberFormats.General;
             HorizontalAlignment = HorizontalAlignments.General;
             CustomNumberFormat = string.Empty;
             // A font size of 0 is the default meaning no size was set.

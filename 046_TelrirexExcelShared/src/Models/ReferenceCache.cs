@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 using GartaDex;
-using GartaDex.Extensions;
+using static GartaDex.Extensions;
 
 namespace Telrirex.Excel.Shared.Models
 {

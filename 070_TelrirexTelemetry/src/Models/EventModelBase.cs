@@ -77,11 +77,11 @@ namespace Telrirex.Telemetry.Models
             switch (clientSku)
             {
                 case "Essentials":
-                    return Convert.ToByte(ClientSKU.TelrirexEssentials);
+                    return Convert.ToByte(ClientSKU.JetEssentials);
                 case "Admin Console":
-                    return Convert.ToByte(ClientSKU.TelrirexAdministrationConsole);
+                    return Convert.ToByte(ClientSKU.JetAdministrationConsole);
                 case "Mobile Client":
-                    return Convert.ToByte(ClientSKU.TelrirexMobileService);
+                    return Convert.ToByte(ClientSKU.JetMobileService);
                 default:
                     return Convert.ToByte(ClientSKU.Unknown);
             }

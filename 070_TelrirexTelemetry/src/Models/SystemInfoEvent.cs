@@ -1,4 +1,4 @@
-using Telrirex.Services.Shared.Telemetry;
+using Telrirex.Services.Shared;
 using System.Runtime.Serialization;
 
 namespace Telrirex.Telemetry.Models

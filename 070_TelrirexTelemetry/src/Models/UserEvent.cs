@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Telrirex.Services.Shared.Telemetry;
+using Telrirex.Services.Shared;
 
 namespace Telrirex.Telemetry.Models
 {

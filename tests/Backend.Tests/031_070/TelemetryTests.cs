@@ -1,0 +1,60 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Azure.Messaging.EventHubs;
+using Azure.Messaging.EventHubs.Producer;
+using Newtonsoft.Json.Linq;
+using Telrirex.Telemetry;
+using Telrirex.Telemetry.Models;
+using Xunit;
+
+namespace Backend.Tests.TelemetryPart
+{
+    public class TelemetryTests
+    {
+        class RecordingClient : EventHubProducerClient
+        {
+            public ConcurrentQueue<JObject> Sent { get; } = new ConcurrentQueue<JObject>();
+
+            public override Task SendAsync(IEnumerable<EventData> eventBatch, CancellationToken cancellationToken = default)
+            {
+                foreach (var e in eventBatch)
+                {
+                    Sent.Enqueue(JObject.Parse(Encoding.UTF8.GetString(e.Body.ToArray())));
+                }
+                return Task.CompletedTask;
+            }
+        }
+
+        class Manager : TelemetryManagerBase
+        {
+            public Manager() : base("Excel") { }
+
+            public Guid StartSession() => LogSession(true);
+
+            public void LogAndWait(EventModelBase model, Guid sessionId) => Log(model, sessionId, true, shouldWait: true);
+        }
+
+        [Fact]
+        public void Session_event_and_a_click_in_it_reach_the_sender_as_json_with_bools_as_bytes()
+        {
+            var client = new RecordingClient();
+            typeof(EventHubClientManager).GetProperty("Client", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, client);
+            var manager = new Manager();
+
+            var sessionId = manager.StartSession();
+            manager.LogAndWait(new ClickEvent("Ribbon_Run", true), sessionId);
+
+            Assert.True(SpinWait.SpinUntil(() => client.Sent.Count == 2, 5000));
+            var session = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Session);
+            var click = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Click);
+            Assert.Equal((sessionId, "Excel", "2.0"), ((Guid)session["Id"], (string)session["Engine"], (string)session["EventVersion"]));
+            Assert.Equal(("Ribbon_Run", "1", sessionId), ((string)click["Button"], click["MainRibbon"].ToString(), (Guid)click["SessionId"]));
+        }
+    }
+}

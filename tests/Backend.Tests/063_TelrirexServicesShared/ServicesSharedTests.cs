@@ -1,0 +1,116 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.ServiceModel;
+using System.ServiceModel.Channels;
+using Quartz;
+using Quartz.Spi;
+using Telrirex.Services.Shared;
+using Telrirex.Services.Shared.CustomContexts;
+using Telrirex.Services.Shared.MessageInspectors;
+using Telrirex.Services.Shared.Models;
+using Telrirex.Services.Shared.Models.Budgeting;
+using Xunit;
+
+namespace Backend.Tests.ServicesSharedPart
+{
+    public class ServicesSharedTests
+    {
+        private static DateTimeOffset[] FireTimes(ITrigger trigger, int count) =>
+            TriggerUtils.ComputeFireTimes((IOperableTrigger)trigger, null, count).ToArray();
+
+        [Fact]
+        public void Hourly_schedule_fires_every_interval_hours_and_caps_the_interval_at_a_day()
+        {
+            var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);
+
+            var everyTwoHours = new HourlySchedule(start, 2).GetTriggers("task", TimeZoneInfo.Utc).Single();
+            Assert.Equal(new[] { 8, 10, 12 }, FireTimes(everyTwoHours, 3).Select(t => t.UtcDateTime.Hour));
+
+            var tooLong = new HourlySchedule(start, 30).GetTriggers("task", TimeZoneInfo.Utc).Single();
+            Assert.Equal(start.AddDays(1), FireTimes(tooLong, 2)[1].UtcDateTime);
+        }
+
+        [Fact]
+        public void Weekly_schedule_starts_each_chosen_day_at_its_next_date_and_repeats_weekly()
+        {
+            // Tuesday 09:00 UTC; Monday and Wednesday chosen.
+            var start = new DateTime(2024, 3, 5, 9, 0, 0, DateTimeKind.Utc);
+            var schedule = new WeeklySchedule(start, 1, new Collection<DayOfWeek> { DayOfWeek.Monday, DayOfWeek.Wednesday });
+
+            var firstRuns = schedule.GetTriggers("task", TimeZoneInfo.Utc).Select(t => FireTimes(t, 2)).OrderBy(f => f[0]).ToList();
+
+            Assert.Equal(new DateTime(2024, 3, 6, 9, 0, 0), firstRuns[0][0].UtcDateTime);
+            Assert.Equal(new DateTime(2024, 3, 11, 9, 0, 0), firstRuns[1][0].UtcDateTime);
+            Assert.Equal(TimeSpan.FromDays(7), firstRuns[1][1] - firstRuns[1][0]);
+        }
+
+        [Fact]
+        public void Minutely_window_across_midnight_is_split_and_the_morning_part_keeps_the_step()
+        {
+            var start = new DateTime(2024, 3, 4, 0, 0, 0, DateTimeKind.Utc);
+            var schedule = new MinutelySchedule(start, 25, true,
+                new DateTime(2024, 3, 4, 22, 10, 0, DateTimeKind.Utc), new DateTime(2024, 3, 4, 2, 0, 0, DateTimeKind.Utc));
+
+            var triggers = schedule.GetTriggers("task", TimeZoneInfo.Utc).OrderBy(t => t.Key.Name).ToList();
+
+            Assert.Equal(2, triggers.Count);
+            Assert.Equal(new DateTime(2024, 3, 4, 22, 10, 0), FireTimes(triggers[0], 1)[0].UtcDateTime);
+            // 22:10 + 25 min steps reach 00:15 after midnight, then 00:40.
+            Assert.Equal(new[] { new TimeSpan(0, 15, 0), new TimeSpan(0, 40, 0) }, FireTimes(triggers[1], 2).Select(t => t.UtcDateTime.TimeOfDay));
+        }
+
+        [Fact]
+        public void Stored_hourly_recurrence_is_read_back_as_an_hourly_schedule()
+        {
+            var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);
+            var json = new HourlySchedule(start, 3).ToJson();
+
+            var task = new ScheduledTask(json, (int)RecurrenceType.Hourly);
+
+            var schedule = Assert.IsType<HourlySchedule>(task.Recurrence);
+            Assert.Equal(3, schedule.RecurrenceInterval);
+            Assert.Equal(180, schedule.RecurrenceIntervalInMinutes);
+            Assert.Equal(start, schedule.StartTime);
+        }
+
+        [Fact]
+        public void Fault_detail_crosses_the_wire_with_its_values()
+        {
+            var thrown = new FaultException<BudgetFormNameConflictFault>(new BudgetFormNameConflictFault("Q1 Sales", true));
+            var message = Message.CreateMessage(MessageVersion.Soap11, thrown.CreateMessageFault(), "urn:fault");
+
+            var received = MessageFault.CreateFault(message, int.MaxValue).GetDetail<BudgetFormNameConflictFault>();
+
+            Assert.Equal("Q1 Sales", received.FormName);
+            Assert.True(received.IsTemplate);
+            Assert.Equal(string.Empty, received.ExceptionMessage);
+        }
+
+        [Fact]
+        public void Client_reads_the_service_version_the_dispatch_inspector_adds_and_null_when_absent()
+        {
+            var reply = Message.CreateMessage(MessageVersion.Soap11, "urn:reply");
+            new AdoDataServiceDispatchMessageInspector().BeforeSendReply(ref reply, null);
+            new GpDataServiceClientMessageInspector().AfterReceiveReply(ref reply, null);
+            Assert.Equal(typeof(GpClientDataSourceContext).Assembly.GetName().Version, GpClientDataSourceContext.Current.ServiceVersion);
+
+            var oldService = Message.CreateMessage(MessageVersion.Soap11, "urn:reply");
+            new GpDataServiceClientMessageInspector().AfterReceiveReply(ref oldService, null);
+            Assert.Null(GpClientDataSourceContext.Current.ServiceVersion);
+        }
+
+        [Fact]
+        public void Request_headers_written_by_the_client_are_found_where_the_service_reads_them()
+        {
+            WarehouseClientDataSourceContext.Current.DataSourceName = "Sales DW";
+            WarehouseClientDataSourceContext.Current.FriendlyNames = true;
+            var request = Message.CreateMessage(MessageVersion.Soap11, "urn:request");
+
+            new WarehouseDataServiceClientMessageInspector().BeforeSendRequest(ref request, null);
+
+            Assert.Equal("Sales DW", request.Headers.GetHeader<string>("DataSourceName", SchemaNamespaces.GeneralHeaders));
+            Assert.True(request.Headers.GetHeader<bool>("FriendlyNames", SchemaNamespaces.GeneralHeaders));
+        }
+    }
+}
