@@ -82,12 +82,12 @@ namespace TalbeTia
                 // The dialog asks for the detailed message, though a BelroTiaException still shows
                 // only its own text.
                 JetMessageBox.Show(GetErrorMessage(ex, true)
-                     , ProductManager.Instance.Edition
-                     , SystemIcons.Error
                      , owner
+                     , JetDialogIcon.Error
                      , GetErrorHelpUrl(ex)
                      , null
-                     , JetDialogButton.Ok, JetDialogButton.CopyDetailsToClipboard);
+                     , ProductManager.Instance.Edition
+                     , JetDialogButtons.Ok | JetDialogButtons.CopyDetailsToClipboard);
             }
 
             if(SendAnalyticsEvent != null)
@@ -221,4 +221,9 @@ namespace TalbeTia
             return null;
         }
     }
+
+    /// <summary>
+    /// Asked before an error is shown; false keeps it from the user (it is still logged).
+    /// </summary>
+    internal delegate bool ShowErrorsDelegate();
 }

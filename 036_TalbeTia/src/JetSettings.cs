@@ -6,7 +6,6 @@ namespace TalbeTia
     using GartaDex;
     using GartaDex.Attributes;
     using GartaDex.Resources;
-    using Shared;
     using System;
     using System.IO;
 

@@ -170,9 +170,9 @@ namespace Telrirex.Data
             }
             if (this.FieldIsNumeric(field))
             {
-                return NumberFormats.Numeric;
+                return NumberFormats.Number;
             }
-            return NumberFormats.Undefined;
+            return NumberFormats.General;
         }
 
         protected virtual void OnTablesRequested(ItemsRequestedEventArgs<List<TableInfo>> e)

@@ -244,7 +244,7 @@ using System; using System.Collections.Generic; using System.Data; using System.
             List<string> companies = new List<string>();
             // An empty or wildcard filter reuses the cached company map instead of querying the
             // server again.
-            if (string.IsNullOrEmpty(companyFilter) || IsWildcardFilter(companyFilter)) {
+            if (string.IsNullOrEmpty(companyFilter) || companyFilter.IsWildcardFilter()) {
                 companies.AddRange(Companies.Keys);
             } else {
                 companies.AddRange(ExecuteCompaniesQuery(companyFilter).Select(company => company.Key));

@@ -889,7 +889,7 @@ namespace Telrirex.Data
         /// </summary>
         protected virtual void ConvertQueryFilters(QueryFilterCollection queryFilters, StringFilterCollection stringFilters)
         {
-            foreach (var queryFilter in queryFilters)
+            foreach (QueryFilter queryFilter in queryFilters)
             {
                 var filterValue = queryFilter.Value;
                 var query = queryFilter.Query;
@@ -1091,7 +1091,7 @@ namespace Telrirex.Data
                 FieldInfo fieldInfo = new FieldInfo(
                     fieldName,
                     (int)this.GetOleDbTypeBasedOnNavFieldType((NavFieldType)field.Type),
-                    Telrirex.Data.Shared.FieldClass.Normal);
+                    FieldClass.Normal);
                 // This type code marks a code field for the local cache.
                 fieldInfo.IsCodeField = field.Type == 35071;
                 e.TableFields.Add(fieldInfo);
@@ -1376,7 +1376,7 @@ namespace Telrirex.Data
 
         private bool TryConvertQueryFiltersForPrefetching(TableInfo table, QueryFilterCollection queryFilters)
         {
-            foreach (var queryFilter in queryFilters)
+            foreach (QueryFilter queryFilter in queryFilters)
             {
                 FieldInfo field = FindField(table, queryFilter.Field, false);
                 queryFilter.Field = field.Name;
@@ -1436,12 +1436,12 @@ namespace Telrirex.Data
         private bool TryCompareDateLiterals(string filter1, string filter2, out int result)
         {
             result = 0;
-            if (!filter1.TryParseDate(out DateTime date1) && !filter1.TryParseSerialDate(out date1))
+            if (!DateUtility.TryParseDate(filter1, out DateTime date1) && !DateUtility.TryParseSerialDate(filter1, out date1))
             {
                 return false;
             }
 
-            if (!filter2.TryParseDate(out DateTime date2) && !filter2.TryParseSerialDate(out date2))
+            if (!DateUtility.TryParseDate(filter2, out DateTime date2) && !DateUtility.TryParseSerialDate(filter2, out date2))
             {
                 return false;
             }

@@ -70,7 +70,7 @@ namespace Telrirex.Data
             {
                 throw new InvalidOperationException("You can only create Navision or GP data sources in BelroTia Express.");
             }
-            if (ProductManager.Instance.IsJetFinancials && info.Type != DataSourceType.BCCloudWebService)
+            if (ProductManager.Instance.IsTelrirexFinancials && info.Type != DataSourceType.BusinessCentralWebServicesCloud)
             {
                 throw new InvalidOperationException("You can only create Business Central Cloud Web Service data sources in BelroTia Financials.");
             }

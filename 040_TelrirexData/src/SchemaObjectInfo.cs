@@ -46,7 +46,7 @@ namespace Telrirex.Data
         public override string ToString()
         {
             // Id and CaptionAndId show the name. None and IdAndCaption show the caption.
-            if (DisplayFormat != SchemaObjectDisplayFormat.None && DisplayFormat != SchemaObjectDisplayFormat.IdAndCaption)
+            if (DisplayFormat != SchemaObjectDisplayFormat.Caption && DisplayFormat != SchemaObjectDisplayFormat.CaptionName)
                 return Name;
             return Caption;
         }
@@ -94,10 +94,10 @@ namespace Telrirex.Data
             {
                 switch (this.DisplayFormat)
                 {
-                    case SchemaObjectDisplayFormat.Id:
+                    case SchemaObjectDisplayFormat.Name:
                         return Name;
 
-                    case SchemaObjectDisplayFormat.IdAndCaption:
+                    case SchemaObjectDisplayFormat.CaptionName:
                         // Example: with Name "CUST" and Caption "Customer", this gives "Customer
                         // (CUST)". CaptionAndId gives "CUST (Customer)". When the two are equal,
                         // only the name is shown.
@@ -105,7 +105,7 @@ namespace Telrirex.Data
                             return Name;
                         return string.Format("{0} ({1})", Caption, Name);
 
-                    case SchemaObjectDisplayFormat.CaptionAndId:
+                    case SchemaObjectDisplayFormat.NameCaption:
                         if (Name == Caption)
                             return Name;
                         return string.Format("{0} ({1})", Name, Caption);
@@ -157,7 +157,7 @@ namespace Telrirex.Data
             // A null or empty caption falls back to the name, so Caption is never empty for
             // objects built here.
             Caption = string.IsNullOrEmpty(caption) ? name : caption;
-            DisplayFormat = SchemaObjectDisplayFormat.None;
+            DisplayFormat = SchemaObjectDisplayFormat.Caption;
         }
 
         #endregion

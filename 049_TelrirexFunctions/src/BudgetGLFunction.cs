@@ -20,7 +20,7 @@ namespace Telrirex.Functions
             FunctionType = FunctionTypes.Budget;
 
             // Make sure query type defaults to GL
-            BudgetQueryInfo.QueryType = BudgetGLQueryType.GLBalance;
+            BudgetQueryInfo.QueryType = BudgetGLQueryType.Balance;
         }
 
         protected override void ParseArgs()

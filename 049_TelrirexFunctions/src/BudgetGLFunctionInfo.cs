@@ -20,7 +20,7 @@ namespace Telrirex.Functions
             {
                 new (
                     string.Format("{0}Budget", "Telrirex"),
-                    string.Format(TagResources.TelrirexBudget, "Telrirex"),
+                    string.Format(TagResources.JetBudget, "Telrirex"),
                     string.Format(SR.BudgetGLWhatDescription, "Telrirex Budgets"),
                     false)
             };

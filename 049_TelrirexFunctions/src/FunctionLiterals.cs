@@ -116,7 +116,7 @@ namespace Telrirex.Functions
                 // invariant format if no handler is attached.
                 if (string.IsNullOrEmpty(myTableColumnReferenceFormatStringLocal))
                 {
-                    var eventArgs = new Shared.EventArgs<string>(FunctionLiterals.TableColumnReferenceFormatString);
+                    var eventArgs = new GartaDex.EventArgs<string>(FunctionLiterals.TableColumnReferenceFormatString);
                     OnLoadTableColumnReferenceFormatStringLocalEvent(eventArgs);
                     myTableColumnReferenceFormatStringLocal = eventArgs.Data;
                 }
@@ -160,9 +160,9 @@ namespace Telrirex.Functions
 
         #region Events
 
-        public event EventHandler<Shared.EventArgs<string>> LoadTableColumnReferenceFormatStringLocalEvent;
+        public event EventHandler<GartaDex.EventArgs<string>> LoadTableColumnReferenceFormatStringLocalEvent;
 
-        protected virtual void OnLoadTableColumnReferenceFormatStringLocalEvent(Shared.EventArgs<string> e)
+        protected virtual void OnLoadTableColumnReferenceFormatStringLocalEvent(GartaDex.EventArgs<string> e)
         {
             if (LoadTableColumnReferenceFormatStringLocalEvent != null)
             {

@@ -96,7 +96,7 @@ namespace Telrirex.Functions
             string operation = ParseOperation(where);
             int region = ParseRegion(where);
 
-            ReplicatorTypes replicatorType = TelrirexTags.ParseEnumValue<ReplicatorTypes>(operation);
+            ReplicatorTypes replicatorType = TelrirexTags.ParseEnumValue(operation, ReplicatorTypes.None);
 
             // Sheets replication allows only region 0 or 1; any higher region is rejected before
             // ReplicatorInfo is built.
@@ -140,7 +140,7 @@ namespace Telrirex.Functions
                         case GpGLWhats.Balance:
                         case GpGLWhats.Budget:
                             return QueryTypes.GpGLTrialBalance;
-                        case GpGLWhats.AccountName:
+                        case GpGLWhats.Name:
                         case GpGLWhats.CategoryName:
                             return QueryTypes.GpGLDescriptions;
                         default:

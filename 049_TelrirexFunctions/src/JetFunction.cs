@@ -52,13 +52,13 @@ namespace Telrirex.Functions
 
         public QueryInfo QueryInfo
         {
-            get { return myQueryInfo ?? (myQueryInfo = new QueryInfo(QueryTypes.Dummy)); }
+            get { return myQueryInfo ?? (myQueryInfo = new QueryInfo(QueryTypes.Unknown)); }
             protected set { myQueryInfo = value; }
         }
 
         public UtilityInfo UtilityInfo
         {
-            get { return myUtilityInfo ?? (myUtilityInfo = new UtilityInfo(UtilityTypes.NotSet)); }
+            get { return myUtilityInfo ?? (myUtilityInfo = new UtilityInfo(UtilityTypes.Unknown)); }
             protected set { myUtilityInfo = value; }
         }
 
@@ -424,7 +424,7 @@ namespace Telrirex.Functions
         private static object ConvertArg(object arg, ArrayFlattenOptions flattenOption)
         {
             Array array = arg as Array;
-            if (array != null && flattenOption != ArrayFlattenOptions.DoNotFlatten)
+            if (array != null && flattenOption != ArrayFlattenOptions.None)
             {
                 arg = array.Flatten(flattenOption == ArrayFlattenOptions.ByRow);
             }
@@ -467,6 +467,11 @@ namespace Telrirex.Functions
             }
 
             return ConvertArg(arg, flattenOption);
+        }
+
+        protected object GetArg(int index, Func<string> caption)
+        {
+            return GetArg(index, false, caption);
         }
 
         /// <summary>

@@ -23,7 +23,7 @@ namespace Telrirex.Functions
 
         #region Methods
 
-        public JetFunctionKeyword(string tag, string localValue, string description, bool internalUseOnly, params object[] args)
+        public JetFunctionKeyword(string tag, string localValue, string description, bool internalUseOnly = false, params object[] args)
         {
             Tag = tag;
             LocalValue = localValue;

@@ -36,7 +36,7 @@ namespace Telrirex.Functions
 
         public override string Name
         {
-            get { return FunctionNames.NL; }
+            get { return NL; }
         }
 
         /// <summary>
@@ -270,9 +270,9 @@ namespace Telrirex.Functions
 
         private void InitReplicator(string operation, int region)
         {
-            ReplicatorTypes replicatorType = JetTags.ParseEnumValue(operation, ReplicatorTypes.Cell);
+            ReplicatorTypes replicatorType = JetTags.ParseEnumValue(operation, ReplicatorTypes.None);
 
-            if (replicatorType == ReplicatorTypes.Sheet && region > 1)
+            if (replicatorType == ReplicatorTypes.Sheets && region > 1)
             {
                 throw new JetFunctionArgumentException(StringResources.InvalidSheetsRegionMessage);
             }
@@ -549,14 +549,14 @@ namespace Telrirex.Functions
         {
             if (ProductManager.Instance.IsExpress && ProductManager.Instance.TrialType != TrialType.Express)
             {
-                if (!what.AreEqual(OperationNames.Table) && !what.AreEqual(FunctionNames.Link) && !what.AreEqual(UtilityNames.LinkSum) && !what.AreEqual(FunctionNames.FlowField) && !what.AreEqual(UtilityNames.LinkField))
+                if (!what.AreEqual(OperationNames.Table) && !what.AreEqual(UtilityNames.Link) && !what.AreEqual(UtilityNames.LinkSum) && !what.AreEqual(UtilityNames.FlowField) && !what.AreEqual(UtilityNames.LinkField))
                 {
                     throw new BelroTiaException(string.Format(StringResources.NlWhatNotValidForExpressMessageV2, what, ProductManager.Instance.Edition));
                 }
             }
             else if (ProductManager.Instance.TrialType == TrialType.Express || ProductManager.Instance.IsSimulatedExpress)
             {
-                if (!what.AreEqual(OperationNames.Table) && !what.AreEqual(FunctionNames.Link) && !what.AreEqual(UtilityNames.LinkSum) && !what.AreEqual(FunctionNames.FlowField) && !what.AreEqual(UtilityNames.LinkField) && !what.AreEqual(FunctionNames.Lookup) && !what.AreEqual(UtilityNames.Sum) && !what.AreEqual(ParseWhatArg(OperationNames.FirstOperation)) && !ParseOperation(what).AreEqual(ReplicatorNames.Rows))
+                if (!what.AreEqual(OperationNames.Table) && !what.AreEqual(UtilityNames.Link) && !what.AreEqual(UtilityNames.LinkSum) && !what.AreEqual(UtilityNames.FlowField) && !what.AreEqual(UtilityNames.LinkField) && !what.AreEqual(OperationNames.Lookup) && !what.AreEqual(UtilityNames.Sum) && !what.AreEqual(ParseWhatArg(OperationNames.FirstOperation)) && !ParseOperation(what).AreEqual(ReplicatorNames.Rows))
                 {
                     throw new BelroTiaException(string.Format(StringResources.NlWhatNotValidForExpressMessageV2, what, ProductManager.Instance.Edition));
                 }
@@ -745,7 +745,7 @@ namespace Telrirex.Functions
 
             FunctionType = FunctionTypes.Table;
             QueryInfo.OrderFields = true;
-            TelemetryWhat = FunctionNames.Table;
+            TelemetryWhat = OperationNames.Table;
         }
 
         /// <summary>
@@ -940,7 +940,7 @@ namespace Telrirex.Functions
                     throw new BelroTiaException(StringResources.InvalidIncludeDuplicatesInNonLookupFunctionMessage);
                 }
 
-                if (QueryInfo.LimitType == QueryLimitType.Percentage)
+                if (QueryInfo.LimitType == QueryLimitType.Percent)
                 {
                     throw new BelroTiaException(StringResources.InvalidLimitPercentageInNonLookupFunctionMessage);
                 }
@@ -984,7 +984,7 @@ namespace Telrirex.Functions
             SetFieldIndicies(fieldArg);
 
             FunctionType = FunctionTypes.Lookup;
-            TelemetryWhat = FunctionNames.Lookup;
+            TelemetryWhat = OperationNames.Lookup;
         }
 
         /// <summary>
@@ -1478,7 +1478,7 @@ namespace Telrirex.Functions
                         if (limitMatch.Success)
                         {
                             QueryInfo.Limit = int.Parse(limitMatch.Groups["limit"].Value);
-                            QueryInfo.LimitType = QueryLimitType.Percentage;
+                            QueryInfo.LimitType = QueryLimitType.Percent;
                         }
                     }
                 }
@@ -1862,7 +1862,7 @@ namespace Telrirex.Functions
         {
             inclusive = JetTags.StartsWith(filterField, TagResources.InclusiveLink + "=");
 
-            return JetTags.StartsWith(filterField, FunctionNames.Link + "=") || inclusive;
+            return JetTags.StartsWith(filterField, UtilityNames.Link + "=") || inclusive;
         }
 
         private bool SpecifiesHeaders(string filterField)

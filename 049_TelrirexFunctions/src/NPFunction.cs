@@ -105,7 +105,7 @@ namespace Telrirex.Functions
 
             switch (utilityType)
             {
-                case UtilityTypes.CompanyInformation:
+                case UtilityTypes.Companies:
                     ParseCompaniesArgs();
                     break;
                 case UtilityTypes.DataSources:
@@ -137,7 +137,7 @@ namespace Telrirex.Functions
                 case UtilityTypes.Union:
                     ParseUnionArgs();
                     break;
-                case UtilityTypes.CodeUnit:
+                case UtilityTypes.Codeunit:
                     ParseCodeUnitArgs();
                     break;
                 case UtilityTypes.Dates:
@@ -285,7 +285,7 @@ namespace Telrirex.Functions
             if (Array.TrueForAll(Args, a => !(a is Array)))
             {
                 //This is a scalar difference
-                UtilityInfo.UtilityType = UtilityTypes.ScalarDifference;
+                UtilityInfo.UtilityType = UtilityTypes.DifferenceNonArray;
                 ValueCollection values = new ValueCollection { "Difference" };
 
                 for (int i = 1; i < ArgCount; i++)
@@ -327,7 +327,7 @@ namespace Telrirex.Functions
             if (Array.TrueForAll(Args, a => !(a is Array)))
             {
                 //This is a scalar intersect
-                UtilityInfo.UtilityType = UtilityTypes.ScalarIntersect;
+                UtilityInfo.UtilityType = UtilityTypes.IntersectNonArray;
                 ValueCollection values = new ValueCollection { "Intersect" };
                 for (int i = 1; i < ArgCount; i++)
                 {
@@ -396,7 +396,7 @@ namespace Telrirex.Functions
             if (Array.TrueForAll(Args, a => !(a is Array)))
             {
                 //This is a scalar union
-                UtilityInfo.UtilityType = UtilityTypes.ScalarUnion;
+                UtilityInfo.UtilityType = UtilityTypes.UnionNonArray;
                 ValueCollection values = new ValueCollection { "Union" };
                 for (int i = 1; i < ArgCount; i++)
                 {

@@ -100,7 +100,7 @@ namespace Telrirex.Functions
             if (!string.IsNullOrEmpty(DataSourceName))
             {
                 if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress ||
-                    ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)
+                    ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)
                 {
                     throw new BelroTiaException(string.Format(StringResources.DataSourceEqualsNotAllowedMessage, ProductManager.Instance.Edition));
                 }

@@ -251,6 +251,8 @@ namespace TalbeTia.UI.Controls
         }
     }
 
+    public delegate void ItemRoutedEventHandler(object sender, ItemRoutedEventArgs e);
+
     /// <summary>
     /// Carries the item picked from the filtered list to ItemSelected handlers.
     /// </summary>

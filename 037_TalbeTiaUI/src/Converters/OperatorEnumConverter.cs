@@ -4,7 +4,7 @@ using System;
 using System.Globalization;
 using System.Reflection;
 using System.Windows.Data;
-using Shared.Resources;
+using GartaDex.Resources;
 using ViewModels;
 
 [Obfuscation(Exclude = true)]

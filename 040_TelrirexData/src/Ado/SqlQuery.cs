@@ -1098,7 +1098,7 @@ namespace Telrirex.Data.Ado {
                     field = new FieldInfo(subQuery, specialFilter.Field.Type, FieldClass.Normal);
                     break;
                 case SpecialFilterType.Sum:
-                case SpecialFilterType.Avg:
+                case SpecialFilterType.Average:
                     field = schema.CreateField(subQuery, FieldCategories.Decimal);
                     break;
                 default:
@@ -1119,7 +1119,7 @@ namespace Telrirex.Data.Ado {
                 case SpecialFilterType.Sum:
                     formattedField = string.Format(SumFormatString, formattedField);
                     break;
-                case SpecialFilterType.Avg:
+                case SpecialFilterType.Average:
                     formattedField = string.Format(AverageFormatString, formattedField);
                     break;
                 case SpecialFilterType.Count:
@@ -1290,7 +1290,7 @@ namespace Telrirex.Data.Ado {
             switch (linkField.Type) {
                 case SpecialFieldType.Sum:
                     return string.Format(SumFormatString, formattedField);
-                case SpecialFieldType.Avg:
+                case SpecialFieldType.Average:
                     return string.Format(AverageFormatString, formattedField);
                 case SpecialFieldType.Count:
                     return string.Format(CountFormatString, formattedField);

@@ -269,7 +269,7 @@ namespace Telrirex.Data.Ado
 
         private void ParseCompare(StringBuilder term)
         {
-            if (Tokenizer.CurrentTokenIs(FilterTokenType.Comparison) || Tokenizer.CurrentTokenIs(FilterTokenType.Range))
+            if (Tokenizer.CurrentTokenIs(FilterTokenType.Compare) || Tokenizer.CurrentTokenIs(FilterTokenType.Range))
             {
                 string comparison = Tokenizer.Token.Value;
                 if (comparison == "..")

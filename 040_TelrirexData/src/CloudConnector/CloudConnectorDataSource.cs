@@ -488,7 +488,7 @@ namespace Telrirex.Data.CloudConnector
                 {
                     connection.Open();
                     var columns = connection.GetSchema(SqlClientMetaDataCollectionNames.Columns, new[] { table.Name });
-                    var typeTable = connection.GetSchema(SqlClientMetaDataCollectionNames.DataTypes);
+                    var typeTable = connection.GetSchema(DbMetaDataCollectionNames.DataTypes);
 
                     foreach (DataRow columnRow in columns.Rows)
                     {

@@ -144,7 +144,7 @@ namespace Telrirex.Data.Cubes
         private Func<TableInfo, string, CubeMemberInfo> FindFieldDelegate
         {
             // The delegate uses FindField, so filters on non-measures resolve to levels.
-            get { return delegate(TableInfo table, string field) { return (CubeMemberInfo)this.FindField(table, field, false); }; }
+            get { return delegate(TableInfo table, string @field) { return (CubeMemberInfo)this.FindField(table, @field, false); }; }
         }
 
         /// <summary>
@@ -1778,7 +1778,7 @@ namespace Telrirex.Data.Cubes
                 {
                     return this.BuildInclusiveFilterTerm(field, tokenizer);
                 }
-                else if (tokenizer.Token.TokenType == FilterTokenType.Comparison && tokenizer.Token.Value == "<>")
+                else if (tokenizer.Token.TokenType == FilterTokenType.Compare && tokenizer.Token.Value == "<>")
                 {
                     // Only the "?", "*" and leading "@" checks apply to the whole filter text
                     // before exclusion parsing. Individual excluded values are then unquoted but
@@ -2415,7 +2415,7 @@ namespace Telrirex.Data.Cubes
                     /*
                     /   <> 
                     */
-                    if (tokenizer.Token.TokenType != FilterTokenType.Comparison || tokenizer.Token.Value != "<>")
+                    if (tokenizer.Token.TokenType != FilterTokenType.Compare || tokenizer.Token.Value != "<>")
                     {
                         throw new InvalidCubeDimensionFilterException(tokenizer.Filter, tokenizer.Token.Value, "<>");
                     }

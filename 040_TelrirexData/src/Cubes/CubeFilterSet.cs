@@ -110,7 +110,7 @@ namespace Telrirex.Data.Cubes
         // Retrieves the mapped cube field for the filter and populates the CubeFilterCollection.
         private void LoadStringFilters(TableInfo table, StringFilterCollection stringFilters, Func<TableInfo, string, CubeMemberInfo> getField)
         {
-            stringFilters.ForEach(stringFilter => {
+            stringFilters.ForEach<StringFilterPair>(stringFilter => {
                 CubeMemberInfo field = getField(table, stringFilter.Field);
                 // Wildcard filters are dropped entirely rather than passed on as a filter.
                 if (!stringFilter.Value.IsWildcardFilter())

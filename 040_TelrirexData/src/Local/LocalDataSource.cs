@@ -254,7 +254,7 @@ namespace Telrirex.Data.Local
 				ReplaceJoinTables(query.JoinTables, company);
 			}
 
-			foreach (var filter in query.QueryFilters)
+			foreach (QueryFilter filter in query.QueryFilters)
 			{
 				ApplyCacheTableNames(filter.Query, company);
 			}
@@ -433,7 +433,7 @@ namespace Telrirex.Data.Local
 			if (!prefetchedQuery.Fields.Contains(stringFilter.Field))
 			{
 				// See if a less strict filter of the same field exists
-				var otherFilter = prefetchedQuery.StringFilters.FirstOrDefault(f => f.Field == stringFilter.Field);
+				var otherFilter = prefetchedQuery.StringFilters.FirstOrDefault<StringFilterPair>(f => f.Field == stringFilter.Field);
 
 				if (otherFilter == null || !otherFilter.Value.Contains(stringFilter.Value))
 				{

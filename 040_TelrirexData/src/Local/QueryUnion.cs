@@ -120,7 +120,7 @@ namespace Telrirex.Data.Local
             query.Fields.ForEach(f => resultQuery.Fields.Add(f));
 
             // convert any array filters to string filters, which will be combined with the other filters
-            ConvertArrayFilters(query.ArrayFilters).ForEach(f => query.StringFilters.Add(f));
+            ConvertArrayFilters(query.ArrayFilters).ForEach<StringFilterPair>(f => query.StringFilters.Add(f));
             // Array filters are appended first so that they go through the same union and removal
             // rules as string filters.
             CombineFilters(resultQuery.Fields, resultQuery.StringFilters, query.StringFilters, unionFilters);
@@ -241,8 +241,8 @@ namespace Telrirex.Data.Local
             {
                 // A new GUID gives each filtered flow field a unique name, so two filters on the
                 // same field do not collide.
-                var field = new SpecialFieldInfo(Guid.NewGuid().ToString(), query.Fields[0], SpecialFieldType.Flow, false);
-                query.StringFilters.ForEach(f => field.Filters.Add(f.Field, f.Value));
+                var field = new SpecialFieldInfo(Guid.NewGuid().ToString(), query.Fields[0], SpecialFieldType.FlowField, false);
+                query.StringFilters.ForEach<StringFilterPair>(f => field.Filters.Add(f.Field, f.Value));
                 resultQuery.FlowFields.Add(field); 
             }
             else
@@ -330,7 +330,7 @@ namespace Telrirex.Data.Local
                     continue;
                 }
 
-                var resultFilter = resultFilters.FirstOrDefault(f => f.Field == filter.Field);
+                var resultFilter = resultFilters.FirstOrDefault<StringFilterPair>(f => f.Field == filter.Field);
 
                 if (resultFilter != null)
                 {
@@ -355,7 +355,7 @@ namespace Telrirex.Data.Local
             {
                 // A result filter on a field the new query leaves unfiltered must go, or rows this
                 // query needs would be excluded.
-                if (!filters.All(f => f.Field != resultFilters[i].Field))
+                if (!filters.All<StringFilterPair>(f => f.Field != resultFilters[i].Field))
                 {
                     continue;
                 }
@@ -487,7 +487,7 @@ namespace Telrirex.Data.Local
             foreach (var f in queryFilters)
             {
                 var queryFilter = (QueryFilter)f;
-                var sourceFilter = resultFilters.FirstOrDefault(r => r.Field == queryFilter.Field);
+                var sourceFilter = resultFilters.FirstOrDefault<StringFilterPair>(r => r.Field == queryFilter.Field);
                 // The field's plain filter is removed here; the subquery added in GetResults takes
                 // its place.
                 resultFilters.Remove(sourceFilter);

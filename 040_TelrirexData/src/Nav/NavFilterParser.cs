@@ -661,7 +661,7 @@ namespace Telrirex.Data.Nav
 
         private void ParseCompare(StringBuilder filter, out bool matchesBlank, bool filterParsed)
         {
-            if (Tokenizer.CurrentTokenIs(FilterTokenType.CompareTag) || Tokenizer.CurrentTokenIs(FilterTokenType.ArithmeticOperator))
+            if (Tokenizer.CurrentTokenIs(FilterTokenType.CompareTag) || Tokenizer.CurrentTokenIs(FilterTokenType.Operator))
             {
                 string compareTag = Tokenizer.Token.Value;
                 filter.Append(compareTag);
@@ -689,7 +689,7 @@ namespace Telrirex.Data.Nav
 
                 // The tokenizer looks one token ahead to tell a bare literal from the start of a
                 // range "a..b", then steps back so that ParseLiteral reads the start value.
-                if (Tokenizer.CurrentTokenIs(FilterTokenType.ArithmeticOperator))
+                if (Tokenizer.CurrentTokenIs(FilterTokenType.Operator))
                 {
                     Tokenizer.MovePrevious();
                     ParseLiteral(filter, false, out matchesBlank, filterParsed);

@@ -626,13 +626,13 @@ namespace Telrirex.Data.Nav
                 case FlowType.Average:
                     return SpecialFieldType.Average;
                 case FlowType.Max:
-                    return SpecialFieldType.Maximum;
+                    return SpecialFieldType.Max;
                 case FlowType.Exist:
-                    return SpecialFieldType.Exists;
+                    return SpecialFieldType.Exist;
                 case FlowType.Lookup:
                     return SpecialFieldType.Lookup;
                 case FlowType.Min:
-                    return SpecialFieldType.Minimum;
+                    return SpecialFieldType.Min;
                 case FlowType.Count:
                     return SpecialFieldType.Count;
                 // Any flow type not listed, Sum included, maps to Sum.

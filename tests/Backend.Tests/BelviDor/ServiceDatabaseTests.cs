@@ -23,7 +23,7 @@ namespace Backend.Tests.BelviDor
 
                 var sql = entities.ScheduledTaskEntities.Where(t => t.User.Uuid == owner && t.Reports.Any()).ToString();
 
-                Assert.Contains("FROM [dbo].[ScheduledTask]", sql);
+                Assert.Contains("[dbo].[ScheduledTask] AS", sql);
                 Assert.Contains("[dbo].[User]", sql);
                 Assert.Contains("[dbo].[ScheduledTaskReport]", sql);
             }

@@ -136,7 +136,20 @@ namespace Telrirex.Data.Ado
 			private DataTable GetTables(object[] restrictions)
 			{
 				string[] tableRestrictions = ToStringRestrictions(restrictions);
-				DataTable tables = tableRestrictions == null ? myConnection.GetSchema("Tables") : myConnection.GetSchema("Tables", tableRestrictions);
+				DataTable tables;
+				try
+				{
+					tables = tableRestrictions == null ? myConnection.GetSchema("Tables") : myConnection.GetSchema("Tables", tableRestrictions);
+				}
+				catch (ArgumentNullException) when (myConnection is OdbcConnection)
+				{
+					// An ODBC provider built without its metadata collections (Mono's) cannot
+					// answer GetSchema, so the standard INFORMATION_SCHEMA views are read.
+					return ReadInformationSchema(
+						"SELECT table_catalog, table_schema, table_name, table_type FROM information_schema.tables " +
+						"WHERE table_schema NOT IN ('information_schema', 'pg_catalog')", tableRestrictions, "table_catalog", "table_schema", "table_name", "table_type");
+				}
+
 				if (myConnection is OdbcConnection)
 				{
 					using (DataTable views = tableRestrictions == null ? myConnection.GetSchema("Views") : myConnection.GetSchema("Views", tableRestrictions))
@@ -149,6 +162,36 @@ namespace Telrirex.Data.Ado
 				}
 
 				return tables;
+			}
+
+			/// <summary>
+			/// Rows of an INFORMATION_SCHEMA query; each non-null restriction adds an equality
+			/// condition on the column at its position, as a parameter.
+			/// </summary>
+			private DataTable ReadInformationSchema(string sql, string[] restrictions, params string[] restrictionColumns)
+			{
+				using (var command = myConnection.CreateCommand())
+				{
+					for (int i = 0; restrictions != null && i < restrictions.Length && i < restrictionColumns.Length; i++)
+					{
+						if (restrictions[i] != null)
+						{
+							sql += " AND " + restrictionColumns[i] + " = ?";
+							var parameter = command.CreateParameter();
+							parameter.Value = restrictions[i];
+							command.Parameters.Add(parameter);
+						}
+					}
+
+					command.CommandText = sql;
+					var result = new DataTable();
+					using (var reader = command.ExecuteReader())
+					{
+						result.Load(reader);
+					}
+
+					return result;
+				}
 			}
 
 			/// <summary>

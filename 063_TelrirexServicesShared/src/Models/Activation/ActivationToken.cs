@@ -12,6 +12,7 @@ using Jet.Encryption;
 using GartaDex;
 using Telrirex.PlatformIntegration;
 using Telrirex.Services.Shared;
+using ServiceStack;
 using ServiceStack.Text;
 
 namespace Telrirex.Services.Shared.Models.Activation
@@ -129,6 +130,14 @@ namespace Telrirex.Services.Shared.Models.Activation
                 throw;
             }
         }
+        // The getters that ServiceStack emits can't read the [DataMember] constants below:
+        // members are read through plain reflection.
+        static ActivationToken()
+        {
+            JsConfig.InitStatics();
+            ReflectionOptimizer.Instance = RuntimeReflectionOptimizer.Provider;
+        }
+
         public static bool UserHasValidTokenCached()
 		{
             return PlatformIntegrationService.Instance.UserHasValidTokenCached();

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using Microsoft.Data.Sqlite;
+using Telrirex.Data;
+using Telrirex.Data.Ado;
+using Telrirex.Data.Shared;
+using Telrirex.Data.Shared.Ado;
+using Xunit;
+
+namespace Backend.Tests.TelrirexData
+{
+    public class SqliteDataSourceTests : IDisposable
+    {
+        private readonly string myPath = Path.Combine(Path.GetTempPath(), "telrirex-data-" + Guid.NewGuid().ToString("N") + ".db");
+
+        public SqliteDataSourceTests()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText =
+                    "CREATE TABLE Customer (No TEXT PRIMARY KEY, Name TEXT, City TEXT, Balance NUMERIC);" +
+                    "INSERT INTO Customer VALUES ('C1', 'Ann', 'Paris', 10), ('C2', 'Bob', 'Oslo', 20), ('C3', 'Cid', 'Paris', 30);";
+                command.ExecuteNonQuery();
+            }
+        }
+
+        public void Dispose()
+        {
+            SqliteConnection.ClearAllPools();
+            File.Delete(myPath);
+        }
+
+        private SqliteDataSource Open()
+        {
+            var info = new AdoDataSourceInfo("Local");
+            info.AdoConnectionString.Value = "Data Source=" + myPath;
+            var dataSource = new SqliteDataSource(info, string.Empty);
+            dataSource.Open();
+            return dataSource;
+        }
+
+        [Fact]
+        public void Lists_tables_and_fields_and_reads_filtered_records()
+        {
+            using (var dataSource = Open())
+            {
+                var table = dataSource.Schema.Tables["Customer"];
+                Assert.Equal(new[] { "Balance", "City", "Name", "No" }, table.Fields.Select(field => field.Name));
+                Assert.Equal(new[] { "No" }, table.PrimaryKey.ToArray());
+
+                var query = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "No", "Name" });
+                query.StringFilters.Add("City", "Paris");
+                var rows = (object[,])dataSource.ExecuteQuery(query);
+
+                Assert.Equal(2, rows.GetLength(0));
+                Assert.Equal(new object[] { "C1", "Ann", "C3", "Cid" }, rows.Cast<object>().ToArray());
+            }
+        }
+
+        [Fact]
+        public void Sums_and_counts_only_the_records_the_filter_keeps()
+        {
+            using (var dataSource = Open())
+            {
+                var sum = new QueryInfo(QueryTypes.Sum, "Customer", "Balance");
+                sum.StringFilters.Add("No", "C2..C3");
+                var count = new QueryInfo(QueryTypes.Count, "Customer");
+                count.StringFilters.Add("Name", "<>Bob");
+
+                Assert.Equal(50d, dataSource.ExecuteQuery(sum));
+                Assert.Equal(2, dataSource.ExecuteQuery(count));
+            }
+        }
+    }
+}
