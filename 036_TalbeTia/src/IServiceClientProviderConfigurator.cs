@@ -18,7 +18,7 @@ namespace TalbeTia
 
         string IdentityToken { get; set; }
 
-        string TelrirexHubUri { get; set; }
+        string JetHubUri { get; set; }
 
         string ClientId { get; }
 

@@ -6,6 +6,7 @@ namespace TalbeTia
     using GartaDex;
     using GartaDex.Attributes;
     using GartaDex.Resources;
+    using Telemetry = Telrirex.Telemetry;
     using System;
     using System.IO;
 
@@ -504,7 +505,7 @@ namespace TalbeTia
             {
                 // Express and Jet Financials never use centralized settings, whatever the file or
                 // setter holds. The field is overwritten on every read.
-                if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsJetFinancials)
+                if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsTelrirexFinancials)
                 {
                     useCentralizedSettings = false;
                 }
@@ -954,7 +955,7 @@ namespace TalbeTia
             }
 
             string tmpJetHubUri;
-            JetHubUri = EnvironmentUtility.TryGetJetHubUrl(out tmpJetHubUri) ? tmpJetHubUri : string.Empty;
+            JetHubUri = EnvironmentUtility.TryGetTelrirexHubUrl(out tmpJetHubUri) ? tmpJetHubUri : string.Empty;
             string tmpAuthenticationType;
             if (EnvironmentUtility.TryGetAuthenticationType(out tmpAuthenticationType))
             {
@@ -999,8 +1000,8 @@ namespace TalbeTia
             AlwaysOverwriteDataWithSnippet = false;
             // Financials, real or simulated, show these buttons disabled. All other products hide
             // them.
-            JfxRibbon = (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)?RibbonButtonMode.HideDisabled:RibbonButtonMode.Hide;
-            RunRibbon = (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)?RibbonButtonMode.HideDisabled:RibbonButtonMode.Hide;
+            JfxRibbon = (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)?RibbonButtonMode.LargeButtons:RibbonButtonMode.SplitButton;
+            RunRibbon = (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)?RibbonButtonMode.LargeButtons:RibbonButtonMode.SplitButton;
 
             HasRegisteredExpress = false;
             IdentityToken = string.Empty;
@@ -1035,7 +1036,7 @@ namespace TalbeTia
                 HideRibbonItem(RibbonItems.JfxNP);
 
                 // A functional trial gets the Jfx items back after they were hidden above.
-                if (ProductManager.Instance.TrialType == TrialType.Functional)
+                if (ProductManager.Instance.TrialType == TrialType.ActiveTrial)
                 {
                     ShowRibbonItem(RibbonItems.JfxNL);
                     ShowRibbonItem(RibbonItems.JfxNF);

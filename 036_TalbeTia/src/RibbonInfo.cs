@@ -88,7 +88,7 @@ namespace TalbeTia
                 // and only when trial-eligible or not Express.
                 if (!ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials)
                 {
-                    if (ProductManager.Instance.TrialType == TrialType.Eligible || !ProductManager.Instance.IsExpress)
+                    if (ProductManager.Instance.TrialType == TrialType.PreTrial || !ProductManager.Instance.IsExpress)
                     {
                         items |= RibbonItems.JfxNL | RibbonItems.JfxNF | RibbonItems.JfxNP;
                     }
@@ -161,7 +161,7 @@ namespace TalbeTia
                 {
                     // Same rule as for adding the Jfx N buttons by default: trial-eligible or not
                     // Express.
-                    return ProductManager.Instance.TrialType == TrialType.Eligible || !ProductManager.Instance.IsExpress;
+                    return ProductManager.Instance.TrialType == TrialType.PreTrial || !ProductManager.Instance.IsExpress;
                 }
 
                 case RibbonItems.Upload:

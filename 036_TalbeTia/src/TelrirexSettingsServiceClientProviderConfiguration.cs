@@ -54,11 +54,11 @@ namespace TalbeTia
             Save();
         }
 
-        public string TelrirexHubUri
+        public string JetHubUri
         {
-            get => TelrirexSettings.Instance.TelrirexHubUri;
+            get => TelrirexSettings.Instance.JetHubUri;
 
-            set => TelrirexSettings.Instance.TelrirexHubUri = value;
+            set => TelrirexSettings.Instance.JetHubUri = value;
         }
 
         /// <summary>

@@ -149,7 +149,7 @@ namespace Telrirex.DynamicWebServices
 		}
 		System.Text.Encoding encoding = (base.RequestEncoding != null) ? base.RequestEncoding : new System.Text.UTF8Encoding(false);
 		System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(message.Stream, encoding, bufferSize);
-		return new Jet.DynamicWebServices.SoapXmlTextWriter(streamWriter);
+		return new Telrirex.DynamicWebServices.SoapXmlTextWriter(streamWriter);
 	}
 ";
 			service.Members.Add(snippet);
@@ -179,7 +179,7 @@ namespace Telrirex.DynamicWebServices
 		private static void AddAuthorizationMembers(CodeTypeDeclaration service)
 		{
 			// Implement IOffice365Authorization
-			service.BaseTypes.Add(new CodeTypeReference("Jet.DynamicWebServices.IOffice365Authorization"));
+			service.BaseTypes.Add(new CodeTypeReference("Telrirex.DynamicWebServices.IOffice365Authorization"));
 
 			var groupName = Guid.NewGuid().ToString();
 

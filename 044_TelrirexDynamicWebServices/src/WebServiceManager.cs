@@ -10,7 +10,7 @@ namespace Telrirex.DynamicWebServices
 	{
 		private const string WebServicesAssemblyName = "Jet.DynamicWebServices.dll";
 
-		private const string DynamicNavWebServiceClassName = "Jet.DynamicWebServices.DynamicNavWebService";
+		private const string DynamicNavWebServiceClassName = "Telrirex.DynamicWebServices.DynamicNavWebService";
 		private const string OrchestratedDynamicNavWebService = "Jet.DynamicWebServices.OrchestratedDynamicNavWebService";
 
 		[ThreadStatic]
@@ -63,23 +63,23 @@ namespace Telrirex.DynamicWebServices
 				{
 					case NavWebServiceAuthenticationType.Windows:
 						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Windows, webServiceInfo.Type, webServiceInfo.UserId, webServiceInfo.Password, webServiceInfo.Domain, webServiceInfo.TenantId, "", "", "", "", callerIsJetHub);
-					case NavWebServiceAuthenticationType.Basic:
-						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Basic, webServiceInfo.Type, webServiceInfo.UserId, webServiceInfo.Password, "", webServiceInfo.TenantId, "", "", "", "", callerIsJetHub);
-					case NavWebServiceAuthenticationType.UserPassword:
-						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.UserPassword, webServiceInfo.Type, webServiceInfo.UserId, webServiceInfo.Password, "", webServiceInfo.TenantId, "", "", "", "", callerIsJetHub);
+					case NavWebServiceAuthenticationType.UserName:
+						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.UserName, webServiceInfo.Type, webServiceInfo.UserId, webServiceInfo.Password, "", webServiceInfo.TenantId, "", "", "", "", callerIsJetHub);
+					case NavWebServiceAuthenticationType.NavUserPassword:
+						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.NavUserPassword, webServiceInfo.Type, webServiceInfo.UserId, webServiceInfo.Password, "", webServiceInfo.TenantId, "", "", "", "", callerIsJetHub);
 
 					case NavWebServiceAuthenticationType.Office365:
 						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Office365, webServiceInfo.Type, "", "", "", webServiceInfo.TenantId, webServiceInfo.Office365AzureActiveDirectoryTenantId, webServiceInfo.Office365ClientApplicationId, webServiceInfo.Office365ServerApplicationIdUri, "", callerIsJetHub, webServiceInfo.Microsoft365AzureActiveDirectorySecret, webServiceInfo.Microsoft365UserAccountId);
 
-					case NavWebServiceAuthenticationType.Dynamics365Online:
-						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Dynamics365Online, webServiceInfo.Type, "", "", "", webServiceInfo.TenantId, webServiceInfo.Office365AzureActiveDirectoryTenantId, webServiceInfo.Office365ClientApplicationId, webServiceInfo.Office365ServerApplicationIdUri, webServiceInfo.Dynamics365AuthenticationTenant, callerIsJetHub, webServiceInfo.Microsoft365AzureActiveDirectorySecret, webServiceInfo.Microsoft365UserAccountId);
+					case NavWebServiceAuthenticationType.Dynamics365:
+						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Dynamics365, webServiceInfo.Type, "", "", "", webServiceInfo.TenantId, webServiceInfo.Office365AzureActiveDirectoryTenantId, webServiceInfo.Office365ClientApplicationId, webServiceInfo.Office365ServerApplicationIdUri, webServiceInfo.Dynamics365AuthenticationTenant, callerIsJetHub, webServiceInfo.Microsoft365AzureActiveDirectorySecret, webServiceInfo.Microsoft365UserAccountId);
 
 					default:
-						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Unknown, webServiceInfo.Type, "", "", "", "", "", "", "", "", false);
+						return this.GetWebService(webServiceInfo.Name, webServiceInfo.WebServiceServer, webServiceInfo.WebServicePort, webServiceInfo.WebServiceInstance, webServiceInfo.WebServiceTimeout, webServiceInfo.WebServiceUsesSsl, webServiceInfo.UseSoapEnabled, webServiceInfo.UseOdataEnabled, NavWebServiceAuthenticationType.Windows, webServiceInfo.Type, "", "", "", "", "", "", "", "", false);
 				}
 			}
 
-			return this.GetWebService(info.Name, info.WebServiceServer, info.WebServicePort, info.WebServiceInstance, info.WebServiceTimeout, info.WebServiceUsesSsl, info.UseSoapEnabled, info.UseOdataEnabled, NavWebServiceAuthenticationType.Unknown, info.Type, "", "", "", "", "", "", "", "", callerIsJetHub);
+			return this.GetWebService(info.Name, info.WebServiceServer, info.WebServicePort, info.WebServiceInstance, info.WebServiceTimeout, info.WebServiceUsesSsl, info.UseSoapEnabled, info.UseOdataEnabled, NavWebServiceAuthenticationType.Windows, info.Type, "", "", "", "", "", "", "", "", callerIsJetHub);
 		}
 
 		public void Reset()

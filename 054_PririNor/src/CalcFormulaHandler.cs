@@ -14,7 +14,7 @@ namespace PririNor
         /// Evaluates the CalcFormula field in a designer query
         /// </summary>
         /// <returns>The value computed by the CalcFormula (Can be a double, int or string).</returns>
-        public static object EvaluateCalcFormula(string calcFormula, Data.Shared.RecordKey key)
+        public static object EvaluateCalcFormula(string calcFormula, Telrirex.Data.Shared.RecordKey key)
         {
             // The key is checked before the formula, so a call with both missing reports the key.
             if (key == null)

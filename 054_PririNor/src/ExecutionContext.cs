@@ -13,7 +13,6 @@ using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Nav;
 using PririNor.Engine;
 using PririNor.Models;
-using PririNor.Properties;
 using GartaDex;
 using Telrirex.Excel.Shared;
 using Telrirex.Services.Shared;
@@ -88,7 +87,7 @@ namespace PririNor
             get { return myDataSources; }
         }
 
-        private Dictionary<string, Data.ITelrirexDataSource> OpenDataSources { get; } = new Dictionary<string, Data.ITelrirexDataSource>(StringComparer.CurrentCultureIgnoreCase);
+        private Dictionary<string, ITelrirexDataSource> OpenDataSources { get; } = new Dictionary<string, ITelrirexDataSource>(StringComparer.CurrentCultureIgnoreCase);
 
         public IBudgetDataSource BudgetDataSource { get; }
 
@@ -268,7 +267,7 @@ namespace PririNor
         /// An empty name means the default data source. A cached source that has been disposed is
         /// dropped and rebuilt.
         /// </summary>
-        public Data.ITelrirexDataSource OpenDataSource(string name)
+        public ITelrirexDataSource OpenDataSource(string name)
         {
             if (string.IsNullOrEmpty(name))
                 name = DefaultDataSourceName;
@@ -278,8 +277,8 @@ namespace PririNor
 
             if (OpenDataSources.ContainsKey(name) && OpenDataSources[name].Disposed)
                 OpenDataSources.Remove(name);
-            Data.ITelrirexDataSource dataSource;
-            if (OpenDataSources.TryGetValue(name, out Data.ITelrirexDataSource telrirexDataSource))
+            ITelrirexDataSource dataSource;
+            if (OpenDataSources.TryGetValue(name, out ITelrirexDataSource telrirexDataSource))
             {
                 dataSource = telrirexDataSource;
             }

@@ -6,7 +6,7 @@ using System.Xml.Linq;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using ResharperJetBrains.Annotations;
+using JetBrains.Annotations;
 using GartaDex;
 
 namespace PririNor

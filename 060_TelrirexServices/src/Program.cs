@@ -26,7 +26,7 @@ namespace Telrirex.Services
       {
         // Clearing first means tasks and notices are scheduled afresh, not added beside existing
         // ones.
-        ScheduledEventMaster.Scheduler.Clear();
+        ScheduledEventMaster.Scheduler.Clear().GetAwaiter().GetResult();
         ScheduledEventMaster.ScheduleScheduledTasksAsync();
         ScheduledEventMaster.ScheduleBudgetNotificationsAsync();
       }

@@ -25,7 +25,6 @@ using Telrirex.Services.Shared;
 using Telrirex.Services.Shared.CustomContexts;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Activation;
-using Telrirex.Services.Shared.Models.Convert;
 using Telrirex.Services.Shared.Models.Email;
 using GartaDex;
 using BelviDor.Database.Entities;

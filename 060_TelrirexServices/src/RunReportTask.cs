@@ -14,7 +14,6 @@ namespace Telrirex.Services
     using PririNor.Application.Models;
 
     using GartaDex;
-    using GartaDex.Models.Report;
     using GartaDex.Resources;
 
     /// <summary>

@@ -105,7 +105,7 @@ namespace Telrirex.Services
 
             // If the start time is in the past, we will fire it immediately.
             RemoveScheduledTriggers(job.Key);
-            Quartz.Collection.ISet<ITrigger> newTriggers;
+            ISet<ITrigger> newTriggers;
 
             if (scheduleEvent.RecurrenceType == RecurrenceType.Daily || scheduleEvent.RecurrenceType == RecurrenceType.Weekly)
             {
@@ -127,12 +127,12 @@ namespace Telrirex.Services
             newTriggers = BuildEventTriggers(scheduleEvent);
 
             // Schedule all
-            Scheduler.ScheduleJob(job, newTriggers, true);
+            Scheduler.ScheduleJob(job, newTriggers.ToList(), true).GetAwaiter().GetResult();
 
             // Enable/Disable job
             if (scheduleEvent.IsEnabled)
             {
-                Scheduler.ResumeJob(job.Key);
+                Scheduler.ResumeJob(job.Key).GetAwaiter().GetResult();
                 // This is the earliest next fire time across all triggers. First throws if the job
                 // has no triggers.
                 scheduleEvent.NextRunTime = GetSortedTriggerTimesOfJob(job).First();
@@ -140,7 +140,7 @@ namespace Telrirex.Services
             else
             {
                 // A paused job keeps its triggers stored, so resuming it later needs no rebuild.
-                Scheduler.PauseJob(job.Key);
+                Scheduler.PauseJob(job.Key).GetAwaiter().GetResult();
             }
             return scheduleEvent;
         }
@@ -155,7 +155,7 @@ namespace Telrirex.Services
         {
             // Returns the next UTC fire time of each trigger in ascending order. Duplicates are
             // kept. A trigger with no next fire time makes Value throw.
-            List<ITrigger> jobTriggers = Scheduler.GetTriggersOfJob(job.Key).ToList();
+            List<ITrigger> jobTriggers = Scheduler.GetTriggersOfJob(job.Key).GetAwaiter().GetResult().ToList();
             List<DateTime> jobTriggerStartTimes = new List<DateTime>();
 
             jobTriggers.ForEach(t =>
@@ -179,9 +179,9 @@ namespace Telrirex.Services
             JobKey jobKey = JobKey.Create(id.ToString(), groupKey);
 
             // Deleting a job that does not exist does nothing.
-            if (Scheduler.CheckExists(jobKey))
+            if (Scheduler.CheckExists(jobKey).GetAwaiter().GetResult())
             {
-                Scheduler.DeleteJob(jobKey);
+                Scheduler.DeleteJob(jobKey).GetAwaiter().GetResult();
             }
         }
 
@@ -193,7 +193,7 @@ namespace Telrirex.Services
             ServiceLogger.LogEnterMethod(ClassName, "ScheduleScheduledTasksAsync");
 
             // Create the job, add it to the scheduler
-            Scheduler.Start();
+            Scheduler.Start().GetAwaiter().GetResult();
 
             await Task.Run(
                     () =>
@@ -218,7 +218,7 @@ namespace Telrirex.Services
             ServiceLogger.LogEnterMethod(ClassName, "ScheduleBudgetNotificationsAsync");
 
             // Create the job, add it to the scheduler
-            Scheduler.Start();
+            Scheduler.Start().GetAwaiter().GetResult();
 
             await Task.Run(
                     () =>
@@ -246,7 +246,7 @@ namespace Telrirex.Services
         static IScheduler GetScheduler()
         {
             ISchedulerFactory schedulerFactory = new StdSchedulerFactory(GetAdoJobStoreProperties());
-            return schedulerFactory.GetScheduler();
+            return schedulerFactory.GetScheduler().GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -281,7 +281,7 @@ namespace Telrirex.Services
                         },
                         {
                             "quartz.dataSource.default.provider",
-                            "SqlServer-20"
+                            "SqlServer"
                         },
                         {
                             "quartz.jobStore.type",
@@ -304,9 +304,9 @@ namespace Telrirex.Services
         /// </summary>
         /// <param name="scheduledEvent">The scheduled event.</param>
         /// <returns>The triggers.</returns>
-        static Quartz.Collection.ISet<ITrigger> BuildEventTriggers(ScheduledEventBase scheduledEvent)
+        static ISet<ITrigger> BuildEventTriggers(ScheduledEventBase scheduledEvent)
         {
-            Quartz.Collection.ISet<ITrigger> theTriggers;
+            ISet<ITrigger> theTriggers;
 
             // Build triggers based on how often they're supposed to run.
             theTriggers = scheduledEvent.Recurrence.GetTriggers(scheduledEvent.TriggerId, GetTimeZoneInfo(scheduledEvent.TimeZone));
@@ -326,7 +326,7 @@ namespace Telrirex.Services
         static void RemoveScheduledTriggers(JobKey jobKey)
         {
             List<TriggerKey> keys = new List<TriggerKey>();
-            List<ITrigger> jobTriggers = Scheduler.GetTriggersOfJob(jobKey).ToList();
+            List<ITrigger> jobTriggers = Scheduler.GetTriggersOfJob(jobKey).GetAwaiter().GetResult().ToList();
 
             jobTriggers.ForEach(
                 delegate(ITrigger trigger) { keys.Add(trigger.Key); });
@@ -334,7 +334,7 @@ namespace Telrirex.Services
             // The unschedule call is skipped when the job has no triggers.
             if (keys.Count > 0)
             {
-                Scheduler.UnscheduleJobs(keys);
+                Scheduler.UnscheduleJobs(keys).GetAwaiter().GetResult();
             }
         }
 

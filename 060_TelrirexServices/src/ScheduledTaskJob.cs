@@ -3,7 +3,6 @@ using BelviDor.Database.Entities;
 using Jet.Encryption;
 using Telrirex.Services.Client;
 using Telrirex.Services.Client.ServiceClientProviders;
-using Telrirex.Services.ServiceClientProviders;
 using Telrirex.Services.Shared;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Activation;
@@ -47,7 +46,7 @@ namespace Telrirex.Services
 
         #region Execute Methods
 
-        public void Execute(IJobExecutionContext context)
+        public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
         {
             // BuildJob stores the task ID as a string under TaskIdKey. A missing or non-numeric
             // value makes Parse throw before anything is logged.
@@ -56,6 +55,7 @@ namespace Telrirex.Services
 
             SmtpMailer mailer = new SmtpMailer(JetServicesSettings.Instance.SmtpServer, JetServicesSettings.Instance.SmtpPort, JetServicesSettings.Instance.SmtpSendTimeout, JetServicesSettings.Instance.SmtpUseSsl);
             ScheduledTaskJob.ExecuteQuartzJob(taskId, context, mailer);
+            return System.Threading.Tasks.Task.CompletedTask;
         }
 
         public static void ExecuteTask(long taskId, IMailer mailer, Guid sessionId)

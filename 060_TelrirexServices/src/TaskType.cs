@@ -1,6 +1,4 @@
-using GartaDex.Client;
 using Quartz;
-using JetRun = GartaDex.Models.Run;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Email;
 using TimeZoneConverter;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Telrirex.Services.Shared;
+using Telrirex.Services.Shared.Models;
 
 namespace Telrirex.Services.Client
 {

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows;
+using TalbeTia.UI.Extensions;
 
 namespace TalbeTia.UI.Controls
 {
@@ -9,5 +11,13 @@ namespace TalbeTia.UI.Controls
     [Obfuscation(Exclude = true)]
     public class CustomWindow : Window
     {
+        /// <summary>
+        /// Every descendant of type T under the given element.
+        /// </summary>
+        public IEnumerable<T> FindVisualChildren<T>(DependencyObject parent)
+            where T : DependencyObject
+        {
+            return parent.FindVisualChildren<T>();
+        }
     }
 }

@@ -522,7 +522,7 @@ namespace Telrirex.Data.Cubes
             if (query.SortFields.Count > 0)
             {
                 //Pull in all the sorted records and return the one we need
-                var allValues = new GartaDex.ValueCollection(this.QueryValues(query));
+                var allValues = new GartaDex.ValueCollection(this.QueryValues((ILimitableQuery)query));
                 return allValues[query.RecordNumber];
             }
 
@@ -565,7 +565,7 @@ namespace Telrirex.Data.Cubes
             if (query.SortFields.Count > 0)
             {
                 //Pull in all the sorted records and return the one we need
-                var allRecords = new GartaDex.ValueCollection(this.QueryRecords(query));
+                var allRecords = new GartaDex.ValueCollection(this.QueryRecords((ILimitableQuery)query));
                 return allRecords[query.RecordNumber];
             }
 
@@ -716,7 +716,7 @@ namespace Telrirex.Data.Cubes
             {
                 using (Impersonator.Impersonate())
                 {
-                    using (var cmd = new AdomdCommand(this.BuildCubeValueQueryString(query), this.Connection))
+                    using (var cmd = new AdomdCommand(this.BuildCubeValueQueryString((IQuery)query), this.Connection))
                     {
                         reader = cmd.ExecuteReader();
                         if (reader.Read())
@@ -828,8 +828,9 @@ namespace Telrirex.Data.Cubes
         /// <inheritdoc />
         protected override void AddLookupFields(TableInfo table, FieldCollection fields, bool orderFields)
         {
-            foreach (var field in table.Fields.GetEnumerator(orderFields))
+            for (var fieldEnumerator = table.Fields.GetEnumerator(orderFields); fieldEnumerator.MoveNext();)
             {
+                var field = fieldEnumerator.Current;
                 if (this.IsLookupField(field))
                 {
                     fields.Add(field.Name);
@@ -2792,7 +2793,7 @@ namespace Telrirex.Data.Cubes
                     for (int i = 0; i < totalSize; i++)
                     {
                         string caption = captionsOnly[i];
-                        var type = LookupValueType.Integer;
+                        var type = LookupValueType.Numeric;
                         if (CubeSchema.IsDate(firstChild.ParentLevel.LevelType))
                         {
                             // The formatting and parsing is necessary when retrieving date values directly from the cube because the
@@ -2801,7 +2802,7 @@ namespace Telrirex.Data.Cubes
                             // as the key to the data source whereas the date string is needed for the user's benefit
                             DateUtility.TryParseDate(captionsOnly[i], out var serialDate);
                             caption = serialDate.ToShortDateString();
-                            type = LookupValueType.DateTime;
+                            type = LookupValueType.Date;
                         }
                         thisLevelValues.Add(new LookupValue(caption, caption, type, null));
                     }

@@ -259,7 +259,7 @@ namespace Telrirex.Data.SynapseWithFandSC
         {
             // Only this source type asks for a stored-token refresh; others open without one.
             if (Info.Type != DataSourceType.SynapseWithFandSC) return;
-            Mediator.Instance.NotifyAction(MediatorNotifications.RefreshSynapseWithFandSCStoredToken, Info);
+            Mediator.Instance.NotifyAction(MediatorNotifications.SynapseWithFandSCSignIn, Info);
         }
     }
 }

@@ -10,4 +10,12 @@ namespace Telrirex.Excel.Shared
         /// </summary>
         public const string TelrirexSnippetsNamespaceUri = "http://www.vendor.example/snippets.ns";
     }
+
+    /// <summary>
+    /// Element names of the snippet XML.
+    /// </summary>
+    internal static class Snippets
+    {
+        public const string LocationElement = "location";
+    }
 }

@@ -51,7 +51,7 @@ namespace Telrirex.Excel.Shared.Replication
         /// Gets the type of replicator as a <see cref="ReplicatorTypes"/> value.
         /// </summary>
         /// <value>The type of the replicator.</value>
-        protected override ReplicatorTypes ReplicatorType => ReplicatorTypes.Sheet;
+        protected override ReplicatorTypes ReplicatorType => ReplicatorTypes.Sheets;
 
         // Expands the replicator.
         protected override void ExpandReplicator(object[] values)

@@ -1,8 +1,8 @@
 namespace PririNor.Engine
 {
     using System;
-    using Analytics;
-    using Analytics.Models;
+    using Telrirex.Analytics;
+    using Telrirex.Analytics.Models;
 
     /// <summary>
     /// Responsible for initializing the Telrirex Analytics Platform with the appropriate values for this service.

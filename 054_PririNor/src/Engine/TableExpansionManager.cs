@@ -7,7 +7,6 @@ using PririNor.EPPlus;
 using PririNor.Extensions;
 using PririNor.Models;
 using GartaDex;
-using GartaDex.Calculation;
 using GartaDex.Resources;
 using OfficeOpenXml;
 using OfficeOpenXml.FormulaParsing;

@@ -4,7 +4,6 @@ using System.Linq;
 using GartaDex;
 using PririNor.Models;
 using GartaDex.Resources;
-using PririNor.FormulaTokens;
 
 namespace PririNor.Extensions
 {

@@ -6,7 +6,6 @@ using PririNor.EPPlus;
 using PririNor.Engine;
 using GartaDex;
 using GartaDex.Resources;
-using GartaDex.Xml;
 using OfficeOpenXml;
 using OfficeOpenXml.FormulaParsing;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;

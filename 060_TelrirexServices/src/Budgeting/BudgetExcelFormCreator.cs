@@ -2,7 +2,6 @@ using Telrirex.Services.Shared;
 using BelviDor.Database.Entities;
 using GartaDex;
 using GartaDex.Resources;
-using Telrirex.Services.Shared.LocalizedConverters;
 using Telrirex.Services.Shared.Models.Budgeting;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;

@@ -7,10 +7,8 @@ using Quartz.Util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BelviDor.Database.Application;
 using Telrirex.Services.Shared.Models.Email;
 using System.Net;
-using Telrirex.Services.Shared.Models.Budgeting.ApproverAction;
 
 namespace Telrirex.Services.Budgeting
 {
@@ -20,7 +18,7 @@ namespace Telrirex.Services.Budgeting
 		public const string GroupKey = "BudgetScheduledNotificationJob";
 		private const string ClassName = "BudgetScheduledNotificationJob";
 
-		public void Execute(IJobExecutionContext context)
+		public System.Threading.Tasks.Task Execute(IJobExecutionContext context)
 		{
 			// The id is stored as a string in the job data by BuildJob. A missing or non-numeric
 			// value throws here, before any status can be recorded.
@@ -33,6 +31,7 @@ namespace Telrirex.Services.Budgeting
 				JetServicesSettings.Instance.SmtpSendTimeout,
 				JetServicesSettings.Instance.SmtpUseSsl);
 			ExecuteQuartzJob(budgetScheduledNotificationId, context, mailer);
+			return System.Threading.Tasks.Task.CompletedTask;
 		}
 		public static void ExecuteJob(long budgetScheduledNotification, IMailer mailer)
 		{

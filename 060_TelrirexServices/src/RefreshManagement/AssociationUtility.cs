@@ -3,7 +3,6 @@ using Telrirex.Services.Shared.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GartaDex.Models;
 
 namespace Telrirex.Services.RefreshManagement
 {

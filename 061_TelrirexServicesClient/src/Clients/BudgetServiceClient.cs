@@ -4,7 +4,6 @@ using System.Linq;
 using System.ServiceModel;
 using Telrirex.Services.Client.MessageHeaderProviders;
 using Telrirex.Services.Shared;
-using Telrirex.Services.Shared.Extensions;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Budgeting;
 using GartaDex.Resources;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ServiceModel;
 using Telrirex.Services.Client.MessageHeaderProviders;
 using Telrirex.Services.Shared;
-using Telrirex.Services.Shared.Extensions;
 using Telrirex.Services.Shared.Models;
 
 namespace Telrirex.Services.Client.Clients

@@ -23,7 +23,7 @@ namespace Telrirex.Services.Client.Clients
     /// Adapts the platform integration singleton to IPlatformService, turning cloud user records
     /// into PlatformUser objects; calls are delegated, not cached.
     /// </summary>
-    public class PlatformServiceClient : ServiceClientBase, IPlatformService
+    public class PlatformServiceClient : ServiceClientBase, Telrirex.Services.Shared.IPlatformService
     {
         public PlatformServiceClient(IHttpClient client, IWebQueryProvider webQueryProvider) : base(client, webQueryProvider, new ErrorLocalizer())
         {

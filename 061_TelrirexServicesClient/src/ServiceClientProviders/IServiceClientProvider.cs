@@ -1,5 +1,4 @@
 using Telrirex.Services.Client.Clients;
-using GartaDex.Security;
 
 namespace Telrirex.Services.Client.ServiceClientProviders
 {

@@ -1,4 +1,3 @@
-using PririNor.Services.Parsers;
 using GartaDex;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing.FormulaExpressions;

@@ -1,5 +1,4 @@
 using PririNor.EPPlus;
-using PririNor.Services.Parsers;
 using GartaDex;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing.FormulaExpressions;

@@ -1,4 +1,3 @@
-using PririNor.Services.Parsers;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing.FormulaExpressions;
 using System.Collections.Generic;

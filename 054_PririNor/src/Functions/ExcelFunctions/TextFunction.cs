@@ -10,11 +10,8 @@ using OfficeOpenXml.FormulaParsing;
 using OfficeOpenXml.FormulaParsing.FormulaExpressions;
 using OfficeOpenXml;
 using Microsoft.VisualBasic.Compatibility.VB6;
-using PririNor.Functions.Other;
 using GartaDex;
-using PririNor.Data.Shared.Telemetry;
 using Microsoft.VisualBasic;
-using PririNor.Excel.Functions.TextAndData;
 
 namespace PririNor.Functions.ExcelFunctions
 {

@@ -11,7 +11,6 @@ using Telrirex.Services.Shared;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Budgeting;
 using Telrirex.Services.Shared.Models.Email;
-using Telrirex.Services.Shared.Models.Financial;
 using GartaDex;
 using Identity = Telrirex.Services.Shared.Models.Identity;
 

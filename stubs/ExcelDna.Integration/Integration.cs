@@ -1,0 +1,122 @@
+// Stand-in for Excel-DNA's ExcelDna.Integration assembly, the host bridge of an Excel add-in, which
+// these machines lack: only the types and members the parts call. There is no Excel process here, so
+// ExcelDnaUtil.Application is whatever application object the host (or a test) sets, and queued
+// macros run at once on the calling thread.
+using System;
+
+namespace ExcelDna.Integration
+{
+    public delegate void ExcelAction();
+
+    /// <summary>
+    /// Error values Excel passes to and from worksheet functions.
+    /// </summary>
+    public enum ExcelError
+    {
+        ExcelErrorNull = 0,
+        ExcelErrorDiv0 = 7,
+        ExcelErrorValue = 15,
+        ExcelErrorRef = 23,
+        ExcelErrorName = 29,
+        ExcelErrorNum = 36,
+        ExcelErrorNA = 42,
+        ExcelErrorGettingData = 43
+    }
+
+    public static class ExcelDnaUtil
+    {
+        /// <summary>
+        /// The host's Excel application object.
+        /// </summary>
+        public static object Application { get; set; }
+    }
+
+    public static class ExcelAsyncUtil
+    {
+        public static void QueueAsMacro(ExcelAction action)
+        {
+            action();
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Method)]
+    public class ExcelFunctionAttribute : Attribute
+    {
+        public virtual string Name { get; set; }
+
+        public virtual string Description { get; set; }
+
+        public virtual string Category { get; set; }
+
+        public virtual string HelpTopic { get; set; }
+
+        public bool IsVolatile { get; set; }
+
+        public bool IsMacroType { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public class ExcelArgumentAttribute : Attribute
+    {
+        public virtual string Name { get; set; }
+
+        public virtual string Description { get; set; }
+    }
+}
+
+namespace ExcelDna.Integration.Extensibility
+{
+    public enum ext_DisconnectMode
+    {
+        ext_dm_HostShutdown = 0,
+        ext_dm_UserClosed = 1
+    }
+}
+
+namespace ExcelDna.Integration.CustomUI
+{
+    using ExcelDna.Integration.Extensibility;
+
+    public interface IRibbonControl
+    {
+        string Id { get; }
+
+        object Context { get; }
+
+        string Tag { get; }
+    }
+
+    /// <summary>
+    /// Base of a ribbon add-in: Excel asks it for the ribbon XML and tells it when it connects
+    /// and disconnects.
+    /// </summary>
+    public class ExcelRibbon
+    {
+        public virtual string GetCustomUI(string RibbonID)
+        {
+            return null;
+        }
+
+        public virtual void OnDisconnection(ext_DisconnectMode RemoveMode, ref Array custom)
+        {
+        }
+    }
+
+    /// <summary>
+    /// A task pane beside the workbook window holding a user control.
+    /// </summary>
+    public class CustomTaskPane
+    {
+        public CustomTaskPane(string title, object contentControl)
+        {
+            Title = title;
+            ContentControl = contentControl;
+        }
+
+        public string Title { get; }
+
+        public object ContentControl { get; }
+
+        public bool Visible { get; set; }
+    }
+}

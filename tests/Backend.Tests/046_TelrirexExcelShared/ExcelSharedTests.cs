@@ -1,0 +1,30 @@
+using System.Drawing;
+using System.Xml.Linq;
+using GartaDex;
+using Telrirex.Excel.Shared.Models;
+using Xunit;
+
+namespace Backend.Tests.ExcelSharedPart
+{
+    public class ExcelSharedTests
+    {
+        [Fact]
+        public void Cell_format_with_borders_round_trips_through_the_snippet_XML()
+        {
+            var format = new FormatInfo(true, Color.FromArgb(255, 10, 20, 30))
+            {
+                Bold = true,
+                Indent = 2,
+                NumberFormat = NumberFormats.Percent,
+                HorizontalAlignment = HorizontalAlignments.Right,
+                BackgroundColor = Color.FromArgb(255, 200, 100, 50)
+            };
+            format.Borders[0].Style = BorderStyle.Continuous;
+
+            var loaded = FormatInfo.LoadXml(XElement.Parse(format.ToElement().ToString()));
+
+            Assert.Equal(format, loaded);
+            Assert.Equal((4, BorderStyle.Continuous, (byte)30), (loaded.Borders.Count, loaded.Borders[0].Style, loaded.Borders[0].Color.B));
+        }
+    }
+}
