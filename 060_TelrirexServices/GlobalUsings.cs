@@ -2,3 +2,4 @@
 global using TelrirexServiceEntities = BelviDor.Database.Entities.JetServiceEntities;
 global using TelrirexServiceBase = Telrirex.Services.JetServiceBase;
 global using TelrirexServicesSettings = Telrirex.Services.JetServicesSettings;
+global using ITelrirexDataSource = Telrirex.Data.IJetDataSource;

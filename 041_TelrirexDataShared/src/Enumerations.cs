@@ -14,7 +14,9 @@ namespace Telrirex.Data.Shared
     Parens,
     Operator,
     Range,
-    Literal
+    Literal,
+
+    Colon
   }
 
   /// <summary>
@@ -641,7 +643,19 @@ namespace Telrirex.Data.Shared
     /// <summary>
     /// This value identifies an unkown query type.
     /// </summary>
-    Unknown
+    Unknown,
+
+    TableFields,
+
+    FieldLookup,
+
+    LinkDetails,
+
+    DataManipulation,
+
+    Parent,
+
+    Child
   };
 
   /// <summary>
@@ -662,7 +676,15 @@ namespace Telrirex.Data.Shared
   {
     Data,
     QueryString,
-    DrilldownQueryString
+    DrilldownQueryString,
+
+    Text,
+
+    Image,
+
+    RowsArray,
+
+    Record
   };
 
   /// <summary>
@@ -714,6 +736,8 @@ namespace Telrirex.Data.Shared
 
     Min,
     Max,
+
+    Lookup
   }
 
   [ Obfuscation( Exclude = true ) ]

@@ -85,6 +85,14 @@ namespace Telrirex.Data.Shared
 			return HasToken && Token.Value == value;
 		}
 
+		public const string OrToken = "|";
+		public const string AndToken = "&";
+		public const string LeftParenthesisToken = "(";
+		public const string RightParenthesisToken = ")";
+		public const string RangeToken = "..";
+		public const string WildcardToken = "*";
+		public const string SpecialCharactersEscapeToken = "@@";
+
 		private FilterToken GetCurrentToken()
 		{
 			string value = Filter.Substring(StartOfToken, EndOfToken - StartOfToken);

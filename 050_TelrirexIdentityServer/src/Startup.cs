@@ -61,6 +61,8 @@ namespace Telrirex.IdentityServer
 
             services.AddMvc(options =>
             {
+                // UseMvcWithDefaultRoute below needs the pre-3.0 routing.
+                options.EnableEndpointRouting = false;
                 options.Filters.Add<CultureFilterAttribute>();
                 options.Filters.Add<SecurityHeadersFilterAttribute>();
 
@@ -217,6 +219,10 @@ namespace Telrirex.IdentityServer
         // This method gets called by the runtime. Use this method to configure the HTTP request pipeline
         public void Configure(IApplicationBuilder app, IHostingEnvironment env)
         {
+            // The server runs below the hub as "identity" (Authority + "identity"); IIS gives that
+            // path base, and this gives it on Kestrel. Under IIS the path no longer starts with it.
+            app.UsePathBase("/identity");
+
             if (env.IsDevelopment())
             {
                 app.UseDeveloperExceptionPage();

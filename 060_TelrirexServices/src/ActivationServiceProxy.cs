@@ -5,7 +5,6 @@ using System.Security.Claims;
 using System.Text;
 using Telrirex.Data.Shared;
 using Telrirex.Services.AccessManagement;
-using Telrirex.Services.PingPong;
 using Telrirex.Services.Shared;
 using Telrirex.Services.Shared.Models.Activation;
 using BelviDor.Database.Entities;

@@ -1,8 +1,6 @@
-using Telrirex.Data.Excel;
 using Telrirex.Services.Client;
 using Telrirex.Services.InstanceProviders;
 using Telrirex.Services.Shared;
-using Telrirex.Services.Wcf;
 using BelviDor.Accounts.Wcf;
 using GartaDex;
 using GartaDex.Resources;

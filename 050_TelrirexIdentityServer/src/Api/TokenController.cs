@@ -62,7 +62,7 @@ namespace Telrirex.IdentityServer.Api
                 var defaultTenant = IdentityConstants.Settings.DefaultTenantUuid;
                 // The principal always carries the default tenant and the looked-up user's admin
                 // flag, whatever the caller's own identity.
-                var principal = new JetPrincipal(userModel.Uuid, defaultTenant, provider, resolver, userModel.IsAdmin, "");
+                var principal = new JetPrincipal(userModel.Uuid, defaultTenant, provider, resolver, type, userModel.IsAdmin, "");
                 var result = await myIssuer.IssueImpersonatedJwtAsync(principal);
                 return new JsonResult(new
                 {

@@ -13,7 +13,6 @@ using Telrirex.IdentityServer.Services;
 using Telrirex.IdentityServer.ViewModels;
 using GartaDex;
 using GartaDex.DomainManagement;
-using GartaDex.Extensions;
 using GartaDex.Identity;
 using GartaDex.Resources;
 using Microsoft.AspNetCore.Authentication;
@@ -59,7 +58,7 @@ namespace Telrirex.IdentityServer.Controllers
             // being shown.
             bool isAccountCenter = context?.ClientId == "5DDCFF15-7B9D-4358-A233-B7CF3202EFC9" && !String.IsNullOrEmpty(errorMessage);
             bool invalidJstUser = type == LoginExceptionType.InvalidJstUser;
-            return View(new LoginViewModel(myConfiguration, returnUrl, errorMessage, isAccountCenter, invalidJstUser, isLinkingIdentities: false));
+            return View(new LoginViewModel(myConfiguration, returnUrl, errorMessage, isAccountCenter, invalidJstUser, isLinkAccount: false));
         }
 
         [HttpPost]
@@ -68,7 +67,7 @@ namespace Telrirex.IdentityServer.Controllers
         {
             // Only the JetAccount setting selects the hosted account service. Every other value
             // falls through to Windows logon.
-            if (myConfiguration.GetAuthenticationType() == ServiceAuthenticationType.JetAccount)
+            if (myConfiguration.GetAuthenticationType() == ServiceAuthenticationType.Jet)
                 return await DoJetAccountLogin(model);
 
             return await DoWindowsLogin(model);
@@ -200,7 +199,7 @@ namespace Telrirex.IdentityServer.Controllers
 
                 // Fetch the resolver
                 var claimsResolver = new JetAccountClaimsResolver(validation.UserModel);
-                var principal = await myLoginDirector.ExecuteLoginFlow(claimsResolver, ServiceAuthenticationType.JetAccount, model.Culture);
+                var principal = await myLoginDirector.ExecuteLoginFlow(claimsResolver, ServiceAuthenticationType.Jet, model.Culture);
                 return await SignInExternalCookieAuthenticationSchemeAsync(principal, model.ReturnUrl);
             }
         }

@@ -121,7 +121,7 @@ namespace Telrirex.IdentityServer.Controllers
                     Password = u.Password
                 }).ToArray());
 
-                var isBasic = authenticationType == ServiceAuthenticationType.Basic;
+                var isBasic = authenticationType == ServiceAuthenticationType.Jet;
                 var isO365Configured = myConfiguration.IsOffice365Configured();
                 var usersWithO365 = usersToAdd.Where(u => !string.IsNullOrWhiteSpace(u.Office365EmailAddress));
 
@@ -196,7 +196,7 @@ namespace Telrirex.IdentityServer.Controllers
             using (var client = await myAccountServiceClientProvider.GetAccountServiceClientAsync())
             {
                 var authenticationType = myConfiguration.GetAuthenticationType();
-                var isBasic = authenticationType == ServiceAuthenticationType.Basic;
+                var isBasic = authenticationType == ServiceAuthenticationType.Jet;
                 var isWindows = authenticationType == ServiceAuthenticationType.Windows;
                 var isO365Configured = myConfiguration.IsOffice365Configured();
 

@@ -27,9 +27,9 @@ namespace Telrirex.IdentityServer.DomainManagement
 
             switch (type)
             {
-                case ServiceAuthenticationType.AD:
+                case ServiceAuthenticationType.Windows:
                     return new ActiveDirectoryClaimsResolver(login.Username);
-                case ServiceAuthenticationType.MSGraph:
+                case ServiceAuthenticationType.Office365:
                     return new MicrosoftGraphClaimsResolver(myTokenManager, login.Username);
                 case ServiceAuthenticationType.Jet:
                     return new JetAccountClaimsResolver(userModel);

@@ -25,9 +25,9 @@ namespace Telrirex.IdentityServer.DomainManagement
 
             switch (type)
             {
-                case ServiceAuthenticationType.AD:
+                case ServiceAuthenticationType.Windows:
                     return myActiveDirectorySearcher;
-                case ServiceAuthenticationType.MSGraph:
+                case ServiceAuthenticationType.Office365:
                     return myGraphSearcher;
                 default:
                     throw new ArgumentOutOfRangeException("authenticationType");

@@ -65,7 +65,7 @@ namespace Telrirex.IdentityServer.DomainManagement
                 ? null
                 : userValidationResponse.UserModel.Logins.FirstOrDefault(l => l.AuthenticationType == currentLoginType.ToDataMemberString()).Username;
 
-            return new JetPrincipal(userModel.Uuid, tenantUuid, identityProvider, defaultLoginResolver, userRolesResponse.IsAdmin, realLoginUsername);
+            return new JetPrincipal(userModel.Uuid, tenantUuid, identityProvider, defaultLoginResolver, currentLoginType, userRolesResponse.IsAdmin, realLoginUsername);
         }
 
         /// <summary>

@@ -8,6 +8,9 @@ using System.Threading.Tasks;
 using Telrirex.IdentityServer.TokenManagement;
 using GartaDex.DomainManagement;
 using Microsoft.Graph;
+using Microsoft.Graph.Models;
+using Microsoft.Graph.Users.Item.GetMemberGroups;
+using Microsoft.Graph.DirectoryObjects.GetByIds;
 
 namespace Telrirex.IdentityServer.DomainManagement
 {
@@ -33,7 +36,7 @@ namespace Telrirex.IdentityServer.DomainManagement
 
             // Loads the signed-in user that owns the token; Graph errors surface here as an
             // AggregateException.
-            myGraphUser = myGraphClient.Me.Request().GetAsync().Result;
+            myGraphUser = myGraphClient.Me.GetAsync().Result;
         }
 
         public MicrosoftGraphClaimsResolver(ITokenManager tokenManager, string loginUsername)
@@ -49,7 +52,7 @@ namespace Telrirex.IdentityServer.DomainManagement
                 requestMessage.Headers.Authorization = new AuthenticationHeaderValue(BearerTokenType, accessToken);
             }), null);
 
-            myGraphUser = myGraphClient.Users[WebUtility.UrlEncode(loginUsername)].Request().GetAsync().Result;
+            myGraphUser = myGraphClient.Users[WebUtility.UrlEncode(loginUsername)].GetAsync().Result;
         }
 
         public string GetLoginUsername()
@@ -92,12 +95,12 @@ namespace Telrirex.IdentityServer.DomainManagement
             var groups = new List<string>();
 
             //No need to wrap these calls with the additional methods that catch aggregate exceptions
-            var memberGroupIds = await (myGraphClient.Users[myGraphUser.Id].GetMemberGroups(true)).Request().PostAsync();
+            var memberGroupIds = (await myGraphClient.Users[myGraphUser.Id].GetMemberGroups.PostAsGetMemberGroupsPostResponseAsync(new GetMemberGroupsPostRequestBody { SecurityEnabledOnly = true }))?.Value;
             // An empty membership skips the second call, which would otherwise be sent with an
             // empty id list.
             if (memberGroupIds == null || !memberGroupIds.Any()) return Enumerable.Empty<string>();
 
-            var directoryObjects = await myGraphClient.DirectoryObjects.GetByIds(memberGroupIds.ToList()).Request().PostAsync();
+            var directoryObjects = (await myGraphClient.DirectoryObjects.GetByIds.PostAsGetByIdsPostResponseAsync(new GetByIdsPostRequestBody { Ids = memberGroupIds.ToList() })).Value;
             foreach (var graphObject in directoryObjects)
             {
                 // The id lookup can return objects that are not groups; those are skipped.

@@ -74,7 +74,7 @@ namespace Telrirex.IdentityServer.DomainManagement
             }
             catch (AggregateException aggEx)
             {
-                if (aggEx.InnerException is ServiceException serviceEx)
+                if (aggEx.InnerException is Microsoft.Graph.Models.ODataErrors.ODataError serviceEx)
                 {
                     // An expired or rejected token is turned into InvalidLoginException; every
                     // other failure is rethrown still wrapped.

@@ -12,9 +12,9 @@ namespace Telrirex.IdentityServer.DomainManagement
         public static string ToDataMemberString(this ServiceAuthenticationType authenticationType)
         {
             switch (authenticationType) {
-                case ServiceAuthenticationType.AzureActiveDirectory:
+                case ServiceAuthenticationType.Office365:
                     return "AzureActiveDirectory";
-                case ServiceAuthenticationType.ActiveDirectory:
+                case ServiceAuthenticationType.Windows:
                     return "ActiveDirectory";
                 case ServiceAuthenticationType.Jet:
                     return "Jet";
@@ -32,9 +32,9 @@ namespace Telrirex.IdentityServer.DomainManagement
         public static string ToIdentityProvider(this ServiceAuthenticationType authenticationType)
         {
             switch (authenticationType) {
-                case ServiceAuthenticationType.AzureActiveDirectory:
+                case ServiceAuthenticationType.Office365:
                     return "aad";
-                case ServiceAuthenticationType.ActiveDirectory:
+                case ServiceAuthenticationType.Windows:
                     return "Windows";
                 case ServiceAuthenticationType.Jet:
                     return "Jet";

@@ -1,5 +1,4 @@
 using GartaDex.DomainManagement;
-using GartaDex.Serialization.Errors;
 
 namespace Telrirex.IdentityServer.Exceptions
 {

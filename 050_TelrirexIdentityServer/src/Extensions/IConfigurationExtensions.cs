@@ -1,5 +1,4 @@
 using GartaDex;
-using GartaDex.Configuration;
 using Microsoft.Extensions.Configuration;
 using System;
 
@@ -26,8 +25,8 @@ namespace Telrirex.IdentityServer.Extensions
         {
             _ = configuration ?? throw new ArgumentNullException(nameof(configuration));
 
-            if (configuration.GetAuthenticationType() == ServiceAuthenticationType.AD
-                || configuration.GetAuthenticationType() == ServiceAuthenticationType.MSGraph)
+            if (configuration.GetAuthenticationType() == ServiceAuthenticationType.Windows
+                || configuration.GetAuthenticationType() == ServiceAuthenticationType.Office365)
             {
                 if (!String.IsNullOrEmpty(configuration["AppSettings:Tenant"])
                     && !String.IsNullOrEmpty(configuration["AppSettings:MicrosoftGraphClientId"])

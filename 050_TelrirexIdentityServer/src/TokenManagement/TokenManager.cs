@@ -73,16 +73,18 @@ namespace Telrirex.IdentityServer.TokenManagement
 
         private string ObtainClientCredentialsAccessToken()
         {
-            using (var client = new TokenClient(
-                Office365TokenEndpoint,
-                MicrosoftGraphClientId,
-                MicrosoftGraphClientSecret,
-                null,
-                AuthenticationStyle.BasicAuthentication))
+            using (var httpClient = new System.Net.Http.HttpClient())
             {
+                var client = new TokenClient(httpClient, new TokenClientOptions
+                {
+                    Address = Office365TokenEndpoint,
+                    ClientId = MicrosoftGraphClientId,
+                    ClientSecret = MicrosoftGraphClientSecret,
+                    ClientCredentialStyle = ClientCredentialStyle.AuthorizationHeader
+                });
                 // https://login.microsoftonline.com/<tenant>/oauth2/v2.0/token
                 // https://graph.microsoft.com/.default might be all we need
-                TokenResponse response = client.RequestClientCredentialsAsync(
+                TokenResponse response = client.RequestClientCredentialsTokenAsync(
                     "https://graph.microsoft.com/.default").Result;
 
                 if (!response.IsError && !string.IsNullOrEmpty(response.AccessToken))

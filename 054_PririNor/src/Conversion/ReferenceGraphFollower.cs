@@ -158,7 +158,7 @@ namespace PririNor.Conversion
 				var address = new ExcelAddress(formula);
 				// The sheet name is read by reflection; an address with no sheet falls back to the
 				// sheet of the current cell.
-				var workSheetName = EPPlusUtility.GetProperty(address.GetType(), address, "WorkSheetName")?.ToString();
+				var workSheetName = EPPlusUtility.GetProperty(address.GetType(), address, "WorkSheet")?.ToString();
 				var parsedWorkSheetName = string.IsNullOrEmpty(workSheetName) ? sheetName : workSheetName;
 				var range = Workbook.Worksheets[parsedWorkSheetName]?.Cells?[address.Address];
 				if (range != null && range.IsValidRowCol())

@@ -215,7 +215,7 @@ namespace PririNor.Conversion
 
             // Uses the sheet named in the address when there is one, and otherwise the sheet that
             // contains the formula.
-            var worksheetName = EPPlusUtility.GetProperty(addressRange.GetType(), addressRange, "WorkSheetName")?.ToString() ?? e.Sheet;
+            var worksheetName = EPPlusUtility.GetProperty(addressRange.GetType(), addressRange, "WorkSheet")?.ToString() ?? e.Sheet;
 
             if (!(Workbook.Worksheets[worksheetName]?.Cells[addressRange.Address] is ExcelRange ers) || !ers.IsValidRowCol())
                 return;

@@ -37,7 +37,7 @@ namespace PririNor.EPPlus
         /// <summary>
         /// Every name reports the same fixed mode, whatever its definition.
         /// </summary>
-        public AddressMode AddressMode => AddressMode.Index | AddressMode.Internal;
+        public AddressMode AddressMode => AddressMode.Absolute;
 
         public string Name => myNamedRange.Name;
 

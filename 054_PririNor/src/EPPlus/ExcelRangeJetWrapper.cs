@@ -144,17 +144,17 @@ namespace PririNor.EPPlus
 		/// <summary>
 		/// Gets the range address in the requested address mode, optionally prefixed with the worksheet name.
 		/// </summary>
-		public string GetAddress(AddressMode addressMode = AddressMode.External, bool external = false)
+		public string GetAddress(AddressMode addressMode = AddressMode.Absolute, bool external = false)
 		{
 			string address;
 
 			switch (addressMode)
 			{
-				case AddressMode.Normal:
+				case AddressMode.Relative:
 					address = _excelRange.Address;
 					break;
 
-				case AddressMode.AbsoluteColumn:
+				case AddressMode.RowAbsolute:
 					// Puts '$' before the row only: a C5:D7 range gives "C$5:D$7", and a single
 					// cell gives just "C$5".
 					address = $"{_excelRange.Start.Column.GetExcelColumn()}${_excelRange.Start.Row}";
@@ -164,7 +164,7 @@ namespace PririNor.EPPlus
 					}
 					break;
 
-				case AddressMode.AbsoluteRow:
+				case AddressMode.ColumnAbsolute:
 					// Puts '$' before the column only: C5:D7 gives "$C5:$D7".
 					address = $"${_excelRange.Start.Column.GetExcelColumn()}{_excelRange.Start.Row}";
 					if (_excelRange.End.Row != _excelRange.Start.Row || _excelRange.End.Column != _excelRange.Start.Column)
@@ -173,10 +173,10 @@ namespace PririNor.EPPlus
 					}
 					break;
 
-				case AddressMode.External:
+				case AddressMode.Absolute:
 					// FullAddress already carries the sheet name, so the prefix step below adds
 					// nothing in this mode.
-					address = _excelRange.FullAddress;
+					address = _excelRange.FullAddressAbsolute;
 					break;
 
 				default:

@@ -5,7 +5,7 @@ namespace PririNor.EPPlus
     using OfficeOpenXml;
 
     /// <summary>Class describing a slicer</summary>
-    public class ExcelSlicer : XmlHelper // inherits XmlHelper so that it has the ability to Set and Get XmlNodes easily
+    public class ExcelSlicer : XmlCollectionItemBase // inherits XmlCollectionItemBase so that it has the ability to Set and Get XmlNodes easily
     {
         #region Private Members
         private static XmlNamespaceManager _slicerDocumentNamespaceManager;

@@ -803,8 +803,8 @@ namespace PririNor.Engine
 
         private static string UpdateConditionalFormattingFormulaReference(string sheetName, Point point, AddressMode addressMode)
         {
-            bool fixedRow = addressMode == AddressMode.FixedRowColumn || addressMode == AddressMode.FixedRow;
-            bool fixedCol = addressMode == AddressMode.FixedRowColumn || addressMode == AddressMode.FixedColumn;
+            bool fixedRow = addressMode == AddressMode.Absolute || addressMode == AddressMode.RowAbsolute;
+            bool fixedCol = addressMode == AddressMode.Absolute || addressMode == AddressMode.ColumnAbsolute;
             int row = ExecutionContext.Instance.SheetSummaries[sheetName].MapRow(point.Y);
             int col = ExecutionContext.Instance.SheetSummaries[sheetName].MapColumn(point.X);
             // The $ markers are kept: row 3 in $A$3 that maps to row 7 becomes $A$7.

@@ -14,7 +14,7 @@ using OfficeOpenXml;
 using OfficeOpenXml.FormulaParsing;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing.Exceptions;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using OfficeOpenXml.FormulaParsing.LexicalAnalysis;
 using GartaDex.Resources;
 using Microsoft.VisualBasic;
@@ -35,7 +35,7 @@ namespace PririNor.Functions
         /// CompileResultFactory is reached by reflection, so its Create method is called through
         /// EPPlusUtility.
         /// </summary>
-        protected static Type ResultFactory { get; } = EPPlusUtility.GetTypeForEPPlusInternalClass("OfficeOpenXml.FormulaParsing.FormulaExpressions.CompileResultFactory");
+        protected static Type ResultFactory { get; } = EPPlusUtility.GetTypeForEPPlusInternalClass("OfficeOpenXml.FormulaParsing.ExpressionGraph.CompileResultFactory");
 
         #region FunctionContext
         protected class FunctionContext

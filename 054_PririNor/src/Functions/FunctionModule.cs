@@ -5,7 +5,6 @@ using System;
 using OfficeOpenXml.FormulaParsing.Excel.Functions.Logical;
 using OfficeOpenXml.FormulaParsing.Excel.Functions.Math;
 using OfficeOpenXml.FormulaParsing.Excel.Functions.DateTime;
-using OfficeOpenXml.FormulaParsing.Excel.Functions.Statistical;
 using OfficeOpenXml.FormulaParsing.Excel.Functions.Text;
 using System.Diagnostics.CodeAnalysis;
 using PririNor.Functions.ExcelFunctions;
@@ -58,7 +57,7 @@ namespace PririNor.Functions
 
             // GETPIVOTDATA is mapped to EmptyFunction.
             Functions.Add(GetPivotData, EmptyFunction);
-            Functions.Add("COUNTIF", new PririNor.Functions.ExcelFunctions.CountIf());
+            Functions.Add("COUNTIF", new CountIf());
         }
 
     }

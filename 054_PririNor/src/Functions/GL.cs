@@ -10,7 +10,7 @@ using OfficeOpenXml;
 using OfficeOpenXml.FormulaParsing;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing.ExcelUtilities;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -85,7 +85,7 @@ namespace PririNor.Functions
                 {
                     // The element type of the spilled array is taken from the first element only,
                     // so mixed-type arrays are typed by whatever comes first.
-                    DataType dataType = (DataType)EPPlusUtility.InvokeMethod(ResultFactory, null, "GetDataType", new object[] { arrayResult[0] }, null);
+                    DataType dataType = ((CompileResult)EPPlusUtility.InvokeMethod(ResultFactory, null, "Create", new object[] { arrayResult[0] }, new[] { typeof(object) })).DataType;
 
                     return CreateDynamicArrayResult(arrayResult, dataType);
                 }

@@ -5,7 +5,7 @@ using System.Text;
 using OfficeOpenXml;
 using OfficeOpenXml.FormulaParsing;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using OfficeOpenXml.Table.PivotTable;
 using Telrirex.Data;
 using Telrirex.Data.Shared.Nav;

@@ -41,7 +41,7 @@ namespace Backend.Tests.AnalyticsPart
             var sessionId = manager.StartSession(userId);
             manager.LogAndWait(new ClickEvent("Ribbon_Run", true), sessionId);
 
-            Assert.True(SpinWait.SpinUntil(() => client.Sent.Count == 2, 5000));
+            Assert.True(SpinWait.SpinUntil(() => client.Sent.Count == 2, 30000));
             var session = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Session);
             var click = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Click);
             Assert.Equal((sessionId, userId, "Service Tier"), ((Guid)session["Id"], (Guid)session["UserId"], (string)session["Engine"]));

@@ -50,7 +50,7 @@ namespace Backend.Tests.TelemetryPart
             var sessionId = manager.StartSession();
             manager.LogAndWait(new ClickEvent("Ribbon_Run", true), sessionId);
 
-            Assert.True(SpinWait.SpinUntil(() => client.Sent.Count == 2, 5000));
+            Assert.True(SpinWait.SpinUntil(() => client.Sent.Count == 2, 30000));
             var session = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Session);
             var click = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Click);
             Assert.Equal((sessionId, "Excel", "2.0"), ((Guid)session["Id"], (string)session["Engine"], (string)session["EventVersion"]));

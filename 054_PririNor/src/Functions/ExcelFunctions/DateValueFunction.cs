@@ -1,6 +1,6 @@
 using GartaDex;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using System.Collections.Generic;
 using System.Linq;
 using OfficeOpenXml.FormulaParsing.ExcelUtilities;
@@ -28,14 +28,14 @@ namespace PririNor.Functions.ExcelFunctions
             {
                 if (arguments.Count() != 1)
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 // A range reference is refused even when it is a single cell; only a literal or an
                 // expression producing one value is accepted.
                 if (arguments.First().IsExcelRange)
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 if (DateUtility.TryParseDate(ArgToString(arguments, 0).ExtractString(), out DateTime date))
@@ -45,7 +45,7 @@ namespace PririNor.Functions.ExcelFunctions
                     return GetResultByObject(date.ToOADate());
                 }
 
-                return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                return new CompileResult(OfficeOpenXml.eErrorType.Value);
             }
         }
     }

@@ -1,6 +1,6 @@
 using GartaDex;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using System.Collections.Generic;
 using System.Linq;
 using System;
@@ -24,7 +24,7 @@ namespace PririNor.Functions.ExcelFunctions
                 // start); a missing (null) argument counts as serial zero.
                 if (!TryParseArgumentDateValueAtIndex(arguments, 0, out DateTime endDate) || !TryParseArgumentDateValueAtIndex(arguments, 1, out DateTime startDate))
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 // Subtraction gives a TimeSpan and Days truncates toward zero, so a 36-hour gap
@@ -47,7 +47,7 @@ namespace PririNor.Functions.ExcelFunctions
             }
             else
             {
-                if(!Nimbus.EPPlus.EPPlusUtility.TryParseDateObject(value, out date, out var errorType))
+                if(!EPPlus.EPPlusUtility.TryParseDateObject(value, out date, out var errorType))
                     return false;
             }
 

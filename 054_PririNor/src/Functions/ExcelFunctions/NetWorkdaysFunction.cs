@@ -1,7 +1,7 @@
 using PririNor.EPPlus;
 using GartaDex;
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using OfficeOpenXml.FormulaParsing;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,17 +26,17 @@ namespace PririNor.Functions.ExcelFunctions
                 // Arguments beyond start, end and holidays are rejected rather than ignored.
                 if (arguments.Count() > 3)
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 if (!TryParseDate(ArgToString(arguments, 0), out DateTime startDate) || !TryParseDate(ArgToString(arguments, 1), out DateTime endDate))
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 if (!TryGetHolidayDates(arguments, out List<DateTime> holidays))
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 // Counting always walks forward from the earlier date; the sign is restored

@@ -1,5 +1,5 @@
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using System.Collections.Generic;
 using System.Linq;
 using OfficeOpenXml.FormulaParsing.ExcelUtilities;
@@ -29,7 +29,7 @@ namespace PririNor.Functions.ExcelFunctions
                 // which is rejected.
                 if ((argCount == 1 && arguments.ElementAt(0).Value == null) || argCount > 3)
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 var text = ArgToString(arguments, 0);
@@ -39,12 +39,12 @@ namespace PririNor.Functions.ExcelFunctions
 
                 if (argCount > 1 && !TryGetSeparator(arguments, 1, out decimalSeparator))
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 if (argCount == 3 && !TryGetSeparator(arguments, 2, out groupSeparator))
                 {
-                    return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                    return new CompileResult(OfficeOpenXml.eErrorType.Value);
                 }
 
                 var converter = new NumberValueConverter(text, decimalSeparator, groupSeparator);
@@ -54,7 +54,7 @@ namespace PririNor.Functions.ExcelFunctions
                     return GetResultByObject(result);
                 }
 
-                return new CompileResult(OfficeOpenXml.ErrorValues.ValueError);
+                return new CompileResult(OfficeOpenXml.eErrorType.Value);
             }
         }
 

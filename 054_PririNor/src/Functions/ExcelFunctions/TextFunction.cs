@@ -7,9 +7,8 @@ using System.Threading;
 
 using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing;
-using OfficeOpenXml.FormulaParsing.FormulaExpressions;
+using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using OfficeOpenXml;
-using Microsoft.VisualBasic.Compatibility.VB6;
 using GartaDex;
 using Microsoft.VisualBasic;
 
@@ -113,7 +112,7 @@ namespace PririNor.Functions.ExcelFunctions
 					inputFormat = TextFormatTranslationDefinition.GetInvariantFormatString(inputFormat, Thread.CurrentThread.CurrentUICulture);
 
 					//Perform the format.
-					formattedText = Support.Format(value, inputFormat, FirstDayOfWeek.System, FirstWeekOfYear.System);
+					formattedText = Strings.Format(value, inputFormat);
 
 					//Handle text tokens, like AM/PM
 					formattedText = TextFormatTranslationDefinition.LocalizeAmPm(formattedText, Thread.CurrentThread.CurrentUICulture);

@@ -1,0 +1,7 @@
+namespace PririNor.EPPlus
+{
+    internal class ExcelWorksheetJetWrapper
+    {
+        public ExcelWorksheetJetWrapper(OfficeOpenXml.ExcelWorksheet worksheet) { }
+    }
+}

@@ -1,0 +1,6 @@
+namespace PririNor.Engine
+{
+    internal class PrefetchQueryConverter
+    {
+    }
+}

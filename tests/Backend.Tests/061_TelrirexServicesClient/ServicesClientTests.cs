@@ -1,0 +1,306 @@
+using System;
+using System.IdentityModel.Tokens.Jwt;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Text;
+using System.Threading;
+using GartaDex;
+using Telrirex.Services.Client;
+using Telrirex.Services.Client.Clients;
+using Telrirex.Services.Client.MessageHeaderProviders;
+using Telrirex.Services.Client.ServiceClientProviders;
+using Telrirex.Services.Shared;
+using Telrirex.Services.Shared.Attributes;
+using Telrirex.Services.Shared.CustomContexts;
+using Telrirex.Services.Shared.MessageInspectors;
+using Telrirex.Services.Shared.Models;
+using Xunit;
+
+namespace Backend.Tests.ServicesClientPart
+{
+    public class ServicesClientTests
+    {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static string Jwt(string subject, int minutes) =>
+            new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken("test", "jst",
+                new[] { new System.Security.Claims.Claim("sub", subject), new System.Security.Claims.Claim(JetClaimTypes.Group, "Finance") },
+                DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(minutes)));
+
+        // Mono's WCF does not apply the contract-behaviour attribute by itself: the service gets it here. Its client half
+        // fills ClientRuntime.ClientMessageInspectors, which Mono lacks, so the client gets the same inspector through MessageInspectors.
+        private static void ApplyContractBehavior(ContractDescription contract)
+        {
+            if (!contract.Behaviors.Any(b => b is ServiceTierContractBehaviorAttribute))
+                contract.Behaviors.Add(new ServiceTierContractBehaviorAttribute(typeof(ISystemService)));
+        }
+
+        private class ClientInspector : IEndpointBehavior
+        {
+            public void AddBindingParameters(ServiceEndpoint endpoint, System.ServiceModel.Channels.BindingParameterCollection parameters) { }
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.ClientRuntime runtime) => runtime.MessageInspectors.Add(new SoapClientMessageInspector());
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher dispatcher) { }
+            public void Validate(ServiceEndpoint endpoint) { }
+        }
+
+        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
+        private class SystemService : ISystemService
+        {
+            public Guid SeenSession;
+            public string SeenToken;
+            public string SeenSku;
+
+            public TestConnectionResult TestServiceConnection(bool requireAdminPrivileges)
+            {
+                SeenSession = SoapDispatchContext.Current.SessionId;
+                SeenSku = SoapDispatchContext.Current.ClientSku;
+                SeenToken = OperationContext.Current.IncomingMessageHeaders.GetHeader<string>("AccessToken", ServiceConstants.SOAPHeaders.Namespace);
+                var result = new TestConnectionResult();
+                result.Properties["ServiceVersion"] = "24.1";
+                result.Properties["ServiceBuild"] = "24.1.7";
+                return result;
+            }
+
+            public bool InstallerIsAvailable() => throw new FaultException<UnauthorizedUserFault>(new UnauthorizedUserFault(), "not allowed");
+
+            public CeipInfo GetCeipInfo() =>
+                throw new FaultException<JetUnexpectedFault>(new JetUnexpectedFault("boom", new InvalidOperationException("disk full").Serialize()), "boom");
+
+            public void SetCeipInfo(CeipInfo ceipInfo) { }
+
+            public void SendInviteEmails(Guid[] userUuids) { }
+        }
+
+        private class BearerConfiguration : IBearerTokenServiceClientProviderConfiguration
+        {
+            public string Host => "127.0.0.1";
+            public int Port { get; set; } = 8443;
+            public Guid SessionId { get; } = Guid.NewGuid();
+            public Func<string> GetAccessToken { get; set; }
+        }
+
+        // The providers build https addresses with the HTTPS binding, which needs a server certificate:
+        // the service here runs on plain basicHttp on 127.0.0.1 and the client is built with the providers' headers.
+        private static (ServiceHost host, SystemServiceClient client) Serve(SystemService service, IMessageHeaderProvider[] headers)
+        {
+            var address = $"http://127.0.0.1:{FreePort()}/Jet.Services/SystemService/v1.0/";
+            var host = new ServiceHost(service);
+            var endpoint = host.AddServiceEndpoint(typeof(ISystemService), new BasicHttpBinding(), address);
+            ApplyContractBehavior(endpoint.Contract);
+            host.Open();
+            var client = new SystemServiceClient(headers, new BasicHttpBinding(), new EndpointAddress(address));
+            client.Endpoint.Behaviors.Add(new ClientInspector());
+            return (host, client);
+        }
+
+        [Fact]
+        public void Test_connection_carries_session_and_token_headers_and_updates_the_service_tier_info()
+        {
+            var configuration = new BearerConfiguration { GetAccessToken = () => Jwt("alice", 30) };
+            var service = new SystemService();
+            var (host, client) = Serve(service, new IMessageHeaderProvider[]
+            {
+                new GenericMessageHeaderProvider<Guid>("sessionIdentifier", configuration.SessionId),
+                new BearerTokenMessageHeaderProvider(configuration)
+            });
+            using (host)
+            {
+                client.TestServiceConnection();
+                client.Close();
+            }
+
+            Assert.Equal(configuration.SessionId, service.SeenSession);
+            Assert.Equal("alice", new JwtSecurityToken(service.SeenToken).Subject);
+            Assert.False(string.IsNullOrEmpty(service.SeenSku));
+            Assert.True(ServiceTierInfo.Instance.CanConnect);
+            Assert.Equal(new Version(24, 1, 7), ServiceTierInfo.Instance.Build);
+        }
+
+        [Fact]
+        public void Service_faults_reach_the_caller_as_wrapped_faults_or_as_the_rebuilt_server_exception()
+        {
+            var (host, client) = Serve(new SystemService(), new IMessageHeaderProvider[0]);
+            using (host)
+            {
+                var rebuilt = Assert.Throws<InvalidOperationException>(() => client.GetCeipInfo());
+                Assert.Equal("disk full", rebuilt.Message);
+
+                var wrapped = Assert.Throws<BelroTiaException>(() => client.InstallerIsAvailable());
+                Assert.IsType<FaultException<UnauthorizedUserFault>>(wrapped.InnerException);
+                Assert.False(ServiceTierInfo.Instance.CanConnect);
+            }
+        }
+
+        [Fact]
+        public void Unreachable_service_gives_a_BelroTia_error_and_an_aborted_client()
+        {
+            var client = new SystemServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding { SendTimeout = TimeSpan.FromSeconds(10) },
+                new EndpointAddress($"http://127.0.0.1:{FreePort()}/Jet.Services/SystemService/v1.0/"));
+
+            var error = Assert.Throws<BelroTiaException>(() => client.TestServiceConnection());
+
+            Assert.IsAssignableFrom<CommunicationException>(error.InnerException);
+            Assert.Equal(CommunicationState.Closed, client.State);
+        }
+
+        [Fact]
+        public void Providers_address_https_endpoints_under_their_relative_url_and_refuse_a_bad_port()
+        {
+            var configuration = new BearerConfiguration { GetAccessToken = () => Jwt("alice", 30) };
+
+            using (var client = new OAuthServiceClientProvider(configuration).GetSystemServiceClient())
+                Assert.Equal("https://127.0.0.1:8443/Jet.Services/SystemService/v1.0/", client.Endpoint.Address.Uri.ToString());
+
+            configuration.Port = 0;
+            Assert.Throws<ArgumentOutOfRangeException>(() => new OAuthServiceClientProvider(configuration).GetReportServiceClient());
+        }
+
+        /// <summary>
+        /// Stands for the token server (050) on 127.0.0.1: discovery, token endpoint and the impersonation API.
+        /// </summary>
+        private sealed class TokenServer : IDisposable
+        {
+            private readonly HttpListener myListener = new HttpListener();
+            public string HubUri { get; }
+            public string IssueAnswer = null;
+            public int IssueCalls;
+            public string LastTokenRequest;
+
+            public TokenServer()
+            {
+                HubUri = $"http://127.0.0.1:{FreePort()}/";
+                myListener.Prefixes.Add(HubUri);
+                myListener.Start();
+                new Thread(Serve) { IsBackground = true }.Start();
+            }
+
+            private void Serve()
+            {
+                while (myListener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = myListener.GetContext(); } catch { return; }
+                    var authority = HubUri + "identity";
+                    var path = context.Request.Url.AbsolutePath;
+                    var status = 200;
+                    string body;
+                    if (path.EndsWith("/.well-known/openid-configuration"))
+                        body = $"{{\"issuer\":\"{authority}\",\"jwks_uri\":\"{authority}/jwks\",\"token_endpoint\":\"{authority}/connect/token\"}}";
+                    else if (path.EndsWith("/jwks"))
+                        body = "{\"keys\":[]}";
+                    else if (path.EndsWith("/connect/token"))
+                    {
+                        LastTokenRequest = new StreamReader(context.Request.InputStream).ReadToEnd();
+                        body = LastTokenRequest.Contains("grant_type=refresh_token")
+                            ? $"{{\"access_token\":\"{Jwt("bob", 30)}\",\"refresh_token\":\"rotated\",\"token_type\":\"Bearer\",\"expires_in\":1800}}"
+                            : "{\"access_token\":\"client-token\",\"token_type\":\"Bearer\",\"expires_in\":3600}";
+                    }
+                    else if (path.StartsWith("/identity/api/token/issue/") && context.Request.Headers["Authorization"] == "Bearer client-token")
+                    {
+                        IssueCalls++;
+                        body = IssueAnswer ?? $"{{\"error\":false,\"errorMessage\":\"\",\"token\":\"{Jwt(path.Substring(path.LastIndexOf('/') + 1), 30)}\"}}";
+                        status = IssueAnswer == null ? 200 : 400;
+                    }
+                    else
+                    {
+                        body = "{}";
+                        status = 404;
+                    }
+
+                    var bytes = Encoding.UTF8.GetBytes(body);
+                    context.Response.StatusCode = status;
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }
+
+            public void Dispose() => myListener.Close();
+        }
+
+        private class ImpersonationConfiguration : IClientCredentialsConfiguration
+        {
+            public string ClientId => "scheduler";
+            public string JetHubUri { get; set; }
+            public string ClientSecret => "secret";
+            public string Scope => "api-ids api-ids-impersonate";
+            public string Uuid { get; set; }
+        }
+
+        private class UserConfiguration : IUserTokenServiceClientProviderConfiguration
+        {
+            public string Host => "127.0.0.1";
+            public int Port => 8443;
+            public Guid SessionId => Guid.Empty;
+            public string ClientId => "addin";
+            public string JetHubUri { get; set; }
+            public string RefreshToken { get; set; } = "first";
+            public void SaveToken(string refreshToken) => RefreshToken = refreshToken;
+        }
+
+        [Fact]
+        public void Impersonation_header_holds_the_token_server_token_for_the_user_and_reuses_it_until_it_expires()
+        {
+            using (var server = new TokenServer())
+            {
+                var provider = new ImpersonationTokenMessageHeaderProvider(new ImpersonationConfiguration { JetHubUri = server.HubUri, Uuid = "7b1c" });
+
+                var token = provider.GetMessageHeader();
+                provider.GetMessageHeader();
+
+                Assert.Contains("grant_type=client_credentials", server.LastTokenRequest);
+                Assert.Contains("scope=api-ids+api-ids-impersonate", server.LastTokenRequest);
+                var sent = new JwtSecurityToken(provider.GetAuthenticationHeader().Parameter);
+                Assert.Equal("7b1c", sent.Subject);
+                Assert.Equal(1, server.IssueCalls);
+                Assert.Equal("AccessToken", token.Name);
+            }
+        }
+
+        [Fact]
+        public void Token_server_errors_surface_with_their_message_and_groups_are_read_from_the_users_token()
+        {
+            using (var server = new TokenServer())
+            {
+                var client = IdentityServerClient.Create(new ImpersonationConfiguration { JetHubUri = server.HubUri });
+                Assert.True(client.IsUserInGroups(new UserGroups { Uuid = "7b1c", Groups = { "finance" } }).Result);
+
+                server.IssueAnswer = "{\"error\":true,\"errorMessage\":\"User 7b1c not found\",\"token\":\"\"}";
+                var error = Assert.Throws<AggregateException>(() => client.GetImpersonationToken("7b1c").Result);
+                Assert.Equal("User 7b1c not found", Assert.IsType<BelroTiaException>(error.InnerException).Message);
+            }
+        }
+
+        [Fact]
+        public void User_token_is_refreshed_with_the_stored_refresh_token_and_the_rotated_one_is_saved()
+        {
+            using (var server = new TokenServer())
+            {
+                var configuration = new UserConfiguration { JetHubUri = server.HubUri };
+
+                var header = new OAuthServiceClientProviderProbe(configuration).Header.GetAuthenticationHeader();
+
+                Assert.Contains("refresh_token=first", server.LastTokenRequest);
+                Assert.Equal("bob", new JwtSecurityToken(header.Parameter).Subject);
+                Assert.Equal("rotated", configuration.RefreshToken);
+            }
+        }
+
+        private class OAuthServiceClientProviderProbe : OAuthServiceClientProvider
+        {
+            public OAuthServiceClientProviderProbe(IUserTokenServiceClientProviderConfiguration configuration) : base(configuration) { }
+            public TokenMessageHeaderProvider Header => TokenMessageHeader;
+        }
+    }
+}
