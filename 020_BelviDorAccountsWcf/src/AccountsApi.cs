@@ -16,8 +16,7 @@ namespace BelviDor.Accounts.Wcf
     /// PrincipalPermission role demand ("admin", "user" or "idsrv_to_service"), which is checked
     /// against Thread.CurrentPrincipal before the method body runs.
     /// </summary>
-    [ServiceContract]
-    internal class AccountsApi : IDisposable
+    internal class AccountsApi : IAccountsApi, IDisposable
     {
         private bool disposed;
 
@@ -38,8 +37,6 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService = groupService ?? throw new ArgumentNullException(nameof(groupService));
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "GET", UriTemplate = "users")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public Response<PageModel<UserModel>> GetUsers()
         {
@@ -49,8 +46,6 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "GET", UriTemplate = "users/{userUuid}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public Response<UserModel> GetUsersUserId(string userUuid)
         {
@@ -67,8 +62,6 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "users")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void ProvisionAccounts(UserProvisionModel[] users)
         {
@@ -82,8 +75,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.ProvisionAccounts(CurrentPrincipal.TenantUuid, users);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "DELETE", UriTemplate = "users/{userUuid}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteUser(string userUuid)
         {
@@ -98,8 +89,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.DeprovisionAccounts(CurrentPrincipal.TenantUuid, CurrentPrincipal.UserUuid, new[] { validatedUserUuid });
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "DELETE", UriTemplate = "users")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteUsers(Guid[] userUuids)
         {
@@ -112,8 +101,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.DeprovisionAccounts(CurrentPrincipal.TenantUuid, CurrentPrincipal.UserUuid, userUuids);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/role")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutUsersRole(string userUuid, RoleModel roleModel)
         {
@@ -130,8 +117,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdateUserRole(validatedUserUuid, roleModel);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/permissions")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutUsersPermissions(string userUuid, PermissionsModel permissionModel)
         {
@@ -148,8 +133,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdatePermissions(validatedUserUuid, permissionModel);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/profile")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutUserProfile(string userUuid, ProfileModel profile)
         {
@@ -166,8 +149,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdateUserProfile(validatedUserUuid, profile);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "DELETE", UriTemplate = "users/{userUuid}/logins/{loginType}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteLogin(string userUuid, string loginType)
         {
@@ -186,8 +167,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.DeleteLogin(validatedUserUuid, loginTypeEnum);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/login/jet/password")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void UpdatePassword(string userUuid, string password)
         {
@@ -206,8 +185,6 @@ namespace BelviDor.Accounts.Wcf
             this.UserService.UpdatePassword(validatedUserUuid, password);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "GET", UriTemplate = "groups")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public Response<PageModel<GroupModel>> GetGroups()
         {
@@ -217,8 +194,6 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "groups")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PostGroups(GroupProvisionModel[] groups)
         {
@@ -230,8 +205,6 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.ProvisionGroups(CurrentPrincipal.TenantUuid, groups);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "DELETE", UriTemplate = "groups/{groupUuid}")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteGroup(string groupUuid)
         {
@@ -245,8 +218,6 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.DeleteGroups(CurrentPrincipal.TenantUuid, new[] { validatedGroupUuid });
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "DELETE", UriTemplate = "groups")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void DeleteGroups(Guid[] groupUuids)
         {
@@ -258,8 +229,6 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.DeleteGroups(CurrentPrincipal.TenantUuid, groupUuids);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "groups/{groupUuid}/role")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutGroupRole(string groupUuid, RoleModel roleModel)
         {
@@ -284,8 +253,6 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.UpdateRole(validateGroupUuid, roleModel);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "groups/{groupUuid}/permissions")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutGroupPermissions(string groupUuid, PermissionsModel permissionModel)
         {
@@ -308,8 +275,6 @@ namespace BelviDor.Accounts.Wcf
             this.GroupService.UpdatePermissions(validateGroupUuid, permissionModel);
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "users/{userUuid}/logins")]
         [PrincipalPermission(SecurityAction.Demand, Role = "admin")]
         public void PutLogin(string userUuid, LoginModel loginModel)
         {
@@ -325,8 +290,6 @@ namespace BelviDor.Accounts.Wcf
         /// Unlike the admin routes, the "my/..." routes take no user id. The target is always the
         /// caller's own UserUuid from the principal.
         /// </summary>
-        [OperationContract]
-        [WebInvoke(Method = "GET", UriTemplate = "my/profile")]
         [PrincipalPermission(SecurityAction.Demand, Role = "user")]
         public Response<ProfileModel> GetMyProfile()
         {
@@ -336,8 +299,6 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "PUT", UriTemplate = "my/login/jet/password")]
         [PrincipalPermission(SecurityAction.Demand, Role = "user")]
         public void UserUpdatePassword(string password)
         {
@@ -355,8 +316,6 @@ namespace BelviDor.Accounts.Wcf
         /// These last three operations are for the identity server acting on a user's behalf, so
         /// there is no tenant user on the thread principal.
         /// </summary>
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "validate")]
         [PrincipalPermission(SecurityAction.Demand, Role = "idsrv_to_service")]
         public Response<UserValidationModel> ValidateJstUser(UserValidationRequestModel validationRequest)
         {
@@ -373,8 +332,6 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "validatelogin")]
         [PrincipalPermission(SecurityAction.Demand, Role = "idsrv_to_service")]
         public Response<CredentialsValidationResponseModel> ValidateLogin(CredentialsValidationRequestModel credentials)
         {
@@ -391,8 +348,6 @@ namespace BelviDor.Accounts.Wcf
             };
         }
 
-        [OperationContract]
-        [WebInvoke(Method = "POST", UriTemplate = "getroles")]
         [PrincipalPermission(SecurityAction.Demand, Role = "idsrv_to_service")]
         public Response<UserRolesResponseModel> GetUserRoles(UserRolesRequestModel rolesRequest)
         {

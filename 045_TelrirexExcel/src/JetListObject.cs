@@ -91,7 +91,7 @@ namespace Telrirex.Excel
             {
                 // Release errors are swallowed so disposal, including from the finalizer, never
                 // throws.
-                try { System.Runtime.InteropServices.Marshal.ReleaseComObject(ListObject); } catch { }
+                try { Marshal.ReleaseComObject(ListObject); } catch { }
 
                 // Any member used after this throws.
                 ListObject = null;

@@ -146,7 +146,7 @@ namespace Telrirex.Excel
             {
                 try
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(ExcelName);
+                    Marshal.ReleaseComObject(ExcelName);
                 }
                 catch (Exception ex)
                 {

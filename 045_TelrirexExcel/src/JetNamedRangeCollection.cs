@@ -73,7 +73,7 @@ namespace Telrirex.Excel
             finally
             {
                 if (excelName != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excelName);
+                    Marshal.ReleaseComObject(excelName);
             }
         }
 
@@ -120,7 +120,7 @@ namespace Telrirex.Excel
             finally
             {
                 if (excelName != null)
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(excelName);
+                    Marshal.ReleaseComObject(excelName);
             }
         }
 
@@ -138,7 +138,7 @@ namespace Telrirex.Excel
                     case Microsoft.Office.Interop.Excel.XlXLMMacroType.xlFunction:
                     case Microsoft.Office.Interop.Excel.XlXLMMacroType.xlCommand:
                         {
-                            System.Runtime.InteropServices.Marshal.ReleaseComObject(excelName);
+                            Marshal.ReleaseComObject(excelName);
                             break;
                         }
 
@@ -168,7 +168,7 @@ namespace Telrirex.Excel
             {
                 try
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(Names);
+                    Marshal.ReleaseComObject(Names);
                 }
                 catch (Exception ex)
                 {

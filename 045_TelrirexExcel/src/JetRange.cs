@@ -2560,25 +2560,25 @@ namespace Telrirex.Excel
         }
 
         /// <summary>
-        /// Results for A1: Absolute gives A1, AbsoluteColumn gives A$1, AbsoluteRow gives $A1, Full
-        /// gives $A$1.
+        /// Results for A1: Relative gives A1, RowAbsolute gives A$1, ColumnAbsolute gives $A1,
+        /// Absolute gives $A$1.
         /// </summary>
-        public string GetAddress(AddressMode addressMode = AddressMode.Full, bool external = false)
+        public string GetAddress(AddressMode addressMode = AddressMode.Absolute, bool external = false)
         {
             string address;
 
             switch (addressMode)
             {
-                case AddressMode.Absolute:
+                case AddressMode.Relative:
                     address = Range.get_Address(false, false, Excel.XlReferenceStyle.xlA1, external);
                     break;
-                case AddressMode.AbsoluteColumn:
+                case AddressMode.RowAbsolute:
                     address = Range.get_Address(true, false, Excel.XlReferenceStyle.xlA1, external);
                     break;
-                case AddressMode.AbsoluteRow:
+                case AddressMode.ColumnAbsolute:
                     address = Range.get_Address(false, true, Excel.XlReferenceStyle.xlA1, external);
                     break;
-                case AddressMode.Full:
+                case AddressMode.Absolute:
                     address = Range.get_Address(true, true, Excel.XlReferenceStyle.xlA1, external);
                     break;
                 default:

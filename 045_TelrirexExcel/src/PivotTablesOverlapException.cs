@@ -2,12 +2,8 @@ using System;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using Telrirex.Data;
-using Telrirex.Excel.Commands;
 using Telrirex.Excel.Shared.Models;
 using GartaDex;
-using GartaDex.ConfigurationSettings;
-using GartaDex.Data;
-using GartaDex.Properties;
 using GartaDex.Resources;
 
 namespace Telrirex.Excel

@@ -38,7 +38,7 @@ namespace PririNor
                 {
                     calcFormula = ExecutionContext.Instance.ConvertToInvariant(calcFormula);
 
-                    result = targetSheet == null ? null : targetSheet.CalculateUtil(calcFormula, new ExcelCalculationOption { AllowCircularReferences = true }, -1, -1);
+                    result = targetSheet == null ? null : targetSheet.CalculateUtil(calcFormula, new ExcelCalculationOption { AllowCirculareReferences = true }, -1, -1);
 
                     // An Excel error is never returned as a value. LastResult is cleared and the
                     // error is rethrown as an exception.

@@ -70,7 +70,7 @@ namespace PririNor
         /// <summary>
         /// associates a worksheet name with a set of cell reference tuples
         /// </summary>
-        public Dictionary<string, ISet<Tuple<int, int>>> TelrirexFunctions { get; }
+        public Dictionary<string, ISet<Tuple<int, int>>> JetFunctions { get; }
 
         public bool ExpansionComplete { get; set; }
 
@@ -139,14 +139,14 @@ namespace PririNor
 
             PictureResults = new Dictionary<Tuple<string, int, int>, PictureInfo>();
             
-            TelrirexFunctions = new Dictionary<string, ISet<Tuple<int, int>>>();
+            JetFunctions = new Dictionary<string, ISet<Tuple<int, int>>>();
 
             foreach (DataSourceInfo dataSource in dataSources)
             {
                 myDataSources.Add(dataSource.Name, dataSource);
                 // NavCFront sources are kept in DataSources but left out of SupportedDataSources.
                 // OpenDataSource refuses to open them.
-                if (dataSource.Type != DataSourceType.NavCFront)
+                if (dataSource.Type != DataSourceType.Navision)
                     mySupportedDataSources.Add(dataSource.Name, dataSource);
             }
 
@@ -286,7 +286,7 @@ namespace PririNor
             {
                 DataSourceInfo info = DataSources[name];
 
-                if (info.Type == DataSourceType.NavCFront)
+                if (info.Type == DataSourceType.Navision)
                     throw new NavCFrontDataSourceNotSupportedException();
 
                 dataSource = TelrirexDataSourceFactory.CreateDataSource(info);
@@ -295,8 +295,8 @@ namespace PririNor
                 // CalcFormulaSheets.
                 dataSource.CalcFieldDelegate = CalcFormulaHandler.EvaluateCalcFormula;
 
-                if((dataSource as NavWebServiceDataSource)?.Info is NavWebServiceDataSourceInfo ni)
-                    ni.IsTelrirexHubDataSource = true;
+                if(dataSource.Info is NavWebServiceDataSourceInfo ni)
+                    ni.IsJetHubDataSource = true;
 
                 OpenDataSources.Add(name, dataSource);
             }

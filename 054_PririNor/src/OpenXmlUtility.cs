@@ -21,7 +21,7 @@ namespace PririNor
         public const string NimbusLogRootElementName = "NimbusLog";
         private const string ReportPartId = "JetReportPart";
         private const string NimbusLogPartId = "JetReportLogPart";
-        private const string JetAddin = "BelroTia.xlam";
+        internal const string JetAddin = "BelroTia.xlam";
 
         /// <summary>
         /// Stores the report as an XML part within the workbook.

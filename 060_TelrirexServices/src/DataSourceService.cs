@@ -27,7 +27,7 @@ namespace Telrirex.Services
         InstanceContextMode = InstanceContextMode.Single)]
     [ServiceErrorHandler]
     [Obfuscation(Exclude = true)]
-    class DataSourceService : JetServiceBase, IDataSourceService
+    partial class DataSourceService : JetServiceBase, IDataSourceService
     {
         #region Constants
 
@@ -193,7 +193,7 @@ namespace Telrirex.Services
             }
         }
 
-        public void UpdateDataSourcesAsAdmin(IEnumerable<DataSourceSettings> settingsCollection)
+        public void UpdateDataSourcesAsAdmin(IEnumerable<DataSourceSettings> settingsCollection, string machineName = null)
         {
             using (new TraceActivity("UpdateDataSourcesAsAdmin", ClassName, "UpdateDataSourcesAsAdmin"))
             {
@@ -205,7 +205,7 @@ namespace Telrirex.Services
                     AuthorizationManager.AuthorizeAdmin(GetClaimsPrincipal(), entities);
 
 
-                    string machineName = GetClientMachineName();
+                    machineName = machineName ?? GetClientMachineName();
                     List<FaultException> faults = new List<FaultException>();
 
                     foreach (DataSourceSettings settings in settingsCollection)
@@ -788,7 +788,7 @@ namespace Telrirex.Services
                
         #region ReadCompanies
 
-        public Tuple<IEnumerable<string>, string> ReadCompanies(long dataSourceId)
+        public Tuple<IEnumerable<string>, string> ReadCompanies(long dataSourceId, bool callerIsJetHub = false)
         {
             using (new TraceActivity("ReadCompanies", ClassName, "ReadCompanies", "Data Source ID: {0}", dataSourceId))
             {

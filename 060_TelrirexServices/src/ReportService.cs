@@ -53,7 +53,7 @@ namespace Telrirex.Services
             Name = "ReportService",
             Namespace = "http://BelroTia/PrinoRio/Services/2018/9")
     ]
-    internal class ReportService : JetServiceBase, IReportService
+    internal partial class ReportService : JetServiceBase, IReportService
     {
         #region Private Constants
 
@@ -433,7 +433,7 @@ namespace Telrirex.Services
                     using (Stream input = new MemoryStream(version.ReportVersionTemplate.NimbusTemplate))
                     {
                         string model;
-                        OpenXmlUtility.TryGetReportFromWorkbook(input, out model);
+                        OpenXmlUtility.TryGetReportFromWorkbook(input, out model, nameof(ReportModel));
                         return ReportModel.Deserialize(model).ReportCultureLcid;
                     }
                 }
@@ -741,7 +741,7 @@ namespace Telrirex.Services
                     using (Stream input = new MemoryStream(reportVersion.ReportVersionTemplate.NimbusTemplate))
                     {
                         string model;
-                        OpenXmlUtility.TryGetReportFromWorkbook(input, out model);
+                        OpenXmlUtility.TryGetReportFromWorkbook(input, out model, nameof(ReportModel));
                         IEnumerable<ReportOptionModel> reportOptions = ReportModel.Deserialize(model).ReportOptions;
 
                         //Check whether report has volatile options with cell values 

@@ -43,7 +43,7 @@ namespace Telrirex.Services
             GetSoapServiceHost<BudgetService, IBudgetService>("{0}://{1}:{2}/Jet.Services/BudgetService/", false),
             GetSoapServiceHost<SystemService, ISystemService>("{0}://{1}:{2}/Jet.Services/SystemService/", false),
             GetSoapServiceHost<FileStreamService, IFileStreamService>("{0}://{1}:{2}/Jet.Services/FileStreamService/", true),
-            GetWebServiceHost<AccountsApi, AccountsApiInstanceProvider>("{0}://{1}:{2}/Jet.Services/AccountsApi/"),
+            GetWebServiceHost<AccountsApi, IAccountsApi, AccountsApiInstanceProvider>("{0}://{1}:{2}/Jet.Services/AccountsApi/"),
         });
 
         public void Open()
@@ -67,7 +67,7 @@ namespace Telrirex.Services
             where TService : TContract
         {
             return new MonitoringServiceHost(new ServiceHostBuilder<TService>(
-                ServiceSettings.Instance.GetHttpsUri(address)
+                new[] { ServiceSettings.Instance.GetHttpsUri(address) }
             ).ConfigureContract<TContract>(configuration =>
             {
                 // The relative address key picks the endpoint path, for example
@@ -78,15 +78,16 @@ namespace Telrirex.Services
         }
 
         /// <summary>
-        /// The REST accounts API uses the service type itself as its contract. Instances come from
+        /// The REST accounts API takes its contract from TContract. Instances come from
         /// TServiceProvider through the web behavior.
         /// </summary>
-        private static MonitoringServiceHost GetWebServiceHost<TService, TServiceProvider>(string address)
+        private static MonitoringServiceHost GetWebServiceHost<TService, TContract, TServiceProvider>(string address)
+            where TService : TContract
             where TServiceProvider : IInstanceProvider
         {
             return new MonitoringServiceHost(new ServiceHostBuilder<TService>(
-                ServiceSettings.Instance.GetHttpsUri(address)
-            ).ConfigureContract<TService>(configuration =>
+                new[] { ServiceSettings.Instance.GetHttpsUri(address) }
+            ).ConfigureContract<TContract>(configuration =>
             {
                 configuration[WindowsV1] = JetServiceBindings.CreateWebHttpBinding(true);
                 configuration[OAuthV1] = JetServiceBindings.CreateWebHttpBinding(false);

@@ -69,6 +69,7 @@ namespace Microsoft.Office.Interop.Excel
         Sheets Sheets { get; }
         Names Names { get; }
         object ActiveSheet { get; }
+        object CustomDocumentProperties { get; }
         bool Saved { get; set; }
         bool ProtectStructure { get; }
         XlFileFormat FileFormat { get; }
@@ -106,6 +107,7 @@ namespace Microsoft.Office.Interop.Excel
         Range Columns { get; }
         Range UsedRange { get; }
         Names Names { get; }
+        CustomProperties CustomProperties { get; }
         ListObjects ListObjects { get; }
         Shapes Shapes { get; }
         bool ProtectContents { get; }
@@ -248,6 +250,19 @@ namespace Microsoft.Office.Interop.Excel
         int Count { get; }
         Name Item(object Index = null, object IndexLocal = null, object RefersTo = null);
         Name Add(object Name = null, object RefersTo = null, object Visible = null, object MacroType = null, object ShortcutKey = null, object Category = null, object NameLocal = null, object RefersToLocal = null, object CategoryLocal = null, object RefersToR1C1 = null, object RefersToR1C1Local = null);
+    }
+
+    public interface CustomProperty
+    {
+        string Name { get; set; }
+        object Value { get; set; }
+        void Delete();
+    }
+
+    public interface CustomProperties : IEnumerable
+    {
+        int Count { get; }
+        CustomProperty Add(string Name, object Value);
     }
 
     public interface ListObject

@@ -18,6 +18,28 @@ namespace Microsoft.Office.Core
     {
     }
 
+    public interface DocumentProperty
+    {
+        string Name { get; set; }
+        object Value { get; set; }
+        void Delete();
+    }
+
+    public interface DocumentProperties : System.Collections.IEnumerable
+    {
+        int Count { get; }
+        DocumentProperty this[object Index] { get; }
+        DocumentProperty Add(string Name, bool LinkToContent, object Type = null, object Value = null, object LinkSource = null);
+    }
+
+    public enum MsoDocProperties
+    {
+        msoPropertyTypeNumber = 1,
+        msoPropertyTypeBoolean = 2,
+        msoPropertyTypeDate = 3,
+        msoPropertyTypeString = 4
+    }
+
     public interface IRibbonUI
     {
         void Invalidate();

@@ -65,10 +65,10 @@ namespace PririNor.Conversion
 				// Any function that is neither a supported spreadsheet function nor a Telrirex
 				// function rejects the whole formula.
 				if (InternationalExcelFunctionInfo.SupportedExcelFunctionTokenValues.Contains(functionName) == false 
-					&& TelrirexFunction.IsTelrirexFunction(functionName) == false)
+					&& TelrirexFunction.IsJetFunction(functionName) == false)
 				{
 					throw new NimbusNotSupportedException(string.Format(StringResources.NimbusExcelFunctionNotSupportedMessage, functionName),
-						NimbusNotSupportedException.ErrorCode.ExcelFunctionNotSupported, functionName);
+						NimbusNotSupportedException.ErrorCode.NimbusExcelFunctionNotSupported, functionName);
 				}
 			}
 		}

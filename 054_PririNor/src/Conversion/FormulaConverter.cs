@@ -80,7 +80,7 @@ namespace PririNor.Conversion
 
 					case FunctionTokenType.OperatorPrefix:
 					case FunctionTokenType.OperatorInfix:
-					case FunctionTokenType.OperatorPostFix:
+					case FunctionTokenType.OperatorPostfix:
 						// Any operator at the top level means the function is part of a larger
 						// expression, and then replication is disabled for every root function.
 						hasContainingFunction = true;
@@ -273,7 +273,7 @@ namespace PririNor.Conversion
 				// function is recognised by its plain name.
 				token.Value = new Shared.Regex("\\[[0-9]*\\]!").Replace(token.Value, string.Empty);
 				NameToken = token;
-				IsTelrirexFunction = TelrirexFunction.IsTelrirexFunction(NameToken.Value);
+				IsTelrirexFunction = TelrirexFunction.IsJetFunction(NameToken.Value);
 				Sheet = sheet;
 				Row = row;
 				Column = column;

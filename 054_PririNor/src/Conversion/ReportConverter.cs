@@ -98,7 +98,7 @@ namespace PririNor.Conversion
                     if (sheet.HasUserDataTags())
                         throw new NimbusNotSupportedException(
                            string.Format(StringResources.NimbusStoredViewerDataNotSupportedMessageV1, "Telrirex Hub"),
-                           NimbusNotSupportedException.ErrorCode.CellConvertedWithUserDataTags,
+                           NimbusNotSupportedException.ErrorCode.NimbusStoredViewerDataNotSupported,
                            null);
 
                     var tags = TelrirexTags.GetTagValues(sheet.Cells[1, 1].Text, "Formulas");
@@ -146,7 +146,7 @@ namespace PririNor.Conversion
                 if (!string.IsNullOrEmpty(formula) && formula.StartsWith("="))
                     EPPlusUtility.SetFormulaUtility(reportSheet.Cells[cell.Start.Row, cell.Start.Column], formula, false);
             }
-            formulaSheet.Cells[1, 1].Value = TelrirexTags.AddTag(formulaSheet.Cells[1, 1].Text, "FormulasOnly");
+            formulaSheet.Cells[1, 1].Value = TelrirexTags.AddTag(formulaSheet.Cells[1, 1].Text, "FormulasOnly", false);
             // Dropping the Formulas tag from the report sheet means a later pass will not look for
             // its shadow sheet again.
             reportSheet.Cells[1, 1].Value = TelrirexTags.RemoveTag(reportSheet.Cells[1, 1].Text, "Formulas");

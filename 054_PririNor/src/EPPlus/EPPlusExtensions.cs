@@ -32,7 +32,7 @@ namespace PririNor.EPPlus
         /// <returns>The <see cref="System.Drawing.Color"/> object.</returns>
         public static System.Drawing.Color ToColor(this OfficeOpenXml.Style.ExcelColor excelColor)
         {
-            if ((excelColor == null) || excelColor.Auto)
+            if ((excelColor == null) || string.IsNullOrEmpty(excelColor.Rgb))
             {
                 return System.Drawing.Color.Black;
             }

@@ -30,7 +30,7 @@ internal class ExcelListObjectJetWrapper: IJetListObject, IDisposable
 
     public IJetRange Range
     {
-        get { return new ExcelRangeJetWrapper(myTable.WorkSheet.Cells[myTable.Range.Address]); }
+        get { return new ExcelRangeJetWrapper(myTable.WorkSheet.Cells[myTable.Address.Address]); }
     }
 
     public IJetRange HeaderRowRange

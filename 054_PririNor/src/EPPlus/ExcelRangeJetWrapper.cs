@@ -274,7 +274,7 @@ namespace PririNor.EPPlus
 		public void DeleteConditionalFormatting()
 		{
 			// Get conditional formatting rules that intersect with this range
-			var conditionalFormattings = _excelRange.ConditionalFormatting.GetConditionalFormattings();
+			var conditionalFormattings = _excelRange.GetConditionalFormattings();
 
 			foreach (var cf in conditionalFormattings)
 			{
@@ -730,7 +730,7 @@ namespace PririNor.EPPlus
 			get
 			{
 				// Check if any conditional formatting rules intersect with this range
-				var conditionalFormattings = _excelRange.ConditionalFormatting.GetConditionalFormattings();
+				var conditionalFormattings = _excelRange.GetConditionalFormattings();
 
 				return conditionalFormattings.Count > 0;
 			}
@@ -975,10 +975,10 @@ namespace PririNor.EPPlus
 				// Determine the result based on our findings
 				if (hasFormulaCells)
 				{
-					return RangeHasFormula.SomeCells;
+					return RangeHasFormula.True;
 				}
 
-				return RangeHasFormula.NoCells;
+				return RangeHasFormula.False;
 			}
 		}
 
@@ -1000,7 +1000,7 @@ namespace PririNor.EPPlus
 				case NumberFormats.General:
 					formatCode = "General";
 					break;
-				case NumberFormats.Currency:
+				case NumberFormats.Number:
 					// This code has no currency symbol. Unlisted formats fall back to General.
 					formatCode = "#,##0.00";
 					break;
@@ -1453,7 +1453,7 @@ namespace PririNor.EPPlus
 			}
 
 			// Add a picture to the worksheet
-			var picture = _excelRange.Worksheet.Drawings.AddPicture("AutoPicture", new System.IO.FileInfo(pictureInfo.FilePath), PictureLocation.Embed);
+			var picture = _excelRange.Worksheet.Drawings.AddPicture("AutoPicture", new System.IO.FileInfo(pictureInfo.FilePath));
 
 			// Position the picture at the start cell of this range
 			picture.SetPosition(_excelRange.Start.Row - 1, 0, _excelRange.Start.Column - 1, 0);
@@ -1598,7 +1598,7 @@ namespace PririNor.EPPlus
 				case BorderIndex.InsideVertical:
 				case BorderIndex.InsideHorizontal:
 					// EPPlus doesn't directly support inside borders, so apply a border around the range
-					_excelRange.Style.Border.BorderAround(eppStyle, true);
+					_excelRange.Style.Border.BorderAround(eppStyle, color);
 					break;
 
 				default:

@@ -58,7 +58,7 @@ namespace PririNor.Engine
         {
             // Conversions are logged with isPerpetual set to true, unlike option lookups, which
             // pass false.
-            Log(eventModel, SessionId, IsCeipEnabled, isPerpetual: true);
+            Log(eventModel, SessionId, IsCeipEnabled, true);
         }
 
         public void Log(ReportOptionLookupEvent eventModel)

@@ -21,11 +21,11 @@ namespace PririNor.Engine {
     /// </summary>
     public static object Evaluate(string barbarString, ExcelWorksheet currentWorksheet) {
 
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Evaluate))) {
         if (String.IsNullOrEmpty(barbarString)) {
           throw new ArgumentNullException("barbarString");
         }
-        var args = barbarString.Split(",", "\"", true);
+        var args = barbarString.Split(",", "\"", true, false);
         args[0] = args[0].Substring("||".Length).Unquote("\"");
 
         UtilityTypes utilType;
@@ -69,7 +69,7 @@ namespace PririNor.Engine {
 
       var results = EPPlusUtility.CalculateUtil(currentWorksheet,
         filterString, new ExcelCalculationOption {
-          AllowCircularReferences = true
+          AllowCirculareReferences = true
         });
 
       // The row list is read from ExecutionContext.Instance.LastResult; the calculation's own
@@ -106,7 +106,7 @@ namespace PririNor.Engine {
     /// the passed collections.</returns>
     private static IEnumerable<object> Union(string[] args, ExcelWorksheet currentWorksheet) {
 
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Union))) {
         var unionResult = new ValueCollection();
         for (var i = 1; i < (args.Length); i++) {
 
@@ -128,7 +128,7 @@ namespace PririNor.Engine {
     /// <returns>An IEnumerable<object> that represents the intersection of
     /// the passed collections.</returns>
     private static IEnumerable<object> Intersect(string[] args, ExcelWorksheet currentWorksheet) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Intersect))) {
         var tupleArgs = ParseArguments(args, true, currentWorksheet);
         var intersectionResult = new ValueCollection();
 
@@ -159,7 +159,7 @@ namespace PririNor.Engine {
     /// <returns>An IEnumerable<object> that represents the first collection 
     /// without the overlapping items from the second collection.</returns> 
     private static IEnumerable<object> Difference(string[] args, ExcelWorksheet currentWorksheet) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Difference))) {
         var tupleArgs = ParseArguments(args, true, currentWorksheet);
         var processedArg1 = tupleArgs.Item1 as IEnumerable<object>;
         var processedArg2 = tupleArgs.Item2 as IEnumerable<object>;
@@ -185,7 +185,7 @@ namespace PririNor.Engine {
     /// <returns>An IEnumerable<object> that holds the integers from the start
     /// to the end, inclusive and in that order.</returns>
     private static IEnumerable<object> Integers(string[] args) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Integers))) {
         // Exactly two bounds are required; extra or missing arguments are rejected.
         if (args.Length != 3) {
           throw new ArgumentException("Integers can only be done between two integers");
@@ -218,7 +218,7 @@ namespace PririNor.Engine {
     /// <returns>An IEnumerable<object> that represents the dates within the
     /// bounds with the specified steps.</returns>
     private static IEnumerable<object> Dates(string[] args) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Dates))) {
         // Arguments that are not given are passed as empty strings, and the DateGenerator decides
         // how to treat them.
         var startDateString = String.Empty;
@@ -255,7 +255,7 @@ namespace PririNor.Engine {
     /// <param name="currentWorksheet">The currentworksheet doing the processing.</param>
     /// <returns>The collection of strings split by the various intervals.</returns>
     private static IEnumerable<object> Split(string[] args, ExcelWorksheet currentWorksheet) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Split))) {
         // Arguments are not evaluated as "||" formulas here. The first is the text and the second
         // is the separator, and a missing one becomes an empty string.
         var tupleArgs = ParseArguments(args, false, currentWorksheet);
@@ -269,7 +269,7 @@ namespace PririNor.Engine {
     /// <param name="args">The array of args for this evaluation.</param>
     /// <returns>The list of companies from the given datasource.</returns>
     private static IEnumerable<object> Companies(string[] args) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(Companies))) {
         // args[1] is the company filter and args[2] the data source name; either one defaults to
         // an empty string.
         var filter = args.Length > 1 ? args[1] : String.Empty;
@@ -292,7 +292,7 @@ namespace PririNor.Engine {
     /// <param name="currentWorksheet">The worksheet currently doing the processing.</param>
     /// <returns>An enumerable of the results.</returns>
     private static IEnumerable<object> ProcessArgument(string argument, ExcelWorksheet currentWorksheet) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(ProcessArgument))) {
         // A plain argument is a string, so Cast yields its characters as boxed chars, e.g. "abc"
         // gives 'a', 'b', 'c', and an empty string gives no items.
         if (!argument.StartsWith("||")) {
@@ -319,7 +319,7 @@ namespace PririNor.Engine {
     /// optionally with the processed arguments.</returns>
     private static Tuple<object, object> ParseArguments(string[] args,
       bool processArguments, ExcelWorksheet currentWorksheet) {
-      using (LogBuilder.BeginMethod(LogLevel.All)) {
+      using (LogBuilder.BeginMethod(LogLevel.All, nameof(BarBar), nameof(ParseArguments))) {
         // Only args[1] and args[2] are used; any further arguments are ignored, and missing ones
         // become empty strings.
         var arg1 = String.Empty;

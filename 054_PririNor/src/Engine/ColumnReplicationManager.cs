@@ -101,7 +101,7 @@ namespace PririNor.Engine
 
                 ExcelRangeBase tagCell = this.Worksheet.Cells[1, shiftedStartingColumn + i];
                 // Row 1 of every copied column is tagged "Auto" to mark it as generated.
-                tagCell.Value = JetTags.AddTag(tagCell.Value?.ExtractString(), "Auto");
+                tagCell.Value = JetTags.AddTag(tagCell.Value?.ExtractString(), "Auto", false);
             }
         }
         #endregion

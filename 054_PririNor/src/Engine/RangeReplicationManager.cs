@@ -52,7 +52,7 @@ namespace PririNor.Engine
         {
             // Evaluates the replicator's anchor cell. The results are read from
             // ExecutionContext.LastResult, which this calculation is expected to set.
-            EPPlusUtility.CalculateUtil(Worksheet.Cells[context.MappedRow, context.MappedColumn], new ExcelCalculationOption { AllowCircularReferences = true });
+            EPPlusUtility.CalculateUtil(Worksheet.Cells[context.MappedRow, context.MappedColumn], new ExcelCalculationOption { AllowCirculareReferences = true });
             object[] results = ExecutionContext.Instance.LastResult as object[];
 
             var currentReplicatorResultOffsets = new List<int>();

@@ -62,7 +62,7 @@ namespace PririNor.Engine
                 {
                     LogBuilder.WriteException(ex);
                     ExecutionContext.Instance.TelemetryManager.RecordException(ex.GetType().FullName, ExecutionContext.Instance.TelemetryManager.RunId, ex is BelroTiaException);
-                    return ReportStatus.Failed;
+                    return ReportStatus.Error;
                 }
 
                 return ReportStatus.Complete;
@@ -170,7 +170,7 @@ namespace PririNor.Engine
                                 
                                 // Expanders do not update dependencies, so the source range is
                                 // recalculated before its data is copied into the cache.
-                                range.CalculateUtil(new ExcelCalculationOption() { AllowCircularReferences = true }, false);
+                                range.CalculateUtil(new ExcelCalculationOption() { AllowCirculareReferences = true }, false);
 
                                 cacheDefinition.UpdateData(StringResources.ResourceManager);
                             }
@@ -293,7 +293,7 @@ namespace PririNor.Engine
                                     ExcelAddress replicatorEnd = new ExcelAddress(replicatorStartRow + replicator.Region - 1, 1, replicatorStartRow + replicator.Region - 1, lastColumn);
                                     ExcelRange readRange = sheet.Cells[replicatorStart.Address + ":" + replicatorEnd.Address];
                                     LogBuilder.WriteMessage(LogLevel.All, "Prefetching data for row replicator at " + mapSheetName + "!" + replicatorStart.Address + ":" + replicatorEnd.Address);
-                                    readRange.CalculateUtil(new ExcelCalculationOption() { AllowCircularReferences = true }, false);
+                                    readRange.CalculateUtil(new ExcelCalculationOption() { AllowCirculareReferences = true }, false);
                                 }
                             }
                         }
@@ -536,7 +536,7 @@ namespace PririNor.Engine
                     // Process hide tags before we do the calculation so we don't accidentally change out results after calcualtion is complete
                     TagManager.ProcessHideTags(worksheet, sheetModel);
 
-                    worksheet.CalculateUtil(new ExcelCalculationOption() { AllowCircularReferences = true });
+                    worksheet.CalculateUtil(new ExcelCalculationOption() { AllowCirculareReferences = true });
                 }
 
                 // Only process the remaining logic if we're not in dashboard mode
@@ -606,7 +606,7 @@ namespace PririNor.Engine
                     {
                         // The name includes row and column so each cell's picture gets its own
                         // drawing name.
-                        ExcelPicture pic = worksheet.Drawings.AddPicture("AutoPicture" + ":" + row + ":" + col, byteStream);
+                        ExcelPicture pic = worksheet.Drawings.AddPicture("AutoPicture" + ":" + row + ":" + col, img);
                         pic.EditAs = eEditAs.OneCell;
 
                         // SetPosition takes 0-based indexes, so row 5 and column 3 place the

@@ -107,7 +107,7 @@ namespace PririNor.Engine
                 ExcelRangeBase instanceCell = Worksheet.Cells[shiftedRow + i, 1];
                 // Column A of each copied row is tagged "Auto" so that later passes can tell
                 // generated rows from template rows.
-                instanceCell.Value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "Auto");
+                instanceCell.Value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "Auto", false);
             }
         }
 

@@ -24,7 +24,7 @@ namespace PririNor.Engine
         {
             // Circular references are allowed so that a replicator formula pointing back into its
             // own sheet still calculates and does not fail.
-            ExcelCalculationOption option = new ExcelCalculationOption { AllowCircularReferences = true };
+            ExcelCalculationOption option = new ExcelCalculationOption { AllowCirculareReferences = true };
             Worksheet.Cells[replicator.Row, replicator.Column].CalculateUtil(option, false);
             object[] results = ExecutionContext.Instance.LastResult as object[];
             // A null or non-array LastResult counts as zero results.
@@ -64,7 +64,7 @@ namespace PririNor.Engine
                 newSheetName = ExecutionContext.Instance.GetSheetName(results[iteration].ExtractString());
                 ExcelWorksheet newWorksheet = Worksheet.Workbook.Worksheets.Add(newSheetName, Worksheet);
                 var instanceCell = newWorksheet.Cells[1, 1];
-                instanceCell.Value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "AutoSheet");
+                instanceCell.Value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "AutoSheet", false);
 
                 // Each copy gets its own result written into the replicator cell, replacing the
                 // formula copied from the template.

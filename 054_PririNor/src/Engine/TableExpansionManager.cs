@@ -55,7 +55,7 @@ namespace PririNor.Engine
                 throw new ArgumentException(nameof(mappedColumn));
             }
 
-            ExcelCalculationOption option = new ExcelCalculationOption {AllowCircularReferences = true};
+            ExcelCalculationOption option = new ExcelCalculationOption {AllowCirculareReferences = true};
             Worksheet.Cells[mappedRow, mappedColumn].CalculateUtil(option, false);
             // Anything that is not a two-dimensional array, including null, leaves the cell
             // unexpanded.
@@ -143,9 +143,9 @@ namespace PririNor.Engine
 
                     // Every column except currency ones gets the Unknown format, percentage
                     // columns included.
-                    currentCell.Style.Numberformat.Format = format == NumberFormats.Currency || format == NumberFormats.Currency_Round
+                    currentCell.Style.Numberformat.Format = format == NumberFormats.Accounting
                         ? ExcelReference.GetExcelNumberFormat(format)
-                        : ExcelReference.GetExcelNumberFormat(NumberFormats.Unknown);
+                        : ExcelReference.GetExcelNumberFormat(NumberFormats.General);
                 }
 
                 if (hideTotals)
@@ -153,7 +153,7 @@ namespace PririNor.Engine
                     continue;
                 }
                 
-                if (format == NumberFormats.Percentage || format == NumberFormats.Percentage_Round)
+                if (format == NumberFormats.Percent)
                 {
 #pragma warning disable 618
                     table.Columns[row].TotalsRowFunction = RowFunctions.Sum;
@@ -193,7 +193,7 @@ namespace PririNor.Engine
             }
 
             var hostCell = Worksheet.Cells[1, mappedColumn];
-            hostCell.Value = JetTags.AddTag(hostCell.Value?.ExtractString(), "Fit");
+            hostCell.Value = JetTags.AddTag(hostCell.Value?.ExtractString(), "Fit", false);
 
             if (insertColumns > 0)
             {
@@ -202,8 +202,8 @@ namespace PririNor.Engine
                 for (int i = 0; i < insertColumns; i++)
                 {
                     var instanceCell = Worksheet.Cells[1, insertColumnPostition + i];
-                    string value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "AutoTable");
-                    instanceCell.Value = JetTags.AddTag(value, "Fit");
+                    string value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "AutoTable", false);
+                    instanceCell.Value = JetTags.AddTag(value, "Fit", false);
                 }
 
                 ExpansionSummary columnExpansionSummary = new ExpansionSummary(tableCell.Column, 1, 0, insertColumns + 1);
@@ -250,7 +250,7 @@ namespace PririNor.Engine
                 {
 
                     var instanceCell = Worksheet.Cells[insertRowPostition + i, 1];
-                    instanceCell.Value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "AutoTable");
+                    instanceCell.Value = JetTags.AddTag(instanceCell.Value?.ExtractString(), "AutoTable", false);
                 }
 
                 // Counts the mapped row plus the rows inserted, so the summary reports rowCount +

@@ -9,6 +9,7 @@ using OfficeOpenXml.FormulaParsing;
 
 using GartaDex;
 using GartaDex.Resources;
+using Telrirex.Functions;
 
 
 namespace PririNor.Engine
@@ -60,9 +61,9 @@ namespace PririNor.Engine
 				{
 					cell = worksheet.Cells[1, column];
 					string tags = cell.Value.ExtractString();
-					if (tags.ValueContainsTag("Fit"))
+					if (JetTags.ValueContainsTag(tags, "Fit"))
 					{
-						worksheet.Columns[column].AutoFit();
+						worksheet.Column(column).AutoFit();
 					}
 				}
 
@@ -77,7 +78,7 @@ namespace PririNor.Engine
             // unprotects a sheet.
             ExcelRange A1 = worksheet.Cells[1, 1];
             string tags = A1.Value.ExtractString();
-            if (tags.ValueContainsTag("Lock"))
+            if (JetTags.ValueContainsTag(tags, "Lock"))
             {
                worksheet.Protection.IsProtected = true;
             }               
@@ -104,7 +105,7 @@ namespace PririNor.Engine
          {
             // Circular references are allowed so that a tag formula that refers back to its own
             // row or column can still evaluate instead of failing the calculation.
-            var exceloptions = new ExcelCalculationOption() { AllowCircularReferences = true };
+            var exceloptions = new ExcelCalculationOption() { AllowCirculareReferences = true };
 				var start = worksheet.Dimension.Start;
 				var end = worksheet.Dimension.End;
 
@@ -127,7 +128,7 @@ namespace PririNor.Engine
                string evalString1 = worksheet.Cells[row, 1].Value.ExtractString();
 					// A Hide tag in column A wins outright, so column B is read only for rows not
 					// already hidden.
-					if (evalString1.ValueContainsTag("Hide"))
+					if (JetTags.ValueContainsTag(evalString1, "Hide"))
 					{
 						worksheet.Row(row).Hidden = true;
 					}
@@ -148,7 +149,7 @@ namespace PririNor.Engine
       {
          using (LogBuilder.BeginMethod(LogLevel.All, "TagManager", "ProcessHideColumns"))
          {
-            var exceloptions = new ExcelCalculationOption() { AllowCircularReferences = true };
+            var exceloptions = new ExcelCalculationOption() { AllowCirculareReferences = true };
 				var start = worksheet.Dimension.Start;
 				var end = worksheet.Dimension.End;
 
@@ -169,7 +170,7 @@ namespace PririNor.Engine
 				for (int column = start.Column; column <= end.Column; ++column)
 				{
 					string evalString1 = worksheet.Cells[1, column].Value.ExtractString();
-					if (evalString1.ValueContainsTag("Hide"))
+					if (JetTags.ValueContainsTag(evalString1, "Hide"))
 					{
 						worksheet.Column(column).Hidden = true;
 					}

@@ -16,6 +16,7 @@ using OfficeOpenXml.FormulaParsing.Excel.Functions;
 using OfficeOpenXml.FormulaParsing.Exceptions;
 using OfficeOpenXml.FormulaParsing.ExpressionGraph;
 using OfficeOpenXml.FormulaParsing.LexicalAnalysis;
+using static OfficeOpenXml.FormulaParsing.ExcelDataProvider;
 using GartaDex.Resources;
 using Microsoft.VisualBasic;
 using Environment = System.Environment;
@@ -131,7 +132,7 @@ namespace PririNor.Functions
 
                 // The source type stays Custom when the data source name is not found among the
                 // configured sources.
-                byte dataSourceType = Convert.ToByte(Shared.DataSourceType.Custom);
+                byte dataSourceType = Convert.ToByte(Shared.DataSourceType.NoDataSource);
                 string dsName = string.IsNullOrEmpty(function.DataSourceName)
                     ? function.QueryInfo?.Key?.DataSource
                     : function.DataSourceName;
@@ -303,7 +304,7 @@ namespace PririNor.Functions
 
         protected virtual object ExecuteQuery(JetFunction function, bool isShowQuery, string dataSourceName = null, string company = null)
         {
-            if (function.FunctionType == FunctionTypes.UtilityMacro)
+            if (function.FunctionType == FunctionTypes.Utility)
             {
                 var utilityResult = UtilityEvaluator.Evaluate(function.UtilityInfo);
                 ExecutionContext.Instance.Cache[function] = utilityResult;
@@ -326,9 +327,9 @@ namespace PririNor.Functions
                 result = source.ExecuteQuery(function.QueryInfo);
             }
 
-            if (function.FunctionType == FunctionTypes.Scalar)
+            if (function.FunctionType == FunctionTypes.DataQuery)
             {
-                if (function.QueryInfo.QueryType == QueryTypes.Union || function.QueryInfo.QueryType == QueryTypes.PageFilter)
+                if (function.QueryInfo.QueryType == QueryTypes.Values || function.QueryInfo.QueryType == QueryTypes.FieldLookup)
                 {
                     if (source.Info.IsLocalDatasource)
                     {
@@ -350,7 +351,7 @@ namespace PririNor.Functions
                 // becomes an empty string. Show-query calls keep the raw result.
                 result = result is byte[] data ? source.Info.BinaryTextEncoding.GetString(data) : string.Empty;
             }
-            else if (function.FunctionType == FunctionTypes.Reader && !isShowQuery)
+            else if (function.FunctionType == FunctionTypes.Binary && !isShowQuery)
             {
                 result = result is byte[] ? result : null;
             }

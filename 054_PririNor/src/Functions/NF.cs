@@ -1,4 +1,6 @@
 using System.Linq;
+using GartaDex;
+using OfficeOpenXml;
 using Telrirex.Data;
 using Telrirex.Data.Shared;
 using Telrirex.Functions;

@@ -67,7 +67,7 @@ namespace PririNor.Functions
             NLFunction function = new NLFunction(args);
             MapCalcFormulas(args, functionContext.Worksheet);
 
-            bool resultIsFilter = function.QueryInfo.ResultType == ResultTypes.Filter;
+            bool resultIsFilter = function.QueryInfo.ResultType == ResultTypes.QueryString;
             // Outside a lookup pass, lookup functions return only the marker text and do not query
             // the data source.
             if (!ExecutionContext.Instance.PerformingLookup
@@ -91,7 +91,7 @@ namespace PririNor.Functions
             // before falling through to their handlers below.
             if (resultIsFilter)
             {
-                if (function.FunctionType == FunctionTypes.CreateContainer)
+                if (function.FunctionType == FunctionTypes.Drop)
                 {
                     ExecutionContext.Instance.LastResult = string.Empty;
                     return (CompileResult)EPPlusUtility.InvokeMethod(ResultFactory, null, "Create", new object[] { string.Empty }, new[] { typeof(object) });
@@ -185,7 +185,7 @@ namespace PririNor.Functions
                 return false;
 
             // break apart the filter's arguments 
-            object[] filterArgs = stringArg.Split(",", "\"", true).ToArray();
+            object[] filterArgs = stringArg.Split(",", "\"", true, false).ToArray();
             // The field being filtered is taken to be the argument just before the filter, so
             // index 0 gives -1, which means no field check.
             useSubQuery = CanUseSubQuery(arguments, filterArgs, function, filterIndex - 1);
@@ -203,7 +203,7 @@ namespace PririNor.Functions
                     string filterArg = (string)filterArgs[i];
                     // A braced list is only split into values when it directly follows "Key=".
                     if (previousArgIsKey && filterArg.StartsWith("{") && filterArg.EndsWith("}"))
-                        filterArgs[i] = filterArg.Trim('{', '}').Split(",", "\"", true).ToArray();
+                        filterArgs[i] = filterArg.Trim('{', '}').Split(",", "\"", true, false).ToArray();
 
                     previousArgIsKey = filterArg.AreEqual("Key=");
                 }
@@ -241,7 +241,7 @@ namespace PririNor.Functions
             string company2 = JetFunction.GetCompany(args2).Unquote();
 
             // Subqueries are only combined into simple (single-value) functions.
-            if (function1.FunctionType != FunctionTypes.Simple)
+            if (function1.FunctionType != FunctionTypes.DataQuery)
                 return false;
 
             if (!dataSource1Info.Name.IsEquivalentTo(dataSource2Info.Name))

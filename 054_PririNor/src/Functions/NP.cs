@@ -71,7 +71,7 @@ namespace PririNor.Functions
 
             if (lastResult == null)
             {
-                 if (function.UtilityInfo.UtilityType == UtilityTypes.ExcelFormula)
+                 if (function.UtilityInfo.UtilityType == UtilityTypes.Formula)
                 {
 
                     string evalFormula = function.UtilityInfo.EvalFormula;
@@ -96,7 +96,7 @@ namespace PririNor.Functions
                     // function's row and column, on the referenced sheet when one is found.
                     lastResult = EPPlusUtility.CalculateUtil(evalWorksheet,
                                                       evalFormula,
-                                                      new ExcelCalculationOption{AllowCircularReferences = true}, functionContext.Row,
+                                                      new ExcelCalculationOption{AllowCirculareReferences = true}, functionContext.Row,
                                                       functionContext.Column);
                 }
                 // Slicers have an extra required property (name), handle these here.
@@ -110,7 +110,7 @@ namespace PririNor.Functions
                 {
                     lastResult = EvaluateCodeunitFunction(function);
                 }
-                else if (function.UtilityInfo.UtilityType == UtilityTypes.RdlcExpression)
+                else if (function.UtilityInfo.UtilityType == UtilityTypes.Unknown)
                 {
                     // RDLC expressions are not evaluated here and always produce #VALUE!.
                     ExecutionContext.Instance.LastResult = eErrorType.Value;

@@ -1,6 +1,7 @@
 using System.ServiceModel;
 using GartaDex.Identity;
 using Telrirex.Services.AccessManagement;
+using Telrirex.Services.Shared.CustomContexts;
 
 namespace Telrirex.Services
 {
@@ -17,6 +18,14 @@ namespace Telrirex.Services
             object principal = null;
             OperationContext.Current?.IncomingMessageProperties.TryGetValue(JetPrincipalAuthorizationPolicy.JetPrincipalName, out principal);
             return principal as JetPrincipal ?? JetPrincipal.Anonymous;
+        }
+
+        /// <summary>
+        /// The machine name the client sends in its message headers.
+        /// </summary>
+        protected string GetClientMachineName()
+        {
+            return SoapDispatchContext.Current.ClientMachineName;
         }
     }
 }

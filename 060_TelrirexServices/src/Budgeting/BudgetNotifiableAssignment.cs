@@ -82,13 +82,13 @@ namespace Telrirex.Services.Budgeting
             if (this.InitialState.Status == BudgetAssignmentStatus.Submitted && finalState.Status == BudgetAssignmentStatus.Saved)
             {
                 this.Notifications.AddRange(AssignmentEmailManager.GetSendBackAssignmentNotifications(finalState, this.InitialState, message));
-                this.Assignment.BudgetComments.Add(this.CreateComment(updatingUser, message, BudgetCommentMessageType.SentBackForChanges));
+                this.Assignment.BudgetComments.Add(this.CreateComment(updatingUser, message, BudgetCommentMessageType.SendBack));
             }
             // Sent back to 'Pending'
             else if (this.InitialState.Status == BudgetAssignmentStatus.Approved && finalState.Status != BudgetAssignmentStatus.Saved)
             {
                 this.Notifications.AddRange(AssignmentEmailManager.GetSendBackAssignmentApprovalNotifications(finalState, this.InitialState, message));
-                this.Assignment.BudgetComments.Add(this.CreateComment(updatingUser, message, BudgetCommentMessageType.SentBackForChanges));
+                this.Assignment.BudgetComments.Add(this.CreateComment(updatingUser, message, BudgetCommentMessageType.SendBack));
             }
             // Moved from Open to Pending
             // Or move to Rejected
@@ -179,7 +179,7 @@ namespace Telrirex.Services.Budgeting
             var finalState = new AssignmentState(this.Assignment.ToModel());
             this.Notifications.AddRange(AssignmentEmailManager.GetAssignmentSubmissionNotifications(finalState, this.InitialState, message));
 
-            var messageType = isApprover ? BudgetCommentMessageType.AutoApproved : BudgetCommentMessageType.Submitted;
+            var messageType = isApprover ? BudgetCommentMessageType.Approval : BudgetCommentMessageType.Submission;
 
             this.Assignment.BudgetComments.Add(this.CreateComment(submittingUser, message, messageType));
         }
@@ -232,7 +232,7 @@ namespace Telrirex.Services.Budgeting
         /// <param name="message">The text of the message</param>
         /// <param name="messageType">The type of message being added.</param>
         /// <returns>The new <see cref="BudgetComment"/></returns>
-        private BudgetComment CreateComment(UserEntity user, string message, BudgetCommentMessageType messageType = BudgetCommentMessageType.Basic)
+        private BudgetComment CreateComment(UserEntity user, string message, BudgetCommentMessageType messageType = BudgetCommentMessageType.None)
         {
             return new BudgetComment
             {

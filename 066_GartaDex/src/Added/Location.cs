@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Xml.Linq;
 
 namespace GartaDex
 {
@@ -31,10 +32,41 @@ namespace GartaDex
             End = new Point(column2, row2);
         }
 
+        public Location(int sheet, Point start, Point end)
+            : this(sheet, start.X, start.Y, end.X, end.Y)
+        {
+        }
+
         public int Sheet { get; }
+
+        /// <summary>The index of the sheet (the same as Sheet).</summary>
+        public int GridIndex => Sheet;
 
         public Point Start { get; }
 
         public Point End { get; }
+
+        /// <summary>
+        /// Reads a location element written by <see cref="ToElement"/>; a null element gives the default location.
+        /// </summary>
+        public static Location LoadXml(XElement element)
+        {
+            if (element == null)
+            {
+                return default;
+            }
+            int Read(string name) => (int?)element.Attribute(name) ?? 0;
+            return new Location(Read("gridIndex"), Read("column"), Read("row"), Read("column2"), Read("row2"));
+        }
+
+        /// <summary>
+        /// Writes the location as a "location" element in the namespace of the snippets (the default namespace unless given).
+        /// </summary>
+        public XElement ToElement(string xmlNamespace = "http://www.vendor.example/snippets.ns")
+        {
+            return new XElement(XName.Get("location", xmlNamespace),
+                new XAttribute("gridIndex", Sheet), new XAttribute("column", Start.X), new XAttribute("row", Start.Y),
+                new XAttribute("column2", End.X), new XAttribute("row2", End.Y));
+        }
     }
 }

@@ -38,6 +38,7 @@ namespace Microsoft.Office.Interop.Excel
         public Sheets Sheets => this;
         public Names Names => new NamesClass(this, null);
         public object ActiveSheet { get; set; }
+        public object CustomDocumentProperties { get; } = new PropertiesClass();
         public bool Saved { get; set; } = true;
         public bool ProtectStructure { get; private set; }
         public XlFileFormat FileFormat { get; private set; } = XlFileFormat.xlOpenXMLWorkbook;

@@ -121,6 +121,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public Names Names => new NamesClass(Book, this);
+        public CustomProperties CustomProperties { get; private set; } = new PropertiesClass();
         public ListObjects ListObjects => new ListObjectsClass(this);
         public Shapes Shapes => new ShapesClass(this);
         public bool ProtectContents { get; private set; }
@@ -244,6 +245,7 @@ namespace Microsoft.Office.Interop.Excel
                 OutlineLevels = new Dictionary<int, double>(OutlineLevels),
                 PageBreaks = new HashSet<int>(PageBreaks),
                 Merged = new List<Area>(Merged),
+                CustomProperties = new PropertiesClass(),
                 Visible = Visible
             };
             foreach (NameClass local in Book.NameList.Where(x => x.Scope == this).ToList())

@@ -78,10 +78,10 @@ namespace BelviDor.Migration.Migrations.BelviDor {
             foreach (UserEntity source in JetServiceEntities.UserEntities) {
                 User user;
                 if (source.IsGroupUser) {
-                    user = tenant.ProvisionGroupUser(source.FullName, source.EmailAddress, AuthenticationType.Active_Directory, source.Domain + "\\" + source.Name);
+                    user = tenant.ProvisionGroupUser(source.FullName, source.EmailAddress, AuthenticationType.ActiveDirectory, source.Domain + "\\" + source.Name);
                 }
                 else {
-                    user = tenant.ProvisionAccount(source.FullName, source.EmailAddress, AuthenticationType.Active_Directory, source.Domain + "\\" + source.Name, (source.Type == 1), null);
+                    user = tenant.ProvisionAccount(source.FullName, source.EmailAddress, AuthenticationType.ActiveDirectory, source.Domain + "\\" + source.Name, (source.Type == 1), null);
                 }
 
                 user.TrySetCanCreateDataSources(source.CanCreateDataSources);

@@ -41,19 +41,19 @@ namespace BelviDor.Migration.Migrations.Standard {
 
                 // Federated and Active Directory admins are provisioned without email or password;
                 // only Local accounts get the entered credentials.
-                if (Admin.AuthenticationType == AuthenticationType.Federated) {
-                    user = tenant.ProvisionAccount(Admin.FullName, null, AuthenticationType.Federated, Admin.LoginUsername, true, null);
+                if (Admin.AuthenticationType == AuthenticationType.AzureActiveDirectory) {
+                    user = tenant.ProvisionAccount(Admin.FullName, null, AuthenticationType.AzureActiveDirectory, Admin.LoginUsername, true, null);
                 }
-                else if(Admin.AuthenticationType == AuthenticationType.Local) {
-                    user = tenant.ProvisionAccount(Admin.FullName, Admin.Email, AuthenticationType.Local, Admin.LoginUsername, true,  Admin.Password);
+                else if(Admin.AuthenticationType == AuthenticationType.Jet) {
+                    user = tenant.ProvisionAccount(Admin.FullName, Admin.Email, AuthenticationType.Jet, Admin.LoginUsername, true,  Admin.Password);
                 }
                 else {
-                    user = tenant.ProvisionAccount(Admin.FullName, null, AuthenticationType.Active_Directory, Admin.LoginUsername, true, null);
+                    user = tenant.ProvisionAccount(Admin.FullName, null, AuthenticationType.ActiveDirectory, Admin.LoginUsername, true, null);
 
                     // An Active Directory admin with an O365 UPN also gets a federated identity
                     // mapped to that UPN.
                     if(!String.IsNullOrEmpty(Admin.O365Upn)) {
-                        user.MapIdentity(AuthenticationType.Federated, Admin.O365Upn);
+                        user.MapIdentity(AuthenticationType.AzureActiveDirectory, Admin.O365Upn);
                     }
                 }
 
@@ -74,7 +74,7 @@ namespace BelviDor.Migration.Migrations.Standard {
                     Uuid = user.Uuid,
                 };
 
-                if(Admin.AuthenticationType == AuthenticationType.Local) {
+                if(Admin.AuthenticationType == AuthenticationType.Jet) {
                     adminUser.EmailAddress = Admin.Email;
                 }
 

@@ -98,7 +98,7 @@ namespace PririNor.EPPlus
         /// it depends on are calculated first. With a row and column the formula is evaluated as
         /// if it stood in that cell. An error comes back as an ExcelErrorValueException object.
         /// </summary>
-        public static object CalculateUtil(ExcelWorksheet worksheet, string formula, ExcelCalculationOption options = null, int row = -1, int column = -1)
+        public static object CalculateUtil(this ExcelWorksheet worksheet, string formula, ExcelCalculationOption options = null, int row = -1, int column = -1)
         {
             if (worksheet == null)
                 throw new ArgumentNullException(nameof(worksheet));

@@ -28,7 +28,7 @@ namespace PririNor.EPPlus
             object package = EPPlusUtility.GetProperty(part.GetType(), part, "Package");
             foreach (ZipPackageRelationship relationship in relationships.ToList())
             {
-                Uri target = UriHelperResolve(relationship.SourceUri, relationship.TargetUri);
+                Uri target = Resolve(relationship.SourceUri, relationship.TargetUri);
                 if ((bool)EPPlusUtility.InvokeMethod(package.GetType(), package, "PartExists", new object[] { target }, new[] { typeof(Uri) }))
                     yield return EPPlusUtility.InvokeMethod(package.GetType(), package, "GetPart", new object[] { target }, new[] { typeof(Uri) });
             }
@@ -57,7 +57,7 @@ namespace PririNor.EPPlus
         /// <summary>
         /// A relationship target relative to the folder of its source part.
         /// </summary>
-        private static Uri UriHelperResolve(Uri source, Uri target)
+        public static Uri Resolve(Uri source, Uri target)
         {
             if (target.IsAbsoluteUri || target.OriginalString.StartsWith("/"))
                 return target;

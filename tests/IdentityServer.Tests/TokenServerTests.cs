@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace IdentityServer.Tests
+{
+    public class TokenServerTests : IClassFixture<TokenServerFactory>
+    {
+        private readonly HttpClient myClient;
+
+        public TokenServerTests(TokenServerFactory factory)
+        {
+            myClient = factory.CreateClient();
+        }
+
+        [Fact]
+        public async Task DiscoveryDocumentNamesTheServerAndItsImpersonationEndpoint()
+        {
+            var document = JObject.Parse(await myClient.GetStringAsync(".well-known/openid-configuration"));
+
+            Assert.Equal("http://127.0.0.1:5005/identity", (string)document["issuer"]);
+            Assert.Equal("http://127.0.0.1:5005/identity/api/token/issue", (string)document["impersonate_endpoint"]);
+        }
+
+        [Fact]
+        public async Task ClientCredentialsGiveATokenForTheServersApi()
+        {
+            var token = new JwtSecurityToken(await GetClientTokenAsync("api-ids api-ids-impersonate"));
+
+            Assert.Equal("service-tier", token.Claims.Single(c => c.Type == "client_id").Value);
+            Assert.Contains("identity-server", token.Audiences);
+            Assert.Contains(token.Claims, c => c.Type == "scope" && c.Value == "api-ids-impersonate");
+        }
+
+        [Fact]
+        public async Task ImpersonationIsRefusedWithoutTheImpersonateScope()
+        {
+            var response = await IssueAsync(await GetClientTokenAsync("api-ids"));
+
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        }
+
+        [Fact]
+        public async Task ImpersonationIssuesATokenOfTheUser()
+        {
+            var response = await IssueAsync(await GetClientTokenAsync("api-ids api-ids-impersonate"));
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            var body = JObject.Parse(await response.Content.ReadAsStringAsync());
+            var token = new JwtSecurityToken((string)body["token"]);
+            Assert.Equal(TokenServerFactory.User.Uuid.ToString(), token.Claims.Single(c => c.Type == "uid").Value);
+            Assert.Equal("alice", token.Claims.Single(c => c.Type == "jst_login_username").Value);
+            Assert.Contains(token.Claims, c => c.Type == "role" && c.Value == "admin");
+        }
+
+        private async Task<HttpResponseMessage> IssueAsync(string accessToken)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, "api/token/issue/" + TokenServerFactory.User.Uuid);
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            return await myClient.SendAsync(request);
+        }
+
+        private async Task<string> GetClientTokenAsync(string scope)
+        {
+            var response = await myClient.PostAsync("connect/token", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["grant_type"] = "client_credentials",
+                ["client_id"] = "service-tier",
+                ["client_secret"] = "change-this-local-secret",
+                ["scope"] = scope
+            }));
+            var body = JObject.Parse(await response.Content.ReadAsStringAsync());
+            Assert.True(response.IsSuccessStatusCode, body.ToString());
+            return (string)body["access_token"];
+        }
+    }
+}
