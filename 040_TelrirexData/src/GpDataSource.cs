@@ -341,7 +341,7 @@ using System; using System.Collections.Generic; using System.Data; using System.
             }
         }
         private bool UseCustomColumnNames(QueryInfo query) {
-            return (query.GpGLInfo != null) && (query.GpGLInfo.What == GpGLWhats.Units || query.GpGLInfo.What == GpGLWhats.NetChange);
+            return (query.GpGLInfo != null) && (query.GpGLInfo.What == GpGLWhats.Balance || query.GpGLInfo.What == GpGLWhats.Budget);
         }
         private void AddColumns(DataTable dataTable, TableInfo table) {
             lock (dataTable) {

@@ -260,6 +260,7 @@ namespace Telrirex.Data
                         return QueryRecords(query);
 
                     case QueryTypes.Lookup:
+                    case QueryTypes.FieldLookup:
                         return QueryLookup(query);
 
                     case QueryTypes.Value:

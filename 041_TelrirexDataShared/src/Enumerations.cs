@@ -78,6 +78,12 @@ namespace Telrirex.Data.Shared
     Segment8, 
     Segment9, 
     Segment10,
+
+    // Combined lists that the GP GL values query refuses.
+    SummarySource,
+    AccountsAndSubAccounts,
+    AccountsAndSegments,
+    SegmentsOnly,
   }
 
   /// <summary>
@@ -199,7 +205,11 @@ namespace Telrirex.Data.Shared
 
       [ System.ComponentModel.Description( "Most Matching Fields" ) ]
       [ ResourceKey( "NavKeyAlgorithm_PrioritizeMost" ) ]
-      PrioritizeMost
+      PrioritizeMost,
+
+      // Names the web app (056) uses.
+      ECDSA,
+      RSA
     }
 
     [ Obfuscation( Exclude = true ) ]
@@ -253,7 +263,10 @@ namespace Telrirex.Data.Shared
       WindowsOtherUser,
 
       [ ResourceKey( "NavWebServiceAuthenticationType_NavUserPassword" ) ]
-      NavUser
+      NavUser,
+
+      // The web service account of IIS (IisUserName, IisUserPassword, IisUserDomain).
+      IIS
     }
 
     [ Obfuscation( Exclude = true ) ]
@@ -509,7 +522,34 @@ namespace Telrirex.Data.Shared
     /// </summary>
     CloudConnector = 13,
 
-    SynapseWithFandSC       // Business Central Synapse Connection        
+    SynapseWithFandSC,      // Business Central Synapse Connection        
+
+    // Names the web app (056) uses.
+    CubeDataServiceRemote,
+    DynamicNavisionSql,
+    DynamicNavisionSqlMulti,
+    DynamicNavisionWebService,
+    DynamicNavisionWebServiceCustomer,
+    DynamicNavisionWebServiceSaas,
+    GpSqlServer,
+    GpWindows,
+    GreatPlainsDataService,
+    GreatPlainsDataServiceRemote,
+    NavSqlWebServiceAccessKey,
+    NavSqlWebServiceAzureAad,
+    NavSqlWebServiceCertificate,
+    NavSqlWebServiceClientCredentials,
+    NavSqlWebServiceOdAccessKey,
+    NavSqlWebServiceOdBasic,
+    NavSqlWebServiceOdClientCredentials,
+    NavSqlWebServiceOdOAuth,
+    NavisionDataService,
+    NavisionDataServiceRemote,
+    OnPremisesNavisionSql,
+    OnPremisesNavisionSqlMulti,
+    Unknown,
+    WarehouseSqlServerSql,
+    WarehouseSqlServerWindows
   }
 
   [ Obfuscation( Exclude = true ) ]
@@ -564,7 +604,22 @@ namespace Telrirex.Data.Shared
     /// <summary>
     /// This value identifies a BC instance using a Synapse connection
     /// </summary>
-    SynapseWithFandSC
+    SynapseWithFandSC,
+
+    // Names the web app (056) uses.
+    CubeV1,
+    DynamicsSaas,
+    Gp,
+    Gp2010,
+    Nav,
+    Nav2009,
+    Nav2013V1,
+    NavRtc,
+    NavSql,
+    NavSqlWebService,
+    OtherOpenDatabaseV1,
+    Unknown,
+    WarehouseV1
   }
 
   /// <summary>
@@ -655,7 +710,52 @@ namespace Telrirex.Data.Shared
 
     Parent,
 
-    Child
+    Child,
+
+    // Query types of the NAV data sources and of the queries they send on to ADO.
+    ListWithLinks,
+    Table,
+    IndexedRecords,
+    SingleField,
+    SelectUnique,
+    Rows,
+    List,
+    Index,
+    FieldValues,
+    CalculateSum,
+    PropertyOfRecord,
+    NavigateKeyFieldsOnly,
+    IndexForward,
+    DrilldownSingleRecord,
+    Drilldown,
+    WellKnownQuery,
+    ValuesInField,
+    TableFieldsOrTableKeys,
+    SingleValue,
+    RecordSet,
+    RecordList,
+    RecordCount,
+    PrimaryKeyOnly,
+    Ping,
+    LookupList,
+    ListNavigate,
+    LastRecord,
+    KeyCount,
+    First,
+    Aggregate,
+
+    // Query types of the worksheet functions (NL, GL) and of the GP queries.
+    Link,
+    Write,
+    NoCase,
+    GpGLTrialBalance,
+    GpGLDescriptions,
+    GpGLTrans,
+    Distinct,
+    Top,
+    Simple,
+    Standard,
+    Max
   };
 
   /// <summary>
@@ -684,7 +784,19 @@ namespace Telrirex.Data.Shared
 
     RowsArray,
 
-    Record
+    Record,
+
+    String,
+
+    Default,
+
+    // Whether a GL function returns one value or a result to replicate.
+    SingleResult,
+
+    ReplicateResult,
+
+    // The text of the first SQL statement a GP GL query would run.
+    QueryInfo
   };
 
   /// <summary>
@@ -737,7 +849,10 @@ namespace Telrirex.Data.Shared
     Min,
     Max,
 
-    Lookup
+    Lookup,
+
+    // A sum over a link filter's table.
+    LinkSum
   }
 
   [ Obfuscation( Exclude = true ) ]

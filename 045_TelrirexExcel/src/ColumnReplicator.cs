@@ -23,7 +23,7 @@ namespace Telrirex.Excel
 			Children = new List<ColumnReplicator>();
 		}
 
-		protected override ReplicatorTypes ReplicatorType => ReplicatorTypes.Column;
+		protected override ReplicatorTypes ReplicatorType => ReplicatorTypes.Columns;
 
 		protected override void InsertCopyDestination(int count)
 		{
@@ -34,7 +34,7 @@ namespace Telrirex.Excel
 
 			// we cannot insert cells without updating positions of objects,
 			// thus this notification is necessary.
-			Mediator.Instance.NotifyAction(MediatorNotifications.ColumnInserted, Worksheet.Name, Cell.Column + Info.Region, count - Info.Region);
+			Mediator.Instance.NotifyAction(MediatorNotifications.InsertColumns, Worksheet.Name, Cell.Column + Info.Region, count - Info.Region);
 		}
 
 		protected override TelrirexRange GetCopySource()
@@ -102,7 +102,7 @@ namespace Telrirex.Excel
 
 		protected override bool MergedOutsideRegion()
 		{
-			using (TelrirexRange mergeArea = Cell.MergeArea) using (TelrirexRange mergedColumns = mergeArea.Columns)
+			using (TelrirexRange mergeArea = (TelrirexRange)Cell.MergeArea) using (TelrirexRange mergedColumns = mergeArea.Columns)
 			{
 				// A merge wider than the region would be split by the column insert, so the caller
 				// rejects it.
@@ -130,7 +130,7 @@ namespace Telrirex.Excel
 							TelrirexRange end2;
 							if (cell.IsMergedCell)
 							{
-								using (TelrirexRange mergeArea = cell.MergeArea)
+								using (TelrirexRange mergeArea = (TelrirexRange)cell.MergeArea)
 								{
 									row = mergeArea.LastRow;
 								}
@@ -165,7 +165,7 @@ namespace Telrirex.Excel
 
 		protected override void NotifyCopy(int count)
 		{
-			Mediator.Instance.NotifyAction(MediatorNotifications.ColumnCopied, Worksheet.Name, Cell.Column, Info.Region, count, Cell.Row);
+			Mediator.Instance.NotifyAction(MediatorNotifications.CopyColumns, Worksheet.Name, Cell.Column, Info.Region, count, Cell.Row);
 		}
 
 		private TelrirexRange GetLeftmostCell()

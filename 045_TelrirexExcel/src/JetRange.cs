@@ -342,19 +342,19 @@ namespace Telrirex.Excel
                     {
                         switch ((Shared.Enums.ExcelErrorCodes)value)
                         {
-                            case Shared.Enums.ExcelErrorCodes.xlErrName:
+                            case Shared.Enums.ExcelErrorCodes.Name:
                                 return TagResources.ExcelNameError;
-                            case Shared.Enums.ExcelErrorCodes.xlErrNum:
+                            case Shared.Enums.ExcelErrorCodes.Num:
                                 return TagResources.ExcelNumError;
-                            case Shared.Enums.ExcelErrorCodes.xlErrNA:
+                            case Shared.Enums.ExcelErrorCodes.NA:
                                 return TagResources.ExcelNAError;
-                            case Shared.Enums.ExcelErrorCodes.xlErrRef:
+                            case Shared.Enums.ExcelErrorCodes.Ref:
                                 return TagResources.ExcelRefError;
-                            case Shared.Enums.ExcelErrorCodes.xlErrValue:
+                            case Shared.Enums.ExcelErrorCodes.Value:
                                 return TagResources.ExcelValueError;
-                            case Shared.Enums.ExcelErrorCodes.xlErrNull:
+                            case Shared.Enums.ExcelErrorCodes.Null:
                                 return TagResources.ExcelNullError;
-                            case Shared.Enums.ExcelErrorCodes.xlErrDiv0:
+                            case Shared.Enums.ExcelErrorCodes.Div0:
                                 return TagResources.ExcelDiv0Error;
                         }
                     }
@@ -1214,7 +1214,7 @@ namespace Telrirex.Excel
 
             string[] paramenNames = functionNames.Select(f => f + "(").ToArray();
 
-            return FastFindContains(SearchDirection.Down, paramenNames).Any(function => function.CellContainsFormulas(functionNames));
+            return FastFindContains(SearchDirection.DownColumns, paramenNames).Any(function => function.CellContainsFormulas(functionNames));
         }
 
         public bool ContainsTag(string tag)
@@ -1463,18 +1463,18 @@ namespace Telrirex.Excel
                 TranslateFastFindStartPoint(searchDirection, formulas, ref afterRow, ref afterColumn);
             }
 
-            int outerDimension = (searchDirection == SearchDirection.Down) ? 0 : 1;
-            int innerDimension = (searchDirection == SearchDirection.Down) ? 1 : 0;
-            int innerStart = (searchDirection == SearchDirection.Down) ? afterColumn : afterRow;
+            int outerDimension = (searchDirection == SearchDirection.DownColumns) ? 0 : 1;
+            int innerDimension = (searchDirection == SearchDirection.DownColumns) ? 1 : 0;
+            int innerStart = (searchDirection == SearchDirection.DownColumns) ? afterColumn : afterRow;
 
             // Rows are the outer loop when searching Down, columns otherwise. Only the first outer
             // line starts at innerStart; later lines start at 1.
-            for (int i = (searchDirection == SearchDirection.Down) ? afterRow : afterColumn; i <= formulas.GetLength(outerDimension); i++)
+            for (int i = (searchDirection == SearchDirection.DownColumns) ? afterRow : afterColumn; i <= formulas.GetLength(outerDimension); i++)
             {
                 for (int j = innerStart; j <= formulas.GetLength(innerDimension); j++)
                 {
-                    int row = (searchDirection == SearchDirection.Down) ? i : j;
-                    int column = (searchDirection == SearchDirection.Down) ? j : i;
+                    int row = (searchDirection == SearchDirection.DownColumns) ? i : j;
+                    int column = (searchDirection == SearchDirection.DownColumns) ? j : i;
 
                     string cellValue = Convert.ToString(formulas[row, column]);
 
@@ -1520,7 +1520,7 @@ namespace Telrirex.Excel
             afterRow = afterRow - this.Row + 1;
             afterColumn = afterColumn - this.Column + 1;
 
-            if (searchDirection == SearchDirection.Down)
+            if (searchDirection == SearchDirection.DownColumns)
             {
                 afterColumn++;
 
@@ -1610,8 +1610,8 @@ namespace Telrirex.Excel
         /// </summary>
         private IEnumerable<JetRange> FastFindContains(SearchDirection searchDirection, object[,] cellFormulas, string[] searchStrings)
         {
-            int outerDimension = (searchDirection == SearchDirection.Down) ? 0 : 1;
-            int innerDimension = (searchDirection == SearchDirection.Down) ? 1 : 0;
+            int outerDimension = (searchDirection == SearchDirection.DownColumns) ? 0 : 1;
+            int innerDimension = (searchDirection == SearchDirection.DownColumns) ? 1 : 0;
 
             Excel.Range cells = this.Range.Cells;
 
@@ -1621,8 +1621,8 @@ namespace Telrirex.Excel
                 {
                     for (int j = 1; j <= cellFormulas.GetLength(innerDimension); j++)
                     {
-                        int row = (searchDirection == SearchDirection.Down) ? i : j;
-                        int column = (searchDirection == SearchDirection.Down) ? j : i;
+                        int row = (searchDirection == SearchDirection.DownColumns) ? i : j;
+                        int column = (searchDirection == SearchDirection.DownColumns) ? j : i;
 
                         string cellFormula = Convert.ToString(cellFormulas[row, column]);
 
@@ -1701,7 +1701,7 @@ namespace Telrirex.Excel
             {
                 int errorCode = (int)value;
 
-                if (errorCode == (int)Shared.Enums.ExcelErrorCodes.xlErrValue)
+                if (errorCode == (int)Shared.Enums.ExcelErrorCodes.Value)
                 {
                     bool formulaContainsFunction = (formulaSheet != null) ?
                         formulaSheet.Cell(cell.Row, cell.Column).CellContainsFormulas(functionNames) : cell.CellContainsFormulas(functionNames);
@@ -2162,7 +2162,7 @@ namespace Telrirex.Excel
                 if ((Excel.XlLineStyle)border.LineStyle != Excel.XlLineStyle.xlLineStyleNone)
                 {
                     BorderInfo borderInfo = new BorderInfo();
-                    borderInfo.Index = index;
+                    borderInfo.Index = (BorderIndex)index;
                     borderInfo.Style = (BorderStyle)border.LineStyle;
                     borderInfo.Weight = (BorderWeight)border.Weight;
                     borderInfo.Color = ColorExtensions.FromDouble(border.Color);
@@ -2255,10 +2255,12 @@ namespace Telrirex.Excel
             {
                 if (!specifiedSuccess && useFallback)
                 {
+#if EXCEL_ADDIN_TELEMETRY // Built once the add-in's telemetry manager (Common.ExcelAddInTelemetryManager with RunId) exists.
                     Common.ExcelAddInTelemetryManager.Instance.RecordException(
                         "TrySetFormulaListFallback",
                         Common.ExcelAddInTelemetryManager.Instance.RunId,
                         true);
+#endif
 
                     // With fallback allowed, a failure first rewrites dates before 1900 as text
                     // and retries the bulk write. The retry ends in the cell-by-cell fallback,

@@ -27,7 +27,7 @@ namespace Telrirex.Excel
             }
 
             // Horizontal orders row first, then column within the row.
-            if(Direction == SearchDirection.Horizontal)
+            if(Direction == SearchDirection.AcrossRows)
             {
                 if(x.Row != y.Row)
                 {

@@ -102,7 +102,7 @@ namespace Telrirex.Excel
 							// back from the source, so each copied region gets its own formatting
 							// ranges instead of duplicates.
 							destination.DeleteConditionalFormatting();
-							using (TelrirexWorksheet sheet = source.Parent)
+							using (TelrirexWorksheet sheet = (TelrirexWorksheet)source.Parent)
 							{
 								foreach (TelrirexRange conditionalFormattingSource in GetCopySourceConditionalFormattingRanges(sheet, source))
 								{
@@ -134,7 +134,7 @@ namespace Telrirex.Excel
 					// Batch size cannot be reduced further, so the failure is final.
 					if (regionsToCopy == 1)
 					{
-						throw new BelroTiaException(string.Format(StringResources.ReplicatorUnableToCopyMessage, Worksheet.Name, Cell.GetAddress(AddressMode.External), Environment.NewLine, e.Message), e);
+						throw new BelroTiaException(string.Format(StringResources.ReplicatorUnableToCopyMessage, Worksheet.Name, Cell.GetAddress(AddressMode.Absolute, true), Environment.NewLine, e.Message), e);
 					}
 
 					//unable to copy. reduce count and try again

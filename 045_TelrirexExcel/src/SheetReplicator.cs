@@ -27,7 +27,7 @@ namespace Telrirex.Excel
 			ExpandReplicator(values);
 		}
 
-		protected override ReplicatorTypes ReplicatorType => ReplicatorTypes.Sheet;
+		protected override ReplicatorTypes ReplicatorType => ReplicatorTypes.Sheets;
 
 		/// <summary>
 		/// The first value renames the template sheet; each further value becomes a copy placed
@@ -48,7 +48,7 @@ namespace Telrirex.Excel
 					string newSheetName = ExcelUtility.GetValidSheetName(ConvertToString(values[0]), (name) => !name.IsEquivalentTo(sheet.Name) && worksheets.Contains(name));
 					sheet.Name = newSheetName;
 
-					Mediator.Instance.NotifyAction(MediatorNotifications.UpdateSheetName, oldSheetName, newSheetName);
+					Mediator.Instance.NotifyAction(MediatorNotifications.ChangeSheetName, oldSheetName, newSheetName);
 				}
 				catch (COMException) { }
 				
@@ -64,7 +64,7 @@ namespace Telrirex.Excel
 					}
 					catch (COMException e)
 					{
-						throw new BelroTiaException(string.Format(StringResources.SheetsCannotExpandMessage, Worksheet.Name, Cell.GetAddress(AddressMode.External)), e);
+						throw new BelroTiaException(string.Format(StringResources.SheetsCannotExpandMessage, Worksheet.Name, Cell.GetAddress(AddressMode.Absolute, true)), e);
 					}
 					// except the FIRST (non-copy) allow the top level worksheet to 
 					// be referenced during the replicator expansion.  After
@@ -98,7 +98,7 @@ namespace Telrirex.Excel
 			if (newSheetNames.Count > 0)
 			{
 				Point position = new Point(Cell.Column, Cell.Row);
-				Mediator.Instance.NotifyAction(MediatorNotifications.SheetReplicated, Worksheet.Name, newSheetNames.ToArray(), position);
+				Mediator.Instance.NotifyAction(MediatorNotifications.CopySheet, Worksheet.Name, newSheetNames.ToArray(), position);
 			}
 		}
 

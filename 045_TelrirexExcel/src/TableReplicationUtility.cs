@@ -49,7 +49,7 @@ namespace Telrirex.Excel
             // message whichever one was exceeded.
             if (lastColumn > 16384)
             {
-                var message = string.Format(StringResources.ReplicatorExceedsExcelRangeLimitsMessage, tableCell.GetAddress(AddressMode.A1, false), 1048576, 16384);
+                var message = string.Format(StringResources.ReplicatorExceedsExcelRangeLimitsMessage, tableCell.GetAddress(AddressMode.Relative, false), 1048576, 16384);
                 throw new BelroTiaException(message);
             }
 
@@ -86,7 +86,7 @@ namespace Telrirex.Excel
                     insertRange.InsertRight();
                     // The listeners are told the first inserted column and how many columns were
                     // added, e.g. insertColumn 5 with lastColumn 6 reports 2.
-                    Mediator.Instance.NotifyAction(MediatorNotifications.SheetEvaluationAfterColumnAdd, worksheet.Name, insertColumn, lastColumn - insertColumn + 1);
+                    Mediator.Instance.NotifyAction(MediatorNotifications.InsertColumns, worksheet.Name, insertColumn, lastColumn - insertColumn + 1);
                 }
             }
         }
@@ -103,7 +103,7 @@ namespace Telrirex.Excel
             var lastRow = tableCell.Row + rowCount;
             if (lastRow > 1048576)
             {
-                var message = string.Format(StringResources.ReplicatorExceedsExcelRangeLimitsMessage, tableCell.GetAddress(AddressMode.A1, false), 1048576, 16384);
+                var message = string.Format(StringResources.ReplicatorExceedsExcelRangeLimitsMessage, tableCell.GetAddress(AddressMode.Relative, false), 1048576, 16384);
                 throw new BelroTiaException(message);
             }
 
@@ -138,7 +138,7 @@ namespace Telrirex.Excel
                 range.InsertDown();
                 // The listeners receive the first inserted row and the count, e.g. insertRow 7
                 // with lastRow 10 reports 4.
-                Mediator.Instance.NotifyAction(MediatorNotifications.SheetEvaluationAfterRowAdd, worksheet.Name, insertRow, lastRow - insertRow + 1);
+                Mediator.Instance.NotifyAction(MediatorNotifications.InsertRows, worksheet.Name, insertRow, lastRow - insertRow + 1);
             }
         }
 
@@ -313,7 +313,7 @@ namespace Telrirex.Excel
                                 totalTagCell.AddTag("AutoTable");
                             }
 
-                            Mediator.Instance.NotifyAction(MediatorNotifications.SheetEvaluationAfterRowAdd, worksheet.Name, tableLastRow + 1, 1);
+                            Mediator.Instance.NotifyAction(MediatorNotifications.InsertRows, worksheet.Name, tableLastRow + 1, 1);
                         }
                     }
                 }

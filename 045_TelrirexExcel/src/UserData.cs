@@ -151,7 +151,7 @@ namespace Telrirex.Excel
                 object keyFieldValue = values[keyRow, dataCell.Column];
                 VerifyKeyField(keyFieldName, dataCell, key, keyRow, info.KeyNameColumn);
                 var keyFieldCell = dataCell.Parent.ReplicationCell(keyRow, info.KeyNameColumn);
-                key.Fields.Add(keyFieldName, keyFieldValue, keyFieldCell.GetAddress(AddressMode.ExcelA1CompatibleString, false));
+                key.Fields.Add(keyFieldName, keyFieldValue, keyFieldCell.GetAddress(AddressMode.Absolute, false));
             }
         }
 
@@ -166,7 +166,7 @@ namespace Telrirex.Excel
                 object keyFieldValue = values[dataCell.Row, keyColumn];
                 VerifyKeyField(keyFieldName, dataCell, key, info.KeyNameRow, keyColumn);
                 var keyFieldCell = dataCell.Parent.ReplicationCell(info.KeyNameRow, keyColumn);
-                key.Fields.Add(keyFieldName, keyFieldValue, keyFieldCell.GetAddress(AddressMode.ExcelA1CompatibleString, false));
+                key.Fields.Add(keyFieldName, keyFieldValue, keyFieldCell.GetAddress(AddressMode.Absolute, false));
             }
         }
 
@@ -260,7 +260,7 @@ namespace Telrirex.Excel
             if (string.IsNullOrEmpty(keyFieldName))
             {
                 var trace = worksheet.ReplicationCell(keyRow, keyColumn);
-                var message = string.Format(StringResources.UserDataMissingKeyNameMessage, trace.GetAddress(AddressMode.A1, false));
+                var message = string.Format(StringResources.UserDataMissingKeyNameMessage, trace.GetAddress(AddressMode.Relative, false));
                 throw new UserDataException(worksheet.Name, message);
             }
             UserDataKey.KeyField existingKey;
@@ -269,7 +269,7 @@ namespace Telrirex.Excel
             if (key.Fields.TryFindKeyField(keyFieldName, out existingKey))
             {
                 var trace = worksheet.ReplicationCell(keyRow, keyColumn);
-                var message = string.Format(StringResources.UserDataDuplicateKeyNameMessage, keyFieldName, existingKey.Address, trace.GetAddress(AddressMode.ExcelA1CompatibleString, false));
+                var message = string.Format(StringResources.UserDataDuplicateKeyNameMessage, keyFieldName, existingKey.Address, trace.GetAddress(AddressMode.Absolute, false));
                 throw new UserDataException(worksheet.Name, message);
             }
         }
@@ -377,7 +377,7 @@ namespace Telrirex.Excel
                     if (DataCellDictionary.TryGetValue(dataCell.Key, out var key))
                     {
                         var sheetName = dataCell.Range.Parent.Name;
-                        var message = string.Format(StringResources.UserDataDuplicateKeyMessage, Environment.NewLine, key.GetAddress(AddressMode.ExcelA1CompatibleString, false), dataCell.Range.GetAddress(AddressMode.ExcelA1CompatibleString, false), dataCell.Key.Fields);
+                        var message = string.Format(StringResources.UserDataDuplicateKeyMessage, Environment.NewLine, key.GetAddress(AddressMode.Absolute, false), dataCell.Range.GetAddress(AddressMode.Absolute, false), dataCell.Key.Fields);
                         throw new UserDataException(sheetName, message);
                     }
                     DataCellDictionary.Add(dataCell.Key, dataCell.Range);

@@ -282,7 +282,7 @@ namespace Telrirex.Framework
 		/// <seealso cref="ParameterPairCollection"/>
 		internal ParameterPairCollection Parameters
 		{
-			get { return myParameters ?? (myParameters = new ParameterPairCollection()); }
+			get { return myParameters ?? (myParameters = new ParameterPairCollection(new KeyValuePair<string, string>[0])); }
 			set { myParameters = value; }
 		}
 

@@ -2,7 +2,6 @@ using TalbeTia;
 using Telrirex.Services.Shared.Models.Activation;
 using Telrirex.Services.Shared;
 using TalbeTia.UI;
-using Telrirex.Data.Shared.BusinessCentral;
 using GartaDex;
 using Telrirex.Licensing.Shared;
 using Telrirex.Data.Shared.Nav;
@@ -40,7 +39,7 @@ namespace Telrirex.Framework
             }
             catch (Exception e)
             {
-                ErrorHandler.ShowError(e);
+                ErrorHandler.ShowNextError = true; ErrorHandler.Handle(e);
             }
         }
 

@@ -162,14 +162,14 @@ namespace Telrirex.Framework
             {
                 // Sent with an empty code so the service tier supplies the licence itself.
                 var activationRequest = GetActivationRequest(Guid.Empty);
-                using (var client = TalbeTia.JetSettingsServiceClientProvider.Instance.GetActivationServiceClient())
+                using (var client = TalbeTia.TelrirexSettingsServiceClientProvider.Instance.GetActivationServiceClient())
                 {
                     var response = client.Activate(new Services.Shared.Models.Activation.Activate(activationRequest.ToString()));
                     token = Services.Shared.Models.Activation.ActivationToken.Parse(response.Data);
 
                     // Returning false here makes Activate fall back to the client code path,
                     // although the parsed token stays in the out parameter.
-                    if (token.UnlicensedReason == UnlicensedReason.CorruptActivationCode)
+                    if (token.UnlicensedReason == UnlicensedReason.InvalidActivationCode)
                     {
                         // Force client activation.
                         return false;
@@ -186,7 +186,7 @@ namespace Telrirex.Framework
             {
                 // Errors are reported and give false, so Activate can still go on to the code
                 // path.
-                TalbeTia.UI.ErrorHandler.Handle(ex);
+                TalbeTia.ErrorHandler.Handle(ex);
             }
 
             return false;

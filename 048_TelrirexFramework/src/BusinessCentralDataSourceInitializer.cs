@@ -29,7 +29,7 @@ namespace Telrirex.Framework
             // With no provider supplied, a server-side OAuth2 provider is built whose other
             // settings all return null.
             this.AuthenticationProvider = authenticationProvider
-                                       ?? new Office365AuthenticationProvider(() => NavWebServiceAuthenticationType.OAuth2,
+                                       ?? new Office365AuthenticationProvider(() => NavWebServiceAuthenticationType.Office365,
                                                                               () => null,
                                                                               () => null,
                                                                               () => null,
@@ -57,7 +57,7 @@ namespace Telrirex.Framework
             {
                 JetLogger.Instance.Log(() => "User cancelled the O365 sign-in.");
 
-                if (ProductManager.Instance.IsJetFinancials)
+                if (ProductManager.Instance.IsTelrirexFinancials)
                 {
                     throw new BelroTiaException(string.Format(StringResources.MustSignIntoOffice365MessageV2,
                                                                         "BelroTia Financials"));
@@ -99,7 +99,7 @@ namespace Telrirex.Framework
             {
                 JetLogger.Instance.Log(() => "User cancelled the O365 sign-in.");
 
-                if (ProductManager.Instance.IsJetFinancials)
+                if (ProductManager.Instance.IsTelrirexFinancials)
                 {
                     throw new BelroTiaException(string.Format(StringResources.MustSignIntoOffice365MessageV2,
                                                                         "BelroTia Financials"));
@@ -123,7 +123,7 @@ namespace Telrirex.Framework
             {
                 JetLogger.Instance.Log(() => "User cancelled the O365 sign-in.");
 
-                if (ProductManager.Instance.IsJetFinancials)
+                if (ProductManager.Instance.IsTelrirexFinancials)
                 {
                     throw new BelroTiaException(string.Format(StringResources.MustSignIntoOffice365MessageV2,
                                                                         "BelroTia Financials"));

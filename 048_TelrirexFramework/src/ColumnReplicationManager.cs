@@ -2,7 +2,6 @@ using System.Linq;
 using System.Collections.Generic;
 using Telrirex.Excel;
 using Telrirex.Excel.Shared.Enums;
-using Telrirex.Excel.Shared.Extensions;
 using Telrirex.Excel.Shared.Interfaces;
 using Telrirex.Excel.Shared.Replication;
 using TalbeTia;
@@ -31,7 +30,7 @@ namespace Telrirex.Framework
         {
             // The previous replicator is disposed before the next is taken, so Current must not be
             // kept after MoveNext.
-            Current?.Dispose();
+            Current?.Cell.Dispose();
 
             // The list is a queue; copies made by ExpandCurrent are inserted into it and picked up
             // by later calls.
@@ -95,7 +94,7 @@ namespace Telrirex.Framework
         {
             foreach (var child in replicator.Children)
             {
-                var newChild = new ColumnReplicator(child.Cell.ReplicationOffset(0, offset), JetSettings.Instance.PreserveConditionalFormatting);
+                var newChild = new ColumnReplicator((JetRange)child.Cell.ReplicationOffset(0, offset), JetSettings.Instance.PreserveConditionalFormatting);
                 // Each copy is placed just after the child it copies, so it stays behind its
                 // parent in the queue.
                 var position = ColumnReplicators.IndexOf(child);
@@ -113,8 +112,8 @@ namespace Telrirex.Framework
             // Null here ends the search, as FindColumnReplicator returns null for a null range.
             if (col > LastColumn)
                 return null;
-            var address = ExcelReference.GetString(string.Empty, FirstRow, col) + ":" +
-                          ExcelReference.GetString(string.Empty, LastRow, LastColumn);
+            var address = ExcelReference.GetString(string.Empty, FirstRow, col, false, false) + ":" +
+                          ExcelReference.GetString(string.Empty, LastRow, LastColumn, false, false);
 
             return Worksheet.GetRange(address);
         }
@@ -125,29 +124,29 @@ namespace Telrirex.Framework
             if (col > LastColumn)
                 return null;
             var lastCol = col + replicator.Info.Region - 1;
-            var address = ExcelReference.GetString(string.Empty, FirstRow, col) + ":" +
-                          ExcelReference.GetString(string.Empty, LastRow, lastCol);
+            var address = ExcelReference.GetString(string.Empty, FirstRow, col, false, false) + ":" +
+                          ExcelReference.GetString(string.Empty, LastRow, lastCol, false, false);
 
             return Worksheet.GetRange(address);
         }
 
         private ColumnReplicator FindColumnReplicator(IJetRange searchRange)
         {
-            var first = searchRange?.FastFindStartsWith(SearchDirection.SearchByColumns, "=NL(\"Columns", "=GL(\"Columns")?.FirstOrDefault();
+            var first = searchRange?.FastFindStartsWith(SearchDirection.DownColumns, "=NL(\"Columns", "=GL(\"Columns")?.FirstOrDefault();
 
             if (first == null)
                 return null;
 
-            return new ColumnReplicator(first, true, JetSettings.Instance.PreserveConditionalFormatting);
+            return new ColumnReplicator((JetRange)first, true, JetSettings.Instance.PreserveConditionalFormatting);
         }
 
         void PopulateChildReplicators(JetRange searchRange, ColumnReplicator parent)
         {
-            IJetRange child = searchRange.FastFindStartsWith(SearchDirection.SearchByColumns, parent.Cell.Row, parent.Cell.Column, "=NL(\"Columns", "=GL(\"Columns").FirstOrDefault();
+            IJetRange child = searchRange.FastFindStartsWith(SearchDirection.DownColumns, parent.Cell.Row, parent.Cell.Column, "=NL(\"Columns", "=GL(\"Columns").FirstOrDefault();
 
             while (child != null)
             {
-                var childReplicator = new ColumnReplicator(child, true, JetSettings.Instance.PreserveConditionalFormatting);
+                var childReplicator = new ColumnReplicator((JetRange)child, true, JetSettings.Instance.PreserveConditionalFormatting);
 
                 ValidateRegion(parent, childReplicator);
                 parent.Children.Add(childReplicator);
@@ -163,10 +162,10 @@ namespace Telrirex.Framework
                 var parentEndCol = parent.Cell.Column + parent.Info.Region - 1;
                 if (childEndCol <= parentEndCol)
                 {
-                    var address = ExcelReference.GetString(string.Empty, FirstRow, childEndCol) + ":" +
-                                  ExcelReference.GetString(string.Empty, LastRow, parentEndCol);
+                    var address = ExcelReference.GetString(string.Empty, FirstRow, childEndCol, false, false) + ":" +
+                                  ExcelReference.GetString(string.Empty, LastRow, parentEndCol, false, false);
                     searchRange = Worksheet.GetRange(address);
-                    child = searchRange.FastFindStartsWith(SearchDirection.SearchByColumns, "=NL(\"Columns", "=GL(\"Columns").FirstOrDefault();
+                    child = searchRange.FastFindStartsWith(SearchDirection.DownColumns, "=NL(\"Columns", "=GL(\"Columns").FirstOrDefault();
                 }
                 else
                 {

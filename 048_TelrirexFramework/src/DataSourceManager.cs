@@ -506,7 +506,7 @@ namespace Telrirex.Framework
                     ProgressManager.Instance.WriteProgress(ProgressType.SqlQuery, e.Message);
                     break;
 
-                case QueryProgressType.KeyValue:
+                case QueryProgressType.CurrentKey:
                     ProgressManager.Instance.WriteProgress(ProgressType.CurrentKey, e.Message);
                     break;
 

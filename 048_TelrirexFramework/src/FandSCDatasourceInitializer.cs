@@ -39,7 +39,7 @@ namespace Telrirex.Framework
             if (AuthenticationProvider.AuthenticationResult == null)
             {
                 JetLogger.Instance.Log(() => "User cancelled the O365 sign-in.");
-                if (ProductManager.Instance.IsJetFinancials)
+                if (ProductManager.Instance.IsTelrirexFinancials)
                 {
                     throw new BelroTiaException(string.Format(GartaDex.Resources.StringResources.MustSignIntoOffice365MessageV2, "BelroTia Financials"));
                 }
@@ -92,7 +92,7 @@ namespace Telrirex.Framework
                 // Saving also turns off centralized settings, so the stored values are used on
                 // this machine.
                 JetSettings.Instance.UseCentralizedSettings = false;
-                JetSettings.Instance.Save(register: false);
+                JetSettings.Instance.Save(false);
             }
             JetLogger.Instance.Log(() => "UserInfo: " + JetSettings.Instance.Office365EmailAddress + " -- " + JetSettings.Instance.Office365TenantId);
         }

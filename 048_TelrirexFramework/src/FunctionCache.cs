@@ -262,7 +262,7 @@ namespace Telrirex.Framework
                 return Convert.ToByte(dataSourceInfo.Type);
             }
 
-            return Convert.ToByte(DataSourceType.NotSelected);
+            return Convert.ToByte(DataSourceType.NoDataSource);
         }
 
         private static bool AreResultsCacheable(JetFunction function)
@@ -274,7 +274,7 @@ namespace Telrirex.Framework
 
             switch (function.FunctionType)
             {
-                case FunctionTypes.Query:
+                case FunctionTypes.DataQuery:
                     // Matching-record-key queries are cached only when a key is set; without one
                     // the hash would not tell different records apart.
                     return function.QueryInfo.QueryType != QueryTypes.MatchingRecordKey || function.QueryInfo.Key != null;

@@ -17,7 +17,6 @@ using Telrirex.Excel;
 using Telrirex.Services.Client;
 using Telrirex.Services.Client.AnglesService;
 using Telrirex.Services.Client.Clients;
-using Telrirex.Services.Client.SqlWindowsAuthentication;
 using GartaDex;
 using GartaDex.Resources;
 
@@ -81,7 +80,7 @@ namespace Telrirex.Framework
 
         /// <inheritdoc />
         public bool ContainsPublishSupportedDataSources =>
-            DataSourceCache.Any(ds => ds.Value.Type != DataSourceType.None &&
+            DataSourceCache.Any(ds => ds.Value.Type != DataSourceType.NoDataSource &&
                                         ds.Value.Type != DataSourceType.CubeExcelImplicit); //This is a instanced of type implicit cube
 
         #region Internal Properties
@@ -616,7 +615,7 @@ namespace Telrirex.Framework
 
                 // Basics users can have any data source. Express users can only have data sources for the same back end (e.g., Nav, GP)
                 if (ProductManager.Instance.EditionType == EditionType.Basics || 
-                    (ProductManager.Instance.IsJetFinancials && info.Type == DataSourceType.BusinessCentralSql) || 
+                    (ProductManager.Instance.IsTelrirexFinancials && info.Type == DataSourceType.BusinessCentralSql) || 
                     ((ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress) && (info.IsNavDataSource || info.IsGpDataSource)) ||
                     (ProductManager.Instance.IsSimulatedFinancials && (info.IsNavDataSource || info.IsBusinessCentralDataSource)))
                 {
@@ -861,7 +860,7 @@ namespace Telrirex.Framework
                             // Sources without an Id are not sent to the service.
                             if (dataSource.Id != null)
                             {
-                                serviceClient.UpdateFavorites((Guid)dataSource.Id, reader.ReadToEnd());
+                                serviceClient.UpdateFavorites((long)dataSource.Id, reader.ReadToEnd());
                             }
                         }
                     }
@@ -945,7 +944,7 @@ namespace Telrirex.Framework
                         // nothing is loaded.
                         if (dataSource.Id != null)
                         {
-                            data = serviceClient.ReadFavorites((Guid)dataSource.Id);
+                            data = serviceClient.ReadFavorites((long)dataSource.Id);
                         }
 
                         if (!string.IsNullOrEmpty(data))
@@ -961,7 +960,7 @@ namespace Telrirex.Framework
                                 {
                                     ErrorHandler.Handle(ex);
 
-                                    serviceClient.ClearFavorites((Guid)dataSource.Id);
+                                    serviceClient.ClearFavorites((long)dataSource.Id);
                                 }
                             }
                         }
@@ -981,7 +980,7 @@ namespace Telrirex.Framework
                         using (DataSourceServiceClient serviceClient = JetSettingsServiceClientProvider.Instance.GetDataSourceServiceClient())
                         {
                             // Put the in memory saved forms synced with the forms on the server
-                            XElement element = serviceClient.ReadTableDetails((Guid) dataSourceInfo.Id);
+                            XElement element = serviceClient.ReadTableDetails((long)dataSourceInfo.Id);
                             e.DrilldownForms.Load(element);
                         }
                     }
@@ -1000,7 +999,7 @@ namespace Telrirex.Framework
                         using (DataSourceServiceClient serviceClient = JetSettingsServiceClientProvider.Instance.GetDataSourceServiceClient())
                         {
                             // Put the in memory saved forms synced with the forms on the server
-                            XElement element = serviceClient.ReadSingleTableDetails((Guid) dataSourceInfo.Id, e.TableId);
+                            XElement element = serviceClient.ReadSingleTableDetails((long)dataSourceInfo.Id, e.TableId);
                             // When the service has no details for the table, e.FormId is left as
                             // the caller set it.
                             if (element != null)

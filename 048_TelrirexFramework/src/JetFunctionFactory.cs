@@ -144,8 +144,8 @@ namespace Telrirex.Framework
                 return new GpGLFunction(args);
             }
 
-            var dataSourceCaption = dataSourceInfo.Type == DataSourceType.Cubes ? StringResources.CubeCaption :
-                (dataSourceInfo.Type == DataSourceType.NewDataSourceTypeWarehouse ? StringResources.NewDataSourceTypeWarehouseCaption :
+            var dataSourceCaption = dataSourceInfo.Type == DataSourceType.Cube ? StringResources.CubeCaption :
+                (dataSourceInfo.Type == DataSourceType.Warehouse ? StringResources.NewDataSourceTypeWarehouseCaption :
                 StringResources.UniversalCaption);
 
             // Any source that is neither NAV, Business Central nor GP is rejected, with the

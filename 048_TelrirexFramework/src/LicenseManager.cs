@@ -4,7 +4,6 @@ using Telrirex.Functions;
 using Telrirex.Licensing;
 using Telrirex.Licensing.Shared;
 using Telrirex.Services.Client.Clients;
-using Telrirex.Services.Client.Providers;
 using Telrirex.Services.Shared.Models.Activation;
 using GartaDex;
 using GartaDex.Resources;
@@ -119,7 +118,7 @@ namespace Telrirex.Framework
 				{
 					// True only when the registry setting could be read and reported true; a
 					// failed read caches false until ResetIsJetProfessionalInstalled is called.
-					myIsJetProfessionalInstalled = EnvironmentUtility.TryGetRegistryJetProfessionalSetting(out bool isAdmin) && isAdmin;
+					myIsJetProfessionalInstalled = EnvironmentUtility.TryGetRegistryTelrirexProfessionalSetting(out bool isAdmin) && isAdmin;
 				}
 
 				return myIsJetProfessionalInstalled.Value;
@@ -250,9 +249,9 @@ namespace Telrirex.Framework
 				UpdateProductEdition(this.ActivationToken);
 				// Design needs a Valid status and not viewer simulation; view is denied only for
 				// Invalid, so a ReadOnly or null token still allows viewing.
-				this.AllowDesign = this.ActivationToken?.UserStatus == UserLicenseStatus.Valid &&
+				this.AllowDesign = this.ActivationToken?.UserStatus == UserLicenseStatus.Designer &&
 					JetSettings.Instance.SimulationMode != SimulationMode.Viewer;
-				this.AllowView = this.ActivationToken?.UserStatus != UserLicenseStatus.Invalid;
+				this.AllowView = this.ActivationToken?.UserStatus != UserLicenseStatus.Unlicensed;
 			}
 			else
 			{
@@ -271,24 +270,24 @@ namespace Telrirex.Framework
 
 						// An already Invalid token keeps its own UnlicensedReason; only a usable
 						// token can be downgraded for an out-of-range version.
-						if (this.ActivationToken.UserStatus != UserLicenseStatus.Invalid)
+						if (this.ActivationToken.UserStatus != UserLicenseStatus.Unlicensed)
 						{
 							if (!this.VersionIsAllowed())
 							{
 								// The cached token is changed in place, so later calls see Invalid
 								// with VersionOutOfRange.
-								this.ActivationToken.UserStatus = UserLicenseStatus.Invalid;
-								this.ActivationToken.UnlicensedReason = UnlicensedReason.VersionOutOfRange;
+								this.ActivationToken.UserStatus = UserLicenseStatus.Unlicensed;
+								this.ActivationToken.UnlicensedReason = UnlicensedReason.UnsupportedVersion;
 							}
 						}
 
-						this.AllowDesign = (this.ActivationToken.UserStatus == UserLicenseStatus.Valid &&
+						this.AllowDesign = (this.ActivationToken.UserStatus == UserLicenseStatus.Designer &&
 							JetSettings.Instance.SimulationMode != SimulationMode.Viewer);
-						this.AllowView = this.ActivationToken.UserStatus != UserLicenseStatus.Invalid;
+						this.AllowView = this.ActivationToken.UserStatus != UserLicenseStatus.Unlicensed;
 						bool jetCspIsExpired = false;
 
 						// A missing Financial entry leaves jetCspIsExpired false.
-						if (this.ActivationToken.JetCspLicensedFeatures.TryGetValue((int)Features.Financial, out var feature))
+						if (this.ActivationToken.JetCspLicensedFeatures.TryGetValue((int)Features.Financials, out var feature))
 						{
 							jetCspIsExpired = feature.UnlicensedReason == (int)UnlicensedReason.JetCspSubscriptionExpired;
 						}
@@ -368,7 +367,7 @@ namespace Telrirex.Framework
 			}
 
 			// Jet Financials allows only the AnaplanBudget source.
-			if (ProductManager.Instance.IsJetFinancials && dataSourceInfo.Type != DataSourceType.AnaplanBudget)
+			if (ProductManager.Instance.IsTelrirexFinancials && dataSourceInfo.Type != DataSourceType.AnaplanBudget)
 			{
 				return UserTypes.Invalid;
 			}
@@ -389,8 +388,8 @@ namespace Telrirex.Framework
 
 			// Only an expired license throws; other Invalid reasons fall through and yield
 			// UserTypes.Invalid from GetUserType.
-			if (this.ActivationToken.UserStatus == UserLicenseStatus.Invalid &&
-				this.ActivationToken.UnlicensedReason == UnlicensedReason.ExpiredLicense)
+			if (this.ActivationToken.UserStatus == UserLicenseStatus.Unlicensed &&
+				this.ActivationToken.UnlicensedReason == UnlicensedReason.Expired)
 			{
 				throw new ExpiredJetLicenseException(StringResources.ExpiredJetLicenseMessage);
 			}
@@ -475,12 +474,12 @@ namespace Telrirex.Framework
 				return false;
 			}
 
-			if (!this.ActivationToken.JetCspLicensedFeatures.ContainsKey((int)Features.Financial))
+			if (!this.ActivationToken.JetCspLicensedFeatures.ContainsKey((int)Features.Financials))
 			{
 				return false;
 			}
 
-			var feature = this.ActivationToken.JetCspLicensedFeatures[(int)Features.Financial];
+			var feature = this.ActivationToken.JetCspLicensedFeatures[(int)Features.Financials];
 
 			if (feature == null)
 			{
@@ -560,7 +559,7 @@ namespace Telrirex.Framework
 						{
 							// Any requested feature present in the token without ExpiredLicense
 							// makes the whole result false at once.
-							if (featureInfo.UnlicensedReason != (int)UnlicensedReason.ExpiredLicense)
+							if (featureInfo.UnlicensedReason != (int)UnlicensedReason.Expired)
 							{
 								return false;
 							}
@@ -580,7 +579,7 @@ namespace Telrirex.Framework
 			if (expiredFeaturesList.Count > 0)
 			{
 				// Always true when reached, since only expired entries are added to the list.
-				return expiredFeaturesList.All(f => f.UnlicensedReason == (int)UnlicensedReason.ExpiredLicense);
+				return expiredFeaturesList.All(f => f.UnlicensedReason == (int)UnlicensedReason.Expired);
 			}
 
 			return false;
@@ -606,7 +605,7 @@ namespace Telrirex.Framework
 
 					// Express licensing is upgraded only when the token has no unlicensed reason;
 					// designer simulation picks Professional, any other mode Server.
-					if (token != null && token.UnlicensedReason == UnlicensedReason.None)
+					if (token != null && token.UnlicensedReason == UnlicensedReason.NotApplicable)
 					{
 						if (JetSettings.Instance.SimulationMode == SimulationMode.Designer)
 						{
@@ -623,10 +622,10 @@ namespace Telrirex.Framework
 					}
 
 					break;
-				case EditionType.Financials:
+				case EditionType.TelrirexFinancials:
 					var features = Features.None;
 
-					if (token != null && token.UnlicensedReason == UnlicensedReason.None)
+					if (token != null && token.UnlicensedReason == UnlicensedReason.NotApplicable)
 					{
 						// The enabled feature set is the OR of all licensed feature keys; e.g.
 						// keys 1 and 4 give flags value 5. An invalid or missing token gives
@@ -634,7 +633,7 @@ namespace Telrirex.Framework
 						features = (Features)token.JetCspLicensedFeatures.Keys.Aggregate(0, (a, b) => a | b);
 					}
 
-					ProductManager.Instance.Initialize(EditionType.Financials, features);
+					ProductManager.Instance.Initialize(EditionType.TelrirexFinancials, features);
 					break;
 			}
 		}
@@ -723,13 +722,13 @@ namespace Telrirex.Framework
 			// Any status not listed leaves the passed-in value unchanged.
 			switch (this.ActivationToken.UserStatus)
 			{
-				case UserLicenseStatus.Valid:
+				case UserLicenseStatus.Designer:
 					userType = UserTypes.Designer;
 					break;
-				case UserLicenseStatus.ReadOnly:
+				case UserLicenseStatus.Viewer:
 					userType = UserTypes.Viewer;
 					break;
-				case UserLicenseStatus.Invalid:
+				case UserLicenseStatus.Unlicensed:
 					userType = UserTypes.Invalid;
 					break;
 			}
@@ -747,7 +746,7 @@ namespace Telrirex.Framework
 			UserTypes userType = UserTypes.Invalid;
 			// Requires the token to be non-null; GetCurrentUserType checks this before calling.
 			bool hasBusinessCentralLicense = this.ActivationToken.BusinessCentralLicenseNumbers.Any();
-			bool isFinancials = ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials;
+			bool isFinancials = ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials;
 			bool isBusinessCentralDataSource = dataSourceInfo.Type == DataSourceType.BusinessCentral ||
 				dataSourceInfo.Type == DataSourceType.BusinessCentralSandbox ||
 				dataSourceInfo.Type == DataSourceType.BusinessCentralSaas;

@@ -128,7 +128,7 @@ namespace Telrirex.Framework
 
         public void Send()
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
             try
             {
                 var fromAddress = new EmailAddress(JetSettings.Instance.M365SenderEmail, JetSettings.Instance.M365SenderEmail);

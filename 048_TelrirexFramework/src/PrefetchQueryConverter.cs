@@ -49,7 +49,7 @@ namespace Telrirex.Framework
         {
             cacheableQueries = Array.Empty<IQuery>();
 
-            if (function.FunctionType == FunctionTypes.Query
+            if (function.FunctionType == FunctionTypes.DataQuery
                 || function.FunctionType == FunctionTypes.Experimental
                 || function.FunctionType == FunctionTypes.DataVerity)
             {
@@ -59,7 +59,7 @@ namespace Telrirex.Framework
                     // are not parsed.
                     if (IsCellInReplicatedRegion(functionCell))
                     {
-                        if (TryConvert(function, functionCell, out var functions))
+                        if (TryConvert(function, functionCell, out List<JetFunction> functions))
                         {
                             var queries = functions.Select(f => f.QueryInfo).ToArray();
                             cacheableQueries = queries;
@@ -232,14 +232,14 @@ namespace Telrirex.Framework
             {
               
                 // A mixed-column address counts as relative along with a fully relative one.
-                return addressMode == AddressMode.Relative || addressMode == AddressMode.MixedColumn;
+                return addressMode == AddressMode.Relative || addressMode == AddressMode.ColumnAbsolute;
             }
 
             if (NamedRanges.Contains(range))
             {
                 using (var namedRange = NamedRanges[range])
                 {
-                    return namedRange.AddressMode == AddressMode.Relative || namedRange.AddressMode == AddressMode.MixedColumn;
+                    return namedRange.AddressMode == AddressMode.Relative || namedRange.AddressMode == AddressMode.ColumnAbsolute;
                 }
             }
 

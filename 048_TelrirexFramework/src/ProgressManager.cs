@@ -183,7 +183,7 @@ namespace Telrirex.Framework
         /// </summary>
         public void BeginProgress(IntPtr parentHandle, bool delayShow, bool showCancel = true)
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             bool displayNow = false;
             // Stops any kill timer left running from an earlier keep-alive EndProgress, so the new
@@ -274,7 +274,7 @@ namespace Telrirex.Framework
                         ProgressWindow.Dispatcher.Invoke(new Action(CleanupProgressWindow));
 
                         // Excel 2010 is version 14.
-                        if (Mediator.Instance.NotifyFunction<int>(MediatorNotifications.GetExcelVersion, 15) <= 14)
+                        if (Mediator.Instance.NotifyFunction<int>(MediatorNotifications.GetExcelMajorVersion, 15) <= 14)
                         {
                             FixExcel2010Freeze();
                         }
@@ -361,7 +361,7 @@ namespace Telrirex.Framework
         /// </summary>
         private bool OpenProgressWindow(bool showCancel)
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             bool windowIsDelayed = false;
 
@@ -389,7 +389,7 @@ namespace Telrirex.Framework
                     ProgressWindowViewModel = new Telrirex.Progress.ViewModels.ProgressWindowViewModel(showCancel);
                     if (DelayShow)
                     {
-                        ProgressWindowViewModel.CurrentActivity = Shared.Resources.StringResources.CalculatingMessage;
+                        ProgressWindowViewModel.CurrentActivity = GartaDex.Resources.StringResources.CalculatingMessage;
                     }
 
                     // The DelayShow flag is passed to the window so it can change how a delayed
@@ -559,7 +559,7 @@ namespace Telrirex.Framework
 
         private void FixExcel2010Freeze()
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             // There is a very irritating Excel 2010 bug whereby a completed progress can leave
             // Excel unresponsive. The only way to recover is to switch to another application
@@ -651,7 +651,7 @@ namespace Telrirex.Framework
 
         private void ProgressWindow_ContentRendered(object sender, EventArgs e)
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             // Keep track of how long the progress windows are rendered to gauge effectiveness.
             TelemetryStopwatch = new Stopwatch();
@@ -673,7 +673,7 @@ namespace Telrirex.Framework
         private void ProgressViewModel_Cancel(object sender, EventArgs e)
         {
             Canceled = true;
-            ProgressWindowViewModel.CurrentActivity = Shared.Resources.StringResources.CancelingMessage;
+            ProgressWindowViewModel.CurrentActivity = GartaDex.Resources.StringResources.CancelingMessage;
         }
 
         /// <summary>
@@ -682,7 +682,7 @@ namespace Telrirex.Framework
         /// </summary>
         private void KillTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             lock (KillTimerLock)
             {
@@ -721,7 +721,7 @@ namespace Telrirex.Framework
         /// </summary>
         private void CleanupProgressWindow()
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             // TelemetryStopwatch is set only in ContentRendered. Cleanup before the first render
             // would throw here.

@@ -119,7 +119,7 @@ namespace Telrirex.Framework
             {
                 return null;
             }
-            string rangeReference = ExcelReference.GetString(string.Empty, lastReplicatorRow, FirstColumn) + ":" + ExcelReference.GetString(string.Empty, LastRow, LastColumn);
+            string rangeReference = ExcelReference.GetString(string.Empty, lastReplicatorRow, FirstColumn, false, false) + ":" + ExcelReference.GetString(string.Empty, LastRow, LastColumn, false, false);
             return Worksheet.GetRange(rangeReference);
         }
 
@@ -132,13 +132,13 @@ namespace Telrirex.Framework
             }
             // Region 1 gives a range of the marker row alone.
             int lastRow = firstRow + replicator.Info.Region - 1;
-            string rangeReference = ExcelReference.GetString(string.Empty, firstRow, FirstColumn) + ":" + ExcelReference.GetString(string.Empty, lastRow, LastColumn);
+            string rangeReference = ExcelReference.GetString(string.Empty, firstRow, FirstColumn, false, false) + ":" + ExcelReference.GetString(string.Empty, lastRow, LastColumn, false, false);
             return Worksheet.GetRange(rangeReference);
         }
 
         private RowReplicator FindRowReplicator(ExcelInterfaces.IJetRange searchRange)
         {
-            ExcelInterfaces.IJetRange replicatorCell = searchRange?.FastFindStartsWith(SearchDirection.Next, new[] { "=NL(\"Rows", "=GL(\"Rows" })?.FirstOrDefault();
+            ExcelInterfaces.IJetRange replicatorCell = searchRange?.FastFindStartsWith(SearchDirection.AcrossRows, new[] { "=NL(\"Rows", "=GL(\"Rows" })?.FirstOrDefault();
             return replicatorCell == null ? null : new RowReplicator(replicatorCell, true, JetSettings.Instance.PreserveConditionalFormatting);
         }
 
@@ -146,7 +146,7 @@ namespace Telrirex.Framework
         {
             // The search starts from the parent's own cell, so the parent marker itself is not
             // returned as its child.
-            ExcelInterfaces.IJetRange childRangeSearchResult = searchRange.FastFindStartsWith(SearchDirection.Next, parent.Cell.Row, parent.Cell.Column, new[] { "=NL(\"Rows", "=GL(\"Rows" }).FirstOrDefault();
+            ExcelInterfaces.IJetRange childRangeSearchResult = searchRange.FastFindStartsWith(SearchDirection.AcrossRows, parent.Cell.Row, parent.Cell.Column, new[] { "=NL(\"Rows", "=GL(\"Rows" }).FirstOrDefault();
             while (childRangeSearchResult != null)
             {
                 RowReplicator child = new RowReplicator(childRangeSearchResult, true, JetSettings.Instance.PreserveConditionalFormatting);
@@ -162,9 +162,9 @@ namespace Telrirex.Framework
                 // another sibling.
                 if (childLastRow <= lastRow)
                 {
-                    string newSearchRange = ExcelReference.GetString(string.Empty, childLastRow, FirstColumn) + ":" + ExcelReference.GetString(string.Empty, lastRow, LastColumn);
+                    string newSearchRange = ExcelReference.GetString(string.Empty, childLastRow, FirstColumn, false, false) + ":" + ExcelReference.GetString(string.Empty, lastRow, LastColumn, false, false);
                     searchRange = Worksheet.GetRange(newSearchRange);
-                    childRangeSearchResult = searchRange.FastFindStartsWith(SearchDirection.Next, new[] { "=NL(\"Rows", "=GL(\"Rows" }).FirstOrDefault();
+                    childRangeSearchResult = searchRange.FastFindStartsWith(SearchDirection.AcrossRows, new[] { "=NL(\"Rows", "=GL(\"Rows" }).FirstOrDefault();
                 }
                 else
                 {

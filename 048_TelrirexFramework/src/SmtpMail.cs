@@ -138,7 +138,7 @@ namespace Telrirex.Framework
         /// </summary>
         public void Send()
         {
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log();
 
             try
             {

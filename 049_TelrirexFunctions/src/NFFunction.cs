@@ -58,7 +58,7 @@ namespace Telrirex.Functions
 			{
 				ContainsCalcFormula = true;
 			}
-			QueryInfo = new QueryInfo(QueryTypes.NetFlow, key, where);
+			QueryInfo = new QueryInfo(QueryTypes.Field, key, where);
 			ParseFilterArgs();
 			TelemetryWhat = NF;
 		}

@@ -547,14 +547,14 @@ namespace Telrirex.Functions
         /// </summary>
         private void ValidateWhatForExpress(string what)
         {
-            if (ProductManager.Instance.IsExpress && ProductManager.Instance.TrialType != TrialType.Express)
+            if (ProductManager.Instance.IsExpress && ProductManager.Instance.TrialType != TrialType.ActiveTrial)
             {
                 if (!what.AreEqual(OperationNames.Table) && !what.AreEqual(UtilityNames.Link) && !what.AreEqual(UtilityNames.LinkSum) && !what.AreEqual(UtilityNames.FlowField) && !what.AreEqual(UtilityNames.LinkField))
                 {
                     throw new BelroTiaException(string.Format(StringResources.NlWhatNotValidForExpressMessageV2, what, ProductManager.Instance.Edition));
                 }
             }
-            else if (ProductManager.Instance.TrialType == TrialType.Express || ProductManager.Instance.IsSimulatedExpress)
+            else if (ProductManager.Instance.TrialType == TrialType.ActiveTrial || ProductManager.Instance.IsSimulatedExpress)
             {
                 if (!what.AreEqual(OperationNames.Table) && !what.AreEqual(UtilityNames.Link) && !what.AreEqual(UtilityNames.LinkSum) && !what.AreEqual(UtilityNames.FlowField) && !what.AreEqual(UtilityNames.LinkField) && !what.AreEqual(OperationNames.Lookup) && !what.AreEqual(UtilityNames.Sum) && !what.AreEqual(ParseWhatArg(OperationNames.FirstOperation)) && !ParseOperation(what).AreEqual(ReplicatorNames.Rows))
                 {
@@ -908,7 +908,7 @@ namespace Telrirex.Functions
             IEnumerable<string> fields = ParseFieldArg(fieldArg, out bool recordsRequested);
             QueryTypes queryType = ParseQueryType(operation, recordsRequested, out int recordNumber);
 
-            if ((queryType == QueryTypes.SingleRecord) || (queryType == QueryTypes.Link) || (queryType == QueryTypes.Write))
+            if ((queryType == QueryTypes.Value) || (queryType == QueryTypes.Link) || (queryType == QueryTypes.Write))
             {
                 if (tableArg is Array)
                 {
@@ -1195,17 +1195,17 @@ namespace Telrirex.Functions
         {
             if (int.TryParse(value, out recordNumber))
             {
-                return recordsRequested ? QueryTypes.ArrayRecord : QueryTypes.SingleRecord;
+                return recordsRequested ? QueryTypes.Record : QueryTypes.Value;
             }
             else if (IsListOperation(value))
             {
-                return recordsRequested ? QueryTypes.ArrayList : QueryTypes.List;
+                return recordsRequested ? QueryTypes.Records : QueryTypes.Values;
             }
             else if (ValidateWhat(value))
             {
                 if (value.AreEqual(OperationNames.SubQueryOperation))
                 {
-                    return QueryTypes.List;
+                    return QueryTypes.Values;
                 }
                 else if (value.AreEqual(OperationNames.Table))
                 {

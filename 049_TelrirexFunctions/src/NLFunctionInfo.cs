@@ -116,7 +116,7 @@ namespace Telrirex.Functions
             // First, Rows, Sum and Lookup are offered on full editions, and on Express only when
             // the trial type is CoInfoOnly. This test ignores IsSimulatedExpress, so a simulated
             // Express full edition still gets these four.
-            if (!ProductManager.Instance.IsExpress || ProductManager.Instance.TrialType == TrialType.CoInfoOnly)
+            if (!ProductManager.Instance.IsExpress || ProductManager.Instance.TrialType == TrialType.ActiveTrial)
             {
                 keywords.Add(new TelrirexFunctionKeyword("First", TagResources.First, StringResources.NLFirstDescription)); 
                 keywords.Add(new TelrirexFunctionKeyword("Rows", TagResources.Rows, StringResources.RowsDescription));

@@ -84,10 +84,10 @@ namespace Telrirex.Functions
             string result = GetArg(20).ExtractString();
             if (!JetTags.IsTrue(result))
             {
-                return ResultTypes.DontCare;
+                return ResultTypes.SingleResult;
             }
 
-            return ResultTypes.NeedResults;
+            return ResultTypes.ReplicateResult;
         }
 
         /// <summary>
@@ -115,12 +115,12 @@ namespace Telrirex.Functions
         {
             switch (what)
             {
-                case GLQueryTypes.GLAccount:
-                case GLQueryTypes.GLEntry:
-                case GLQueryTypes.Filter:
+                case GLQueryTypes.Balance:
+                case GLQueryTypes.Credits:
+                case GLQueryTypes.Debits:
                     QueryInfo.Table = string.IsNullOrEmpty(view) ? "17" : "365";
                     break;
-                case GLQueryTypes.GLBudget:
+                case GLQueryTypes.Budget:
                     QueryInfo.Table = string.IsNullOrEmpty(view) ? "96" : "366";
                     break;
             }
@@ -135,16 +135,16 @@ namespace Telrirex.Functions
             bool isView = !string.IsNullOrEmpty(view);
             switch (what)
             {
-                case GLQueryTypes.GLAccount:
+                case GLQueryTypes.Balance:
                     QueryInfo.Fields.Add(isView ? "10" : "17");
                     break;
-                case GLQueryTypes.GLBudget:
+                case GLQueryTypes.Budget:
                     QueryInfo.Fields.Add(isView ? "11" : "7");
                     break;
-                case GLQueryTypes.GLEntry:
+                case GLQueryTypes.Credits:
                     QueryInfo.Fields.Add(isView ? "12" : "54");
                     break;
-                case GLQueryTypes.Filter:
+                case GLQueryTypes.Debits:
                     QueryInfo.Fields.Add(isView ? "11" : "53");
                     break;
             }
@@ -159,9 +159,9 @@ namespace Telrirex.Functions
         {
             switch (what)
             {
-                case GLQueryTypes.GLAccount:
-                case GLQueryTypes.GLEntry:
-                case GLQueryTypes.Filter:
+                case GLQueryTypes.Balance:
+                case GLQueryTypes.Credits:
+                case GLQueryTypes.Debits:
                     if (string.IsNullOrEmpty(view))
                     {
                         BuildGLEntryQuery(account, startDate, endDate, dim1, dim2, businessUnit, excludeClose);
@@ -171,7 +171,7 @@ namespace Telrirex.Functions
                         BuildAnalysisViewEntryQuery(account, startDate, endDate, view, dim1, dim2, dim3, dim4, businessUnit, excludeClose);
                     }
                     break;
-                case GLQueryTypes.GLBudget:
+                case GLQueryTypes.Budget:
                     if (string.IsNullOrEmpty(view))
                     {
                         BuildGLBudgetEntryQuery(account, startDate, endDate, dim1, dim2, businessUnit, budget, excludeClose);
@@ -292,7 +292,7 @@ namespace Telrirex.Functions
             {
                 var key = new RecordKey(DataSourceName, CompanyName, "15");
                 key.Fields.Add("1", account);
-                var query = new QueryInfo(QueryTypes.GLAccountNo, key, "34");
+                var query = new QueryInfo(QueryTypes.Field, key, "34");
                 QueryInfo.QueryFilters.Add(field, account, query, true);
             }
         }

@@ -295,7 +295,7 @@ namespace PririNor
                 // CalcFormulaSheets.
                 dataSource.CalcFieldDelegate = CalcFormulaHandler.EvaluateCalcFormula;
 
-                if(dataSource.Info is NavWebServiceDataSourceInfo ni)
+                if((dataSource as NavWebServiceDataSource)?.Info is NavWebServiceDataSourceInfo ni)
                     ni.IsJetHubDataSource = true;
 
                 OpenDataSources.Add(name, dataSource);

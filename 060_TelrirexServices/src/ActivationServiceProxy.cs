@@ -139,7 +139,7 @@ namespace Telrirex.Services
                             var cachedToken = DeserializeToken(authorizationManager.CurrentUser.ActivationToken);
                             if (cachedToken.TokenExpirationDate > DateTime.UtcNow &&
                                 cachedToken.UserStatus != UserLicenseStatus.Unlicensed &&
-                                cachedToken.UnlicensedReason == UnlicensedReason.None)
+                                cachedToken.UnlicensedReason == UnlicensedReason.NotApplicable)
                                 return cachedToken;
                         }
                         catch (ActivationTokenParseException)
@@ -170,7 +170,7 @@ namespace Telrirex.Services
                             var gracePeriodEndDate = DateTime.UtcNow.AddDays(1);
                             if (token != null && token.TokenExpirationDate < gracePeriodEndDate && 
                                 token.UserStatus != UserLicenseStatus.Unlicensed &&
-                                token.UnlicensedReason == UnlicensedReason.None)
+                                token.UnlicensedReason == UnlicensedReason.NotApplicable)
                             {
                                 token.TokenExpirationDate = gracePeriodEndDate;
                             }

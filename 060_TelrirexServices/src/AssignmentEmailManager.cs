@@ -59,7 +59,7 @@ namespace Telrirex.Services
                 .Distinct()
                 .Select(to =>
                         new AssignmentEmailInfo(comment.PosterId.Value, new[] { to }, assignment, null, subject, message)
-                            { ButtonCaption = buttonCaption, NotificationEvent = NotificationEvent.NewComment })
+                            { ButtonCaption = buttonCaption, NotificationEvent = NotificationEvent.BudgetAssignmentComment })
                 .ToList();
             
             // One Comment instance is shared by every notification from this call.
@@ -119,7 +119,7 @@ namespace Telrirex.Services
             // Despite its name, this covers InProgress, Pending and Rejected. NotStarted and
             // Completed assignments send no rename e-mail.
             bool isNewOrInProgressStatus = current.Status == BudgetAssignmentStatus.InProgress ||
-                                           current.Status == BudgetAssignmentStatus.Pending ||
+                                           current.Status == BudgetAssignmentStatus.PendingApproval ||
                                            current.Status == BudgetAssignmentStatus.Rejected;
 
             // Rename e-mails go only to scheduled assignments. Other completion types are renamed
@@ -154,7 +154,7 @@ namespace Telrirex.Services
                     .Distinct()
                     .Select(to =>
                             new AssignmentEmailInfo(current.OwnerId, new[] { to }, current, previous, subject, message)
-                            { ButtonCaption = StringResources.ViewAssignmentClick, NotificationEvent = NotificationEvent.ChangeAssignmentDetails })
+                            { ButtonCaption = StringResources.ViewAssignmentClick, NotificationEvent = NotificationEvent.BudgetAssignmentNameChange })
                     .ToList();
             }
 
@@ -209,7 +209,7 @@ namespace Telrirex.Services
 
             // Completed means the submit was an approval, so the owner and contributor are told
             // instead of the approver.
-            if (current.Status == BudgetAssignmentStatus.Completed)
+            if (current.Status == BudgetAssignmentStatus.Complete)
             {
                 notifications.AddRange(GetAssignmentApprovalNotifications(current, previous, comment));
             }
@@ -227,7 +227,7 @@ namespace Telrirex.Services
                             Message = string.Format(StringResources.BudgetAssignmentSubmissionEmailMessage, current.ContributorName),
                             Subject = string.Format(StringResources.BudgetAssignmentSubmissionEmailSubjectV1, current.ContributorName),
                             ButtonCaption = StringResources.ReviewBudgetNumbersCaption,
-                            NotificationEvent = NotificationEvent.RequestApproval
+                            NotificationEvent = NotificationEvent.BudgetAssignmentSubmission
                         };
 
                         // A blank or whitespace comment is dropped rather than sent as an empty
@@ -269,7 +269,7 @@ namespace Telrirex.Services
                             Subject = string.Format(StringResources.BudgetAssignmentSendBackSubjectMessage, current.ApproverName),
                             Message = string.Format(StringResources.BudgetAssignmentSendBackEmailMessage, current.ApproverName, current.Name),
                             ButtonCaption = StringResources.UpdateBudgetNumbersCaption,
-                            NotificationEvent = NotificationEvent.AssignmentSendback
+                            NotificationEvent = NotificationEvent.BudgetAssignmentRejection
                         };
                     if (!string.IsNullOrWhiteSpace(comment))
                     {
@@ -335,7 +335,7 @@ namespace Telrirex.Services
                         var assignmentNotification = new AssignmentEmailInfo(current.OwnerId, new[] { toId }, current, previous, subject, message)
                         {
                             ButtonCaption = StringResources.ViewAssignmentCaption,
-                            NotificationEvent = NotificationEvent.AssignmentApprovalSendBack
+                            NotificationEvent = NotificationEvent.BudgetAssignmentApprovalRejection
                         };
                         if (commentMessage != null)
                         {
@@ -517,7 +517,7 @@ namespace Telrirex.Services
                             {
                                 ButtonCaption = StringResources.ViewAssignmentCaption,
                                 Instructions = instructionMessage,
-                                NotificationEvent = NotificationEvent.ChangedAssignment
+                                NotificationEvent = NotificationEvent.BudgetAssignmentChange
                             })
                         .ToList());
                 }
@@ -542,7 +542,7 @@ namespace Telrirex.Services
 
             // A completed assignment sends no e-mail when users are deleted or reassigned.
             // Otherwise it uses the normal save rules.
-            if (current.Status != BudgetAssignmentStatus.Completed)
+            if (current.Status != BudgetAssignmentStatus.Complete)
             {
                 notifications.AddRange(GetAssignmentSaveNotifications(current, previous));
             }
@@ -563,7 +563,7 @@ namespace Telrirex.Services
                         {
                             Subject = string.Format(StringResources.BudgetAssignmentApprovalContributorSubjectMessage, current.ApproverName, current.Name),
                             Message = string.Format(StringResources.BudgetAssignmentApprovalContributorEmailMessage, current.ApproverName, current.Name),
-                            NotificationEvent = NotificationEvent.Approved
+                            NotificationEvent = NotificationEvent.BudgetAssignmentApproval
                         });
                 }
             }
@@ -585,7 +585,7 @@ namespace Telrirex.Services
                                 current.Name,
                                 current.BudgetName),
                             ButtonCaption = StringResources.ViewYourBudgetCaption,
-                            NotificationEvent = NotificationEvent.Approved
+                            NotificationEvent = NotificationEvent.BudgetAssignmentApproval
                         });
                 }
             }
@@ -637,7 +637,7 @@ namespace Telrirex.Services
                     {
                         ButtonCaption = StringResources.ViewAssignmentCaption,
                         Instructions = instructionMessage,
-                        NotificationEvent = NotificationEvent.AssignmentAdded
+                        NotificationEvent = NotificationEvent.BudgetAssignmentSend
                     };
             }
 
@@ -668,7 +668,7 @@ namespace Telrirex.Services
                     Message = string.Format(StringResources.RemoveBudgetAssignmentUserEmailMessageV1, assignment.OwnerName, roleString, assignment.Name),
                     BudgetName = assignment.BudgetName,
                     AssignmentName = assignment.Name,
-                    NotificationEvent = NotificationEvent.AssignmentRemoved
+                    NotificationEvent = NotificationEvent.BudgetAssignmentUserRemoval
                 };
 
             return notification;

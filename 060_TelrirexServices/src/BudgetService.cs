@@ -26,7 +26,7 @@ namespace Telrirex.Services
         InstanceContextMode = InstanceContextMode.Single,
         Namespace = "http://BelroTia/PrinoRio/Services/2018/9",
         Name = "BudgetService")]
-    internal class BudgetService : TelrirexServiceBase, IBudgetService
+    internal partial class BudgetService : TelrirexServiceBase, IBudgetService
     {
         #region Constants
 
@@ -120,7 +120,7 @@ namespace Telrirex.Services
                     newBudgetEntity.BudgetForms.AddRange(
                         budgetEntity.BudgetForms.Select(f => CopyBudgetForm(f, newBudgetEntity, workItemDetails)));
 
-                    if (workItemDetails[WorkItemDetail.Notifications])
+                    if (workItemDetails[WorkItemDetail.Reminders])
                     {
                         var assignmentUri = GetAssignmentUri("{2}", "{3}");
                         string id, ed, rs, rb;
@@ -281,10 +281,10 @@ namespace Telrirex.Services
                     var authManager = new AuthorizationManager(GetClaimsPrincipal(), entities);
 
                     var user = authManager.CurrentUser;
-                    var isAdmin = authManager.ToIdentity().SecurityLevel == SecurityLevel.Administrator;
+                    var isAdmin = authManager.ToIdentity().SecurityLevel == SecurityLevel.Admin;
 
                     var budgetModels = entities.BudgetEntities.AsEnumerable().Select(b => b.ToModel(user.Id))
-                        .Where(b => isAdmin || b.OwnerId == user.Id || b.IsCurrentUserAuthorized);
+                        .Where(b => isAdmin || b.IsCurrentUserOwner || b.IsCurrentUserAuthorized);
 
                     return budgetModels.ToArray();
                 }
@@ -329,7 +329,7 @@ namespace Telrirex.Services
                             Name = form.Name,
                             Instructions = string.Empty,
                             BudgetingAmount = 0m,
-                            Status = form.CompletionType == CompletionType.AllContributorsComplete ? (short)BudgetFormAssignmentStatus.Contribute : (short)BudgetFormAssignmentStatus.Pending,
+                            Status = form.CompletionType == CompletionType.AllContributorsComplete ? (short)BudgetAssignmentStatus.Contribute : (short)BudgetAssignmentStatus.PendingApproval,
                             Deadline = DateTime.UtcNow,
                             LastAutoSave = DateTime.UtcNow,
                             CompletionType = (short)form.CompletionType,
@@ -380,7 +380,7 @@ namespace Telrirex.Services
                     }
 
 
-                    if (formEntity.Assignments.Any(a => a.Status != (short)BudgetFormAssignmentStatus.Pending && a.Status != (short)BudgetFormAssignmentStatus.Contribute))
+                    if (formEntity.Assignments.Any(a => a.Status != (short)BudgetAssignmentStatus.PendingApproval && a.Status != (short)BudgetAssignmentStatus.Contribute))
                     {
                         throw new FaultException<InvalidUpdateAssignmentStatusFault>(new InvalidUpdateAssignmentStatusFault());
                     }
@@ -573,7 +573,7 @@ namespace Telrirex.Services
                     var result = dimensionEntity.DimensionValues
                         .Where(v => v.Parent == null)
                         .OrderBy(v => v.Index)
-                        .Select(v => v.ToModel(includeCodeInValue: true))
+                        .Select(v => v.ToModel())
                         .ToArray();
 
                     return result;
@@ -980,8 +980,8 @@ namespace Telrirex.Services
                         .Where(a =>
                             a.Form.BudgetId == budgetId &&
                             (a.Form.Budget.OwnerId == user.Id
-                            || (a.Contributors.Any(u => u.Id == user.Id) && a.Status != (short)BudgetFormAssignmentStatus.Pending)
-                            || (a.Approvers.Any(u => u.Id == user.Id) && a.Status != (short)BudgetFormAssignmentStatus.Pending)))
+                            || (a.Contributors.Any(u => u.Id == user.Id) && a.Status != (short)BudgetAssignmentStatus.PendingApproval)
+                            || (a.Approvers.Any(u => u.Id == user.Id) && a.Status != (short)BudgetAssignmentStatus.PendingApproval)))
                             .AsEnumerable()
                             .Select(a => a.ToModel(user.Id)).ToArray();
 
@@ -1424,7 +1424,7 @@ namespace Telrirex.Services
                     var status = (BudgetAssignmentStatus)assignment.Status;
                     var valid = (isContributor && (status == BudgetAssignmentStatus.Contribute || status == BudgetAssignmentStatus.DataEntry))
                         || (isApprover && status == BudgetAssignmentStatus.Review)
-                        || (isOwner && status == BudgetAssignmentStatus.Pending && assignment.IsExcelEntryRequired.Value);
+                        || (isOwner && status == BudgetAssignmentStatus.PendingApproval && assignment.IsExcelEntryRequired.Value);
 
                     if (!valid)
                     {
@@ -1515,7 +1515,7 @@ namespace Telrirex.Services
                     }
 
                     assignment.EntryType = (short)entryType;
-                    assignment.Status = (short)BudgetFormAssignmentStatus.DataEntry;
+                    assignment.Status = (short)BudgetAssignmentStatus.DataEntry;
 
                     entities.SaveChanges();
                 }
@@ -1864,7 +1864,7 @@ namespace Telrirex.Services
                     var status = (BudgetAssignmentStatus)assignment.Status;
                     var valid = (isContributor && (status == BudgetAssignmentStatus.Contribute || status == BudgetAssignmentStatus.DataEntry))
                         || (isApprover && status == BudgetAssignmentStatus.Review)
-                        || (isOwner && status == BudgetAssignmentStatus.Pending && assignment.IsExcelEntryRequired.Value);
+                        || (isOwner && status == BudgetAssignmentStatus.PendingApproval && assignment.IsExcelEntryRequired.Value);
 
                     if (!valid)
                     {
@@ -1907,7 +1907,7 @@ namespace Telrirex.Services
                     var status = (BudgetAssignmentStatus)assignment.Status;
                     var valid = (isContributor && (status == BudgetAssignmentStatus.Contribute || status == BudgetAssignmentStatus.DataEntry))
                         || (isApprover && status == BudgetAssignmentStatus.Review)
-                        || (isOwner && status == BudgetAssignmentStatus.Pending && assignment.IsExcelEntryRequired.Value);
+                        || (isOwner && status == BudgetAssignmentStatus.PendingApproval && assignment.IsExcelEntryRequired.Value);
 
                     if (!valid)
                     {
@@ -2153,10 +2153,7 @@ namespace Telrirex.Services
 
         private BudgetType GetBudgetType(DataSourceSettings dataSourceSettings)
         {
-            if (dataSourceSettings.Type == DataSourceType.NAV40 ||
-                dataSourceSettings.Type == DataSourceType.NAV50 ||
-                dataSourceSettings.Type == DataSourceType.NAV71 ||
-                dataSourceSettings.Type == DataSourceType.NAV2016 ||
+            if (dataSourceSettings.IsNavDataSource ||
                 dataSourceSettings.IsBusinessCentralDataSource)
             {
                 return BudgetType.NAV;
@@ -2179,7 +2176,7 @@ namespace Telrirex.Services
             var status = (BudgetAssignmentStatus)assignment.Status;
             var valid = (isContributor && (status == BudgetAssignmentStatus.Contribute || status == BudgetAssignmentStatus.DataEntry))
                 || (isApprover && status == BudgetAssignmentStatus.Review)
-                || (isOwner && status == BudgetAssignmentStatus.Pending && assignment.IsExcelEntryRequired.Value);
+                || (isOwner && status == BudgetAssignmentStatus.PendingApproval && assignment.IsExcelEntryRequired.Value);
 
             if (!valid)
             {
@@ -2336,7 +2333,7 @@ namespace Telrirex.Services
 
         private void QueryDataSource(DataSourceSettings settings, string company, Action<ITelrirexDataSource> executeQuery)
         {
-            using (var dataSource = TelrirexDataSourceFactory.CreateDataSource(DataSourceInfo.Create(settings)))
+            using (var dataSource = JetDataSourceFactory.CreateDataSource(DataSourceInfo.Create(settings)))
             {
                 dataSource.Open();
                 try
@@ -2428,7 +2425,7 @@ namespace Telrirex.Services
 
         private DimensionModel[] GetNavDimensions(ITelrirexDataSource dataSource)
         {
-            var queryInfo = new QueryInfo(QueryTypes.Simple, "348", new[] { 1.ToString(), 2.ToString() });
+            var queryInfo = new QueryInfo(QueryTypes.Records, "348", new[] { 1.ToString(), 2.ToString() });
 
             var values = (object[,])dataSource.ExecuteQuery(queryInfo);
             var ret = new List<DimensionModel>();
@@ -2467,13 +2464,13 @@ namespace Telrirex.Services
             switch (dimensionModel.Code)
             {
                 case "G/L ACCOUNT":
-                    queryInfo = new QueryInfo(QueryTypes.Simple, "15", new[] { 1.ToString(), 2.ToString(), 19.ToString(), 34.ToString() });
+                    queryInfo = new QueryInfo(QueryTypes.Records, "15", new[] { 1.ToString(), 2.ToString(), 19.ToString(), 34.ToString() });
                     queryInfo.ApplyDefaultSort = false;
                     includeCodeInValue = true;
                     break;
 
                 default:
-                    queryInfo = new QueryInfo(QueryTypes.Simple, "349", new[] { 2.ToString(), 3.ToString(), 8.ToString(), 5.ToString() });
+                    queryInfo = new QueryInfo(QueryTypes.Records, "349", new[] { 2.ToString(), 3.ToString(), 8.ToString(), 5.ToString() });
                     queryInfo.StringFilters.Add(1.ToString(), dimensionModel.Code);
                     queryInfo.ApplyDefaultSort = false;
                     includeCodeInValue = false;
@@ -2578,7 +2575,7 @@ namespace Telrirex.Services
 
         private DimensionValueModel[] GetGpSegmentValues(ITelrirexDataSource dataSource, DimensionModel dimensionModel)
         {
-            var queryInfo = new QueryInfo(QueryTypes.Simple, "GL40200", new[] { "SGMNTID", "DSCRIPTN" });
+            var queryInfo = new QueryInfo(QueryTypes.Records, "GL40200", new[] { "SGMNTID", "DSCRIPTN" });
             queryInfo.StringFilters.Add("SGMTNUMB", dimensionModel.Name);
 
             return QuerySegmentValues(dataSource, queryInfo);

@@ -54,7 +54,7 @@ namespace Telrirex.Services
             ServiceLogger.AddLogEntry(ClassName, nameof(GetCustomInstallerAsync), "Installer exists in database.");
             var existingInstaller = entityContext.CustomInstallers.First();
 
-            if (Version.Parse(existingInstaller.Version) == version && existingInstaller.ServiceTierServer == server && existingInstaller.ServiceTierPort == port && existingInstaller.TelrirexHubUrl == telrirexHubUrl)
+            if (Version.Parse(existingInstaller.Version) == version && existingInstaller.ServiceTierServer == server && existingInstaller.ServiceTierPort == port && existingInstaller.JetHubUrl == telrirexHubUrl)
               return;
 
             ServiceLogger.AddLogEntry(ClassName, nameof(GetCustomInstallerAsync), "Existing installer does not match.  Deleting.");
@@ -76,7 +76,7 @@ namespace Telrirex.Services
             ServiceTierServer = server,
             ServiceTierPort = port,
             Installer = customInstallerBytes,
-            TelrirexHubUrl = telrirexHubUrl
+            JetHubUrl = telrirexHubUrl
           };
 
           using (var entityContext = new TelrirexServiceEntities(ServiceSettings.Instance.GetEntityConnectionString()))

@@ -85,7 +85,7 @@ namespace Telrirex.Services
                     dataSourceSettings = GetDecryptedDataSourceSettings(dataSourceId, authorizationManager);
                 }
 
-                if (dataSourceSettings.Type != DataSourceType.OLAPCube)
+                if (dataSourceSettings.Type != DataSourceType.Cube)
                 {
                     throw new FaultException<InvalidDataSourceTypeFault>(new InvalidDataSourceTypeFault(dataSourceSettings.Name));
                 }
@@ -243,7 +243,7 @@ namespace Telrirex.Services
                     
                     if (dashboard.Pages.Count == 0)
                     {
-                        throw new FaultException<CorruptedDashboardFault>(new CorruptedDashboardFault(CorruptedDashboardFault.DashboardCorruption.NoPage));
+                        throw new FaultException<CorruptedDashboardFault>(new CorruptedDashboardFault(CorruptedDashboardFault.DashboardCorruption.NoPages));
                     }
 
                     // A visual without a page is rejected here, so the first-page fallback in
@@ -448,7 +448,7 @@ namespace Telrirex.Services
 
                 var dataSourceInfo = DataSourceInfo.Create(dataSourceSetting);
 
-                if (dataSourceInfo.Type != DataSourceType.OLAPCube)
+                if (dataSourceInfo.Type != DataSourceType.Cube)
                 {
                     throw new ArgumentException(string.Format("Invalid datasource type of '{0}' with id '{1}'", dataSourceInfo.Type, dataSourceInfo.Id), "dataSourceId");
                 }
@@ -464,7 +464,7 @@ namespace Telrirex.Services
                         throw new FaultException<CubeNotFoundFault>(new CubeNotFoundFault(cube));
                     }
 
-                    FieldInfo levelInfo;
+                    Telrirex.Data.FieldInfo levelInfo;
 
                     if (!cubeInfo.Fields.TryGetSchemaObject(level, out levelInfo))
                     {
@@ -529,7 +529,7 @@ namespace Telrirex.Services
 
                 var dataSourceInfo = DataSourceInfo.Create(dataSourceSetting);
 
-                if (dataSourceInfo.Type != DataSourceType.OLAPCube)
+                if (dataSourceInfo.Type != DataSourceType.Cube)
                 {
                     throw new ArgumentException(string.Format("Invalid datasource type of '{0}' with id '{1}'", dataSourceInfo.Type, dataSourceInfo.Id), "dataSourceId");
                 }
@@ -545,14 +545,14 @@ namespace Telrirex.Services
                         throw new FaultException<CubeNotFoundFault>(new CubeNotFoundFault(cube));
                     }
 
-                    FieldInfo hierarchyInfo;
+                    Telrirex.Data.FieldInfo hierarchyInfo;
 
                     if (!cubeInfo.Fields.TryGetSchemaObject(hierarchy, out hierarchyInfo))
                     {
                         throw new FaultException<CubeMemberNotFoundFault>(new CubeMemberNotFoundFault(hierarchy));
                     }
 
-                    FieldInfo levelInfo;
+                    Telrirex.Data.FieldInfo levelInfo;
 
                     if (!cubeInfo.Fields.TryGetSchemaObject(level, out levelInfo))
                     {
@@ -733,7 +733,7 @@ namespace Telrirex.Services
             
             // The Id exists only after SaveChanges, when the database assigns it.
             dashboard.Id = dashboardEntity.Id;
-            dashboard.DashboardLock = new DashboardLock { LockingUser = currentUser.ToModel(), Type = DashboardLockType.LockedByCurrentUser };
+            dashboard.DashboardLock = new DashboardLock { LockingUser = currentUser.ToModel(), Type = DashboardLockType.CurrentUser };
 
             return dashboard;
         }
@@ -847,14 +847,14 @@ namespace Telrirex.Services
             {
                 dashboardEntity.LockingUserId = currentUser.Id;
                 dashboard.DashboardLock.LockingUser = currentUser.ToModel();
-                dashboard.DashboardLock.Type = DashboardLockType.LockedByCurrentUser;
+                dashboard.DashboardLock.Type = DashboardLockType.CurrentUser;
             }
             else
             {
                 var lockingUser = dashboardEntity.LockingUser;
 
                 dashboard.DashboardLock.LockingUser = lockingUser.ToModel();
-                dashboard.DashboardLock.Type = DashboardLockType.LockedByOtherUser;
+                dashboard.DashboardLock.Type = DashboardLockType.OtherUser;
             }
         }
 

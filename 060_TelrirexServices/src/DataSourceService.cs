@@ -168,10 +168,10 @@ namespace Telrirex.Services
                             }
                             else if (!isNameChange || TryConfirmDataSourceIsUniqueToUser(authorizationManager, settings.Name, entities, out fault))
                             {
-                                IEnumerable<Setting> deleted = dataSource.Update(settings, user, machineName, isAdmin: false);
+                                IEnumerable<Setting> deleted = dataSource.Update(settings, user, machineName, updateAll: false);
 
                                 DeleteSettings(entities, deleted);
-                                dataSource.Update(settings, user, machineName, isAdmin: false);
+                                dataSource.Update(settings, user, machineName, updateAll: false);
                                 entities.SaveChanges();
                             }
 
@@ -845,7 +845,7 @@ namespace Telrirex.Services
                     // If the stored level already matches the request, nothing is saved and the
                     // listener is left alone.
                     if ((loggingLevel == LoggingLevel.Verbose && JetServicesSettings.Instance.EnableVerboseLogging) ||
-                        (loggingLevel == LoggingLevel.Basic && !JetServicesSettings.Instance.EnableVerboseLogging))
+                        (loggingLevel == LoggingLevel.Normal && !JetServicesSettings.Instance.EnableVerboseLogging))
                     {
                         // no change in logging level, so return
                         return;
@@ -882,7 +882,7 @@ namespace Telrirex.Services
                     // here.
                     JetServicesSettings.Instance.Reload();
                     AuthorizationManager.AuthorizeAdmin(GetClaimsPrincipal(), entities);
-                    return JetServicesSettings.Instance.EnableVerboseLogging ? LoggingLevel.Verbose : LoggingLevel.Basic;
+                    return JetServicesSettings.Instance.EnableVerboseLogging ? LoggingLevel.Verbose : LoggingLevel.Normal;
                 }
             }
         }
@@ -1062,19 +1062,19 @@ namespace Telrirex.Services
                     // type must map to the matching info class.
                     switch (dataSourceInfo.Type)
                     {
-                        case DataSourceType.NavSql:
-                        case DataSourceType.NavSqlVersion3:
-                        case DataSourceType.NavSqlOData:
-                        case DataSourceType.NavSqlODataVersion3:
+                        case DataSourceType.NavisionSql:
+                        case DataSourceType.NavisionSqlMultitenant:
+                        case DataSourceType.BusinessCentralSql:
+                        case DataSourceType.BusinessCentralSqlMultitenant:
                             return LoadNavSqlDatabases((NavSqlDataSourceInfo) dataSourceInfo, authorizationManager.CurrentUser, loadAppDatabases);
 
-                        case DataSourceType.Dynamics:
+                        case DataSourceType.GreatPlains:
                             return LoadDynamicsDatabases((GpDataSourceInfo) dataSourceInfo, authorizationManager.CurrentUser);
 
                         case DataSourceType.Warehouse:
                             return LoadWarehouseDatabases((WarehouseDataSourceInfo) dataSourceInfo, authorizationManager.CurrentUser);
 
-                        case DataSourceType.Cubes:
+                        case DataSourceType.Cube:
                             return LoadCubeDatabases((CubeDataSourceInfo) dataSourceInfo, authorizationManager.CurrentUser);
                     }
 
@@ -1175,15 +1175,15 @@ namespace Telrirex.Services
 
             switch (authenticationType)
             {
-                case NavSqlAuthenticationType.Sql:
+                case NavSqlAuthenticationType.SqlServer:
                     databases = GartaDex.DatabaseUtility.GetSqlDatabases(server, false, untid, password);
                     break;
 
-                case NavSqlAuthenticationType.CurrentUser:
+                case NavSqlAuthenticationType.WindowsCurrentUser:
                     databases = LoadDatabasesForCurrentUser(currentUser, server, dataSourceInfo.Type);
                     break;
 
-                case NavSqlAuthenticationType.Windows:
+                case NavSqlAuthenticationType.WindowsOtherUser:
                     // With Windows authentication and a blank user id no impersonation happens and
                     // the empty array from the top is returned.
                     if (!string.IsNullOrWhiteSpace(untid))
@@ -1249,7 +1249,7 @@ namespace Telrirex.Services
         {
             string[] databases = new string[0];
 
-            if (dataSourceInfo.AuthenticationType.Value == CubeAuthenticationType.CurrentUser)
+            if (dataSourceInfo.AuthenticationType.Value == CubeAuthenticationType.WindowsCurrentUser)
             {
                 databases = LoadDatabasesForCurrentUser(currentUser, dataSourceInfo.Server, dataSourceInfo.Type);
             }
@@ -1279,11 +1279,11 @@ namespace Telrirex.Services
                 // Cube servers are listed with GetCubeDatabases and every other type with
                 // GetSqlDatabases; both run inside Impersonate so the query uses the current
                 // user's Windows identity.
-                if (dataSourceType == DataSourceType.Cubes)
+                if (dataSourceType == DataSourceType.Cube)
                 {
                     using (impersonator.Impersonate())
                     {
-                        databases = GartaDex.DatabaseUtility.GetCubeDatabases(server);
+                        databases = GartaDex.DatabaseUtility.GetCubeDatabases(server, true);
                     }
                 }
                 else
@@ -1417,7 +1417,7 @@ namespace Telrirex.Services
                     dataSource.Users.Clear();
                     dataSource.Groups.Clear();
                 }
-                deleted = dataSource.Update(settings, dataSource.Users.FirstOrDefault(), machine, isAdmin: true);
+                deleted = dataSource.Update(settings, dataSource.Users.FirstOrDefault(), machine, updateAll: true);
             }
             // Update returns the settings it dropped; they are removed from the context here so
             // the same SaveChanges commits the update and the deletions together.

@@ -187,7 +187,7 @@ namespace Telrirex.Services
                 throw new ArgumentNullException("assignmentRedirectTemplate");
             }
             
-            var notificationMessage = budgetNotificationType == BudgetNotificationType.Before ? StringResources.BudgetReminderBeforeEmailMessageV1 : StringResources.BudgetReminderAfterEmailMessage;
+            var notificationMessage = budgetNotificationType == BudgetNotificationType.BeforeDeadline ? StringResources.BudgetReminderBeforeEmailMessageV1 : StringResources.BudgetReminderAfterEmailMessage;
 
             var sb = new StringBuilder()
                 .AppendFormat(LabelHtml, LabelStyle, notificationMessage);
@@ -196,7 +196,7 @@ namespace Telrirex.Services
             sb.AppendFormat(EmailButtonHtml, EmailButtonStyle, assignmentRedirectTemplate, StringResources.ViewAssignmentClick);
 
             body = sb.ToString();
-            subject = budgetNotificationType == BudgetNotificationType.Before ? StringResources.BudgetReminderBeforeEmailSubject : StringResources.BudgetReminderAfterEmailSubject;
+            subject = budgetNotificationType == BudgetNotificationType.BeforeDeadline ? StringResources.BudgetReminderBeforeEmailSubject : StringResources.BudgetReminderAfterEmailSubject;
         }
 
         public static MessageInfo CreateBudgetOwnerRemovedEmail(

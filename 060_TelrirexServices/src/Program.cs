@@ -20,7 +20,7 @@ namespace Telrirex.Services
       ServiceBase.Run(servicesToRun);
     }
 
-    private static void RescheduleEvents()
+    internal static void RescheduleEvents()
     {
       try
       {
@@ -37,7 +37,7 @@ namespace Telrirex.Services
       }
     }
 
-    private static void GetCustomInstaller()
+    internal static void GetCustomInstaller()
     {
       Version assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
       string host = ServiceSettings.Instance["ServiceTierHost"];

@@ -42,7 +42,7 @@ namespace Telrirex.Services
                 var report = context.Reports.First(r => r.Id == ApplicationArgs.ReportId);
                 using (var nimbus = new NimbusApplication(ApplicationArgs))
                 {
-                    var convertResult = nimbus.ConvertReport(CancellationToken, NimbusConversionOperationTypes.ConvertReport);
+                    var convertResult = nimbus.ConvertReport(CancellationToken, NimbusConversionOperationTypes.Normal | NimbusConversionOperationTypes.ReportOptions);
                     // The status is stored even on error so the version records the outcome of
                     // this attempt.
                     reportVersion.Status = (short)convertResult.Status;

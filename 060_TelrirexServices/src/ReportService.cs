@@ -125,7 +125,7 @@ namespace Telrirex.Services
         public void UploadReport(ReportUploadContext context)
         {
 
-            if (context.ReportUploadSource == ReportUploadSource.Addin) {
+            if (context.ReportUploadSource == ReportUploadSource.AddIn) {
                 UploadReportAddIn(context);
             } else {
                 UploadReportWebPortal(context);
@@ -564,7 +564,7 @@ namespace Telrirex.Services
                         // Create a new run history record
                         var newRun = new ReportRun {
                             ReportVersionId = reportVersionEntity.Id,
-                            Status = (short) RunStatus.Running,
+                            Status = (short) ReportStatus.Started,
                             UserId = user.Id,
                             Runtime = DateTime.UtcNow,
                             ReportRunOutput = new ReportRunOutput()
@@ -906,7 +906,7 @@ namespace Telrirex.Services
 
                     // Reschedule by Quartz with id.
                     task.Id = entity.Id;
-                    task = task.ScheduleEvent(ScheduledTaskJob.BuildJob(task));
+                    task = ScheduledEventMaster.ScheduleEvent(task, ScheduledTaskJob.BuildJob(task));
 
                     // Update database entity with next run time.
                     entity.NextRunTime = task.NextRunTime;
@@ -957,7 +957,7 @@ namespace Telrirex.Services
                         }
                     });
 
-                    return entity.ToModel(jetEntities, authorizationManager, jetEntities.FolderEntities, reportsCollection);
+                    return entity.ToModel(jetEntities, authorizationManager, jetEntities.FolderEntities, reportsCollection, false, false);
                 }
             }
         }
@@ -1055,7 +1055,7 @@ namespace Telrirex.Services
                     var authorizationManager = new AuthorizationManager(GetClaimsPrincipal(), jetEntities);
 
                     User user = authorizationManager.CurrentUser;
-                    bool isAdmin = (user.Type == (int)AccountType.Administrator);
+                    bool isAdmin = (user.Type == (int)SecurityLevel.Admin);
 
                     foreach (long id in ids)
                     {
@@ -1137,7 +1137,7 @@ namespace Telrirex.Services
                     var authorizationManager = new AuthorizationManager(GetClaimsPrincipal(), jetEntities);
 
                     User user = authorizationManager.CurrentUser;
-                    bool isAdmin = (user.Type == (int)AccountType.Administrator);
+                    bool isAdmin = (user.Type == (int)SecurityLevel.Admin);
 
                     ScheduledTaskEntity taskEntity = jetEntities.ScheduledTaskEntities.Find(id);
 
@@ -1240,7 +1240,7 @@ namespace Telrirex.Services
                         authorizationManager.AuthorizeAdmin();
                     }
 
-                    bool ignoreOwnershipRestriction = searchAllScheduledTasks && authorizationManager.CurrentUser.Type == (int) AccountType.Administrator;
+                    bool ignoreOwnershipRestriction = searchAllScheduledTasks && authorizationManager.CurrentUser.Type == (int) SecurityLevel.Admin;
                     var scheduledTasks = new List<ScheduledTask>();
                     if (!string.IsNullOrWhiteSpace(search))
                     {
@@ -1272,7 +1272,7 @@ namespace Telrirex.Services
                 {
                     var authorizationManager = new AuthorizationManager(GetClaimsPrincipal(), jetEntities);
                     User user = authorizationManager.CurrentUser;
-                    bool isAdmin = (user.Type == (int)AccountType.Administrator);
+                    bool isAdmin = (user.Type == (int)SecurityLevel.Admin);
 
                     string reportCulture = GetReportCultureName();
 
@@ -1346,11 +1346,11 @@ namespace Telrirex.Services
                         // A task that was switched off gets its error status reset
                         if (scheduledTask.ErrorStatus == ScheduledTaskErrorStatus.SwitchedOff)
                         {
-                            taskEntity.ErrorStatus = (int) ScheduledTaskErrorStatus.None;
+                            taskEntity.ErrorStatus = (int) ScheduledTaskErrorStatus.NoError;
                         }
 
                         // Reschedule by Quartz.
-                        scheduledTask.ScheduleEvent(ScheduledTaskJob.BuildJob(scheduledTask));
+                        ScheduledEventMaster.ScheduleEvent(scheduledTask, ScheduledTaskJob.BuildJob(scheduledTask));
 
                         // Update entity with next run time.
                         taskEntity.NextRunTime = scheduledTask.IsEnabled
@@ -1392,9 +1392,9 @@ namespace Telrirex.Services
                         {
                             runs.Add(runEntity.Id);
                         }
-                        else if (runEntity.Status == (int)RunStatus.Running)
+                        else if (runEntity.Status == (int)ReportStatus.Started)
                         {
-                            runEntity.Status = (int)RunStatus.Canceled;
+                            runEntity.Status = (int)ReportStatus.Cancelled;
                             runEntity.ReportRunOutput.Output = null;
                             runEntity.ExceptionInfo = null;
                         }
@@ -1444,9 +1444,9 @@ namespace Telrirex.Services
                                     // would modify the collection being iterated.
                                     runs.Add(runEntity.Id);
                                 }
-                                else if (runEntity.Status == (int)RunStatus.Running)
+                                else if (runEntity.Status == (int)ReportStatus.Started)
                                 {
-                                    runEntity.Status = (int)RunStatus.Canceled;
+                                    runEntity.Status = (int)ReportStatus.Cancelled;
                                     runEntity.ReportRunOutput.Output = null;
                                     runEntity.ExceptionInfo = null;
                                 }
@@ -1489,9 +1489,9 @@ namespace Telrirex.Services
                         {
                             runs.Add(runEntity.Id);
                         }
-                        else if (runEntity.Status == (int)RunStatus.Running)
+                        else if (runEntity.Status == (int)ReportStatus.Started)
                         {
-                            runEntity.Status = (int)RunStatus.Canceled;
+                            runEntity.Status = (int)ReportStatus.Cancelled;
                             runEntity.ReportRunOutput.Output = null;
                             runEntity.ExceptionInfo = null;
                         }
@@ -1532,9 +1532,9 @@ namespace Telrirex.Services
                         {
                             runs.Add(reportRunId);
                         }
-                        else if (runEntity.Status == (int)RunStatus.Running)
+                        else if (runEntity.Status == (int)ReportStatus.Started)
                         {
-                            runEntity.Status = (int)RunStatus.Canceled;
+                            runEntity.Status = (int)ReportStatus.Cancelled;
                             runEntity.ReportRunOutput.Output = null;
                             runEntity.ExceptionInfo = null;
                         }
@@ -1861,7 +1861,7 @@ namespace Telrirex.Services
                     var authorizationManager = new AuthorizationManager(GetClaimsPrincipal(), jetEntities);
                     User user = authorizationManager.CurrentUser;
 
-                    return user.Type == (int) AccountType.Administrator;
+                    return user.Type == (int) SecurityLevel.Admin;
                 }
             }
         }
@@ -1989,7 +1989,7 @@ namespace Telrirex.Services
                     taskEntity.Password = null;
                     taskEntity.Domain = transferredTask.Domain;
                     taskEntity.OwnerId = newOwner.Id;
-                    taskEntity.ErrorStatus = (int) ScheduledTaskErrorStatus.None;
+                    taskEntity.ErrorStatus = (int) ScheduledTaskErrorStatus.NoError;
 
                     jetEntities.SaveChanges();
                 }
@@ -2043,15 +2043,15 @@ namespace Telrirex.Services
 
                     if (!authorizationManager.UserHasAccess(reportEntity.DataSource))
                     {
-                        return UserReportAccessStatus.NoAccessToDataSources;
+                        return UserReportAccessStatus.NoDataSourcePermissions;
                     }
 
                     if (!authorizationManager.UserHasAccess(reportEntity))
                     {
-                        return UserReportAccessStatus.NoAccessToReport;
+                        return UserReportAccessStatus.NoReportPermissions;
                     }
 
-                    return UserReportAccessStatus.AccessGranted;
+                    return UserReportAccessStatus.HasAccess;
                 }
             }
         }
@@ -2160,7 +2160,7 @@ namespace Telrirex.Services
                     jetEntities.SaveChanges();
 
                     // Only admins can save changes to the service smtp settings.
-                    if (user.Type == (int) AccountType.Administrator)
+                    if (user.Type == (int) SecurityLevel.Admin)
                     {
                         JetServicesSettings.Instance.SmtpServer = smtpSettings.Server;
                         JetServicesSettings.Instance.SmtpPort = smtpSettings.Port;
@@ -2552,7 +2552,7 @@ namespace Telrirex.Services
                         }
                     }
 
-                    return folder.ToModel(jetEntities, authorizationManager, subFolders, reports, true);
+                    return folder.ToModel(jetEntities, authorizationManager, subFolders, reports, true, false);
                 }
             }
         }
@@ -2580,7 +2580,7 @@ namespace Telrirex.Services
                         taskEntity.Enabled = enabling;
                         taskEntity.NextRunTime = null;
                         ScheduledTask scheduledTask = taskEntity.ToModel(jetEntities, authorizationManager);
-                        scheduledTask = scheduledTask.ScheduleEvent(ScheduledTaskJob.BuildJob(scheduledTask));
+                        scheduledTask = ScheduledEventMaster.ScheduleEvent(scheduledTask, ScheduledTaskJob.BuildJob(scheduledTask));
 
                         if (enabling)
                         {
@@ -2606,7 +2606,7 @@ namespace Telrirex.Services
                     if (!user.LastLoginDate.HasValue || user.LastLoginDate.Value < startTime)
                     {
                         foreach (ReportVersion newVersion in from rv in user.ReportVersions
-                                                             where rv.Status == (int) ReportVersionStatus.New || rv.Status == (int) ReportVersionStatus.Converting
+                                                             where rv.Status == (int) ReportVersionStatus.Uploaded || rv.Status == (int) ReportVersionStatus.Processing
                                                              where !TaskManager.ContainsTask(rv.Id, TaskType.Conversion)
                                                              select rv)
                         {
@@ -2716,7 +2716,7 @@ namespace Telrirex.Services
             // Create a new run history record
             var newRun = new ReportRun {
                 ReportVersionId = reportVersion.Id,
-                Status = (short) RunStatus.Running,
+                Status = (short) ReportStatus.Started,
                 UserId = user.Id,
                 Runtime = DateTime.UtcNow,
                 Logged = runWithLogging,
@@ -2778,7 +2778,7 @@ namespace Telrirex.Services
 
         private void ValidateScheduledTaskOwnershipPermissions(ScheduledTaskEntity taskEntity, User userEntity)
         {
-            bool isAdmin = (userEntity.Type == (int) AccountType.Administrator);
+            bool isAdmin = (userEntity.Type == (int) SecurityLevel.Admin);
 
             if (!isAdmin)
             {
@@ -2847,7 +2847,7 @@ namespace Telrirex.Services
             if (conflictReport == null)
             {
                 // No conflicting report was found, so the report is added as a new one.
-                context.ReportUploadType = ReportUploadType.AddNew;
+                context.ReportUploadType = ReportUploadType.New;
             }
             else
             {
@@ -3039,7 +3039,7 @@ namespace Telrirex.Services
                     {
                         DataSource dataSource = GetUserDefaultDataSource(jetEntities, authorizationManager);
                         context.DataSourceId = dataSource.Id;
-                        var defaultDataSource = DataSourceInfo.Create(dataSource.ToModel(user));
+                        var defaultDataSource = DataSourceInfo.Create(dataSource.ToModel(user, null));
                         context.Company = (string) defaultDataSource.DefaultCompany;
                     }
 
@@ -3053,7 +3053,7 @@ namespace Telrirex.Services
                     newVersion = new ReportVersion {
                         Publisher = user,
                         PublishTime = DateTime.UtcNow,
-                        Status = (short)ReportVersionStatus.New,
+                        Status = (short)ReportVersionStatus.Uploaded,
                         ExceptionInfo = null,
                         ReportVersionTemplate = new ReportVersionTemplate {
                             Template = context.Template 
@@ -3079,7 +3079,7 @@ namespace Telrirex.Services
                         context.ReportUploadType = ReportUploadType.Overwrite;
                     }
 
-                    if (context.ReportUploadType == ReportUploadType.AddNew)
+                    if (context.ReportUploadType == ReportUploadType.New)
                     {
                         reportEntity = newlyCreatedReport;
                         reportEntity.DataSource = authorizationManager.GetDataSource(context.DataSourceId.Value);
@@ -3183,7 +3183,7 @@ namespace Telrirex.Services
                     var reportVersionEntity = new ReportVersion {
                         Publisher = user,
                         PublishTime = DateTime.UtcNow,
-                        Status = (int)ReportVersionStatus.New,
+                        Status = (int)ReportVersionStatus.Uploaded,
                         ExceptionInfo = null,
                         ReportVersionTemplate = new ReportVersionTemplate {
                             Template = context.Template 
@@ -3195,7 +3195,7 @@ namespace Telrirex.Services
                     
                     //connection to the server is still established until uploading is finished
                     //stop uploading attempt if name conflict is found
-                    if (context.ReportUploadType == ReportUploadType.AddNew && 
+                    if (context.ReportUploadType == ReportUploadType.New && 
                         HasExistingUploadNameConflict(user, context.ParentFolderId, justName))
                     {
                         return;
@@ -3211,7 +3211,7 @@ namespace Telrirex.Services
                     // - Report name is not case-sensitive
                     // - 2 reports cannot be uploaded at the same time
                     // - Report belong to this parent folder
-                    if (context.ReportUploadType == ReportUploadType.AddNew)
+                    if (context.ReportUploadType == ReportUploadType.New)
                     {
                         // Mark the new version as a name conflict so that it is not converted
                         if (reportVersionEntity.Status != (int)ReportVersionStatus.Incompatible && HasExistingReportNameConflict(user, context.ParentFolderId, reportEntity.Name))
@@ -3243,7 +3243,7 @@ namespace Telrirex.Services
                     jetEntities.SaveChanges();
 
                     // Convert if required.
-                    if (reportVersionEntity.Status == (int) ReportVersionStatus.New)
+                    if (reportVersionEntity.Status == (int) ReportVersionStatus.Uploaded)
                     {
                         int lcid = GetReportCulture().LCID;
                         DataSourceSettings[] allDataSourceConnectionStrings = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
@@ -3363,7 +3363,7 @@ namespace Telrirex.Services
 
         private bool IsConverting(Report report, out ReportVersion reportVersion)
         {
-            reportVersion = report?.Versions?.FirstOrDefault(v => v.Status == (short) ReportVersionStatus.New);
+            reportVersion = report?.Versions?.FirstOrDefault(v => v.Status == (short) ReportVersionStatus.Uploaded);
             return reportVersion != null;
         }
 
@@ -3382,7 +3382,7 @@ namespace Telrirex.Services
                     // Fetching forces constraint breakage
                     ReportRunOutput reportRunOutput = reportRunEntity.ReportRunOutput;
 
-                    if (reportRunEntity.Status == (int)RunStatus.Running)
+                    if (reportRunEntity.Status == (int)ReportStatus.Started)
                     {
                         TaskManager.CancelTask(reportRunEntity.Id, TaskType.Run);
                     }

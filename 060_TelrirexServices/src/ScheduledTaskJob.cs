@@ -177,7 +177,7 @@ namespace Telrirex.Services
                 // license number; a null token gives false. HttpsPort must parse as an int, or
                 // nothing starts.
                 TaskManager.StartTasks(reportOptions.Select(r => new RunReportTask(r.Key, taskRunner.Id, taskRunner.Uuid, sessionId, JetServicesSettings.Instance.PipeClientTimeout,
-                                                                                      ServiceSettings.Instance["ServiceTierHost"], int.Parse(ServiceSettings.Instance["HttpsPort"]), ServiceSettings.Instance["JetHubUrl"], GetActivationToken(taskRunner)?.BudgetingLicenseNumbers.Count > 0,
+                                                                                      ServiceSettings.Instance["ServiceTierHost"], int.Parse(ServiceSettings.Instance["HttpsPort"]), ServiceSettings.Instance["JetHubUrl"], GetActivationToken(taskRunner)?.Connectors.Any(c => c.IndexOf("BUDGETS", StringComparison.OrdinalIgnoreCase) >= 0) == true,
                                                                                       refreshPivotTables, dataSources, reportCulture, r.Value)), (runReportTask) =>
                 {
                     // A null OwnerId becomes 0. Distribute then rejects the run unless its UserId

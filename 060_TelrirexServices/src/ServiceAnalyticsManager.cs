@@ -34,7 +34,7 @@ namespace Telrirex.Services
 
         public void Log(EventModelBase model, Guid sessionId, bool isLoggingEnabled)
         {
-            base.Log(model, sessionId, isLoggingEnabled, isPreview: false);
+            base.Log(model, sessionId, isLoggingEnabled, shouldWait: false);
         }
 
         public void LogSystemInfo(Guid ceipUserId, bool isLoggingEnabled)

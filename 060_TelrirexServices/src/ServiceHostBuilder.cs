@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
@@ -167,7 +168,12 @@ namespace Telrirex.Services
                 // Add an endpoint for each contract
                 foreach (EndpointConfiguration configuration in Endpoints[contract])
                 {
-                    host.AddServiceEndpoint(contract, configuration.Binding, configuration.RelativeAddress);
+                    ServiceEndpoint endpoint = host.AddServiceEndpoint(contract, configuration.Binding, configuration.RelativeAddress);
+                    // Mono's WCF does not take contract behaviors from the contract's attributes.
+                    foreach (IContractBehavior contractBehavior in contract.GetCustomAttributes(true).OfType<IContractBehavior>().Where(b => !endpoint.Contract.Behaviors.Contains(b.GetType())))
+                    {
+                        endpoint.Contract.Behaviors.Add(contractBehavior);
+                    }
                     endpointCreated = true;
                 }
             }
@@ -180,6 +186,12 @@ namespace Telrirex.Services
             }
 
             foreach (IServiceBehavior behavior in ServiceBehaviors)
+            {
+                host.Description.Behaviors.Add(behavior);
+            }
+
+            // Nor service behaviors from the service class's attributes.
+            foreach (IServiceBehavior behavior in ServiceClass.GetCustomAttributes(true).OfType<IServiceBehavior>().Where(b => !host.Description.Behaviors.Contains(b.GetType())))
             {
                 host.Description.Behaviors.Add(behavior);
             }
@@ -237,15 +249,27 @@ namespace Telrirex.Services
 
         private void ApplyDefaultSecurity(ServiceHost serviceHost)
         {
+            // Mono's WCF has no service authentication; there every call runs as the anonymous
+            // principal.
+            if (typeof(ServiceHostBase).GetProperty("Authentication") != null)
+            {
+                ApplyAuthentication(serviceHost);
+            }
+
+            // Custom mode lets the authorization manager set the principal used for permission
+            // checks.
+            serviceHost.Authorization.PrincipalPermissionMode = PrincipalPermissionMode.Custom;
+            serviceHost.Authorization.ServiceAuthorizationManager = new JetAuthorizationManager();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void ApplyAuthentication(ServiceHost serviceHost)
+        {
             // Allow Anonymous and NTLM
             serviceHost.Authentication.AuthenticationSchemes = AuthenticationSchemes.Ntlm | AuthenticationSchemes.Anonymous;
 
             // Use custom authentication and authorization
             serviceHost.Authentication.ServiceAuthenticationManager = new JetAuthenticationManager();
-            // Custom mode lets the authorization manager set the principal used for permission
-            // checks.
-            serviceHost.Authorization.PrincipalPermissionMode = PrincipalPermissionMode.Custom;
-            serviceHost.Authorization.ServiceAuthorizationManager = new JetAuthorizationManager();
         }
         #endregion
 

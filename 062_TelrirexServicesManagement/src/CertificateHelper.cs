@@ -262,9 +262,9 @@ namespace Telrirex.Services.Management
 
                 certEx.SaveToStreamPFX(byteBuffer, password);
                 // MachineKeySet and PersistKeySet keep the private key available to the service
-                // after this process exits. GetBuffer can include unused bytes beyond the PFX
-                // data.
-                certNet = new X509Certificate2(byteBuffer.GetBuffer(), password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
+                // after this process exits. ToArray passes the PFX data only: GetBuffer would add
+                // the stream's unused bytes, which Mono refuses to decode.
+                certNet = new X509Certificate2(byteBuffer.ToArray(), password, X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.Exportable | X509KeyStorageFlags.PersistKeySet);
             }
             return certNet;
         }

@@ -37,7 +37,9 @@ namespace Telrirex.Services.Shared
 			/// Explicit values keep the serialized numbers stable if members are reordered.
 			/// </summary>
 			NoPages = 0,
-			VisualsNotOnPage = 1
+			VisualsNotOnPage = 1,
+			// Names the service tier (060) uses.
+			TabNullOrEmpty = 2
 		}
 	}
 

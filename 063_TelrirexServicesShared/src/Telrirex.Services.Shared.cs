@@ -78,7 +78,9 @@ internal class JetServiceBindings
     /// </summary>
     public static WebHttpBinding CreateWebHttpBinding(bool useWindowsAuthentication = false)
     {
-        var binding = new WebHttpBinding();
+        // The mode is also passed to the constructor: Mono's binding picks its transport (http or
+        // https) there and not from a later Security.Mode.
+        var binding = new WebHttpBinding(WebHttpSecurityMode.Transport);
 
         // Set infinity quotes due to risk of request error
         binding.ReaderQuotas.MaxArrayLength = Int32.MaxValue;

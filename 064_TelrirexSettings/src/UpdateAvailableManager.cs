@@ -195,7 +195,7 @@ namespace Telrirex.Settings
                         // ".../Build5.2.1.zip" gives 5.2.1. A page without that file name leaves
                         // it null.
                         var responseUriFile = response.ResponseUri.LocalPath.Split("/").Last();
-                        var match = ((responseUriFile).Match("Build(.*).zip"));
+                        var match = GartaDex.Regex.Match(responseUriFile, "Build(.*).zip");
 
                         if (match.Success && match.Groups.Count > 1 && match.Groups[1].Value != null)
                         {

@@ -481,7 +481,7 @@ namespace Telrirex.Setup.BootstrapperLibrary
                     ViewModel.UpdateInstallationProgressMessage(string.Format(BootstrapperResources.UnableToLocateInstallerMessageV2, "Telrirex Reports"));
                     var fileDialog = new OpenFileDialog
                     {
-                        Title = string.Format(BootstrapperResources.SelectTelrirexSetupCaptionV2, "Telrirex"),
+                        Title = string.Format(BootstrapperResources.SelectJetSetupCaptionV2, "Telrirex"),
                         Filter = string.Format(BootstrapperResources.SetupCaption, "Telrirex") + "|*.exe"
                     };
                     if (fileDialog.ShowDialog(View) == true)

@@ -56,6 +56,16 @@ namespace GartaDex
 
         public const string PrefetchRelativeFilter = "∛";
 
+        public const string RangeSeparator = "..";
+        public const string EqualsSeparator = "=";
+        public static readonly char[] OptionSeparators = { ',' };
+
+        /// <summary>
+        /// The range of a NAV Decimal.
+        /// </summary>
+        public const decimal MinDecimal = -999999999999999.99m;
+        public const decimal MaxDecimal = 999999999999999.99m;
+
 
         /// <summary>
         /// Each entry pairs a culture with its localized date prefix; most end in an ampersand, but

@@ -33,6 +33,7 @@ namespace GartaDex
         GetLastUsedExportToWord,
         GetDrilldownButtonEnabled,
         SynapseWithFandSCSignIn,
-        SetSettingsEnabled
+        SetSettingsEnabled,
+        FilterNotSupported
     }
 }

@@ -35,7 +35,10 @@ namespace GartaDex
         Unknown,
         UnionNonArray,
         DifferenceNonArray,
-        IntersectNonArray
+        IntersectNonArray,
+        Lookup,
+        List,
+        XMLA
 
     }
 }

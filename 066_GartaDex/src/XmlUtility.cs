@@ -64,7 +64,7 @@ namespace GartaDex
 			return result;
 		}
 
-		public static string GetStringAttributeValue(XmlAttribute attribute)
+		public static string GetStringAttributeValue(this XmlAttribute attribute)
 		{
 			if (attribute == null)
 				return string.Empty;

@@ -180,7 +180,7 @@ namespace Telrirex.Word
             {
                 if (contentControls != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(contentControls);
+                    Marshal.ReleaseComObject(contentControls);
                 }
             }
         }
@@ -226,7 +226,7 @@ namespace Telrirex.Word
             {
                 if (application != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
+                    Marshal.ReleaseComObject(application);
                 }
             }
         }
@@ -397,7 +397,7 @@ namespace Telrirex.Word
                     }
                     else
                     {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(contentControl);
+                        Marshal.ReleaseComObject(contentControl);
                     }
                 }
 
@@ -414,7 +414,7 @@ namespace Telrirex.Word
             {
                 if (wordContentControls != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(wordContentControls);
+                    Marshal.ReleaseComObject(wordContentControls);
                 }
             }
         }
@@ -456,7 +456,7 @@ namespace Telrirex.Word
             {
                 if (wordContentControls != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(wordContentControls);
+                    Marshal.ReleaseComObject(wordContentControls);
                 }
             }
         }
@@ -527,12 +527,12 @@ namespace Telrirex.Word
             {
                 if (selection != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(selection);
+                    Marshal.ReleaseComObject(selection);
                 }
                 
                 if (application != null)
                 {
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(application);
+                    Marshal.ReleaseComObject(application);
                 }
             }
         }
@@ -553,7 +553,7 @@ namespace Telrirex.Word
                     {
                         // Release errors are swallowed, since the COM object may already be gone,
                         // for example after Close.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(Document);
+                        Marshal.ReleaseComObject(Document);
                     }
                     catch
                     {

@@ -2,11 +2,12 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
-using Word = Microsoft.Office.Interop.Word;
 using GartaDex;
 
 namespace Telrirex.Word
 {
+    using Word = Microsoft.Office.Interop.Word;
+
     /// <summary>
     /// A wrapper to Word.Application
     /// </summary>

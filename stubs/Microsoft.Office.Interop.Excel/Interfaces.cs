@@ -116,7 +116,8 @@ namespace Microsoft.Office.Interop.Excel
         Range get_Range(object Cell1, object Cell2 = null);
         object PivotTables(object Index = null);
         object ChartObjects(object Index = null);
-        object Pictures(object Index = null);
+        Pictures Pictures();
+        object Pictures(object Index);
         object Evaluate(object Name);
         void Activate();
         void Calculate();

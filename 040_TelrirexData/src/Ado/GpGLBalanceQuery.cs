@@ -961,7 +961,7 @@ namespace Telrirex.Data.Ado
 		#region validation
 		private void Validate()
 		{
-			if (Info.What != GpGLWhats.None)
+			if (Info.What != GpGLWhats.Balance)
 			{
 				throw new InvalidOperationException(string.Concat("A GP GL Balance query cannot be created with a What argument of '", Info.What, "'."));
 			}

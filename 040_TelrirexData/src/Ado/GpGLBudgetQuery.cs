@@ -232,7 +232,7 @@ namespace Telrirex.Data.Ado
         {
             // Only Amount is supported for budget queries.
             string error = $"A GP GL Budget query cannot be created with a What argument of '{Info.What}'.";
-            if (Info.What != GpGLWhats.Amount)
+            if (Info.What != GpGLWhats.Budget)
             {
                 throw new InvalidOperationException(error);
             }

@@ -454,12 +454,12 @@ namespace Telrirex.Data.Ado
 			// PopulateFilteredAccounts relies on.
 			switch (info.What)
 			{
-				case Telrirex.Data.Shared.GpGLWhats.PeriodBalance:
+				case Telrirex.Data.Shared.GpGLWhats.Balance:
 					return new GpGLBalanceQuery(schema, info, subQuery);
 				case Telrirex.Data.Shared.GpGLWhats.Budget:
 					return new GpGLBudgetQuery(schema, info, subQuery);
-				case Telrirex.Data.Shared.GpGLWhats.BeginningBalance:
-				case Telrirex.Data.Shared.GpGLWhats.EndingBalance:
+				case Telrirex.Data.Shared.GpGLWhats.Name:
+				case Telrirex.Data.Shared.GpGLWhats.CategoryName:
 					return new GpGLValueQuery(schema, info, subQuery);
 				default:
 					return new GpGLValuesQuery(schema, info, subQuery);
@@ -1567,7 +1567,7 @@ namespace Telrirex.Data.Ado
 				// applies only the account, category and segment filters.
 				Telrirex.Data.Shared.GpGLInfo info = Info.Clone();
 
-				info.What = Telrirex.Data.Shared.GpGLWhats.AccountIndex;
+				info.What = Telrirex.Data.Shared.GpGLWhats.Accounts;
 				info.BudgetFilter = string.Empty;
 				info.EndPeriod = null;
 				info.StartPeriod = null;

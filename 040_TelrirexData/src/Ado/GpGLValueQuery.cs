@@ -26,7 +26,7 @@ namespace Telrirex.Data.Ado
         {
             List<AdoQueryStringInfo> queries = new List<AdoQueryStringInfo>();
 
-            if (Info.What == GpGLWhats.AccountName)
+            if (Info.What == GpGLWhats.Name)
             {
                 queries.Add(BuildAccountNameQuery(AccountMasterTable.Name));
                 queries.Add(BuildAccountNameQuery(AccountIndexMasterTable.Name));

@@ -37,11 +37,11 @@ namespace Telrirex.Data.Ado
                 && !Info.BudgetFilter.IsWildcardFilter()
                 && Budgets.Count == 0)
             {
-                string forTable = (Info.What == GpGLWhats.Category) ? BudgetSummaryTable.Name : AccountIndexMasterTable.Name;
+                string forTable = (Info.What == GpGLWhats.Categories) ? BudgetSummaryTable.Name : AccountIndexMasterTable.Name;
                 return new[] { new AdoQueryStringInfo("SELECT ''", forTable) };
             }
 
-            if (Info.What != GpGLWhats.Category)
+            if (Info.What != GpGLWhats.Categories)
                 return BuildAccountsSegmentsQuery();
 
             return BuildCategoriesQuery();
@@ -235,7 +235,7 @@ namespace Telrirex.Data.Ado
 
         private string GetAccountsSegmentsField()
         {
-            return (Info.What == GpGLWhats.Account)
+            return (Info.What == GpGLWhats.Accounts)
                 ? Schema.FormatField(AccountIndexMasterTable, AccountNumberField)
                 : GetSegmentField();
         }
@@ -278,7 +278,7 @@ namespace Telrirex.Data.Ado
         private bool IsDistinctQuery()
         {
             return (IsSegmentsQuery())
-                || ((Info.What == GpGLWhats.Account) && !string.IsNullOrEmpty(Info.BudgetFilter));
+                || ((Info.What == GpGLWhats.Accounts) && !string.IsNullOrEmpty(Info.BudgetFilter));
         }
 
         private bool IsSegmentsQuery()

@@ -358,7 +358,7 @@ namespace Telrirex.Data.Ado {
         }
 
         protected static string BuildSelect(QueryTypes type, AdoDataSourceSchema schema, AdoTableInfo table,
-            IList<FieldInfo> fields, int limit, bool distinct, bool allowBinary) {
+            IList<FieldInfo> fields, int limit, bool distinct = false, bool allowBinary = false) {
             return BuildSelect(type, schema, table, fields, null, FieldFormats.Default, limit, distinct, allowBinary);
         }
 
@@ -407,12 +407,12 @@ namespace Telrirex.Data.Ado {
             }
         }
 
-		protected static string BuildFieldString(AdoDataSourceSchema schema, IList<FieldInfo> fields, bool allowBinary) {
+		protected static string BuildFieldString(AdoDataSourceSchema schema, IList<FieldInfo> fields, bool allowBinary = false) {
 			return BuildFieldString(schema, null, fields, FieldFormats.Default, allowBinary);
 		}
 
         protected static string BuildFieldString(AdoDataSourceSchema schema, AdoTableInfo table, IList<FieldInfo> fields, 
-            FieldFormats format, bool allowBinary, IEnumerable<LinkFilter> linkFilters = null) {
+            FieldFormats format = FieldFormats.Default, bool allowBinary = false, IEnumerable<LinkFilter> linkFilters = null) {
             bool createContext = false;
             SqlQueryContext context = null;
             if (SqlQueryContext.Current == null) {

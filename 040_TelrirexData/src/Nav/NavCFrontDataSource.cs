@@ -297,7 +297,7 @@ namespace Telrirex.Data.Nav
                 var field = FindField(table, query.Fields[0]);
                 if (query.ApplyDefaultSort)
                 {
-                    AppendFieldsToSort(filters.SortFields, field);
+                    AppendFieldsToSort(filters.SortFields, new[] { field });
                 }
                 var filterKey = SetFilterKey(hTable, filters);
                 SetFilters(hTable, filters.StringFilters);
@@ -2010,7 +2010,7 @@ namespace Telrirex.Data.Nav
 
         private void SetFlowFilters(int hTable, IEnumerable<NavFilterInfo<string>> flowFilters)
         {
-            ParseFilters(flowFilters, parser: null, locale: null);
+            ParseFilters(flowFilters, parser: null, culture: null);
 
             foreach (var filter in flowFilters.Where(f => f.Field.Class == NavFieldClass.FlowFilter))
             {

@@ -79,13 +79,13 @@ namespace Telrirex.Data.Nav
 			StringBuilder query = new StringBuilder();
 
 			NavServerType serverType = info.ServerType;
-			if (serverType == NavServerType.SqlServer || serverType == NavServerType.NativeServer)
+			if (serverType == NavServerType.Sql || serverType == NavServerType.Native)
 			{
 				// sql and native server connections need the server name
 				AppendProperty(query, ServerNameProperty, info.Server);
 			}
 
-			if (serverType == NavServerType.SqlServer || serverType == NavServerType.Local)
+			if (serverType == NavServerType.Sql || serverType == NavServerType.Local)
 			{
 				// local and sql connections need the database name
 				AppendProperty(query, DatabaseProperty, info.DatabaseName);
@@ -109,7 +109,7 @@ namespace Telrirex.Data.Nav
 				AppendProperty(query, PositionProperty, position);
 			}
 
-			var serverTypeString = (info.ServerType == NavServerType.SqlServer ? SqlServerType : NativeServerType);
+			var serverTypeString = (info.ServerType == NavServerType.Sql ? SqlServerType : NativeServerType);
 
 			AppendProperty(query, ServerTypeProperty, serverTypeString);
 

@@ -118,7 +118,7 @@ namespace Telrirex.Data.Nav
 			filterValue = ConvertFilterValue(tableFilter, filterType, filterField, filterValue, baseTable);
 
 			XAttribute valueIsFilterAttribute = filterElement.Attribute("ValueIsFilter");
-			if (valueIsFilterAttribute != null && valueIsFilterAttribute.Value == "1" && filterType == NavCalcFormulaTableFilterType.Field)
+			if (valueIsFilterAttribute != null && valueIsFilterAttribute.Value == "1" && filterType == NavCalcFormulaTableFilterType.FIELD)
 			{
 				tableFilter.ValueIsFilter = true;
 				filterValue = string.Format("FILTER({0})", filterValue);
@@ -146,7 +146,7 @@ namespace Telrirex.Data.Nav
 
 		private static string ConvertFilterValue(NavCalcFormulaTableFilter tableFilter, NavCalcFormulaTableFilterType filterType, NavFieldInfo filterField, string filterValue, NavTableInfo baseTable)
 		{
-			if (filterType == NavCalcFormulaTableFilterType.Const || filterType == NavCalcFormulaTableFilterType.Filter)
+			if (filterType == NavCalcFormulaTableFilterType.CONST || filterType == NavCalcFormulaTableFilterType.FILTER)
 			{
 				if (filterField.Type == NavFieldType.Option)
 				{
@@ -154,7 +154,7 @@ namespace Telrirex.Data.Nav
 				}
 				tableFilter.Value = filterValue;
 			}
-			else if (filterType == NavCalcFormulaTableFilterType.Field)
+			else if (filterType == NavCalcFormulaTableFilterType.FIELD)
 			{
 				if (baseTable.NavFields.TryGetSchemaObject(filterValue, out NavFieldInfo baseField))
 				{
@@ -184,7 +184,7 @@ namespace Telrirex.Data.Nav
 			while (filterTokenizer.MoveNext())
 			{
 				string token = filterTokenizer.Token.Value;
-				if (filterTokenizer.CurrentTokenIs(FilterTokenType.Integer))
+				if (filterTokenizer.CurrentTokenIs(FilterTokenType.Literal))
 				{
 					if (int.TryParse(token, out int integer))
 					{

@@ -152,7 +152,7 @@ namespace Telrirex.Data.Nav
 		#region Constructors
 
 		protected NavDataSource(NavDataSourceInfoBase info)
-			: base(info)
+			: base(info, null)
 		{
 			this.DimRelations = new LargeDictionary<int, NavDimRelation>();
 			this.CompanySchemas = new LargeDictionary<string, NavDataSourceSchema>();
@@ -347,7 +347,7 @@ namespace Telrirex.Data.Nav
 		/// </summary>
 		protected override void ConvertQueryFilters(QueryFilterCollection queryFilters, StringFilterCollection stringFilters)
 		{
-			foreach (var filter in queryFilters)
+			foreach (QueryFilter filter in queryFilters)
 			{
 				object value = null;
 				var filterText = filter.Value;
@@ -870,7 +870,7 @@ namespace Telrirex.Data.Nav
 				score = this.ScoreKey(currentKey, filterSet.FilterFields, out enabled);
 
 				// MaxFilters policy: new max resets all others to zero (scoring is reset)
-				if (this.Info.KeyAlgorithm == NavKeyAlgorithm.MaxFilters && enabled > maxEnabled)
+				if (this.Info.KeyAlgorithm == NavKeyAlgorithm.PrioritizeMost && enabled > maxEnabled)
 				{
 					maxEnabled = enabled;
 					maxScore = 0; // Enable keys to reset
@@ -879,7 +879,7 @@ namespace Telrirex.Data.Nav
 				{
 					// MatchFilters policy: maximum # of enabled keys is specified so don't change algorithm
 					// MaxFilters policy: fewer enabled keys than maximum is specified, so check algorithm as well this time
-					if (this.Info.KeyAlgorithm == NavKeyAlgorithm.MatchFilters || enabled >= maxEnabled)
+					if (this.Info.KeyAlgorithm == NavKeyAlgorithm.PrioritizeLeft || enabled >= maxEnabled)
 					{
 						maxScore = score;
 						key = currentKey;
@@ -2013,7 +2013,7 @@ namespace Telrirex.Data.Nav
 				{
 					// Dimensions have no field number, so each gets its own negative number to
 					// keep them apart.
-					var field = new NavFieldInfo(dummyNumber--, dimCode.Code, dimCode.Caption, NavFieldType.Code, NavFieldClass.Dimension) { DropFormat = NavSchemaObjectDropFormat.NameAndCaption };
+					var field = new NavFieldInfo(dummyNumber--, dimCode.Code, dimCode.Caption, NavFieldType.Code, NavFieldClass.Dimension) { DropFormat = NavSchemaObjectDropFormat.Caption };
 					e.Items.Add(field);
 				}
 			}

@@ -78,7 +78,7 @@ namespace Telrirex.Data.Nav
 
             // Arguments in order: id, True/False for an on-premise server, the logging flag, and
             // the log path. A null path leaves the last argument empty.
-            var startArguments = string.Format("{0} {1} {2} {3}", id, (((NavCFrontDataSourceInfo)Info).ServerType == NavServerType.OnPremise), enableLogging, logFilePath);
+            var startArguments = string.Format("{0} {1} {2} {3}", id, (((NavCFrontDataSourceInfo)Info).ServerType == NavServerType.Sql), enableLogging, logFilePath);
 
             var assemblyDirectoryPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
             var startInfo = new ProcessStartInfo(Path.Combine(assemblyDirectoryPath, "TelrirexFrontServer.exe"))

@@ -204,7 +204,7 @@ class NavDataSourceSchema : DataSourceSchema {
     }
 
     protected override bool IsRecordIdType(int fieldType) {
-        return fieldType == (int)NavFieldType.RecordId;
+        return fieldType == (int)NavFieldType.RecordID;
     }
 
     protected override bool IsTextType(int fieldType) {

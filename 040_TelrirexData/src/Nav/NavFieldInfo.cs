@@ -208,7 +208,7 @@ class NavFieldInfo : FieldInfo, IComparable<NavFieldInfo> {
             myTableRelations = new();
         }
 
-        this.DropFormat = NavSchemaObjectDropFormat.CaptionOnly;
+        this.DropFormat = NavSchemaObjectDropFormat.Caption;
     }
 
     public void LoadDetails(NavFieldDetails fieldDetails) {
@@ -357,11 +357,11 @@ class NavFieldInfo : FieldInfo, IComparable<NavFieldInfo> {
 
     public override string ToString() {
         switch (this.DropFormat) {
-            case NavSchemaObjectDropFormat.IdOnly:
+            case NavSchemaObjectDropFormat.Number:
                 return this.Number.ToString();
-            case NavSchemaObjectDropFormat.NameOnly:
+            case NavSchemaObjectDropFormat.Name:
                 return this.Name;
-            case NavSchemaObjectDropFormat.NumberAndCaption:
+            case NavSchemaObjectDropFormat.NumberCaption:
                 return $"{this.Number} {this.Caption}";
             default:
                 return this.Caption;

@@ -399,9 +399,9 @@ namespace Telrirex.Data.Nav
             // the code value after the case-insensitive marker has been removed.
             literal = ParseTextLiteral(literal, false);
 
-            if (literal.StartsWith(FilterConstants.CaseInsensitiveQuery))
+            if (literal.StartsWith(FilterConstants.CaseInsensitiveEscape))
             {
-                literal = literal.Substring(FilterConstants.CaseInsensitiveQuery.Length);
+                literal = literal.Substring(FilterConstants.CaseInsensitiveEscape.Length);
             }
 
             if (setUpperLimit)
@@ -661,7 +661,7 @@ namespace Telrirex.Data.Nav
 
         private void ParseCompare(StringBuilder filter, out bool matchesBlank, bool filterParsed)
         {
-            if (Tokenizer.CurrentTokenIs(FilterTokenType.CompareTag) || Tokenizer.CurrentTokenIs(FilterTokenType.Operator))
+            if (Tokenizer.CurrentTokenIs(FilterTokenType.Compare) || Tokenizer.CurrentTokenIs(FilterTokenType.Range))
             {
                 string compareTag = Tokenizer.Token.Value;
                 filter.Append(compareTag);
@@ -689,7 +689,7 @@ namespace Telrirex.Data.Nav
 
                 // The tokenizer looks one token ahead to tell a bare literal from the start of a
                 // range "a..b", then steps back so that ParseLiteral reads the start value.
-                if (Tokenizer.CurrentTokenIs(FilterTokenType.Operator))
+                if (Tokenizer.CurrentTokenIs(FilterTokenType.Range))
                 {
                     Tokenizer.MovePrevious();
                     ParseLiteral(filter, false, out matchesBlank, filterParsed);
@@ -1159,13 +1159,13 @@ namespace Telrirex.Data.Nav
 
         private int ParseCaseInsensitiveEscape(ref string literal)
         {
-            if (!literal.StartsWith(FilterConstants.CaseInsensitiveQuery))
+            if (!literal.StartsWith(FilterConstants.CaseInsensitiveEscape))
             {
                 return literal.Length;
             }
 
             // The count leaves out the marker, but the literal itself keeps the marker.
-            return literal.Length - FilterConstants.CaseInsensitiveQuery.Length;
+            return literal.Length - FilterConstants.CaseInsensitiveEscape.Length;
         }
 
         /// <summary>
@@ -1194,7 +1194,7 @@ namespace Telrirex.Data.Nav
             // of the final run of quotes. A literal whose quotes are unbalanced is rejected.
             foreach (char cha in literal.ToCharArray())
             {
-                if (cha != FilterConstants.QuoteCharacter)
+                if (cha != QuoteCharacter)
                 {
                     inLiteral = true;
                     quoteEncountered = true;
@@ -1222,7 +1222,7 @@ namespace Telrirex.Data.Nav
 
         private bool IsQuoted(ref string literal)
         {
-            string quote = FilterConstants.QuoteCharacter.ToString();
+            string quote = QuoteCharacter.ToString();
             if (literal.StartsWith(quote))
             {
                 if (!literal.EndsWith(quote))

@@ -702,7 +702,7 @@ namespace Telrirex.Data.Nav
             // are counted on the client with no fields requested.
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
 
             if (filters.CalcFilters.Count > 0)
@@ -717,7 +717,7 @@ namespace Telrirex.Data.Nav
             }
             else
             {
-                return (int)this.Client.ExecuteQuery(query);
+                return (int)this.Client.ExecuteQuery((IQuery)query);
             }
         }
 
@@ -726,7 +726,7 @@ namespace Telrirex.Data.Nav
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
             List<NavFieldInfo> fields = this.FindFields(table, query.Fields);
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
 
             if (filters.CalcFilters.Count == 0)
@@ -735,7 +735,7 @@ namespace Telrirex.Data.Nav
                 // calculated fields; otherwise only the first field is summed on the client.
                 if (!fields.Exists(f => f.Class == NavFieldClass.CalcField))
                 {
-                    return (double)this.Client.ExecuteQuery(query);
+                    return (double)this.Client.ExecuteQuery((IQuery)query);
                 }
             }
 
@@ -754,7 +754,7 @@ namespace Telrirex.Data.Nav
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
             List<NavFieldInfo> fields = this.FindFields(table, query.Fields);
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
 
             if (filters.CalcFilters.Count > 0 || fields.Exists(f => f.Class == NavFieldClass.CalcField))
@@ -765,8 +765,8 @@ namespace Telrirex.Data.Nav
             {
                 // The query type is reset before the query is sent, since the base class may reach
                 // this method for other query types.
-                query.QueryType = QueryTypes.Values;
-                return (object[])this.Client.ExecuteQuery(query);
+                ((IQuery)query).QueryType = QueryTypes.Values;
+                return (object[])this.Client.ExecuteQuery((IQuery)query);
             }
         }
 
@@ -775,7 +775,7 @@ namespace Telrirex.Data.Nav
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
             List<NavFieldInfo> fields = this.FindFields(table, query.Fields);
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
 
             if (filters.CalcFilters.Count > 0 || fields.Exists(f => f.Class == NavFieldClass.CalcField))
@@ -784,8 +784,8 @@ namespace Telrirex.Data.Nav
             }
             else
             {
-                query.QueryType = QueryTypes.Records;
-                return (object[])this.Client.ExecuteQuery(query);
+                ((IQuery)query).QueryType = QueryTypes.Records;
+                return (object[])this.Client.ExecuteQuery((IQuery)query);
             }
         }
 
@@ -793,7 +793,7 @@ namespace Telrirex.Data.Nav
         {
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
             // Binary data cannot be returned through client-side filtering, so this is rejected
             // before field lookup. The check is repeated below for calculated fields without
@@ -822,7 +822,7 @@ namespace Telrirex.Data.Nav
             }
             else
             {
-                return this.Client.ExecuteQuery(query);
+                return this.Client.ExecuteQuery((IQuery)query);
             }
         }
 
@@ -831,7 +831,7 @@ namespace Telrirex.Data.Nav
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
             List<NavFieldInfo> fields = this.FindFields(table, query.Fields);
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
             int recordNumber = query.RecordNumber == 0 ? 1 : query.RecordNumber;
 
@@ -852,7 +852,7 @@ namespace Telrirex.Data.Nav
             }
             else
             {
-                return this.Client.ExecuteQuery(query);
+                return this.Client.ExecuteQuery((IQuery)query);
             }
         }
 
@@ -874,7 +874,7 @@ namespace Telrirex.Data.Nav
         {
             NavTableInfo table = (NavTableInfo)this.NavSchema.Tables[query.Table];
 
-            this.QueryConverter.ConvertFilters(new IQuery[] { query });
+            this.QueryConverter.ConvertFilters(new IQuery[] { (IQuery)query });
             NavDataSource.FilterSet filters = this.CreateFilterSet(table, query);
 
             List<NavFieldInfo> fields = this.FindFields(table, query.Fields, filters.LinkFilters, filters.FlowFields, query.FormulaFields, query.RequireBinaryData);
@@ -907,7 +907,7 @@ namespace Telrirex.Data.Nav
             }
             else
             {
-                return (object[,])this.Client.ExecuteQuery(query);
+                return (object[,])this.Client.ExecuteQuery((IQuery)query);
             }
         }
 
@@ -1241,7 +1241,7 @@ namespace Telrirex.Data.Nav
                     // alias; with a name of "#Total" the alias becomes "Formula(Total)".
                     string formulaFieldAlias = string.Format("Formula({0})", field.Name.Substring(1));
                     query.Fields.Add(formulaFieldAlias);
-                    query.FormulaFields.Add(new SpecialFieldInfo(formulaFieldAlias, field.Name, SpecialFieldType.OptionField));
+                    query.FormulaFields.Add(new SpecialFieldInfo(formulaFieldAlias, field.Name, SpecialFieldType.Field));
                 }
                 else
                 {
@@ -1284,13 +1284,13 @@ namespace Telrirex.Data.Nav
             {
                 if (field is NavLinkSumField sumField)
                 {
-                    SpecialFieldInfo flowField = new SpecialFieldInfo(sumField.Id, sumField.Field.Name, SpecialFieldType.SumField);
+                    SpecialFieldInfo flowField = new SpecialFieldInfo(sumField.Id, sumField.Field.Name, SpecialFieldType.Sum);
                     sumField.Filters.ForEach(f => flowField.Filters.Add(f.Field.Name, f.Value));
                     linkFilter.Fields.Add(flowField);
                 }
                 else
                 {
-                    linkFilter.Fields.Add(new SpecialFieldInfo(field.Id, field.Field.Name, SpecialFieldType.OptionField));
+                    linkFilter.Fields.Add(new SpecialFieldInfo(field.Id, field.Field.Name, SpecialFieldType.Field));
                 }
             }
 

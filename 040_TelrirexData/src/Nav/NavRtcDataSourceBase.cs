@@ -319,7 +319,7 @@ namespace Telrirex.Data.Nav
             {
                 IEnumerable<NavFilterInfo<string>> navFilterInfos = GetDrillDownFilters(drilldownType, filterSet, query, table, webClientDrilldownRegionFormat);
 
-                if (drilldownType != NavDrilldownType.Rtc)
+                if (drilldownType != NavDrilldownType.RoleTailoredClient)
                 {
                     return NavWebServiceDrilldownUrlBuilder.BuildWebDrilldownUrl(drilldownServer, webClientPort, webClientInstance, useSsl, CurrentCompany, drillDownPageId, table, navFilterInfos, GetTenantId());
                 }

@@ -117,7 +117,7 @@ namespace Telrirex.Data.Nav
             QueryInfo adoQuery;
             List<NavFieldInfo> navFields;
             int limit;
-            if (TryGetAdoQuery(query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
+            if (TryGetAdoQuery((IQuery)query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
             {
                 if (!navTable.IsAppDatabaseTable)
                 {
@@ -144,7 +144,7 @@ namespace Telrirex.Data.Nav
             List<NavFieldInfo> navFields;
             QueryInfo adoQuery;
             int limit;
-            if (TryGetAdoQuery(query, true, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
+            if (TryGetAdoQuery((IQuery)query, true, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
             {
                 if (navTable.IsAppDatabaseTable)
                 {
@@ -169,7 +169,7 @@ namespace Telrirex.Data.Nav
             List<NavFieldInfo> navFields;
             int limit;
             QueryInfo adoQuery;
-            if (TryGetAdoQuery(query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
+            if (TryGetAdoQuery((IQuery)query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
             {
                 object[] results;
                 if (navTable.IsAppDatabaseTable)
@@ -203,7 +203,7 @@ namespace Telrirex.Data.Nav
             List<NavFieldInfo> navFields;
             QueryInfo adoQuery;
             int limit;
-            if (TryGetAdoQuery(query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
+            if (TryGetAdoQuery((IQuery)query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery))
             {
                 object[,] results;
                 if (navTable.IsAppDatabaseTable)
@@ -252,7 +252,7 @@ namespace Telrirex.Data.Nav
             List<NavFieldInfo> navFields;
             int recordNumber;
             QueryInfo adoQuery;
-            if (TryGetAdoQuery(query, false, out adoTable, out navTable, out filterSet, out navFields, out recordNumber, out adoQuery))
+            if (TryGetAdoQuery((IQuery)query, false, out adoTable, out navTable, out filterSet, out navFields, out recordNumber, out adoQuery))
             {
                 if (navTable.IsAppDatabaseTable)
                 {
@@ -289,7 +289,7 @@ namespace Telrirex.Data.Nav
             List<NavFieldInfo> navFields;
             int recordNumber;
             QueryInfo adoQuery;
-            if (TryGetAdoQuery(query, false, out adoTable, out navTable, out filterSet, out navFields, out recordNumber, out adoQuery))
+            if (TryGetAdoQuery((IQuery)query, false, out adoTable, out navTable, out filterSet, out navFields, out recordNumber, out adoQuery))
             {
                 object[,] results;
                 if (navTable.IsAppDatabaseTable)
@@ -303,7 +303,7 @@ namespace Telrirex.Data.Nav
 
                 // UpdateIndex maps the requested record number onto the row count. A negative
                 // result means there is no such row, and an empty key is returned.
-                var adjustedIndex = query.RecordNumber.UpdateIndex(results.GetLength(0));
+                var adjustedIndex = ValueCollection.UpdateIndex(query.RecordNumber, results.GetLength(0));
                 if (adjustedIndex >= 0)
                 {
                     var record = new List<object>();
@@ -342,7 +342,7 @@ namespace Telrirex.Data.Nav
             // The direct ADO path is used only when no progress delegate is set. Queries that
             // report progress go through the record-set path below, which calls NotifyRecordsFound
             // as records arrive.
-            if (TryGetAdoQuery(query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery)
+            if (TryGetAdoQuery((IQuery)query, false, out adoTable, out navTable, out filterSet, out navFields, out limit, out adoQuery)
                 && query.NotifyDelegate == null)
             {
                 object[,] results;
@@ -385,7 +385,7 @@ namespace Telrirex.Data.Nav
 
         protected override string QueryString(IQuery query)
         {
-            if (query.ResultType == ResultTypes.ReferenceDataReportUrl)
+            if (query.ResultType == ResultTypes.Text)
             {
                 var navRtcDataSourceInfo = (NavRtcDataSourceInfo)Info;
                 return BuildNavRtcQueryString(query, navRtcDataSourceInfo.DrilldownType, navRtcDataSourceInfo.DrilldownServer, navRtcDataSourceInfo.RoleTailoredClientInstance, navRtcDataSourceInfo.RoleTailoredClientDrilldownPort, navRtcDataSourceInfo.WebClientDrilldownInstance, navRtcDataSourceInfo.WebClientDrilldownPort, navRtcDataSourceInfo.DrilldownUsesSsl, navRtcDataSourceInfo.WebClientDrilldownRegionFormat);
@@ -408,7 +408,7 @@ namespace Telrirex.Data.Nav
 
                 // The result type is forced to DataTable, and the result of that query is read as
                 // a string.
-                adoQuery.ResultType = ResultTypes.DataTable;
+                adoQuery.ResultType = ResultTypes.QueryString;
 
                 if (navTable.IsAppDatabaseTable)
                 {
@@ -518,7 +518,7 @@ namespace Telrirex.Data.Nav
                 }
 
                 ValidateFieldPermissions(navTable, query.Fields, filterSet, query.FormulaFields);
-                ValidateFieldPermissions(navTable, query.StringFilters.Select(stringFilter => stringFilter.Field), filterSet, query.FormulaFields);
+                ValidateFieldPermissions(navTable, query.StringFilters.Select<StringFilterPair, string>(stringFilter => stringFilter.Field), filterSet, query.FormulaFields);
                 ValidateFieldPermissions(navTable, query.ArrayFilters.Select(arrayFilter => arrayFilter.Field), filterSet, query.FormulaFields);
                 ValidateFieldPermissions(navTable, query.FlowFields.Select(flowField => flowField.Name), filterSet, query.FormulaFields);
                 ValidateFieldPermissions(navTable, query.QueryFilters.Select(f => f.Field), filterSet, query.FormulaFields);
@@ -542,7 +542,7 @@ namespace Telrirex.Data.Nav
                 if (field.Class == NavFieldClass.FlowField)
                 {
                     var sourceTable = (NavTableInfo)NavSchema.Tables[field.CalcFormulaTable];
-                    if (sourceTable.Permissions.ReadPermission == NavTableDataReadPermission.No)
+                    if (sourceTable.Permissions.ReadPermission == NavTableDataReadPermission.Undefined)
                     {
                         throw new NavTablePermissionException(field.CalcFormulaTable);
                     }
@@ -562,12 +562,12 @@ namespace Telrirex.Data.Nav
                 throw new NavTablePermissionException(linkFilter.LinkTable);
             }
 
-            ValidateFieldPermissions(linkTable, linkFilter.StringFilters.Select(filter => filter.Field), filterSet, heirachySpecialFields);
+            ValidateFieldPermissions(linkTable, linkFilter.StringFilters.Select<StringFilterPair, string>(filter => filter.Field), filterSet, heirachySpecialFields);
             ValidateFieldPermissions(linkTable, linkFilter.Fields.Select(linkField => linkField.Name), filterSet, heirachySpecialFields);
-            ValidateFieldPermissions(linkTable, linkFilter.Links.Select(link => link.Field), filterSet, heirachySpecialFields);
+            ValidateFieldPermissions(linkTable, linkFilter.Links.Select<StringFilterPair, string>(link => link.Field), filterSet, heirachySpecialFields);
             // Link values name fields of the parent table, so they are validated against
             // parentTable rather than against linkTable.
-            ValidateFieldPermissions(parentTable, linkFilter.Links.Select(link => link.Value), filterSet, heirachySpecialFields);
+            ValidateFieldPermissions(parentTable, linkFilter.Links.Select<StringFilterPair, string>(link => link.Value), filterSet, heirachySpecialFields);
 
             // Nested links are checked against their own link table, which serves as the parent
             // table for the next level down.
@@ -579,7 +579,7 @@ namespace Telrirex.Data.Nav
             var sqlDataSourceInfo = new AdoDataSourceInfo(NavInfo.Name, false);
             // Credentials are set only for SQL authentication. Any other authentication type
             // connects without a user name or password here.
-            if (NavInfo.AuthenticationType == NavSqlAuthenticationType.SQL)
+            if (NavInfo.AuthenticationType == NavSqlAuthenticationType.SqlServer)
             {
                 sqlDataSourceInfo.UserName = NavInfo.UserId;
                 sqlDataSourceInfo.UserPassword = NavInfo.Password;
@@ -716,7 +716,7 @@ namespace Telrirex.Data.Nav
             int count = 0;
             // Each callback counts one row, and returning true keeps reading. An empty record set
             // gives 0.
-            GetRecordSet<object[]>(QueryTypes.RecordCount, navTable, adoTable, new List<NavFieldInfo>(), filterSet, isAppDatabaseQuery, (record, pageId) => { count++; return true; }, null, 0);
+            GetRecordSet<object[]>(QueryTypes.RecordCount, navTable, adoTable, new List<NavFieldInfo>(), filterSet, isAppDatabaseQuery, (List<object> record, IList<object[]> result, bool canUniquify, out object[] processedRecord) => { processedRecord = null; count++; return true; }, null, 0);
             return count;
         }
 
@@ -725,7 +725,7 @@ namespace Telrirex.Data.Nav
             decimal sum = 0;
             // Values are summed as decimal to avoid floating-point drift, and are converted to
             // double only in the caller. An empty set sums to 0.
-            GetRecordSet<object[]>(QueryTypes.Sum, navTable, adoTable, navFields, filterSet, isAppDatabaseQuery, (record, pageId) => { sum += Convert.ToDecimal(record[0]); return true; }, null, 0);
+            GetRecordSet<object[]>(QueryTypes.Sum, navTable, adoTable, navFields, filterSet, isAppDatabaseQuery, (List<object> record, IList<object[]> result, bool canUniquify, out object[] processedRecord) => { processedRecord = null; sum += Convert.ToDecimal(record[0]); return true; }, null, 0);
             return sum;
         }
 
@@ -734,8 +734,9 @@ namespace Telrirex.Data.Nav
             var containsPrimaryKey = ContainsPrimaryKeyFields(navTable, navFields);
             var uniqueRecords = new LargeDictionary<object, object>();
             return GetRecordSet<object>(QueryTypes.ValuesInField, navTable, adoTable, navFields, filterSet, isAppDatabaseQuery,
-                (values, pageId) =>
+                (List<object> values, IList<object> result, bool canUniquify, out object processedRecord) =>
                 {
+                    processedRecord = values[0];
                     // Without primary key fields, rows are de-duplicated on their first value. The
                     // first occurrence is accepted, and later repeats return false.
                     if (!containsPrimaryKey)
@@ -752,7 +753,7 @@ namespace Telrirex.Data.Nav
                     // When the primary key is included, every row is already distinct, so all rows
                     // are accepted.
                     return true;
-                }, null, limit, applyDefault: applyDefaultSort).ToArray();
+                }, null, limit, applyDefaultSort: applyDefaultSort).ToArray();
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Telrirex.Data.Nav
                     }
 
                     // Add unique key that can be used to add ID column
-                    var idFieldInfo = new SpecialFieldInfo(Guid.NewGuid().ToString(), "ID", SpecialFieldType.PrimaryKey, false);
+                    var idFieldInfo = new SpecialFieldInfo(Guid.NewGuid().ToString(), "ID", SpecialFieldType.Field, false);
 
                     queryInfo.Fields.Add("Object Type");
                     queryInfo.StringFilters.Add("Object Type", "1|15");
@@ -120,7 +120,7 @@ namespace Telrirex.Data.Nav
                     }
 
                     // Add unique key that can be used to add ID column
-                    var idFieldInfo = new SpecialFieldInfo(Guid.NewGuid().ToString(), "ID", SpecialFieldType.PrimaryKey, false);
+                    var idFieldInfo = new SpecialFieldInfo(Guid.NewGuid().ToString(), "ID", SpecialFieldType.Field, false);
 
                     queryInfo.Fields.Add("Object Type");
                     queryInfo.StringFilters.Add("Object Type", "1|15");
@@ -646,10 +646,10 @@ namespace Telrirex.Data.Nav
         private object[,] GetUserPermissionQueryResults()
         {
             return UserPermissionQueryResults.TryAdd(CurrentCompany,
-               factory: () =>
+               getValue: () =>
                {
                    JetLogger.Instance.Log(() => $"Company: {CurrentCompany} Role: {NavInfo.UserRoleType}");
-                   if (NavInfo.UserRoleType == NavSqlUserRoleType.Nav) //Nav User login
+                   if (NavInfo.UserRoleType == NavSqlUserRoleType.NavUser) //Nav User login
                    {
                        return ExecuteNavUserPermissionQuery();
                    }
@@ -658,7 +658,7 @@ namespace Telrirex.Data.Nav
                        return ExecuteWindowsUserPermissionQuery();
                    }
                },
-               initialize: null);
+               action: null);
         }
 
         private object[,] ExecuteNavUserPermissionQuery()

@@ -230,7 +230,7 @@ namespace Telrirex.Data.Nav
 
 			// Only a Windows-role setup running in the service tier impersonates the configured
 			// account. Otherwise the parameterless impersonator is used.
-			if (NavInfo.UserRoleType.Value == NavSqlUserRoleType.Windows &&
+			if (NavInfo.UserRoleType.Value == NavSqlUserRoleType.WindowsCurrentUser &&
 				Info.IsRunningInServiceTier)
 			{
 				impersonator = new WindowsUserImpersonator(Info.ImpersonationDomain, Info.ImpersonationUsername, Info.ImpersonationPassword);

@@ -32,7 +32,7 @@ namespace Telrirex.Data.Nav
                 {
                     var linkField = linkTable.NavFields[tableFilter.Field];
 
-                    if (tableFilter.Type == NavCalcFormulaTableFilterType.FieldRef)
+                    if (tableFilter.Type == NavCalcFormulaTableFilterType.FIELD)
                     {
                         var baseField = baseTable.NavFields[tableFilter.Value];
 
@@ -56,7 +56,7 @@ namespace Telrirex.Data.Nav
                 if (calcFormula.FlowType != FlowType.Lookup)
                 {
                     string specialFieldName = calcFormula.Field.HasValue ? ConvertName(linkTable.NavFields[calcFormula.Field.Value].Name) : string.Empty;
-                    adoLinkFilter.SpecialFilters.Add(specialFieldName, combinedFilter.Value, calcFormula.FlowType, calcFormula.ReverseSign);
+                    adoLinkFilter.SpecialFilters.Add(specialFieldName, combinedFilter.Value, (SpecialFilterType)calcFormula.FlowType, calcFormula.ReverseSign);
                 }
                 else
                 {
@@ -527,7 +527,7 @@ namespace Telrirex.Data.Nav
             {
                 var linkField = linkTable.NavFields[tableFilter.Field];
 
-                if (tableFilter.Type == NavCalcFormulaTableFilterType.FieldRef)
+                if (tableFilter.Type == NavCalcFormulaTableFilterType.FIELD)
                 {
                     var baseField = table.NavFields[tableFilter.Value];
 

@@ -86,7 +86,7 @@ namespace Telrirex.Data.Nav
                                 viewName,
                                 out TableInfo view) &&
                         view.Fields.Contains(viewSumField) &&
-                        adoQuery.StringFilters.All(f => view.Fields.Contains(f.Field)))
+                        adoQuery.StringFilters.All<StringFilterPair>(f => view.Fields.Contains(f.Field)))
                     {
                         // For code fields, we need to set the isCodefield flag on the matching view fields
                         foreach (var stringFilter in stringFilters)
@@ -130,9 +130,9 @@ namespace Telrirex.Data.Nav
                     // plus the SUM$ column. Otherwise the rewritten query would refer to columns
                     // that the view does not contain.
                     var requiredViewFields = linkFilter.Fields[0].Filters
-                        .Select(f => f.Field)
-                        .Union(linkFilter.Links.Select(f => f.Field))
-                        .Union(linkFilter.StringFilters.Select(f => f.Field))
+                        .Select<StringFilterPair, string>(f => f.Field)
+                        .Union(linkFilter.Links.Select<StringFilterPair, string>(f => f.Field))
+                        .Union(linkFilter.StringFilters.Select<StringFilterPair, string>(f => f.Field))
                         .Union(new[] { sumField });
                     var key = new IndexedViewKey(linkFilter.LinkTable, requiredViewFields);
                     // The chosen view is cached per link table and required field set, so the
@@ -224,8 +224,8 @@ namespace Telrirex.Data.Nav
                 // query is used.
                 if (TryConvertSumQueryLinks(adoQuery.StringFilters, linkFilter.Links, sumQuery.StringFilters))
                 {
-                    linkFilter.StringFilters.ForEach(f => sumQuery.StringFilters.Add(f));
-                    linkFilter.Fields[0].Filters.ForEach(f => sumQuery.StringFilters.Add(f));
+                    linkFilter.StringFilters.ForEach<StringFilterPair>(f => sumQuery.StringFilters.Add(f));
+                    linkFilter.Fields[0].Filters.ForEach<StringFilterPair>(f => sumQuery.StringFilters.Add(f));
                     return sumQuery;
                 }
             }
@@ -311,7 +311,7 @@ namespace Telrirex.Data.Nav
                         }
 
                         if (containsCalcFields)
-                            ProcessCalcFieldRecord(table, fields, addedFieldIndexes, ParseRecord(queryFields, values));
+                            ProcessCalcFieldRecord(table, fields, addedFieldIndexes, ParseRecord(queryFields, values), false);
 
                         // Add the record to the result set
                         T record;

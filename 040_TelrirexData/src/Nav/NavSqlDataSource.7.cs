@@ -111,7 +111,7 @@ namespace Telrirex.Data.Nav
             // so the field's definition takes precedence.
             foreach (NavFilterInfo<string> filter in field.Filters)
             {
-                StringFilterPair queryFilter = query.StringFilters.FirstOrDefault(f => f.Field == filter.Field.Name);
+                StringFilterPair queryFilter = query.StringFilters.FirstOrDefault<StringFilterPair>(f => f.Field == filter.Field.Name);
 
                 if (queryFilter != null)
                 {
@@ -322,7 +322,7 @@ namespace Telrirex.Data.Nav
                 List<NavFieldInfo> filterFields = new List<NavFieldInfo>();
                 List<NavFieldInfo> filteredFields = new List<NavFieldInfo>();
                 IEnumerable<NavCalcFormulaTableFilter> tableFilters =
-                    field.CalcFormula.CalcFormula.TableFilters.Where(f => f.Type == NavCalcFormulaTableFilterType.Filter);
+                    field.CalcFormula.CalcFormula.TableFilters.Where(f => f.Type == NavCalcFormulaTableFilterType.FILTER);
 
                 // Filters whose value is a filter name the fields whose values drive the
                 // FlowField. Other filters name fields whose record values must be returned with
@@ -591,7 +591,7 @@ namespace Telrirex.Data.Nav
             // handled when the query is built.
             foreach (NavCalcFormulaTableFilter tableFilter in field.CalcFormula.CalcFormula.TableFilters)
             {
-                if (tableFilter.Type == NavCalcFormulaTableFilterType.Filter)
+                if (tableFilter.Type == NavCalcFormulaTableFilterType.FILTER)
                 {
                     ProcessFilteredFlowFieldTableFilter(table, linkFilter, tableFilter,
                         filteredFields, filterValues, filteredFlowFieldIndexes, record);
@@ -735,7 +735,7 @@ namespace Telrirex.Data.Nav
             {
                 NavFieldInfo calcFormulaTableFilterField = calcFormulaTable.NavFields[calcFormulaTableFilter.Field];
 
-                if (calcFormulaTableFilter.Type == NavCalcFormulaTableFilterType.Filter)
+                if (calcFormulaTableFilter.Type == NavCalcFormulaTableFilterType.FILTER)
                 {
                     NavFieldInfo baseField = table.NavFields[calcFormulaTableFilter.Value];
                     NavFieldValuePair value = values.FirstOrDefault(v => v.Field == baseField);

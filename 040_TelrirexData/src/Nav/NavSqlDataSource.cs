@@ -94,7 +94,7 @@ namespace Telrirex.Data.Nav
                         if (this.mySqlDataSource == null)
                         {
                             string connectionString = AdoConnectionString.BuildSqlConnectionString(
-                                NavInfo.Server.Value, NavInfo.Database.Value, NavInfo.AuthenticationType != NavSqlAuthenticationType.IntegratedSecurity,
+                                NavInfo.Server.Value, NavInfo.Database.Value, NavInfo.AuthenticationType != NavSqlAuthenticationType.SqlServer,
                                     this.NavInfo.UserId.Value, this.NavInfo.Password.Value, this.NavInfo.ApplicationIntent.Value, Info.SqlAuthenticationMethodType.Value);
                             this.mySqlDataSource = GetSqlDataSource(connectionString, (int)NavInfo.CommandTimeout);
                         }
@@ -129,7 +129,7 @@ namespace Telrirex.Data.Nav
                                 // The app connection passes null for application intent, unlike
                                 // the main connection.
                                 string connectionString = AdoConnectionString.BuildSqlConnectionString(
-                                    NavInfo.MultitenantAppServer.Value, NavInfo.MultitenantAppDatabase.Value, NavInfo.MultitenantAppAuthenticationType != NavSqlAuthenticationType.IntegratedSecurity,
+                                    NavInfo.MultitenantAppServer.Value, NavInfo.MultitenantAppDatabase.Value, NavInfo.MultitenantAppAuthenticationType != NavSqlAuthenticationType.SqlServer,
                                         this.NavInfo.MultitenantAppUserId.Value, this.NavInfo.MultitenantAppPassword.Value, null, Info.SqlAuthenticationMethodType.Value);
                                 this.mySqlAppDataSource = this.GetSqlDataSource(connectionString, (int)NavInfo.MultitenantAppCommandTimeout);
                             }
@@ -191,12 +191,12 @@ namespace Telrirex.Data.Nav
                             // source's own credentials. Any other type uses the parameterless
                             // impersonator.
                             if (NavInfo.IsRunningInServiceTier
-                                && NavInfo.AuthenticationType.Value == NavSqlAuthenticationType.DataSource)
+                                && NavInfo.AuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser)
                             {
                                 myImpersonator = new WindowsUserImpersonator(
                                     Info.ImpersonationDomain, Info.ImpersonationUsername, Info.ImpersonationPassword);
                             }
-                            else if (NavInfo.AuthenticationType == NavSqlAuthenticationType.Windows)
+                            else if (NavInfo.AuthenticationType == NavSqlAuthenticationType.WindowsOtherUser)
                             {
                                 myImpersonator = new WindowsUserImpersonator(NavInfo.Domain, NavInfo.UserId, NavInfo.Password);
                             }
@@ -243,13 +243,13 @@ namespace Telrirex.Data.Nav
                                 myAppImpersonator = this.Impersonator;
                             }
                             else if (NavInfo.IsRunningInServiceTier
-                                && NavInfo.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.DataSource)
+                                && NavInfo.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser)
                             {
                                 myAppImpersonator = new WindowsUserImpersonator(
                                     Info.ImpersonationDomain, Info.ImpersonationUsername, Info.ImpersonationPassword);
                             }
                             else if (NavInfo.MultitenantAppAuthenticationType
-                                == NavSqlAuthenticationType.Windows)
+                                == NavSqlAuthenticationType.WindowsOtherUser)
                             {
                                 myAppImpersonator = new WindowsUserImpersonator(
                                     NavInfo.MultitenantAppDomain, NavInfo.MultitenantAppUserId, NavInfo.MultitenantAppPassword);
@@ -577,8 +577,8 @@ namespace Telrirex.Data.Nav
                     var dimensionNameAlias = Guid.NewGuid().ToString();
                     var dimensionCaptionAlias = Guid.NewGuid().ToString();
 
-                    linkFilter.Fields.Add(new SpecialFieldInfo(dimensionNameAlias, this.ConvertName(dimensionNameField.Name), SpecialFieldType.Normal, false));
-                    linkFilter.Fields.Add(new SpecialFieldInfo(dimensionCaptionAlias, this.ConvertName(dimensionCaptionField.Name), SpecialFieldType.Normal, false));
+                    linkFilter.Fields.Add(new SpecialFieldInfo(dimensionNameAlias, this.ConvertName(dimensionNameField.Name), SpecialFieldType.Field, false));
+                    linkFilter.Fields.Add(new SpecialFieldInfo(dimensionCaptionAlias, this.ConvertName(dimensionCaptionField.Name), SpecialFieldType.Field, false));
 
                     glSetupQuery.Fields.Add(dimensionNameAlias);
                     glSetupQuery.Fields.Add(dimensionCaptionAlias);
@@ -644,7 +644,7 @@ namespace Telrirex.Data.Nav
             var foundDimTable = dimTable != null;
             // A dimension table that is found but cannot be read throws instead of returning
             // false, so callers never get a table they are not allowed to read.
-            if (foundDimTable && dimTable.Permissions.ReadPermission == NavTablePermission.None)
+            if (foundDimTable && dimTable.Permissions.ReadPermission == NavTableDataReadPermission.Undefined)
             {
                 throw new NavTablePermissionException(dimTable.Caption);
             }
@@ -716,7 +716,7 @@ namespace Telrirex.Data.Nav
 
         protected override string GetCurrentUserName()
         {
-            if (NavInfo.UserRoleType != NavSqlUserRoleType.Windows)
+            if (NavInfo.UserRoleType != NavSqlUserRoleType.WindowsCurrentUser)
             {
                 return (string)NavInfo.NavUserId;
             }

@@ -59,11 +59,11 @@ namespace Telrirex.Data.Nav
 
 			// The End unit is replaced first, before the other units are swapped for their
 			// character codes.
-			literal = literal.Replace(unitStrings[(int)NavDateFormulaUnits.End - 1], Convert.ToString((char)NavDateFormulaUnits.End));
+			literal = literal.Replace(unitStrings[(int)NavDateFormulaUnits.WD - 1], Convert.ToString((char)NavDateFormulaUnits.WD));
 
 			foreach (NavDateFormulaUnits value in Enum.GetValues(typeof(NavDateFormulaUnits)))
 			{
-				if (value != NavDateFormulaUnits.End)
+				if (value != NavDateFormulaUnits.WD)
 				{
 					literal = literal.Replace(unitStrings[(int)value - 1], Convert.ToString((char)value));
 				}

@@ -101,12 +101,12 @@ namespace Telrirex.Data.Nav
                         // above.
                         this.myFields = (NavFieldDictionary)this.CreateFieldDictionary(eventArgs.Items);
 
-                        foreach (NavFieldInfo field in this.myFields)
+                        foreach (NavFieldInfo @field in this.myFields)
                         {
                             // A field asking for details loads the details of the whole table at
                             // once.
-                            field.FieldDetailsRequested += (sender, args) => this.LoadTableFieldDetails();
-                            field.FavoritesChanged += this.Field_FavoritesChanged;
+                            @field.FieldDetailsRequested += (sender, args) => this.LoadTableFieldDetails();
+                            @field.FavoritesChanged += this.Field_FavoritesChanged;
                         }
                     }
                 }

@@ -187,19 +187,19 @@ namespace Telrirex.Data.Nav
                 throw new InvalidOperationException("The QueryId must be set.");
             }
 
-            // Child elements always use NavConstants.Namespace, even when the root element is
+            // Child elements always use NavConstants.XmlNavNamespace, even when the root element is
             // given a different namespace.
             XElement element = new XElement(XName.Get(name, namespaceName),
                 new XAttribute(XmlTableAttribute, this.Table),
-                this.FilterKey.ToElement(XmlKeyElement, NavConstants.Namespace),
-                this.Fields.ToElement(XmlFieldsElement, NavConstants.Namespace),
-                this.Filters.ToElement(XmlFiltersElement, NavConstants.Namespace)
+                this.FilterKey.ToElement(XmlKeyElement, NavConstants.XmlNavNamespace),
+                this.Fields.ToElement(XmlFieldsElement, NavConstants.XmlNavNamespace),
+                this.Filters.ToElement(XmlFiltersElement, NavConstants.XmlNavNamespace)
                 );
             // Link filters are left out of the XML when the collection is empty, but key, fields
             // and filters are always written, even if empty.
             if (this.LinkFilters.Count > 0)
             {
-                element.Add(this.LinkFilters.ToElement(XmlLinkFiltersElement, NavConstants.Namespace));
+                element.Add(this.LinkFilters.ToElement(XmlLinkFiltersElement, NavConstants.XmlNavNamespace));
             }
 
             if (this.Limit > 0)
@@ -260,7 +260,7 @@ namespace Telrirex.Data.Nav
         {
             // ToString builds the XML again on each call and throws the same exception when
             // QueryId is unset.
-            return this.ToElement(XmlQueryElement, NavConstants.Namespace).ToString();
+            return this.ToElement(XmlQueryElement, NavConstants.XmlNavNamespace).ToString();
         }
         #endregion
     }

@@ -16,7 +16,7 @@ namespace Telrirex.Excel
     /// (each Disable pushes the current value, each Restore pops it), and the application events,
     /// which ExcelApplicationEvents forwards to the On* methods.
     /// </summary>
-    internal class ExcelApplication : IDisposable
+    internal partial class ExcelApplication : IDisposable
     {
         private readonly Stack<bool> myAlerts = new Stack<bool>();
         private readonly Stack<bool> myEvents = new Stack<bool>();
@@ -154,8 +154,6 @@ namespace Telrirex.Excel
             LeftBraceLocal = Convert.ToString(Application.get_International(Excel.XlApplicationInternational.xlLeftBrace)),
             RightBraceLocal = Convert.ToString(Application.get_International(Excel.XlApplicationInternational.xlRightBrace))
         });
-
-        public ExcelEvaluator Evaluator => new ExcelEvaluator((formula, local) => Application.Evaluate(formula));
 
         public void DisableCancelKey() => Application.EnableCancelKey = Excel.XlEnableCancelKey.xlDisabled;
 

@@ -56,11 +56,18 @@ namespace Telrirex.Excel
 
         public JetRange GetRange(string address) => new JetRange(Worksheet.get_Range(address));
 
-        public JetRange GetRange(JetRange fromCell, JetRange toCell) => GetRange(fromCell.GetAddress() + ":" + toCell.GetAddress());
+        /// <summary>
+        /// The range spanning both ranges, whatever their size.
+        /// </summary>
+        public JetRange GetRange(IJetRange fromCell, IJetRange toCell)
+        {
+            return GetRange(ExcelReference.GetString(string.Empty, Math.Min(fromCell.Row, toCell.Row), Math.Min(fromCell.Column, toCell.Column), true, true) + ":"
+                + ExcelReference.GetString(string.Empty, Math.Max(fromCell.LastRow, toCell.LastRow), Math.Max(fromCell.LastColumn, toCell.LastColumn), true, true));
+        }
 
         public IJetRange GetReplicationRange(string address) => GetRange(address);
 
-        public IJetRange GetReplicationRange(IJetRange fromCell, IJetRange toCell) => GetRange(fromCell.GetAddress() + ":" + toCell.GetAddress());
+        public IJetRange GetReplicationRange(IJetRange fromCell, IJetRange toCell) => GetRange(fromCell, toCell);
 
         public JetNamedRangeCollection Names => new JetNamedRangeCollection(Worksheet.Names);
 
@@ -303,7 +310,7 @@ namespace Telrirex.Excel
             {
                 if (names.Contains("Reserved", Name))
                 {
-                    names["Reserved"].Range?.Delete();
+                    (names["Reserved"].Range as JetRange)?.Delete();
                 }
             }
         }

@@ -78,7 +78,7 @@ namespace Telrirex.Excel.Shared.Replication
                     // A COMException here leaves the original sheet under its old name, and
                     // expansion continues with the copies.
                     originalWorksheet.Name = sheetName;
-                    Mediator.Instance.NotifyAction(MediatorNotifications.TelrirexFxSheetRename, oldSheetName,
+                    Mediator.Instance.NotifyAction(MediatorNotifications.ChangeSheetName, oldSheetName,
                         sheetName);
                 }
                 catch (System.Runtime.InteropServices.COMException) //sheet name already existed
@@ -140,7 +140,7 @@ namespace Telrirex.Excel.Shared.Replication
             {
                 // Point takes X as the column and Y as the row, so column comes first.
                 Point point = new Point(Cell.Column, Cell.Row);
-                Mediator.Instance.NotifyAction(MediatorNotifications.TelrirexFxSheetsExpanded, Worksheet.Name,
+                Mediator.Instance.NotifyAction(MediatorNotifications.CopySheet, Worksheet.Name,
                     addedSheets.ToArray(), point);
             }
         }

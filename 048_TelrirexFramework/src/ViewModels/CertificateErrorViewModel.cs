@@ -1,4 +1,3 @@
-using Telrirex.SafePointers;
 using Telrirex.Services.Shared;
 using GartaDex;
 using GartaDex.Resources;

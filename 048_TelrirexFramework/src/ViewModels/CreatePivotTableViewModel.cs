@@ -6,7 +6,6 @@ using GartaDex;
 using SharedCubes = Telrirex.Data.Shared.Cubes;
 using JetData = Telrirex.Data;
 using Telrirex.Data.Cubes;
-using Telrirex.Data.Quering;
 using Telrirex.Data.Shared;
 using System.Collections.ObjectModel;
 using WinMouse = System.Windows.Input.Mouse;
@@ -53,7 +52,7 @@ namespace Telrirex.Framework.ViewModels
                     myDataSources = new ObservableCollection<CubeDataSourceViewModel>();
                     foreach (DataSourceInfo info in JetDataSourceSettings.DataSources)
                     {
-                        if (info.Type == DataSourceType.CUBE)
+                        if (info.Type == DataSourceType.Cube)
                         {
                             // Every CUBE entry is expected to be a CubeDataSourceInfo; any other
                             // type throws InvalidCastException here.

@@ -18,10 +18,7 @@ using Telrirex.Services.Shared;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using GartaDex.Resources;
-using GartaDex.Server;
 using Telrirex.Telemetry.Models;
-using ServiceStack.FluentValidation;
-using Telrirex.Framework.ComponentModel.Validation;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -239,9 +236,9 @@ namespace Telrirex.Framework.ViewModels
 
             // Only data sources with a type set are offered; the default is preselected under the
             // same rule.
-            JetDataSourceSettings.DataSources.Where(ds => ds.Type != DataSourceType.NotSet).ForEach(ds => DataSourceNames.Add(ds.Name));
+            JetDataSourceSettings.DataSources.Where(ds => ds.Type != DataSourceType.NoDataSource).ForEach(ds => DataSourceNames.Add(ds.Name));
 
-            if(JetDataSourceSettings.DataSources.Default.Type != DataSourceType.NotSet)
+            if(JetDataSourceSettings.DataSources.Default.Type != DataSourceType.NoDataSource)
                 DataSourceName = JetDataSourceSettings.DataSources.Default.Name;
         }
 
@@ -300,7 +297,7 @@ namespace Telrirex.Framework.ViewModels
                         // With no existing report id a new one is generated, so republishing an
                         // unsaved report always creates a new id.
                         var reportId = ReportId ?? Guid.NewGuid();
-                        var reportUploadType = ReportUploadType.CreateNewOnDuplicate;
+                        var reportUploadType = ReportUploadType.New;
 
                         // Checks if current report exists and confirms if the report is to be replaced.
                         var reportConflictResult = reportServiceClient.IsUniqueReportNameForUser(reportId, folder, ReportName);
@@ -337,7 +334,7 @@ namespace Telrirex.Framework.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    ErrorHandler.ShowError(ex);
+                    ErrorHandler.ShowNextError = true; ErrorHandler.Handle(ex);
                     return false;
                 }
             }
@@ -365,7 +362,7 @@ namespace Telrirex.Framework.ViewModels
                         if (!RootFolder.SelectedFolder.IsRootFolder) folder = RootFolder.SelectedFolder.Id;
 
                         var reportId = ReportId ?? Guid.NewGuid();
-                        var reportUploadType = ReportUploadType.CreateNewOnDuplicate;
+                        var reportUploadType = ReportUploadType.New;
 
                         // Checks if current report exists and confirms if the report is to be replaced.
                         var reportConflictResult = reportServiceClient.IsUniqueReportNameForUser(reportId, folder, ReportName);
@@ -393,7 +390,7 @@ namespace Telrirex.Framework.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    ErrorHandler.ShowError(ex);
+                    ErrorHandler.ShowNextError = true; ErrorHandler.Handle(ex);
                     return false;
                 }
             }
@@ -413,7 +410,7 @@ namespace Telrirex.Framework.ViewModels
                 {
                     // A null folder id with subfolders included reads the whole tree so it can be
                     // shown in one pass.
-                    folder = reportServiceClient.ReadFolder(null, folderReports: false, includeSubFolders: true);
+                    folder = reportServiceClient.ReadFolder(null, recursive: true);
 
                     if (ReportId != null)
                     {
@@ -421,7 +418,7 @@ namespace Telrirex.Framework.ViewModels
                         // the tree itself is still built.
                         try
                         {
-                            var report = reportServiceClient.ReadReport((Guid)ReportId, revisions: false);
+                            var report = reportServiceClient.ReadReport((Guid)ReportId);
                             if (report != null)
                                 parentFolderId = report.FolderId;
                         }

@@ -66,7 +66,7 @@ namespace Telrirex.Framework.ViewModels
         private void OpenLink()
         {
             string url = "https://vendor.example/promos/jet-basics/upgrade-to-belrotia/?utm_source=jet-basics&utm_medium=software&utm_campaign=Software%20-%20Jet%20Basics&utm_content=upgrade";
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("PurchaseBelroTia"), false);
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("PurchaseBelroTia", false), false);
 
             // A Win32Exception, raised when no handler can open the link, is swallowed; the click
             // has already been logged.

@@ -98,7 +98,7 @@ namespace Telrirex.Framework.ViewModels
             List<CubeDataSourceViewModel> cubeDataSources = new List<CubeDataSourceViewModel>();
             foreach (Data.Shared.DataSourceInfo dataSource in TelrirexDataSourceSettings.DataSources)
             {
-                if (dataSource.Type == Shared.DataSourceType.Cube)
+                if (dataSource.Type == GartaDex.DataSourceType.Cube)
                 {
                     // Assumes every entry typed as Cube is a CubeDataSourceInfo; any other object
                     // throws InvalidCastException here.

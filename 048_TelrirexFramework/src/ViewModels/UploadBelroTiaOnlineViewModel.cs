@@ -8,10 +8,7 @@ using Telrirex.Data.Shared;
 using Telrirex.Services.Client.AnglesService;
 using Telrirex.Services.Shared;
 using GartaDex.Resources;
-using GartaDex.Utilities;
-using Jet.UI;
-using static TalbeTia.UI.ErrorHandler;
-using static Telrirex.Framework.ViewModels.UploadBelroTiaViewModel;
+using static TalbeTia.ErrorHandler;
 
 namespace Telrirex.Framework.ViewModels
 {
@@ -20,7 +17,7 @@ namespace Telrirex.Framework.ViewModels
     {
         public string WindowCaption { get; }
 
-        public UploadBelroTiaOnlineViewModel(string workbookPath) : base(workbookPath, null)
+        public UploadBelroTiaOnlineViewModel(string workbookPath) : base(workbookPath, null, null)
         {
             WindowCaption = string.Format(StringResources.UploadBelroTiaOnlineCaption, "Reports Center");
         }
@@ -77,7 +74,7 @@ namespace Telrirex.Framework.ViewModels
                     }
                     catch (Exception e)
                     {
-                        ShowError(e);
+                        ShowNextError = true; Handle(e);
                         return false;
                     }
                 }
@@ -106,7 +103,7 @@ namespace Telrirex.Framework.ViewModels
                 }
                 catch (Exception e)
                 {
-                    ShowError(e);
+                    ShowNextError = true; Handle(e);
                     return false;
                 }
             }

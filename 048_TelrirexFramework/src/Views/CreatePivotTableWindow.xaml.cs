@@ -172,7 +172,7 @@ namespace Telrirex.Framework.Views
                     {
                         // The ranges are only built to see whether they throw; any exception marks
                         // the location invalid.
-                        using (JetExcelShared.Interfaces.IJetRange range = activeWorksheet.GetRange(ViewModel.Location))
+                        using (JetExcelShared.Interfaces.IJetRange range = activeWorksheet.GetReplicationRange(ViewModel.Location))
                         {
                         }
                     }
@@ -211,14 +211,14 @@ namespace Telrirex.Framework.Views
         {
             using(JetExcelShared.Interfaces.IJetRange activeCell = ExcelContext.Instance.Application.ActiveCell)
             {
-                ViewModel.Location = activeCell.GetAddress(AddressMode.FullAddress, true);
+                ViewModel.Location = activeCell.GetAddress(AddressMode.Absolute, true);
                 using(JetExcelShared.Interfaces.IJetWorksheet worksheet = ExcelContext.Instance.Application.ActiveWorksheet)
                 {
                     // A1 is replaced by B2 as the default, matching the A1 rule in
                     // TryValidateLocation.
                     if (activeCell.Row == 1 && activeCell.Column == 1)
                     {
-                        ViewModel.Location = worksheet.Cells[2, 2].GetAddress(AddressMode.FullAddress, true);
+                        ViewModel.Location = worksheet.Cells[2, 2].GetAddress(AddressMode.Absolute, true);
                     }
                 }
             }
@@ -252,7 +252,7 @@ namespace Telrirex.Framework.Views
             // Telemetry is logged even when validation fails and the window stays open.
             SetLocationAndClose();
             string windowName = IncludeChart ? "InsertPivotChart" : "InsertPivotTable";
-            ExcelAddInTelemetryManager.Instance.Log(new WindowEvent(windowName, Stopwatch.Elapsed.TotalSeconds));
+            ExcelAddInTelemetryManager.Instance.Log(new WindowEvent(windowName, Stopwatch.Elapsed.TotalSeconds, false));
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

@@ -3,17 +3,6 @@ using GartaDex.Resources;
 namespace Telrirex.Functions
 {
     /// <summary>
-    /// Matches a text against a tag in any loaded culture (see <see cref="JetTags.AreEqual"/>).
-    /// </summary>
-    internal static class TagExtensions
-    {
-        public static bool AreEqual(this string value, string tag, params object[] args)
-        {
-            return JetTags.AreEqual(value, tag, args);
-        }
-    }
-
-    /// <summary>
     /// Tags of the NL What argument that set a replicator or a special kind of query.
     /// </summary>
     internal static class ReplicatorNames

@@ -24,6 +24,15 @@ namespace System.ServiceModel
 
     public class WebHttpBinding : Binding
     {
+        public WebHttpBinding()
+        {
+        }
+
+        public WebHttpBinding(WebHttpSecurityMode mode)
+        {
+            Security.Mode = mode;
+        }
+
         public System.Xml.XmlDictionaryReaderQuotas ReaderQuotas { get; set; } = new System.Xml.XmlDictionaryReaderQuotas();
 
         public long MaxReceivedMessageSize { get; set; }

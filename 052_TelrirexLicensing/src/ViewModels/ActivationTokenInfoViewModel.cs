@@ -177,12 +177,12 @@ namespace Telrirex.Licensing.ViewModels
 
         public bool DisplayActivationCode
         {
-            // Shown only when the install is not on the platform and the license is not a testing
+            // Shown only when the install is not on the platform and the license is not a hosted
             // license.
-            get { return !TelrirexSettings.Instance.Platform && Token.LicenseType != LicenseType.Testing; }
+            get { return !TelrirexSettings.Instance.Platform && Token.LicenseType != LicenseType.Hosted; }
         }
 
-        public bool DisplayLicenseTypeNotHosted => Token.LicenseType != LicenseType.Testing;
+        public bool DisplayLicenseTypeNotHosted => Token.LicenseType != LicenseType.Hosted;
 
         private ActivationToken Token { get; set; }
 

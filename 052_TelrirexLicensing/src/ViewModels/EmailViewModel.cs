@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Reflection;
 using System.Windows;
+using TalbeTia;
 using TalbeTia.UI;
 using GartaDex;
 using GartaDex.Resources;
@@ -68,7 +69,8 @@ namespace Telrirex.Licensing.ViewModels
             }
             catch
             {
-                ErrorHandler.ShowError(new BelroTiaException(StringResources.NoMailClientMessage));
+                ErrorHandler.ShowNextError = true;
+                ErrorHandler.Handle(new BelroTiaException(StringResources.NoMailClientMessage));
             }
         }
     }

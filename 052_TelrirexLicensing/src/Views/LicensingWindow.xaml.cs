@@ -273,7 +273,7 @@ namespace Telrirex.Licensing.Views
         /// </summary>
         private void AddJetProfessionalTokenLicenseMessages(ActivationToken token, StringBuilder message, out bool success)
         {
-            if (token.UnlicensedReason != UnlicensedReason.None)
+            if (token.UnlicensedReason != UnlicensedReason.NotApplicable)
             {
                 message.Append(string.Format(StringResources.LicenseActivationFailedMessage, Environment.NewLine, token.GetUnlicensedMessage()));
                 success = false;
@@ -300,7 +300,7 @@ namespace Telrirex.Licensing.Views
         {
             // Feature key 1 is the one this code treats as Financials; a missing entry fails the
             // same way as an unlicensed one.
-            if (token.JetCspLicensedFeatures.TryGetValue(1, out FeatureInfo jetFinancialsFeatureInfo) && jetFinancialsFeatureInfo.UnlicensedReason == UnlicensedReason.None)
+            if (token.JetCspLicensedFeatures.TryGetValue(1, out FeatureInfo jetFinancialsFeatureInfo) && jetFinancialsFeatureInfo.UnlicensedReason == (int)UnlicensedReason.NotApplicable)
             {
                 var productName = "BelroTia Financials";
                 message.Append(string.Format(StringResources.ActivationExplanationMessage, productName));
@@ -384,7 +384,7 @@ namespace Telrirex.Licensing.Views
                 JetLogger.Instance.Log(ex);
 
                 // if we couldn't get to the http endpoint then we're out of luck
-                errorMessage = ExceptionExtensions.GetErrorMessage(ex);
+                errorMessage = ex.GetErrorMessage();
 
                 return false;
             }
@@ -419,7 +419,7 @@ namespace Telrirex.Licensing.Views
 
         private void ReactivateCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_Reactivate"));
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_Reactivate", false));
             this.Loading = true;
             var activationToken = this.GetTokenCopy();
 
@@ -441,7 +441,7 @@ namespace Telrirex.Licensing.Views
 
         private void ActivateOnlineCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateOnline"));
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateOnline", false));
             ViewModel.OtherText = StringResources.ActivateCaption;
             ViewModel.OtherCommand = LicensingCommands.ActivateCommand;
             ViewModel.CurrentPage = new ActivationCodeViewModel();
@@ -451,7 +451,7 @@ namespace Telrirex.Licensing.Views
 
         private void ActivateViaServiceTier_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateViaServiceTier"));
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateViaServiceTier", false));
             ViewModel.OtherText = StringResources.ActivateCaption;
             ViewModel.OtherCommand = LicensingCommands.ActivateCommand;
             ViewModel.CurrentPage = new ActivateViaServiceTierViewModel();
@@ -493,7 +493,7 @@ namespace Telrirex.Licensing.Views
 
         private void ActivateViaEmailCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateViaEmail"));
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateViaEmail", false));
             JetSettings.Instance.ActivateViaServiceTier = false;
             ViewModel.OtherText = StringResources.NextCaption;
             ViewModel.OtherCommand = LicensingCommands.EmailCommand;
@@ -522,7 +522,7 @@ namespace Telrirex.Licensing.Views
 
         private void EmailTokenCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_EnterActivationToken"));
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_EnterActivationToken", false));
             ViewModel.OtherText = StringResources.ActivateCaption;
             ViewModel.OtherCommand = LicensingCommands.ActivateCommand;
             ViewModel.CurrentPage = new EmailTokenViewModel();
@@ -558,7 +558,7 @@ namespace Telrirex.Licensing.Views
 
         private void ActivateViaPlatformCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateViaPlatform"));
+            ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("Activation_ActivateViaPlatform", false));
             this.Loading = true;
             JetSettings.Instance.ActivateViaServiceTier = false;
             this.ActivateViaPlatform();

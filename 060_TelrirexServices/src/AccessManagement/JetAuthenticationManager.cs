@@ -124,7 +124,7 @@ namespace Telrirex.Services.AccessManagement
                 };
 
                 var userRoles = userService.GetUserRoles(Settings.DefaultTenantUuid, userRolesRequestModel);
-                return new JetPrincipal(determinationModel.UserModel.Uuid, Settings.DefaultTenantUuid, "Windows", adCR, userRoles.IsAdmin);
+                return new JetPrincipal(determinationModel.UserModel.Uuid, Settings.DefaultTenantUuid, "Windows", adCR, ServiceAuthenticationType.Windows, userRoles.IsAdmin);
             }            
         }
 

@@ -7,6 +7,7 @@ using Telrirex.Data;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Nav;
 using Telrirex.Services.Shared;
+using Telrirex.Services.Shared.Faults;
 using Telrirex.Services.Shared.Models;
 
 namespace Telrirex.Services
@@ -16,6 +17,9 @@ namespace Telrirex.Services
     /// </summary>
     partial class DataSourceService
     {
+        private const string DataSourceFormatString = "Data Source ID: {0}";
+        private const string UserFormatString = "User ID: {0}";
+
         /// <summary>
         /// Connector codes of the licence last synchronized by a client; kept while the service runs.
         /// </summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using BelviDor.Database.Entities;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Web;
 
@@ -26,7 +25,7 @@ namespace Telrirex.Services
             }
 
             IOrderedEnumerable<ScheduledTask> sorted = null;
-            foreach (SortMember sortMember in request.SortMembers ?? new List<SortMember>())
+            foreach (Telrirex.Services.Shared.Web.SortMember sortMember in request.SortMembers ?? new List<Telrirex.Services.Shared.Web.SortMember>())
             {
                 PropertyInfo property = typeof(ScheduledTask).GetProperty(sortMember.Member, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                 if (property == null)
@@ -50,30 +49,12 @@ namespace Telrirex.Services
         }
 
         /// <summary>
-        /// For each report: whether the caller may open it and read its data source. A report that
-        /// does not exist counts as one without permission.
+        /// The status of each report as ReadUserReportAccessStatus gives it; a report that does not
+        /// exist faults the call.
         /// </summary>
         public IDictionary<Guid, UserReportAccessStatus> ReadUserReportAccessStatuses(IEnumerable<Guid> reportIds)
         {
-            using (new TraceActivity("ReadUserReportAccessStatuses", ClassName, "ReadUserReportAccessStatuses"))
-            {
-                using (var jetEntities = new JetServiceEntities(ServiceSettings.Instance.GetEntityConnectionString()))
-                {
-                    var authorizationManager = new AuthorizationManager(GetClaimsPrincipal(), jetEntities);
-                    var statuses = new Dictionary<Guid, UserReportAccessStatus>();
-                    foreach (Guid reportId in reportIds ?? Enumerable.Empty<Guid>())
-                    {
-                        ReportEntity report = jetEntities.Reports.Find(reportId);
-                        statuses[reportId] = report == null || !authorizationManager.UserHasAccess(report)
-                            ? UserReportAccessStatus.NoReportPermissions
-                            : report.DataSource != null && !authorizationManager.UserHasAccess(report.DataSource)
-                                ? UserReportAccessStatus.NoDataSourcePermissions
-                                : UserReportAccessStatus.HasAccess;
-                    }
-
-                    return statuses;
-                }
-            }
+            return (reportIds ?? Enumerable.Empty<Guid>()).Distinct().ToDictionary(id => id, ReadUserReportAccessStatus);
         }
 
         /// <summary>
@@ -82,7 +63,7 @@ namespace Telrirex.Services
         /// </summary>
         public bool ProcessAuthorizationCodeForEmail(string authCode)
         {
-            throw new System.ServiceModel.FaultException<Office365AuthCodeToAccessTokenFault>(new Office365AuthCodeToAccessTokenFault());
+            throw new System.ServiceModel.FaultException<Telrirex.Services.Shared.Office365AuthCodeToAccessTokenFault>(new Telrirex.Services.Shared.Office365AuthCodeToAccessTokenFault());
         }
 
         /// <summary>

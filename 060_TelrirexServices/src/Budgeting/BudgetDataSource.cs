@@ -67,14 +67,14 @@ namespace Telrirex.Services.Budgeting {
 			}
 
 			switch (queryInfo.QueryType) {
-				case BudgetLookupQueryType.BudgetPeriods:
+				case BudgetLookupQueryType.Periods:
 					return new Shared.Models.Budgeting.BudgetQueryResult(DataProvider.BudgetPeriods
 						.Where(p => p.BudgetId == budget.Id)
 						.AsEnumerable()
 						.Select(p => new object[] { p.StartDate, p.EndDate })
 						.ToArray());
 
-				case BudgetLookupQueryType.BudgetDimensions:
+				case BudgetLookupQueryType.Dimensions:
 					return new Shared.Models.Budgeting.BudgetQueryResult(DataProvider.Dimensions
 						.Where(d => !d.IsMainAccount)
 						.AsEnumerable()
@@ -155,7 +155,7 @@ namespace Telrirex.Services.Budgeting {
 
 			var dimensionValueIdSets = GetDimensionValueIdSets(budget, filters);
 			var query = new BudgetQuery(budget.Id, matchingPeriodIds, dimensionValueIdSets,
-				includeUnapproved: queryInfo.IncludeUnapproved);
+				matchExact: false, includeUnapproved: queryInfo.IncludeUnapproved);
 
 			if (queryInfo.QueryType == BudgetGLQueryType.Balance) {
 				return new Shared.Models.Budgeting.BudgetQueryResult(GetBudgetBalance(query));
@@ -396,7 +396,7 @@ namespace Telrirex.Services.Budgeting {
 				.Where(dv => !String.IsNullOrWhiteSpace(dv.Totaling))
 				.ToDictionary(dv => dv.Code, dv => dv.Totaling);
 
-			var totalingFilter = new BudgetQueryFilter(dimensionFilter, totalingDimensionValueCodes, fullTotaling: true);
+			var totalingFilter = new BudgetQueryFilter(dimensionFilter, totalingDimensionValueCodes);
 
 			return DataProvider.DimensionValues.Where(dv => dv.DimensionId == dimension.Id).AsEnumerable().Where(dv => totalingFilter.Matches(dv.Code));
 		}

@@ -26,7 +26,7 @@ namespace Telrirex.Services.Budgeting
         {
             using (var package = new ExcelPackage())
             {
-                var formSheet       = package.Workbook.Worksheets.Add(captions[BudgetFormCaptionKey.TtlField]);
+                var formSheet       = package.Workbook.Worksheets.Add(captions[BudgetFormCaptionKey.DataEntry]);
                 // The formulas sheet gets a random name. Update finds it by the tag in A1, not by
                 // its name.
                 var formulasSheet   = package.Workbook.Worksheets.Add(Guid.NewGuid().ToString());
@@ -92,20 +92,20 @@ namespace Telrirex.Services.Budgeting
         private static ExcelAddress WriteFormStructure(IEnumerable<ExcelWorksheet> sheets, BudgetFormInformation info)
         {
             // Write title label.
-            sheets.ForEach(s => s.Cells.WriteRow(info.Layout.Path, new string[] { info.Captions[BudgetFormCaptionKey.PathField], info.Path }));
+            sheets.ForEach(s => s.Cells.WriteRow(info.Layout.Path, new string[] { info.Captions[BudgetFormCaptionKey.WorkItemPath], info.Path }));
 
             if (info.Allocation != decimal.Zero)
             {
                 // Write budget allocation label and values.
-                sheets.ForEach(s => s.Cells.WriteRow(info.Layout.BudgetAllocation, new object[] { info.Captions[BudgetFormCaptionKey.BudgetAllocationField], info.Allocation }));
-                sheets.ForEach(s => s.Cells.WriteCell(info.Layout.RemainingBudgetAllocation, info.Captions[BudgetFormCaptionKey.RemainingBudgetAllocationField]));
+                sheets.ForEach(s => s.Cells.WriteRow(info.Layout.BudgetAllocation, new object[] { info.Captions[BudgetFormCaptionKey.BudgetAllocation], info.Allocation }));
+                sheets.ForEach(s => s.Cells.WriteCell(info.Layout.RemainingBudgetAllocation, info.Captions[BudgetFormCaptionKey.RemainingBudgetAllocation]));
             }
 
             // Write period row header.
             sheets.ForEach(s => s.Cells.WriteRow(info.Layout.Periods, info.Periods));
 
             // Write column dimension row headers.
-            sheets.ForEach(s => s.Cells.WriteRow(info.Layout.Columns, new string[] { info.Captions[BudgetFormCaptionKey.AccountField] }.Concat(info.ColumnDimensions.Select(d => d.Key))));
+            sheets.ForEach(s => s.Cells.WriteRow(info.Layout.Columns, new string[] { info.Captions[BudgetFormCaptionKey.Account] }.Concat(info.ColumnDimensions.Select(d => d.Key))));
 
             // Write any filter controls on top left of form.
             for (var f = 0; f < info.FilterDimensions.Count(); f++)
@@ -120,8 +120,8 @@ namespace Telrirex.Services.Budgeting
                 sheets.ForEach(s => s.Cells.WriteRow(info.Layout.DimensionSets.ElementAt(f), dimensionSets.ElementAt(f)));
 
             // Write totaling labels, etc.
-            sheets.ForEach(s => s.Cells.WriteCell(info.Layout.Total, info.Captions[BudgetFormCaptionKey.TotalColumn]));
-            sheets.ForEach(s => s.Cells.WriteCell(info.Layout.BudgetTotal, info.Captions[BudgetFormCaptionKey.TotalRow]));
+            sheets.ForEach(s => s.Cells.WriteCell(info.Layout.Total, info.Captions[BudgetFormCaptionKey.Total]));
+            sheets.ForEach(s => s.Cells.WriteCell(info.Layout.BudgetTotal, info.Captions[BudgetFormCaptionKey.BudgetTotal]));
 
             return new ExcelAddress(info.Layout.EntryStart.Row, info.Layout.EntryStart.Column, info.Layout.EntryEnd.Row, info.Layout.EntryEnd.Column);
         }
@@ -187,31 +187,31 @@ namespace Telrirex.Services.Budgeting
             // Write the tags on the form sheet.
             var tags = string.Empty;
 
-            tags = tags.AddTag("Auto", hasValue: true);
-            tags = tags.AddTag("Hide", hasValue: true);
-            tags = tags.AddTag("Values", hasValue: true);
-            tags = tags.AddTag("BudgetForm", hasValue: true);
+            tags = JetTags.AddTag(tags, "Auto", false);
+            tags = JetTags.AddTag(tags, "Hide", false);
+            tags = JetTags.AddTag(tags, "Values", false);
+            tags = JetTags.AddTag(tags, "BudgetForm", false);
 
             formSheet.Cells[1, 1].Value = tags;
 
             // Write the tags on the formulas sheet.
             var formulasTags = string.Empty;
 
-            formulasTags = formulasTags.AddTag("FormulasOnly", hasValue: true);
-            formulasTags = formulasTags.AddTag("BudgetAssignment", hasValue: true, values: new string[] { formulasSheet.Cells[2, 2, entryRegion.End.Row + 1, entryRegion.End.Column + 1].Address, entryRegion.Address, assignmentId.ToString() });
+            formulasTags = JetTags.AddTag(formulasTags, "FormulasOnly", false);
+            formulasTags = JetTags.AddTag(formulasTags, "BudgetAssignment", false, new string[] { formulasSheet.Cells[2, 2, entryRegion.End.Row + 1, entryRegion.End.Column + 1].Address, entryRegion.Address, assignmentId.ToString() });
 
             formulasSheet.Cells[1, 1].Value = formulasTags;
 
             // Lock the row and column header cells.
             for (var r = 2; r <= entryRegion.End.Row + 1; r++)
                 if (r < entryRegion.Start.Row || r > entryRegion.End.Row)
-                    formulasSheet.Cells[r, 1].Value = string.Empty.AddTag("BudgetFormLock", hasValue: true);
+                    formulasSheet.Cells[r, 1].Value = JetTags.AddTag(string.Empty, "BudgetFormLock", false);
                 else
                     formulasSheet.Cells[r, 1].Value = null;
 
             for (var c = 2; c <= entryRegion.End.Column + 1; c++)
                 if (c < entryRegion.Start.Column || c > entryRegion.End.Column)
-                    formulasSheet.Cells[1, c].Value = string.Empty.AddTag("BudgetFormLock", hasValue: true);
+                    formulasSheet.Cells[1, c].Value = JetTags.AddTag(string.Empty, "BudgetFormLock", false);
                 else
                     formulasSheet.Cells[1, c].Value = null;
         }
@@ -255,7 +255,7 @@ namespace Telrirex.Services.Budgeting
                 for (var c = 2; c <= entryRegion.End.Column + 1; c++)
                 {
                     // Style non budget entry rows and columns.
-                    if (!entryRegion.ContainsCoordinate(r, c))
+                    if (r < entryRegion.Start.Row || r > entryRegion.End.Row || c < entryRegion.Start.Column || c > entryRegion.End.Column)
                     {
                         formSheet.Cells[r, c].Style.Fill.PatternType = ExcelFillStyle.Solid;
                         formSheet.Cells[r, c].Style.Fill.BackgroundColor.SetColor(Color.FromArgb(242, 242, 242));

@@ -31,15 +31,15 @@ namespace Telrirex.Services.Budgeting
             this.GlAccounts = assignment.Form.GLAccounts.Select(a => a.DimensionValue.Value);
             // Annual periods show their own name, others their start month in the client culture,
             // e.g. "Jan 2024" under en-US.
-            this.Periods = assignment.Form.Budget.Periods.Select(p => (p.Type == (Int64)PeriodType.Annual) ? p.Name : p.StartDate.ToString(@"MMM yyyy", clientCulture));
+            this.Periods = assignment.Form.Budget.Periods.Select(p => (p.Type == (Int64)BudgetPeriodType.Annual) ? p.Name : p.StartDate.ToString(@"MMM yyyy", clientCulture));
 
             // For GP data sources dimension keys are wrapped in the DimensionKeyTemplate caption
             // instead of using the raw name.
             var useCodes = DataSourceSettings.IsDataSourceTypeGp((DataSourceType)assignment.Form.Budget.DataSource.Type);
             // ToDictionary throws if two filters produce the same key. A filter with no values
             // throws NullReferenceException on .Value.
-            this.FilterDimensions = useCodes ? formModel.Filters.ToDictionary(f => String.Format(captions[BudgetFormCaptionKey.DimensionKeyTemplate], f.Name), f => f.Values.FirstOrDefault().Value) : formModel.Filters.ToDictionary(f => f.Name, f => f.Values.FirstOrDefault().Value);
-            this.ColumnDimensions = useCodes ? formModel.Columns.Select(c => new KeyValuePair<String, String[]>(String.Format(captions[BudgetFormCaptionKey.DimensionKeyTemplate], c.Name), c.Values.Select(v => v.Value).ToArray())) : formModel.Columns.Select(c => new KeyValuePair<String, String[]>(c.Name, c.Values.Select(v => v.Value).ToArray()));
+            this.FilterDimensions = useCodes ? formModel.Filters.ToDictionary(f => String.Format(captions[BudgetFormCaptionKey.Segment], f.Name), f => f.Values.FirstOrDefault().Value) : formModel.Filters.ToDictionary(f => f.Name, f => f.Values.FirstOrDefault().Value);
+            this.ColumnDimensions = useCodes ? formModel.Columns.Select(c => new KeyValuePair<String, String[]>(String.Format(captions[BudgetFormCaptionKey.Segment], c.Name), c.Values.Select(v => v.Value).ToArray())) : formModel.Columns.Select(c => new KeyValuePair<String, String[]>(c.Name, c.Values.Select(v => v.Value).ToArray()));
 
             this.Allocation = assignment.BudgetingAmount;
 

@@ -113,14 +113,14 @@ namespace Telrirex.Services.Budgeting
 
         private Func<String, Boolean> ParseCompare()
         {
-            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Comparison))
+            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Compare))
             {
                 var comparison = this.Tokenizer.Token.Value;
 
                 this.Tokenizer.MoveNext();
                 // A comparison operator must be followed by an argument token. ParseLiteral then
                 // reads that token and advances past it.
-                if (!this.Tokenizer.CurrentTokenIs(FilterTokenType.ArgumentDelimiter))
+                if (!this.Tokenizer.CurrentTokenIs(FilterTokenType.Literal))
                 {
                     throw new InvalidFilterException(this.Tokenizer.Filter);
                 }
@@ -129,18 +129,18 @@ namespace Telrirex.Services.Budgeting
 
                 return this.GetComparisonSubcondition(comparison, literal);
             }
-            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Pattern))
+            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Range))
             {
                 return this.ParseRange();
             }
             // A bare value with no operator is treated as "=".
-            if (!this.Tokenizer.CurrentTokenIs(FilterTokenType.ArgumentDelimiter))
+            if (!this.Tokenizer.CurrentTokenIs(FilterTokenType.Literal))
             {
                 throw new InvalidFilterException(this.Tokenizer.Filter);
             }
             this.Tokenizer.MoveNext();
             // An argument followed by a range pattern token is a range with a start value.
-            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Pattern))
+            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Range))
             {
                 return this.ParseRange();
             }
@@ -163,7 +163,7 @@ namespace Telrirex.Services.Budgeting
 
             this.Tokenizer.MoveNext();
             // With no end argument, the range is open-ended: "A.." means >= A.
-            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.ArgumentDelimiter))
+            if (this.Tokenizer.CurrentTokenIs(FilterTokenType.Literal))
             {
                 var endLiteral = this.ParseLiteral();
 
@@ -335,7 +335,7 @@ namespace Telrirex.Services.Budgeting
                 // Only "*" and "?" are translated; any other regex metacharacter in the value
                 // keeps its regex meaning. The pattern is case-sensitive even when the literal is
                 // marked case-insensitive. The regex is rebuilt on every call.
-                var regex = new Regex(("^" + filter.Value + "$").Replace("*", ".*").Replace('?', '.'));
+                var regex = new System.Text.RegularExpressions.Regex(("^" + filter.Value + "$").Replace("*", ".*").Replace('?', '.'));
 
                 return regex.IsMatch(value);
             }

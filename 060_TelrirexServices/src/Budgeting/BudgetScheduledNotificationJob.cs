@@ -77,7 +77,7 @@ namespace Telrirex.Services.Budgeting
 						messages.AddRange(assignmentModels.Where(a => a.ApproverId > 0).Select(a => CreateMessage(entities, a, budgetNotificationModel, BudgetAssignmentRole.Approver, fromEmail)));
 						// Contributors who are the budget owner are skipped, so the owner is not
 						// mailed as their own contributor.
-						messages.AddRange(assignmentModels.Where(a => a.ContributorId > 0 && a.ContributorId != a.OwnerId).Select(a => CreateMessage(entities, a, budgetNotificationModel, BudgetAssignmentRole.Contributor, fromEmail)));
+						messages.AddRange(assignmentModels.Where(a => a.ContributorId > 0 && a.Owners.All(o => o.Id != a.ContributorId)).Select(a => CreateMessage(entities, a, budgetNotificationModel, BudgetAssignmentRole.Contributor, fromEmail)));
 
 
 						messages.ForEach(m => mailer.Send(m, credentials));
@@ -111,7 +111,7 @@ namespace Telrirex.Services.Budgeting
 			if (budgetFormAssignments == null) throw new ArgumentNullException("budgetFormAssignments");
 
 			// Cancelled and Open assignments never get reminders under either notification type.
-			var assignments = budgetFormAssignments.Where(a => a.Status != (int)BudgetFormAssignmentStatus.Cancelled && a.Status != (int)BudgetFormAssignmentStatus.Open).ToList();
+			var assignments = budgetFormAssignments.Where(a => a.Status != (int)BudgetAssignmentStatus.Cancelled && a.Status != (int)BudgetAssignmentStatus.Open).ToList();
 			var assignmentsToSend = new List<BudgetFormAssignment>();
 
 			assignments.ForEach(assignment =>
@@ -120,7 +120,7 @@ namespace Telrirex.Services.Budgeting
 				// means the deadline has passed. A run on the 10th for a deadline on the 7th gives
 				// 3, whatever the time of day.
 				int daysFromDeadline = (runDateTime.Date - assignment.Deadline.ToLocalTime().Date).Days;
-				if (budgetNotification.NotificationType == BudgetNotificationType.Overdue &&
+				if (budgetNotification.NotificationType == BudgetNotificationType.AfterDeadline &&
 					daysFromDeadline == (-budgetNotification.NotificationTypeInterval))
 				{
 					assignmentsToSend.Add(assignment);
@@ -150,7 +150,7 @@ namespace Telrirex.Services.Budgeting
 		private static void ExecuteQuartzJob(long budgetScheduledNotificationId, IJobExecutionContext context, IMailer mailer)
 		{
 			ServiceLogger.LogEnterMethod(ClassName, "ExecuteQuartzJob");
-			var errorStatus = ScheduledTaskErrorStatus.None;
+			var errorStatus = ScheduledTaskErrorStatus.NoError;
 			if (mailer.HasValidSettings())
 			{
 				try
@@ -161,7 +161,7 @@ namespace Telrirex.Services.Budgeting
 				{
 					// Any failure while loading data or sending is recorded as an e-mail error.
 					// Messages already sent before the failure stay sent.
-					errorStatus = ScheduledTaskErrorStatus.ErrorSendingEmail;
+					errorStatus = ScheduledTaskErrorStatus.SmtpFailure;
 					ServiceLogger.LogException(ex, ClassName, "ExecuteQuartzJob");
 				}
 			}

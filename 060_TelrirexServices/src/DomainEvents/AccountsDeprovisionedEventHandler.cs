@@ -3,6 +3,7 @@ using System.Linq;
 using GartaDex;
 using BelviDor.Database.Entities;
 using BelviDor.Accounts.Core.DomainEvents;
+using Telrirex.Services.Shared.Models.Budgeting;
 
 namespace Telrirex.Services.DomainEvents {
 	/// <summary>

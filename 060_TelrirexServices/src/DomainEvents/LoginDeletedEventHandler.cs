@@ -31,7 +31,7 @@ namespace Telrirex.Services.DomainEvents
                 var user = context.UserEntities
                                   .FirstOrDefault(u => u.Uuid == eventToHandle.UserUuid);
 
-                if (user != null && eventToHandle.LoginType == AuthenticationType.Office365)
+                if (user != null && eventToHandle.LoginType == AuthenticationType.AzureActiveDirectory)
                 {
                     user.O365EmailAddress = null;
                     context.SaveChanges();

@@ -33,7 +33,7 @@ namespace Telrirex.Services.DomainEvents
 
                 if (user != null)
                 {
-                    if (eventToHandle.AuthenticationType == AuthenticationType.Office365)
+                    if (eventToHandle.AuthenticationType == AuthenticationType.AzureActiveDirectory)
                     {
                         // For Office 365 logins the user name is taken as the address, and Name
                         // and Domain stay as they are.

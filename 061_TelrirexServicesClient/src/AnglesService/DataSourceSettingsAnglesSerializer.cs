@@ -128,7 +128,7 @@ namespace Telrirex.Services.Client.AnglesService
                 WebServiceInstance = "/v2.0/" + webServiceTenantInstance,
                 WebServiceCodeunit = "JetDataSource",
                 LCID = int.Parse(connection.GetParamValueFromKey(Language) ?? "1033"),
-                AuthenticationType = NavWebServiceAuthenticationType.MicrosoftAzureOnline,
+                AuthenticationType = NavWebServiceAuthenticationType.AccessControlService,
                 UserId = connection.GetParamValueFromKey(ClientId),
                 Password = connection.GetParamValueFromKey(ClientSecret),
                 Dynamics365AuthenticationTenant = connection.GetParamValueFromKey(TenantId),

@@ -54,6 +54,26 @@ namespace Telrirex.Services.Client.ServiceClientProviders
             });
         }
 
+        public BudgetServiceClient GetBudgetServiceClient()
+        {
+            var relativeUrl = "{0}://{1}:{2}/Jet.Services/BudgetService/" + RelativeUrl;
+
+            return CreateSoapClient<BudgetServiceClient, IBudgetService>(relativeUrl, false, (headers, binding, address) =>
+            {
+                return new BudgetServiceClient(headers, binding, address);
+            });
+        }
+
+        public DashboardServiceClient GetDashboardServiceClient()
+        {
+            var relativeUrl = "{0}://{1}:{2}/Jet.Services/DashboardService/" + RelativeUrl;
+
+            return CreateSoapClient<DashboardServiceClient, IDashboardService>(relativeUrl, false, (headers, binding, address) =>
+            {
+                return new DashboardServiceClient(headers, binding, address);
+            });
+        }
+
         public SystemServiceClient GetSystemServiceClient()
         {
             var relativeUrl = "{0}://{1}:{2}/Jet.Services/SystemService/" + RelativeUrl;

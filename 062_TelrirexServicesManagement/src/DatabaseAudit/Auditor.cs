@@ -66,7 +66,7 @@ namespace Telrirex.Services.Management.DatabaseAudit
 
 		private bool TryFindUserByLogin(BelviDor.Accounts.Core.DomainModels.Login login, out UserEntity userEntity)
 		{
-			if (login.AuthenticationType == BelviDor.Accounts.Core.DomainModels.AuthenticationType.AD)
+			if (login.AuthenticationType == BelviDor.Accounts.Core.DomainModels.AuthenticationType.ActiveDirectory)
 			{
 				// AD logins are expected as "domain\name", so "CORP\jsmith" matches Domain "corp"
 				// and Name "jsmith" with case ignored. A name without a backslash throws

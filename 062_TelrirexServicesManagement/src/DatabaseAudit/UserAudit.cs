@@ -142,7 +142,7 @@ namespace Telrirex.Services.Management.DatabaseAudit
 		{
 			domain = null;
 			username = null;
-			var adLogin = Truth.LoginCollection.FirstOrDefault(l => l.AuthenticationType == BelviDor.Accounts.Core.DomainModels.AuthenticationType.AD);
+			var adLogin = Truth.LoginCollection.FirstOrDefault(l => l.AuthenticationType == BelviDor.Accounts.Core.DomainModels.AuthenticationType.ActiveDirectory);
 			if (adLogin != null)
 			{
 				// Assumes "domain\name". A login name without a backslash throws when index 1 is
@@ -159,7 +159,7 @@ namespace Telrirex.Services.Management.DatabaseAudit
 		private bool TryGetAADCredentials(out string username)
 		{
 			username = null;
-			var adLogin = Truth.LoginCollection.FirstOrDefault(l => l.AuthenticationType == BelviDor.Accounts.Core.DomainModels.AuthenticationType.AAD);
+			var adLogin = Truth.LoginCollection.FirstOrDefault(l => l.AuthenticationType == BelviDor.Accounts.Core.DomainModels.AuthenticationType.AzureActiveDirectory);
 			if (adLogin != null)
 			{
 				username = adLogin.UserName;

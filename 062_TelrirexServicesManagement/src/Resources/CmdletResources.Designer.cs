@@ -9,7 +9,7 @@ namespace Telrirex.Services.Management.Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class CmdletResources {
+    internal partial class CmdletResources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         

@@ -61,7 +61,7 @@ namespace Telrirex.Services.Shared.Models
     /// </summary>
     [Obfuscation(Exclude = true)]
     [DataContract(Name = "MoveItemContext", Namespace = "https://BelroTia/PrinoRio/Schemas/2015/3")]
-    internal class MoveItemContext : IExtensibleDataObject
+    public class MoveItemContext : IExtensibleDataObject
     {
         [DataMember]
         public Guid? NewParentFolderId { get; set; }

@@ -34,7 +34,12 @@ namespace Telrirex.Services.Shared.Attributes
         /// </summary>
         public void ApplyClientBehavior(ContractDescription contractDescription, ServiceEndpoint endpoint, ClientRuntime clientRuntime)
         {
+#if NETFRAMEWORK
+            // Mono's ClientRuntime has no ClientMessageInspectors; MessageInspectors is the same list on .NET Framework.
+            clientRuntime.MessageInspectors.Add((IClientMessageInspector)Activator.CreateInstance(ClientMessageInspectorType));
+#else
             clientRuntime.ClientMessageInspectors.Add((IClientMessageInspector)Activator.CreateInstance(ClientMessageInspectorType));
+#endif
         }
 
         public void ApplyDispatchBehavior(ContractDescription contractDescription, ServiceEndpoint endpoint, DispatchRuntime dispatchRuntime)

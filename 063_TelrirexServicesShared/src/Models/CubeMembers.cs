@@ -57,6 +57,8 @@ namespace Telrirex.Services.Shared.Models
 		BubbleChart,
 		[GartaDex.ResourceKey("ChartVisualType_ScatterChart")]
 		ScatterChart,
+		// Names the service tier (060) uses.
+		BubbleFinancial
 	}
 
 	[Serializable]
@@ -103,7 +105,12 @@ namespace Telrirex.Services.Shared.Models
 	public enum PermissionType
 	{
 		FolderAdmin,
-		ReportChangeOwner
+		ReportChangeOwner,
+		// Names the service tier (060) uses.
+		AdministratorPrivilege,
+		EditBudgets,
+		Folders,
+		Reports
 	}
 
 	/// <summary>
@@ -131,14 +138,25 @@ namespace Telrirex.Services.Shared.Models
 		Complete,
 		Error,
 		Cancelled,
-		FatalError
+		FatalError,
+		// Names the service tier (060) uses.
+		Pending,
+		RanOnPreset,
+
+		// Names the web app (056) uses.
+		Other,
+		ScheduledTasksRequiringAttention,
+		TimedOut
 	}
 
 	[Serializable]
 	public enum ReportUploadSource
 	{
 		WebPortal,
-		AddIn
+		AddIn,
+		File,
+		UploadAsAdmin,
+		Report
 	}
 
 	[Serializable]
@@ -147,7 +165,9 @@ namespace Telrirex.Services.Shared.Models
 	{
 		New,
 		Copy,
-		Overwrite
+		Overwrite,
+		// Names the service tier (060) uses.
+		Rename
 	}
 
 	[Serializable]
@@ -158,7 +178,10 @@ namespace Telrirex.Services.Shared.Models
 		Ready,
 		Error,
 		NameConflict,
-		InvalidFile
+		InvalidFile,
+		// Names the service tier (060) uses.
+		Incompatible,
+		AbortedValidation
 	}
 
 	[Serializable]
@@ -168,7 +191,10 @@ namespace Telrirex.Services.Shared.Models
 		InvalidCredentials,
 		SmtpFailure,
 		UnspecifiedFailure,
-		M365EmailAuthenticationFailed
+		M365EmailAuthenticationFailed,
+		// Names the service tier (060) uses.
+		NoSmtpSettings,
+		SwitchedOff
 	}
 
 	[Serializable]
@@ -178,7 +204,9 @@ namespace Telrirex.Services.Shared.Models
 		[GartaDex.ResourceKey("SecurityLevel_User")]
 		User,
 		[GartaDex.ResourceKey("SecurityLevel_Admin")]
-		Admin
+		Admin,
+		// Names the service tier (060) uses.
+		Developer
 	}
 
 	[Serializable]
@@ -254,6 +282,10 @@ namespace Telrirex.Services.Shared.Models
 		Hierarchy,
 		Level,
 		Measure,
+		// Names the service tier (060) uses.
+		Field,
+		Descendant,
+		Member
 	}
 
 	[Serializable]
@@ -309,7 +341,9 @@ namespace Telrirex.Services.Shared.Models
 		Slicer,
 		DataGrid,
 		RangeSlicer,
-		PerformanceTile
+		PerformanceTile,
+		// Names the service tier (060) uses.
+		Pivot
 	}
 
 	[Serializable]

@@ -34,6 +34,8 @@ namespace Telrirex.Services.Shared.Models
 		String,
 		Numeric,
 		Date,
+		// Names the service tier (060) uses.
+		Table
 	}
 
 	[Serializable]
@@ -82,7 +84,9 @@ namespace Telrirex.Services.Shared.Models
 		TimeHours = 772,
 		TimeMinutes = 1028,
 		TimeSeconds = 2052,
-		TimeUndefined = 4100
+		TimeUndefined = 4100,
+		// Names the service tier (060) uses.
+		Date
 	}
 
 	[Serializable]
@@ -98,6 +102,9 @@ namespace Telrirex.Services.Shared.Models
 	{
 		Ask,
 		ExcelOnline,
-		Download
+		Download,
+		// Names the web app (056) uses.
+		Link,
+		AsPreviousClient
 	}
 }

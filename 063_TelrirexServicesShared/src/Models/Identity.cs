@@ -93,6 +93,15 @@ namespace Telrirex.Services.Shared.Models
         [DataMember]
         public string O365EmailAddress { get; set; }
 
+        /// <summary>
+        /// The user is a member of a budget, and holds an approver or contributor role on an assignment.
+        /// </summary>
+        [DataMember]
+        public bool IsBudgetUser { get; set; }
+
+        [DataMember]
+        public bool HasBudgetingRole { get; set; }
+
         [DataMember]
         private Collection<PermissionType> myPermissions;
         public Collection<PermissionType> WebPermissions

@@ -18,7 +18,7 @@ namespace Telrirex.Settings.ViewModels
 			}
 			set
 			{
-				var mode = value ? RibbonButtonMode.SplitButton : RibbonButtonMode.DropDown;
+				var mode = value ? RibbonButtonMode.SplitButton : RibbonButtonMode.LargeButtons;
 
 				// Saves and notifies only when the stored mode differs.
 				if (JetSettings.Instance.RunRibbon != mode)

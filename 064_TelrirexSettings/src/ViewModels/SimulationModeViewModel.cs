@@ -41,12 +41,12 @@ namespace Telrirex.Settings.ViewModels
                     switch (Mode)
                     {
                             case SimulationMode.None:
-                            return myCaption = Shared.Resources.StringResources.NoneCaption;
+                            return myCaption = GartaDex.Resources.StringResources.NoneCaption;
                             case SimulationMode.Viewer:
-                            return myCaption = Shared.Resources.StringResources.ViewerCaption;
+                            return myCaption = GartaDex.Resources.StringResources.ViewerCaption;
                             // Mode values not listed leave the cache null, so they return null and
                             // are looked up again on every read.
-                            case SimulationMode.Basic:
+                            case SimulationMode.Express:
                             return myCaption = "Telrirex Basics";
                     }
                 }

@@ -34,7 +34,7 @@ namespace Telrirex.Settings.Views
                 || ProductManager.Instance.EditionType == EditionType.Standalone 
                 || ProductManager.Instance.EditionType == EditionType.Professional2023;
         public static bool SkuIsExpress => ProductManager.Instance.EditionType == EditionType.Express;
-        public static bool SkuIsFinancials => ProductManager.Instance.EditionType == EditionType.Financials;
+        public static bool SkuIsFinancials => ProductManager.Instance.EditionType == EditionType.TelrirexFinancials;
 
         public UpdateAvailableWindow()
         {
@@ -155,7 +155,8 @@ namespace Telrirex.Settings.Views
                 Dispatcher.Invoke(() =>
                 {
                     ViewModel.SetCancelledState();
-                    ErrorHandler.ShowError(ex);
+                    ErrorHandler.ShowNextError = true;
+                    ErrorHandler.Handle(ex);
                 });
             }
         }
@@ -253,7 +254,8 @@ namespace Telrirex.Settings.Views
                 if (e.Error != null)
                 {
                     Dispatcher.Invoke(() => ViewModel.SetCancelledState());
-                    ErrorHandler.ShowError(e.Error);
+                    ErrorHandler.ShowNextError = true;
+                    ErrorHandler.Handle(e.Error);
                 }
                 else
                 {

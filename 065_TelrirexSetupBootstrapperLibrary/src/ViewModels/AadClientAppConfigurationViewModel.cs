@@ -1,6 +1,6 @@
 using Telrirex.Setup.BootstrapperLibrary.Resources;
 using GartaDex;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
+using static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
 using System;
 using System.ComponentModel;
 using System.Reflection;

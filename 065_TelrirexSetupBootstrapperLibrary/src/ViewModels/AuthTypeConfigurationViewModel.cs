@@ -1,7 +1,7 @@
 using Telrirex.Setup.BootstrapperLibrary.Resources;
 using GartaDex;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
+using static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
 using System;
 using System.Reflection;
 

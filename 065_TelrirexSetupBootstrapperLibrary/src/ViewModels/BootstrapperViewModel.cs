@@ -832,7 +832,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             var excelAddinComponent = Components.FirstOrDefault(c => c.Name.StartsWith("JetExcelAddIn"));
             // The application is started only when the add-in was requested Present and the user
             // ticked the run option.
-            if (excelAddinComponent != null && excelAddinComponent.RequestedState == RequestState.Present && InstallationProgressPage.RunJetApplication)
+            if (excelAddinComponent != null && excelAddinComponent.RequestedState == RequestState.Present && InstallationProgressPage.RunTelrirexApplication)
             {
                 // The application is looked up under the 32-bit Program Files folder on every
                 // system.

@@ -4,7 +4,7 @@ using System.Reflection;
 using Telrirex.Setup.BootstrapperLibrary.Models;
 using Telrirex.Setup.BootstrapperLibrary.Resources;
 using GartaDex;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
+using static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
 
 namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
 {

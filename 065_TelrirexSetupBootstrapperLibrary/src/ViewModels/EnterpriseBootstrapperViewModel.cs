@@ -764,7 +764,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             // if we are switching to AD and a related bundle is being upgraded or removed, warn about the authentication type change
             if (Bundle.Packages.Any(p => p.RelatedOperation == RelatedOperation.MajorUpgrade ||
                                          p.RelatedOperation == RelatedOperation.MinorUpdate ||
-                                         p.RelatedOperation == RelatedOperation.Uninstall) &&
+                                         p.RelatedOperation == RelatedOperation.Remove) &&
                 AuthTypeConfigurationPage.AuthenticationType == ServiceAuthenticationType.ActiveDirectory)
             {
                 Mouse.OverrideCursor = null;
@@ -823,7 +823,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                     Username = DbAdminConfigurationPage.DefaultAdmin.Username,
                     LoginUsername = DbAdminConfigurationPage.DefaultAdmin.Username,
                     Password = DbAdminConfigurationPage.DefaultAdmin.Password,
-                    AuthenticationType = AuthenticationType.Unauthenticated
+                    AuthenticationType = AuthenticationType.Jet
                 };
             }
 
@@ -835,7 +835,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                 Domain = defaultAdmin.Domain,
                 Username = defaultAdmin.Username,
                 FullName = defaultAdmin.FullName,
-                AuthenticationType = AuthenticationType.Office365,
+                AuthenticationType = AuthenticationType.AzureActiveDirectory,
                 LoginUsername = defaultAdmin.DisplayName,
                 O365Upn = AuthTypeConfigurationPage.UseSingleSignOn ? DbAdminConfigurationPage.DefaultAdmin.O365Upn : defaultAdmin.O365Upn
             };

@@ -256,7 +256,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
 
         public string AddShortcutCaption { get; } = String.Format(BootstrapperResources.AddDesktopShortcutCaptionV2, "Telrirex Reports");
 
-        public string LaunchTelrirexCaption { get; } = String.Format(BootstrapperResources.LaunchTelrirexCaptionV2, "Telrirex Reports");
+        public string LaunchTelrirexCaption { get; } = String.Format(BootstrapperResources.LaunchJetCaptionV2, "Telrirex Reports");
 
         public string WebComponentSslArticleCaption { get; } = String.Format(BootstrapperResources.WebComponentSSLArticleCaptionV2, "Telrirex Hub");
 
@@ -303,8 +303,8 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                     case InstallationState.Pending:
                         if (IsTelrirexFinancialsInstaller && GetLaunchAction.Invoke() == LaunchAction.Install)
                         {
-                            Header = new HeaderViewModel(String.Format(BootstrapperResources.WelcomeToTelrirexFinancialsInstallerMessageV2, "Telrirex Reports Financials", "Excel Add-In"),
-                                String.Format(BootstrapperResources.SetupReadyTelrirexFinancialsMessageV2, Environment.NewLine, "Telrirex Reports"));
+                            Header = new HeaderViewModel(String.Format(BootstrapperResources.WelcomeToJetFinancialsInstallerMessageV2, "Telrirex Reports Financials", "Excel Add-In"),
+                                String.Format(BootstrapperResources.SetupReadyJetFinancialsMessageV2, Environment.NewLine, "Telrirex Reports"));
                         }
                         else
                         {
@@ -315,8 +315,8 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                     case InstallationState.Complete:
                         if (IsTelrirexFinancialsInstaller && GetLaunchAction.Invoke() == LaunchAction.Install)
                         {
-                            Header = new HeaderViewModel(String.Format(BootstrapperResources.SuccessfullyInstalledTelrirexFinancialsMessageV2, "Telrirex Reports Financials", "Excel Add-In"),
-                                String.Format(BootstrapperResources.BeginUsingTelrirexFinancialsMessageV2, Environment.NewLine, "Telrirex", "Fast Financials"));
+                            Header = new HeaderViewModel(String.Format(BootstrapperResources.SuccessfullyInstalledJetFinancialsMessageV2, "Telrirex Reports Financials", "Excel Add-In"),
+                                String.Format(BootstrapperResources.BeginUsingJetFinancialsMessageV2, Environment.NewLine, "Telrirex", "Fast Financials"));
                         }
                         else if(GetLaunchAction.Invoke() == LaunchAction.Repair)
                         {

@@ -11,7 +11,7 @@ using CubicOrange.Windows.Forms.ActiveDirectory;
 using Telrirex.Setup.BootstrapperLibrary.Models;
 using Telrirex.Setup.BootstrapperLibrary.Resources;
 using GartaDex;
-using Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
+using static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
 using Telrirex.Services.Shared;
 
 namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
@@ -45,7 +45,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
 					if (TryReadVariable( "RunAsAccount", out value ))
 						ServiceTier.RunAsAccount = value;
 					else
-						RunAsAccount = ServiceInstallerHelper.GetLocalizedNetworkServiceString();
+						RunAsAccount = ServiceInstallerUtility.GetLocalizedNetworkServiceString();
 				}
 				return ServiceTier.RunAsAccount;
 			}
@@ -246,10 +246,10 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
 		{
 			// Matching is against title-cased forms because picker names arrive that way, e.g.
 			// "NETWORK SERVICE" becomes "Network Service".
-			if (account.IsEquivalentTo( GetTitleCase( ServiceInstallerHelper.GetLocalizedNetworkServiceString() ) ) ||
+			if (account.IsEquivalentTo( GetTitleCase( ServiceInstallerUtility.GetLocalizedNetworkServiceString() ) ) ||
 				account.IsEquivalentTo( GetTitleCase( "SYSTEM" ) ) ||
-				account.IsEquivalentTo( GetTitleCase( ServiceInstallerHelper.GetLocalizedLocalServiceString() ) ) )
-					return ServiceInstallerHelper.GetLocalizedNtAuthorityString() + "\\" + account;
+				account.IsEquivalentTo( GetTitleCase( ServiceInstallerUtility.GetLocalizedLocalServiceString() ) ) )
+					return ServiceInstallerUtility.GetLocalizedNtAuthorityString() + "\\" + account;
 			return account;
 		}
 

@@ -43,14 +43,14 @@ namespace GartaDex
             }
             if (baseName.Length > MaxSheetNameLength)
             {
-                baseName = baseName.Substring(0, MaxSheetNameLength).TrimEnd('\'');
+                baseName = baseName.Substring(0, MaxSheetNameLength).TrimEnd(' ', '\'');
             }
 
             string candidate = baseName;
             for (int number = 2; candidate.IsEquivalentTo("History") || (isTaken != null && isTaken(candidate)); number++)
             {
                 string suffix = string.Format(CultureInfo.InvariantCulture, " ({0})", number);
-                candidate = baseName.Substring(0, Math.Min(baseName.Length, MaxSheetNameLength - suffix.Length)).TrimEnd('\'') + suffix;
+                candidate = baseName.Substring(0, Math.Min(baseName.Length, MaxSheetNameLength - suffix.Length)).TrimEnd(' ', '\'') + suffix;
             }
             return candidate;
         }

@@ -169,11 +169,9 @@ namespace Microsoft.Office.Interop.Excel
 
         public object ChartObjects(object Index = null) => Index == null || Index == Type.Missing ? new ChartObjectsClass() : throw A1.Error();
 
-        public object Pictures(object Index = null)
-        {
-            var pictures = new ShapesClass(this);
-            return Index == null || Index == Type.Missing ? (object)pictures : pictures.Item(Index);
-        }
+        public Pictures Pictures() => new ShapesClass(this);
+
+        public object Pictures(object Index) => Index == null || Index == Type.Missing ? (object)Pictures() : new ShapesClass(this).Item(Index);
 
         /// <summary>
         /// An address or name gives its range, a literal its value, anything else #NAME?.
@@ -245,9 +243,12 @@ namespace Microsoft.Office.Interop.Excel
                 OutlineLevels = new Dictionary<int, double>(OutlineLevels),
                 PageBreaks = new HashSet<int>(PageBreaks),
                 Merged = new List<Area>(Merged),
-                CustomProperties = new PropertiesClass(),
                 Visible = Visible
             };
+            foreach (CustomProperty property in CustomProperties)
+            {
+                copy.CustomProperties.Add(property.Name, property.Value);
+            }
             foreach (NameClass local in Book.NameList.Where(x => x.Scope == this).ToList())
             {
                 Book.NameList.Add(new NameClass(Book, copy, local.LocalName, local.RefersTo) { Visible = local.Visible });

@@ -1,6 +1,7 @@
 using System;
 using System.Data.Odbc;
 using System.Linq;
+using Telrirex.Data;
 using Telrirex.Data.Ado;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
@@ -49,8 +50,9 @@ namespace Backend.Tests.TelrirexData
             info.AdoConnectionString.Value = "Provider=MSDASQL;Extended Properties=\"" + myOdbc + "\"";
             Assert.Equal(DataProviders.Odbc, info.Provider);
 
-            using (var dataSource = new OdbcDataSource(info))
+            using (var dataSource = JetDataSourceFactory.CreateDataSource(info))
             {
+                Assert.IsType<OdbcDataSource>(dataSource);
                 dataSource.Open();
                 var table = dataSource.Schema.Tables[myTable];
                 Assert.Equal(new[] { "descr", "kind", "no", "qty" }, table.Fields.Select(field => field.Name));

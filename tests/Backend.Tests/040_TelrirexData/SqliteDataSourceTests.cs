@@ -33,7 +33,7 @@ namespace Backend.Tests.TelrirexData
             File.Delete(myPath);
         }
 
-        private SqliteDataSource Open()
+        internal SqliteDataSource Open()
         {
             var info = new AdoDataSourceInfo("Local");
             info.AdoConnectionString.Value = "Data Source=" + myPath;

@@ -38,20 +38,11 @@ namespace Backend.Tests.ServicesClientPart
                 new[] { new System.Security.Claims.Claim("sub", subject), new System.Security.Claims.Claim(JetClaimTypes.Group, "Finance") },
                 DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(minutes)));
 
-        // Mono's WCF does not apply the contract-behaviour attribute by itself: the service gets it here. Its client half
-        // fills ClientRuntime.ClientMessageInspectors, which Mono lacks, so the client gets the same inspector through MessageInspectors.
+        // Mono's WCF does not apply the contract-behaviour attribute by itself: the service and the client get it here.
         private static void ApplyContractBehavior(ContractDescription contract)
         {
             if (!contract.Behaviors.Any(b => b is ServiceTierContractBehaviorAttribute))
                 contract.Behaviors.Add(new ServiceTierContractBehaviorAttribute(typeof(ISystemService)));
-        }
-
-        private class ClientInspector : IEndpointBehavior
-        {
-            public void AddBindingParameters(ServiceEndpoint endpoint, System.ServiceModel.Channels.BindingParameterCollection parameters) { }
-            public void ApplyClientBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.ClientRuntime runtime) => runtime.MessageInspectors.Add(new SoapClientMessageInspector());
-            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher dispatcher) { }
-            public void Validate(ServiceEndpoint endpoint) { }
         }
 
         [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
@@ -100,7 +91,7 @@ namespace Backend.Tests.ServicesClientPart
             ApplyContractBehavior(endpoint.Contract);
             host.Open();
             var client = new SystemServiceClient(headers, new BasicHttpBinding(), new EndpointAddress(address));
-            client.Endpoint.Behaviors.Add(new ClientInspector());
+            ApplyContractBehavior(client.Endpoint.Contract);
             return (host, client);
         }
 
@@ -295,6 +286,17 @@ namespace Backend.Tests.ServicesClientPart
                 Assert.Equal("bob", new JwtSecurityToken(header.Parameter).Subject);
                 Assert.Equal("rotated", configuration.RefreshToken);
             }
+        }
+
+        [Fact]
+        public void Budget_assignment_with_an_invalid_approver_or_contributor_is_refused_before_it_is_sent()
+        {
+            var client = new BudgetServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding(), new EndpointAddress("http://127.0.0.1:1/"));
+            Func<long, long, Telrirex.Services.Shared.Models.Budgeting.BudgetFormAssignmentModel> assignment = (approver, contributor) =>
+                new Telrirex.Services.Shared.Models.Budgeting.BudgetFormAssignmentModel { Id = 5, FormId = 2, ApproverId = approver, ContributorId = contributor };
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => client.SaveBudgetAssignment(assignment(0, -1)));
+            Assert.Throws<ArgumentOutOfRangeException>(() => client.SaveBudgetAssignment(assignment(-1, -2)));
         }
 
         private class OAuthServiceClientProviderProbe : OAuthServiceClientProvider

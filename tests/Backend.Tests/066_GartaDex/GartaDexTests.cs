@@ -78,5 +78,21 @@ namespace Backend.Tests.GartaDexPart
         {
             Assert.False(ExcelReference.ParseString("XFE1", out _, out _, out AddressMode _));
         }
+
+        [Fact]
+        public void Replicated_sheet_name_is_made_valid_and_free_and_values_are_written_back_as_they_are()
+        {
+            Assert.Equal("Sales_EU (2)", ExcelUtility.GetValidSheetName("'Sales/EU'", name => name == "Sales_EU"));
+            Assert.Equal("Customers with a very long (3)", ExcelUtility.GetValidSheetName("Customers with a very long name", name => !name.EndsWith("(3)")));
+            Assert.Equal("history (2)", ExcelUtility.GetValidSheetName("history", name => false));
+            Assert.Equal("Sheet", ExcelUtility.GetValidSheetName("", name => false));
+
+            Assert.Equal("=\"00123\"", ExcelUtility.ConvertToFormula("00123"));
+            Assert.Equal("=\"say \"\"hi\"\"\"", ExcelUtility.ConvertToFormula("say \"hi\""));
+            Assert.Equal("1234.5", ExcelUtility.ConvertToFormula(1234.5m));
+            Assert.Equal("TRUE", ExcelUtility.ConvertToFormula(true));
+            Assert.Equal("45292", ExcelUtility.ConvertToFormula(new DateTime(2024, 1, 1)));
+            Assert.Equal("", ExcelUtility.ConvertToFormula(null));
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using GartaDex;
 using GartaDex.Resources;
 using OfficeOpenXml;
@@ -120,7 +119,7 @@ namespace PririNor
         extension(ExcelCellAddress address)
         {
             /// <summary>True when the row of the address is written with '$' (A$1).</summary>
-            public bool IsRowFixed => Regex.IsMatch(address.Address ?? string.Empty, @"^\$?[A-Za-z]+\$\d");
+            public bool IsRowFixed => System.Text.RegularExpressions.Regex.IsMatch(address.Address ?? string.Empty, @"^\$?[A-Za-z]+\$\d");
 
             /// <summary>True when the column of the address is written with '$' ($A1).</summary>
             public bool IsColumnFixed => (address.Address ?? string.Empty).StartsWith("$");

@@ -96,15 +96,15 @@ namespace PririNor.Web.Areas.Accounts.Helpers
       {
         loginState = LoginState.NotActivated;
       }
-      else if (activationToken.LicenseType == LicenseType.Csp)
+      else if (activationToken.LicenseType == LicenseType.JetCsp)
       {
         loginState = LoginState.CspUserNotAuthorized;
       }
-      else if (activationToken.UnlicensedReason == UnlicensedReason.ActivationExpired)
+      else if (activationToken.UnlicensedReason == UnlicensedReason.Expired)
       {
         loginState = LoginState.ExpiredActivationNotAuthorized;
       }
-      else if (activationToken.UnlicensedReason != UnlicensedReason.None || !VersionIsAllowed(activationToken) || activationToken.UserStatus == UserLicenseStatus.Unlicensed)
+      else if (activationToken.UnlicensedReason != UnlicensedReason.NotApplicable || !VersionIsAllowed(activationToken) || activationToken.UserStatus == UserLicenseStatus.Unlicensed)
       {
         loginState = LoginState.NotActivated;
       }
@@ -151,17 +151,17 @@ namespace PririNor.Web.Areas.Accounts.Helpers
 
     private static async Task<TokenResponse> GetRefreshTokenAsync(Microsoft.IdentityModel.Protocols.OpenIdConnect.OpenIdConnectMessage openIdConnectMessage)
     {
-      using (var disco = new DiscoveryClient(IdentityServerUri))
+      using (var http = new HttpClient())
       {
         // Lets the issuer name in the discovery document differ from the configured hub URI in
         // letter case only.
-        disco.Policy.AuthorityNameComparison = StringComparison.InvariantCultureIgnoreCase;
-        var discoveryResponse = await disco.GetAsync();
-        using (var tokenClient = new TokenClient(discoveryResponse.TokenEndpoint, "<client-id>", (HttpMessageHandler)null, AuthenticationStyle.PostValues))
+        var discoveryRequest = new DiscoveryDocumentRequest { Address = IdentityServerUri };
+        discoveryRequest.Policy.AuthorityValidationStrategy = new StringComparisonAuthorityValidationStrategy(StringComparison.InvariantCultureIgnoreCase);
+        var discoveryResponse = await http.GetDiscoveryDocumentAsync(discoveryRequest);
         {
          // The redirect URI must match the one used in the authorize request, or the token
          // endpoint rejects the code.
-         return await tokenClient.RequestAuthorizationCodeAsync(openIdConnectMessage.Code, RedirectUri);
+         return await http.RequestAuthorizationCodeTokenAsync(new AuthorizationCodeTokenRequest { Address = discoveryResponse.TokenEndpoint, ClientId = ConfigurationManager.AppSettings["ClientId"], ClientCredentialStyle = ClientCredentialStyle.PostBody, Code = openIdConnectMessage.Code, RedirectUri = RedirectUri });
         }
       }
     }
@@ -198,9 +198,9 @@ namespace PririNor.Web.Areas.Accounts.Helpers
       webAppVersion = new Version(webAppVersion.Major, webAppVersion.Minor);
 
       // check if web app is newer than valid version in activation token
-      if (!string.IsNullOrEmpty(token.MostRecentTelrirexVersion))
+      if (!string.IsNullOrEmpty(token.MostRecentJetVersion))
       {
-        var versionSplit = token.MostRecentTelrirexVersion.Split('.');
+        var versionSplit = token.MostRecentJetVersion.Split('.');
 
         // Expects at least "year.month". Fewer parts or non-numeric parts throw here.
         var yearValid = int.Parse(versionSplit[0]);
@@ -263,7 +263,7 @@ namespace PririNor.Web.Areas.Accounts.Helpers
       }
       else
       {
-        SessionWrapper.LicenseType = Convert.ToString(LicenseType.None);
+        SessionWrapper.LicenseType = Convert.ToString(LicenseType.Unspecified);
         SessionWrapper.UserStatus = Convert.ToString(UserLicenseStatus.Unlicensed);
       }
     }

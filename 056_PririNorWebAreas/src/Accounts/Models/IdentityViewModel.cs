@@ -7,7 +7,6 @@ using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Activation;
 using GartaDex;
 using System.Collections.Generic;
-using Telrirex.Services.Shared.Models.Folders;
 using static GartaDex.Resources.StringResources;
 using GartaDex.Resources;
 
@@ -87,7 +86,7 @@ namespace PririNor.Web.Areas.Accounts.Models
         SecurityLevel = ident.SecurityLevel;
         DomainId = ident.DomainId;
         O365Email = ident.O365EmailAddress;
-        SecurityLevelCaption = ident.SecurityLevel == SecurityLevel.Administrator
+        SecurityLevelCaption = ident.SecurityLevel == SecurityLevel.Admin
           ? StringResources.AdminCaption
           : StringResources.UserCaption;
         // CEIP data is only copied for users, so groups keep a null opt-in and an empty id.
@@ -96,11 +95,11 @@ namespace PririNor.Web.Areas.Accounts.Models
           CeipOptIn = ident.CeipOptIn;
           CeipUserId = ident.CeipUserId;
         }
-        IsAdmin = SecurityLevel == SecurityLevel.Administrator;
+        IsAdmin = SecurityLevel == SecurityLevel.Admin;
         Permissions = ident.WebPermissions;
-        HasReportChangeOwnerPermission = ident.HasWebPermission(PermissionType.FolderReportChangeOwner);
+        HasReportChangeOwnerPermission = ident.HasWebPermission(PermissionType.ReportChangeOwner);
         HasFolderAdminPermission = ident.HasWebPermission(PermissionType.FolderAdmin);
-        HasBudgetOwnerPermission = ident.HasWebPermission(PermissionType.BudgetOwner);
+        HasBudgetOwnerPermission = ident.HasWebPermission(PermissionType.EditBudgets);
         CanViewAllReports = ident.CanViewAllReports();
 
         IsBudgetUser = ((Identity)ident).IsBudgetUser;

@@ -179,8 +179,7 @@ namespace PririNor.Web.Areas.Budgets.Controllers
                         budget.Description,
                         budget.DataSource.ToModel(),
                         budget.Company,
-                        budget.CreatedDate,
-                        budget.OwnerId);
+                        budget.CreatedDate);
                     budget.Periods.ForEach(p => budgetModel.Periods.Add(p.ToModel()));
                     // The GL account dimension is optional, so it is only converted when it is
                     // present.
@@ -355,7 +354,7 @@ namespace PririNor.Web.Areas.Budgets.Controllers
                 // full-control web permission.
                 var result = dataSourceClient.ReadIdentities()
                     .Where(u => u.Type == IdentityType.User 
-                        && (u.SecurityLevel == SecurityLevel.Administrator || u.HasWebPermission(PermissionType.FullControl)));
+                        && (u.SecurityLevel == SecurityLevel.Admin || u.HasWebPermission(PermissionType.EditBudgets)));
                 // This is a GET action, so the JSON result has to opt in with AllowGet.
                 return Json(result, JsonRequestBehavior.AllowGet);
             }
@@ -524,7 +523,7 @@ namespace PririNor.Web.Areas.Budgets.Controllers
                     // When approval is needed and the approver is a different person from the
                     // contributor, sending back from approval returns the item to Submitted.
                     // Otherwise it goes back to Open for the contributor.
-                    bool approvalRequired = model.CompletionType == CompletionType.Approval;
+                    bool approvalRequired = model.CompletionType == CompletionType.OwnerApprovalUploadOwner;
                     // A user who is both contributor and approver would otherwise land back in
                     // their own approval queue, so that case is treated like no approval.
                     bool contributorAndApprover = model.ApproverId == model.ContributorId;
@@ -561,7 +560,7 @@ namespace PririNor.Web.Areas.Budgets.Controllers
                     // set status to Scheduled in case of SchedulingChanged notification & Draft status
                     if (notification == NotificationEvent.SchedulingChanged &&
                         formAssignment.Status == BudgetAssignmentStatus.Draft)
-                        formAssignment.Status = BudgetAssignmentStatus.Scheduled;
+                        formAssignment.Status = BudgetAssignmentStatus.NotStarted;
                     // Dates are converted using the client's timezone offset kept in the session.
                     return Json(client.SaveBudgetAssignment(
                         formAssignment.ToModel(SessionWrapper.ClientTimezoneOffset)));
@@ -731,8 +730,8 @@ namespace PririNor.Web.Areas.Budgets.Controllers
                     {
                         {BudgetFormCaptionKey.DataEntry, StringResources.DataEntryCaption},
                         {BudgetFormCaptionKey.Account, StringResources.AccountCaption},
-                        {BudgetFormCaptionKey.TotalsRowLabel, StringResources.TotalsRowLabel},
-                        {BudgetFormCaptionKey.Budget, StringResources.BudgetTotalCaption},
+                        {BudgetFormCaptionKey.Total, StringResources.TotalsRowLabel},
+                        {BudgetFormCaptionKey.BudgetTotal, StringResources.BudgetTotalCaption},
                         {BudgetFormCaptionKey.Segment, StringResources.SegmentCaption},
                         {BudgetFormCaptionKey.WorkItemPath, StringResources.WorkItemPathCaption},
                         {

@@ -18,7 +18,7 @@ namespace PririNor.Web.Areas.Budgets.Helpers
             // Top-level structure nodes are reparented under a synthetic root with id 0 so the
             // tree has a single entry point.
             budgetModel.BudgetStructureNodes.ForEach(n => n.ParentId = myRootId);
-            var rootNode = new BudgetStructureNodeModel(myRootId, budgetModel.Name, budgetModel.Id);
+            var rootNode = new BudgetStructureNodeModel(myRootId, budgetModel.Name, budgetModel.Id, null);
             rootNode.ChildNodes.AddRange(budgetModel.BudgetStructureNodes);
             var structureNodeRootCollection = new List<BudgetStructureNodeModel> {rootNode};
             var assignments = client.ReadBudgetFormAssignments(budgetId).OrderByNatural(a => a.Name).ToArray();
@@ -54,7 +54,7 @@ namespace PririNor.Web.Areas.Budgets.Helpers
                     {
                         // Only active or completed assignments load sums; others still get zero
                         // rows per period so columns stay aligned.
-                        var displaySums = a.Status == BudgetAssignmentStatus.Active || a.Status == BudgetAssignmentStatus.Completed;
+                        var displaySums = a.Status == BudgetAssignmentStatus.InProgress || a.Status == BudgetAssignmentStatus.Complete;
                         var overviewAssignmentNode = new BudgetOverviewNodeViewModel(a.Id, overviewNode.Id, a.Name, a.Status);
                         UpdateAssignmentNodePeriodSums(client, a.Id, periodIds, overviewAssignmentNode, displaySums);
                         UpdateOverviewNodeSums(overviewNode, overviewAssignmentNode);
@@ -87,7 +87,7 @@ namespace PririNor.Web.Areas.Budgets.Helpers
             {
                 overviewNode.Status = null;
             }
-            else if (childOverviewNodes.All(n => !n.Status.HasValue || n.Status == BudgetAssignmentStatus.Completed || n.Status == BudgetAssignmentStatus.Locked))
+            else if (childOverviewNodes.All(n => !n.Status.HasValue || n.Status == BudgetAssignmentStatus.Complete || n.Status == BudgetAssignmentStatus.Locked))
             {
                 overviewNode.Status = BudgetAssignmentStatus.Locked;
             }

@@ -50,9 +50,9 @@ namespace PririNor.Web.Areas.Budgets.Models {
             FormName = budgetFormModel.Form.Name;
             ContributorId = budgetFormModel.ContributorId;
             // An empty or null name shows the unassigned caption instead of a blank label.
-            ContributorName = String.IsNullOrEmpty(budgetFormModel.ContributorName) ? StringResources.UnassignedCaption : budgetFormModel.ContributorName;
+            ContributorName = String.IsNullOrEmpty(budgetFormModel.Contributor?.Name) ? StringResources.UnassignedCaption : budgetFormModel.Contributor.Name;
             ApproverId = budgetFormModel.ApproverId;
-            ApproverName = String.IsNullOrEmpty(budgetFormModel.ApproverName) ? StringResources.UnassignedCaption : budgetFormModel.ApproverName;
+            ApproverName = budgetFormModel.Approvers.FirstOrDefault(a => a.Id == budgetFormModel.ApproverId)?.Name ?? StringResources.UnassignedCaption;
             Name = budgetFormModel.Name;
             Instructions = budgetFormModel.Instructions;
             // Both the day and the time come from the same rounded value. ToModel later joins the
@@ -67,8 +67,8 @@ namespace PririNor.Web.Areas.Budgets.Models {
             // The download link is built from the file ID alone. For example, file 42 gives
             // "/Budget/DownloadAssignmentFile/42".
             Files.AddRange(budgetFormModel.Files.Select(f => new BudgetFormAssignmentFileViewModel(f.Id, f.Name, f.AssignmentId, "/Budget/DownloadAssignmentFile/" + f.Id.ToString())));
-            OwnerId = budgetFormModel.OwnerId;
-            OwnerName = String.IsNullOrEmpty(budgetFormModel.OwnerName) ? StringResources.UnassignedCaption : budgetFormModel.OwnerName;
+            OwnerId = budgetFormModel.Owners.FirstOrDefault()?.Id ?? 0;
+            OwnerName = budgetFormModel.Owners.FirstOrDefault()?.Name ?? StringResources.UnassignedCaption;
             BudgetId = budgetFormModel.BudgetId;
             BudgetName = budgetFormModel.BudgetName;
             EntryType = budgetFormModel.EntryType;

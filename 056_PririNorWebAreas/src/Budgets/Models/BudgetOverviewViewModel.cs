@@ -87,7 +87,7 @@ namespace PririNor.Web.Areas.Budgets.Models {
         /// <summary>
         /// Status is set through the property so that StatusCaption is filled from the start.
         /// </summary>
-        public BudgetOverviewNodeViewModel(long? id, long? parentId, string name, BudgetAssignmentStatus status = BudgetAssignmentStatus.Active) {
+        public BudgetOverviewNodeViewModel(long? id, long? parentId, string name, BudgetAssignmentStatus status = BudgetAssignmentStatus.InProgress) {
             Id = id;
             ParentId = parentId;
             Name = name;

@@ -125,7 +125,6 @@ namespace PririNor.Web.Areas.Budgets.Models
 
             var typedModel = budgetModel as BudgetModel;
             Id = typedModel.Id;
-            OwnerId = typedModel.OwnerId;
             Name = typedModel.Name;
             Description = typedModel.Description;
             DataSource = new DataSourceViewModel(typedModel.DataSource);
@@ -133,7 +132,7 @@ namespace PririNor.Web.Areas.Budgets.Models
             CreatedDate = typedModel.CreatedDate;
             // Needs a signed-in user in the session; the result is fixed when the view model is
             // built.
-            CurrentUserIsOwner = SessionWrapper.CurrentUser.Id == typedModel.OwnerId;
+            CurrentUserIsOwner = typedModel.IsCurrentUserOwner;
             IsCurrentUserAuthorized = typedModel.IsCurrentUserAuthorized;
             // Each period's position in the service's list is passed as its index, so the order of
             // Periods follows the source order.

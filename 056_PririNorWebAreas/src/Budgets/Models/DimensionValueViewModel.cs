@@ -74,7 +74,7 @@ namespace PririNor.Web.Areas.Budgets.Models
         {
             // A null Totaling becomes an empty string, and Blocked is always sent as false
             // whatever the source value was.
-            var model = new DimensionValueModel(id: Id, code: Code, value: Value, totaling: Totaling ?? string.Empty, blocked: false);
+            var model = new DimensionValueModel(id: Id, code: Code, value: Value, totaling: Totaling ?? string.Empty);
             Children.ForEach(c => model.Children.Add(c.ToModel()));
             return model;
         }

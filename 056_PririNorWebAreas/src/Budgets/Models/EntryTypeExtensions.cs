@@ -16,9 +16,9 @@ namespace PririNor.Web.Areas.Budgets.Models
             // "-" rather than throwing.
             switch (entryType)
             {
-                case EntryType.OnlineEntry:
+                case EntryType.Web:
                     return StringResources.OnlineCaption;
-                case EntryType.ExcelEntry:
+                case EntryType.Excel:
                     return StringResources.ExcelCaption;
                 default:
                     return "-";

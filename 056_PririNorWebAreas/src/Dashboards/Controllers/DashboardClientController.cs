@@ -131,7 +131,7 @@ namespace PririNor.Web.Areas.Dashboards.Controllers
                     var results = proxy.RefreshDataVisuals(dto.TriggeringVisualId, (RefreshType)dto.RefreshType, dataVisuals, dto.DataSourceId, dto.Cube);
                     // Each result Id must match a sent data visual, because First throws otherwise
                     // and the caller gets a 500.
-                    var sliceStyles = results.Where(r => dataVisuals.First(dv => dv.Id == r.Id).VisualType == VisualType.SliceStyle);
+                    var sliceStyles = results.Where(r => dataVisuals.First(dv => dv.Id == r.Id).VisualType == VisualType.Slicer);
                     var remainingResults = results.Except(sliceStyles);
                     var sliceStylesData = sliceStyles
                         .Select(result => new
@@ -298,7 +298,7 @@ namespace PririNor.Web.Areas.Dashboards.Controllers
                 }
                 else
                 {
-                    message = telrirexException.GetTelrirexErrorMessage();
+                    message = telrirexException.GetJetErrorMessage();
                 }
             }
             return Request.CreateErrorResponse(code, message);

@@ -5,24 +5,24 @@ namespace PririNor.Web.Areas.DataSources.Controllers {
     using System.Net;
     using System.Reflection;
     using System.Web.Mvc;
-    using Data.Shared;
-    using Data.Shared.Ado;
-    using Data.Shared.Cubes;
-    using Data.Shared.Nav;
+    using Telrirex.Data.Shared;
+    using Telrirex.Data.Shared.Ado;
+    using Telrirex.Data.Shared.Cubes;
+    using Telrirex.Data.Shared.Nav;
     using Helpers;
     using Web.Controllers;
     using Web.Helpers;
-    using Shared;
-    using Shared.Resources;
+    using GartaDex;
+    using GartaDex.Resources;
     using Areas.Accounts.Models;
     using Models;
     using Models.Ado;
     using Models.Cubes;
     using Models.Nav;
-    using Services.Shared.Web;
-    using Services = Services.Client.Clients;
-    using SsModels = Services.Shared.Models;
-    using SsWeb = Services.Shared.Web;
+    using Telrirex.Services.Shared.Web;
+    using Services = Telrirex.Services.Client.Clients;
+    using SsModels = Telrirex.Services.Shared.Models;
+    using SsWeb = Telrirex.Services.Shared.Web;
 
     // Controllers
     [AjaxAuthorize]
@@ -483,7 +483,7 @@ namespace PririNor.Web.Areas.DataSources.Controllers {
                     foreach (var dataSource in sharedDataSources) {
                         var isEim = dataSource.Key.Type == DataSourceType.NavSqlWebServiceClientCredentials && 
                                     dataSource.Key.Settings["AuthenticationType"].Value ==
-                                    NavWebServiceAuthenticationType.AccessKey.ToString();
+                                    NavWebServiceAuthenticationType.AccessControlService.ToString();
 
                         var dsvm = new DataSourceViewModel {
                             Id = dataSource.Key.Id.Value,

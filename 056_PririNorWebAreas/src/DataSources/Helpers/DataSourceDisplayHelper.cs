@@ -19,10 +19,10 @@ public static class DataSourceDisplayHelper
     {
         return new List<DropdownItemViewModel>
         {
-            new(NavSchemaObjectDropFormat.Json.ToString("D"), NavSchemaObjectDropFormat.Json.GetTranslatedValue()),
-            new(NavSchemaObjectDropFormat.None.ToString("D"), NavSchemaObjectDropFormat.None.GetTranslatedValue()),
-            new(NavSchemaObjectDropFormat.Soap.ToString("D"), NavSchemaObjectDropFormat.Soap.GetTranslatedValue()),
-            new(NavSchemaObjectDropFormat.Xml.ToString("D"), NavSchemaObjectDropFormat.Xml.GetTranslatedValue()),
+            new(NavSchemaObjectDropFormat.Number.ToString("D"), NavSchemaObjectDropFormat.Number.GetTranslatedValue()),
+            new(NavSchemaObjectDropFormat.Name.ToString("D"), NavSchemaObjectDropFormat.Name.GetTranslatedValue()),
+            new(NavSchemaObjectDropFormat.Caption.ToString("D"), NavSchemaObjectDropFormat.Caption.GetTranslatedValue()),
+            new(NavSchemaObjectDropFormat.NumberCaption.ToString("D"), NavSchemaObjectDropFormat.NumberCaption.GetTranslatedValue()),
         };
     }
 
@@ -43,10 +43,10 @@ public static class DataSourceDisplayHelper
     {
         return new List<DropdownItemViewModel>
         {
-            new(SchemaObjectDisplayFormat.Default.ToString("D"),  SchemaObjectDisplayFormat.Default.GetTranslatedValue()),
-            new(SchemaObjectDisplayFormat.Extended.ToString("D"), SchemaObjectDisplayFormat.Extended.GetTranslatedValue()),
-            new(SchemaObjectDisplayFormat.Json.ToString("D"),     SchemaObjectDisplayFormat.Json.GetTranslatedValue()),
-            new(SchemaObjectDisplayFormat.Xml.ToString("D"),      SchemaObjectDisplayFormat.Xml.GetTranslatedValue()),
+            new(SchemaObjectDisplayFormat.Caption.ToString("D"),  SchemaObjectDisplayFormat.Caption.GetTranslatedValue()),
+            new(SchemaObjectDisplayFormat.Name.ToString("D"), SchemaObjectDisplayFormat.Name.GetTranslatedValue()),
+            new(SchemaObjectDisplayFormat.CaptionName.ToString("D"),     SchemaObjectDisplayFormat.CaptionName.GetTranslatedValue()),
+            new(SchemaObjectDisplayFormat.NameCaption.ToString("D"),      SchemaObjectDisplayFormat.NameCaption.GetTranslatedValue()),
         };
     }
 

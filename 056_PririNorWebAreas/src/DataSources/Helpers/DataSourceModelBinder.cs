@@ -39,18 +39,18 @@ namespace PririNor.Web.Areas.DataSources.Helpers
 		{
 			switch (dataSourceType)
 			{
-				case DataSourceType.NavDb:
-				case DataSourceType.NavODataService:
-				case DataSourceType.BusinessCentralDb:
-				case DataSourceType.BusinessCentralODataService:
+				case DataSourceType.NavisionSql:
+				case DataSourceType.NavWebServices:
+				case DataSourceType.BusinessCentralSql:
+				case DataSourceType.BusinessCentralWebServicesOnPrem:
 					return typeof (NavSqlDataSourceViewModel);
-				case DataSourceType.NavWebService:
-				case DataSourceType.BusinessCentralApi:
-				case DataSourceType.BusinessCentralSoap:
+				case DataSourceType.NavisionWebService:
+				case DataSourceType.BusinessCentralWebServicesCloud:
+				case DataSourceType.BusinessCentral:
 					return typeof (NavWebServiceDataSourceViewModel);
-				case DataSourceType.Gp:
+				case DataSourceType.GreatPlains:
 					return typeof (GpDataSourceViewModel);
-				case DataSourceType.GpRemoteDataService:
+				case DataSourceType.GreatPlainsRemoteDataService:
 					return typeof (GpRemoteDataServiceDataSourceViewModel);
 				case DataSourceType.Cube:
 					return typeof (CubeDataSourceViewModel);
@@ -58,7 +58,7 @@ namespace PririNor.Web.Areas.DataSources.Helpers
 					return typeof (WarehouseDataSourceViewModel);
 				case DataSourceType.WarehouseRemoteDataService:
 					return typeof (WarehouseRemoteDataServiceDataSourceViewModel);
-				case DataSourceType.NavRemoteDataService:
+				case DataSourceType.NavisionRemoteDataService:
 					return typeof (NavRemoteDataServiceDataSourceViewModel);
 				default:
 					throw new System.InvalidOperationException(DataSourceTypePropertyName);
@@ -73,22 +73,22 @@ namespace PririNor.Web.Areas.DataSources.Helpers
 		{
 			switch (dataSourceType)
 			{
-				case DataSourceType.NavDb:
-				case DataSourceType.NavWebService:
-				case DataSourceType.NavODataService:
-				case DataSourceType.NavRemoteDataService:
+				case DataSourceType.NavisionSql:
+				case DataSourceType.NavisionWebService:
+				case DataSourceType.NavWebServices:
+				case DataSourceType.NavisionRemoteDataService:
 					// NavRemoteDataService shares the Nav licence with the other Nav types.
 					if (!SessionWrapper.IsNavLicensed) throw new System.InvalidOperationException(StringResources.UnlicensedMessage);
 					break;
-				case DataSourceType.BusinessCentralDb:
+				case DataSourceType.BusinessCentralSql:
 				// BusinessCentralSoap has no case here, so it is accepted without a Business
 				// Central licence check.
-				case DataSourceType.BusinessCentralApi:
-				case DataSourceType.BusinessCentralODataService:
+				case DataSourceType.BusinessCentralWebServicesCloud:
+				case DataSourceType.BusinessCentralWebServicesOnPrem:
 					if (!SessionWrapper.IsBusinessCentralLicensed) throw new System.InvalidOperationException(StringResources.UnlicensedMessage);
 					break;
-				case DataSourceType.Gp:
-				case DataSourceType.GpRemoteDataService:
+				case DataSourceType.GreatPlains:
+				case DataSourceType.GreatPlainsRemoteDataService:
 					if (!SessionWrapper.IsGpLicensed) throw new System.InvalidOperationException(StringResources.UnlicensedMessage);
 					break;
 				case DataSourceType.Warehouse:

@@ -408,7 +408,7 @@ namespace PririNor.Web.Areas.DataSources.Helpers
                 {
                     // Credentials show only under Windows authentication; Default and Office365
                     // hide them.
-                    return authenticationType == NavWebServiceAuthenticationType.Default || authenticationType == NavWebServiceAuthenticationType.Office365;
+                    return authenticationType == NavWebServiceAuthenticationType.Windows || authenticationType == NavWebServiceAuthenticationType.Office365;
                 }
 
                 if (propertyName.IsEquivalentTo("Domain"))
@@ -452,29 +452,29 @@ namespace PririNor.Web.Areas.DataSources.Helpers
                 if (propertyName.IsEquivalentTo("UserId") || propertyName.IsEquivalentTo("Password"))
                 {
                     // SQL credentials are hidden under Windows authentication and shown otherwise.
-                    return dataSource.AuthenticationType.Value == NavSqlAuthenticationType.Windows;
+                    return dataSource.AuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser;
                 }
 
                 if (propertyName.IsEquivalentTo("Domain"))
                 {
                     // Domain is shown only when the authentication type is Default.
-                    return !(dataSource.AuthenticationType.Value == NavSqlAuthenticationType.Default);
+                    return !(dataSource.AuthenticationType.Value == NavSqlAuthenticationType.WindowsOtherUser);
                 }
 
                 if (propertyName.IsEquivalentTo("NavUserId") || propertyName.IsEquivalentTo("NavPassword"))
                 {
                     // Nav credentials show only when the user role type is Credentials.
-                    return !(dataSource.UserRoleType.Value == NavSqlUserRoleType.Credentials);
+                    return !(dataSource.UserRoleType.Value == NavSqlUserRoleType.NavUser);
                 }
 
                 if (propertyName.IsEquivalentTo("MultitenantAppUserId") || propertyName.IsEquivalentTo("MultitenantAppPassword"))
                 {
-                    return dataSource.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.Windows;
+                    return dataSource.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser;
                 }
 
                 if (propertyName.IsEquivalentTo("MultitenantAppDomain"))
                 {
-                    return !(dataSource.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.Default);
+                    return !(dataSource.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.WindowsOtherUser);
                 }
 
                 // These web-service and key settings never show on a Nav SQL source.
@@ -517,13 +517,13 @@ namespace PririNor.Web.Areas.DataSources.Helpers
                 {
                     // User, password and domain all show only for UserNameAndPassword
                     // authentication.
-                    return !(dataSource.AuthenticationType.Value == NavRemoteServiceAuthenticationType.UserNameAndPassword);
+                    return !(dataSource.AuthenticationType.Value == NavRemoteServiceAuthenticationType.WindowsOtherUser);
                 }
 
                 if (propertyName.IsEquivalentTo("NavUserId") || propertyName.IsEquivalentTo("NavPassword"))
                 {
                     // Nav credentials show only for NavCredentials authentication.
-                    return !(dataSource.AuthenticationType.Value == NavRemoteServiceAuthenticationType.NavCredentials);
+                    return !(dataSource.AuthenticationType.Value == NavRemoteServiceAuthenticationType.NavUser);
                 }
 
                 // Manually hide WindowsAuthentication provider because it is covered by AuthenticationType.
@@ -547,7 +547,7 @@ namespace PririNor.Web.Areas.DataSources.Helpers
             {
                 // The drilldown server is needed by both non-default drilldown types, so it is
                 // hidden only for Default.
-                return drilldownType == NavDrilldownType.Default;
+                return drilldownType == NavDrilldownType.Grid;
             }
 
             if (propertyName.IsEquivalentTo("RoleTailoredClientDrilldownPort") ||

@@ -236,7 +236,7 @@ namespace PririNor.Web.Areas.DataSources.Models
                 case DataSourceType.DynamicsSaasSqlMulti:
                     return new NavSqlDataSourceViewModel((NavSqlDataSourceInfo) dataSourceInfo, users);
 
-                case DataSourceType.NavWebService:
+                case DataSourceType.NavisionWebService:
                 case DataSourceType.DynamicsSaasWebService:
                 case DataSourceType.DynamicsEveryWebService:
                     return new NavWebServiceDataSourceViewModel((NavWebServiceDataSourceInfo) dataSourceInfo, users);

@@ -655,7 +655,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
                     Identity userIdentity = serviceClient.ReadCurrentUserIdentity();
 
                     // All Global Permissions + All Group Permissions + Selected Users Permissions
-                    identities = serviceClient.ReadReportSharingIdentities()
+                    identities = serviceClient.ReadReportSharingIdentities(null)
                         .Where(i => i.Identity.Id != userIdentity.Id || i.Identity.Type == IdentityType.Group);
 
                     Dictionary<Guid, IEnumerable<ReportSharingIdentity>> reportSharingDictionary = new Dictionary<Guid, IEnumerable<ReportSharingIdentity>>();
@@ -687,17 +687,17 @@ namespace PririNor.Web.Areas.Reports.Controllers
 
                     viewModel.ForEach(vm =>
                     {
-                        vm.SharedStatus = SharedCollectionStatus.NotShared;
+                        vm.SharedStatus = SharedCollectionStatus.None;
 
                         // Check if it is completely shared across all the Reports
                         if (reportSharingDictionary.All(entry => entry.Value.Any(i => i.Identity.Id == vm.Id && i.Identity.Type == vm.Type)))
                         {
-                            vm.SharedStatus = SharedCollectionStatus.CompletelyShared;
+                            vm.SharedStatus = SharedCollectionStatus.All;
                         }
                         else if (reportSharingDictionary.Any(entry => entry.Value.Any(i => i.Identity.Id == vm.Id && i.Identity.Type == vm.Type)))
                         {
                             // Else must be partially shared
-                            vm.SharedStatus = SharedCollectionStatus.PartiallyShared;
+                            vm.SharedStatus = SharedCollectionStatus.Some;
                         }
 
                     });
@@ -827,7 +827,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
                         // The flag sets true once any report is in process and never goes back to
                         // false. A report whose current version has no LastRunInfo counts as not
                         // running.
-                        isRunningfound |= report.CurrentVersion.LastRunInfo != null && report.CurrentVersion.LastRunInfo.Status == ReportStatus.InProcess;
+                        isRunningfound |= report.CurrentVersion.LastRunInfo != null && report.CurrentVersion.LastRunInfo.Status == ReportStatus.Started;
                         resultReports.Add(new ReportViewModel(report));
                     }
                     return Json(new
@@ -966,7 +966,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
             // holds path separators, wildcards or dots that would clash with the extension.
             // Example: "Q1/Q2 Sales.v2" becomes "Q1_Q2 Sales_v2". A null name makes Regex.Replace
             // throw.
-            var invalidCharacters = new Regex(@"[\\/:\*\?""<>\|~#%&\{\}\.]");
+            var invalidCharacters = new System.Text.RegularExpressions.Regex(@"[\\/:\*\?""<>\|~#%&\{\}\.]");
             return invalidCharacters.Replace(reportName, "_");
         }
     }

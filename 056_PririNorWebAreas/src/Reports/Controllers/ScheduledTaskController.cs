@@ -18,7 +18,6 @@ using System.Linq;
 using System.Net;
 using System.ServiceModel;
 using System.Web.Mvc;
-using BelviDor.Accounts.Shared.Models;
 using Newtonsoft.Json;
 
 
@@ -174,7 +173,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
                         var scheduledTask = reportService.ReadScheduledTask(id);
                         var scheduledTaskViewModel = new ScheduledTaskViewModel(scheduledTask);
 
-                        if (scheduledTaskViewModel.TaskStatus.StatusCode == (int)ReportStatus.Running)
+                        if (scheduledTaskViewModel.TaskStatus.StatusCode == (int)ReportStatus.Started)
                         {
                             return Json(new { IsRunning = true });
                         }            
@@ -638,7 +637,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
                             var viewModel = new ScheduledTaskViewModel(t);
                             if (!SessionWrapper.CurrentUser.IsAdmin || (SessionWrapper.CurrentUser.IsAdmin && t.Owner.Id == SessionWrapper.CurrentUser.Id))
                             {
-                                if (t.Reports.Any(r => client.ReadUserReportAccessStatus(r.Id) != UserReportAccessStatus.FullAccess))
+                                if (t.Reports.Any(r => client.ReadUserReportAccessStatus(r.Id) != UserReportAccessStatus.HasAccess))
                                 {
                                     viewModel.TaskStatus.StatusCode = (int)ReportStatus.ScheduledTasksRequiringAttention;
                                     viewModel.TaskStatus.StatusDescription =

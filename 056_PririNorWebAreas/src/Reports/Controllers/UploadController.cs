@@ -57,8 +57,8 @@ namespace PririNor.Web.Areas.Reports.Controllers
                     }
 
                     //Create report upload context
-                    var reportContext = new ReportUploadContext(ReportUploadSource.Portal, Guid.NewGuid(), parentFolderId,
-                        contentFile.FileName, string.Empty, fileBytes, ReportUploadType.AskUser,
+                    var reportContext = new ReportUploadContext(ReportUploadSource.WebPortal, Guid.NewGuid(), parentFolderId,
+                        contentFile.FileName, string.Empty, fileBytes, ReportUploadType.New,
                         dataSourceId, company);
 
                     //Upload report
@@ -91,7 +91,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
                     var fileBytes = new byte[0];
 
                     //Create report upload context
-                    var reportContext = new ReportUploadContext(ReportUploadSource.Portal, reportId, parentFolderId,
+                    var reportContext = new ReportUploadContext(ReportUploadSource.WebPortal, reportId, parentFolderId,
                         reportName, string.Empty, fileBytes, reportUploadType,
                         report.DataSourceId, report.Company);
 
@@ -117,10 +117,10 @@ namespace PririNor.Web.Areas.Reports.Controllers
                     var filter = new ReadReportsFilter();
                     // Switching and Duplicating reports are returned in the list but do not set
                     // the Uploading flag; only Saved and Uploading do.
-                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Uploading);
-                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Switching);
-                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Duplicating);
-                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Saved);
+                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Processing);
+                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Processing);
+                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Processing);
+                    filter.AllowedVersionStatuses.Add(ReportVersionStatus.Ready);
 
                     // Each result is wrapped in ReportViewModel, which throws if an item is not a
                     // Report.
@@ -134,8 +134,8 @@ namespace PririNor.Web.Areas.Reports.Controllers
                                 Uploading =
                                     reportList.Any(
                                         r =>
-                                            r.CurrentVersion.StatusCode == (int)ReportVersionStatus.Saved ||
-                                            r.CurrentVersion.StatusCode == (int)ReportVersionStatus.Uploading),
+                                            r.CurrentVersion.StatusCode == (int)ReportVersionStatus.Ready ||
+                                            r.CurrentVersion.StatusCode == (int)ReportVersionStatus.Processing),
                                 Reports = reportList
                             },
                             JsonRequestBehavior.AllowGet);

@@ -46,10 +46,10 @@ namespace PririNor.Web.Areas.Reports.Helpers
 			// reaches the default branch and throws with the field name.
 			switch ((RecurrenceType)value)
 			{
-				case RecurrenceType.OneTime:
+				case RecurrenceType.Daily:
 					recurrenceViewModel = typeof(RecurrenceBaseViewModel);
 					break;
-				case RecurrenceType.Minutes:
+				case RecurrenceType.Minutely:
 					recurrenceViewModel = typeof(MinutelyRecurrenceViewModel);
 					break;
 				case RecurrenceType.Hourly:

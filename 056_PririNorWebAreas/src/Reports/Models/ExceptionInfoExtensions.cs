@@ -10,7 +10,7 @@ namespace PririNor.Web.Areas.Reports.Models
 
         public static string GetExceptionMessage(this ExceptionInfo info)
         {
-            return info == null ? string.Empty : info.Deserialize().GetTelrirexErrorMessage();
+            return info == null ? string.Empty : info.Deserialize().GetJetErrorMessage();
         }
 
         #endregion

@@ -1,4 +1,3 @@
-using Telrirex.Services.Shared.Models.Folders;
 using System;
 using System.Reflection;
 

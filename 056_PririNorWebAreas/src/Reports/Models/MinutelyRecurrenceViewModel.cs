@@ -5,7 +5,6 @@ using System.Web;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using GartaDex.Resources;
-using GartaDex.Models;
 
 namespace PririNor.Web.Areas.Reports.Models
 {

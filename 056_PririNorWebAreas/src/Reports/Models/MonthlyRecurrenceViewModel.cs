@@ -6,7 +6,6 @@ using System.Web;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using GartaDex.Resources;
-using GartaDex.Models;
 
 namespace PririNor.Web.Areas.Reports.Models
 {
@@ -58,7 +57,7 @@ namespace PririNor.Web.Areas.Reports.Models
             RecurrenceDayId = 1;
             DayOfWeekFrequencyTypeId = (int)ScheduledTaskDayOfWeekFrequencyType.First;
             DayOfWeekTypeId = (int)ScheduledTaskDayOfWeekType.Day;
-            MonthlyScheduleTypeId = (int)MonthlyScheduleType.DayOfMonth;
+            MonthlyScheduleTypeId = (int)MonthlyScheduleType.SpecificDay;
         }
 
         public MonthlyRecurrenceViewModel(MonthlySchedule recurrenceModel)
@@ -69,9 +68,9 @@ namespace PririNor.Web.Areas.Reports.Models
             MonthlyScheduleTypeId = (int)recurrenceModel.MonthlyScheduleType;
             // Fields that do not belong to the stored schedule type are reset to their defaults,
             // so changing the type in the form starts from known values.
-            RecurrenceDayId = recurrenceModel.MonthlyScheduleType == MonthlyScheduleType.DayOfMonth ? recurrenceModel.RecurrenceDay : 1;
-            DayOfWeekFrequencyTypeId = recurrenceModel.MonthlyScheduleType == MonthlyScheduleType.DayOfWeek ? (int)recurrenceModel.FrequencyType : (int)ScheduledTaskDayOfWeekFrequencyType.First;
-            DayOfWeekTypeId = recurrenceModel.MonthlyScheduleType == MonthlyScheduleType.DayOfWeek ? (int)recurrenceModel.DayOfWeekType : (int)ScheduledTaskDayOfWeekType.Day;
+            RecurrenceDayId = recurrenceModel.MonthlyScheduleType == MonthlyScheduleType.SpecificDay ? recurrenceModel.RecurrenceDay : 1;
+            DayOfWeekFrequencyTypeId = recurrenceModel.MonthlyScheduleType == MonthlyScheduleType.LiteralDay ? (int)recurrenceModel.FrequencyType : (int)ScheduledTaskDayOfWeekFrequencyType.First;
+            DayOfWeekTypeId = recurrenceModel.MonthlyScheduleType == MonthlyScheduleType.LiteralDay ? (int)recurrenceModel.DayOfWeekType : (int)ScheduledTaskDayOfWeekType.Day;
         }
 
         /// <summary> Converts the Recurrence View Model to a Recurrence Model </summary>
@@ -87,7 +86,7 @@ namespace PririNor.Web.Areas.Reports.Models
 
             // The day of the month is kept only for the DayOfMonth type; the weekday fields are
             // copied whatever the type.
-            model.RecurrenceDay = model.MonthlyScheduleType == MonthlyScheduleType.DayOfMonth ? RecurrenceDayId : 1;
+            model.RecurrenceDay = model.MonthlyScheduleType == MonthlyScheduleType.SpecificDay ? RecurrenceDayId : 1;
             model.DayOfWeekType = (ScheduledTaskDayOfWeekType)DayOfWeekTypeId;
             model.FrequencyType = (ScheduledTaskDayOfWeekFrequencyType)DayOfWeekFrequencyTypeId;
 

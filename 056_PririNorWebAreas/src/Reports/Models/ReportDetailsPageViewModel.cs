@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using PririNor.Web.Models;
 using Telrirex.Services.Shared.Models;
 
 namespace PririNor.Web.Areas.Reports.Models

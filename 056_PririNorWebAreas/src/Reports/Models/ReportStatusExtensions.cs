@@ -11,12 +11,12 @@ namespace PririNor.Web.Areas.Reports.Models
         {
             switch (status)
             {
-                case ReportStatus.Running:
+                case ReportStatus.Started:
                     return StringResources.RunningCaption;
-                case ReportStatus.Completed:
+                case ReportStatus.Complete:
                     return StringResources.CompleteCaption;
-                case ReportStatus.Failed:
-                case ReportStatus.ExecProcessStatusFailed:
+                case ReportStatus.Error:
+                case ReportStatus.FatalError:
                     return StringResources.ErrorCaption;
                 case ReportStatus.Cancelled:
                     return StringResources.CancelledCaption;

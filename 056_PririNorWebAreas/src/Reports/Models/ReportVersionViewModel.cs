@@ -1,7 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Reflection;
-using PririNor.Web.Models;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using GartaDex.Resources;
@@ -49,7 +48,7 @@ namespace PririNor.Web.Areas.Reports.Models
 
             // A name conflict shows the fixed conflict message even when an exception is stored;
             // otherwise the message is empty when none is stored.
-            if (servicesModel.Status == ReportVersionStatus.Conflict)
+            if (servicesModel.Status == ReportVersionStatus.NameConflict)
             {
                 this.ErrorMessage = StringResources.ReportNameConflictMessage;
             }
@@ -214,7 +213,7 @@ namespace PririNor.Web.Areas.Reports.Models
                 // unless that run succeeded. This compares the version status against the
                 // ReportStatus value, so both enums must keep matching numbers.
                 if (this.StatusCode == (int) ReportStatus.Cancelled
-                    && this.LastRunInfo.StatusCode != (int) ReportStatus.Succeeded)
+                    && this.LastRunInfo.StatusCode != (int) ReportStatus.Complete)
                 {
                     return ReportStatus.Cancelled.ToCaptionString();
                 }
@@ -236,7 +235,7 @@ namespace PririNor.Web.Areas.Reports.Models
                 // Must stay in step with LastRunStatus so the code and caption agree;
                 // ScheduledTaskStatus reads this code to combine task status.
                 if (this.StatusCode == (int) ReportStatus.Cancelled
-                    && this.LastRunInfo.StatusCode != (int) ReportStatus.Succeeded)
+                    && this.LastRunInfo.StatusCode != (int) ReportStatus.Complete)
                 {
                     return (int) ReportStatus.Cancelled;
                 }

@@ -164,8 +164,8 @@ namespace PririNor.Web.Areas.Reports.Models
                 {
                     // Both a succeeded and a failed last run allow download; any other run status,
                     // such as one still in progress, denies it.
-                    if (CurrentVersion.LastRunStatusCode == (int)ReportRunStatus.Succeeded ||
-                        CurrentVersion.LastRunStatusCode == (int)ReportRunStatus.Failed)
+                    if (CurrentVersion.LastRunStatusCode == (int)ReportStatus.Complete ||
+                        CurrentVersion.LastRunStatusCode == (int)ReportStatus.Error)
                     {
                         return true;
                     }

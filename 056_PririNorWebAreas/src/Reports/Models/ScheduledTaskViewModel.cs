@@ -5,7 +5,6 @@ using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 using PririNor.Web.Helpers;
-using PririNor.Web.Models;
 using Telrirex.Services.Shared.Models;
 using GartaDex.Resources;
 
@@ -26,7 +25,7 @@ namespace PririNor.Web.Areas.Reports.Models
         {
             Name = StringResources.NewScheduledTaskCaption;
             IsEnabled = true;
-            RecurrenceTypeId = (int)Services.Shared.Models.RecurrenceType.DayInterval;
+            RecurrenceTypeId = (int)Telrirex.Services.Shared.Models.RecurrenceType.Daily;
             Recurrence = new RecurrenceBaseViewModel();
             // The default constructor reads the current session, so it needs an active signed-in
             // user and must not be used for model binding outside a request.
@@ -318,16 +317,16 @@ namespace PririNor.Web.Areas.Reports.Models
             // view model.
             switch (recurrenceType)
             {
-                case RecurrenceType.MinuteInterval:
+                case RecurrenceType.Minutely:
                     return new MinutelyRecurrenceViewModel((MinutelySchedule)recurrenceModel);
 
-                case RecurrenceType.HourInterval:
+                case RecurrenceType.Hourly:
                     return new HourlyRecurrenceViewModel((HourlySchedule)recurrenceModel);
 
                 case RecurrenceType.Weekly:
                     return new WeeklyRecurrenceViewModel((WeeklySchedule)recurrenceModel);
 
-                case RecurrenceType.MonthInterval:
+                case RecurrenceType.Monthly:
                     return new MonthlyRecurrenceViewModel((MonthlySchedule)recurrenceModel);
 
                 default:
@@ -374,7 +373,7 @@ namespace PririNor.Web.Areas.Reports.Models
                 ReportStatus status;
                 if (reportViewModels == null || !reportViewModels.Any())
                 {
-                    status = ReportStatus.NotRun;
+                    status = ReportStatus.NeverRun;
                 }
                 else
                 {
@@ -382,13 +381,13 @@ namespace PririNor.Web.Areas.Reports.Models
                     // Precedence is Succeeded, Failed, TimedOut, Cancelled: one succeeding report
                     // marks the whole task Succeeded even if others failed. E.g. reports at Failed
                     // and Succeeded give Succeeded.
-                    if (reportsList.Any(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.Succeeded))
+                    if (reportsList.Any(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.Complete))
                     {
-                        status = ReportStatus.Succeeded;
+                        status = ReportStatus.Complete;
                     }
-                    else if (reportsList.Any(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.Failed))
+                    else if (reportsList.Any(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.Error))
                     {
-                        status = ReportStatus.Failed;
+                        status = ReportStatus.Error;
                     }
                     else if (reportsList.Any(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.TimedOut))
                     {
@@ -401,8 +400,8 @@ namespace PririNor.Web.Areas.Reports.Models
                     else
                     {
                         // Only all-NotRun reports give NotRun; any mix of other codes gives Other.
-                        bool notRun = reportsList.All(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.NotRun);
-                        status = notRun ? ReportStatus.NotRun : ReportStatus.Other;
+                        bool notRun = reportsList.All(r => r.CurrentVersion.LastRunStatusCode == (int)ReportStatus.NeverRun);
+                        status = notRun ? ReportStatus.NeverRun : ReportStatus.Other;
                     }
                 }
                 this.StatusCode = (int)status;

@@ -15,7 +15,6 @@ using PririNor.Web.Areas.ReportsApp.Helpers;
 using PririNor.Web.Areas.ReportsApp.Models;
 using PririNor.Web.Controllers;
 using PririNor.Web.Helpers;
-using PririNor.Web.Hubs;
 using Telrirex.Services.Client.Clients;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Web;
@@ -542,7 +541,7 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
                     // Only basic user groups other than the current owner are offered. The display
                     // name falls back to Name when FullName is null.
                     var identities = dataSourceServiceClient.ReadIdentities()
-                        .Where(i => i.Type == IdentityType.BasicUserGroup && i.Id != currentOwnerId)
+                        .Where(i => i.Type == IdentityType.Group && i.Id != currentOwnerId)
                         .Select(u => new
                         {
                             Id = u.Id,

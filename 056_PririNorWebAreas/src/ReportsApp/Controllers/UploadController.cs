@@ -102,10 +102,10 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
                     // Only versions in these four statuses are read. The uploading flag is true
                     // while any of them is pending or in progress.
                     var readReportsFilter = new ReadReportsFilter();
-                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.PopulateCompleted);
-                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.Verified);
-                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.UploadPending);
-                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.UploadInProgress);
+                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.Ready);
+                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.Ready);
+                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.Uploaded);
+                    readReportsFilter.AllowedVersionStatuses.Add(ReportVersionStatus.Processing);
 
                     //return the report and its status
                     //-since the client is not getting any updates regarding what report has uploaded or not
@@ -113,8 +113,8 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
                     var returnValsReport = allReports.Select(r => new ReportViewModel(r)).ToList();
 
                     var uploading = returnValsReport.Any(r =>
-                        r.CurrentVersion.StatusCode == (int)ReportVersionStatus.UploadPending ||
-                        r.CurrentVersion.StatusCode == (int)ReportVersionStatus.UploadInProgress);
+                        r.CurrentVersion.StatusCode == (int)ReportVersionStatus.Uploaded ||
+                        r.CurrentVersion.StatusCode == (int)ReportVersionStatus.Processing);
 
                     return Json(new { UploadingFiles = uploading, Reports = returnValsReport }, JsonRequestBehavior.AllowGet);
                 }

@@ -357,9 +357,9 @@ namespace PririNor.Web.Areas.Settings.Controllers
                 var identities = serviceClient.ReadIdentitiesWithPermissions().Select(i => new IdentityViewModel
                 {
                     Uuid = i.Uuid,
-                    HasBudgetOwnerPermission = i.WebPermissions.Contains(PermissionType.Operator),
-                    HasFolderAdminPermission = i.WebPermissions.Contains(PermissionType.Admin),
-                    HasReportChangeOwnerPermission = i.WebPermissions.Contains(PermissionType.Owner)
+                    HasBudgetOwnerPermission = i.WebPermissions.Contains(PermissionType.EditBudgets),
+                    HasFolderAdminPermission = i.WebPermissions.Contains(PermissionType.FolderAdmin),
+                    HasReportChangeOwnerPermission = i.WebPermissions.Contains(PermissionType.ReportChangeOwner)
                 }).ToArray();
 
                 var content = JsonConvert.SerializeObject(identities, new JsonSerializerSettings

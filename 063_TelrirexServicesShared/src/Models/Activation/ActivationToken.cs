@@ -238,6 +238,17 @@ namespace Telrirex.Services.Shared.Models.Activation
 		}
 
 		/// <summary>
+		/// Gets the activation budgeting license keys (read by the web app, 056); empty unless the
+		/// activation grants budgeting.
+		/// </summary>
+		[DataMember]
+		public StringCollection BudgetingLicenseNumbers
+		{
+			get { return myBudgetingLicenseNumbers ?? (myBudgetingLicenseNumbers = new StringCollection()); }
+			private set { myBudgetingLicenseNumbers = value; }
+		}
+
+		/// <summary>
 		/// Gets the license status.
 		/// </summary>
 		[DataMember]
@@ -366,6 +377,7 @@ namespace Telrirex.Services.Shared.Models.Activation
 		private StringCollection myEnterpriseLicenseNumbers;
 		private StringCollection myMobileLicenseNumbers;
 		private StringCollection myBusinessCentralLicenseNumbers;
+		private StringCollection myBudgetingLicenseNumbers;
 		private StringCollection mySynapseWithFandScLicenseNumbers;
 		private LicenseFeatureDictionary myLicensedFeatures;
 		#endregion

@@ -12,7 +12,20 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 		InProgress,
 		PendingApproval,
 		Approved,
-		Complete
+		Complete,
+		// Names the service tier (060) uses.
+		Saved,
+		Submitted,
+		Rejected,
+		Review,
+		Contribute,
+		DataEntry,
+		New,
+		Unassigned,
+		Locked,
+		Inactive,
+		Open,
+		Cancelled
 	}
 
 	public enum BudgetAssignmentRole
@@ -47,13 +60,19 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 		Accounts,
 		Periods,
 		Dimensions,
-		DimensionValues
+		DimensionValues,
+		// Names the service tier (060) uses.
+		FormLineCodes
 	}
 
 	public enum BudgetNotificationType
 	{
 		AfterDeadline,
-		BeforeDeadline
+		BeforeDeadline,
+		// Names the service tier (060) uses.
+		AssignmentIdentified,
+		Reminder,
+		Deadline
 	}
 
 	[Serializable]
@@ -61,7 +80,9 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 	public enum BudgetPeriodType
 	{
 		Monthly,
-		Custom
+		Custom,
+		// Names the service tier (060) uses.
+		Annual
 	}
 
 	[Serializable]
@@ -70,13 +91,22 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 	{
 		NAV,
 		GP,
-		Generic
+		Generic,
+		// Names the service tier (060) uses.
+		Loading,
+		Manual,
+		Excel
 	}
 
 	public enum CompletionType
 	{
 		Self,
-		User
+		User,
+		// Names the service tier (060) uses.
+		AllContributorsComplete,
+		OwnerApprovalUploadOwner,
+		Schedule,
+		Repeat
 	}
 
 	public enum EntryType

@@ -81,6 +81,13 @@ namespace Telrirex.Services.Shared.Models.Budgeting
         public bool IsCurrentUserApprover { get; set; }
         [DataMember]
         public bool IsCurrentUserContributor { get; set; }
+        /// <summary>
+        /// The user id of the contributor and of the approver; -1 when nobody is assigned.
+        /// </summary>
+        [DataMember]
+        public long ContributorId { get; set; }
+        [DataMember]
+        public long ApproverId { get; set; }
 
         public ExtensionDataObject ExtensionData { get; set; }
 
@@ -221,6 +228,10 @@ namespace Telrirex.Services.Shared.Models.Budgeting
                 return false;
             }
 
+            if(ContributorId != other.ContributorId || ApproverId != other.ApproverId) {
+                return false;
+            }
+
             return true;
         }
 
@@ -252,6 +263,8 @@ namespace Telrirex.Services.Shared.Models.Budgeting
                 IsExcelEntryRequired.GetHashCode() +
                 IsCurrentUserContributor.GetHashCode() +
                 IsCurrentUserApprover.GetHashCode() +
+                ContributorId.GetHashCode() +
+                ApproverId.GetHashCode() +
                 Files.Sum((file) => file != null ? file.GetHashCode() : 0) +
                 Owners.Sum(ownerId => ownerId.GetHashCode()) +
                 FormFilters.Sum(filter => filter.GetHashCode()) +

@@ -34,6 +34,17 @@ namespace Telrirex.Services.Shared.Models.Email
 
         public IEnumerable<BudgetFormAssignmentFileModel> Files { get; set; }
 
+        /// <summary>
+        /// One user per role, as the service tier's e-mails name them: the contributor, the first
+        /// approver and the first owner; -1 and an empty name when nobody holds the role.
+        /// </summary>
+        public long ContributorId => Contributor?.Id ?? -1;
+        public string ContributorName => Contributor?.Name ?? string.Empty;
+        public long ApproverId => Approvers?.FirstOrDefault()?.Id ?? -1;
+        public string ApproverName => Approvers?.FirstOrDefault()?.Name ?? string.Empty;
+        public long OwnerId => Owners?.FirstOrDefault()?.Id ?? -1;
+        public string OwnerName => Owners?.FirstOrDefault()?.Name ?? string.Empty;
+
         #endregion
         #region Constructors
 
@@ -51,7 +62,7 @@ namespace Telrirex.Services.Shared.Models.Email
             Id = assignment.Id;
             Name = assignment.Name;
             
-            Contributor = new AssignmentUser( assignment.Contributor );
+            Contributor = assignment.Contributor == null ? null : new AssignmentUser( assignment.Contributor );
             // Approvers and Owners are left as lazy queries, so each enumeration builds new
             // AssignmentUser objects from the source lists.
             Approvers = assignment.Approvers.Select(a => new AssignmentUser( a ));

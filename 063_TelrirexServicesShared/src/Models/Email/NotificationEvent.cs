@@ -16,6 +16,9 @@ namespace Telrirex.Services.Shared.Models.Email
 		BudgetAssignmentChange,
 		BudgetAssignmentUserRemoval,
 		BudgetAssignmentComment,
-		BudgetOwnerChange
+		BudgetOwnerChange,
+
+		// Names the web app (056) uses.
+		SchedulingChanged
 	}
 }

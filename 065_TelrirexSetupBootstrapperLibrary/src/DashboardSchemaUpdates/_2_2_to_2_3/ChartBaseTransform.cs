@@ -15,9 +15,9 @@ namespace Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates._2_2_to_2_3
 
             switch(chart.ChartType)
             {
-                case ChartType.Bar:
-                case ChartType.Column:
-                case ChartType.Line:
+                case ChartType.BarChart:
+                case ChartType.ColumnChart:
+                case ChartType.LineChart:
                     // Throws InvalidCastException if these chart types carry options that are not
                     // CartesianChartOptions.
                     var options = (CartesianChartOptions) chart.DataVisualOptions;

@@ -14,7 +14,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates._2_2_to_2_3
             if (chart == null) throw new ArgumentNullException("chart");
 
             // we only update pie and doughnut charts here.
-            if (chart.ChartType != ChartType.Pie && chart.ChartType != ChartType.Donut) return;
+            if (chart.ChartType != ChartType.PieChart && chart.ChartType != ChartType.DonutChart) return;
             
             var options = (PieChartOptions)chart.DataVisualOptions;
             // An empty name means there is no such axis member, and the matching block below is

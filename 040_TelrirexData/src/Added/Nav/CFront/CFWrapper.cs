@@ -143,6 +143,12 @@ namespace Telrirex.Data.Nav.CFront
 		public bool FindRecord(int tableHandle, int recordHandle, string searchMethod) => throw NotAvailable();
 		public bool FindFirstRecord(int tableHandle, int recordHandle) => throw NotAvailable();
 		public short NextRecord(int tableHandle, int recordHandle, short step) => throw NotAvailable();
+		public void Date_2_YMD(IntPtr year, IntPtr month, IntPtr day, IntPtr closing, uint date) => throw NotAvailable();
+		public void String_2_Date(IntPtr date, byte[] value) => throw NotAvailable();
+		public void DateFormula_2_String(byte[] value, short size, IntPtr dateFormula) => throw NotAvailable();
+		public void String_2_DateFormula(byte[] dateFormula, short size, byte[] value) => throw NotAvailable();
+		public void Datetime_2_YMDHMST(IntPtr year, IntPtr month, IntPtr day, IntPtr hour, IntPtr minute, IntPtr second, IntPtr thousandths, IntPtr dateTime) => throw NotAvailable();
+		public void String_2_Datetime(IntPtr dateTime, byte[] value) => throw NotAvailable();
 
 		#endregion
 	}

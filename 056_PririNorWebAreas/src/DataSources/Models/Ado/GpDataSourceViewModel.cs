@@ -7,7 +7,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Ado
 	using GartaDex;
 	using GartaDex.Resources;
 
-	/// <summary>View model representing a data source of type <see cref="DataSourceType.Gp"/>.</summary>
+	/// <summary>View model representing a data source of type <see cref="DataSourceType.GreatPlains"/>.</summary>
 	[Obfuscation(Exclude = true)]
 	public class GpDataSourceViewModel : AdoDataSourceViewModel
 	{

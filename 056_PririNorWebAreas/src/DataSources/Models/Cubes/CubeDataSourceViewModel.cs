@@ -29,8 +29,8 @@ namespace PririNor.Web.Areas.DataSources.Models.Cubes
 					// Option values are the enum's numeric form ("D"), so a posted value binds
 					// back to CubeAuthenticationType. The list is built on first read and reused
 					// for the life of this instance.
-					myAuthenticationTypes.Add(new DropdownItemViewModel(CubeAuthenticationType.PasswordCredentials.ToString("D"), EnumExtensions.GetTranslatedValue(CubeAuthenticationType.PasswordCredentials, false), null, false));
-					myAuthenticationTypes.Add(new DropdownItemViewModel(CubeAuthenticationType.WindowsCredentials.ToString("D"), EnumExtensions.GetTranslatedValue(CubeAuthenticationType.WindowsCredentials, false), null, false));
+					myAuthenticationTypes.Add(new DropdownItemViewModel(CubeAuthenticationType.WindowsOtherUser.ToString("D"), EnumExtensions.GetTranslatedValue(CubeAuthenticationType.WindowsOtherUser, false), null, false));
+					myAuthenticationTypes.Add(new DropdownItemViewModel(CubeAuthenticationType.WindowsCurrentUser.ToString("D"), EnumExtensions.GetTranslatedValue(CubeAuthenticationType.WindowsCurrentUser, false), null, false));
 				}
 				return myAuthenticationTypes;
 			}

@@ -7,7 +7,7 @@ using Telrirex.Data.Shared.Nav;
 using PririNor.Web.Areas.DataSources.Controllers;
 using PririNor.Web.Areas.DataSources.Models;
 using GartaDex;
-using GartaDex.Extensions;
+using static GartaDex.Extensions;
 using GartaDex.Resources;
 using EnumExtensions = GartaDex.Resources.EnumExtensions;
 
@@ -122,22 +122,22 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
                     // For Business Central the product name is put before the translated label, so
                     // "X" becomes "Dynamics 365 Business Central X". Other types get the plain
                     // label.
-                    string webClientDrilldownTranslation = Type == DataSourceType.NavDynamics365BusinessCentral ? string.Format("{0} {1}", "Dynamics 365 Business Central", NavDrilldownType.WebClientDrilldown.GetTranslatedValue()) : NavDrilldownType.WebClientDrilldown.GetTranslatedValue();
-                    string webBasedServiceDrilldownTranslation = Type == DataSourceType.NavDynamics365BusinessCentral ? string.Format("{0} {1}", "Dynamics 365 Business Central", NavDrilldownType.WebBasedServicesDrilldown.GetTranslatedValue()) : NavDrilldownType.WebBasedServicesDrilldown.GetTranslatedValue();
+                    string webClientDrilldownTranslation = Type == DataSourceType.NavDynamics365BusinessCentral ? string.Format("{0} {1}", "Dynamics 365 Business Central", NavDrilldownType.WebClient.GetTranslatedValue()) : NavDrilldownType.WebClient.GetTranslatedValue();
+                    string webBasedServiceDrilldownTranslation = Type == DataSourceType.NavDynamics365BusinessCentral ? string.Format("{0} {1}", "Dynamics 365 Business Central", NavDrilldownType.RoleTailoredClient.GetTranslatedValue()) : NavDrilldownType.RoleTailoredClient.GetTranslatedValue();
 
                     myDrilldownTypes = new List<DropdownItemViewModel>();
                     // The no-drilldown option is always first, whatever the Type.
-                    myDrilldownTypes.Add(new DropdownItemViewModel(((int)NavDrilldownType.NoDrilldown).ToString("D"), NavDrilldownType.NoDrilldown.GetTranslatedValue()));
+                    myDrilldownTypes.Add(new DropdownItemViewModel(((int)NavDrilldownType.Grid).ToString("D"), NavDrilldownType.Grid.GetTranslatedValue()));
                     // Finance and Operations sources get only two options: no drilldown and
                     // web-based services. Web client drilldown is left out.
                     if (Type != DataSourceType.NavDynamics365FinanceOperations)
                     {
-                        myDrilldownTypes.Add(new DropdownItemViewModel(((int)NavDrilldownType.WebClientDrilldown).ToString("D"), webClientDrilldownTranslation));
+                        myDrilldownTypes.Add(new DropdownItemViewModel(((int)NavDrilldownType.WebClient).ToString("D"), webClientDrilldownTranslation));
                     }
 
                     // As in AuthenticationTypes, item values are the enum's integer as a decimal
                     // string, so the posted choice binds back to DrilldownType.
-                    myDrilldownTypes.Add(new DropdownItemViewModel(((int)NavDrilldownType.WebBasedServicesDrilldown).ToString("D"), webBasedServiceDrilldownTranslation));
+                    myDrilldownTypes.Add(new DropdownItemViewModel(((int)NavDrilldownType.RoleTailoredClient).ToString("D"), webBasedServiceDrilldownTranslation));
                 }
 
                 return myDrilldownTypes;
@@ -179,7 +179,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 
             // DefaultDomain must be set before LoadRtcDataSourceInfo, which passes it to
             // UpdateDomainSetting.
-            DefaultDomain = Helpers.SessionWrapper.Domain;
+            DefaultDomain = PririNor.Web.Helpers.SessionWrapper.Domain;
 
             // Drilldown fields and the domain are loaded only for RTC-based infos. For other infos
             // they keep their default values.
@@ -449,7 +449,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
                 // The caption follows the drilldown type stored in the info, not the one currently
                 // chosen in the view model. A change on the form shows the new caption only after
                 // it is saved.
-                if (info.DrilldownType.Value == NavDrilldownType.WebClientDrilldown)
+                if (info.DrilldownType.Value == NavDrilldownType.WebClient)
                 {
                     return StringResources.RTCDrilldownServerPropertyCaption;
                 }

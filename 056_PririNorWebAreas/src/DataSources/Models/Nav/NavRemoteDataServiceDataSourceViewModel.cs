@@ -6,7 +6,7 @@ using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Nav;
 using PririNor.Web.Helpers;
 using GartaDex;
-using GartaDex.Extensions;
+using static GartaDex.Extensions;
 using  GartaDex.Resources;
 
 namespace PririNor.Web.Areas.DataSources.Models.Nav
@@ -62,8 +62,8 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
                     // for a member with value 3. A posted choice therefore binds back to
                     // AuthenticationType as a number, and the translated caption is used only for
                     // display.
-                    myAuthenticationTypes.Add(new DropdownItemViewModel(((int)NavRemoteServiceAuthenticationType.Windows).ToString("D"), NavRemoteServiceAuthenticationType.Windows.GetTranslatedValue()));
-                    myAuthenticationTypes.Add(new DropdownItemViewModel(((int)NavRemoteServiceAuthenticationType.NavLegacy).ToString("D"), NavRemoteServiceAuthenticationType.NavLegacy.GetTranslatedValue()));
+                    myAuthenticationTypes.Add(new DropdownItemViewModel(((int)NavRemoteServiceAuthenticationType.WindowsCurrentUser).ToString("D"), NavRemoteServiceAuthenticationType.WindowsCurrentUser.GetTranslatedValue()));
+                    myAuthenticationTypes.Add(new DropdownItemViewModel(((int)NavRemoteServiceAuthenticationType.NavUser).ToString("D"), NavRemoteServiceAuthenticationType.NavUser.GetTranslatedValue()));
                 }
 
                 return myAuthenticationTypes;

@@ -4,9 +4,9 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 	using System.Collections.Generic;
 	using System.Reflection;
 	using System.Web.Mvc;
+	using Telrirex.Data.Shared;
 	using Telrirex.Data.Shared.Nav;
 	using PririNor.Web.Areas.Accounts.Models;
-	using PririNor.Web.Shared.Helpers;
 	using GartaDex;
 	using GartaDex.Resources;
 
@@ -44,9 +44,9 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 				{
 					myAuthenticationTypes = new List<DropdownItemViewModel>();
 
-					myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavSqlAuthenticationType.Windows).ToString("D"), NavSqlAuthenticationType.Windows.GetTranslatedValue(false)));
+					myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavSqlAuthenticationType.WindowsCurrentUser).ToString("D"), NavSqlAuthenticationType.WindowsCurrentUser.GetTranslatedValue(false)));
 					myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavSqlAuthenticationType.SqlServer).ToString("D"), NavSqlAuthenticationType.SqlServer.GetTranslatedValue(false)));
-					myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavSqlAuthenticationType.ConfigurationDefault).ToString("D"), NavSqlAuthenticationType.ConfigurationDefault.GetTranslatedValue(false)));
+					myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavSqlAuthenticationType.WindowsOtherUser).ToString("D"), NavSqlAuthenticationType.WindowsOtherUser.GetTranslatedValue(false)));
 				}
 
 				return myAuthenticationTypes;
@@ -63,8 +63,8 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 				{
 					myUserRoleTypes = new List<DropdownItemViewModel>();
 
-					myUserRoleTypes.Add(new DropdownItemViewModel(((Int32) NavSqlUserRoleType.Sql).ToString("D"), NavSqlUserRoleType.Sql.GetTranslatedValue(false)));
-					myUserRoleTypes.Add(new DropdownItemViewModel(((Int32) NavSqlUserRoleType.Windows).ToString("D"), NavSqlUserRoleType.Windows.GetTranslatedValue(false)));
+					myUserRoleTypes.Add(new DropdownItemViewModel(((Int32) NavSqlUserRoleType.NavUser).ToString("D"), NavSqlUserRoleType.NavUser.GetTranslatedValue(false)));
+					myUserRoleTypes.Add(new DropdownItemViewModel(((Int32) NavSqlUserRoleType.WindowsCurrentUser).ToString("D"), NavSqlUserRoleType.WindowsCurrentUser.GetTranslatedValue(false)));
 				}
 
 				return myUserRoleTypes;

@@ -4,6 +4,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 	using System.Collections.Generic;
 	using System.Reflection;
 	using System.Web.Mvc;
+	using Telrirex.Data.Shared;
 	using Telrirex.Data.Shared.Nav;
 	using PririNor.Web.Areas.Accounts.Models;
 	using GartaDex;
@@ -43,15 +44,15 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 
 					if (Type == DataSourceType.NavOdata)
 					{
-						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.Odata).ToString("D"), NavWebServiceAuthenticationType.Odata.GetTranslatedValue(false)));
+						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.UserName).ToString("D"), NavWebServiceAuthenticationType.UserName.GetTranslatedValue(false)));
 					}
 					else
 					{
 						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.NavUserPassword).ToString("D"), NavWebServiceAuthenticationType.NavUserPassword.GetTranslatedValue(false)));
-						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.WindowsNative).ToString("D"), NavWebServiceAuthenticationType.WindowsNative.GetTranslatedValue(false)));
+						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.Windows).ToString("D"), NavWebServiceAuthenticationType.Windows.GetTranslatedValue(false)));
 						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.Office365).ToString("D"), NavWebServiceAuthenticationType.Office365.GetTranslatedValue(false)));
-						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.AccessKey).ToString("D"), NavWebServiceAuthenticationType.AccessKey.GetTranslatedValue(false)));
-						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.ActiveDirectory).ToString("D"), NavWebServiceAuthenticationType.ActiveDirectory.GetTranslatedValue(false)));
+						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.AccessControlService).ToString("D"), NavWebServiceAuthenticationType.AccessControlService.GetTranslatedValue(false)));
+						myAuthenticationTypes.Add(new DropdownItemViewModel(((Int32) NavWebServiceAuthenticationType.Dynamics365).ToString("D"), NavWebServiceAuthenticationType.Dynamics365.GetTranslatedValue(false)));
 					}
 				}
 
@@ -75,7 +76,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 			{
 				// With access-key authentication the password field holds the access key, so its
 				// caption changes.
-				if (AuthenticationType == NavWebServiceAuthenticationType.AccessKey)
+				if (AuthenticationType == NavWebServiceAuthenticationType.AccessControlService)
 				{
 					return StringResources.WebServiceAccessKeyPropertyCaption;
 				}
@@ -104,7 +105,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 			// enum value.
 			KeyAlgorithm = (NavKeyAlgorithm) dataSourceInfo.KeyAlgorithm;
 			MaxMessageSize = dataSourceInfo.MaxMessageSize;
-			PageSize = dataSourceInfo.PageSize;
+			PageSize = dataSourceInfo.PageSizeV2;
 
 			// OData sources always use SSL for web service and drilldown, whatever is stored.
 			if (Type == DataSourceType.NavOdata)
@@ -177,7 +178,7 @@ namespace PririNor.Web.Areas.DataSources.Models.Nav
 
 			webServiceInfo.KeyAlgorithm.Value = KeyAlgorithm;
 			webServiceInfo.WebServiceTimeout.Value = WebServiceTimeout;
-			webServiceInfo.PageSize.Value = PageSize;
+			webServiceInfo.PageSizeV2.Value = PageSize;
 			webServiceInfo.MaxMessageSize.Value = MaxMessageSize;
 
 			// Base settings are applied after KeyAlgorithm, timeout, page size and message size.

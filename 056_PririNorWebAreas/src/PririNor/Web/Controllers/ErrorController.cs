@@ -1,5 +1,4 @@
 using PririNor.Web.Helpers;
-using PririNor.Web.Models;
 using GartaDex;
 using System;
 using System.Web;

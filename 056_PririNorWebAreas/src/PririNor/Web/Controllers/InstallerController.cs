@@ -26,7 +26,7 @@ namespace PririNor.Web.Controllers
             // writes it. This depends on whether the stream's lifetime is tied to the client.
             using (client)
             {
-                return GetInstallerContentResult(client.DownloadTelrirexInstaller());
+                return GetInstallerContentResult(client.DownloadJetInstaller());
             }
         }
 

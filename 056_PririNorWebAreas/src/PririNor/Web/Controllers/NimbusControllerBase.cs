@@ -10,7 +10,6 @@ using System.Text;
 using PririNor.Web.Areas.Accounts.Helpers;
 using PririNor.Web.Areas.Accounts.Models;
 using PririNor.Web.Helpers;
-using PririNor.Web.Services;
 using Telrirex.Services.Shared.Models;
 using BelviDor.Accounts.Client;
 using Telrirex.Services.Shared;

@@ -179,8 +179,9 @@ namespace BelviDor.Database.Entities
             var ownerId = budgetEntity.OwnerId ?? -1;
 
             var budget = new BudgetModel(budgetEntity.Id, budgetEntity.Name, budgetEntity.Description, dataSourceModel,
-                budgetEntity.Company, budgetEntity.CreatedDate, ownerId)
+                budgetEntity.Company, budgetEntity.CreatedDate)
             {
+                IsCurrentUserOwner = ownerId == userId,
                 IsCurrentUserAuthorized = ownerId == userId || budgetEntity.Users.Any(u => u.Id == userId)
             };
 
@@ -327,11 +328,8 @@ namespace BelviDor.Database.Entities
                 Status = (BudgetAssignmentStatus) assignment.Status,
                 FormId = assignment.FormId,
                 ContributorId = contributor?.Id ?? -1,
-                ContributorName = !string.IsNullOrWhiteSpace(contributor?.FullName) ? contributor?.FullName : contributor?.Name ?? string.Empty,
+                Contributor = contributor?.ToIdentity(),
                 ApproverId = approver?.Id ?? -1,
-                ApproverName = !string.IsNullOrWhiteSpace(approver?.FullName) ? approver?.FullName : approver?.Name ?? string.Empty,
-                OwnerName = !string.IsNullOrWhiteSpace(owner?.FullName) ? owner?.FullName : owner?.Name ?? string.Empty,
-                OwnerId = owner?.Id ?? -1,
                 BudgetId = assignment.Form?.Budget?.Id ?? -1,
                 BudgetName = assignment.Form?.Budget?.Name ?? string.Empty,
                 EntryType = (EntryType) assignment.EntryType,
@@ -351,6 +349,12 @@ namespace BelviDor.Database.Entities
                                                         DateTime.MinValue));
             }
 
+            // The approver and the owner are the single users of their roles.
+            if (approver != null)
+                assignmentModel.Approvers.Add(approver.ToIdentity());
+            if (owner != null)
+                assignmentModel.Owners.Add(owner.ToIdentity());
+
             assignment.Form?.FormDimensions.Where(d => !d.IsColumn).ForEach(d => assignmentModel.FormFilters.Add(new KeyValuePair<string, string>(d.Dimension.Name, assignment.Form?.DimensionValues.FirstOrDefault(v => v.DimensionId == d.DimensionId)?.Value ?? string.Empty)));
             assignmentModel.Files.AddRange(assignment.Files.Select(f => new BudgetFormAssignmentFileModel(f.Id, f.Name, f.AssignmentId)));
             return assignmentModel;
@@ -369,20 +373,20 @@ namespace BelviDor.Database.Entities
             {
                 Name = assignment.Name,
                 LastAutoSave = DateTime.UtcNow,
-                Deadline = DateTime.UtcNow.ToNextHalfHourIncrement(),
+                Deadline = DateUtility.ToNextHalfHourIncrement(DateTime.UtcNow),
                 CompletionType = assignment.CompletionType,
                 Status = assignment.CompletionType == (short)CompletionType.OwnerApprovalUploadOwner ? (short)BudgetAssignmentStatus.New : (short)BudgetAssignmentStatus.Unassigned,
-                EntryType = (short) EntryType.FormEntry,
+                EntryType = (short) EntryType.Web,
                 IsExcelEntryRequired = assignment.IsExcelEntryRequired,
-                Instructions = workItemDetails[WorkItemDetail.Instructions] ? assignment.Instructions : string.Empty,
-                BudgetingAmount = workItemDetails[WorkItemDetail.PlanningAmount] ? assignment.BudgetingAmount : decimal.Zero,
+                Instructions = workItemDetails[WorkItemDetail.AssignmentMessage] ? assignment.Instructions : string.Empty,
+                BudgetingAmount = workItemDetails[WorkItemDetail.BudgetAllocation] ? assignment.BudgetingAmount : decimal.Zero,
                 BudgetStructureNode = node
             };
 
             // The workItemDetails dictionary must contain the keys Assignees, Files, Instructions
             // and PlanningAmount, or indexing it throws. Assignees are always carried over for
             // OwnerApprovalUploadOwner.
-            if (assignment.CompletionType == (short) CompletionType.OwnerApprovalUploadOwner || workItemDetails[WorkItemDetail.Assignees])
+            if (assignment.CompletionType == (short) CompletionType.OwnerApprovalUploadOwner || workItemDetails[WorkItemDetail.UsersAndGroups])
             {
                 var contributor = assignment.Contributors.FirstOrDefault();
                 var approver = assignment.Approvers.FirstOrDefault();
@@ -394,7 +398,7 @@ namespace BelviDor.Database.Entities
                     assignmentCopy.Approvers = new[] { approver };
             }
 
-            if (workItemDetails[WorkItemDetail.Files])
+            if (workItemDetails[WorkItemDetail.Attachments])
                 assignmentCopy.Files.AddRange(assignment.Files.Select(f => new BudgetFormAssignmentFile{Name = f.Name, BudgetFormAssignmentFileData = new BudgetFormAssignmentFileData{Data = f.BudgetFormAssignmentFileData.Data} }));
 
             return assignmentCopy;
@@ -500,7 +504,7 @@ namespace BelviDor.Database.Entities
 
             if (dashboardEntity.LockingUser != null)
             {
-                model.DashboardLock.Type = currentUser.Id == dashboardEntity.LockingUser.Id ? DashboardLockType.LockedByCurrentUser : DashboardLockType.LockedByOtherUser;
+                model.DashboardLock.Type = currentUser.Id == dashboardEntity.LockingUser.Id ? DashboardLockType.CurrentUser : DashboardLockType.OtherUser;
                 model.DashboardLock.LockingUser = dashboardEntity.LockingUser.ToModel();
             }
 
@@ -570,7 +574,7 @@ namespace BelviDor.Database.Entities
 
                 // Indexing "Server" requires that a Gp data source always has a flat (not
                 // collection) setting with that name.
-                if (dataSource.Type == (int)DataSourceType.Gp)
+                if (dataSource.Type == (int)DataSourceType.GreatPlains)
                     settings.IsDoubleHopDataSource = IsDoubleHop(settings.Settings["Server"].Value, machine);
             }
 
@@ -1156,7 +1160,7 @@ namespace BelviDor.Database.Entities
 
             var identity = new Identity(user.Id, user.Domain, user.Name, (SecurityLevel)user.Type, user.CanCreateDataSources, uuid: user.Uuid,
                 fullName: user.FullName, emailAddress: user.EmailAddress, 
-                ceipUserId: user.CeipUserId, ceipOptIn: user.CeipOptIn, o365EmailAddress: user.O365EmailAddress)
+                ceipUserId: user.CeipUserId, ceipOptIn: user.CeipOptIn, office365Email: user.O365EmailAddress)
             {
                 IsGroupUser = user.IsGroupUser
             };
@@ -1201,7 +1205,7 @@ namespace BelviDor.Database.Entities
                     var chartBase = visualEntity.Model.FromJson<ChartBase>();
                     // Bubble chart types are read a second time as BubbleChart, so their extra
                     // fields are kept.
-                    if (chartBase.ChartType == ChartType.BubbleFinancial || chartBase.ChartType == ChartType.Bubble)
+                    if (chartBase.ChartType == ChartType.BubbleFinancial || chartBase.ChartType == ChartType.BubbleChart)
                     {
                         var bubbleChart = visualEntity.Model.FromJson<BubbleChart>();
                         return bubbleChart;                
@@ -1213,9 +1217,9 @@ namespace BelviDor.Database.Entities
                     return visualEntity.Model.FromJson<RangeSlicer>();
                 case VisualType.Slicer:
                     return visualEntity.Model.FromJson<Slicer>();
-                case VisualType.ImageVisual:
+                case VisualType.Image:
                     return visualEntity.Model.FromJson<ImageVisual>();
-                case VisualType.TextVisual:
+                case VisualType.Text:
                     return visualEntity.Model.FromJson<TextVisual>();
                 case VisualType.PerformanceTile:
                     return visualEntity.Model.FromJson<PerformanceTile>();

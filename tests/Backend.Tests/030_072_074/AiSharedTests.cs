@@ -1,0 +1,70 @@
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using GartaDex;
+using Moq;
+using Newtonsoft.Json.Linq;
+using Telrirex.AI.Shared;
+using Telrirex.AI.Shared.Models;
+using Xunit;
+
+namespace Backend.Tests.AiShared
+{
+    public class AiSharedTests
+    {
+        [Fact]
+        public void Answer_to_the_grouped_report_schema_reads_into_the_report_specs()
+        {
+            JToken schema = JObject.Parse(FunctionSignatures.GetCreateGroupedReportFunctionSignature())["parameters"]["properties"];
+            Assert.Contains("userSpecified", schema["filters"]["items"]["required"].Values<string>());
+            Assert.Contains("Count", schema["options"]["properties"]["aggregates"]["items"]["properties"]["function"]["enum"].Values<string>());
+            JObject answer = JObject.Parse(@"{
+                ""filters"": [ { ""tableName"": ""Sales Header"", ""field"": ""No."", ""expression"": ""==10000"", ""userSpecified"": false } ],
+                ""options"": { ""showSubtotals"": true, ""aggregates"": [ { ""field"": ""No_"", ""function"": ""Count"", ""label"": ""Invoice Count"" } ] } }");
+
+            var filter = new FilterSpec((JObject)answer["filters"][0]);
+            var options = new GroupingOptions((JObject)answer["options"]);
+
+            Assert.Equal("10000", filter.Expression);
+            Assert.Equal("Invoice Count", options.Aggregates.Single().Title);
+            Assert.True(options.ShowSubtotals);
+            Assert.False(options.ShowGrandTotal);
+            Assert.Empty(options.Sort);
+        }
+
+        [Fact]
+        public void Collection_check_reads_404_as_missing_and_throws_on_401()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Task serving = Task.Run(() =>
+            {
+                for (int i = 0; i < 2; i++)
+                {
+                    HttpListenerContext context = server.GetContext();
+                    bool authorized = context.Request.Headers["Authorization"] == "Bearer token";
+                    context.Response.StatusCode = authorized && context.Request.Url.AbsolutePath == "/collections/c1" ? 404 : 401;
+                    context.Response.Close();
+                }
+            });
+            var service = new AiCollectionService(Mock.Of<IAiTokenProvider>(p => p.AiReportAssistUrl == url.TrimEnd('/') && p.GetAiToken(true) == "token"));
+
+            try
+            {
+                Assert.False(service.IsCollectionExists("c1"));
+                Assert.Throws<JobCompletionException>(() => service.IsCollectionExists("c2"));
+            }
+            finally
+            {
+                serving.Wait(5000);
+                server.Stop();
+            }
+        }
+    }
+}

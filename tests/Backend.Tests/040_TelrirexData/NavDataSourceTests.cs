@@ -1,0 +1,73 @@
+using System;
+using System.Globalization;
+using GartaDex;
+using Telrirex.Data;
+using Telrirex.Data.Ado;
+using Telrirex.Data.Nav;
+using Telrirex.Data.Shared;
+using Telrirex.Data.Shared.Ado;
+using Telrirex.Data.Shared.Nav;
+using Xunit;
+
+namespace Backend.Tests.TelrirexData
+{
+    /// <summary>
+    /// The NAV data sources as the factory builds them, and the filter parser the NAV SQL source
+    /// uses to turn NAV filters into the filters of its SQL queries. (The SQL Server the NAV SQL
+    /// source reads is not available here.)
+    /// </summary>
+    public class NavDataSourceTests
+    {
+        private static string Parse(NavFieldInfo field, string filter)
+        {
+            var parser = new NavSqlFilterParser(new NavDataSourceSchema());
+            return parser.Parse(new NavFilterInfo<string>(field, filter), CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void Factory_builds_the_data_source_of_each_kind_of_info()
+        {
+            var odbc = new AdoDataSourceInfo("Odbc");
+            odbc.AdoConnectionString.Value = "Provider=MSDASQL;Extended Properties=\"Driver={PostgreSQL Unicode}\"";
+
+            using (var navSql = JetDataSourceFactory.CreateDataSource(new NavSqlDataSourceInfo("NavSql")))
+            using (var navWebService = JetDataSourceFactory.CreateDataSource(new NavWebServiceDataSourceInfo("NavWs")))
+            using (var navRemote = JetDataSourceFactory.CreateDataSource(new NavRemoteServiceDataSourceInfo("NavRemote")))
+            using (var ado = JetDataSourceFactory.CreateDataSource(odbc))
+            {
+                Assert.IsType<NavSqlDataSource>(navSql);
+                Assert.IsType<NavWebServiceDataSource>(navWebService);
+                Assert.IsType<NavRemoteServiceDataSource>(navRemote);
+                Assert.IsType<OdbcDataSource>(ado);
+            }
+
+            Assert.Throws<ArgumentNullException>(() => JetDataSourceFactory.CreateDataSource(null));
+        }
+
+        [Fact]
+        public void Parses_ranges_alternatives_and_closing_dates()
+        {
+            Assert.Equal("10000..20000|30000", Parse(new NavFieldInfo(1, "No.", NavFieldType.Code, 20), "10000..20000|30000"));
+            Assert.Equal("01/01/2025..12/31/2025", Parse(new NavFieldInfo(2, "Posting Date", NavFieldType.Date), "01/01/25..12/31/25"));
+            Assert.Equal("..C12/31/2025", Parse(new NavFieldInfo(2, "Posting Date", NavFieldType.Date), "..C12/31/25"));
+        }
+
+        [Fact]
+        public void Stores_date_formulas_with_unit_codes_and_reads_WD_as_one_unit()
+        {
+            var formula = new NavFieldInfo(3, "Due Date Calculation", NavFieldType.DateFormula);
+
+            Assert.Equal("\u0001\u0005+1\u0002", Parse(formula, "CM+1D"));
+            Assert.Equal("1\u0003", Parse(formula, "1WD"));
+        }
+
+        [Fact]
+        public void Rejects_a_decimal_beyond_the_NAV_range()
+        {
+            var amount = new NavFieldInfo(4, "Amount", NavFieldType.Decimal);
+
+            Assert.Equal("<5&>1", Parse(amount, "<5&>1"));
+            Assert.Throws<InvalidFilterException>(() => Parse(amount, "1000000000000000"));
+        }
+    }
+}

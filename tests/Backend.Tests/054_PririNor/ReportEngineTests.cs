@@ -1,0 +1,107 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using OfficeOpenXml;
+using PririNor;
+using PririNor.Conversion;
+using PririNor.Engine;
+using PririNor.Functions;
+using PririNor.Models;
+using ExecutionContext = PririNor.ExecutionContext;
+using Telrirex.Data.Shared;
+using Telrirex.Services.Shared.Models;
+using Xunit;
+
+namespace Backend.Tests.PririNorTests
+{
+    public class ReportEngineTests
+    {
+        /// <summary>
+        /// Converts the workbook and runs the engine on it in an English culture (TEXT reads the
+        /// thread's UI culture), as the application does.
+        /// </summary>
+        private static ReportStatus Run(ExcelPackage package, Action<ReportModel> prepare = null)
+        {
+            CultureInfo uiCulture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = CultureInfo.GetCultureInfo("en-US");
+            package.Workbook.FormulaParserManager.LoadFunctionModule(new FunctionModule());
+            ReportModel report = new WorkbookConverter().Convert(package.Workbook);
+            try
+            {
+                using (ExecutionContext.Begin(report, package, new DataSourceInfo[] { new NoDataSourceInfo() }, new NoDataSourceInfo().Name, null, defaultCultureID: 1033))
+                {
+                    prepare?.Invoke(report);
+                    return ReportEngine.Run(report);
+                }
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = uiCulture;
+            }
+        }
+
+        [Fact]
+        public void Run_CalculatesFormulasAndEngineFunctions()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B2"].Formula = "1+2";
+                sheet.Cells["B3"].Formula = "TEXT(1234.5,\"0.00\")";
+                sheet.Cells["B4"].Formula = "DAYS(\"2020-03-01\",\"2020-02-01\")";
+
+                Assert.Equal(ReportStatus.Complete, Run(package));
+
+                Assert.Equal(3d, Convert.ToDouble(sheet.Cells["B2"].Value));
+                Assert.Equal("1234.50", sheet.Cells["B3"].Value);
+                Assert.Equal(29d, Convert.ToDouble(sheet.Cells["B4"].Value));
+            }
+        }
+
+        [Fact]
+        public void Run_RowReplicatorCopiesItsRegionForEachResult()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B3"].Formula = "\"a\"";
+                sheet.Cells["C3"].Formula = "B3&\"!\"";
+                sheet.Cells["B5"].Value = "Total";
+
+                var status = Run(package, report =>
+                {
+                    report.Sheets[0].RowReplicators.Add(new ReplicatorModel { Type = FunctionType.RowReplicator, SheetName = "Report", Row = 3, Column = 2, Region = 1 });
+                    // The anchor's function leaves its rows here; an NL("Rows",...) anchor does so from a data source.
+                    ExecutionContext.Instance.LastResult = new object[] { "a", "b", "c" };
+                });
+
+                Assert.Equal(ReportStatus.Complete, status);
+                Assert.Equal(new object[] { "a", "b", "c" }, new[] { 3, 4, 5 }.Select(r => sheet.Cells[r, 2].Value).ToArray());
+                Assert.Equal("c!", sheet.Cells["C5"].Value);
+                Assert.Contains("Auto", sheet.Cells["A4"].Text);
+                Assert.Equal("Total", sheet.Cells["B7"].Value);
+            }
+        }
+
+        [Fact]
+        public void Convert_NestsRowReplicatorsByRegionAndFlagsOnesThatOverrun()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B3"].Formula = "NL(\"Rows=3\",\"Customer\",\"No.\")";
+                sheet.Cells["C4"].Formula = "NL(\"Rows\",\"Item\",\"No.\")";
+                sheet.Cells["C5"].Formula = "NL(\"Rows=2\",\"Item\",\"No.\")";
+
+                SheetModel model = new WorkbookConverter().Convert(package.Workbook).Sheets.Single();
+
+                ReplicatorModel top = Assert.Single(model.RowReplicators);
+                Assert.Equal(3, top.Region);
+                Assert.Equal(new[] { 4, 5 }, top.ChildReplicators.Select(c => c.Row));
+                Assert.True(model.ContainsJetFunctions);
+                Assert.Equal(new CellModel("Report", 5, 3), model.InvalidRowReplicatorRegionCell);
+            }
+        }
+    }
+}

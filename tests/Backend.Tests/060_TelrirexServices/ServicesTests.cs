@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Claims;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Backend.Tests.BelviDor;
+using BelviDor.Accounts.Core.Services;
+using BelviDor.Accounts.Shared;
+using BelviDor.Accounts.Wcf;
+using GartaDex.Identity;
+using Quartz;
+using Quartz.Impl;
+using Telrirex.Services;
+using Telrirex.Services.Client.Clients;
+using Telrirex.Services.Client.MessageHeaderProviders;
+using Telrirex.Services.Shared;
+using Telrirex.Services.Shared.MessageInspectors;
+using Telrirex.Services.Shared.Models;
+using Telrirex.Services.Shared.Models.Email;
+using Telrirex.Services.WebBehaviors;
+using Xunit;
+
+namespace Backend.Tests.ServicesPart
+{
+    public class ServicesTests
+    {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        // Mono's client runtime has no ClientMessageInspectors, so the contract's client inspector
+        // (version and application headers) is added here.
+        private class ClientInspector : IEndpointBehavior
+        {
+            public void AddBindingParameters(ServiceEndpoint endpoint, System.ServiceModel.Channels.BindingParameterCollection parameters) { }
+            public void ApplyClientBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.ClientRuntime runtime) => runtime.MessageInspectors.Add(new SoapClientMessageInspector());
+            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher dispatcher) { }
+            public void Validate(ServiceEndpoint endpoint) { }
+        }
+
+        // The service hosts use https (a certificate on the port); here the same builder runs on http.
+        [Fact]
+        public void System_service_answers_a_wcf_client_on_loopback_and_reports_the_unreachable_database()
+        {
+            string address = $"http://127.0.0.1:{FreePort()}/Jet.Services/SystemService/";
+            ServiceHost host = new ServiceHostBuilder<SystemService>(new[] { new Uri(address) })
+                .ConfigureContract<ISystemService>(c => c["v1.0"] = new BasicHttpBinding())
+                .Build();
+            host.Open();
+            try
+            {
+                var client = new SystemServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding(), new EndpointAddress(address + "v1.0"));
+                client.Endpoint.Behaviors.Add(new ClientInspector());
+
+                Exception error = Record.Exception(() => client.TestServiceConnection());
+
+                Assert.IsType<FaultException<TestConnectionFault>>(error.InnerException ?? error);
+            }
+            finally
+            {
+                host.Abort();
+            }
+        }
+
+        private class AccountsProvider : System.ServiceModel.Dispatcher.IInstanceProvider
+        {
+            public static readonly InMemoryAccounts Store = new InMemoryAccounts();
+
+            public object GetInstance(InstanceContext instanceContext) => new AccountsApi(new UserService(Store, Store), new GroupService(Store, Store));
+            public object GetInstance(InstanceContext instanceContext, System.ServiceModel.Channels.Message message) => GetInstance(instanceContext);
+            public void ReleaseInstance(InstanceContext instanceContext, object instance) { }
+        }
+
+        [Fact]
+        public void Accounts_api_answers_json_and_an_accounts_error_as_400_with_its_code()
+        {
+            string address = $"http://127.0.0.1:{FreePort()}/Jet.Services/AccountsApi/";
+            ServiceHost host = new ServiceHostBuilder<AccountsApi>(new[] { new Uri(address) })
+                .ConfigureContract<IAccountsApi>(c => c["v1.0"] = new WebHttpBinding())
+                .AddServiceBehavior(new JetWebServiceBehavior<AccountsProvider>())
+                .Build();
+            host.Open();
+            try
+            {
+                var request = (HttpWebRequest)WebRequest.Create(address + $"v1.0/users/{Guid.NewGuid()}/logins/Google");
+                request.Method = "DELETE";
+                var response = (HttpWebResponse)Assert.Throws<WebException>(() => request.GetResponse()).Response;
+                string body = new StreamReader(response.GetResponseStream()).ReadToEnd();
+
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+                Assert.Equal("application/json", response.ContentType);
+                Assert.Contains($"\"Code\":{AccountsErrorCodes.InvalidLoginType}", body);
+            }
+            finally
+            {
+                host.Abort();
+            }
+        }
+
+        [Fact]
+        public void A_daily_task_is_scheduled_with_its_next_run_and_removed_again()
+        {
+            IScheduler scheduler = new StdSchedulerFactory().GetScheduler().Result;
+            typeof(ScheduledEventMaster).GetField("myScheduler", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, scheduler);
+            DateTime start = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddDays(2).AddHours(6), DateTimeKind.Utc);
+            var task = new ScheduledTask { Id = 42, Name = "Month end", IsEnabled = true, TimeZone = "Etc/UTC" };
+            task.SetRecurrence(RecurrenceType.Daily, start, 1);
+
+            ScheduledTask scheduled = ScheduledEventMaster.ScheduleEvent(task, ScheduledTaskJob.BuildJob(task));
+            var jobKey = new JobKey("42", ScheduledTaskJob.GroupKey);
+            int triggers = scheduler.GetTriggersOfJob(jobKey).Result.Count;
+            ScheduledEventMaster.DeleteScheduledEvent(42, ScheduledTaskJob.GroupKey);
+
+            Assert.Equal(start, scheduled.NextRunTime);
+            Assert.Equal(1, triggers);
+            Assert.False(scheduler.CheckExists(jobKey).Result);
+        }
+
+        [Fact]
+        public void Smtp_mailer_delivers_a_report_mail_to_a_loopback_smtp_server()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Task<string> server = Task.Run(() => ServeOneMail(listener));
+            var message = new MessageInfo(new[] { new EmailAddress("Ann", "ann@example.test"), new EmailAddress("", " ") }, new EmailAddress("Jet", "jet@example.test"), "Sales report", "&lt;b&gt;Ready&lt;/b&gt;");
+            message.Attachments.Add(new AttachmentInfo(new MemoryStream(new byte[] { 1, 2, 3 }), "Sales.xlsx", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet"));
+
+            new SmtpMailer("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 10000, false).Send(message);
+            string received = server.Result;
+            listener.Stop();
+
+            Assert.Contains("RCPT TO:<ann@example.test>", received);
+            Assert.Single(message.To);
+            Assert.Contains("Subject: Sales report", received);
+            Assert.Contains("<b>Ready</b>", received);
+            Assert.Contains("Sales.xlsx", received);
+        }
+
+        private static string ServeOneMail(TcpListener listener)
+        {
+            using (TcpClient client = listener.AcceptTcpClient())
+            using (NetworkStream stream = client.GetStream())
+            {
+                var reader = new StreamReader(stream, Encoding.ASCII);
+                var writer = new StreamWriter(stream, Encoding.ASCII) { AutoFlush = true, NewLine = "\r\n" };
+                var received = new StringBuilder();
+                writer.WriteLine("220 localhost ESMTP");
+                bool data = false;
+                for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                {
+                    received.AppendLine(line);
+                    if (data)
+                    {
+                        if (line == ".")
+                        {
+                            data = false;
+                            writer.WriteLine("250 queued");
+                        }
+                    }
+                    else if (line.StartsWith("EHLO"))
+                        writer.WriteLine("250 localhost");
+                    else if (line.StartsWith("DATA"))
+                    {
+                        data = true;
+                        writer.WriteLine("354 go on");
+                    }
+                    else if (line.StartsWith("QUIT"))
+                    {
+                        writer.WriteLine("221 bye");
+                        break;
+                    }
+                    else
+                        writer.WriteLine("250 ok");
+                }
+
+                return received.ToString();
+            }
+        }
+
+        // Without SQL Server each service job runs up to the database connection. The jobs run on a
+        // thread of their own: Mono's WCF can leave a finished ambient transaction on pool threads.
+        [Fact]
+        public void Service_jobs_run_as_the_signed_in_user_up_to_the_database_connection()
+        {
+            var identity = new ClaimsIdentity(new[]
+            {
+                new Claim("tid", Guid.NewGuid().ToString()), new Claim("uid", Guid.NewGuid().ToString()),
+                new Claim("jst_login_username", "CORP\\ann"), new Claim("sub", "ann"), new Claim("idp", "Jet"), new Claim("role", "user")
+            }, "Jet");
+            var jobs = new Action[]
+            {
+                () => new DataSourceService().ReadDataSources(),
+                () => new ReportService().ReadScheduledTasks(false),
+                () => new BudgetService().ReadBudgets(),
+                () => new DashboardService().ReadDashboards(),
+                () => new ActivationServiceProxy().GetActivationToken(),
+                () => ScheduledTaskJob.ExecuteTask(42, new SmtpMailer("127.0.0.1", 25, 1000, false), Guid.NewGuid()),
+            };
+            var errors = new List<Exception>();
+            var thread = new Thread(() =>
+            {
+                Thread.CurrentPrincipal = new JetPrincipal(identity);
+                errors.AddRange(jobs.Select(Record.Exception));
+            });
+            thread.Start();
+            thread.Join();
+
+            Assert.All(errors, error => Assert.Contains(Chain(error), e => e is System.Data.SqlClient.SqlException));
+        }
+
+        private static IEnumerable<Exception> Chain(Exception error)
+        {
+            for (; error != null; error = error.InnerException)
+                yield return error;
+        }
+    }
+}
