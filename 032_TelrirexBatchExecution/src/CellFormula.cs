@@ -38,7 +38,7 @@ namespace Telrirex.BatchExecution
             {
                 FunctionToken token = Tokenizer[i];
                 int prefixLength;
-                if (token.Type == FunctionTokenType.Function && token.Subtype == FunctionTokenSubtype.Function && IsJetFunction(token.Value, out prefixLength))
+                if (token.Type == FunctionTokenType.Function && token.Subtype == FunctionTokenSubtype.Start && IsJetFunction(token.Value, out prefixLength))
                 {
                     stringPrefixesFound = true;
                     // Position minus the token length is taken as the token's start in the text.

@@ -155,12 +155,12 @@ namespace Telrirex.BatchExecution
         {
             JetLogger.Instance.Log();
 
-            Mediator.Instance.RegisterAction(MediatorNotifications.OnInsertRows, (Action<String, Int32, Int32>) InsertRows);
-            Mediator.Instance.RegisterAction(MediatorNotifications.OnInsertColumns, (Action<String, Int32, Int32>) InsertColumns);
-            Mediator.Instance.RegisterAction(MediatorNotifications.OnCopyRows, (Action<String, Int32, Int32, Int32, Int32>) CopyRows);
-            Mediator.Instance.RegisterAction(MediatorNotifications.OnCopyColumns, (Action<String, Int32, Int32, Int32, Int32>) CopyColumns);
-            Mediator.Instance.RegisterAction(MediatorNotifications.OnCopySheet, (Action<String, String[], Point>) CopySheet);
-            Mediator.Instance.RegisterAction(MediatorNotifications.OnChangeSheetName, (Action<String, String>) ChangeSheetName);
+            Mediator.Instance.RegisterAction(MediatorNotifications.InsertRows, (Action<String, Int32, Int32>) InsertRows);
+            Mediator.Instance.RegisterAction(MediatorNotifications.InsertColumns, (Action<String, Int32, Int32>) InsertColumns);
+            Mediator.Instance.RegisterAction(MediatorNotifications.CopyRows, (Action<String, Int32, Int32, Int32, Int32>) CopyRows);
+            Mediator.Instance.RegisterAction(MediatorNotifications.CopyColumns, (Action<String, Int32, Int32, Int32, Int32>) CopyColumns);
+            Mediator.Instance.RegisterAction(MediatorNotifications.CopySheet, (Action<String, String[], Point>) CopySheet);
+            Mediator.Instance.RegisterAction(MediatorNotifications.ChangeSheetName, (Action<String, String>) ChangeSheetName);
         }
 
         /// <summary> Adds the specified address to the collection of Jet function locations. </summary>
@@ -632,12 +632,12 @@ namespace Telrirex.BatchExecution
 
                     // Handlers are unregistered per notification for this instance, matching the
                     // six registrations in the constructor.
-                    Mediator.Instance.UnregisterAction(MediatorNotifications.OnInsertRows, this);
-                    Mediator.Instance.UnregisterAction(MediatorNotifications.OnInsertColumns, this);
-                    Mediator.Instance.UnregisterAction(MediatorNotifications.OnCopyRows, this);
-                    Mediator.Instance.UnregisterAction(MediatorNotifications.OnCopyColumns, this);
-                    Mediator.Instance.UnregisterAction(MediatorNotifications.OnCopySheet, this);
-                    Mediator.Instance.UnregisterAction(MediatorNotifications.OnChangeSheetName, this);
+                    Mediator.Instance.UnregisterAction(MediatorNotifications.InsertRows, this);
+                    Mediator.Instance.UnregisterAction(MediatorNotifications.InsertColumns, this);
+                    Mediator.Instance.UnregisterAction(MediatorNotifications.CopyRows, this);
+                    Mediator.Instance.UnregisterAction(MediatorNotifications.CopyColumns, this);
+                    Mediator.Instance.UnregisterAction(MediatorNotifications.CopySheet, this);
+                    Mediator.Instance.UnregisterAction(MediatorNotifications.ChangeSheetName, this);
                 }
                 Disposed = true;
             }

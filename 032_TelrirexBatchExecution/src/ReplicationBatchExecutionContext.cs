@@ -1,8 +1,6 @@
 using Telrirex.Excel.Shared.Interfaces;
 using Telrirex.Excel.Shared.Replication;
 using GartaDex;
-using GartaDex.Interfaces;
-using GartaDex.Interfaces.BatchExecution;
 using System;
 using System.Collections.Generic;
 

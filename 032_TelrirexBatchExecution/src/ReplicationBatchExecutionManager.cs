@@ -9,7 +9,6 @@ using Telrirex.Data.Ado;
 using Telrirex.Data.Nav;
 using Telrirex.Data.Shared;
 using Telrirex.Excel.Shared.Enums;
-using Telrirex.Excel.Shared.Extensions;
 using Telrirex.Excel.Shared.Interfaces;
 using Telrirex.Excel.Shared.Replication;
 using Telrirex.Functions;
@@ -210,7 +209,7 @@ namespace Telrirex.BatchExecution
                          QuoteNonOptimizedFunctions(formulas);
                     }
 
-                    tokenRange.TrySetFormulaList(formulas);
+                    tokenRange.TrySetFormulaList(formulas, false, true);
                 }
             }
         }
@@ -234,7 +233,7 @@ namespace Telrirex.BatchExecution
                 {
                     // Any NF or GL formula, with or without a leading minus, is enough to make the
                     // report batchable.
-                    using (IJetRange range = used.FastFindStartsWith(SearchDirection.Next, "=NF(", "=GL(", "=-NF(", "=-GL(").FirstOrDefault())
+                    using (IJetRange range = used.FastFindStartsWith(SearchDirection.AcrossRows, "=NF(", "=GL(", "=-NF(", "=-GL(").FirstOrDefault())
                     {
                         if (range != null)
                         {
@@ -242,7 +241,7 @@ namespace Telrirex.BatchExecution
                         }
                     }
 
-                    foreach (IJetRange range in used.FastFindStartsWith(SearchDirection.Next, "=NL(", "=-NL("))
+                    foreach (IJetRange range in used.FastFindStartsWith(SearchDirection.AcrossRows, "=NL(", "=-NL("))
                     {
                         string formula = range.FormulaString;
                         if (TryTokenizeFormula(formula, out FunctionTokenizer tokenizer) && tokenizer.Count > 1)
@@ -250,11 +249,11 @@ namespace Telrirex.BatchExecution
                             FunctionToken parameter = tokenizer[0];
                             // A leading unary minus shifts the first argument one token further
                             // along, so tokenizer[2] is used instead of tokenizer[1].
-                            parameter = (parameter.Type == FunctionTokenType.Operator) && (parameter.Value == "-") ? tokenizer[2] : tokenizer[1];
+                            parameter = (parameter.Type == FunctionTokenType.OperatorPrefix) && (parameter.Value == "-") ? tokenizer[2] : tokenizer[1];
                             string value = parameter.Value;
                             // Only an NL whose first argument is quoted, First, Last, Sum or an
                             // integer counts as batchable; other NL forms are ignored here.
-                            if ((parameter.Type == FunctionTokenType.Quote) ||
+                            if ((parameter.Subtype == FunctionTokenSubtype.Text) ||
                                 JetTags.AreEqual(value, "First") ||
                                 JetTags.AreEqual(value, "Last") ||
                                 JetTags.AreEqual(value, "Sum") ||
@@ -297,7 +296,7 @@ namespace Telrirex.BatchExecution
                     {
                         // Only formulas whose cell now reports no formula qualify, since those are
                         // the ones the replacement character has just overwritten.
-                        if (formula.StartsWith("=") && (precedentCell.HasFormula == RangeHasFormula.NoFormula) && TryTokenizeFormula(formula, out FunctionTokenizer precedentTokenizer) && (precedentTokenizer.Count > 0))
+                        if (formula.StartsWith("=") && (precedentCell.HasFormula == RangeHasFormula.False) && TryTokenizeFormula(formula, out FunctionTokenizer precedentTokenizer) && (precedentTokenizer.Count > 0))
                         {
                             if ((cellColumn == x) && (cellRow == y + replicatorKey.Row - 1))
                             {
@@ -326,7 +325,7 @@ namespace Telrirex.BatchExecution
         {
             foreach (FunctionToken operand in dependentFormula)
             {
-                if (operand.Subtype == FunctionTokenSubtype.LogicalWorksheetName)
+                if (operand.Subtype == FunctionTokenSubtype.Range)
                 {
                     // Sheet-qualified references on another sheet are skipped; an empty sheet name
                     // is treated as the current sheet.
@@ -539,7 +538,7 @@ namespace Telrirex.BatchExecution
                                 continue;
                             }
 
-                            string precedentAddress = precedentCell.GetAddress(AddressMode.None);
+                            string precedentAddress = precedentCell.GetAddress(AddressMode.Relative);
                             if (tokenCells.Contains(precedentAddress))
                             {
                                 if (!ValidateTokenCell(precedentCell, precedentAddress, tokenCells, replicatorAddress))
@@ -578,7 +577,7 @@ namespace Telrirex.BatchExecution
                                     continue;
                                 }
 
-                                string precedentAddress = precedentCell.GetAddress(AddressMode.None);
+                                string precedentAddress = precedentCell.GetAddress(AddressMode.Relative);
                                 // A non-token cell that feeds from a token cell cannot keep that
                                 // token's batched value consistent, so validation fails.
                                 if (tokenCells.Contains(precedentAddress))
@@ -782,7 +781,7 @@ namespace Telrirex.BatchExecution
                         // Option filters on local data sources are run through the filter parser
                         // before the query is executed.
                         if (navTable.Fields.TryGetSchemaObject(stringFilter.Field, out FieldInfo fieldInfo) &&
-                            dataSource.Info.IsLocalDatasource && (fieldInfo.Type == (int)FieldType.Option))
+                            dataSource.Info.IsLocalDatasource && (fieldInfo.Type == (int)NavFieldType.Option))
                         {
                             NavFilterParser filterParser = new NavFilterParser(null, null, null);
                             NavFilterInfo<string> filterInfo = new NavFilterInfo<string>((NavFieldInfo)fieldInfo, stringFilter.Value, false);
@@ -896,7 +895,7 @@ namespace Telrirex.BatchExecution
 
                     formulas[outputRow, 1] = ExcelValueError;
                 }
-                tokenRange.TrySetFormulaList(formulas);
+                tokenRange.TrySetFormulaList(formulas, false, true);
             }
         }
 
@@ -1112,8 +1111,8 @@ namespace Telrirex.BatchExecution
                     object[] args = function.GetArgs();
                     // The first argument is rewritten so the same arguments run as a Lookup over
                     // the SQL-prefixed table.
-                    args[0] = JetFunctionNames.Lookup.ToString();
-                    function = myJetFunctionFactory.CreateFunctionWrapper(JetFunctionNames.Lookup.ToString(), args);
+                    args[0] = JetFunctionNames.NL.ToString();
+                    function = myJetFunctionFactory.CreateFunctionWrapper(JetFunctionNames.NL.ToString(), args);
                     EvaluateTableQuery(function);
                     results = (object[,])function.LookupValues;
                 }
@@ -1157,7 +1156,7 @@ namespace Telrirex.BatchExecution
             }
 
             object[] wrappedLookupArguments = function.GetArgs();
-            wrappedLookupArguments[0] = JetFunctionNames.Lookup.ToString();
+            wrappedLookupArguments[0] = JetFunctionNames.NL.ToString();
 
             List<string> fields = new List<string>();
             AddNFFields(table, function.QueryInfo.Fields, fields);
@@ -1185,7 +1184,7 @@ namespace Telrirex.BatchExecution
             // Argument slot 2 holds the field list of the wrapped Lookup.
             wrappedLookupArguments[2] = fields.ToArray();
 
-            function = myJetFunctionFactory.CreateFunctionWrapper(JetFunctionNames.Lookup.ToString(), wrappedLookupArguments);
+            function = myJetFunctionFactory.CreateFunctionWrapper(JetFunctionNames.NL.ToString(), wrappedLookupArguments);
 
             // Turn off smart lookup so only lookup one value (not multiple) when find is not valid.
             function.QueryInfo.SmartLookup = false;
@@ -1202,7 +1201,7 @@ namespace Telrirex.BatchExecution
                 // Remove default sort fields to speed up query.
                 // Also append the $Record ID (or a primary key) as the last sort field to insure each record gets exactly one value inserted.
                 // This assumes that the records aren't sorting on a key field for each record.
-                if ((dataSourceInfo.Type == DataSourceType.NAV) || (dataSourceInfo.Type == DataSourceType.CDS) || (dataSourceInfo.Type == DataSourceType.NAV_SQL) || (dataSourceInfo.Type == DataSourceType.C5))
+                if ((dataSourceInfo.Type == DataSourceType.Navision) || (dataSourceInfo.Type == DataSourceType.NavisionWebService) || (dataSourceInfo.Type == DataSourceType.NavisionSql) || (dataSourceInfo.Type == DataSourceType.BusinessCentral))
                 {
                     function.QueryInfo.ApplyDefaultSort = false;
                     AppendPrimaryKeyToSortFields(function, table);
@@ -1271,7 +1270,7 @@ namespace Telrirex.BatchExecution
                         {
                             values[i] = results[i, columnValueIndex];
                             // If an option field's value is the option string, then convert it to the corresponding integer value.
-                            if (isLocalDatasource && (optionFieldInfo != null) && (optionFieldInfo.Type == (int) FieldType.Option))
+                            if (isLocalDatasource && (optionFieldInfo != null) && (optionFieldInfo.Type == (int) NavFieldType.Option))
                             {
                                 // The option conversion runs after values[i] has been taken, so
                                 // dependents get the raw result while the cell gets the converted
@@ -1293,7 +1292,7 @@ namespace Telrirex.BatchExecution
                         formulas[outputRow, 1] = ExcelValueError;
                     }
                 }
-                tokenRange.TrySetFormulaList(formulas);
+                tokenRange.TrySetFormulaList(formulas, false, true);
             }
         }
 
@@ -1373,7 +1372,7 @@ namespace Telrirex.BatchExecution
                 sheet = ReplicationBatchExecutionContext.Current.Sheet;
             }
 
-            string firstCellAddress = token.FunctionRange.GetAddress(AddressMode.None);
+            string firstCellAddress = token.FunctionRange.GetAddress(AddressMode.Relative);
             // The last cell is the first token row plus (ValueCount - 1) region steps; a token at
             // row 4 with region 2 and 3 values spans rows 4 to 8 of its column.
             string lastCellAddress = ExcelReference.GetString(string.Empty, token.Row + ((token.ValueCount - 1) * token.ReplicatorRegion), token.Column, false, false);

@@ -178,7 +178,7 @@ namespace Telrirex.BatchExecution
             // rejected.
             if (!(functionToken.Type == FunctionTokenType.Function
                 && functionToken.Subtype == FunctionTokenSubtype.Start
-                && functionToken.Value.IsNameDefined<JetFunctionNames>()))
+                && EnumUtility.IsNameDefined<JetFunctionNames>(functionToken.Value)))
             {
                 return false;
             }
@@ -186,7 +186,7 @@ namespace Telrirex.BatchExecution
             // The region and value count come from the current batch context at the moment of
             // parsing.
             jetFunctionToken = new ReplicationJetFunctionToken(
-                functionToken.Value.GetValueFromName<JetFunctionNames>(),
+                EnumUtility.GetValueFromName<JetFunctionNames>(functionToken.Value),
                 formula,
                 functionCell.Row,
                 functionCell.Column,
@@ -588,10 +588,10 @@ namespace Telrirex.BatchExecution
             return new ReplicationArgumentToken(
                 location.Start.X == precedentCell.Column && location.Start.Y == precedentCell.Row,
                 location.Start.X,
-                addressMode == AddressMode.Relative || addressMode == AddressMode.ColumnRelative,
+                addressMode == AddressMode.Relative || addressMode == AddressMode.RowAbsolute,
                 location.Start.X - jetFunctionToken.Column,
                 location.Start.Y,
-                addressMode == AddressMode.Relative || addressMode == AddressMode.RowRelative,
+                addressMode == AddressMode.Relative || addressMode == AddressMode.ColumnAbsolute,
                 location.Start.Y - jetFunctionToken.Row,
                 sheetName,
                 rangeValue,
@@ -804,7 +804,7 @@ namespace Telrirex.BatchExecution
                 return false;
             }
 
-            if (tokenizer.Token.TokenType == FilterTokenType.Company)
+            if (tokenizer.Token.TokenType == FilterTokenType.Literal)
             {
                 if (!tokenizer.Token.Value.IsWildcardFilter() && !tokenizer.Token.Value.Contains("?"))
                 {

@@ -413,11 +413,11 @@ namespace Telrirex.BatchExecution
 			// RangeRelative keeps the stored row and shifts only the column. For example, a stored
 			// column offset of 2 used from column 4 gives column 6. AbsoluteRow shifts only the
 			// row, and the remaining modes shift both.
-			if (offsets.Item1 == AddressMode.RangeRelative)
+			if (offsets.Item1 == AddressMode.RowAbsolute)
 			{
 				cellKey = CellKey.Create(offsets.Item2, offsets.Item3, offsets.Item4 + functionCell.Column);
 			}
-			else if (offsets.Item1 == AddressMode.AbsoluteRow)
+			else if (offsets.Item1 == AddressMode.ColumnAbsolute)
 			{
 				cellKey = CellKey.Create(offsets.Item2, offsets.Item3 + functionCell.Row, offsets.Item4);
 			}
@@ -588,7 +588,7 @@ namespace Telrirex.BatchExecution
 				enumerator.MoveNext();
 				// Anything other than a separator means there is no second argument, so only the
 				// first argument is recorded.
-				if (enumerator.Current.Subtype != FunctionTokenSubtype.ArgumentSeparator)
+				if (enumerator.Current.Type != FunctionTokenType.Argument)
 				{
 					return;
 				}
@@ -683,19 +683,19 @@ namespace Telrirex.BatchExecution
 
 			string nameAddress;
 
-			if (offsets.Item1 == AddressMode.RangeRelative)
+			if (offsets.Item1 == AddressMode.RowAbsolute)
 			{
 				// Same offset rules as TryGetNameValue, here producing an address string instead
 				// of a value.
-				nameAddress = ExcelReference.GetString(offsets.Item2, offsets.Item3, offsets.Item4 + cellKey.Column);
+				nameAddress = ExcelReference.GetString(offsets.Item2, offsets.Item3, offsets.Item4 + cellKey.Column, false, false);
 			}
-			else if (offsets.Item1 == AddressMode.AbsoluteRow)
+			else if (offsets.Item1 == AddressMode.ColumnAbsolute)
 			{
-				nameAddress = ExcelReference.GetString(offsets.Item2, offsets.Item3 + cellKey.Row, offsets.Item4);
+				nameAddress = ExcelReference.GetString(offsets.Item2, offsets.Item3 + cellKey.Row, offsets.Item4, false, false);
 			}
 			else
 			{
-				nameAddress = ExcelReference.GetString(offsets.Item2, offsets.Item3 + cellKey.Row, offsets.Item4 + cellKey.Column);
+				nameAddress = ExcelReference.GetString(offsets.Item2, offsets.Item3 + cellKey.Row, offsets.Item4 + cellKey.Column, false, false);
 			}
 
 			if (CellKeyCollection.TryParse(nameAddress, offsets.Item2, out collection))
@@ -719,7 +719,7 @@ namespace Telrirex.BatchExecution
 				// a used range of B3:F10 is read as A1:F10.
 				if (first != 1 || last != 1)
 				{
-					var bottomRight = ExcelReference.GetString(string.Empty, usedRange.LastRow, usedRange.LastColumn);
+					var bottomRight = ExcelReference.GetString(string.Empty, usedRange.LastRow, usedRange.LastColumn, false, false);
 					values = GetRange(sheetName, "A1:" + bottomRight).ValueList;
 				}
 				else
@@ -755,7 +755,7 @@ namespace Telrirex.BatchExecution
 							if (range == null) continue;
 							var key = name.Name;
 							var mode = name.AddressMode;
-							if (mode == AddressMode.AbsoluteAll || mode == AddressMode.RangeRelative || mode == AddressMode.AbsoluteRow)
+							if (mode == AddressMode.Relative || mode == AddressMode.RowAbsolute || mode == AddressMode.ColumnAbsolute)
 							{
 								using (var worksheet = range.Parent)
 								{
@@ -770,7 +770,7 @@ namespace Telrirex.BatchExecution
 										replicationRange.Activate();
 										using (var nameRange = name.Range)
 										{
-											if (name.AddressMode == AddressMode.RangeRelative)
+											if (name.AddressMode == AddressMode.RowAbsolute)
 											{
 												// RangeRelative stores the absolute row and the
 												// column distance from the replication cell.
@@ -778,7 +778,7 @@ namespace Telrirex.BatchExecution
 													new Tuple<AddressMode, string, int, int>(mode, sheetName, nameRange.Row,
 														nameRange.Column - replicationRange.Column));
 											}
-											else if (name.AddressMode == AddressMode.AbsoluteRow)
+											else if (name.AddressMode == AddressMode.ColumnAbsolute)
 											{
 												// AbsoluteRow stores the row distance and the
 												// absolute column.
@@ -801,7 +801,7 @@ namespace Telrirex.BatchExecution
 								CellKeyCollection collection;
 								// The address includes its sheet, so no default sheet name is
 								// given.
-								CellKeyCollection.TryParse(range.GetAddress(AddressMode.AbsoluteAll, true), string.Empty, out collection);
+								CellKeyCollection.TryParse(range.GetAddress(AddressMode.Absolute, true), string.Empty, out collection);
 								myNameKeys.Add(key, collection);
 								myNameValues.Add(key, range.Value);
 							}

@@ -211,7 +211,7 @@ namespace Telrirex.BatchExecution
                 string address = ExcelReference.GetString(string.Empty, bounds.Top, bounds.Left, true, true) + ":" +
                                  ExcelReference.GetString(string.Empty, bounds.Bottom, bounds.Right, true, true);
                 IJetWorksheet worksheet = StaticBatchExecutionContext.Current.GetSheet(sheetName);
-                IJetWorksheet formulaSheet = StaticBatchExecutionContext.Current.Workbook.GetFormulaSheet(worksheet, FormulaSheetType.Shadow);
+                IJetWorksheet formulaSheet = StaticBatchExecutionContext.Current.Workbook.GetFormulaSheet(worksheet, FormulaSheetType.Design);
                 // With no shadow sheet, placeholders go straight into the source sheet. In that
                 // case the apostrophe pass below is skipped.
                 string formulaAddress = formulaSheet?.Name ?? sheetName;
@@ -337,7 +337,7 @@ namespace Telrirex.BatchExecution
                     // own index. The cell is written only once NeedsResults is false, meaning
                     // every index is filled.
                     token.InsertQueryResult(results[i], queries[i].Item3);
-                    myFunctionCache.CacheResultWrapper(queries[i].Item2, results[i]);
+                    myFunctionCache.CacheResultWrapper(queries[i].Item2, results[i], false);
                     if (!token.NeedsResults)
                     {
                         resultDictionary[queries[i].Item1.SheetName].Add(new Tuple<CellKey, object>(queries[i].Item1, token.GetResultFormula()));

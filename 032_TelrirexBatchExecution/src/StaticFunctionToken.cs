@@ -539,7 +539,7 @@ namespace Telrirex.BatchExecution
                     return false;
                 }
             }
-            else if (token.Type == FunctionTokenType.Separator && token.Subtype == FunctionTokenSubtype.Argument)
+            else if (token.Type == FunctionTokenType.Argument && token.Subtype == FunctionTokenSubtype.Nothing)
             {
                 // An empty argument stores null. The decrement cancels the shared advance below,
                 // leaving the index on the separator so that separator is consumed as this
@@ -561,7 +561,7 @@ namespace Telrirex.BatchExecution
             }
 
             token = tokenizer[++tokenIndex];
-            if (token.Type == FunctionTokenType.Separator && token.Subtype == FunctionTokenSubtype.Argument)
+            if (token.Type == FunctionTokenType.Argument && token.Subtype == FunctionTokenSubtype.Nothing)
             {
                 tokenIndex++;
             }
@@ -643,13 +643,13 @@ namespace Telrirex.BatchExecution
                     return false;
                 }
                 token = tokenizer[++tokenIndex];
-                if (token.Type == FunctionTokenType.Separator && token.Subtype == FunctionTokenSubtype.Argument)
+                if (token.Type == FunctionTokenType.Argument && token.Subtype == FunctionTokenSubtype.Nothing)
                 {
                     token = tokenizer[++tokenIndex];
                 }
             }
             token = tokenizer[++tokenIndex];
-            if (token.Type == FunctionTokenType.Separator && token.Subtype == FunctionTokenSubtype.Argument)
+            if (token.Type == FunctionTokenType.Argument && token.Subtype == FunctionTokenSubtype.Nothing)
             {
                 tokenIndex++;
             }
@@ -733,7 +733,7 @@ namespace Telrirex.BatchExecution
                     return false;
                 }
             }
-            else if ((nextToken.Type == FunctionTokenType.Separator && nextToken.Subtype == FunctionTokenSubtype.Argument) ||
+            else if ((nextToken.Type == FunctionTokenType.Argument && nextToken.Subtype == FunctionTokenSubtype.Nothing) ||
                      (nextToken.Type == FunctionTokenType.Function && nextToken.Subtype == FunctionTokenSubtype.Stop))
             {
                 jetFunctionToken.Arguments.Add(new FunctionArgument("@@"));

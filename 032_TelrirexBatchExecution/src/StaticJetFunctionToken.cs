@@ -4,7 +4,7 @@ namespace Telrirex.BatchExecution
 	using System;
 	using System.Collections.Generic;
 	using System.Collections.ObjectModel;
-	using Shared;
+	using GartaDex;
 
 	/// <summary>
 	/// Represents a processed function token, which is a metaprimitive or primitive since they have

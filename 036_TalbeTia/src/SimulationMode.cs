@@ -9,6 +9,8 @@ namespace TalbeTia
 
         Viewer,
 
-        Express
+        Express,
+
+        Designer
     }
 }

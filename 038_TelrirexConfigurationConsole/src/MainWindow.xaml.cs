@@ -17,6 +17,7 @@ namespace Telrirex.Configuration.Console
     using Telrirex.Configuration.Console.ViewModels;
     using Telrirex.Configuration.Console.Views;
     using Telrirex.Services.Shared;
+    using Telrirex.Services.Shared.AssemblyLoading;
     using GartaDex;
     using GartaDex.Resources;
 

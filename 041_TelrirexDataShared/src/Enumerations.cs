@@ -375,7 +375,9 @@ namespace Telrirex.Data.Shared
 
       // authenticate to the web service using Dynamics 365 authentication/OAuth2
       [ ResourceKey( "NavWebServiceAuthenticationType_Dynamics365" ) ]
-      Dynamics365
+      Dynamics365,
+      Mailer,
+      WebServiceAccessKey
     }
 
     [ Obfuscation( Exclude = true ) ]
@@ -755,7 +757,8 @@ namespace Telrirex.Data.Shared
     Top,
     Simple,
     Standard,
-    Max
+    Max,
+    MatchingRecordKey
   };
 
   /// <summary>

@@ -52,7 +52,7 @@ namespace Telrirex.Excel
             // description.
             if (IsError((int)error))
             {
-                return ((ExcelErrorCodes)error).GetDescriptionFromValue().Translate();
+                return JetTags.Translate(EnumUtility.GetDescriptionFromValue((ExcelErrorCodes)error));
             }
 
             return string.Empty;

@@ -18,7 +18,11 @@ namespace Telrirex.Functions
 		Table,  	//6
 		DropSnippet,  //7
 		Binary,		//8
-		Budget		//9
+		Budget,		//9
+		Experimental,	//10
+		DataVerity,	//11
+		BelroTiaCommand,	//12
+		CheatSheet	//13
 	}
 
 }

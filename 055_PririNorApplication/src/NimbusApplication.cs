@@ -252,7 +252,7 @@ namespace PririNor.Application
         {
             DataSourceInfo[] dataSources = Args.DataSources.Select(d => DataSourceInfo.Create(d.Decrypt())).Where(d => d != null).ToArray();
             return ExecutionContext.Begin(report, package, dataSources, Args.DataSourceName, Args.Company, GetBudgetDataSource(definition),
-                Args.SessionId, Args.CeipOptIn, null, performingLookup, Args.RefreshPivotTables, Args.CultureLcid);
+                Args.SessionId, Args.CeipOptIn, null, performingLookup, Args.RefreshPivotTables, Args.CultureLcid, string.Empty, Args.CultureLcid);
         }
 
         /// <summary>

@@ -123,6 +123,14 @@ namespace GartaDex
         Snowflake,
         WarehouseSqlServerSql,
         WarehouseSqlServerWindows,
-        WarehouseV1
+        WarehouseV1,
+        CubeExcelImplicit,
+        Sap,
+        AnaplanBudget,
+        BusinessCentralSandbox,
+        BusinessCentralSaas,
+        Odbc,
+        OleDb,
+        TextFile
     }
 }

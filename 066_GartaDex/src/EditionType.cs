@@ -11,6 +11,9 @@ namespace GartaDex
         SimulatedExpress,
         TelrirexFinancials,
         SimulatedFinancials,
-        Unknown
+        Unknown,
+        CloudFinancials,
+        Basics,
+        Server
     }
 }

@@ -13,6 +13,8 @@ namespace GartaDex
     {
         Financials = 1,
 
-        TestFeature = 2
+        TestFeature = 2,
+
+        None = 0
     }
 }

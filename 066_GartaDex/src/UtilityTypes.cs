@@ -38,7 +38,9 @@ namespace GartaDex
         IntersectNonArray,
         Lookup,
         List,
-        XMLA
+        XMLA,
+        GetData,
+        RecordKey
 
     }
 }

@@ -2,9 +2,13 @@
 // The module builds the pipeline once from the [assembly: OwinStartup] class (or the appSetting
 // "owin:appStartup") and runs it on every request once session state is acquired, so middleware and
 // their notifications can read the session; a middleware that does not call on ends the request.
+// The pipeline runs on the request's own thread (its awaits resume there), because Mono's
+// HttpContext.Current does not follow an await onto another thread.
 using System;
+using System.Collections.Concurrent;
 using System.Configuration;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.SessionState;
@@ -22,8 +26,7 @@ namespace Microsoft.Owin.Host.SystemWeb
         {
             // Paths that no MVC handler claims still get a session for the middleware.
             application.PostAuthenticateRequest += (sender, e) => ((HttpApplication)sender).Context.SetSessionStateBehavior(SessionStateBehavior.Required);
-            var helper = new EventHandlerTaskAsyncHelper(RunAsync);
-            application.AddOnPostAcquireRequestStateAsync(helper.BeginEventHandler, helper.EndEventHandler);
+            application.PostAcquireRequestState += (sender, e) => RequestThreadContext.Run(() => RunAsync(sender, e));
             application.EndRequest += (sender, e) => (((HttpApplication)sender).Context.Items[ContextKey] as OwinContext)?.SendingHeaders();
         }
 
@@ -63,6 +66,35 @@ namespace Microsoft.Owin.Host.SystemWeb
         }
 
         internal static OwinContext GetContext(HttpContextBase context) => context.Items[ContextKey] as OwinContext;
+
+        /// <summary>Runs a task to its end on this thread, with its continuations queued back here.</summary>
+        private sealed class RequestThreadContext : SynchronizationContext
+        {
+            private readonly BlockingCollection<Tuple<SendOrPostCallback, object>> queue = new BlockingCollection<Tuple<SendOrPostCallback, object>>();
+
+            public override void Post(SendOrPostCallback d, object state) => queue.Add(Tuple.Create(d, state));
+
+            public static void Run(Func<Task> work)
+            {
+                var previous = Current;
+                var context = new RequestThreadContext();
+                SetSynchronizationContext(context);
+                try
+                {
+                    var task = work();
+                    task.ContinueWith(_ => context.queue.CompleteAdding(), TaskScheduler.Default);
+                    foreach (var item in context.queue.GetConsumingEnumerable())
+                    {
+                        item.Item1(item.Item2);
+                    }
+                    task.GetAwaiter().GetResult();
+                }
+                finally
+                {
+                    SetSynchronizationContext(previous);
+                }
+            }
+        }
 
         /// <summary>The end of the pipeline: the request goes on to its System.Web handler.</summary>
         private sealed class EndMiddleware : OwinMiddleware

@@ -7,7 +7,7 @@ using System.Windows.Input;
 namespace Telrirex.Configuration.Console.ViewModels
 {
     [Obfuscation( Exclude = true )]
-    internal class IdentityViewModel : Shared.ViewModelBase
+    internal class IdentityViewModel : GartaDex.ViewModelBase
     {
         public DomainIdentity Identity { get; }
 

@@ -11,7 +11,7 @@ using GartaDex;
 namespace Telrirex.Configuration.Console.ViewModels
 {
     [Obfuscation( Exclude = true )]
-    internal class NewDataSourceViewModel : Shared.ViewModelBase
+    internal class NewDataSourceViewModel : GartaDex.ViewModelBase
     {
         private bool myIsShared;
 

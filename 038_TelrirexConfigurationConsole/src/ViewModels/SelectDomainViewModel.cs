@@ -9,7 +9,7 @@ namespace Telrirex.Configuration.Console.ViewModels
     /// Holds a single-root domain tree for a picker and preselects the node matching the current
     /// domain.
     /// </summary>
-    internal class SelectDomainViewModel : Shared.ViewModelBase
+    internal class SelectDomainViewModel : GartaDex.ViewModelBase
     {
         public ObservableCollection<ActiveDirectoryDomainTree> DomainTree { get; set; }
 

@@ -13,6 +13,7 @@ using GartaDex;
 using GartaDex.Resources;
 using static GartaDex.Resources.StringResources;
 using static GartaDex.JetLogger;
+using Telrirex.PlatformIntegration;
 using SD = System.Diagnostics;
 
 namespace Telrirex.Configuration.Console.ViewModels

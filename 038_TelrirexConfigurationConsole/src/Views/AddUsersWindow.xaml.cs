@@ -111,7 +111,7 @@ namespace Telrirex.Configuration.Console.Views
 			{
 				JetActiveDirectorySearcher searcher = new JetActiveDirectorySearcher();
 
-				myActiveDirectoryDomainTree = searcher.GetAdDomainTree();
+				myActiveDirectoryDomainTree = searcher.GetAdDomainTrees().FirstOrDefault();
 			}
 
 			return myActiveDirectoryDomainTree;

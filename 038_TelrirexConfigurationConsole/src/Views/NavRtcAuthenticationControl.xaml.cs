@@ -1,4 +1,4 @@
-using Telrirex.Configuration.Console.Infrastructure;
+//TMP using Telrirex.Configuration.Console.Infrastructure;
 using Telrirex.Configuration.Console.ViewModels.Nav;
 using System;
 using System.Linq;

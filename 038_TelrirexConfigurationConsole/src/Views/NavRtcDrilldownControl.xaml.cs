@@ -1,4 +1,4 @@
-using Telrirex.Configuration.Console.Infrastructure;
+//TMP using Telrirex.Configuration.Console.Infrastructure;
 using System;
 using System.Reflection;
 using System.Windows;

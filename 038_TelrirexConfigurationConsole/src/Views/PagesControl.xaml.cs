@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Telrirex.Configuration.Console.ViewModels.Settings;
+//TMP using Telrirex.Configuration.Console.ViewModels.Settings;
 using GartaDex;
 
 namespace Telrirex.Configuration.Console.Views

@@ -4,6 +4,7 @@ using System.Security;
 using System.Windows;
 using System.Windows.Controls;
 using Telrirex.Configuration.Console.ViewModels;
+using TalbeTia.UI.ViewModels;
 using GartaDex;
 
 namespace Telrirex.Configuration.Console.Views

@@ -40,6 +40,18 @@ namespace Telrirex.Excel.Shared.Enums
         /// Fallback value, whose Description reads "Invalid".
         /// </summary>
         [Description("Invalid")]
-        Unknown = unchecked((int)0x80000000)
+        Unknown = unchecked((int)0x80000000),
+
+        /// <summary>
+        /// The evaluating call failed on the formula itself; not a cell error value.
+        /// </summary>
+        [Description("Bad formula")]
+        BadFormula = unchecked((int)0x80000001),
+
+        /// <summary>
+        /// The formula holds a string literal without its closing quote.
+        /// </summary>
+        [Description("Unterminated string")]
+        UnterminatedString = unchecked((int)0x80000002)
     }
 }

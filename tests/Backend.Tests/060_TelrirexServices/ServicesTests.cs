@@ -26,6 +26,9 @@ using Telrirex.Services.Shared.MessageInspectors;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Email;
 using Telrirex.Services.WebBehaviors;
+using OfficeOpenXml;
+using PririNor.Application;
+using PririNor.Application.Models;
 using Xunit;
 
 namespace Backend.Tests.ServicesPart
@@ -219,6 +222,32 @@ namespace Backend.Tests.ServicesPart
             thread.Join();
 
             Assert.All(errors, error => Assert.Contains(Chain(error), e => e is System.Data.SqlClient.SqlException));
+        }
+
+        // The report engine behind ReportConversionTask and RunReportTask: an uploaded workbook becomes
+        // a template holding its report model, and a run of the template calculates it.
+        [Fact]
+        public void An_uploaded_workbook_converts_to_a_template_that_runs_to_a_finished_workbook()
+        {
+            byte[] upload;
+            using (var package = new ExcelPackage())
+            {
+                package.Workbook.Worksheets.Add("Report").Cells[2, 2].Formula = "1+2";
+                upload = package.GetAsByteArray();
+            }
+
+            var dataSources = new[] { new DataSourceSettings("Demo", GartaDex.DataSourceType.Universal) };
+            ConvertReportWorkResult converted;
+            using (var nimbus = new NimbusApplication(new NimbusApplicationArgs(1033, "Demo", null, dataSources, upload, Guid.NewGuid(), null, ".", 1000, Guid.NewGuid(), false, Guid.NewGuid())))
+                converted = nimbus.ConvertReport(CancellationToken.None, NimbusConversionOperationTypes.Normal | NimbusConversionOperationTypes.ReportOptions);
+            RunReportWorkResult run;
+            using (var nimbus = new NimbusApplication(new NimbusApplicationArgs(1033, "Demo", null, dataSources, converted.Workbook, Guid.NewGuid(), null, ".", 1000, Guid.NewGuid(), false, Guid.NewGuid())))
+                run = nimbus.RunReport(CancellationToken.None);
+
+            Assert.Equal(ReportVersionStatus.Ready, converted.Status);
+            Assert.Equal(ReportStatus.Complete, run.Status);
+            using (var output = new ExcelPackage(new MemoryStream(run.Workbook)))
+                Assert.Equal(3d, Convert.ToDouble(output.Workbook.Worksheets["Report"].Cells[2, 2].Value));
         }
 
         private static IEnumerable<Exception> Chain(Exception error)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Security;
-using Telrirex.Configuration.Console.ViewModels.Security;
+using TalbeTia.UI.ViewModels;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Services.Shared.Models;
 using GartaDex;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Security;
+using TalbeTia.UI.ViewModels;
 using Telrirex.Data.Shared.Ado;
 using GartaDex;
 using GartaDex.Resources;

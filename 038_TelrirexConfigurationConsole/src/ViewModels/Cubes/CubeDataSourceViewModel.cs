@@ -8,7 +8,7 @@ using Telrirex.Data.Shared.Cubes;
 using GartaDex;
 using GartaDex.Resources;
 using Telrirex.Services.Shared.Models;
-using Telrirex.Services.Shared.Resources;
+//TMP using Telrirex.Services.Shared.Resources;
 using System.Collections;
 
 namespace Telrirex.Configuration.Console.ViewModels.Cubes

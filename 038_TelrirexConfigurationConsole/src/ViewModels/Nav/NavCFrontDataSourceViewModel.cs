@@ -3,10 +3,10 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
     using System.Collections.Generic;
     using System.Linq;
     using System.Reflection;
-    using Common.UI.ViewModels;
+    using TalbeTia.UI.ViewModels;
     using Data.Shared.Nav;
     using GartaDex;
-    using Models;
+    //TMP using Models;
     using Services.Shared.Models;
     using Resources = GartaDex.Resources;
 

@@ -4,7 +4,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
     using System.Linq;
     using System.Reflection;
     using System.Security;
-    using Common.UI.ViewModels;
+    using TalbeTia.UI.ViewModels;
     using Data.Shared;
     using Data.Shared.Nav;
     using GartaDex;

@@ -2,7 +2,7 @@ using System.Reflection;
 using System.Collections.Generic;
 using TalbeTia.UI.ViewModels;
 using Telrirex.Data.Shared.Nav;
-using Telrirex.Services.Shared.Resources;
+//TMP using Telrirex.Services.Shared.Resources;
 using GartaDex;
 using GartaDex.Resources;
 

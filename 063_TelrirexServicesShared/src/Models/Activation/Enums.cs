@@ -14,7 +14,11 @@ namespace Telrirex.Services.Shared.Models.Activation
 		Partner,
 		Demo,
 		Hosted,
-		JetCsp
+		JetCsp,
+		CloudFinancials,
+		Session,
+		TrialFinancial,
+		JetFinancials
 	}
 
 	/// <summary>
@@ -32,7 +36,11 @@ namespace Telrirex.Services.Shared.Models.Activation
 		NoConnectorsConfigured,
 		NoViewersRemaining,
 		UnauthorizedUser,
-		NoCspLicensesRemaining
+		NoCspLicensesRemaining,
+		JetCspSubscriptionExpired,
+		ExpiredTrial,
+		NoActivationCode,
+		AlreadyActivatedOnMachine
 	}
 
 	[Serializable]

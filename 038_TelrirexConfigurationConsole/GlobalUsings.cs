@@ -1,0 +1,4 @@
+// Jet* and Telrirex* names of one thing: the callers' name points at the class that exists.
+global using TelrirexDialogIcon = TalbeTia.UI.Windows.JetDialogIcon;
+global using TelrirexDialogButtons = TalbeTia.UI.Windows.JetDialogButtons;
+global using TelrirexDialogResult = TalbeTia.UI.Windows.JetDialogResult;
