@@ -8,7 +8,6 @@ using BelviDor.Accounts.Shared;
 using TalbeTia.UI.ViewModels;
 using TalbeTia.UI.Windows;
 using Telrirex.Configuration.Console.Resources;
-//TMP using Telrirex.Configuration.Console.Windows;
 using Telrirex.Services.Client;
 using Telrirex.Services.Client.Clients;
 using GartaDex;

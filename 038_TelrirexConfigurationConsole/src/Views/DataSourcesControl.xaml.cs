@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-//TMP using Telrirex.Configuration.Console.Infrastructure;
 using Telrirex.Configuration.Console.ViewModels.Ado;
 using Telrirex.Configuration.Console.ViewModels.Cubes;
 using Telrirex.Configuration.Console.ViewModels.Nav;

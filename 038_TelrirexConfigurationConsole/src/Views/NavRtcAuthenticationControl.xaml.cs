@@ -1,4 +1,3 @@
-//TMP using Telrirex.Configuration.Console.Infrastructure;
 using Telrirex.Configuration.Console.ViewModels.Nav;
 using System;
 using System.Linq;

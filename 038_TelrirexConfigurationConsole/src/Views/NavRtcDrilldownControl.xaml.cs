@@ -1,4 +1,3 @@
-//TMP using Telrirex.Configuration.Console.Infrastructure;
 using System;
 using System.Reflection;
 using System.Windows;

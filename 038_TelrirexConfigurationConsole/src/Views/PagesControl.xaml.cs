@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-//TMP using Telrirex.Configuration.Console.ViewModels.Settings;
 using GartaDex;
 
 namespace Telrirex.Configuration.Console.Views

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Backend.Tests.LicensingShared
 {
+    [Collection("ActivationTokenManager")]
     public class ActivationTokenManagerTests
     {
         /// <summary>

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Security;
 using TalbeTia.UI.ViewModels;
-//TMP using Telrirex.Configuration.Console.ViewModels.Security;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Services.Client;
 using Telrirex.Services.Shared.Models;
-//TMP using Telrirex.Services.Shared.ServiceContracts;
 using GartaDex;
 using GartaDex.Resources;
 

@@ -8,7 +8,6 @@ using Telrirex.Data.Shared.Cubes;
 using GartaDex;
 using GartaDex.Resources;
 using Telrirex.Services.Shared.Models;
-//TMP using Telrirex.Services.Shared.Resources;
 using System.Collections;
 
 namespace Telrirex.Configuration.Console.ViewModels.Cubes

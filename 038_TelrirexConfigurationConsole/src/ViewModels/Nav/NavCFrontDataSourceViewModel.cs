@@ -6,7 +6,6 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
     using TalbeTia.UI.ViewModels;
     using Data.Shared.Nav;
     using GartaDex;
-    //TMP using Models;
     using Services.Shared.Models;
     using Resources = GartaDex.Resources;
 

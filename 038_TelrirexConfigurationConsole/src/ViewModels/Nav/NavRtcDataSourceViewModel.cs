@@ -2,7 +2,6 @@ using System.Reflection;
 using System.Collections.Generic;
 using TalbeTia.UI.ViewModels;
 using Telrirex.Data.Shared.Nav;
-//TMP using Telrirex.Services.Shared.Resources;
 using GartaDex;
 using GartaDex.Resources;
 
