@@ -95,7 +95,7 @@ namespace Telrirex.BatchExecution
             {
                 JetLogger.Instance.Log();
                 InProcessTokens.Clear();
-                AddJetFunctionTokens(((Replicator)ReplicationBatchExecutionContext.Current.Replicator).Cell, InProcessTokens);
+                AddJetFunctionTokens(((Telrirex.Excel.Replicator)ReplicationBatchExecutionContext.Current.Replicator).Cell, InProcessTokens);
 
                 ValidateJetFunctionTokens();
 
@@ -119,7 +119,7 @@ namespace Telrirex.BatchExecution
             // are ignored.
             if (ReplicationBatchExecutionContext.Current.ShouldBatchCurrentReplicator && InProcessTokens.Count > 0)
             {
-                InsertJetFunctionValues(values, InProcessTokens, ((Replicator)ReplicationBatchExecutionContext.Current.Replicator).Cell, true, out replicationErrorsExpected);
+                InsertJetFunctionValues(values, InProcessTokens, ((Telrirex.Excel.Replicator)ReplicationBatchExecutionContext.Current.Replicator).Cell, true, out replicationErrorsExpected);
             }
         }
 
@@ -630,7 +630,7 @@ namespace Telrirex.BatchExecution
             IEnumerable<ReplicationJetFunctionToken> nlTokens = tokens;
 
             // Check if any NF lookups can be also be batched by using the table query method.
-            if ((function is NLFunction lookupFunction) && precedentCell.Equals(((Replicator)ReplicationBatchExecutionContext.Current.Replicator).Cell))
+            if ((function is NLFunction lookupFunction) && precedentCell.Equals(((Telrirex.Excel.Replicator)ReplicationBatchExecutionContext.Current.Replicator).Cell))
             {
                 // Determine if we can batch these tokens into one query as long as their arguments are either the $Record ID or the lookup value as the first argument.
                 IJetDataSource dataSource = OpenNLDataSource(lookupFunction);
@@ -1270,7 +1270,7 @@ namespace Telrirex.BatchExecution
                         {
                             values[i] = results[i, columnValueIndex];
                             // If an option field's value is the option string, then convert it to the corresponding integer value.
-                            if (isLocalDatasource && (optionFieldInfo != null) && (optionFieldInfo.Type == (int) NavFieldType.Option))
+                            if (isLocalDatasource && (optionFieldInfo != null) && (optionFieldInfo.Type == NavFieldType.Option))
                             {
                                 // The option conversion runs after values[i] has been taken, so
                                 // dependents get the raw result while the cell gets the converted

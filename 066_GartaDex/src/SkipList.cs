@@ -147,6 +147,59 @@ namespace GartaDex
 		}
 
 		/// <summary>
+		/// Removes the specified value from the skip list, returning true if it was found.
+		/// </summary>
+		public bool Remove(T value)
+		{
+			if (value == null) throw new ArgumentNullException("value");
+
+			using (Lock.EnterWrite())
+			{
+				if (FirstNode == null || value.CompareTo(FirstNode.Value) < 0)
+					return false;
+
+				// The first node carries every level, so the node after it takes over the levels it does not have itself
+				if (value.CompareTo(FirstNode.Value) == 0)
+				{
+					SkipListNode second = FirstNode.NextNodes[0];
+					if (second == null)
+						FirstNode = LastNode = null;
+					else
+					{
+						for (int i = second.NextNodes.Count; i < FirstNode.NextNodes.Count; i++)
+							second.NextNodes.Add(FirstNode.NextNodes[i]);
+						FirstNode = second;
+					}
+					Count--;
+					return true;
+				}
+
+				// Walk down from the highest list, unlinking the node from every list it belongs to
+				SkipListNode node = FirstNode;
+				SkipListNode removed = null;
+				for (int height = (FirstNode.NextNodes.Count - 1); height >= 0; height--)
+				{
+					while (node.NextNodes[height] != null && value.CompareTo(node.NextNodes[height].Value) > 0)
+						node = node.NextNodes[height];
+
+					if (node.NextNodes[height] != null && value.CompareTo(node.NextNodes[height].Value) == 0)
+					{
+						removed = node.NextNodes[height];
+						node.NextNodes[height] = removed.NextNodes[height];
+					}
+				}
+
+				if (removed == null)
+					return false;
+
+				if (removed == LastNode)
+					LastNode = node;
+				Count--;
+				return true;
+			}
+		}
+
+		/// <summary>
 		/// Inserts a set of values into the skip list.  This API can only be called when the inserted list is later in alpha-numeric sorting than the existing list (e.g. this.Last less-than or equal to item[0].  This
 		/// means that Skip List can only be used as an append-only list.  This limitation is to enhance performance.
 		/// </summary>
