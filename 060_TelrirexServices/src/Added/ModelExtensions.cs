@@ -23,19 +23,6 @@ namespace Telrirex.Services
             return principal.FindAll(JetClaimTypes.Group).Any(c => string.Equals(c.Value, group, StringComparison.OrdinalIgnoreCase));
         }
 
-        public static bool HasWebPermission(this Identity identity, PermissionType permission)
-        {
-            return identity.WebPermissions.Contains(permission);
-        }
-
-        /// <summary>
-        /// Searching every user's reports needs the reports web permission.
-        /// </summary>
-        public static bool CanViewAllReports(this Identity identity)
-        {
-            return identity.HasWebPermission(PermissionType.Reports);
-        }
-
         public static bool IsApproverOwner(this AssignmentState state)
         {
             return state.ApproverId > 0 && state.Owners.Any(o => o.Id == state.ApproverId);

@@ -60,7 +60,7 @@ namespace GartaDex
         /// like "01100" stay text), numbers in invariant form, TRUE/FALSE, dates as serial numbers,
         /// null as an empty cell.
         /// </summary>
-        public static string ConvertToFormula(object value)
+        public static string ConvertToFormula(this object value)
         {
             switch (value)
             {
