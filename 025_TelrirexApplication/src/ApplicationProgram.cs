@@ -65,7 +65,7 @@ namespace Telrirex.Application
             EnableJetAddIn();
 
             // Creates Excel through COM by class id rather than by a version-specific type.
-            Microsoft.Office.Interop.Excel.Application officeApp = (Microsoft.Office.Interop.Excel.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
+            Microsoft.Office.Interop.Excel.Application officeApp = (Microsoft.Office.Interop.Excel.Application)System.Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
 
             ExcelApplication excelApp = new ExcelApplication(officeApp);
 
@@ -128,7 +128,7 @@ namespace Telrirex.Application
                         JetSettings.Instance.CEIPAgreementHasBeenShown = true;
                         // Saved without raising a settings event, since the value came from the
                         // service and needs no sending back.
-                        JetSettings.Instance.Save(generateSettingsEvent: false);
+                        JetSettings.Instance.Save(sendToTelemetry: false);
                         return false;
                     }
 

@@ -3,7 +3,6 @@ using Telrirex.AI.Shared;
 using Telrirex.AI.Utils;
 using Telrirex.Excel.Shared;
 using Telrirex.Framework;
-using Telrirex.Jfx.Utils;
 using Telrirex.Jfx.ViewModels;
 using GartaDex;
 using Newtonsoft.Json.Linq;

@@ -6,16 +6,10 @@ using Telrirex.Excel.Shared;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Telrirex.Excel;
-using Telrirex.Jfx.Utils;
 using Telrirex.Jfx.ViewModels;
 using Newtonsoft.Json.Linq;
 using Telrirex.Data.Shared.Nav;
-using Telrirex.Data.Shared.NavSchema;
-using Telrirex.Excel.Interfaces;
 using System.Security.AccessControl;
-using GartaDex.Parsing;
-using GartaDex.Parsing.Table;
-using CheckBox = GartaDex.Parsing.Table.CheckBox;
 using TalbeTia;
 
 namespace Telrirex.AI

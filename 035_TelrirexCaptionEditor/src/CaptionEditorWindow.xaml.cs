@@ -8,6 +8,7 @@ using GartaDex.Resources;
 using TalbeTia;
 using System.Windows.Interop;
 using GartaDex;
+using Telrirex.Services.Shared.AssemblyLoading;
 
 namespace Telrirex.CaptionEditor
 {
@@ -33,7 +34,7 @@ namespace Telrirex.CaptionEditor
 
             InitializeComponent();
 
-            Mediator.Instance.RegisterAction(MediatorNotifications.DisplayMessage, new Action<string>(HandleNotification));
+            Mediator.Instance.RegisterAction(MediatorNotifications.Message, new Action<string>(HandleNotification));
 
             // Creates the native handle before the window is shown, so error dialogs raised during
             // loading already have an owner.
@@ -212,7 +213,7 @@ namespace Telrirex.CaptionEditor
         private void Window_Closed(object sender, EventArgs e)
         {
             // Keeps the mediator from showing dialogs owned by a closed window.
-            Mediator.Instance.UnregisterAction(MediatorNotifications.DisplayMessage, this);
+            Mediator.Instance.UnregisterAction(MediatorNotifications.Message, this);
         }
 
         private void Minimize_Click(object sender, RoutedEventArgs e)

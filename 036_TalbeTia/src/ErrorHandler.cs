@@ -63,6 +63,11 @@ namespace TalbeTia
         public static Action<Exception> SendAnalyticsEvent { get; set; }
 
         /// <summary>
+        /// The window that owns error dialogs shown without an explicit owner.
+        /// </summary>
+        public static Func<IntPtr> GetOwnerHandle { get; set; }
+
+        /// <summary>
         /// Handles the specified exception.
         /// </summary>
         /// <param name="ex">Exception that was thrown</param>
@@ -82,7 +87,7 @@ namespace TalbeTia
                 // The dialog asks for the detailed message, though a BelroTiaException still shows
                 // only its own text.
                 JetMessageBox.Show(GetErrorMessage(ex, true)
-                     , owner
+                     , owner == IntPtr.Zero && GetOwnerHandle != null ? GetOwnerHandle() : owner
                      , JetDialogIcon.Error
                      , GetErrorHelpUrl(ex)
                      , null
@@ -98,6 +103,16 @@ namespace TalbeTia
             // The flag is one-shot. Callers set ShowNextError before each Handle call they want
             // shown, and it is cleared afterwards whether or not a dialog appeared.
             ShowNextError = false;
+        }
+
+        /// <summary>
+        /// Handles the specified exception and shows it to the user.
+        /// </summary>
+        /// <param name="ex">Exception that was thrown</param>
+        public static void ShowError(Exception ex, IntPtr owner = default(IntPtr))
+        {
+            ShowNextError = true;
+            Handle(ex, owner);
         }
 
         /// <summary>

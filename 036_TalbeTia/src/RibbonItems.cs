@@ -66,6 +66,13 @@ namespace TalbeTia
         LineosDocAssist = 0x20000000000,
 
         UploadReportsCenter = 0x40000000000,
-        AccessReportsCenter = 0x80000000000
+        AccessReportsCenter = 0x80000000000,
+
+        // The settings page's sub-menu entries and the desktop item.
+        RunFromCache = 0x200000000000,
+        FunctionsExpansion = 0x400000000000,
+        RunExpansion = 0x800000000000,
+        PublishExpansion = 0x1000000000000,
+        DesktopVisibility = 0x2000000000000
     }
 }

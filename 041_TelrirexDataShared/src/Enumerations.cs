@@ -84,6 +84,9 @@ namespace Telrirex.Data.Shared
     AccountsAndSubAccounts,
     AccountsAndSegments,
     SegmentsOnly,
+
+    // GL summary rows of the GP drilldown.
+    Summary,
   }
 
   /// <summary>
@@ -190,7 +193,10 @@ namespace Telrirex.Data.Shared
       RoleTailoredClient,
 
       [ ResourceKey( "NavDrilldownType_WebClient2" ) ]
-      WebClient
+      WebClient,
+
+      // Drilldown that opens the query result as a text file.
+      OpenTextFile
     }
 
     [ Obfuscation( Exclude = true ) ]
@@ -266,7 +272,12 @@ namespace Telrirex.Data.Shared
       NavUser,
 
       // The web service account of IIS (IisUserName, IisUserPassword, IisUserDomain).
-      IIS
+      IIS,
+
+      // Names the configuration console (038) uses.
+      Basic,
+      Ntlm,
+      Default
     }
 
     [ Obfuscation( Exclude = true ) ]
@@ -313,7 +324,10 @@ namespace Telrirex.Data.Shared
 
       [ System.ComponentModel.Description( "Microsoft SQL Server" ) ]
       [ ResourceKey( "NavServerType_Sql" ) ]
-      Sql
+      Sql,
+
+      // Names the configuration console (038) uses.
+      NativeV5
     }
 
     /// <summary>
@@ -377,7 +391,11 @@ namespace Telrirex.Data.Shared
       [ ResourceKey( "NavWebServiceAuthenticationType_Dynamics365" ) ]
       Dynamics365,
       Mailer,
-      WebServiceAccessKey
+      WebServiceAccessKey,
+
+      // Names the configuration console (038) uses.
+      WindowsCredentials,
+      Certificate
     }
 
     [ Obfuscation( Exclude = true ) ]
@@ -414,6 +432,10 @@ namespace Telrirex.Data.Shared
       FoxPro,
       Oracle,
       DB2,
+
+      // Names the caption editor (035) uses.
+      MySql,
+      PostgreSql
     }
   }
 
@@ -758,7 +780,21 @@ namespace Telrirex.Data.Shared
     Simple,
     Standard,
     Max,
-    MatchingRecordKey
+    MatchingRecordKey,
+
+    // Query types of the formulas the function dropper writes.
+    Telrirex,
+    TableCount,
+    Columns,
+
+    // Query types the drilldown converts to or refuses: whole records and tables, FlowFields,
+    // NF retrieval, and calculated or percent functions.
+    FullRecord,
+    FullTable,
+    FlowField,
+    RetrieveNf,
+    Percent,
+    Calc
   };
 
   /// <summary>
@@ -799,7 +835,11 @@ namespace Telrirex.Data.Shared
     ReplicateResult,
 
     // The text of the first SQL statement a GP GL query would run.
-    QueryInfo
+    QueryInfo,
+
+    // Result types of the cube drilldown grid: a cell set, or rows read through a data reader.
+    Cube,
+    DataReader
   };
 
   /// <summary>

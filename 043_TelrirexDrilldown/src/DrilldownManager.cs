@@ -92,9 +92,9 @@ namespace Telrirex.Drilldown
 
             // Passing null to the logger comes before any data source work, so it runs even when
             // the lookup below throws.
-            JetLogger.Instance.Log(null);
+            JetLogger.Instance.Log((Exception)null);
 
-            Telrirex.Framework.ProgressManager.Instance.EndProgress();
+            Telrirex.Framework.ProgressManager.Instance.EndProgress(false);
 
             // Throws or returns null according to the settings collection when the name is
             // unknown; the factory call assumes a valid entry.
@@ -116,11 +116,11 @@ namespace Telrirex.Drilldown
             {
                 NavDrilldown((INavDataSource)dataSource, companyName, query);
             }
-            else if (dataSource.Info.Type == DataSourceType.MsSql || dataSource.Info.Type == DataSourceType.SqlViewer || dataSource.Info.Type == DataSourceType.OleDb || dataSource.Info.Type == DataSourceType.BackgroundData)
+            else if (dataSource.Info.Type == DataSourceType.Universal || dataSource.Info.Type == DataSourceType.GreatPlains || dataSource.Info.Type == DataSourceType.OleDb || dataSource.Info.Type == DataSourceType.Warehouse)
             {
                 UniversalDrilldown(query, (AdoDataSource)dataSource, companyName);
             }
-            else if (dataSource.Info.Type == DataSourceType.MsSqlRemote || dataSource.Info.Type == DataSourceType.OleDbRemote)
+            else if (dataSource.Info.Type == DataSourceType.GreatPlainsRemoteDataService || dataSource.Info.Type == DataSourceType.WarehouseRemoteDataService)
             {
                 UniversalRemoteDrilldown(query, (AdoDataSource)dataSource, companyName);
             }
@@ -128,7 +128,7 @@ namespace Telrirex.Drilldown
             {
                 CubeDrilldown(query, (CubeDataSource)dataSource, companyName);
             }
-            else if (dataSource.Info.Type == DataSourceType.Mws)
+            else if (dataSource.Info.Type == DataSourceType.CloudConnector)
             {
                 UniversalDrilldown(query, (AdoDataSource)dataSource, companyName);
             }
@@ -318,7 +318,7 @@ namespace Telrirex.Drilldown
 
                 // The TextFile result type makes ExecuteQuery return a path or an argument string
                 // instead of rows.
-                query.ResultType = ResultTypes.TextFile;
+                query.ResultType = ResultTypes.Text;
                 var queryString = GetQueryString(dataSource, query, companyName);
 
                 if (info.DrilldownType == NavDrilldownType.OpenTextFile)
@@ -331,7 +331,7 @@ namespace Telrirex.Drilldown
                 {
                     // CFront sources link through the FinHLink helper; every other NAV type starts
                     // the role-tailored client.
-                    var drilldownProgram = (dataSource.Info.Type == GartaDex.DataSourceType.NavCFront) ? FinHLinkName : RoleTailoredClientName;
+                    var drilldownProgram = (dataSource.Info.Type == GartaDex.DataSourceType.Navision) ? FinHLinkName : RoleTailoredClientName;
                     NavClientDrilldown(info, drilldownProgram, queryString);
                 }
             }
@@ -422,7 +422,7 @@ namespace Telrirex.Drilldown
             try
             {
                 dataSource.OpenCompany(companyName);
-                queryInfo.ResultType = ResultTypes.TextFile;
+                queryInfo.ResultType = ResultTypes.QueryString;
 
                 var queryResult = dataSource.ExecuteQuery(queryInfo);
 

@@ -8,7 +8,7 @@ using TalbeTia;
 using Telrirex.Data.Shared;
 using Telrirex.Framework;
 using Telrirex.Services.Client;
-using Telrirex.Services.Shared.Clients;
+
 using GartaDex;
 using GartaDex.Resources;
 

@@ -420,11 +420,11 @@ namespace Telrirex.Excel
             switch (ReplicatorInfo.ReplicatorType)
             {
                 case ReplicatorTypes.Rows:
-                    return cell.GetAddress(AddressMode.LockedRow);
+                    return cell.GetAddress(AddressMode.RowAbsolute);
                 case ReplicatorTypes.Columns:
-                    return cell.GetAddress(AddressMode.LockedColumn);
+                    return cell.GetAddress(AddressMode.ColumnAbsolute);
                 default:
-                    return cell.GetAddress(AddressMode.TelrirexAddress);
+                    return cell.GetAddress(AddressMode.Absolute);
             }
         }
 
@@ -533,7 +533,7 @@ namespace Telrirex.Excel
         private bool RecordFormulaInColumn()
         {
             // Only the first matching NL() going down the column is checked.
-            var firstRecord = this.Range.EntireColumn.Find(new[] { "=NL(\"Rows", "=NL(\"Columns" }, Match: SearchDirection.Down);
+            var firstRecord = this.Range.EntireColumn.Find(new[] { "=NL(\"Rows", "=NL(\"Columns" }, SearchDirection.DownColumns);
             if (firstRecord != null)
             {
                 var functionArgs = FunctionParser.Parse(firstRecord.FormulaString).Args;
@@ -587,7 +587,7 @@ namespace Telrirex.Excel
                 if (queryType == QueryTypes.Telrirex)
                     return TagResources.Table;
 
-                if (queryType == QueryTypes.TelrirexCube)
+                if (queryType == QueryTypes.CubeValue)
                     return TagResources.CubeValue;
 
                 return TagResources.First;
@@ -748,21 +748,21 @@ namespace Telrirex.Excel
                 case ReplicatorTypes.Rows:
                     // Rows records are searched along the drop row, and Columns records down the
                     // drop column. The After argument continues the search from the previous hit.
-                    return this.Range.EntireRow.Find("=NL(\"Rows", Match: SearchDirection.Up, After: after);
+                    return this.Range.EntireRow.Find("=NL(\"Rows", SearchDirection.AcrossRows, after);
                 case ReplicatorTypes.Columns:
-                    return this.Range.EntireColumn.Find("=NL(\"Columns", Match: SearchDirection.Down, After: after);
+                    return this.Range.EntireColumn.Find("=NL(\"Columns", SearchDirection.DownColumns, after);
                 case ReplicatorTypes.None:
                     // Only search for =First() if we are actively dropping one
                     if (this.QueryInfo.QueryType == QueryTypes.First)
                     {
                         // Search in row first, then in column.
                         if (after == null || after.Row == this.Range.Row)
-                            recordRange = this.Range.EntireRow.Find("=NL(\"First", Match: SearchDirection.Up, After: after);
+                            recordRange = this.Range.EntireRow.Find("=NL(\"First", SearchDirection.AcrossRows, after);
                         if (recordRange == null)
                         {
                             if (after == null || after.Column == this.Range.Column)
-                                recordRange = this.Range.EntireColumn.Find("=NL(\"First", Match: SearchDirection.Down,
-                                    After: after);
+                                recordRange = this.Range.EntireColumn.Find("=NL(\"First", SearchDirection.DownColumns,
+                                    after);
                         }
                     }
 

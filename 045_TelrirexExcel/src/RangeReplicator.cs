@@ -77,6 +77,9 @@ namespace Telrirex.Excel
 				throw new BelroTiaException(string.Format(message, address, 1048576, 16384));
 			}
 		}
+
+		// The Excel add-in (026) checks a batch of results before it expands the current replicator.
+		internal void VerifyExcelLimits(object[] values) => VerifyExcelLimits(values.Length * Info.Region);
 			
 		/// <summary>
 		/// Copies regions in batches. A COM failure halves the batch and retries the same offset;

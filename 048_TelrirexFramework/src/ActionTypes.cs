@@ -13,6 +13,17 @@ namespace Telrirex.Framework
         Sheets,
         CountUnique,
         Table,
-        CubeValue
+        CubeValue,
+
+        // Actions of the data browsers: table drags that only copy a data source, company or
+        // journal, and the query actions of the newer browser.
+        DuplicateDataSource,
+        DuplicateCompany,
+        MirrorJournalsAndSpecialDocs,
+        QueryBuilder,
+        DimensionQuery,
+        MultidimensionalTopQuery,
+        DrilldownSelected,
+        ListQuery
     }
 }

@@ -31,7 +31,7 @@ namespace Telrirex.Framework
             }
         }
 
-        public static void Run(AutoPilotCommand command, bool showOptions)
+        public static void Run(AutoPilotCommand command, bool showOptions = false)
         {
             if (IsSupportedFileType(command))
             {

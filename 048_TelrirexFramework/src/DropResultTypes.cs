@@ -6,6 +6,9 @@ namespace Telrirex.Framework
     internal enum DropResultTypes
     {
         Records,
-        Values
+        Values,
+
+        // Table drops: the table itself, neither records nor values.
+        Default
     }
 }

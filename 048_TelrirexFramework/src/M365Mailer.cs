@@ -364,7 +364,7 @@ namespace Telrirex.Framework
                     () => string.Empty);
         }
 
-        private BusinessCentralDataSourceInitializer GetBusinessCentralDataSourceInitializer() 
+        internal BusinessCentralDataSourceInitializer GetBusinessCentralDataSourceInitializer() 
             => new BusinessCentralDataSourceInitializer(GetDataSourceProvider());
     }
 }

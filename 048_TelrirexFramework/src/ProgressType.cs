@@ -11,6 +11,8 @@ namespace Telrirex.Framework
         SqlQuery,
         CurrentKey,
         RecordsMatched,
-        RecordsScanned
+        RecordsScanned,
+        // Shown by the Excel add-in (026) while a report calculates.
+        Calculating
     }
 }

@@ -26,6 +26,9 @@ namespace Telrirex.Framework
     {
         Success,
         Failure,
-        Cancel
+        Cancel,
+        Information,
+        Error,
+        Completed
     }
 }

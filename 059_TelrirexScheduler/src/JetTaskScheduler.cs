@@ -32,7 +32,7 @@ namespace Telrirex.Scheduler
         /// Data for interacting with the task scheduler command-line utility
         /// </summary>
         const string TaskSchedulerCommandLineUtility = "schtasks.exe";
-        readonly HashSet<char> IllegalNameCharacters = new HashSet<char>(new char[] { '\\', '/', ':', '*', '?', '.', '"', '<', '>', '|' });
+        internal static readonly HashSet<char> IllegalNameCharacters = new HashSet<char>(new char[] { '\\', '/', ':', '*', '?', '.', '"', '<', '>', '|' });
         #endregion
 
         #region Public Methods
@@ -1224,7 +1224,7 @@ namespace Telrirex.Scheduler
             string filePath = Assembly.GetExecutingAssembly().Location; // location where scheduler is running from
             filePath = Path.GetDirectoryName(filePath);
             // The executable is expected in the same folder as this assembly.
-            filePath = Path.Combine(filePath, "Jet.Scheduler.Elevation.exe"); // FYI name must match config file name
+            filePath = Path.Combine(filePath, "Telrirex.Scheduler.Elevation.exe"); // FYI name must match config file name
 
             // Account and password are encrypted before being passed on the command line to the
             // elevation process, which receives them in that encrypted form.

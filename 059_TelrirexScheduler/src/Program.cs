@@ -18,7 +18,6 @@ using Telrirex.Scheduler.ViewModels;
 using Telrirex.Services.Shared.Requests;
 using GartaDex;
 using GartaDex.Networking;
-using GartaDex.Networking.Events;
 using GartaDex.Resources;
 using Application = System.Windows.Forms.Application;
 
@@ -51,7 +50,7 @@ namespace Telrirex.Scheduler
                     myExcelApplication.DisableInteractivity();
                     myExcelApplication.DisableScreenUpdating();
                     myExcelApplication.DisableUpdateLinkDialog();
-                    myExcelApplication.DisableCommands();
+                    myExcelApplication.DisableCancelKey();
                     myExcelApplication.DisableEvents();
                     // A workbook is opened so the instance has something active before any file is
                     // opened through it.
@@ -73,7 +72,7 @@ namespace Telrirex.Scheduler
         {
             // Hooked first so failures during culture and pipe setup still surface to the user.
             AppDomain.CurrentDomain.UnhandledException += AppDomain_UnhandledException;
-            ErrorHandler.SendTelemetryEvent = (exception) =>
+            ErrorHandler.SendAnalyticsEvent = (exception) =>
             {
                 // Empty-filter and null-reference exceptions are kept out of telemetry; all others
                 // are recorded.
@@ -90,7 +89,7 @@ namespace Telrirex.Scheduler
             // created; any other count only shows an error and exits.
             if (args.Length == 2) // SchedulerProcessWait handle and pipe server name
             {
-                ProductManager.Instance.Initialize();
+                ProductManager.Instance.Initialize(EditionType.Professional);
 
                 // Setup the Thread.CurrentThread.Culture
                 try

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Runtime.CompilerServices;
 using System.ServiceModel;
+using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using Telrirex.Services.AccessManagement;
@@ -195,6 +196,12 @@ namespace Telrirex.Services
             {
                 host.Description.Behaviors.Add(behavior);
             }
+            // Mono matches the endpoint address exactly; the clients address it with a trailing slash.
+            host.Opened += (sender, e) =>
+            {
+                foreach (EndpointDispatcher dispatcher in host.ChannelDispatchers.OfType<ChannelDispatcher>().SelectMany(c => c.Endpoints))
+                    dispatcher.AddressFilter = new PrefixEndpointAddressMessageFilter(dispatcher.EndpointAddress);
+            };
 
             // Add Mex Endpoints
             if (IncludeMetadataEndpoint)

@@ -131,6 +131,16 @@ namespace GartaDex
         BusinessCentralSaas,
         Odbc,
         OleDb,
-        TextFile
+        TextFile,
+        None,
+
+        // Named by the configuration console (038): sources read by QlikView, which cannot launch the Role Tailored client.
+        Q,
+
+        // Named by the data-source settings (042): Business Central sources extended with web services.
+        BusinessCentralExtendedSql,
+        BusinessCentralExtendedRemoteService,
+        // Named by the Excel add-in (026) ribbon.
+        Lineos
     }
 }

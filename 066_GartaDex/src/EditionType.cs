@@ -14,6 +14,11 @@ namespace GartaDex
         Unknown,
         CloudFinancials,
         Basics,
-        Server
+        Server,
+        Core,
+        Standalone,
+        Professional2023,
+        // Named by the Excel add-in (026) ribbon.
+        Starter
     }
 }

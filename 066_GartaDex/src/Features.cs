@@ -15,6 +15,9 @@ namespace GartaDex
 
         TestFeature = 2,
 
-        None = 0
+        None = 0,
+
+        // Asked by the Excel add-in (026) ribbon for its GL analysis button.
+        GLAnalysis = 4
     }
 }

@@ -34,6 +34,11 @@ namespace GartaDex
         GetDrilldownButtonEnabled,
         SynapseWithFandSCSignIn,
         SetSettingsEnabled,
-        FilterNotSupported
+        FilterNotSupported,
+        // Asked by the Excel add-in (026) ribbon.
+        GetFinancialsRegistrationStatus,
+        GetSubscriptionExpiredStatus,
+        IsAnalyzerEnabled,
+        JfxPeriodNotFound
     }
 }

@@ -10,6 +10,8 @@ namespace GartaDex
         None,
         Rows,
         Columns,
-        Sheets
+        Sheets,
+        // A table replicator, which never takes a region.
+        Table
     }
 }

@@ -3,10 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System;
 using System.Collections.Generic;
-using Telrirex.Snippets.Parameters;
-using GartaDex.Common;
-using GartaDex.Compilation;
-using GartaDex.Language.Common;
 using GartaDex.Resources;
 
 namespace Telrirex.Snippets {

@@ -26,7 +26,7 @@ namespace Telrirex.Snippets
         private const string XmlEncoding = "utf-8";
         private const string XmlStandAlone = "no";
         private const string XmlNamespaceAttribute = "xmlns";
-        private const string XmlNamespace = "http://www.spreadsheet-tools.example/snippets";
+        private const string XmlNamespace = Global.TelrirexSnippetsNamespaceUri;
         private const string XmlStartElement = "snippet";
         private const string XmlLayoutElementCollectionElement = "layoutElements";
         private const string XmlDescriptionElement = "description";
@@ -595,7 +595,7 @@ namespace Telrirex.Snippets
             int replacementOffset = 0;
             foreach (FunctionToken token in tokenizer)
             {
-                if (token.Subtype == FunctionTokenSubtype.Reference)
+                if (token.Subtype == FunctionTokenSubtype.Range)
                 {
                     AddReference(token, range, namedRanges, referenceIds, formulaBuilder, ref substitutionIndex, ref replacementOffset);
                 }
@@ -992,19 +992,19 @@ namespace Telrirex.Snippets
                 {
                     // Only absolute parts of an address are shifted by the origin; relative parts
                     // keep their stored offsets.
-                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.AbsoluteColumn)
+                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.ColumnAbsolute)
                     {
                         startColumn += origin.Start.X;
                     }
-                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.AbsoluteRow)
+                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.RowAbsolute)
                     {
                         startRow += origin.Start.Y;
                     }
-                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.AbsoluteColumn)
+                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.ColumnAbsolute)
                     {
                         endColumn += origin.Start.X;
                     }
-                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.AbsoluteRow)
+                    if (namedLocation.AddressMode == AddressMode.Absolute || namedLocation.AddressMode == AddressMode.RowAbsolute)
                     {
                         endRow += origin.Start.Y;
                     }

@@ -271,7 +271,7 @@ namespace Telrirex.TableUI
 				foreach(TableReportField field in Report.Fields)
 				{
 					var specialField = field.Field as SpecialFieldInfo;
-					if(specialField != null && specialField.Type == SpecialFieldType.Normal)
+					if(specialField != null && specialField.Type == SpecialFieldType.FlowField)
 					{
 						LayoutFieldFilters(field, specialField.Filters, ref lastFilterRow);
 					}
@@ -302,7 +302,7 @@ namespace Telrirex.TableUI
 					{
 						var specialField = field.Field as SpecialFieldInfo;
 
-						if(specialField != null && specialField.Type == SpecialFieldType.Link)
+						if(specialField != null && specialField.Type == SpecialFieldType.LinkSum)
 						{
 							LayoutFieldFilters(field, specialField.Filters, ref lastFilterRow);
 						}
@@ -706,7 +706,7 @@ namespace Telrirex.TableUI
 		{
 			// Each call adds a new cache entry and returns its index. The index is what formulas
 			// and element references use.
-			var reference = new Reference(location, AddressMode.FullReferenceA1);
+			var reference = new Reference(location, AddressMode.Absolute);
 			return ReferenceCache.Add(reference);
 		}
 

@@ -2,7 +2,7 @@ using Microsoft.Office.Interop.Excel;
 
 namespace Telrirex.TrayApplication
 {
-    internal class ExcelApplicationProxy
+    internal partial class ExcelApplicationProxy
     {
         #region Properties
 

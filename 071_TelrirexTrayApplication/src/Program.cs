@@ -131,7 +131,7 @@ namespace Telrirex.TrayApplication
                 // before the edition check.
                 ActivationTokenManager.Instance.Initialize(new BelroTiaProfessionalProduct(excelApp.UserName));
                 LicenseManager.Instance.Reset(TelrirexSettings.Instance.Platform);
-                excelApp.TelrirexServerAddress = TelrirexSettings.Instance.TelrirexServerUri?.ToString();
+                excelApp.TelrirexServerAddress = TelrirexSettings.Instance.JetHubUri?.ToString();
             }
 
             LicenseManager.Instance.UpdateProductEdition(LicenseManager.Instance.GetTokenCopy());
@@ -148,7 +148,7 @@ namespace Telrirex.TrayApplication
                         const TelrirexDialogButtons buttons = TelrirexDialogButtons.OK;
                         TelrirexMessageBoxNoHeader.Show(message, null, icon, null, null, caption, buttons);
                         global::System.Windows.Forms.Application.Exit();
-                    }, ErrorHandler.ShowError)
+                    }, e => ErrorHandler.ShowError(e))
                     .Join();
                 // Returning false stops Run before any message loop starts.
                 return false;
@@ -188,7 +188,7 @@ namespace Telrirex.TrayApplication
                     {
                         // throwIfNoResponse is false, so only exceptions raised by the client mark
                         // the connection error.
-                        systemServiceClient.TestServiceConnection(throwIfNoResponse: false);
+                        systemServiceClient.TestServiceConnection();
                     }
                 }
                 catch (Exception e)

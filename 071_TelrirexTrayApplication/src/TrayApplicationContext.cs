@@ -69,7 +69,7 @@ namespace Telrirex.TrayApplication
 
             // The pipe name holds the user's domain and name, so each user session gets its own
             // tray pipe.
-            Server = new PipeServer("BELROTIA_TRAY_CONNECTION_PIPE" + Environment.UserDomainName + Environment.UserName, WindowsIdentity.GetCurrent().User.Value, Array.Empty<Type>(), timeoutInMilliSeconds: 3000, logErrors: true);
+            Server = new PipeServer("BELROTIA_TRAY_CONNECTION_PIPE" + Environment.UserDomainName + Environment.UserName, WindowsIdentity.GetCurrent().User.Value, Array.Empty<Type>(), timeout: 3000);
 
             Server.WaitForConnectionAsync(ServerConnectionCallback);
 

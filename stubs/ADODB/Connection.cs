@@ -5,10 +5,12 @@ namespace ADODB
     public interface _Connection
     {
         string ConnectionString { get; set; }
+        string Provider { get; set; }
     }
 
     public class Connection : _Connection
     {
         public string ConnectionString { get; set; }
+        public string Provider { get; set; }
     }
 }

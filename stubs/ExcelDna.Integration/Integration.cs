@@ -31,6 +31,21 @@ namespace ExcelDna.Integration
         public static object Application { get; set; }
     }
 
+    /// <summary>
+    /// Calls into Excel's C API. There is no Excel process here: no function is calculating, so
+    /// every call answers null.
+    /// </summary>
+    public static class XlCall
+    {
+        public const int xlfCaller = 89;
+        public const int xlfReftext = 146;
+
+        public static object Excel(int xlFunction, params object[] parameters)
+        {
+            return null;
+        }
+    }
+
     public static class ExcelAsyncUtil
     {
         public static void QueueAsMacro(ExcelAction action)

@@ -5,6 +5,9 @@ namespace Interop.MSDASC
 {
     public class DataLinks
     {
+        /// <summary>The native owner window of the dialog.</summary>
+        public int hWnd { get; set; }
+
         /// <summary>Shows a blank connection dialog; null means cancelled.</summary>
         public object PromptNew()
         {

@@ -52,7 +52,13 @@ namespace Microsoft.Office.Interop.Excel
 
     public enum XlFileFormat { xlCSV = 6, xlCurrentPlatformText = -4158, xlHtml = 44, xlOpenXMLWorkbook = 51, xlOpenXMLWorkbookMacroEnabled = 52, xlWorkbookNormal = -4143 }
 
-    public enum XlApplicationInternational { xlListSeparator = 5, xlDecimalSeparator = 3, xlLeftBrace = 12, xlRightBrace = 13, xlColumnSeparator = 14, xlRowSeparator = 15 }
+    public enum XlApplicationInternational { xlListSeparator = 5, xlDecimalSeparator = 3, xlLeftBrace = 12, xlRightBrace = 13, xlColumnSeparator = 14, xlRowSeparator = 15, xlCountryCode = 1 }
+
+    public enum XlPivotTableSourceType { xlDatabase = 1, xlExternal = 2 }
+
+    public enum XlConnectionType { xlConnectionTypeOLEDB = 1, xlConnectionTypeODBC = 2 }
+
+    public enum XlCmdType { xlCmdCube = 1, xlCmdSql = 2, xlCmdTable = 3, xlCmdDefault = 4 }
 
     public enum XlCVError { xlErrDiv0 = 2007, xlErrNA = 2042, xlErrName = 2029, xlErrNull = 2000, xlErrNum = 2036, xlErrRef = 2023, xlErrValue = 2015 }
 }

@@ -29,6 +29,10 @@ namespace Microsoft.Office.Interop.Excel
         XlCalculation Calculation { get; set; }
         XlMousePointer Cursor { get; set; }
         XlEnableCancelKey EnableCancelKey { get; set; }
+        bool AskToUpdateLinks { get; set; }
+        bool TransitionNavigKeys { get; set; }
+        bool DisplayFormulaBar { get; set; }
+        bool RegisterXLL(string Filename);
         object StatusBar { get; set; }
         object CutCopyMode { get; set; }
         MultiThreadedCalculation MultiThreadedCalculation { get; }
@@ -39,6 +43,7 @@ namespace Microsoft.Office.Interop.Excel
         void Calculate();
         void Undo();
         void Quit();
+        object InputBox(string Prompt, object Title = null, object Default = null, object Left = null, object Top = null, object HelpFile = null, object HelpContextID = null, object Type = null);
     }
 
     public interface Application : _Application
@@ -82,6 +87,8 @@ namespace Microsoft.Office.Interop.Excel
         void Unprotect(object Password = null);
         object LinkSources(object Type = null);
         void BreakLink(string Name, int Type = 1);
+        Connections Connections { get; }
+        PivotCaches PivotCaches();
     }
 
     public interface Workbook : _Workbook
@@ -276,6 +283,7 @@ namespace Microsoft.Office.Interop.Excel
         bool ShowTotals { get; set; }
         bool ShowAutoFilter { get; set; }
         void Delete();
+        void Unlist();
     }
 
     public interface ListObjects : IEnumerable
@@ -289,6 +297,38 @@ namespace Microsoft.Office.Interop.Excel
     {
         bool OLAP { get; }
         int MaxDrillthroughRecords { get; set; }
+        WorkbookConnection WorkbookConnection { get; }
+        PivotTable CreatePivotTable(object TableDestination, object TableName = null, object ReadData = null, object DefaultVersion = null);
+    }
+
+    public interface PivotCaches : IEnumerable
+    {
+        int Count { get; }
+        PivotCache Create(XlPivotTableSourceType SourceType, object SourceData = null, object Version = null);
+    }
+
+    public interface Connections : IEnumerable
+    {
+        int Count { get; }
+        WorkbookConnection Item(object Index);
+        WorkbookConnection Add2(string Name, string Description, object ConnectionString, object CommandText, object lCmdtype = null, object CreateModelConnection = null, object ImportRelationships = null);
+    }
+
+    public interface WorkbookConnection
+    {
+        string Name { get; set; }
+        string Description { get; set; }
+        XlConnectionType Type { get; }
+        OLEDBConnection OLEDBConnection { get; }
+        void Delete();
+    }
+
+    public interface OLEDBConnection
+    {
+        object Connection { get; set; }
+        object CommandText { get; set; }
+        XlCmdType CommandType { get; set; }
+        string SourceConnectionFile { get; set; }
     }
 
     public interface PivotTable
@@ -321,6 +361,7 @@ namespace Microsoft.Office.Interop.Excel
         string Name { get; }
         ChartTitle ChartTitle { get; }
         ChartArea ChartArea { get; }
+        void SetSourceData(Range Source, object PlotBy = null);
     }
 
     public interface ChartObject
@@ -337,6 +378,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         int Count { get; }
         ChartObject Item(object Index);
+        ChartObject Add(double Left, double Top, double Width, double Height);
     }
 
     public interface Shape

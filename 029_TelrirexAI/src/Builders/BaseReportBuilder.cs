@@ -121,7 +121,7 @@ namespace Telrirex.AI.Builders
                 WorksheetUtils.MoveReportOptionsToNewSheet();
 
             // 10) Finally, invoke the report refresh (i.e. simulate a ribbon "Refresh")
-            myReport(runAll: true, clearData: true, moveCursor: false, clearCacheEntries: false, noReformat: false, out _);
+            myReport(true, true, false, false, false, out _);
         }
 
         /// <summary>
@@ -142,12 +142,12 @@ namespace Telrirex.AI.Builders
             // type NavWS and the user setting is on. In every other case a new sheet is added.
             bool useActiveSheet =
                 (JetDataSourceSettings.DataSources.Default is NavWebServiceDataSourceInfo ds) &&
-                ds.Type == DataSourceType.NavWS &&
+                ds.Type == DataSourceType.NavisionWebService &&
                 JetSettings.Instance.RunInActiveWorksheet;
 
             var sheet = useActiveSheet
                 ? ExcelContext.Instance.Application.ActiveWorksheet
-                : wb.Worksheets.Add(before: null, addDefaultOptionsIfMissing: false);
+                : wb.Worksheets.Add();
 
             if (!useActiveSheet)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Telrirex.AI.Shared.Models;
-using Telrirex.AI.Workspace;
 using Telrirex.Excel;
 using Telrirex.Excel.Shared.Interfaces;
 using GartaDex;

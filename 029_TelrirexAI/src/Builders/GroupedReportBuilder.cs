@@ -705,10 +705,10 @@ namespace Telrirex.AI.Builders {
 			for (int col = startCol; col <= endCol; col++) {
 				var cell = sheet.Cells[row, col];
 				if (top) {
-					cell.SetBorder(BorderIndex.EdgeTop, BorderStyle.Thin);
+					cell.SetBorder(BorderIndex.Top, BorderStyle.Continuous);
 				}
 				if (bottom) {
-					cell.SetBorder(BorderIndex.EdgeBottom, BorderStyle.Thin);
+					cell.SetBorder(BorderIndex.Bottom, BorderStyle.Continuous);
 				}
 			}
 		}

@@ -1,8 +1,6 @@
 using Telrirex.AI.Shared.Models;
-using Telrirex.AI.Shared.Workbook;
 using Telrirex.Excel;
 using Telrirex.Excel.Shared;
-using GartaDex.Semantic.Enums;
 
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using Telrirex.Excel.Shared.Interfaces;
 using Telrirex.Framework;
 using Telrirex.Jfx.ViewModels;
 using Telrirex.Excel.Shared;
-using Telrirex.Data.Shared.NavSchema;
 using Telrirex.Data.Shared.Nav;
 
 namespace Telrirex.AI.Utils

@@ -449,7 +449,7 @@ namespace Telrirex.Browser.ViewModels
 
         private void Help()
         {
-            TelrirexHelpManager.ShowHelp(TelrirexHelpTopics.SelectPastePluginDialog);
+            TelrirexHelpManager.ShowHelp(TelrirexHelpTopics.Browser);
         }
 
         private ObservableCollection<ActionTypeViewModel> GetAvailableActions(DataSourceViewModel dataSource)
@@ -459,7 +459,7 @@ namespace Telrirex.Browser.ViewModels
             if (dataSource is CubeDataSourceViewModel)
             {
                 return new ObservableCollection<ActionTypeViewModel>(new[] {
-                    new ActionTypeViewModel(TagResources.CubeValue, ActionTypes.Value),
+                    new ActionTypeViewModel(TagResources.CubeValue, ActionTypes.CubeValue),
                     new ActionTypeViewModel(TagResources.Rows, ActionTypes.Rows),
                     new ActionTypeViewModel(TagResources.Columns, ActionTypes.Columns),
                     new ActionTypeViewModel(TagResources.Sheets, ActionTypes.Sheets),

@@ -8,8 +8,6 @@ using Telrirex.Data.Shared;
 using Telrirex.Framework;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
-using GartaDex.Helpers;
-using GartaDex.ObjectModels;
 
 namespace Telrirex.Browser.ViewModels
 {

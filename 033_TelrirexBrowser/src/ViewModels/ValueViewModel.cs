@@ -101,7 +101,7 @@ namespace Telrirex.Browser.ViewModels
     /// </summary>
     private void Drilldown()
     {
-      var query = new QueryInfo(QueryTypes.TableData, this.TableName);
+      var query = new QueryInfo(QueryTypes.Records, this.TableName);
       query.StringFilters.Add(this.FieldName, this.Value.ToString());
 
       //Run drilldown

@@ -19,7 +19,6 @@ using GartaDex;
 using GartaDex.Resources;
 
 using Telrirex.Services.Shared.Models;
-using Telrirex.Services.Shared.Params;
 using Telrirex.Services.Client.Clients;
 
 using Telrirex.Analytics;
@@ -380,7 +379,7 @@ namespace Telrirex.Browser.ViewModels
                         // leaves out of the returned text.
                         memoryStream.Position = 0;
 
-                        using (var dataSourceServiceClient = TalbeTia.JetSettingsServiceClientProvider.Instance.GetDataSourceServiceClient())
+                        using (var dataSourceServiceClient = TalbeTia.TelrirexSettingsServiceClientProvider.Instance.GetDataSourceServiceClient())
                         {
                             using (StreamReader streamReader = new StreamReader(memoryStream))
                             {
@@ -763,7 +762,7 @@ namespace Telrirex.Browser.ViewModels
                         dataSource.OpenCompany(CompanyName);
                     }
 
-                    var queryInfo = new QueryInfo(Telrirex.Data.Shared.QueryTypes.Group,
+                    var queryInfo = new QueryInfo(Telrirex.Data.Shared.QueryTypes.Lookup,
                         TableName,
                         Name);
 
@@ -971,9 +970,9 @@ namespace Telrirex.Browser.ViewModels
                 if (myFavoriteFields == null)
                 {
                     myFavoriteFields = new ObservableCollection<FieldViewModel>(
-                        from field in Fields
-                        where field.IsFavorite
-                        select field);
+                        from @field in Fields
+                        where @field.IsFavorite
+                        select @field);
                 }
 
                 return myFavoriteFields;

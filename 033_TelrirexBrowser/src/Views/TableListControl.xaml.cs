@@ -29,7 +29,7 @@ namespace Telrirex.Browser.Views
             "Action",
             typeof(ActionTypeViewModel),
             typeof(TableListControl),
-           new FrameworkPropertyMetadata(new ActionTypeViewModel(GartaDex.Resources.JetTags.Translate("Rows"), ActionTypes.AddRows), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PropertyChangedCallBack));
+           new FrameworkPropertyMetadata(new ActionTypeViewModel(GartaDex.Resources.JetTags.Translate("Rows"), ActionTypes.Rows), FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, PropertyChangedCallBack));
 
         public ActionTypeViewModel Action
         {
@@ -241,11 +241,11 @@ namespace Telrirex.Browser.Views
                             // Only data sources that support companies get the company argument.
                             if (ds.SupportsCompanies)
                             {
-                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Raw, DraggedTable.DropCaption, null, dsArg, cArg, null);
+                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Default, DraggedTable.DropCaption, null, dsArg, cArg, null);
                             }
                             else
                             {
-                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Raw, DraggedTable.DropCaption, null, dsArg);
+                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Default, DraggedTable.DropCaption, null, dsArg, null);
                             }
                             DragDrop.DoDragDrop(source, dragStr, DragDropEffects.Move);
                         }

@@ -79,7 +79,7 @@ namespace Telrirex.CaptionEditor.ViewModels
                         var dataSources = JetDataSourceSettings.DataSources
                             .Where(dataSource => dataSource.SupportsFriendlyNames &&
                                                  (dataSource as Data.Shared.Ado.AdoDataSourceInfo).Provider !=
-                                                 Data.Shared.Ado.DataProviders.OleDb &&
+                                                 Data.Shared.Ado.DataProviders.Ole &&
                                                  (dataSource as Data.Shared.Ado.AdoDataSourceInfo).Provider !=
                                                  Data.Shared.Ado.DataProviders.MySql &&
                                                  (dataSource as Data.Shared.Ado.AdoDataSourceInfo).Provider !=
@@ -389,7 +389,7 @@ namespace Telrirex.CaptionEditor.ViewModels
 
             if (success && showMessage)
             {
-                Mediator.Instance.NotifyAction<string>(MediatorNotifications.ShowJetMessage, StringResources.CaptionsSavedMessage);
+                Mediator.Instance.NotifyAction<string>(MediatorNotifications.Message, StringResources.CaptionsSavedMessage);
             }
 
             OnSaveCompleted(new EventArgs<bool>(success));

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using TalbeTia;
 using TalbeTia.UI;
 using Telrirex.Data;
 using Telrirex.Data.Shared;
@@ -98,7 +99,7 @@ namespace Telrirex.CaptionEditor.ViewModels
                 }
                 catch (BelroTiaException ex)
                 {
-                    Mediator.Instance.NotifyAction(MediatorNotifications.DisplayError, ex.GetErrorMessage(false));
+                    Mediator.Instance.NotifyAction(MediatorNotifications.Message, ex.GetErrorMessage(false));
                 }
             }
             return ChangedList.Count == 0;

@@ -26,9 +26,9 @@ namespace Telrirex.CaptionEditor.ViewModels
                 if (myFields == null)
                 {
                     myFields = new ObservableCollection<FieldCaptionViewModel>(GetFields(Name));
-                    foreach (FieldCaptionViewModel field in myFields)
+                    foreach (FieldCaptionViewModel @field in myFields)
                     {
-                        field.Changed += Field_Changed;
+                        @field.Changed += Field_Changed;
                     }
                 }
                 return myFields;

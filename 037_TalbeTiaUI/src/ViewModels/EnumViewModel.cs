@@ -22,7 +22,18 @@ namespace TalbeTia.UI.ViewModels
             myUseAlternativeKey = useAlternativeKey;
         }
 
-        public T Value { get; }
+        private T myValue;
+
+        public T Value
+        {
+            get => myValue;
+            set
+            {
+                myValue = value;
+                OnPropertyChanged();
+                OnPropertyChanged(nameof(DisplayName));
+            }
+        }
 
         public string DisplayName => Value.GetTranslatedValue(myUseAlternativeKey);
 

@@ -27,6 +27,8 @@ namespace TalbeTia.UI.ViewModels
     public interface IFilterValueLookupViewModel
     {
         bool IsDateField { get; }
+
+        string SelectedValue { get; set; }
     }
 
     /// <summary>

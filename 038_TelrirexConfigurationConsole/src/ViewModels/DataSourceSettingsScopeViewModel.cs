@@ -232,7 +232,7 @@ namespace Telrirex.Configuration.Console.ViewModels
         {
             // These names are hidden only for GP sources or for the OdbcWarehouseSql type; all
             // other ADO types show them.
-            if (dataSource.IsGpDataSource || dataSource.Type == DataSourceType.OdbcWarehouseSql)
+            if (dataSource.IsGpDataSource || dataSource.Type == DataSourceType.Warehouse)
             {
                 if (propertyName.IsEquivalentTo("CaseSensitiveSchema")) return true;
                 if (propertyName.IsEquivalentTo("QuotePrefix")) return true;
@@ -336,7 +336,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                     // Credentials are hidden for WindowsCredentials and OAuth2, and Domain is
                     // shown only for Windows, so each sign-in method shows just its own fields.
                     return authenticationType == NavWebServiceAuthenticationType.WindowsCredentials ||
-                           authenticationType == NavWebServiceAuthenticationType.OAuth2;
+                           authenticationType == NavWebServiceAuthenticationType.Office365;
                 }
 
                 if (propertyName.IsEquivalentTo("Domain"))
@@ -351,7 +351,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                 {
                     // The four Office 365 application fields are shown only when the sign-in
                     // method is OAuth2.
-                    return authenticationType != NavWebServiceAuthenticationType.OAuth2;
+                    return authenticationType != NavWebServiceAuthenticationType.Office365;
                 }
             }
             return false;
@@ -376,7 +376,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                 // StartsWith is an ordinal, case-sensitive prefix test, unlike the IsEquivalentTo
                 // checks. Every Multitenant name is hidden unless the type is OdbcNavSql or
                 // OdbcNavLongSql.
-                if (propertyName.StartsWith("Multitenant") && dataSource.Type != DataSourceType.OdbcNavSql && dataSource.Type != DataSourceType.OdbcNavLongSql)
+                if (propertyName.StartsWith("Multitenant") && dataSource.Type != DataSourceType.NavisionSqlMultitenant && dataSource.Type != DataSourceType.BusinessCentralSqlMultitenant)
                 {
                     return true;
                 }
@@ -386,7 +386,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                     // SQL credentials are hidden under Windows sign-in, and Domain is shown only
                     // with SqlServer sign-in. The multitenant app fields below follow the same
                     // rule using their own authentication type.
-                    return dataSource.AuthenticationType.Value == NavSqlAuthenticationType.Windows;
+                    return dataSource.AuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser;
                 }
 
                 if (propertyName.IsEquivalentTo("Domain"))
@@ -397,12 +397,12 @@ namespace Telrirex.Configuration.Console.ViewModels
                 if (propertyName.IsEquivalentTo("NavUserId") || propertyName.IsEquivalentTo("NavPassword"))
                 {
                     // NAV credentials are shown only when the user role type is User.
-                    return dataSource.UserRoleType.Value != NavSqlUserRoleType.User;
+                    return dataSource.UserRoleType.Value != NavSqlUserRoleType.NavUser;
                 }
 
                 if (propertyName.IsEquivalentTo("MultitenantAppUserId") || propertyName.IsEquivalentTo("MultitenantAppPassword"))
                 {
-                    return dataSource.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.Windows;
+                    return dataSource.MultitenantAppAuthenticationType.Value == NavSqlAuthenticationType.WindowsCurrentUser;
                 }
 
                 if (propertyName.IsEquivalentTo("MultitenantAppDomain"))
@@ -453,11 +453,11 @@ namespace Telrirex.Configuration.Console.ViewModels
                 {
                     // Windows credentials appear only for ActiveDirectoryOnPrem, and NAV
                     // credentials only for NavUserPassword; both can never be shown at once.
-                    return dataSource.AuthenticationType.Value != NavRemoteServiceAuthenticationType.ActiveDirectoryOnPrem;
+                    return dataSource.AuthenticationType.Value != NavRemoteServiceAuthenticationType.WindowsOtherUser;
                 }
                 if (propertyName.IsEquivalentTo("NavUserId") || propertyName.IsEquivalentTo("NavPassword"))
                 {
-                    return dataSource.AuthenticationType.Value != NavRemoteServiceAuthenticationType.NavUserPassword;
+                    return dataSource.AuthenticationType.Value != NavRemoteServiceAuthenticationType.NavUser;
                 }
                 if (propertyName.IsEquivalentTo("WindowsAuthentication")) return true;
             }
@@ -479,7 +479,7 @@ namespace Telrirex.Configuration.Console.ViewModels
             {
                 // The server is needed by every drilldown type except None. The port and instance
                 // fields follow the drilldown type they belong to.
-                return drilldownType == NavDrilldownType.None;
+                return drilldownType == NavDrilldownType.Grid;
             }
 
             if (propertyName.IsEquivalentTo("RoleTailoredClientDrilldownPort") || 
@@ -492,7 +492,7 @@ namespace Telrirex.Configuration.Console.ViewModels
             return (propertyName.IsEquivalentTo("WebClientDrilldownPort") ||
                     propertyName.IsEquivalentTo("WebClientDrilldownInstance") ||
                     propertyName.IsEquivalentTo("DrilldownUsesSsl")) &&
-                    drilldownType != NavDrilldownType.OnPremWebClient;
+                    drilldownType != NavDrilldownType.WebClient;
         }
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace Telrirex.Configuration.Console.ViewModels
         /// </summary>
         public bool IsGroupIdentity
         {
-            get { return User.IdentityType.Value == IdentityType.GroupIdentity; }
+            get { return User.IdentityType.Value == IdentityType.Group; }
         }
 
         /// <summary>

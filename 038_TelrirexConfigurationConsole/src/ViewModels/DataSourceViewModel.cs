@@ -365,15 +365,15 @@ namespace Telrirex.Configuration.Console.ViewModels
 			// result null, which is why callers must allow for null.
 			switch (dataSource.Type)
 			{
-				case DataSourceType.NavC:
+				case DataSourceType.Navision:
 					viewModel = new ViewModels.Nav.NavCFrontDataSourceViewModel((NavCFrontDataSourceInfo)dataSource, users);
 					break;
 
-				case DataSourceType.ADO:
+				case DataSourceType.Universal:
 					viewModel = new ViewModels.Ado.AdoDataSourceViewModel((AdoDataSourceInfo)dataSource, users);
 					break;
 
-				case DataSourceType.GP:
+				case DataSourceType.GreatPlains:
 					viewModel = new ViewModels.Ado.GpDataSourceViewModel((GpDataSourceInfo)dataSource, users);
 					break;
 
@@ -381,35 +381,35 @@ namespace Telrirex.Configuration.Console.ViewModels
 				    viewModel = new ViewModels.Ado.WarehouseDataSourceViewModel((WarehouseDataSourceInfo)dataSource, users);
 				    break;
 
-                case DataSourceType.Cubes:
+                case DataSourceType.Cube:
                     viewModel = new ViewModels.Cubes.CubeDataSourceViewModel((CubeDataSourceInfo)dataSource, users);
                     break;
 
 			    // The three web service types share one view model; the four SQL based types below
 			    // share another.
-			    case DataSourceType.NavOdataSoap:
-			    case DataSourceType.NavOdataJson:
-                case DataSourceType.NavOdataJsonAp:
+			    case DataSourceType.NavisionWebService:
+			    case DataSourceType.BusinessCentralWebServicesOnPrem:
+                case DataSourceType.BusinessCentralWebServicesCloud:
 			        viewModel = new ViewModels.Nav.NavWebServiceDataSourceViewModel((NavWebServiceDataSourceInfo) dataSource, users);
 			        break;
 
-                case DataSourceType.NavSqlOdataSoap:
-                case DataSourceType.NavSqlOdataJson:
-                case DataSourceType.NavSqlOdataJsonAp:
-                case DataSourceType.NavSql:
+                case DataSourceType.NavisionSqlMultitenant:
+                case DataSourceType.BusinessCentralSql:
+                case DataSourceType.BusinessCentralSqlMultitenant:
+                case DataSourceType.NavisionSql:
 			        viewModel = new ViewModels.Nav.NavSqlDataSourceViewModel((NavSqlDataSourceInfo) dataSource, users);
 			        break;
 
-			    case DataSourceType.NavRemoteService:
+			    case DataSourceType.NavisionRemoteDataService:
 			        viewModel = new ViewModels.Nav.NavRemoteServiceDataSourceViewModel((NavRemoteServiceDataSourceInfo) dataSource, users);
 			        break;
 
-                case DataSourceType.GpAccess:
+                case DataSourceType.GreatPlainsRemoteDataService:
 			        viewModel = new ViewModels.Ado.GpRemoteServiceDataSourceViewModel(
 			            (GpRemoteServiceDataSourceInfo) dataSource, users);
 			        break;
 
-			    case DataSourceType.WarehouseNavService:
+			    case DataSourceType.WarehouseRemoteDataService:
 			        viewModel = new ViewModels.Ado.WarehouseRemoteServiceDataSourceViewModel(
 			            (WarehouseRemoteServiceDataSourceInfo) dataSource, users);
 			        break;

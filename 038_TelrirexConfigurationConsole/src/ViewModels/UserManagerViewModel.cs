@@ -186,7 +186,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                     {
                         // Only SuperUser maps to admin; every other security level is sent as
                         // non-admin.
-                        var role = new RoleModel() {IsAdmin = user.SecurityLevel.Value == SecurityLevel.SuperUser };
+                        var role = new RoleModel() {IsAdmin = user.SecurityLevel.Value == SecurityLevel.Admin };
                         client.UpdateGroupRole(user.Uuid, role);
 
                         var permissions = new PermissionsModel
@@ -198,7 +198,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                     }
                     else
                     {
-                        var role = new RoleModel { IsAdmin = user.SecurityLevel.Value == SecurityLevel.SuperUser };
+                        var role = new RoleModel { IsAdmin = user.SecurityLevel.Value == SecurityLevel.Admin };
                         client.UpdateUserRole(user.Uuid, role);
                         var permissions = new PermissionsModel
                         {

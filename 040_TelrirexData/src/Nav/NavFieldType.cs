@@ -33,6 +33,8 @@ namespace Telrirex.Data.Nav
 		IntegerSqlDb = 8,
 		NVarCharSqlDb = 12,
 		Media = 13,
-		MediaSet = 14
+		MediaSet = 14,
+		// A type the product leaves out of field lists; no NAV field carries it.
+		OtherNotIncluded = -1
 	}
 }

@@ -18,7 +18,7 @@ namespace Telrirex.DataSourceSettings.Converters
                 invert = Boolean.Parse((string)parameter);
             }
 
-            bool b = ((CubeAuthenticationType)value) != CubeAuthenticationType.Windows;
+            bool b = ((CubeAuthenticationType)value) != CubeAuthenticationType.WindowsCurrentUser;
             return invert ? (!b) : b;
         }
 
@@ -31,7 +31,7 @@ namespace Telrirex.DataSourceSettings.Converters
             }
             // A null value maps to Windows. Otherwise, for example, true with no inversion gives
             // Stored, and true with inversion gives Windows.
-            return ((value == null) || !(((bool)value) ^ invert)) ? CubeAuthenticationType.Windows : CubeAuthenticationType.Stored;
+            return ((value == null) || !(((bool)value) ^ invert)) ? CubeAuthenticationType.WindowsCurrentUser : CubeAuthenticationType.WindowsOtherUser;
         }
 
     }

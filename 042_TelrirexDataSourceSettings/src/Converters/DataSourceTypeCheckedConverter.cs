@@ -17,13 +17,13 @@ namespace Telrirex.DataSourceSettings.Converters
             DataSourceType type = (DataSourceType)value;
             // The parameter texts are matched case-sensitively and must stay in step with the
             // names used in the view bindings.
-            return ("CFront".Equals(parameter) && type == DataSourceType.CFront)
-                || ("WebService".Equals(parameter) && type == DataSourceType.NavWebService)
-                || ("NavSql".Equals(parameter) && type == DataSourceType.NavSql)
-                || ("NavRemoteDataService".Equals(parameter) && type == DataSourceType.NavRemoteDataService)
+            return ("CFront".Equals(parameter) && type == DataSourceType.Navision)
+                || ("WebService".Equals(parameter) && type == DataSourceType.NavisionWebService)
+                || ("NavSql".Equals(parameter) && type == DataSourceType.NavisionSql)
+                || ("NavRemoteDataService".Equals(parameter) && type == DataSourceType.NavisionRemoteDataService)
                 || ("NavSqlMultitenant".Equals(parameter) && type == DataSourceType.BusinessCentralSql)
-                || ("GP".Equals(parameter) && type == DataSourceType.GP)
-                || ("GpRemoteDataService".Equals(parameter) && type == DataSourceType.GPRemoteServices);
+                || ("GP".Equals(parameter) && type == DataSourceType.GreatPlains)
+                || ("GpRemoteDataService".Equals(parameter) && type == DataSourceType.GreatPlainsRemoteDataService);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

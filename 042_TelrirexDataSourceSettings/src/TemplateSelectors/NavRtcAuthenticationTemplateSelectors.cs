@@ -22,10 +22,10 @@ namespace Telrirex.DataSourceSettings.TemplateSelectors
                 // selector there is no type test.
                 switch (((NavRtcAuthenticationTypeViewModel<NavRemoteServiceAuthenticationType>)item).AuthenticationType)
                 {
-                    case NavRemoteServiceAuthenticationType.WindowsAuthenticationAnotherUser:
+                    case NavRemoteServiceAuthenticationType.WindowsOtherUser:
                         return validContainer.FindResource("WindowsAuthenticationOtherUserTemplate") as DataTemplate;
 
-                    case NavRemoteServiceAuthenticationType.UserName:
+                    case NavRemoteServiceAuthenticationType.NavUser:
                         return validContainer.FindResource("NavUserTemplate") as DataTemplate;
                 }
             }
@@ -50,13 +50,13 @@ namespace Telrirex.DataSourceSettings.TemplateSelectors
                 {
                     switch (authenticationTypeViewModel.AuthenticationType)
                     {
-                        case NavSqlAuthenticationType.WindowsAuthenticationCurrentUser:
+                        case NavSqlAuthenticationType.WindowsCurrentUser:
                             return validContainer.FindResource("WindowsAuthenticationCurrentUserTemplate") as DataTemplate;
 
-                        case NavSqlAuthenticationType.WindowsAuthenticationOtherUser:
+                        case NavSqlAuthenticationType.WindowsOtherUser:
                             return validContainer.FindResource("WindowsAuthenticationOtherUserTemplate") as DataTemplate;
 
-                        case NavSqlAuthenticationType.SqlServerAuthentication:
+                        case NavSqlAuthenticationType.SqlServer:
                             return validContainer.FindResource("SqlServerAuthentication") as DataTemplate;
                     }
                 }
@@ -66,7 +66,7 @@ namespace Telrirex.DataSourceSettings.TemplateSelectors
                     {
                         switch (navSqlUserTypeViewModel.UserRoleType)
                         {
-                            case NavSqlUserRoleType.WindowsAuthenticationCurrentUser:
+                            case NavSqlUserRoleType.WindowsCurrentUser:
                                 return validContainer.FindResource("WindowsAuthenticationCurrentUserTemplate") as DataTemplate;
 
                             case NavSqlUserRoleType.NavUser:
@@ -93,7 +93,7 @@ namespace Telrirex.DataSourceSettings.TemplateSelectors
                 var viewModel = (NavRtcAuthenticationTypeViewModel<NavWebServiceAuthenticationType>)item;
                 switch (viewModel.AuthenticationType)
                 {
-                    case NavWebServiceAuthenticationType.WindowsAuthentication:
+                    case NavWebServiceAuthenticationType.Windows:
                         return validContainer.FindResource("WindowsAuthenticationTemplate") as DataTemplate;
 
                     case NavWebServiceAuthenticationType.UserName:

@@ -5,6 +5,7 @@ using TalbeTia.UI;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.DataSourceSettings.Views;
 using GartaDex;
+using TalbeTia;
 
 namespace Telrirex.DataSourceSettings.ViewModels
 {

@@ -1,4 +1,4 @@
-using TalbeTia.UI.Models;
+using GartaDex;
 using Telrirex.Data;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.CloudConnector;
@@ -24,7 +24,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myHostName = new SettingViewModel<string>()
                     {
                         Value = Info.HostName.Value,
-                        IsShared = Info.HostName.Scope == Shared.SettingScope.Common,
+                        IsShared = Info.HostName.Scope == SettingScope.Common,
                     };
                     // Every edit is written straight into Info before the change completes, so
                     // there is no separate save step for this field.
@@ -47,7 +47,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myPortNumber = new SettingViewModel<string>()
                     {
                         Value = Info.PortNumber.Value,
-                        IsShared = Info.PortNumber.Scope == Shared.SettingScope.Common,
+                        IsShared = Info.PortNumber.Scope == SettingScope.Common,
                     };
                     myPortNumber.ValueChanging += (sender, e) =>
                     {

@@ -1,4 +1,4 @@
-using TalbeTia.UI.Models;
+using GartaDex;
 using Telrirex.Data;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.CloudConnector;
@@ -23,7 +23,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myHostName = new SettingViewModel<string>()
                     {
                         Value = Info.HostName.Value,
-                        IsShared = Info.HostName.Scope == Shared.SettingScope.Common,
+                        IsShared = Info.HostName.Scope == SettingScope.Common,
                     };
                     // Writes each edit through to Info.HostName as it happens.
                     myHostName.ValueChanging += (sender, e) =>
@@ -45,7 +45,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myPortNumber = new SettingViewModel<string>()
                     {
                         Value = Info.PortNumber.Value,
-                        IsShared = Info.PortNumber.Scope == Shared.SettingScope.Common,
+                        IsShared = Info.PortNumber.Scope == SettingScope.Common,
                     };
                     // The port is kept as a string; no number check is made here.
                     myPortNumber.ValueChanging += (sender, e) =>

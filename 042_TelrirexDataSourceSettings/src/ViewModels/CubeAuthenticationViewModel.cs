@@ -39,7 +39,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                         {
                             Info.AuthenticationType.Value = e.Value;
 
-                            if (e.Value == CubeAuthenticationType.CurrentWindowsIdentity)
+                            if (e.Value == CubeAuthenticationType.WindowsCurrentUser)
                             {
                                 Info.UserId = string.Empty;
                                 Info.Password = string.Empty;
@@ -152,7 +152,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
                     if(!this.myCanSpecifyCredentials)
                     {
-                        this.myAuthenticationType.Value = CubeAuthenticationType.CurrentWindowsIdentity;
+                        this.myAuthenticationType.Value = CubeAuthenticationType.WindowsCurrentUser;
 
                         OnPropertyChanged("AuthenticationType");
                     }
@@ -246,7 +246,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 IsDomainVisible = false;
                 IsAuthenticationTypeVisible = false;
 
-                AuthenticationType.Value = CubeAuthenticationType.JetAccount;
+                AuthenticationType.Value = CubeAuthenticationType.WindowsOtherUser;
 
                 return;
             }

@@ -3,6 +3,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
     using System.Reflection;
 
     using Telrirex.Data.Shared.Cubes;
+    using GartaDex;
 
     /// <summary>
     /// The CubeDrilldownViewModel.
@@ -29,7 +30,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myPivotTableDrilldownLimit = new SettingViewModel<int>()
                     {
                         Value = Info.PivotTableDrilldownLimit.Value,
-                        IsShared = Info.PivotTableDrilldownLimit.Scope == Shared.SettingScope.Shared
+                        IsShared = Info.PivotTableDrilldownLimit.Scope == SettingScope.Shared
                     };
 
                     // Edits are pushed into Info during ValueChanging, as they happen, with no

@@ -33,7 +33,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         public DataSourceConfigurationViewModel()
         {
             // New configurations default to local view definitions.
-            ConfigurationType = DataSourceConfigurationType.UseLocalViewDefinitions;
+            ConfigurationType = DataSourceConfigurationType.Local;
         }
     }
 }

@@ -58,7 +58,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             {
                 // The flag stops a read made while UpdateLicenseStatus runs from starting a nested
                 // update; that read returns the current value instead.
-                if ( myLicensedAs == LicenseType.NotDefined && !UpdatingLicenseStatus )
+                if ( myLicensedAs == LicenseType.NotSet && !UpdatingLicenseStatus )
                 {
                     LicensedAs = UpdateLicenseStatus();
                 }
@@ -177,7 +177,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 case UserTypes.Viewer:
                     // Designer and Viewer both count as licensed; an expiring professional license
                     // maps to Marketplace. Every other user type is NotLicensed.
-                    return LicenseManager.Instance.IsJetProfessionalExpiring() ? LicenseType.Marketplace : LicenseType.Purchased;
+                    return LicenseManager.Instance.IsJetProfessionalExpiring() ? LicenseType.Expiring : LicenseType.Licensed;
 
                 default:
                     return LicenseType.NotLicensed;
@@ -242,7 +242,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             // Reads LicensedAs, which the refresh above already updated, so no second license
             // lookup happens here.
             var currentConnector = GetCurrentConnector( token );
-            if ( token.UserStatus == UserLicenseStatus.NotLicensed )
+            if ( token.UserStatus == UserLicenseStatus.Unlicensed )
             {
                 window.Height += 20;
             }
@@ -319,7 +319,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 // Any BelroTiaException becomes NotLicensed, with its message kept for
                 // ShowLicensedAsMessage. Other exception types propagate to the caller.
                 LicensedAsErrorMessage = e.GetErrorMessage( false );
-                return UserTypes.NotLicensed;
+                return UserTypes.Invalid;
             }
         }
 
@@ -393,7 +393,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     }
 
                     return true;
-                }, null );
+                } );
             }
         }
 

@@ -314,7 +314,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                             // Picking the type the connection already has does nothing; any other
                             // type asks for confirmation first, because the change replaces the
                             // default connection.
-                            if (CurrentDataSource.Info.Type != DataSourceType.NavCFront)
+                            if (CurrentDataSource.Info.Type != DataSourceType.Navision)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage, Owner,
                                                          JetDialogIcon.Warning,
@@ -323,7 +323,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                 {
                                     // The command parameter is cast to string and used as the new
                                     // connection's name, so the binding must pass a string.
-                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.NavCFront);
+                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.Navision);
                                 }
                             }
                         },
@@ -347,7 +347,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myNavWebServicesCommand = new Command(
                         delegate(object executeParameter)
                         {
-                            if (CurrentDataSource.Info.Type != DataSourceType.Nav2009)
+                            if (CurrentDataSource.Info.Type != DataSourceType.NavisionWebService)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage,
                                                          Owner,
@@ -355,7 +355,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                                          null, null, null,
                                                          JetDialogButtons.YesNo) == JetDialogResult.Yes)
                                 {
-                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.Nav2009);
+                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.NavisionWebService);
                                 }
                             }
                         },
@@ -379,14 +379,14 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myNavSqlCommand = new Command(
                         delegate(object executeParameter)
                         {
-                            if (CurrentDataSource.Info.Type != DataSourceType.NavSql)
+                            if (CurrentDataSource.Info.Type != DataSourceType.NavisionSql)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage, Owner,
                                                          JetDialogIcon.Warning,
                                                          null, null, null,
                                                          JetDialogButtons.YesNo) == JetDialogResult.Yes)
                                 {
-                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.NavSql);
+                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.NavisionSql);
                                 }
                             }
                         },
@@ -410,7 +410,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myNavSqlMultitenantCommand = new Command(
                         delegate(object executeParameter)
                         {
-                            if (CurrentDataSource.Info.Type != DataSourceType.NavSqlMultitenant)
+                            if (CurrentDataSource.Info.Type != DataSourceType.NavisionSqlMultitenant)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage, Owner,
                                                          JetDialogIcon.Warning,
@@ -418,7 +418,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                                          JetDialogButtons.YesNo) == JetDialogResult.Yes)
                                 {
                                     ChangeExpressDataSourceVersion((string)executeParameter,
-                                                                   DataSourceType.NavSqlMultitenant);
+                                                                   DataSourceType.NavisionSqlMultitenant);
                                 }
                             }
                         },
@@ -442,7 +442,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myNavRemoteDataServiceCommand = new Command(
                         delegate(object executeParameter)
                         {
-                            if (CurrentDataSource.Info.Type != DataSourceType.NavRemoteService)
+                            if (CurrentDataSource.Info.Type != DataSourceType.NavisionRemoteDataService)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage, Owner,
                                                          JetDialogIcon.Warning,
@@ -450,7 +450,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                                          JetDialogButtons.YesNo) == JetDialogResult.Yes)
                                 {
                                     ChangeExpressDataSourceVersion((string)executeParameter,
-                                                                   DataSourceType.NavRemoteService);
+                                                                   DataSourceType.NavisionRemoteDataService);
                                 }
                             }
                         },
@@ -474,14 +474,14 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myGpCommand = new Command(
                         delegate(object executeParameter)
                         {
-                            if (CurrentDataSource.Info.Type != DataSourceType.Gp)
+                            if (CurrentDataSource.Info.Type != DataSourceType.GreatPlains)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage, Owner,
                                                          JetDialogIcon.Warning,
                                                          null, null, null, JetDialogButtons.YesNo) ==
                                     JetDialogResult.Yes)
                                 {
-                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.Gp);
+                                    ChangeExpressDataSourceVersion((string)executeParameter, DataSourceType.GreatPlains);
                                 }
                             }
                         },
@@ -505,7 +505,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myGpRemoteDataServiceCommand = new Command(
                         delegate(object executeParameter)
                         {
-                            if (CurrentDataSource.Info.Type != DataSourceType.GpRemoteService)
+                            if (CurrentDataSource.Info.Type != DataSourceType.GreatPlainsRemoteDataService)
                             {
                                 if (JetMessageBoxNoHeader.Show(StringResources.ChangeDataSourceTypeMessage, Owner,
                                                          JetDialogIcon.Warning,
@@ -513,7 +513,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                                          JetDialogButtons.YesNo) == JetDialogResult.Yes)
                                 {
                                     ChangeExpressDataSourceVersion((string)executeParameter,
-                                                                   DataSourceType.GpRemoteService);
+                                                                   DataSourceType.GreatPlainsRemoteDataService);
                                 }
                             }
                         },
@@ -540,7 +540,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             get
             {
                 return ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress ||
-                       ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials;
+                       ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials;
             }
         }
 
@@ -551,7 +551,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
         public bool IsSimplifiedRibbon
         {
-            get { return ProductManager.Instance.EditionType != ProductEditionType.Normal; }
+            get { return ProductManager.Instance.EditionType != EditionType.Professional; }
         }
 
         public string DataSourcesTabCaption
@@ -593,7 +593,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         {
             // True when the selected entry is the placeholder with type None, which stands for "no
             // connection configured".
-            get { return (CurrentDataSource.Info.Type == DataSourceType.None); }
+            get { return (CurrentDataSource.Info.Type == DataSourceType.NoDataSource); }
         }
 
         public bool IsAddDataSourceDefault
@@ -648,9 +648,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
             // caption.
             if (IsAddDataSourceDefault)
             {
-                if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)
+                if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)
                 {
-                    AddDataSource(StringResources.DefaultDataSourceCaption, DataSourceType.Nav2009);
+                    AddDataSource(StringResources.DefaultDataSourceCaption, DataSourceType.NavisionWebService);
                 }
                 else
                 {
@@ -716,7 +716,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                         // Saves pending edits before the import, but only when a
                                         // real default exists; the placeholder None default is
                                         // never saved.
-                                        if (JetDataSourceSettings.DataSources.Default.Type != DataSourceType.None)
+                                        if (JetDataSourceSettings.DataSources.Default.Type != DataSourceType.NoDataSource)
                                         {
                                             JetDataSourceSettings.DataSources.Save();
                                         }
@@ -726,7 +726,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                                         // If the default is still the placeholder after the
                                         // import, it is deleted so that only the imported
                                         // connections remain.
-                                        if (JetDataSourceSettings.DataSources.Default.Type == DataSourceType.None)
+                                        if (JetDataSourceSettings.DataSources.Default.Type == DataSourceType.NoDataSource)
                                         {
                                             JetDataSourceSettings.DataSources.Delete(JetDataSourceSettings.DataSources.Default.Name);
                                         }
@@ -943,39 +943,39 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 {
                     switch (dataSourceInfo.Type)
                     {
-                        case DataSourceType.NavCFront:
+                        case DataSourceType.Navision:
                             dataSourceViewModels.Add(new NavCFrontViewModel((NavCFrontDataSourceInfo)dataSourceInfo));
                             break;
-                        case DataSourceType.Gp:
+                        case DataSourceType.GreatPlains:
                             dataSourceViewModels.Add(new GpViewModel((GpDataSourceInfo)dataSourceInfo, Owner));
                             break;
-                        case DataSourceType.WarehouseSql:
+                        case DataSourceType.Warehouse:
                             dataSourceViewModels.Add(new WarehouseViewModel((WarehouseDataSourceInfo)dataSourceInfo, Owner));
                             break;
-                        case DataSourceType.WarehouseRemoteService:
+                        case DataSourceType.WarehouseRemoteDataService:
                             dataSourceViewModels.Add(new WarehouseRemoteServiceViewModel((WarehouseRemoteServiceDataSourceInfo)dataSourceInfo));
                             break;
-                        case DataSourceType.Cubes:
+                        case DataSourceType.Cube:
                             dataSourceViewModels.Add(new CubeViewModel((CubeDataSourceInfo)dataSourceInfo));
                             break;
-                        case DataSourceType.Nav2009:
-                        case DataSourceType.NavWebServices:
-                        case DataSourceType.NavRemoteService2009:
+                        case DataSourceType.NavisionWebService:
+                        case DataSourceType.BusinessCentralWebServicesOnPrem:
+                        case DataSourceType.BusinessCentralWebServicesCloud:
                             dataSourceViewModels.Add(new NavWebServiceViewModel((NavDataSourceInfoBase)dataSourceInfo));
                             break;
-                        case DataSourceType.NavSql: 
-                        case DataSourceType.NavSqlMultitenant:
-                        case DataSourceType.NavSqlReport:
-                        case DataSourceType.NavSqlReportMultitenant:
+                        case DataSourceType.NavisionSql: 
+                        case DataSourceType.NavisionSqlMultitenant:
+                        case DataSourceType.BusinessCentralSql:
+                        case DataSourceType.BusinessCentralSqlMultitenant:
                             dataSourceViewModels.Add(new NavSqlViewModel((NavSqlDataSourceInfo)dataSourceInfo));
                             break;
-                        case DataSourceType.NavRemoteService:
+                        case DataSourceType.NavisionRemoteDataService:
                             dataSourceViewModels.Add(new NavRemoteServiceViewModel((NavRemoteServiceDataSourceInfo)dataSourceInfo));
                             break;
-                        case DataSourceType.None:
+                        case DataSourceType.NoDataSource:
                             dataSourceViewModels.Add(new NoDataSourceViewModel((NoDataSourceInfo)dataSourceInfo));
                             break;
-                        case DataSourceType.GpRemoteService:
+                        case DataSourceType.GreatPlainsRemoteDataService:
                             dataSourceViewModels.Add(new GpRemoteServiceViewModel((GpRemoteServiceDataSourceInfo)dataSourceInfo));
                             break;
                         case DataSourceType.CloudConnector:
@@ -1026,7 +1026,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             {
                 using (new WpfWaitCursor())
                 {
-                    if (CurrentDataSource.Info.Type == DataSourceType.NavWebServices)
+                    if (CurrentDataSource.Info.Type == DataSourceType.NavisionWebService)
                     {
                         var dataSourceInfo = (NavWebServiceDataSourceInfo)CurrentDataSource.Info;
                         // Removes the linked AI collection before deleting the connection, but
@@ -1106,9 +1106,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
             // or First throws.
             SetCurrentDataSource(dataSourceName);
 
-            if (dataSourceType == DataSourceType.NavWebServices)
+            if (dataSourceType == DataSourceType.NavisionWebService)
             {
-                if (newDataSource is NavWebServiceDataSourceInfo navDs && navDs.AuthenticationType.Value == NavWebServiceAuthenticationType.WindowsAD)
+                if (newDataSource is NavWebServiceDataSourceInfo navDs && navDs.AuthenticationType.Value == NavWebServiceAuthenticationType.Windows)
                 {
                     // A WindowsAD web-service connection opens on its second page; Pages must hold
                     // at least two entries.

@@ -296,24 +296,24 @@ namespace Telrirex.DataSourceSettings.ViewModels
         private IEnumerable<NetTypeViewModel> SqlNetTypes => mySqlNetTypes ??
                                                              (mySqlNetTypes = new List<NetTypeViewModel>
                                                              {
-                                                                 new NetTypeViewModel(NavNetType.Default,
+                                                                 new NetTypeViewModel(NavNetType.SqlDefault,
                                                                      StringResources.DefaultCaption),
-                                                                 new NetTypeViewModel(NavNetType.Multiprotocol,
+                                                                 new NetTypeViewModel(NavNetType.SqlMultiProtocol,
                                                                      StringResources.MultiprotocolCaption),
-                                                                 new NetTypeViewModel(NavNetType.NamedPipes,
+                                                                 new NetTypeViewModel(NavNetType.SqlNamedPipe,
                                                                      StringResources.NamedPipesCaption),
-                                                                 new NetTypeViewModel(NavNetType.TcpSocket,
+                                                                 new NetTypeViewModel(NavNetType.SqlTcpSocket,
                                                                      StringResources.TcpSocketCaption)
                                                              });
 
         private IEnumerable<NetTypeViewModel> NativeNetTypes => myNativeNetTypes ??
                                                                 (myNativeNetTypes = new List<NetTypeViewModel>
                                                                 {
-                                                                    new NetTypeViewModel(NavNetType.TCP,
+                                                                    new NetTypeViewModel(NavNetType.NativeTcp,
                                                                         StringResources.TcpCaption),
-                                                                    new NetTypeViewModel(NavNetType.SecureTCP,
+                                                                    new NetTypeViewModel(NavNetType.NativeSecureTcp,
                                                                         StringResources.SecureTcpCaption),
-                                                                    new NetTypeViewModel(NavNetType.NetB,
+                                                                    new NetTypeViewModel(NavNetType.NativeNetB,
                                                                         StringResources.NetBCaption)
                                                                 });
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using TalbeTia.Extensions;
 using Telrirex.Data.Shared.Nav;
 using GartaDex;
 using GartaDex.Resources;
@@ -94,10 +93,10 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     // hold.
                     var dropFormats = new List<DropFormatViewModel>
                     {
-                        new DropFormatViewModel(NavSchemaObjectDropFormat.Captions, StringResources.CaptionsCaption),
-                        new DropFormatViewModel(NavSchemaObjectDropFormat.Names, StringResources.NamesCaption),
-                        new DropFormatViewModel(NavSchemaObjectDropFormat.Numbers, StringResources.NumbersCaption),
-                        new DropFormatViewModel(NavSchemaObjectDropFormat.NumbersAndCaptions, StringResources.NumbersAndCaptionsCaption)
+                        new DropFormatViewModel(NavSchemaObjectDropFormat.Caption, StringResources.CaptionsCaption),
+                        new DropFormatViewModel(NavSchemaObjectDropFormat.Name, StringResources.NamesCaption),
+                        new DropFormatViewModel(NavSchemaObjectDropFormat.Number, StringResources.NumbersCaption),
+                        new DropFormatViewModel(NavSchemaObjectDropFormat.NumberCaption, StringResources.NumbersAndCaptionsCaption)
                     };
 
                     myDropFormats = dropFormats;

@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using TalbeTia.Extensions;
 using Telrirex.Data.Shared.Nav;
 using GartaDex;
 using TalbeTia.UI.ViewModels;
@@ -144,7 +143,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     // Only two styles exist here: true maps to Grid and false to Columns.
                     myUseGridDrilldown.ValueChanging += (sender, e) => Info.DrilldownType.Value = e.Value
                         ? NavDrilldownType.Grid
-                        : NavDrilldownType.Columns;
+                        : NavDrilldownType.ClassicClient;
                 }
 
                 return myUseGridDrilldown;

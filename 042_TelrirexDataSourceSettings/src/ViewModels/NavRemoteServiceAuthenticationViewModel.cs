@@ -31,9 +31,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
                myAuthenticationTypes = new ObservableCollection<NavRtcAuthenticationTypeViewModel<NavRemoteServiceAuthenticationType>>
                 {
                     new NavRtcAuthenticationTypeViewModel<NavRemoteServiceAuthenticationType>(Info,
-                        StringResources.WindowsAuthenticationOtherUserCaption, NavRemoteServiceAuthenticationType.OtherUser, true),
+                        StringResources.WindowsAuthenticationOtherUserCaption, NavRemoteServiceAuthenticationType.WindowsOtherUser, true),
                     new NavRemoteServiceAuthenticationTypeViewModel(Info,
-                        StringResources.NavWebServiceAuthenticationType_NavUserPassword, NavRemoteServiceAuthenticationType.NavUserPassword, false),
+                        StringResources.NavWebServiceAuthenticationType_NavUserPassword, NavRemoteServiceAuthenticationType.NavUser, false),
                 };
             }
             return myAuthenticationTypes;

@@ -56,7 +56,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         /// UserNameNTLM authentication.
         /// </summary>
         public bool IsRtcDrilldownVisible =>
-            !(!Info.IsNavRtc || (Info as NavWebServiceDataSourceInfo)?.AuthenticationType.Value == NavWebServiceAuthenticationType.UserNameNTLM);
+            !(!Info.IsNavDataSource || (Info as NavWebServiceDataSourceInfo)?.AuthenticationType.Value == NavWebServiceAuthenticationType.UserName);
 
         private NavRtcDataSourceInfo Info { get; }
 
@@ -66,7 +66,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             Info = info;
             // This product edition always uses the web client for drill-down and locks the setting
             // as shared.
-            if (ProductManager.Instance.IsJetFinancials)
+            if (ProductManager.Instance.IsTelrirexFinancials)
             {
                 Info.DrilldownType = NavDrilldownType.WebClient;
                 DrilldownType.IsShared = true;
@@ -83,7 +83,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         {
             switch (Info.DrilldownType.Value)
             {
-                case NavDrilldownType.None:
+                case NavDrilldownType.Grid:
                     DrilldownViewModel = new DrilldownViewModel(Info);
                     break;
                 case NavDrilldownType.RoleTailoredClient:

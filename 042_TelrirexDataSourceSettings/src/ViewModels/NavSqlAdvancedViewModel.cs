@@ -139,7 +139,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 		/// <summary>
 		/// True for both multitenant SQL and multitenant ADO source types.
 		/// </summary>
-		public bool IsMultitenant => Info.Type == DataSourceType.MultitenantSql || Info.Type == DataSourceType.MultitenantAdo;
+		public bool IsMultitenant => Info.Type == DataSourceType.NavisionSqlMultitenant || Info.Type == DataSourceType.BusinessCentralSqlMultitenant;
 
 		#endregion
 	}

@@ -38,9 +38,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
                myAuthenticationTypes = new ObservableCollection<NavRtcAuthenticationTypeViewModel<NavSqlAuthenticationType>>
                {
                   new NavRtcAuthenticationTypeViewModel<NavSqlAuthenticationType>(Info,
-                     StringResources.WindowsAuthenticationCurrentUserCaption, NavSqlAuthenticationType.CurrentUser, false),
+                     StringResources.WindowsAuthenticationCurrentUserCaption, NavSqlAuthenticationType.WindowsCurrentUser, false),
                   new NavRtcAuthenticationTypeViewModel<NavSqlAuthenticationType>(Info,
-                     StringResources.WindowsAuthenticationOtherUserCaption, NavSqlAuthenticationType.OtherUser, true),
+                     StringResources.WindowsAuthenticationOtherUserCaption, NavSqlAuthenticationType.WindowsOtherUser, true),
                   new NavRtcAuthenticationTypeViewModel<NavSqlAuthenticationType>(Info,
                      StringResources.SqlServerAuthenticationCaption, NavSqlAuthenticationType.SqlServer, false),
                };
@@ -68,9 +68,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
                myMultitenantAuthenticationTypes = new ObservableCollection<NavSqlMultitenantAuthenticationTypeViewModel>
                {
                   new NavSqlMultitenantAuthenticationTypeViewModel(Info,
-                     StringResources.WindowsAuthenticationCurrentUserCaption, NavSqlAuthenticationType.CurrentUser, false),
+                     StringResources.WindowsAuthenticationCurrentUserCaption, NavSqlAuthenticationType.WindowsCurrentUser, false),
                   new NavSqlMultitenantAuthenticationTypeViewModel(Info,
-                     StringResources.WindowsAuthenticationOtherUserCaption, NavSqlAuthenticationType.OtherUser, true),
+                     StringResources.WindowsAuthenticationOtherUserCaption, NavSqlAuthenticationType.WindowsOtherUser, true),
                   new NavSqlMultitenantAuthenticationTypeViewModel(Info,
                      StringResources.SqlServerAuthenticationCaption, NavSqlAuthenticationType.SqlServer, false),
                };
@@ -96,9 +96,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
                myUserRoleTypes = new ObservableCollection<NavSqlUserRoleTypeViewModel>
                {
                   new NavSqlUserRoleTypeViewModel(Info,
-                     StringResources.WindowsAuthenticationCurrentUserCaption, NavSqlUserRoleType.CurrentUser),
+                     StringResources.WindowsAuthenticationCurrentUserCaption, NavSqlUserRoleType.WindowsCurrentUser),
                   new NavSqlUserRoleTypeViewModel(Info,
-                     StringResources.NavWebServiceAuthenticationType_NavUserPassword, NavSqlUserRoleType.User),
+                     StringResources.NavWebServiceAuthenticationType_NavUserPassword, NavSqlUserRoleType.NavUser),
                };
             }
             return myUserRoleTypes;
@@ -202,8 +202,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
          get
          {
             // Only these two types count as multitenant; any other NAV SQL type gives false.
-            return (((DataSourceInfo)Info).Type == DataSourceType.Nav2013MultitenantSqlServer ||
-                    ((DataSourceInfo)Info).Type == DataSourceType.Nav2015MultitenantSqlServer);
+            return (((DataSourceInfo)Info).Type == DataSourceType.NavisionSqlMultitenant ||
+                    ((DataSourceInfo)Info).Type == DataSourceType.BusinessCentralSqlMultitenant);
          }
       }
 

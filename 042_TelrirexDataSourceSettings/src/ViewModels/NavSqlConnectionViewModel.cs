@@ -5,6 +5,7 @@ using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Nav;
 using Telrirex.Framework;
 using GartaDex;
+using TalbeTia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -208,7 +209,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         /// <summary>
         /// Both the Dyn and Nav multitenant source types count as multitenant.
         /// </summary>
-        public bool IsMultitenant => Info.Type == DataSourceType.DynSqlMulti || Info.Type == DataSourceType.NavSqlMulti;
+        public bool IsMultitenant => Info.Type == DataSourceType.BusinessCentralSqlMultitenant || Info.Type == DataSourceType.NavisionSqlMultitenant;
 
         public SettingViewModel<bool> ApplicationIntent
         {

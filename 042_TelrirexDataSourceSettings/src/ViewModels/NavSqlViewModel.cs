@@ -89,15 +89,15 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 {
                     switch (Info.AuthenticationType.Value)
                     {
-                        case NavSqlAuthenticationType.SqlUserPassword:
+                        case NavSqlAuthenticationType.SqlServer:
                             // For SQL sign-in, the SQL user and password are passed directly. The
                             // Ad case uses the current Windows account.
                             result.AddRange(DatabaseUtility.GetSqlDatabases(Info.Server.Value, false, Info.UserId.Value, Info.Password.Value, null));
                             break;
-                        case NavSqlAuthenticationType.Ad:
+                        case NavSqlAuthenticationType.WindowsCurrentUser:
                             result.AddRange(DatabaseUtility.GetSqlDatabases(Info.Server.Value));
                             break;
-                        case NavSqlAuthenticationType.AdImpersonate:
+                        case NavSqlAuthenticationType.WindowsOtherUser:
                             // The listing runs as the configured Windows user. The impersonation
                             // ends before the impersonator is disposed.
                             using (var userImpersonator = new WindowsUserImpersonator(Info.Domain.Value, Info.UserId.Value, Info.Password.Value))
@@ -129,13 +129,13 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     // method and credentials.
                     switch (Info.MultitenantAppAuthenticationType.Value)
                     {
-                        case NavSqlAuthenticationType.SqlUserPassword:
+                        case NavSqlAuthenticationType.SqlServer:
                             result.AddRange(DatabaseUtility.GetSqlDatabases(Info.MultitenantAppServer.Value, false, Info.MultitenantAppUserId.Value, Info.MultitenantAppPassword.Value, null));
                             break;
-                        case NavSqlAuthenticationType.Ad:
+                        case NavSqlAuthenticationType.WindowsCurrentUser:
                             result.AddRange(DatabaseUtility.GetSqlDatabases(Info.MultitenantAppServer.Value));
                             break;
-                        case NavSqlAuthenticationType.AdImpersonate:
+                        case NavSqlAuthenticationType.WindowsOtherUser:
                             using (var userImpersonator = new WindowsUserImpersonator(Info.MultitenantAppDomain.Value, Info.MultitenantAppUserId.Value, Info.MultitenantAppPassword.Value))
                             {
                                 using (userImpersonator.Impersonate())

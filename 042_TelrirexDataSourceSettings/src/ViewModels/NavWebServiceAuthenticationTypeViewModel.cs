@@ -284,7 +284,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 {
                     // HTTPS is switched off for the duration of the sign-in and always switched
                     // back on in finally, even when sign-in throws.
-                    Mediator.Instance.NotifyAction(MediatorNotifications.HttpsEnabled, false);
+                    Mediator.Instance.NotifyAction(MediatorNotifications.SetDataSourceSettingsEnabled, false);
 
                     await Task.Run(() =>
                     {
@@ -310,11 +310,11 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     // SetLoggedInStatus(false) already clears the user when an account id is set;
                     // this call also covers the case where none was set yet.
                     ClearUser();
-                    Common.UI.ErrorHandler.ShowError(e);
+                    TalbeTia.ErrorHandler.ShowError(e);
                 }
                 finally
                 {
-                    Mediator.Instance.NotifyAction(MediatorNotifications.HttpsEnabled, true);
+                    Mediator.Instance.NotifyAction(MediatorNotifications.SetDataSourceSettingsEnabled, true);
                     IsLoggingIn = false;
                 }
             }

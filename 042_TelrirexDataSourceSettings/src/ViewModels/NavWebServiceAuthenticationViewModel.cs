@@ -28,7 +28,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
                     // The list depends on the data source type: Business Central offers only the
                     // two cloud types, all others the on-premises set plus Office 365.
-                    if (Info.Type != DataSourceType.BusinessCentral)
+                    if (Info.Type != DataSourceType.BusinessCentralWebServicesCloud)
                     {
                         myAuthenticationTypes.Add(new NavWebServiceAuthenticationTypeViewModel(Info, StringResources.NavWebServiceAuthenticationType_Windows, NavWebServiceAuthenticationType.Windows, false));
                         myAuthenticationTypes.Add(new NavWebServiceAuthenticationTypeViewModel(Info, StringResources.NavWebServiceAuthenticationType_UserName, NavWebServiceAuthenticationType.UserName, true));
@@ -73,7 +73,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             Info = info;
             // In this product the type is forced to Dynamics365 and marked shared so the user
             // cannot change it.
-            if (ProductManager.Instance.IsJetFinancials)
+            if (ProductManager.Instance.IsTelrirexFinancials)
             {
                 Info.AuthenticationType = NavWebServiceAuthenticationType.Dynamics365;
                 CurrentAuthenticationType.IsShared = true;

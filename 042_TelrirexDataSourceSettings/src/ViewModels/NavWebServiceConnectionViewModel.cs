@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Telrirex.Data;
 using Telrirex.Data.Nav;
 using Telrirex.Data.Shared.Nav;
-using Telrirex.Data.Shared.Nav.Rtc;
 using GartaDex;
 using GartaDex.Resources;
 

@@ -26,7 +26,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         {
             var pages = new List<IPageViewModel>();
 
-            if (!ProductManager.Instance.IsJetFinancials)
+            if (!ProductManager.Instance.IsTelrirexFinancials)
             {
                 pages.Add(new GeneralViewModel(Info, StringResources.GeneralDataSourcesHeader, StringResources.GeneralCaption));
             }

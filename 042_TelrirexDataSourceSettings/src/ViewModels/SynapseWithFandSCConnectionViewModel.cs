@@ -7,7 +7,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
     using Telrirex.Data.Shared;
     using Telrirex.Data.Shared.Ado;
     using Telrirex.Data.Shared.Nav;
-    using Shared;
+    using GartaDex;
+    using TalbeTia;
     using GartaDex.Resources;
     using Telrirex.Framework;
     using TalbeTia.UI;
@@ -251,7 +252,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
                         new NavRtcAuthenticationTypeViewModel<NavWebServiceAuthenticationType>(AuthInfo, 
                                     StringResources.NavWebServiceAuthenticationType_Dynamics365,
-                                    NavWebServiceAuthenticationType.WindowsAzureActiveDirectoryManaged, false),
+                                    NavWebServiceAuthenticationType.Dynamics365, false),
                     });
             }
         }
@@ -267,7 +268,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myCurrentAuthenticationType = new SettingViewModel<NavRtcAuthenticationTypeViewModel<NavWebServiceAuthenticationType>>
                     {
                         Value = AuthenticationTypes.First(a => a.AuthenticationType == Info.AuthenticationType.Value),
-                        IsShared = Info.AuthenticationType.Scope == Shared.SettingScope.Server,
+                        IsShared = Info.AuthenticationType.Scope == SettingScope.Server,
 
                     };
 
@@ -320,7 +321,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
             // The authentication type is forced before CurrentAuthenticationType is first read,
             // because its getter uses First over a list holding only this one type and would throw
             // for any other stored value.
-            Info.AuthenticationType = NavWebServiceAuthenticationType.WindowsAzureActiveDirectoryManaged;
+            Info.AuthenticationType = NavWebServiceAuthenticationType.Dynamics365;
             CurrentAuthenticationType.Value = AuthenticationTypes.FirstOrDefault(a => a.AuthenticationType == Info.AuthenticationType);
 
             // A sign-in status check is only attempted when an account id is stored; signOut is
@@ -328,8 +329,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
             // stored user is left intact.
             if (!string.IsNullOrEmpty(Microsoft365UserAccountId?.Value))
             {
-                if (Info.AuthenticationType == NavWebServiceAuthenticationType.WindowsAzureActiveDirectoryManaged ||
-                    Info.AuthenticationType == NavWebServiceAuthenticationType.WindowsAzureActiveDirectory)
+                if (Info.AuthenticationType == NavWebServiceAuthenticationType.Dynamics365 ||
+                    Info.AuthenticationType == NavWebServiceAuthenticationType.Office365)
                 {
                     var dataSourceProvider = GetDataSourceProvider();
 
@@ -385,7 +386,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
                 try
                 {
-                    Mediator.Instance.NotifyAction(MediatorNotifications.WindowEnabling, false);
+                    Mediator.Instance.NotifyAction(MediatorNotifications.SetDataSourceSettingsEnabled, false);
 
                     // UpdateDataSource runs off the UI thread; the view-model values are refreshed
                     // from Info afterwards because the initializer writes the signed-in client and
@@ -412,7 +413,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 }
                 finally
                 {
-                    Mediator.Instance.NotifyAction(MediatorNotifications.WindowEnabling, true);
+                    Mediator.Instance.NotifyAction(MediatorNotifications.SetDataSourceSettingsEnabled, true);
 
                     IsLoggingIn = false;
                 }
@@ -543,7 +544,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         private Office365AuthenticationProvider GetDataSourceProvider()
         {
             return new Office365AuthenticationProvider(
-                () => NavWebServiceAuthenticationType.WindowsAzureActiveDirectoryManaged,
+                () => NavWebServiceAuthenticationType.Dynamics365,
                 () => UserName.Value,
                 () => Password.Value,
                 () => Office365AzureActiveDirectoryTenantId.Value,

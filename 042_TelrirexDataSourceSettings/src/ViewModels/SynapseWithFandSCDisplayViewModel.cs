@@ -239,7 +239,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 if (myLoadingDisplayLanguagesErrored != value)
                 {
                     myLoadingDisplayLanguagesErrored = value;
-                    OnPropertyChanged(() => LoadingDisplayLanguagesErrored);
+                    OnPropertyChanged(nameof(LoadingDisplayLanguagesErrored));
                 }
             }
         }
@@ -255,7 +255,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 if (myLoadingDisplayLanguagesErrorMessage != value)
                 {
                     myLoadingDisplayLanguagesErrorMessage = value;
-                    OnPropertyChanged(() => LoadingDisplayLanguagesErrorMessage);
+                    OnPropertyChanged(nameof(LoadingDisplayLanguagesErrorMessage));
                 }
             }
         }
@@ -313,7 +313,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                             select o));
                         // DisplayLanguage was cached against the old list, so bindings are told to
                         // read it again.
-                        OnPropertyChanged(() => DisplayLanguage);
+                        OnPropertyChanged(nameof(DisplayLanguage));
                         LoadingDisplayLanguagesErrored = false;
                     }
                 }
@@ -338,7 +338,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         {
             DisplayLanguages.Clear();
             DisplayLanguages.Add(new CultureViewModel(new CultureInfo(Info.FriendlyGroupName)));
-            OnPropertyChanged(() => DisplayLanguage);
+            OnPropertyChanged(nameof(DisplayLanguage));
             LoadingDisplayLanguagesErrored = false;
             LoadingDisplayLanguagesErrorMessage = string.Empty;
         }
@@ -351,14 +351,14 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     return StringResources.CaptionCaption;
                 case SchemaObjectDisplayFormat.Name:
                     return StringResources.NameCaption;
-                case SchemaObjectDisplayFormat.CaptionAndName:
+                case SchemaObjectDisplayFormat.CaptionName:
                     // Combined formats put the second part in brackets, e.g. caption text followed
                     // by the name in parentheses.
                     return string.Format("{0} ({1})", StringResources.CaptionCaption, StringResources.NameCaption);
-                case SchemaObjectDisplayFormat.NameAndCaption:
+                case SchemaObjectDisplayFormat.NameCaption:
                     return string.Format("{0} ({1})", StringResources.NameCaption, StringResources.CaptionCaption);
                 default:
-                    return format.GetDescriptionFromValue();
+                    return EnumUtility.GetDescriptionFromValue(format);
             }
         }
         #endregion

@@ -1,3 +1,4 @@
+using GartaDex;
 using System.Reflection;
 using Telrirex.Data.Shared.Ado;
 using GartaDex.Resources;
@@ -25,7 +26,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myCommandTimeout = new SettingViewModel<int>
                                        {
                                            Value = Info.CommandTimeout.Value,
-                                           IsShared = Info.CommandTimeout.Scope == Shared.SettingScope.Global
+                                           IsShared = Info.CommandTimeout.Scope == SettingScope.Global
                                        };
                     myCommandTimeout.ValueChanging += (sender, e) => { Info.CommandTimeout.Value = e.Value; };
                 }
@@ -43,7 +44,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myShowBinaryFieldsInDrilldown = new SettingViewModel<bool>
                     {
                         Value = Info.ShowBinaryFieldsInDrilldown.Value,
-                        IsShared = Info.ShowBinaryFieldsInDrilldown.Scope == Shared.SettingScope.Global
+                        IsShared = Info.ShowBinaryFieldsInDrilldown.Scope == SettingScope.Global
                     };
                     myShowBinaryFieldsInDrilldown.ValueChanging += (sender, e) => { Info.ShowBinaryFieldsInDrilldown.Value = e.Value; };
                 }

@@ -1,3 +1,4 @@
+using GartaDex;
 using System.Reflection;
 using TalbeTia.UI.ViewModels;
 using Telrirex.Data.Shared.Ado;
@@ -29,7 +30,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                         new SettingViewModel<string>
                             {
                                 Value = Info.UserId,
-                                IsShared = Info.UserId.Scope == Shared.SettingScope.Global
+                                IsShared = Info.UserId.Scope == SettingScope.Global
                             };
                     myUserName.ValueChanging += (sender, e) =>
                                                  {
@@ -54,7 +55,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                         new SettingViewModel<string>
                             {
                                 Value = Info.Password.Value,
-                                IsShared = Info.Password.Scope == Shared.SettingScope.Global
+                                IsShared = Info.Password.Scope == SettingScope.Global
                             };
                     myPassword.ValueChanging += (sender, e) => { Info.Password.Value = e.Value; };
                 }
@@ -71,7 +72,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 if (myDomain != value)
                 {
                     myDomain = value;
-                    OnPropertyChanged(() => Domain);
+                    OnPropertyChanged(nameof(Domain));
                 }
             }
         }

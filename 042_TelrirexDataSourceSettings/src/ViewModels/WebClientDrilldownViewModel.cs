@@ -1,12 +1,9 @@
 using GartaDex;
 using Telrirex.Data.Shared.Nav;
-using GartaDex.Elements;
 using System.Reflection;
 using System.Windows;
 using GartaDex.Resources;
 using Telrirex.DataSourceSettings.Views;
-using Telrirex.DataSourceSettings.Services;
-using GartaDex.Services;
 
 namespace Telrirex.DataSourceSettings.ViewModels
 {

@@ -1,6 +1,5 @@
 using GartaDex;
 using Telrirex.Data.Shared.Nav;
-using GartaDex.Elements;
 using System.Reflection;
 using System.Windows;
 

@@ -35,7 +35,7 @@ namespace Telrirex.DataSourceSettings.Views
         {
             // Registered before the window exists so other parts can disable it; the same action
             // is unregistered on close.
-            Mediator.Instance.RegisterAction(MediatorNotifications.DataSourceSettingsWindowEnabled, new Action<bool>(this.SetEnabled));
+            Mediator.Instance.RegisterAction(MediatorNotifications.SetDataSourceSettingsEnabled, new Action<bool>(this.SetEnabled));
 
             this.InitializeComponent();
 
@@ -163,7 +163,7 @@ namespace Telrirex.DataSourceSettings.Views
 
         private void DataSourceWindow_Closed(object sender, EventArgs e)
         {
-            Mediator.Instance.UnregisterAction(MediatorNotifications.DataSourceSettingsWindowEnabled, new Action<bool>(this.SetEnabled));
+            Mediator.Instance.UnregisterAction(MediatorNotifications.SetDataSourceSettingsEnabled, new Action<bool>(this.SetEnabled));
             // Clears all merged resource dictionaries of the whole application, not only those
             // this window added.
             Application.Current.Resources.MergedDictionaries.Clear();

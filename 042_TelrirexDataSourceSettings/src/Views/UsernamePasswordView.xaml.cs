@@ -1,6 +1,5 @@
 using TalbeTia.UI.Views;
 using Telrirex.Data.Shared;
-using Telrirex.Licensing.Contract;
 using GartaDex.Resources;
 using System;
 using System.Security;

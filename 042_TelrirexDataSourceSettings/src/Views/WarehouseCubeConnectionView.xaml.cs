@@ -1,5 +1,4 @@
 using TalbeTia.UI.Views;
-using Telrirex.Licensing.Contract;
 using GartaDex.Resources;
 using System.Security;
 using System.Windows;

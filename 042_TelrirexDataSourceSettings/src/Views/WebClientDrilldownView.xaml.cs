@@ -1,6 +1,5 @@
 using TalbeTia.UI.Views;
 using Telrirex.DataSourceSettings.ViewModels;
-using Telrirex.Licensing.Contract;
 using GartaDex.Resources;
 using System.Security;
 using System.Windows;

@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Runtime.ExceptionServices;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
+using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using GartaDex;
 using GartaDex.Resources;
@@ -137,7 +138,7 @@ namespace Telrirex.Drilldown.ViewModels {
 		}
 
 		public override bool UseCustomColumnNames() {
-			return Query.GpGLInfo != null && (Query.GpGLInfo.What == GpGLWhats.Balances || Query.GpGLInfo.What == GpGLWhats.Summary);
+			return Query.GpGLInfo != null && (Query.GpGLInfo.What == GpGLWhats.Balance || Query.GpGLInfo.What == GpGLWhats.Summary);
 		}
 
 		public override string GetColumnName(string fieldName) {

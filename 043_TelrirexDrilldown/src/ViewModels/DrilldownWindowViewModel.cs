@@ -230,7 +230,7 @@ namespace Telrirex.Drilldown.ViewModels {
 		}
 
 		private bool GetIsRemoteDataSource(AdoDataSource dataSource) {
-			return dataSource.Info.Type == DataSourceType.GpRemoteService || dataSource.Info.Type == DataSourceType.PervasiveRemoteService;
+			return dataSource.Info.Type == DataSourceType.GreatPlainsRemoteDataService || dataSource.Info.Type == DataSourceType.WarehouseRemoteDataService;
 		}
 
 		private void ExportCurrentTabToExcel() {

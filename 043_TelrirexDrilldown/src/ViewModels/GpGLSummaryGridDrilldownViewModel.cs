@@ -10,7 +10,7 @@ using Telrirex.Data.Shared.Ado;
 
 using GartaDex;
 using GartaDex.Resources;
-using Telrirex.Services.Shared.DrilldownService;
+
 
 namespace Telrirex.Drilldown.ViewModels
 {

@@ -16,7 +16,7 @@ namespace Telrirex.Excel
     /// Owns the wrapped Excel.Workbook and releases it on Dispose. A report sheet names its
     /// formula sheets in the values of its Formulas tag: design, report, then local.
     /// </summary>
-    internal class JetWorkbook : IJetWorkbook
+    internal partial class JetWorkbook : IJetWorkbook
     {
         private const string DesignModeProperty = "JetDesignMode";
 
@@ -120,7 +120,7 @@ namespace Telrirex.Excel
         }
 
         /// <summary>
-        /// The first sheet with a row tagged Option in column A.
+        /// The first sheet with a row tagged Option in column A (by its value, text or formula result).
         /// </summary>
         public IJetWorksheet GetReportOptionsSheet()
         {
@@ -128,9 +128,10 @@ namespace Telrirex.Excel
             {
                 foreach (JetWorksheet sheet in sheets)
                 {
-                    using (var column = sheet.GetRange("A:A"))
+                    // Tags are mostly plain text, which FastFindContains (formulas only) does not see.
+                    using (var options = sheet.GetReportOptions())
                     {
-                        if (column.FastFindContains(SearchDirection.DownColumns, TagResources.Option).Any(cell => cell.ContainsTag(TagResources.Option)))
+                        if (options.Count > 0)
                         {
                             return sheet;
                         }

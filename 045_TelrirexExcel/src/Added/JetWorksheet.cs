@@ -487,6 +487,7 @@ namespace Telrirex.Excel
             result.TitleColumn = titleColumn;
             result.ValueColumn = Tagged(TagResources.Value, false).LastOrDefault();
             result.LookupColumn = Tagged(TagResources.Lookup, false).LastOrDefault();
+            result.TooltipColumn = Tagged(TagResources.Tooltip, false).LastOrDefault();
 
             foreach (int row in Enumerable.Reverse(Tagged(TagResources.Option, true)))
             {
@@ -494,6 +495,7 @@ namespace Telrirex.Excel
                 {
                     Row = row,
                     Title = titleColumn > 0 ? Cell(row, titleColumn).ValueString : string.Empty,
+                    Tooltip = result.TooltipColumn > 0 ? Cell(row, result.TooltipColumn).ValueString : null,
                     ValueRange = result.ValueColumn > 0 ? Cell(row, result.ValueColumn) : null,
                     LookupRange = result.LookupColumn > 0 ? Cell(row, result.LookupColumn) : null
                 });

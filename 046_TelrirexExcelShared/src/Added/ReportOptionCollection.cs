@@ -35,6 +35,8 @@ namespace Telrirex.Excel
 
         public int LookupColumn { get; set; }
 
+        public int TooltipColumn { get; set; }
+
         /// <summary>
         /// Releases the ranges of the options.
         /// </summary>

@@ -12,6 +12,8 @@ namespace Telrirex.Excel.Shared.Enums
         /// </summary>
         Report,
         Design,
-        DesignLocal
+        DesignLocal,
+        // Asked by the Excel add-in (026) report run.
+        ReportLocal
     }
 }

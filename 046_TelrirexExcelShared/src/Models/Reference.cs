@@ -59,6 +59,14 @@ namespace Telrirex.Excel.Shared.Models
         }
 
         /// <summary>
+        /// Initializes a new instance of the <see cref="Reference"/> struct with a relative location.
+        /// </summary>
+        /// <param name="location">The location.</param>
+        public Reference(Location location) : this(location, AddressMode.Relative)
+        {
+        }
+
+        /// <summary>
         /// Loads from XML
         /// </summary>
         /// <param name="element">The element to load from</param>

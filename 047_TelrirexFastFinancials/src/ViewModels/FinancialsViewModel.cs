@@ -458,7 +458,7 @@ namespace Telrirex.FastFinancials.ViewModels
             const string w1Indentation = "19";
 
             //Create a query and gather the fields to query.
-            QueryInfo query = new QueryInfo(QueryTypes.Search, gl00015);
+            QueryInfo query = new QueryInfo(QueryTypes.Records, gl00015);
             query.Fields.Add(w1Number);
             query.Fields.Add(w1Name);
             query.Fields.Add(w1Amount);
@@ -503,8 +503,8 @@ namespace Telrirex.FastFinancials.ViewModels
 
                     // The balance and budget for each account are cached so that GL formulas with
                     // these same arguments can use the queried value instead of a new query.
-                    NavGLFunction amountFunction = new NavGLFunction(TagResources.Balance, accountViewModel.Number, "*", "*", null, "*", "*", null, null, null, null, "*");
-                    NavGLFunction budgetFunction = new NavGLFunction(TagResources.Budget, accountViewModel.Number, "*", "*", null, "*", "*", null, null, null, "*", "*");
+                    NavGLFunction amountFunction = new NavGLFunction(new object[] {TagResources.Balance, accountViewModel.Number, "*", "*", null, "*", "*", null, null, null, null, "*"});
+                    NavGLFunction budgetFunction = new NavGLFunction(new object[] {TagResources.Budget, accountViewModel.Number, "*", "*", null, "*", "*", null, null, null, "*", "*"});
                     FunctionCache.CacheResult(amountFunction, accountViewModel.Amount, false);
                     FunctionCache.CacheResult(budgetFunction, accountViewModel.Budget, false);
 
@@ -675,7 +675,7 @@ namespace Telrirex.FastFinancials.ViewModels
                     {
                         // Guards against division by zero. With a budget of 0 the percentage shows
                         // 0. With amount 120 and budget 100 it shows (120-100)/100 = 20%.
-                        LayoutElementInfo variancePercentElement = new LayoutElementInfo("=IF({1}=0,0,({0}-{1})/{1})", new Location(0, SelectedAccountFields.IndexOf(VariancePercentColumn), amountVarianceRow), varianceValues) { Format = { NumberFormat = NumberFormats.Percentage } };
+                        LayoutElementInfo variancePercentElement = new LayoutElementInfo("=IF({1}=0,0,({0}-{1})/{1})", new Location(0, SelectedAccountFields.IndexOf(VariancePercentColumn), amountVarianceRow), varianceValues) { Format = { NumberFormat = NumberFormats.Percent } };
                         variancePercentElement.Format.Bold = account.IsBold;
                         snippet.LayoutElements.Add(variancePercentElement);
                     }
@@ -715,16 +715,16 @@ namespace Telrirex.FastFinancials.ViewModels
             if (!WorkbookContainsNames(requiredNames))
             {
                 // Builds NL function for each option based on local caption names from the schema
-                string dimension1NameDisplay = !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials
+                string dimension1NameDisplay = !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials
                     ? $"=NL(\"{TagResources.Lookup}\",\"{DimensionValueTableName}\",\"{CodeFieldName}\",\"{GlobalDimNoFieldName}\",\"1\",\"{TagResources.CompanyEquals}\",{companyFilterName})"
                     : null;
-                string dimension2NameDisplay = !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials
+                string dimension2NameDisplay = !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials
                     ? $"=NL(\"{TagResources.Lookup}\",\"{DimensionValueTableName}\",\"{CodeFieldName}\",\"{GlobalDimNoFieldName}\",\"2\",\"{TagResources.CompanyEquals}\",{companyFilterName})"
                     : null;
-                string companyNameDisplay = !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials
+                string companyNameDisplay = !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials
                     ? $"=NL(\"{TagResources.Lookup}\",\"{CompanyTableName}\",\"{CompanyNameFieldName}\")"
                     : null;
-                string budgetNameDisplay = !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials
+                string budgetNameDisplay = !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials
                     ? $"=NL(\"{TagResources.Lookup}\",\"{GLBudgetNameTableName}\",\"{BudgetNameFieldName}\",\"{TagResources.CompanyEquals}\",{companyFilterName})"
                     : null;
 
@@ -792,7 +792,7 @@ namespace Telrirex.FastFinancials.ViewModels
                 snippet.LayoutElements.Add(startDateHeader);
 
                 //Evaluates the option date through NP unless running the financials product.
-                string startDateDisplay = !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials
+                string startDateDisplay = !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials
                         ? $"=NP(\"{TagResources.Eval}\",\"={{0}}\")"
                         : "={0}";
 

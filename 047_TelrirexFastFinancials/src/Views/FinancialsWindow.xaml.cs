@@ -16,8 +16,6 @@ using TalbeTia.UI.Extensions;
 using TalbeTia.UI.Windows;
 using Telrirex.FastFinancials.ViewModels;
 using Telrirex.Framework;
-using Jet.Resources.Common.I18N;
-using Jet.Resources.FastFinancials.I18N;
 using GartaDex;
 using Telrirex.Snippets;
 using Telrirex.Telemetry.Models;

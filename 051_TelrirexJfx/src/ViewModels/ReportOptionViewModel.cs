@@ -135,7 +135,7 @@ namespace Telrirex.Jfx.ViewModels
 		}
 
 		public string LookupButtonCaption => !string.IsNullOrEmpty(LookupFormula) ? StringResources.EditCaption : StringResources.AddCaption;
-		public string ValueReference => ValueRange?.GetAddress(AddressMode.AbsoluteRow | AddressMode.AbsoluteColumn, true);
+		public string ValueReference => ValueRange?.GetAddress(AddressMode.Absolute, true);
 
 		public JetRange LookupFormulaRange { get; }
 
@@ -182,7 +182,7 @@ namespace Telrirex.Jfx.ViewModels
 			myLookupFormula = option.LookupRange?.FormulaString;
 
 			OriginalValueFormula = option.ValueRange?.FormulaLocalString;
-			ValidationRange = option.ValidationRange;
+			ValidationRange = option.ValidationRange as JetRange;
 			InvalidMessage = option.InvalidMessage;
 
 			IsNew = false;

@@ -91,7 +91,7 @@ namespace Telrirex.Jfx.Views
             }
         }
 
-        private void OpenLookupWindow(ReportOptionViewModel optionModel, Functions.TelrirexFunction function)
+        private void OpenLookupWindow(ReportOptionViewModel optionModel, Functions.JetFunction function)
         {
             ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("ReportOptionsWindow_Lookup", false), false);
             // LookupValues must be a two-dimensional object array or the cast throws. The last
@@ -138,7 +138,7 @@ namespace Telrirex.Jfx.Views
                 var jetfunc = Framework.FunctionCache.LastFunction;
                 // A formula that evaluates to anything other than a Telrirex function only
                 // produces a warning that quotes the formula's local text.
-                if (jetfunc == null || jetfunc.FunctionType != Functions.FunctionTypes.TelrirexFunction)
+                if (jetfunc == null || jetfunc.FunctionType != Functions.FunctionTypes.Lookup)
                 {
                     TelrirexMessageBoxNoHeader.Show(string.Format(StringResources.InvalidLookupFormulaMessage, range.FormulaLocalString), this, TelrirexDialogIcon.Warning);
                 }
@@ -458,7 +458,7 @@ namespace Telrirex.Jfx.Views
         {
             if (e.Key == Key.F1)
             {
-                TelrirexHelpManager.ShowHelp(TelrirexHelpTopics.ExcelAddInReportOptions);
+                TelrirexHelpManager.ShowHelp(TelrirexHelpTopics.ReportOptions);
             }
 
             // This is not marked handled. The grid's own Return branch runs only in Select mode,

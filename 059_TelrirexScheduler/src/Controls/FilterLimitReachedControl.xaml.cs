@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using TalbeTia.Logging;
 using Telrirex.Telemetry;
 
 namespace Telrirex.Scheduler.Controls

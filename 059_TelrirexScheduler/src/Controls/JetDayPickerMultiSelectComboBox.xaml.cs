@@ -6,7 +6,6 @@ using Telrirex.Scheduler.ViewModels;
 using GartaDex;
 using System.Linq;
 using Telrirex.Telemetry;
-using TalbeTia.Logging;
 
 namespace Telrirex.Scheduler.Controls
 {

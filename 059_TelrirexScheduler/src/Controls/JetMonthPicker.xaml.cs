@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using TalbeTia.Logging;
 using Telrirex.Scheduler.ViewModels;
 using Telrirex.Telemetry;
 

@@ -1,4 +1,3 @@
-using Telrirex.Scheduler.Infrastructure;
 using GartaDex;
 using GartaDex.Resources;
 using System.Collections.Generic;

@@ -8,7 +8,7 @@ using System.Windows.Controls;
 
 namespace Telrirex.Scheduler.ViewModels
 {
-	internal class TaskViewModel : ViewModelBase
+	internal partial class TaskViewModel : ViewModelBase
 	{
 		private bool myIsSelected = false;
 		private bool myIsDisabled = false;

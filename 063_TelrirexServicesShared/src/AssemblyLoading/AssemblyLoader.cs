@@ -32,5 +32,15 @@ namespace Telrirex.Services.Shared.AssemblyLoading
 
             return null;
         }
+
+        /// <summary>
+        /// Hooks ResolveMissingAssembly into the application domain once, so the platform-specific
+        /// assemblies are found on later loads.
+        /// </summary>
+        public static void Load()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve -= ResolveMissingAssembly;
+            AppDomain.CurrentDomain.AssemblyResolve += ResolveMissingAssembly;
+        }
     }
 }

@@ -362,6 +362,7 @@ namespace Telrirex.Services.Shared.Models
 	[Flags]
 	public enum NimbusConversionOperationTypes {
 		Normal = 1,
-		ReportOptions = 1 << 1
+		ReportOptions = 1 << 1,
+		ConversionOnly = 1 << 2
 	}
 }

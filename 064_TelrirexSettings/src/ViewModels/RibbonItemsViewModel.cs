@@ -99,14 +99,14 @@ namespace Telrirex.Settings.ViewModels
 			var ribbonItems = new List<RibbonItemViewModel>() { new JfxExpansionViewModel() };
 			// Num, Char and Period show as visible only when ProductManager reports
 			// IsTrialActiveOrNotExpress; Logical does not depend on it.
-			var isVisible = ProductManager.Instance.IsTrialActiveOrNotExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Num);
-			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.Num, "NL", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.Num)));
-			isVisible = ProductManager.Instance.IsTrialActiveOrNotExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Char);
-			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.Char, "NF", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.Char)));
-			isVisible = ProductManager.Instance.IsTrialActiveOrNotExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Period);
-			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.Period, "NP", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.Period)));
-			isVisible = JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Logical);
-			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.Logical, "GL", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.Logical)));
+			var isVisible = ProductManager.Instance.IsTrialActiveOrNotExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNL);
+			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.JfxNL, "NL", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.JfxNL)));
+			isVisible = ProductManager.Instance.IsTrialActiveOrNotExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNF);
+			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.JfxNF, "NF", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.JfxNF)));
+			isVisible = ProductManager.Instance.IsTrialActiveOrNotExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNP);
+			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.JfxNP, "NP", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.JfxNP)));
+			isVisible = JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxGL);
+			ribbonItems.Add(new RibbonItemViewModel(RibbonItems.JfxGL, "GL", isVisible, isShownByDefault, RibbonInfo.IsVisibilityEditable(RibbonItems.JfxGL)));
 
 			return ribbonItems;
 		}

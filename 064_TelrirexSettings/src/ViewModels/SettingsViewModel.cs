@@ -17,6 +17,7 @@ using GartaDex.Resources;
 using Telrirex.Telemetry.Models;
 using StringResources = GartaDex.Resources.StringResources;
 using ProductManager = GartaDex.ProductManager;
+using LicenseManager = Telrirex.Framework.LicenseManager;
 
 namespace Telrirex.Settings.ViewModels
 {
@@ -172,7 +173,7 @@ namespace Telrirex.Settings.ViewModels
             {
                 CurrentPage = CentralizedSettings;
                 CentralizedSettings.UseCentralizedSettings = 
-                    Services.Shared.Models.DataSourceSettingsType.TelrirexServicesConfiguration;
+                    Services.Shared.Models.DataSourceSettingsType.Centralized;
             }
         }
 

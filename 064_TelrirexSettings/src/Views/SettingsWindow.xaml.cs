@@ -34,7 +34,7 @@ namespace Telrirex.Settings.Views
         {
             // Lets child windows disable and re-enable this dialog while they are open. The
             // matching unregistration happens in Window_Closed.
-            Mediator.Instance.RegisterAction(MediatorNotifications.ChildWindowStatus, new Action<bool>(SetEnabled));
+            Mediator.Instance.RegisterAction(MediatorNotifications.SetSettingsEnabled, new Action<bool>(SetEnabled));
             InitializeComponent();
             Loaded += SettingsWindow_Loaded;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
@@ -55,7 +55,7 @@ namespace Telrirex.Settings.Views
 
                 if (viewModel.SoftwareUpdateNotificationsDisabled)
                 {
-                    _ = ExcelAddInTelemetryManager.Instance.Log(new SettingEvent("ApplicationSettings", "IsSoftwareUpdateEnabled", JetSettings.Instance.IsSoftwareUpdateEnabled.ToString()));
+                    ExcelAddInTelemetryManager.Instance.Log(new SettingEvent("ApplicationSettings", "IsSoftwareUpdateEnabled", JetSettings.Instance.IsSoftwareUpdateEnabled.ToString()));
                 }
             }
         }
@@ -73,13 +73,13 @@ namespace Telrirex.Settings.Views
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            Mediator.Instance.UnregisterAction(MediatorNotifications.ChildWindowStatus, new Action<bool>(SetEnabled));
+            Mediator.Instance.UnregisterAction(MediatorNotifications.SetSettingsEnabled, new Action<bool>(SetEnabled));
 
             Stopwatch.Stop();
 
             // The last argument is true whenever OK did not close the window, including when
             // DialogResult is still null. The timing runs from Loaded to Closed.
-            _ = ExcelAddInTelemetryManager.Instance.Log(new WindowEvent("ApplicationSettings", Stopwatch.Elapsed.TotalSeconds, DialogResult != true));
+            ExcelAddInTelemetryManager.Instance.Log(new WindowEvent("ApplicationSettings", Stopwatch.Elapsed.TotalSeconds, DialogResult != true));
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
@@ -164,7 +164,7 @@ namespace Telrirex.Settings.Views
         #region Activate Command
         private void ActivateCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            var licensingViewModel = new LicensingViewModel(LicenseManager.Instance.GetTokenCopy, new JetSettingsServiceClientProviderConfiguration());
+            var licensingViewModel = new Telrirex.Licensing.ViewModels.LicensingViewModel(LicenseManager.Instance.GetTokenCopy, new JetSettingsServiceClientProviderConfiguration());
             var licensingWindow = new LicensingWindow(LicenseManager.Instance.GetTokenCopy)
             {
                 DataContext = licensingViewModel,
@@ -193,7 +193,7 @@ namespace Telrirex.Settings.Views
         {
             try
             {
-                _ = ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("ApplicationSettings_TestServiceConnection"));
+                ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("ApplicationSettings_TestServiceConnection"));
 
                 JetSettingsServiceClientProvider.Reset();
                 DataSourceSettingsServiceSerializer.TestConnection(JetSettingsServiceClientProvider.Instance);
@@ -213,7 +213,7 @@ namespace Telrirex.Settings.Views
                     JetSettings.Instance.ConfigurationServiceConnectionError = true;
                 }
 
-                Common.UI.ErrorHandler.ShowError(exception);
+                ErrorHandler.ShowError(exception);
 
                 return false;
             }

@@ -11,7 +11,11 @@ namespace GartaDex
         Relative,
         RowAbsolute,
         ColumnAbsolute,
-        Absolute
+        Absolute,
+        // A name on the report options sheet: it is placed by the options grid, not by the drop.
+        Options,
+        // A sheet-local name kept as an R1C1 offset from the cell that uses it.
+        R1C1Style
     }
 
     /// <summary>

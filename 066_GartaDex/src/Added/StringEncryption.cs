@@ -13,9 +13,10 @@ namespace Jet.Encryption
     public static class StringEncryption
     {
         /// <summary>
-        /// Index used by the overloads that take none.
+        /// Index used by the overloads that take none. The scheduler's elevation helper (002)
+        /// decrypts, with this index, the account texts that the scheduler encrypts without one.
         /// </summary>
-        private const ulong DefaultIndex = 0x4A45545345454431UL;
+        private const ulong DefaultIndex = 4353992509381601693UL;
 
         public static string Encrypt(this string text) => Encrypt(text, null, DefaultIndex);
 

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Telrirex.Snippets.ViewModels;
 using System.Windows.Interop;
 using GartaDex;
-using Jet.Xl;
 using Telrirex.Framework;
 using System.Linq;
 
@@ -46,7 +45,7 @@ namespace Telrirex.Snippets.Views
             DataContext = new SnippetsViewModel(Handle, Dispatcher);
             SetDraggedSnippet = setDraggedSnippet;
 
-            Title = Shared.Resources.StringResources.SnippetsCaption;
+            Title = GartaDex.Resources.StringResources.SnippetsCaption;
 
             WindowInteropHelper helper = new(this);
             // Makes the spreadsheet window this window's owner, so this window stays above it.

@@ -207,7 +207,7 @@ namespace Telrirex.TableUI.ViewModels
             string fieldId = ReportField.FieldId;
             // A Group query returns distinct values, bounded by the configured value and scan
             // limits.
-            var query = new QueryInfo(QueryTypes.Group, tableId, fieldId)
+            var query = new QueryInfo(QueryTypes.Distinct, tableId, fieldId)
                             {
                                 Limit = TelrirexSettings.Instance.LookupValueLimit,
                                 ScanLimit = TelrirexSettings.Instance.LookupScanLimit

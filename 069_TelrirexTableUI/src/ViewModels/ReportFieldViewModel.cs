@@ -166,7 +166,7 @@ namespace Telrirex.TableUI.ViewModels
 			// For table fields the cast to NavFieldInfo assumes every field of the table is a Nav
 			// field.
 			if(DataSourceField is NavFieldInfo)
-				return Table.AllFields.Where(field => ((NavFieldInfo)field.DataSourceField).Class == NavFieldClass.FlowFilterFilter);
+				return Table.AllFields.Where(field => ((NavFieldInfo)field.DataSourceField).Class == NavFieldClass.FlowFilter);
 
 			var empty = new List<ReportFieldViewModel>();
 

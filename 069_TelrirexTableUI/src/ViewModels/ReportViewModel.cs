@@ -124,7 +124,7 @@ namespace Telrirex.TableUI.ViewModels
       get
       {
         // Fields that are not formula fields always pass, so an empty list counts as valid.
-        return ReportFields.Select(field => field as FormulaFieldViewModel).All(formulaField => formulaField == null || formulaField.HasFormula);
+        return ReportFields.Select(@field => @field as FormulaFieldViewModel).All(formulaField => formulaField == null || formulaField.HasFormula);
       }
     }
 
@@ -132,7 +132,7 @@ namespace Telrirex.TableUI.ViewModels
     {
       get
       {
-        return ReportFields.Any(field => field is FormulaFieldViewModel);
+        return ReportFields.Any(@field => @field is FormulaFieldViewModel);
       }
     }
 
@@ -142,7 +142,7 @@ namespace Telrirex.TableUI.ViewModels
       {
         int fieldCount = ReportFields.Count;
         // Two headers that differ only in case count as duplicates, using the current culture.
-        int uniqueCount = ReportFields.Select(field => field.Header).Distinct(StringComparer.CurrentCultureIgnoreCase).Count();
+        int uniqueCount = ReportFields.Select(@field => @field.Header).Distinct(StringComparer.CurrentCultureIgnoreCase).Count();
         return fieldCount == uniqueCount;
       }
     }
@@ -163,9 +163,9 @@ namespace Telrirex.TableUI.ViewModels
           // new favorites setting.
           myDataSourceTables = null;
           PrimaryTable?.ReloadFields((bool)DataSource.Info.DisplayFavorites);
-          ReportFields?.OfType<ReportFieldViewModel>().ForEach(field =>
+          ReportFields?.OfType<ReportFieldViewModel>().ForEach(@field =>
           {
-            field.ReloadFields((bool)DataSource.Info.DisplayFavorites);
+            @field.ReloadFields((bool)DataSource.Info.DisplayFavorites);
           });
           NotifyPropertyChanged(this, () => DisplayFavorites);
           NotifyPropertyChanged(this, () => DataSourceTables);
@@ -286,10 +286,10 @@ namespace Telrirex.TableUI.ViewModels
       get
       {
         return DataSource != null
-          && (DataSource.Info.Type == DataSourceType.DynamicsNav
-            || DataSource.Info.Type == DataSourceType.DynamicsNavSql
+          && (DataSource.Info.Type == DataSourceType.Navision
+            || DataSource.Info.Type == DataSourceType.NavisionSql
             || DataSource.Info.IsGpDataSource
-            || DataSource.Info.Type == DataSourceType.MicrosoftAccess);
+            || DataSource.Info.Type == DataSourceType.Universal);
       }
     }
 
@@ -487,7 +487,7 @@ namespace Telrirex.TableUI.ViewModels
       // The Views filter keeps only views. Any other value except All keeps only non-views.
       return CurrentTableListFilter switch
       {
-        TableListFilter.All => tables,
+        TableListFilter.TablesAndViews => tables,
         _ => tables.Where(t => t.IsView == (CurrentTableListFilter == TableListFilter.Views)),
       };
     }
@@ -561,7 +561,7 @@ namespace Telrirex.TableUI.ViewModels
         else if (field is ReportLinkFieldViewModel)
         {
           ReportLinkFieldViewModel linkField = field as ReportLinkFieldViewModel;
-          fieldInfo = new TableReportField(new SpecialFieldInfo(linkField.Id.ToString(), linkField.FieldId, SpecialFieldType.StandardField, false), linkField.Header, TableReportFieldTypes.LinkField, linkField.Table.TableId);
+          fieldInfo = new TableReportField(new SpecialFieldInfo(linkField.Id.ToString(), linkField.FieldId, SpecialFieldType.Field, false), linkField.Header, TableReportFieldTypes.LinkField, linkField.Table.TableId);
         }
         else if (field is ReportFlowFieldViewModel)
         {
@@ -883,7 +883,7 @@ namespace Telrirex.TableUI.ViewModels
 
       while (tokenizer.MoveNext())
       {
-        if (tokenizer.Token.TokenType == FilterTokenType.StartOfRange)
+        if (tokenizer.Token.TokenType == FilterTokenType.Range)
         {
           value1 = filterBuilder.ToString();
           isBetween = true;

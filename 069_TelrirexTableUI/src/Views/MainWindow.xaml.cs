@@ -216,7 +216,7 @@ namespace Telrirex.TableUI.Views
         {
             // In these editions templates cannot be saved, so the prompt is skipped. Answering No
             // lets the close or open go ahead with nothing saved.
-            if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress || ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)
+            if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress || ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)
             {
                 return JetDialogResult.No;
             }
@@ -320,7 +320,7 @@ namespace Telrirex.TableUI.Views
 
         private bool CanOpen()
         {
-            return this.DataContext is ReportViewModel && !ProductManager.Instance.IsExpress && !ProductManager.Instance.IsSimulatedExpress && !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials;
+            return this.DataContext is ReportViewModel && !ProductManager.Instance.IsExpress && !ProductManager.Instance.IsSimulatedExpress && !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials;
         }
 
         private void OpenReportTemplate()
@@ -386,7 +386,7 @@ namespace Telrirex.TableUI.Views
 
         private bool CanSave()
         {
-            return this.DataContext is ReportViewModel && !ProductManager.Instance.IsExpress && !ProductManager.Instance.IsSimulatedExpress && !ProductManager.Instance.IsJetFinancials && !ProductManager.Instance.IsSimulatedFinancials;
+            return this.DataContext is ReportViewModel && !ProductManager.Instance.IsExpress && !ProductManager.Instance.IsSimulatedExpress && !ProductManager.Instance.IsTelrirexFinancials && !ProductManager.Instance.IsSimulatedFinancials;
         }
 
         private void TableUIWindow_Loaded(object sender, RoutedEventArgs e)
@@ -695,7 +695,7 @@ namespace Telrirex.TableUI.Views
             {
                 // The link target depends on the default data source type. Failures to launch a
                 // browser are swallowed so the dialog keeps working.
-                System.Diagnostics.Process.Start(new ProcessStartInfo(JetDataSourceSettings.DataSources.Default.Type == Shared.DataSourceType.GP ? "https://go.vendor.example/express-gp" : "https://go.vendor.example/express-nav"));
+                System.Diagnostics.Process.Start(new ProcessStartInfo(JetDataSourceSettings.DataSources.Default.Type == Shared.DataSourceType.GreatPlains ? "https://go.vendor.example/express-gp" : "https://go.vendor.example/express-nav"));
             }
             catch(Exception)
             {

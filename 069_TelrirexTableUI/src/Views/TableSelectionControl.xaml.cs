@@ -135,7 +135,7 @@ namespace Telrirex.TableUI.Views
 
             var message = string.Format(StringResources.TableBuilderConfirmTableRemovalMessage, selectedTable.DisplayName);
             var window = this.FindParent<Window>();
-            if (JetMessageBoxNoHeader.Show(message, window, JetDialogIcon.Question, caption: StringResources.RemoveReportTableCaption, buttons: JetDialogButtons.OKCancel) == JetDialogResult.OK)
+            if (JetMessageBoxNoHeader.Show(message, window, JetDialogIcon.Question, title: StringResources.RemoveReportTableCaption, buttons: JetDialogButtons.OKCancel) == JetDialogResult.OK)
             {
                 // When parentTable is non-null, the selected item is a link table, so this cast is
                 // not null in that branch.

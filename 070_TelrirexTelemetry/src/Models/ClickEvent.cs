@@ -32,5 +32,7 @@ namespace Telrirex.Telemetry.Models
             Button = button;
             MainRibbon = mainRibbon;
         }
+
+        public ClickEvent(string button) : this(button, false) { }
     }
 }

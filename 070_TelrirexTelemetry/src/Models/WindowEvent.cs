@@ -33,5 +33,7 @@ namespace Telrirex.Telemetry.Models
             OpenDuration = (int)duration;
             Cancelled = cancelled;
         }
+
+        public WindowEvent(string type) : this(type, 0, false) { }
     }
 }

@@ -463,7 +463,7 @@ namespace Telrirex.TrayApplication.ViewModels
                 }
                 else
                 {
-                    var ex = new FileNotFoundException(string.Format(StringResources.FileNotFoundMessage, report.Command.InputPath), report.Command.InputPath);
+                    Exception ex = new FileNotFoundException(string.Format(StringResources.FileNotFoundMessage, report.Command.InputPath), report.Command.InputPath);
 
                     SetReportStatus(report, AutoPilotMessageType.Error, ex.Serialize());
                 }
@@ -525,7 +525,7 @@ namespace Telrirex.TrayApplication.ViewModels
             // Web addresses pass even though File.Exists fails for them. A missing local file
             // removes the report from whichever list matches its status, and the caller then skips
             // the action.
-            if (!File.Exists(report.Command.InputPath) && !report.Command.InputPath.IsValidURL())
+            if (!File.Exists(report.Command.InputPath) && !ExcelUtility.IsValidURL(report.Command.InputPath))
             {
                 JetMessageBoxNoHeader.Show(
                                 string.Format(StringResources.ReportFileMissingRemoveReportMessage, report.Command.InputPath),

@@ -57,6 +57,19 @@ namespace Microsoft.Office.Interop.Excel
         public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
         public XlMousePointer Cursor { get; set; } = XlMousePointer.xlDefault;
         public XlEnableCancelKey EnableCancelKey { get; set; } = XlEnableCancelKey.xlInterrupt;
+        public bool AskToUpdateLinks { get; set; } = true;
+        public bool TransitionNavigKeys { get; set; }
+        public bool DisplayFormulaBar { get; set; } = true;
+        /// <summary>
+        /// Remembers the add-in files registered; no add-in code runs in this Excel.
+        /// </summary>
+        public List<string> RegisteredXlls { get; } = new List<string>();
+        public bool RegisterXLL(string Filename)
+        {
+            if (!System.IO.File.Exists(Filename)) return false;
+            RegisteredXlls.Add(Filename);
+            return true;
+        }
         public object StatusBar { get; set; } = false;
         public object CutCopyMode
         {
@@ -77,6 +90,7 @@ namespace Microsoft.Office.Interop.Excel
                 case XlApplicationInternational.xlRightBrace: return "}";
                 case XlApplicationInternational.xlColumnSeparator: return ",";
                 case XlApplicationInternational.xlRowSeparator: return ";";
+                case XlApplicationInternational.xlCountryCode: return 1;
                 default: return null;
             }
         }
@@ -122,6 +136,11 @@ namespace Microsoft.Office.Interop.Excel
         public void Undo()
         {
         }
+
+        /// <summary>
+        /// No one is here to answer: the box is cancelled, which Excel reports as False.
+        /// </summary>
+        public object InputBox(string Prompt, object Title = null, object Default = null, object Left = null, object Top = null, object HelpFile = null, object HelpContextID = null, object Type = null) => false;
 
         public void Quit()
         {

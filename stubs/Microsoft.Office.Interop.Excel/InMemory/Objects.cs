@@ -1,6 +1,6 @@
 // Stand-in for Excel's tables, pictures, pivot tables and charts (part of the Excel interop stand-in).
-// Tables and pictures are kept on the in-memory sheet; pivot tables and charts need Excel's engine, so
-// a sheet here never has any.
+// Tables, pictures, pivot tables and charts are kept on the in-memory sheet; pivot tables and charts
+// hold no data (see Pivots.cs).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,6 +54,11 @@ namespace Microsoft.Office.Interop.Excel
             Range.Clear();
             mySheet.Tables.Remove(this);
         }
+
+        /// <summary>
+        /// The table goes, and its cells stay as plain cells.
+        /// </summary>
+        public void Unlist() => mySheet.Tables.Remove(this);
     }
 
     internal class ListObjectsClass : ListObjects
@@ -142,19 +147,44 @@ namespace Microsoft.Office.Interop.Excel
 
     internal class PivotTablesClass : PivotTables
     {
-        public int Count => 0;
+        private readonly WorksheetClass mySheet;
 
-        public PivotTable Item(object Index) => throw A1.Error();
+        public PivotTablesClass(WorksheetClass sheet)
+        {
+            mySheet = sheet;
+        }
 
-        public IEnumerator GetEnumerator() => Enumerable.Empty<PivotTable>().GetEnumerator();
+        public int Count => mySheet.PivotList.Count;
+
+        public PivotTable Item(object Index) => Index is string name
+            ? mySheet.PivotList.FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)) ?? throw A1.Error()
+            : mySheet.PivotList[Convert.ToInt32(Index) - 1];
+
+        public IEnumerator GetEnumerator() => mySheet.PivotList.ToList().GetEnumerator();
     }
 
     internal class ChartObjectsClass : ChartObjects
     {
-        public int Count => 0;
+        private readonly WorksheetClass mySheet;
 
-        public ChartObject Item(object Index) => throw A1.Error();
+        public ChartObjectsClass(WorksheetClass sheet)
+        {
+            mySheet = sheet;
+        }
 
-        public IEnumerator GetEnumerator() => Enumerable.Empty<ChartObject>().GetEnumerator();
+        public int Count => mySheet.ChartList.Count;
+
+        public ChartObject Item(object Index) => Index is string name
+            ? mySheet.ChartList.FirstOrDefault(c => c.Name == name) ?? throw A1.Error()
+            : mySheet.ChartList[Convert.ToInt32(Index) - 1];
+
+        public ChartObject Add(double Left, double Top, double Width, double Height)
+        {
+            var chart = new ChartObjectClass(mySheet, "Chart " + (mySheet.ChartList.Count + 1)) { Left = Left, Top = Top, Width = Width, Height = Height };
+            mySheet.ChartList.Add(chart);
+            return chart;
+        }
+
+        public IEnumerator GetEnumerator() => mySheet.ChartList.ToList().GetEnumerator();
     }
 }

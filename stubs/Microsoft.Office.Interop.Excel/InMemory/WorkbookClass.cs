@@ -122,6 +122,12 @@ namespace Microsoft.Office.Interop.Excel
         {
         }
 
+        public List<ConnectionClass> ConnectionList { get; } = new List<ConnectionClass>();
+
+        public Connections Connections => new ConnectionsClass(this);
+
+        public PivotCaches PivotCaches() => new PivotCachesClass(this);
+
         #region Sheets
 
         public int Count => SheetList.Count;

@@ -60,6 +60,8 @@ namespace Microsoft.Office.Interop.Excel
         public List<Area> Merged { get; private set; } = new List<Area>();
         public List<ListObjectClass> Tables { get; private set; } = new List<ListObjectClass>();
         public List<ShapeClass> ShapeList { get; private set; } = new List<ShapeClass>();
+        public List<PivotTableClass> PivotList { get; private set; } = new List<PivotTableClass>();
+        public List<ChartObjectClass> ChartList { get; private set; } = new List<ChartObjectClass>();
         public RangeClass ActiveCellRange { get; set; }
         public RangeClass SelectionRange { get; set; }
 
@@ -165,9 +167,9 @@ namespace Microsoft.Office.Interop.Excel
             return name?.RefersToRange as RangeClass;
         }
 
-        public object PivotTables(object Index = null) => Index == null || Index == Type.Missing ? new PivotTablesClass() : throw A1.Error();
+        public object PivotTables(object Index = null) => Index == null || Index == Type.Missing ? new PivotTablesClass(this) : throw A1.Error();
 
-        public object ChartObjects(object Index = null) => Index == null || Index == Type.Missing ? new ChartObjectsClass() : throw A1.Error();
+        public object ChartObjects(object Index = null) => Index == null || Index == Type.Missing ? new ChartObjectsClass(this) : throw A1.Error();
 
         public Pictures Pictures() => new ShapesClass(this);
 

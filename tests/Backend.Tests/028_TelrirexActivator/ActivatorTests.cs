@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Backend.Tests.TelrirexActivator
 {
+    [Collection("ExcelRegistry")]
     public class ActivatorTests
     {
         private const string ExcelKey = "Excel.Application";

@@ -1,26 +1,27 @@
-using System.Reflection;
+using System;
 using Telrirex.Configuration.Console.Properties;
 using Telrirex.Configuration.Console.ViewModels;
+using Telrirex.Services.Client.ServiceClientProviders;
 using Xunit;
 
 namespace Backend.Tests.ConfigurationConsole
 {
     public class ConfigurationConsoleViewModelTests
     {
-        // The console checks the service tier through the 061 system service client; a service that
-        // does not answer leaves the connection marked invalid (no message when none is asked for).
+        // The settings page sends the service's logging level through the 061 data source service
+        // client, built as the console builds it; a service that does not answer leaves the box unticked.
         [Fact]
-        public void ValidateConnections_ServiceUnreachable_MarksConnectionInvalid()
+        public void ServiceVerboseLogging_ServiceUnreachable_ThrowsAndKeepsOldValue()
         {
-            Settings.Default.ConfigurationServiceHost = "127.0.0.1";
-            Settings.Default.DataSourceServicePort = 1;
-            var viewModel = new ConfigurationConsoleViewModel();
+            Telrirex.Configuration.Console.Properties.Settings.Default.ConfigurationServiceHost = "127.0.0.1";
+            Telrirex.Configuration.Console.Properties.Settings.Default.DataSourceServicePort = 1;
+            ServiceConfigurationManagerViewModel viewModel = null;
+            viewModel = new ServiceConfigurationManagerViewModel(
+                () => new WindowsAuthServiceClientProvider(viewModel.Configurator).GetDataSourceServiceClient(), null);
 
-            typeof(ConfigurationConsoleViewModel)
-                .GetMethod("ValidateConnections", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(viewModel, new object[] { false });
+            Assert.ThrowsAny<Exception>(() => viewModel.IsServiceUsingVerboseLogging = true);
 
-            Assert.False(ConfigurationConsoleViewModel.DataSourceServiceConnectionIsValid);
+            Assert.False(viewModel.IsServiceUsingVerboseLogging);
         }
     }
 }

@@ -54,7 +54,8 @@ namespace Backend.Tests.ServicesPart
             public void Validate(ServiceEndpoint endpoint) { }
         }
 
-        // The service hosts use https (a certificate on the port); here the same builder runs on http.
+        // The service hosts use https (a certificate on the port); here the same builder runs on http,
+        // addressed as the 061 providers address it (with a trailing slash).
         [Fact]
         public void System_service_answers_a_wcf_client_on_loopback_and_reports_the_unreachable_database()
         {
@@ -65,7 +66,7 @@ namespace Backend.Tests.ServicesPart
             host.Open();
             try
             {
-                var client = new SystemServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding(), new EndpointAddress(address + "v1.0"));
+                var client = new SystemServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding(), new EndpointAddress(address + "v1.0/"));
                 client.Endpoint.Behaviors.Add(new ClientInspector());
 
                 Exception error = Record.Exception(() => client.TestServiceConnection());

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.IO.Pipes;
 using System.Text;
 using System.Windows;
@@ -37,7 +38,7 @@ namespace Telrirex.AutoPilot {
                 LogNames = new Stack<string>();
                 // The args parameter is not used; arguments are re-split from
                 // Environment.CommandLine.
-                Run(AutoPilotCommand.SplitCommandLine(Environment.CommandLine));
+                Run(AutoPilotCommand.SplitCommandLine(Environment.CommandLine).Skip(1).ToArray());
             }
             finally {
                 // Initialized is checked first because reading Instance would start Outlook and

@@ -24,7 +24,7 @@ namespace Telrirex.AutoPilot {
     /// One Outlook connection shared by the process. Mail is built through a Redemption
     /// SafeMailItem wrapping an Outlook mail item. Construction connects and logs on.
     /// </summary>
-    internal class OutlookMail : IDisposable, IJetMail {
+    internal partial class OutlookMail : IDisposable, IJetMail {
         private const string OutlookApplicationFullName = "Outlook.Application";
         private const string SafeMailItemGuid = "1D235500-298B-47C9-83BB-AB7DA59F799E";
         private const string MapiUtilsGuid = "EAF9C514-C349-4AFE-A17B-AD967A56B4A3";

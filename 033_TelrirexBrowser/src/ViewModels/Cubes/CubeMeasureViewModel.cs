@@ -126,7 +126,7 @@ namespace Telrirex.Browser.ViewModels.Cubes
         private void Drilldown()
         {
             // Create the query.
-            QueryInfo query = new QueryInfo(Telrirex.Data.Shared.QueryTypes.Select, TableName, Field.Name);
+            QueryInfo query = new QueryInfo(Telrirex.Data.Shared.QueryTypes.Lookup, TableName, Field.Name);
 
             // Do drilldown.
             if (JetDataSourceSettings.DataSources[DataSourceName].SupportsCompanies)

@@ -203,7 +203,7 @@ namespace Telrirex.Browser.ViewModels.Cubes
             IJetDataSource source = DataSourceManager.Instance.OpenDataSource(DataSourceName);
             try
             {
-                QueryInfo query = new QueryInfo(QueryTypes.Select, TableName, Name);
+                QueryInfo query = new QueryInfo(QueryTypes.Lookup, TableName, Name);
                 // Both limits come from the shared lookup settings, the same as level lookups, so
                 // a measure evaluation stays within the configured bounds.
                 query.Limit = JetSettings.Instance.LookupValueLimit;

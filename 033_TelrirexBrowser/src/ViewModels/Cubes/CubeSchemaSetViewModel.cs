@@ -7,7 +7,6 @@ using Telrirex.Data;
 using Telrirex.Data.Shared.Cubes;
 using Telrirex.Framework;
 using Telrirex.Services.Client;
-using Telrirex.Services.Shared.Cubes;
 using TalbeTia.UI;
 
 namespace Telrirex.Browser.ViewModels.Cubes

@@ -174,7 +174,7 @@ namespace Telrirex.Browser.ViewModels.Cubes
                 // User hierarchies are listed first by display name; their levels are reached
                 // through UserHierarchyViewModel.Levels, not as separate top-level fields.
                 IEnumerable<UserHierarchyViewModel> hierarchies = Table.Fields.Cast<CubeMemberInfo>()
-                                                                             .Where(field => field.MemberType == MemberType.Hierarchy && field.HierarchyType == HierarchyType.UserHierarchy)
+                                                                             .Where(field => field.MemberType == MemberType.Hierarchy && field.HierarchyType == HierarchyType.User)
                                                                              .OrderBy(field => field.DisplayName)
                                                                              .Select(field => new UserHierarchyViewModel(DataSourceName, CompanyName, Name, DropCaption, field));
 
@@ -186,7 +186,7 @@ namespace Telrirex.Browser.ViewModels.Cubes
                                                                  .Where(field =>
                                                                      field.MemberType == MemberType.Level &&
                                                                      (field.Parent.MemberType == MemberType.Hierarchy
-                                                                     && field.Parent.HierarchyType != HierarchyType.UserHierarchy)
+                                                                     && field.Parent.HierarchyType != HierarchyType.User)
                                                                  )
                                                                  .OrderBy(field => field.DisplayName)
                                                                  .Select(field => new CubeMemberViewModel(DataSourceName, CompanyName, Name, DropCaption, field));

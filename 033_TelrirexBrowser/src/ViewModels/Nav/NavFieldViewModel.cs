@@ -100,7 +100,7 @@ namespace Telrirex.Browser.ViewModels.Nav
                         var tables = dataSource.NavSchema.Tables;
                         // The source table column stays empty because the field's own table is
                         // already in view.
-                        var relations = NavField.TableRelations.SelectMany(tableRelation => tableRelation.FieldRelations, (tableRelation, field) => new NavTableRelationshipViewModel(string.Empty, NavField.Caption, NavSchemaSetViewModel.GetTableCaption(tables, tableRelation.Name), NavSchemaSetViewModel.GetFieldCaption(tables, tableRelation.Name, field.RelatedField)));
+                        var relations = NavField.TableRelations.SelectMany(tableRelation => tableRelation.FieldRelations, (tableRelation, @field) => new NavTableRelationshipViewModel(string.Empty, NavField.Caption, NavSchemaSetViewModel.GetTableCaption(tables, tableRelation.Name), NavSchemaSetViewModel.GetFieldCaption(tables, tableRelation.Name, @field.RelatedField)));
                         myTableRelations = new List<NavTableRelationshipViewModel>(relations);
                     }
                     finally

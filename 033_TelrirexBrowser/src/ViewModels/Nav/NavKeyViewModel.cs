@@ -41,7 +41,7 @@ namespace Telrirex.Browser.ViewModels.Nav
     /// Gets the captions of the sum index fields.
     /// </summary>
     public IEnumerable<string> SumIndexFields => Key.SumIndexFields.Select(
-      field => field.Caption
+      @field => @field.Caption
       );
 
     #endregion

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 
 using Telrirex.Data;
-using Telrirex.Data.Repository;
 using Telrirex.Services.Client;
 
 namespace Telrirex.Browser.Views.Nav

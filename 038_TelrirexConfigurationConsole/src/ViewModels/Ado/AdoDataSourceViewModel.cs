@@ -484,7 +484,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
         {
             // Only the scopes of this defaults instance are used. None of its values are copied
             // over.
-            var defaults = new AdoDataSourceInfo(new DataSourceSettings(this.Name, DataSourceType.Ado, this.IsShared, false));
+            var defaults = new AdoDataSourceInfo(new DataSourceSettings(this.Name, DataSourceType.Universal, this.IsShared, false));
             foreach (ConnectionStringSettingViewModel attribute in this.AdoConnectionString)
             {
                 if (AdoConnectionStringSetting.IsPasswordAttribute(attribute.AttributeName))

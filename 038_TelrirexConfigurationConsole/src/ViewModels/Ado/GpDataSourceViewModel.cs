@@ -217,7 +217,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
         {
             base.UpdateScopes();
             // Fresh info for the current name and sharing flag supplies the default scopes.
-            var info = new GpDataSourceInfo(new DataSourceSettings(Name, DataSourceType.MicrosoftGpDb, IsShared, false));
+            var info = new GpDataSourceInfo(new DataSourceSettings(Name, DataSourceType.GreatPlains, IsShared, false));
             GpDataSource.Server.Scope = info.Server.Scope;
             GpDataSource.DefaultCompany.Scope = info.DefaultCompany.Scope;
             GpDataSource.DynamicsDb.Scope = info.DynamicsDb.Scope;

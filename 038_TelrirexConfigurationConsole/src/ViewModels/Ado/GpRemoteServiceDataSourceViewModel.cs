@@ -305,7 +305,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
             base.UpdateScopes();
             // A new info object with the current name, type and sharing flag supplies the default
             // scope of each setting.
-            var info = new GpRemoteServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceType.GPRemoteService, IsShared, false));
+            var info = new GpRemoteServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceType.GreatPlainsRemoteDataService, IsShared, false));
 
             GpRemoteServiceDataSource.Server.Scope = info.Server.Scope;
             GpRemoteServiceDataSource.DefaultCompany.Scope = info.DefaultCompany.Scope;

@@ -281,7 +281,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
         {
             base.UpdateScopes();
             // Fresh info with the current name and sharing flag supplies the default scopes.
-            var info = new WarehouseRemoteServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceType.WarehouseRemoteService, IsShared, false));
+            var info = new WarehouseRemoteServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceType.WarehouseRemoteDataService, IsShared, false));
 
             WarehouseRemoteServiceDataSource.Server.Scope = info.Server.Scope;
             WarehouseRemoteServiceDataSource.Instance.Scope = info.Instance.Scope;

@@ -75,7 +75,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Cubes
                 if (myAuthenticationTypes == null)
                 {
                     myAuthenticationTypes = new List<EnumViewModel<CubeAuthenticationType>>();
-                    myAuthenticationTypes.Add(new EnumViewModel<CubeAuthenticationType>(CubeAuthenticationType.Windows));
+                    myAuthenticationTypes.Add(new EnumViewModel<CubeAuthenticationType>(CubeAuthenticationType.WindowsCurrentUser));
                     myAuthenticationTypes.Add(new EnumViewModel<CubeAuthenticationType>(CubeAuthenticationType.WindowsOtherUser));
                 }
 
@@ -254,7 +254,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Cubes
                     if (!myCanSpecifyCredentials)
                     {
                         // Reset authentication type to "Windows" if we can not specify credentials.
-                        myAuthenticationType.Value = CubeAuthenticationType.Windows;
+                        myAuthenticationType.Value = CubeAuthenticationType.WindowsCurrentUser;
                         OnPropertyChanged(nameof(AuthenticationType));
                     }
                     OnPropertyChanged(nameof(CanSpecifyCredentials));
@@ -460,7 +460,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Cubes
             else
             {
                 // Desktop.
-                AuthenticationType = AuthenticationTypes.FirstOrDefault(a => a.Value == CubeAuthenticationType.Windows);
+                AuthenticationType = AuthenticationTypes.FirstOrDefault(a => a.Value == CubeAuthenticationType.WindowsCurrentUser);
                 CanSpecifyCredentials = false;
                 IsDomainVisible = false;
                 IsAuthenticationTypeVisible = true;

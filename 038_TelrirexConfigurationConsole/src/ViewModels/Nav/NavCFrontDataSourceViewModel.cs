@@ -278,8 +278,8 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                     myDrilldownTypes =
                         new List<EnumViewModel<NavDrilldownType>>
                         {
-                            new EnumViewModel<NavDrilldownType>(NavDrilldownType.Form),
-                            new EnumViewModel<NavDrilldownType>(NavDrilldownType.Page)
+                            new EnumViewModel<NavDrilldownType>(NavDrilldownType.ClassicClient),
+                            new EnumViewModel<NavDrilldownType>(NavDrilldownType.RoleTailoredClient)
                         };
                 }
                 return myDrilldownTypes;
@@ -299,9 +299,9 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                     myNativeNetTypes =
                         new List<EnumViewModel<NavNetType>>
                         {
-                            new EnumViewModel<NavNetType>(NavNetType.DotNet),
-                            new EnumViewModel<NavNetType>(NavNetType.DotNetCustom),
-                            new EnumViewModel<NavNetType>(NavNetType.DotNetWin64)
+                            new EnumViewModel<NavNetType>(NavNetType.NativeSecureTcp),
+                            new EnumViewModel<NavNetType>(NavNetType.NativeTcp),
+                            new EnumViewModel<NavNetType>(NavNetType.NativeNetB)
                         };
                 }
 
@@ -310,10 +310,10 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                     mySqlNetTypes =
                         new List<EnumViewModel<NavNetType>>
                         {
-                            new EnumViewModel<NavNetType>(NavNetType.Sql),
-                            new EnumViewModel<NavNetType>(NavNetType.MSData),
-                            new EnumViewModel<NavNetType>(NavNetType.ADO),
-                            new EnumViewModel<NavNetType>(NavNetType.OleDB)
+                            new EnumViewModel<NavNetType>(NavNetType.SqlDefault),
+                            new EnumViewModel<NavNetType>(NavNetType.SqlMultiProtocol),
+                            new EnumViewModel<NavNetType>(NavNetType.SqlNamedPipe),
+                            new EnumViewModel<NavNetType>(NavNetType.SqlTcpSocket)
                         };
                 }
                 // Only the two native server types get the .NET net types; every other server type
@@ -368,7 +368,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
         /// </summary>
         protected override void UpdateScopes()
         {
-            var defaults = new NavCFrontDataSourceInfo(new DataSourceSettings(Name, DataSourceType.NAV, IsShared, false));
+            var defaults = new NavCFrontDataSourceInfo(new DataSourceSettings(Name, DataSourceType.Navision, IsShared, false));
             // The shared settings from the base class are reset first, then the ones this class
             // adds.
             UpdateScopes(defaults);

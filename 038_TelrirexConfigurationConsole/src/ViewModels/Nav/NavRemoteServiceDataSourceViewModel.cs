@@ -406,7 +406,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
         protected override void UpdateScopes()
         {
             JetLogger.Instance.Log();
-            NavRemoteServiceDataSourceInfo originalDataSource = new NavRemoteServiceDataSourceInfo(new Services.Shared.Models.DataSourceSettings(Name, DataSourceType.NavRemote, IsShared, false));
+            NavRemoteServiceDataSourceInfo originalDataSource = new NavRemoteServiceDataSourceInfo(new Services.Shared.Models.DataSourceSettings(Name, DataSourceType.NavisionRemoteDataService, IsShared, false));
             // The base scope update runs on the fresh object first, so the scopes copied below
             // reflect it.
             UpdateScopes(originalDataSource);

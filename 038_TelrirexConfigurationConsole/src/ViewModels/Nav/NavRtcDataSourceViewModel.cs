@@ -37,17 +37,17 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                 if (myDrilldownTypes == null)
                 {
                     myDrilldownTypes = new List<EnumViewModel<NavDrilldownType>>();
-                    myDrilldownTypes.Add(new EnumViewModel<NavDrilldownType>(NavDrilldownType.Browser));
+                    myDrilldownTypes.Add(new EnumViewModel<NavDrilldownType>(NavDrilldownType.WebClient));
                     // The list is built once; a change to the data source type later is not
                     // reflected.
                     if (DataSourceInfo.Type != DataSourceType.Q)
                     {
                         // Role Tailored clients can not be launched via Qlikview.
-                        myDrilldownTypes.Add(new EnumViewModel<NavDrilldownType>(NavDrilldownType.RoleTailored));
+                        myDrilldownTypes.Add(new EnumViewModel<NavDrilldownType>(NavDrilldownType.RoleTailoredClient));
                     }
                     // The list order is Browser, RoleTailored (left out for type Q), then
                     // WebService.
-                    myDrilldownTypes.Add(new EnumViewModel<NavDrilldownType>(NavDrilldownType.WebService));
+                    myDrilldownTypes.Add(new EnumViewModel<NavDrilldownType>(NavDrilldownType.Grid));
                 }
 
                 return myDrilldownTypes;
@@ -241,7 +241,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             {
                 // DrilldownServer has its own caption when the Role Tailored client is the
                 // drilldown type, and shares the generic one otherwise.
-                if (DrilldownType.Value == NavDrilldownType.RoleTailored)
+                if (DrilldownType.Value == NavDrilldownType.RoleTailoredClient)
                 {
                     return StringResources.RTCDrilldownServerPropertyCaption;
                 }
@@ -270,7 +270,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             {
                 return StringResources.DrilldownUsesSslPropertyCaption;
             }
-            if (propertyName.IsEquivalentTo(nameof(ClientPath)))
+            if (propertyName.IsEquivalentTo(nameof(NavDataSourceInfoBase.ClientPath)))
             {
                 return StringResources.RTCDrilldownClientFolderPropertyCaption;
             }
@@ -280,7 +280,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             {
                 return StringResources.DomainPropertyCaption;
             }
-            if (propertyName.IsEquivalentTo(nameof(AuthenticationType)))
+            if (propertyName.IsEquivalentTo(nameof(NavWebServiceDataSourceInfo.AuthenticationType)))
             {
                 return StringResources.AuthenticationTypePropertyCaption;
             }

@@ -118,9 +118,9 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                     myAuthenticationTypes =
                         new List<EnumViewModel<NavSqlAuthenticationType>>()
                         {
-                            new EnumViewModel<NavSqlAuthenticationType>(NavSqlAuthenticationType.WindowsAccount),
-                            new EnumViewModel<NavSqlAuthenticationType>(NavSqlAuthenticationType.CurrentUser),
-                            new EnumViewModel<NavSqlAuthenticationType>(NavSqlAuthenticationType.SpecificAccount)
+                            new EnumViewModel<NavSqlAuthenticationType>(NavSqlAuthenticationType.WindowsOtherUser),
+                            new EnumViewModel<NavSqlAuthenticationType>(NavSqlAuthenticationType.WindowsCurrentUser),
+                            new EnumViewModel<NavSqlAuthenticationType>(NavSqlAuthenticationType.SqlServer)
                         };
                 }
                 return myAuthenticationTypes;
@@ -165,7 +165,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                     myUserRoleTypes =
                         new List<EnumViewModel<NavSqlUserRoleType>>()
                         {
-                            new EnumViewModel<NavSqlUserRoleType>(NavSqlUserRoleType.SqlUser),
+                            new EnumViewModel<NavSqlUserRoleType>(NavSqlUserRoleType.WindowsCurrentUser),
                             new EnumViewModel<NavSqlUserRoleType>(NavSqlUserRoleType.NavUser)
                         };
                 }
@@ -404,8 +404,8 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
         {
             get
             {
-                return this.DataSourceInfo.Type == DataSourceType.NavCaptive
-                    || this.DataSourceInfo.Type == DataSourceType.NavSaasCaptive;
+                return this.DataSourceInfo.Type == DataSourceType.NavisionSqlMultitenant
+                    || this.DataSourceInfo.Type == DataSourceType.BusinessCentralSqlMultitenant;
             }
         }
 
@@ -449,7 +449,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                         this.Server = String.Empty;
                     switch (AuthenticationType.Value)
                     {
-                        case NavSqlAuthenticationType.SpecificAccount:
+                        case NavSqlAuthenticationType.SqlServer:
                             {
                                 this.Databases =
                                     DatabaseUtility.GetSqlDatabases(this.Server,
@@ -457,13 +457,13 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                                         this.UserId, this.Password.ConvertToUnsecureString());
                             }
                             break;
-                        case NavSqlAuthenticationType.WindowsAccount:
+                        case NavSqlAuthenticationType.WindowsOtherUser:
                             {
                                 this.Databases =
                                     DatabaseUtility.GetSqlDatabases(this.Server);
                             }
                             break;
-                        case NavSqlAuthenticationType.CurrentUser:
+                        case NavSqlAuthenticationType.WindowsCurrentUser:
                             {
                                 // With CurrentUser and no user id, nothing is queried and
                                 // Databases keeps its previous value; if it was null, the getter
@@ -513,7 +513,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                         this.MultitenantServer = String.Empty;
                     switch (MultitenantAuthenticationType.Value)
                     {
-                        case NavSqlAuthenticationType.SpecificAccount:
+                        case NavSqlAuthenticationType.SqlServer:
                             {
                                 this.MultitenantDatabases =
                                     DatabaseUtility.GetSqlDatabases(this.MultitenantServer,
@@ -521,13 +521,13 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                                         this.MultitenantUserId, this.MultitenantPassword.ConvertToUnsecureString());
                             }
                             break;
-                        case NavSqlAuthenticationType.WindowsAccount:
+                        case NavSqlAuthenticationType.WindowsOtherUser:
                             {
                                 this.MultitenantDatabases =
                                     DatabaseUtility.GetSqlDatabases(this.MultitenantServer);
                             }
                             break;
-                        case NavSqlAuthenticationType.CurrentUser:
+                        case NavSqlAuthenticationType.WindowsCurrentUser:
                             {
                                 if (!string.IsNullOrWhiteSpace(this.MultitenantUserId))
                                 {

@@ -36,7 +36,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                         // with SSL on both the drilldown and the web service. These are set
                         // through the properties so their own change notifications fire. If no
                         // OData entry is offered, FirstOrDefault yields null for DrilldownType.
-                        DrilldownType = DrilldownTypes.Where(dt => dt.Value == NavDrilldownType.OdataFeed).FirstOrDefault();
+                        DrilldownType = DrilldownTypes.Where(dt => dt.Value == NavDrilldownType.Grid).FirstOrDefault();
                         DrilldownUsesSsl = true;
                         WebServiceUsesSsl = true;
                     }
@@ -84,12 +84,12 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
         /// </summary>
         public double PageSize
         {
-            get { return NavWebServiceDataSource.PageSize.Value; }
+            get { return NavWebServiceDataSource.PageSizeV2.Value; }
             set
             {
-                if (NavWebServiceDataSource.PageSize.Value != value)
+                if (NavWebServiceDataSource.PageSizeV2.Value != value)
                 {
-                    NavWebServiceDataSource.PageSize.Value = value;
+                    NavWebServiceDataSource.PageSizeV2.Value = value;
                     OnPropertyChanged("PageSize");
                 }
             }
@@ -129,7 +129,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                         myAuthenticationTypes.Add(new EnumViewModel<NavWebServiceAuthenticationType>(NavWebServiceAuthenticationType.Windows));
                         myAuthenticationTypes.Add(new EnumViewModel<NavWebServiceAuthenticationType>(NavWebServiceAuthenticationType.UserName));
                         myAuthenticationTypes.Add(new EnumViewModel<NavWebServiceAuthenticationType>(NavWebServiceAuthenticationType.Certificate));
-                        myAuthenticationTypes.Add(new EnumViewModel<NavWebServiceAuthenticationType>(NavWebServiceAuthenticationType.NetworkService));
+                        myAuthenticationTypes.Add(new EnumViewModel<NavWebServiceAuthenticationType>(NavWebServiceAuthenticationType.WebServiceAccessKey));
                         myAuthenticationTypes.Add(new EnumViewModel<NavWebServiceAuthenticationType>(NavWebServiceAuthenticationType.Office365));
                     }
                 }
@@ -193,7 +193,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
         {
             // Network Service sign-in uses a web service access key instead of a password, so the
             // same field gets a different caption.
-            get { return NavWebServiceDataSource.AuthenticationType.Value == NavWebServiceAuthenticationType.NetworkService ? StringResources.WebServiceAccessKeyPropertyCaption : StringResources.PasswordPropertyCaption; }
+            get { return NavWebServiceDataSource.AuthenticationType.Value == NavWebServiceAuthenticationType.WebServiceAccessKey ? StringResources.WebServiceAccessKeyPropertyCaption : StringResources.PasswordPropertyCaption; }
         }
 
         private NavWebServiceDataSourceInfo NavWebServiceDataSource
@@ -232,7 +232,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             var temp = new NavWebServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceInfo.Type, IsShared, false));
             UpdateScopes(temp);
             
-            NavWebServiceDataSource.PageSize.Scope = temp.PageSize.Scope;
+            NavWebServiceDataSource.PageSizeV2.Scope = temp.PageSizeV2.Scope;
             NavWebServiceDataSource.MaxMessageSize.Scope = temp.MaxMessageSize.Scope;
             NavWebServiceDataSource.WebServiceCodeunit.Scope = temp.WebServiceCodeunit.Scope;
             NavWebServiceDataSource.TenantId.Scope = temp.TenantId.Scope;
@@ -261,7 +261,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             }
             // The refresh token scope is updated for every sign-in type, so it always follows the
             // current sharing setting.
-            NavWebServiceDataSource.Office365RefreshToken.Scope = temp.Office365RefreshToken.Scope;
+            NavWebServiceDataSource.Microsoft365UserAccountId.Scope = temp.Microsoft365UserAccountId.Scope;
 
             // Reloads the scopes so the view reflects them.
             ReloadScopes();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Threading;
 using System.Windows.Threading;
 
@@ -38,6 +39,35 @@ namespace TalbeTia.UI
             thread.IsBackground = true;
             thread.Start();
             return thread;
+        }
+
+        /// <summary>
+        /// The culture of the given name (the UI culture chosen in the settings); the default UI
+        /// culture when the name is empty or not a culture.
+        /// </summary>
+        public static CultureInfo GetThreadUICulture(string cultureName)
+        {
+            if (!string.IsNullOrEmpty(cultureName))
+            {
+                try
+                {
+                    return CultureInfo.GetCultureInfo(cultureName);
+                }
+                catch (CultureNotFoundException ex)
+                {
+                    GartaDex.JetLogger.Instance.Log(ex);
+                }
+            }
+            return GartaDex.Resources.ResourceUtility.GetDefaultUICulture();
+        }
+
+        /// <summary>
+        /// Sets the calling thread's UI culture to the culture of the given name, so text on this
+        /// thread is read in the language chosen in the settings.
+        /// </summary>
+        public static void SetThreadUICulture(string cultureName)
+        {
+            Thread.CurrentThread.CurrentUICulture = GetThreadUICulture(cultureName);
         }
 
         /// <summary>

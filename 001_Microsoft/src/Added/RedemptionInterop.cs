@@ -1,0 +1,53 @@
+// Stands in for the Redemption interop types (Redemption.dll) that OutlookMail calls beside the
+// embedded copy in src/Redemption: only the members called.
+using System.Collections;
+using System.Runtime.InteropServices;
+
+namespace Redemption
+{
+    [ComImport]
+    [Guid("1D235500-298B-47C9-83BB-AB7DA59F799E")]
+    public interface SafeMailItem
+    {
+        object Item { get; set; }
+
+        IAttachments Attachments { get; }
+
+        string Body { get; set; }
+
+        ISafeRecipients Recipients { get; }
+
+        void Send();
+    }
+
+    [ComImport]
+    [Guid("EAF9C514-C349-4AFE-A17B-AD967A56B4A3")]
+    public interface MAPIUtils
+    {
+        void Cleanup();
+    }
+
+    [ComImport]
+    [Guid("6D2B9F0A-2F1E-4C8B-9C3A-6C2B0B1F0A01")]
+    public interface Attachment
+    {
+    }
+
+    [ComImport]
+    [Guid("6D2B9F0A-2F1E-4C8B-9C3A-6C2B0B1F0A02")]
+    public interface ISafeRecipients : IEnumerable
+    {
+        int Count { get; }
+
+        SafeRecipient this[object Index] { get; }
+
+        SafeRecipient Add(object Name);
+    }
+
+    [ComImport]
+    [Guid("6D2B9F0A-2F1E-4C8B-9C3A-6C2B0B1F0A03")]
+    public interface SafeRecipient
+    {
+        int Type { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+// Built here from 034 (linked in Jet.Browser.csproj), which references this assembly.
+global using ActionTypeViewModel = Telrirex.Browser.TopHat.ViewModels.ActionTypeViewModel;
+// Jet* and Telrirex* names of one thing: the callers' name points at the class that exists.
+global using ITelrirexDataSource = Telrirex.Data.IJetDataSource;
+global using TelrirexDataSourceSettings = Telrirex.Framework.JetDataSourceSettings;
+global using TelrirexHelpManager = Telrirex.Framework.JetHelpManager;
+global using TelrirexHelpTopics = Telrirex.Framework.JetHelpTopics;
+global using ErrorHandler = TalbeTia.ErrorHandler;

@@ -1,0 +1,9 @@
+// Jet* and Telrirex* names of one thing: the callers' name points at the class that exists.
+global using TelrirexDialogIcon = TalbeTia.UI.Windows.JetDialogIcon;
+global using TelrirexDialogButtons = TalbeTia.UI.Windows.JetDialogButtons;
+global using TelrirexSettings = TalbeTia.JetSettings;
+global using TelrirexDataSourceFactory = Telrirex.Data.JetDataSourceFactory;
+global using JetSettingsServiceClientProvider = TalbeTia.TelrirexSettingsServiceClientProvider;
+global using TelrirexDataSourceSettings = Telrirex.Framework.JetDataSourceSettings;
+global using TelrirexHelpManager = Telrirex.Framework.JetHelpManager;
+global using TelrirexHelpTopics = Telrirex.Framework.JetHelpTopics;
