@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Telrirex.Data;
-using Telrirex.Data.Ado.FriendlyNameTables;
-using Telrirex.Data.Versioning;
+using static Telrirex.Data.Ado.FriendlyNameTables;
 using GartaDex;
 using Microsoft.Data.SqlClient;
 
@@ -184,7 +183,7 @@ namespace Telrirex.GpUpdater
         {
             var logItem = new LogItem(Resources.GpUpdaterResources.LogAddFriendlyNameGroupCaption);
             var groupName = "Great Plains";
-            if (FriendlyNameTableExists(Tables.JetFriendlyPhysicalGroup))
+            if (FriendlyNameTableExists(Tables.GroupTable))
             {
                 OpenConnection();
                 try
@@ -218,7 +217,7 @@ namespace Telrirex.GpUpdater
         public void AddTableFriendlyNames(List<LogItem> logItems)
         {
             var logItem = new LogItem(Resources.GpUpdaterResources.LogAddTableFriendlyNamesCaption);
-            if (FriendlyNameTableExists(Tables.JetTableMap))
+            if (FriendlyNameTableExists(Tables.TableMapTable))
             {
                 OpenConnection();
                 try
@@ -248,7 +247,7 @@ namespace Telrirex.GpUpdater
         public void AddFieldFriendlyNames(List<LogItem> logItems)
         {
             var logItem = new LogItem(Resources.GpUpdaterResources.LogAddFieldFriendlyNamesCaption);
-            if (FriendlyNameTableExists(Tables.JetFieldMap))
+            if (FriendlyNameTableExists(Tables.FieldMapTable))
             {
                 OpenConnection();
                 try
@@ -320,7 +319,7 @@ namespace Telrirex.GpUpdater
         {
             OpenConnection();
             
-            const Tables tableName = Tables.JetFriendlyPhysicalGroup;
+            const Tables tableName = Tables.GroupTable;
 
             var logItem = new LogItem(Resources.GpUpdaterResources.LogAddGroupTableCaption);
             if (!FriendlyNameTableExists(tableName))
@@ -348,7 +347,7 @@ namespace Telrirex.GpUpdater
 
             OpenConnection();
 
-            const Tables tableName = Tables.JetTableMap;
+            const Tables tableName = Tables.TableMapTable;
 
             var logItem = new LogItem(Resources.GpUpdaterResources.LogAddTableMapTableCaption);
 
@@ -393,7 +392,7 @@ namespace Telrirex.GpUpdater
         {
             OpenConnection();
 
-            const Tables tableName = Tables.JetFieldMap;
+            const Tables tableName = Tables.FieldMapTable;
             var logItem = new LogItem(Resources.GpUpdaterResources.LogAddFieldMapTableCaption);
             if (!FriendlyNameTableExists(tableName))
             {

@@ -10,7 +10,7 @@ using System.Windows.Input;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
 using GartaDex;
-using TelrirexViews = Telrirex.Data.Shared.TelrirexViews.TelrirexViews;
+using TelrirexViews = Telrirex.GpUpdater.JetViews;
 using Telrirex.GpUpdater.Resources;
 using StringResources = GartaDex.Resources.StringResources;
 using UI = TalbeTia.UI;
@@ -410,9 +410,9 @@ namespace Telrirex.GpUpdater
             }
             try
             {
-                bool physicalGroupTableExists = this.TableExists(FriendlyNameTables.TelrirexFriendlyPhysicalGroup.Id);
-                bool tableMapTableExists = this.TableExists(FriendlyNameTables.TelrirexTableMap.Id);
-                bool fieldMapTableExists = this.TableExists(FriendlyNameTables.TelrirexFieldMap.Id);
+                bool physicalGroupTableExists = this.TableExists(FriendlyNameTables.JetFriendlyPhysicalGroup.Id);
+                bool tableMapTableExists = this.TableExists(FriendlyNameTables.JetTableMap.Id);
+                bool fieldMapTableExists = this.TableExists(FriendlyNameTables.JetFieldMap.Id);
 
                 return physicalGroupTableExists && tableMapTableExists && fieldMapTableExists;
             }

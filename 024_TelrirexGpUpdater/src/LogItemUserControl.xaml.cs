@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using Telrirex.Data;
-using TalbeTia.UI.Forms.Base;
 
 namespace Telrirex.GpUpdater
 {
@@ -13,6 +12,7 @@ namespace Telrirex.GpUpdater
         Success,
         Warning,
         Failure,
-        Information
+        Information,
+        None
     }
 }

@@ -83,7 +83,7 @@ namespace Telrirex.DashboardBuilder
             {
                 // Prefixes the target with the application name, so "save" is logged as
                 // "DashboardBuilder_save".
-                var click = new ClickEvent(ApplicationName + "_" + target);
+                var click = new ClickEvent(ApplicationName + "_" + target, false);
                 Log(click, control);
             }
         }
@@ -115,7 +115,7 @@ namespace Telrirex.DashboardBuilder
                 // duration. For example, a 10:00 to 10:30 session logs 1800 seconds.
                 TimeSpan duration = DateTime.Now - sessionStartTime;
 
-                var application = new WindowEvent(ApplicationName, duration.TotalSeconds);
+                var application = new WindowEvent(ApplicationName, duration.TotalSeconds, false);
                 // Waits for the send, since the session is ending.
                 Log(application, control, true);
             }

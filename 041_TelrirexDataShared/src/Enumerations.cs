@@ -395,7 +395,10 @@ namespace Telrirex.Data.Shared
 
       // Names the configuration console (038) uses.
       WindowsCredentials,
-      Certificate
+      Certificate,
+
+      // A web service without authentication, which the Excel add-in (026) accepts for Lineos.
+      None
     }
 
     [ Obfuscation( Exclude = true ) ]

@@ -39,6 +39,8 @@ namespace GartaDex
         GetFinancialsRegistrationStatus,
         GetSubscriptionExpiredStatus,
         IsAnalyzerEnabled,
-        JfxPeriodNotFound
+        JfxPeriodNotFound,
+        // Asked by the dashboard builder (039) page to open the licensing window.
+        DisplayDashboardBuilderActivationWindow
     }
 }

@@ -27,5 +27,19 @@ namespace GartaDex
       // unsubscribe just before the call doesn't cause a null reference.
       PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     }
+
+    /// <summary>
+    /// Sets the field and raises PropertyChanged when the value differs; true when it changed.
+    /// </summary>
+    protected bool SetProperty<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
+    {
+      if (System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, value))
+      {
+        return false;
+      }
+      field = value;
+      OnPropertyChanged(propertyName);
+      return true;
+    }
   }
 }

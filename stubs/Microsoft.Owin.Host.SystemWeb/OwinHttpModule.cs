@@ -79,6 +79,9 @@ namespace Microsoft.Owin.Host.SystemWeb
                 var previous = Current;
                 var context = new RequestThreadContext();
                 SetSynchronizationContext(context);
+                // Mono keeps HttpContext.Current in this thread's non-flowing call context, which an
+                // await's continuation loses when it runs in a captured execution context: capture none.
+                var flow = ExecutionContext.SuppressFlow();
                 try
                 {
                     var task = work();
@@ -91,6 +94,7 @@ namespace Microsoft.Owin.Host.SystemWeb
                 }
                 finally
                 {
+                    flow.Undo();
                     SetSynchronizationContext(previous);
                 }
             }

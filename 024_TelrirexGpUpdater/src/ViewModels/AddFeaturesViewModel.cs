@@ -1,4 +1,5 @@
 using System.Reflection;
+using GartaDex;
 
 namespace Telrirex.GpUpdater.ViewModels
 {

@@ -291,7 +291,7 @@ namespace Telrirex.GpUpdater.ViewModels
                 TelrirexDataSourceSettings.DataSources.Reload();
                 // Reload re-reads the saved settings. Any error is swallowed, leaving only the
                 // user-defined entry.
-                userDefinedSources.AddRange(TelrirexDataSourceSettings.DataSources.Where(ds => ds.Type == DataSourceType.GP).Cast<GpDataSourceInfo>());
+                userDefinedSources.AddRange(TelrirexDataSourceSettings.DataSources.Where(ds => ds.Type == DataSourceType.GreatPlains).Cast<GpDataSourceInfo>());
             }
             catch (Exception)
             {

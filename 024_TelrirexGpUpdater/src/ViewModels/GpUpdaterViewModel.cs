@@ -17,7 +17,6 @@ using Telrirex.GpUpdater.Views;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using GartaDex.Resources;
-using Telrirex.WpfControls.Shared.Service;
 using Microsoft.Data.SqlClient;
 
 namespace Telrirex.GpUpdater.ViewModels;
@@ -663,7 +662,7 @@ internal class GpUpdaterViewModel : ViewModelBase, IDisposable
 
         if (AddFeaturesViewModel.AddViews)
         {
-            GpViewUpdater.DeleteTelrirexViews(logItems, connectionStrings);
+            GpViewUpdater.DeleteJetViews(logItems, connectionStrings);
         }
 
         if (AddFeaturesViewModel.AddTableRelationships)

@@ -15,7 +15,6 @@ using TalbeTia.UI.Windows;
 using Telrirex.Framework;
 using Telrirex.Telemetry.Models;
 using TalbeTia.UI.Extensions;
-using Telrirex.Framework.Services;
 using Telrirex.Services.Shared.Models;
 using GartaDex;
 using Point = System.Windows.Point;

@@ -19,5 +19,7 @@ namespace TalbeTia.UI.Controls
         {
             return parent.FindVisualChildren<T>();
         }
+
+        public bool IsMaximized => WindowState == WindowState.Maximized;
     }
 }

@@ -1,5 +1,4 @@
 using Awesomium.Core;
-using Telrirex.Services.Shared.Dto;
 using Telrirex.Services.Shared.Models;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using Awesomium.Core;
 using Telrirex.Services.Shared.Models;
 using System;
 using System.Linq;
-using GartaDex.Resources.Languages;
 
 namespace Telrirex.DashboardBuilder.JSWrappers
 {

@@ -46,7 +46,7 @@ namespace Telrirex.DashboardBuilder.JSWrappers
 
             // Dispatch goes by VisualType, not by runtime type, so a visual whose VisualType
             // disagrees with its class throws an InvalidCastException on the cast.
-            if (visual.VisualType == VisualType.BarChart || visual.VisualType == VisualType.HorizontalBarChart)
+            if (visual.VisualType == VisualType.Chart || visual.VisualType == VisualType.RangeSlicer)
             {
                 return ((ChartBase)visual).ToJSObject(jsVisual);
             }

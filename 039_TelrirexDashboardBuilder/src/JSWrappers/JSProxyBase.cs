@@ -10,6 +10,7 @@ namespace Telrirex.DashboardBuilder.JSWrappers
     using Awesomium.Core;
     using Awesomium.Windows.Controls;
 
+    using TalbeTia;
     using TalbeTia.UI;
     using GartaDex.Resources;
 

@@ -30,7 +30,7 @@ namespace Telrirex.DashboardBuilder.JSWrappers {
                 return ((RangeSlicer)visual).ToJSObject(jsVisual);
             }
 
-            if(visual.ChartType == ChartType.Bubble||visual.ChartType==ChartType.BubbleMap) {
+            if(visual.ChartType == ChartType.BubbleChart||visual.ChartType==ChartType.BubbleFinancial) {
                 return ((BubbleChart)visual).ToJSObject(jsVisual);
             }
 

@@ -197,11 +197,11 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             // format.
             if (!string.IsNullOrEmpty(dashboardName))
             {
-                windowTitle = string.Format(DashboardResources.JetDashboardBuilderLabel, "Jet", dashboardName);
+                windowTitle = string.Format(DashboardResources.TelrirexDashboardBuilderLabel, "Jet", dashboardName);
             }
             else
             {
-                windowTitle = string.Format(DashboardResources.JetDashboardBuilderCaption, "Jet");
+                windowTitle = string.Format(DashboardResources.TelrirexDashboardBuilderCaption, "Jet");
             }
             MainWindow.Title = windowTitle;
         }
@@ -230,7 +230,7 @@ namespace Telrirex.DashboardBuilder.JSWrappers
                                        Data = MessageBoxResult.Cancel,
                                        IsCancel = true
                                    };
-                    JetMessageBox.Show(x.Message, string.Format(DashboardResources.JetDashboardBuilderCaption, "Jet"), new[] {okButton});
+                    JetMessageBox.Show(x.Message, string.Format(DashboardResources.TelrirexDashboardBuilderCaption, "Jet"), new[] {okButton});
                 }
             }
         }

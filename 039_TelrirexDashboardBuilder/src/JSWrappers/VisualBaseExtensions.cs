@@ -33,11 +33,11 @@ namespace Telrirex.DashboardBuilder.JSWrappers
 
             switch(visual.VisualType)
             {
-                case VisualType.Bar:
                 case VisualType.Chart:
-                case VisualType.Grid:
-                case VisualType.Map:
-                case VisualType.Pie:
+                case VisualType.Slicer:
+                case VisualType.DataGrid:
+                case VisualType.RangeSlicer:
+                case VisualType.PerformanceTile:
                     // All five data-bound types share one overload, so each must derive from
                     // DataVisualBase or this cast throws InvalidCastException.
                     return ((DataVisualBase)visual).ToJSObject(jsObj);

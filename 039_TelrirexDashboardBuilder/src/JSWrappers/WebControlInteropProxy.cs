@@ -1,6 +1,5 @@
 using Awesomium.Core;
 using Awesomium.Windows.Controls;
-using Telrirex.Services.Shared.Messages;
 
 namespace Telrirex.DashboardBuilder.JSWrappers
 {

@@ -54,7 +54,7 @@ namespace Telrirex.DashboardBuilder.ViewModels
             Server = Configurator.Host;
             Port = Configurator.Port;
             UseWindowsAuth = Configurator.UseWindowsAuth;
-            TelrirexHubUrl = Configurator.TelrirexHubUri;
+            TelrirexHubUrl = Configurator.JetHubUri;
         }
 
         private string Server { get; set; }
@@ -74,7 +74,7 @@ namespace Telrirex.DashboardBuilder.ViewModels
                 TelrirexSettings.Instance.ConfigurationServiceServer = Server;
                 TelrirexSettings.Instance.ConfigurationServicePort = Port;
                 TelrirexSettings.Instance.UseWindowsAuth = UseWindowsAuth;
-                TelrirexSettings.Instance.TelrirexHubUri = TelrirexHubUrl;
+                TelrirexSettings.Instance.JetHubUri = TelrirexHubUrl;
                 TelrirexSettings.Instance.Save(false);
             }
         }
@@ -123,7 +123,7 @@ namespace Telrirex.DashboardBuilder.ViewModels
         /// </summary>
         public bool CanSaveSettings()
         {
-            return Configurator.UseWindowsAuth || (!string.IsNullOrEmpty(Configurator.TelrirexHubUri) && !string.IsNullOrEmpty(Configurator.IdentityToken));
+            return Configurator.UseWindowsAuth || (!string.IsNullOrEmpty(Configurator.JetHubUri) && !string.IsNullOrEmpty(Configurator.IdentityToken));
         }
     }
 }

@@ -27,7 +27,7 @@ namespace PririNor.Web.Areas.Dashboards
             context.MapRoute(
                 "Dashboard",
                 "Dashboard/{action}/{id}",
-                new { Controller = "Dashboard", Action = UrlParameter.Optional }
+                new { Controller = "Dashboard", Action = UrlParameter.Optional, id = UrlParameter.Optional }
             );
         }
     }

@@ -16,5 +16,6 @@ namespace Telrirex.Services.Client.ServiceClientProviders
         ActivationServiceProxyClient GetActivationServiceClient();
         BelviDor.Accounts.Client.AccountServiceClient GetAccountServiceClient();
         FileStreamServiceClient GetFileStreamServiceClient();
+        DashboardServiceClient GetDashboardServiceClient();
     }
 }

@@ -27,7 +27,7 @@ namespace PririNor.Web.Areas.Accounts.Controllers
       SessionWrapper.Abandon();
       if (isSessionTimeout)
       {
-        return RedirectToRoute("home", new { lang = Thread.CurrentThread.CurrentCulture.Name, sessionTimeout = true });
+        return RedirectToRoute("home", new { language = Thread.CurrentThread.CurrentCulture.Name, timeout = true });
       }
 
       // Passes the identity token as id_token_hint so the identity provider can end its own
@@ -57,7 +57,7 @@ namespace PririNor.Web.Areas.Accounts.Controllers
       // Anything else goes home.
       if (!IsPortalUrl(model.RedirectUri))
       {
-        return RedirectToRoute("home", new { lang = Thread.CurrentThread.CurrentCulture.Name });
+        return RedirectToRoute("home", new { language = Thread.CurrentThread.CurrentCulture.Name });
       }
 
       return Redirect(model.RedirectUri);
