@@ -44,7 +44,7 @@ namespace Telrirex
             }
             // Some failures are recorded in ErrorHandler.LastError instead of being thrown, so a
             // normal return from Execute still has to be checked.
-            var error = Common.UI.ErrorHandler.LastError;
+            var error = TalbeTia.ErrorHandler.LastError;
             if (error != null)
             {
                 throw new ArgumentException(error.GetErrorMessage(false));
@@ -85,7 +85,7 @@ namespace Telrirex
             }
             // A normal return from Execute can still have recorded an error here, so this check
             // must stay after the try block.
-            var error = Common.UI.ErrorHandler.LastError;
+            var error = TalbeTia.ErrorHandler.LastError;
             if (error != null)
             {
                 throw new ArgumentException(error.GetErrorMessage(false));
@@ -128,7 +128,7 @@ namespace Telrirex
             }
             // Errors recorded rather than thrown are turned into ArgumentException, just like the
             // thrown ones.
-            var error = Common.UI.ErrorHandler.LastError;
+            var error = TalbeTia.ErrorHandler.LastError;
             if (error != null)
             {
                 throw new ArgumentException(error.GetErrorMessage(false));

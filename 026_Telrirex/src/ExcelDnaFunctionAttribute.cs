@@ -56,11 +56,11 @@ namespace Telrirex
                     // extra tokens.
                     if (!JetDataSourceSettings.DataSources.Default.IsNavDataSource && !JetDataSourceSettings.DataSources.Default.IsBusinessCentralDataSource)
                     {
-                        return JetHelpManager.GetHelpUrl(JetHelpTopics.FuncGLWithExtraTokens);
+                        return JetHelpManager.GetHelpUrl(JetHelpTopics.GpGL);
                     }
                     else
                     {
-                        return JetHelpManager.GetHelpUrl(JetHelpTopics.FuncGL);
+                        return JetHelpManager.GetHelpUrl(JetHelpTopics.NavGL);
                     }
                 }
                 else

@@ -179,18 +179,18 @@ namespace Telrirex
             }
             else if (control.Tag == "DesignLarge" && !ExcelContext.Instance.InDesignMode)
             {
-                if (JetAddIn.Instance.LastGoToDesignType != GoToDesignType.ByClass) return GetControlImage("DesignLarge");
+                if (JetAddIn.Instance.LastGoToDesignType != GoToDesignType.GoToDesign) return GetControlImage("DesignLarge");
                 else return GetControlImage("GoToDesign");
             }
             else if (control.Tag == "SplitRunLarge")
             {
                 // The run image follows the last run type only while the matching ribbon item is
                 // visible. Otherwise it shows the plain run image.
-                if (JetAddIn.Instance.LastRunType == Telemetry.Models.RunType.Background && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunInBackground))
+                if (JetAddIn.Instance.LastRunType == Telemetry.Models.RunType.RunInBackground && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunInBackground))
                 {
                     return GetControlImage("RunInBackgroundLarge");
                 }
-                else if (JetAddIn.Instance.LastRunType == Telemetry.Models.RunType.Initial && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunFromCache))
+                else if (JetAddIn.Instance.LastRunType == Telemetry.Models.RunType.Refresh && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunFromCache))
                 {
                     return GetControlImage("RunFromCacheLarge");
                 }
@@ -203,13 +203,13 @@ namespace Telrirex
                 // falls out of the switch and uses the image named by the tag.
                 switch (JetAddIn.Instance.SelectedJetFunction ?? JetAddIn.Instance.LastUsedFunction)
                 {
-                    case JetFunctionNames.JetNL:
+                    case JetFunctionNames.NL:
                         return GetControlImage("JfxNlLarge");
-                    case JetFunctionNames.JetGL:
+                    case JetFunctionNames.GL:
                         return GetControlImage("JfxGlLarge");
-                    case JetFunctionNames.JetNF:
+                    case JetFunctionNames.NF:
                         return GetControlImage("JfxNfLarge");
-                    case JetFunctionNames.JetNP:
+                    case JetFunctionNames.NP:
                         return GetControlImage("JfxNpLarge");
                 }
             }

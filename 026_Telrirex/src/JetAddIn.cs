@@ -66,13 +66,13 @@ namespace Telrirex
 
         public JetFunctionNames? SelectedJetFunction { get; set; }
 
-        public RunType LastRunType { get; set; } = RunType.ManualExcelRun;
+        public RunType LastRunType { get; set; } = RunType.Report;
 
         /// <summary>
         /// The initial value is read from settings when the instance is constructed. Update()
         /// re-reads it only after NoCalcValueChanged has been raised.
         /// </summary>
-        public GoToDesignType LastGoToDesignType { get; set; } = JetSettings.Instance.EnableNoCalcAsDefault ? GoToDesignType.WithNoCalculation : GoToDesignType.WithCalculation;
+        public GoToDesignType LastGoToDesignType { get; set; } = JetSettings.Instance.EnableNoCalcAsDefault ? GoToDesignType.GoToDesignNoCalc : GoToDesignType.GoToDesign;
 
         public ExportToWord LastUsedExportToWord { get; set; }
 
@@ -251,7 +251,7 @@ namespace Telrirex
 
             #endregion
 
-            if (ProductManager.Instance.EditionType == EditionType.JetEssentials)
+            if (ProductManager.Instance.EditionType == EditionType.Basics)
             {
                 JetTools.Instance.TestConfigurationServiceConnection(false, false);
             }
@@ -376,7 +376,7 @@ namespace Telrirex
             // EmptyFilterException and NullReferenceException are never sent as telemetry. All
             // other exceptions are recorded against the current run, flagged when they are
             // BelroTiaException.
-            ErrorHandler.SendTelemetryEvent = (Action<Exception>)(exception =>
+            ErrorHandler.SendAnalyticsEvent = (Action<Exception>)(exception =>
             {
                 if (!(exception is EmptyFilterException) && !(exception is NullReferenceException))
                 {
@@ -486,7 +486,7 @@ namespace Telrirex
                 if (JetSettings.Instance.NoCalcValueChanged)
                 {
                     JetSettings.Instance.NoCalcValueChanged = false;
-                    Instance.LastGoToDesignType = JetSettings.Instance.EnableNoCalcAsDefault ? GoToDesignType.WithNoCalculation : GoToDesignType.WithCalculation;
+                    Instance.LastGoToDesignType = JetSettings.Instance.EnableNoCalcAsDefault ? GoToDesignType.GoToDesignNoCalc : GoToDesignType.GoToDesign;
                 }
 
                 RibbonUpdateComplete = false;
@@ -557,7 +557,7 @@ namespace Telrirex
 
                     // These groups are visible only in design mode for Financials, so they need a
                     // refresh when the mode changes.
-                    if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)
+                    if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)
                     {
                         RibbonUI.InvalidateControl("GrpTools");
                         RibbonUI.InvalidateControl("GrpSettings");
@@ -762,13 +762,13 @@ namespace Telrirex
                     switch (SelectedJetFunction ?? LastUsedFunction)
                     {
                         case JetFunctionNames.NL:
-                            return JetRibbon.GetControlTooltip("JfxNlLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlTooltip("JfxNlLarge", false, RunType.Report, true);
                         case JetFunctionNames.GL:
-                            return JetRibbon.GetControlTooltip("JfxGlLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlTooltip("JfxGlLarge", false, RunType.Report, true);
                         case JetFunctionNames.NF:
-                            return JetRibbon.GetControlTooltip("JfxNfLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlTooltip("JfxNfLarge", false, RunType.Report, true);
                         case JetFunctionNames.NP:
-                            return JetRibbon.GetControlTooltip("JfxNpLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlTooltip("JfxNpLarge", false, RunType.Report, true);
                     }
                     break;
                 default:
@@ -788,13 +788,13 @@ namespace Telrirex
                     switch (SelectedJetFunction ?? LastUsedFunction)
                     {
                         case JetFunctionNames.NL:
-                            return JetRibbon.GetControlSupertip("JfxNlLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlSupertip("JfxNlLarge", false, RunType.Report, true);
                         case JetFunctionNames.GL:
-                            return JetRibbon.GetControlSupertip("JfxGlLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlSupertip("JfxGlLarge", false, RunType.Report, true);
                         case JetFunctionNames.NF:
-                            return JetRibbon.GetControlSupertip("JfxNfLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlSupertip("JfxNfLarge", false, RunType.Report, true);
                         case JetFunctionNames.NP:
-                            return JetRibbon.GetControlSupertip("JfxNpLarge", false, RunType.ManualExcelRun, true);
+                            return JetRibbon.GetControlSupertip("JfxNpLarge", false, RunType.Report, true);
                     }
                     break;
                 default:
@@ -822,7 +822,7 @@ namespace Telrirex
 
                         // The caption is upper-cased when the mediator reports major version 15
                         // (GetExcelMajorVersion). Any other version gets mixed case.
-                        if (Mediator.Instance.NotifyFunction<int>(MediatorNotifications.ApplicationEdition, 0) == 15)
+                        if (Mediator.Instance.NotifyFunction<int>(MediatorNotifications.GetExcelMajorVersion, 0) == 15)
                         {
                             return "BelroTia".ToUpper(CultureInfo.InvariantCulture);
                         }
@@ -843,7 +843,7 @@ namespace Telrirex
         /// </summary>
         public bool GetControlVisible(string tag)
         {
-            if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials)
+            if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials)
             {
                 return GetControlVisibleJetFinancials(tag);
             }
@@ -857,7 +857,7 @@ namespace Telrirex
             var userHasLoggedIn = JetSettings.Instance.Platform && PlatformInstance.UserHasValidTokenCached();
             // The login button shows on the platform when no valid token is cached, or when the
             // user is RunOnly even with a token. Off the platform, it never shows.
-            var showLoginButton = JetSettings.Instance.Platform && (!userHasLoggedIn || UserType == UserTypes.RunOnly);
+            var showLoginButton = JetSettings.Instance.Platform && (!userHasLoggedIn || UserType == UserTypes.Invalid);
 
             switch (tag)
             {
@@ -870,7 +870,7 @@ namespace Telrirex
                 case "SplitLineos":
                     // Lineos and logout need a cached token and no pending login. A RunOnly user
                     // with a token therefore sees Login, not Logout.
-                    return userHasLoggedIn && !showLoginButton && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SplitLineos);
+                    return userHasLoggedIn && !showLoginButton && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.LineosDocAssist);
                 case "AnalyzeWithLineos":
                     return userHasLoggedIn && !showLoginButton;
 
@@ -910,22 +910,22 @@ namespace Telrirex
                     // Small and large Run variants are mutually exclusive through RunRibbon. Each
                     // also respects its own item visibility.
                     return JetSettings.Instance.RunRibbon == RibbonButtonMode.SplitButton &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SplitRun);
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunExpansion);
                 case "RunLarge":
-                    return JetSettings.Instance.RunRibbon == RibbonButtonMode.BigButton &&
+                    return JetSettings.Instance.RunRibbon == RibbonButtonMode.LargeButtons &&
                            JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Run);
                 case "RunFromCacheLarge":
-                    return JetSettings.Instance.RunRibbon == RibbonButtonMode.BigButton &&
+                    return JetSettings.Instance.RunRibbon == RibbonButtonMode.LargeButtons &&
                            JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunFromCache);
                 case "RunInBackgroundLarge":
-                    return JetSettings.Instance.RunRibbon == RibbonButtonMode.BigButton &&
+                    return JetSettings.Instance.RunRibbon == RibbonButtonMode.LargeButtons &&
                            JetSettings.Instance.IsRibbonItemVisible(RibbonItems.RunInBackground);
                 case "PublishToService":
                     // Publishing and the budget buttons are mutually exclusive. Once a report
                     // carries both budget tags, Publish is hidden.
                     return JetDataSourceSettings.DataSources.ContainsPublishSupportedDataSources &&
                            !ProductManager.Instance.IsSimulatedExpress &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.PublishToService) &&
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.PublishExpansion) &&
                            !AreBudgetButtonsVisible() && !JetSettings.Instance.UseBelroTiaOnlineSettings;
                 case "SaveInBudget":
                     return AreBudgetButtonsVisible() && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SaveInBudget);
@@ -934,7 +934,7 @@ namespace Telrirex
                 case "OpenJetHub":
                     // Because of operator precedence, Express and simulated Express always show
                     // this button. Other editions need every centralized-settings condition.
-                    return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.OpenJetHub) &&
+                    return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.OpenTelrirexHub) &&
                            JetSettings.Instance.UseCentralizedSettings &&
                            !string.IsNullOrEmpty(JetSettings.Instance.JetHubUri) && !JetSettings.Instance.ConfigurationServiceConnectionError &&
                            !JetSettings.Instance.UseBelroTiaOnlineSettings || ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress;
@@ -951,31 +951,31 @@ namespace Telrirex
                     // The split and large Jfx buttons share one rule: design mode, split-button
                     // mode, not view-only.
                     return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.SplitButton &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SplitJfx);
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.FunctionsExpansion);
                 case "JfxNl":
                     // NL, NF and NP also need IsTrialActiveOrNotExpress. GL does not.
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNl) &&
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNL) &&
                            ProductManager.Instance.IsTrialActiveOrNotExpress;
                 case "JfxNf":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNf) &&
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNF) &&
                            ProductManager.Instance.IsTrialActiveOrNotExpress;
                 case "JfxNp":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNp) &&
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNP) &&
                            ProductManager.Instance.IsTrialActiveOrNotExpress;
                 case "JfxGl":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxGl);
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxGL);
                 case "JfxNlLarge":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.BigButton &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNl);
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.LargeButtons &&
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNL);
                 case "JfxNfLarge":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.BigButton &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNf);
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.LargeButtons &&
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNF);
                 case "JfxNpLarge":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.BigButton &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNp);
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.LargeButtons &&
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxNP);
                 case "JfxGlLarge":
-                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.BigButton &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxGl);
+                    return !isJetExpressAsView && inDesignMode && JetSettings.Instance.JfxRibbon == RibbonButtonMode.LargeButtons &&
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.JfxGL);
                 case "Financials":
                     return !isJetExpressAsView && inDesignMode && !ProductManager.Instance.IsSimulatedExpress &&
                            JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Financials);
@@ -994,16 +994,16 @@ namespace Telrirex
                            JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Browser);
                 case "SplitExportToWord":
                     return !ProductManager.Instance.IsSimulatedExpress &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SplitExportToWord);
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.ExportToWord);
                 case "Snippets":
                     return !isJetExpressAsView && inDesignMode && !ProductManager.Instance.IsSimulatedExpress &&
                            JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Snippets);
                 case "SplitPivotTable":
                     return !ProductManager.Instance.IsSimulatedExpress &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SplitPivotTable);
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.PivotTable);
                 case "SplitQuote":
                     return !isJetExpressAsView && inDesignMode &&
-                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.SplitQuote);
+                           JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Quote);
                 case "Drilldown":
                     return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Drilldown);
 
@@ -1037,7 +1037,7 @@ namespace Telrirex
                     {
                         if (JetDataSourceSettings.DataSources.Default.Type != DataSourceType.NoDataSource && JetSettings.Instance.ShowDataSourcesInToolbar && !ProductManager.Instance.IsExpress)
                         {
-                            return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.DataSource);
+                            return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.DefaultDataSource);
                         }
                     }
 
@@ -1048,7 +1048,7 @@ namespace Telrirex
                     {
                         if (JetDataSourceSettings.DataSources.Default.Type != DataSourceType.NoDataSource && JetDataSourceSettings.DataSources.Default.SupportsCompanies && JetSettings.Instance.ShowDataSourcesInToolbar)
                         {
-                            return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Company);
+                            return JetSettings.Instance.IsRibbonItemVisible(RibbonItems.DefaultCompany);
                         }
                     }
 
@@ -1069,12 +1069,12 @@ namespace Telrirex
                 case "ActivateJetEssentials":
                     // Off the platform only. For Express, it follows the item setting. Other
                     // editions show it only with neither design nor view rights.
-                    return !JetSettings.Instance.Platform && (ProductManager.Instance.IsExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.ActivateJetEssentials) || !ProductManager.Instance.IsExpress && !LicenseManager.Instance.AllowDesign && !LicenseManager.Instance.AllowView);
+                    return !JetSettings.Instance.Platform && (ProductManager.Instance.IsExpress && JetSettings.Instance.IsRibbonItemVisible(RibbonItems.ActivateTelrirexProfessional) || !ProductManager.Instance.IsExpress && !LicenseManager.Instance.AllowDesign && !LicenseManager.Instance.AllowView);
 
                 case "RibbonModifiedNotification":
                     return JetSettings.Instance.ShowRibbonModifiedNotification;
                 case "SimulatingNotification":
-                    return JetSettings.Instance.SimulationMode != SimulationMode.Off;
+                    return JetSettings.Instance.SimulationMode != SimulationMode.None;
                 case "Notifications":
                     // The notifications group appears only when at least one of the notices listed
                     // inside it would be shown.
@@ -1083,7 +1083,7 @@ namespace Telrirex
                             JetSettings.Instance.ConfigurationServiceConnectionError ||
                             JetSettings.Instance.ServiceTierAuthenticationError ||
                             JetSettings.Instance.ShowRibbonModifiedNotification ||
-                            JetSettings.Instance.SimulationMode != SimulationMode.Off);
+                            JetSettings.Instance.SimulationMode != SimulationMode.None);
 
                 case "Tab":
                     return RibbonTabsVisible;
@@ -1109,11 +1109,11 @@ namespace Telrirex
                     // individual trial buttons require being off the platform.
                     return (!JetSettings.Instance.Platform || showLoginButton) && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered;
                 case "TrialButtonEligible":
-                    return !JetSettings.Instance.Platform && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.Eligible;
+                    return !JetSettings.Instance.Platform && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.PreTrial;
                 case "TrialButtonActive":
-                    return !JetSettings.Instance.Platform && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.Active;
+                    return !JetSettings.Instance.Platform && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.ActiveTrial;
                 case "TrialButtonExpired":
-                    return !JetSettings.Instance.Platform && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.Expired;
+                    return !JetSettings.Instance.Platform && ProductManager.Instance.IsExpress && !IsJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.ExpiredTrial;
                 case "LicenseActivation":
                     return !JetSettings.Instance.Platform;
             }
@@ -1302,17 +1302,17 @@ namespace Telrirex
         {
             Mediator.Instance.RegisterFunction(MediatorNotifications.GetDefaultDataSourceType, GetDefaultDataSourceType);
             Mediator.Instance.RegisterFunction(MediatorNotifications.CubeDataSourcesExist, CubeDataSourcesExist);
-            Mediator.Instance.RegisterFunction(MediatorNotifications.ApplicationEdition, GetExcelMajorVersion);
+            Mediator.Instance.RegisterFunction(MediatorNotifications.GetExcelMajorVersion, GetExcelMajorVersion);
             Mediator.Instance.RegisterFunction(MediatorNotifications.GetCheckErrorEnabled, GetCheckErrorEnabled);
             Mediator.Instance.RegisterFunction(MediatorNotifications.GetDrilldownButtonEnabled, GetDrilldownButtonEnabled);
-            Mediator.Instance.RegisterFunction(MediatorNotifications.JetFinancialsLicenseExpired, IsJetFinancialsLicenseExpired);
-            Mediator.Instance.RegisterFunction(MediatorNotifications.JetFinancialsActivated, IsJetFinancialsActivated);
+            Mediator.Instance.RegisterFunction(MediatorNotifications.IsJetFinancialsLicenseExpired, IsJetFinancialsLicenseExpired);
+            Mediator.Instance.RegisterFunction(MediatorNotifications.IsJetFinancialsActivated, IsJetFinancialsActivated);
             Mediator.Instance.RegisterFunction(MediatorNotifications.IsGLFunctionSelected, IsGLFunctionSelected);
             Mediator.Instance.RegisterFunction(MediatorNotifications.GetLastUsedExportToWord, GetLastUsedExportToWord);
 
             Mediator.Instance.RegisterAction(MediatorNotifications.WebClientDateFlowFiltersRemoved, new Action(WebClientDateFlowFiltersRemoved));
             Mediator.Instance.RegisterAction(MediatorNotifications.BusinessCentralSignIn, new Action<NavWebServiceDataSourceInfo>(BusinessCentralSignIn));
-            Mediator.Instance.RegisterAction(MediatorNotifications.SynapseWithFandScSignIn, new Action<SynapseWithFandSCDataSourceInfo>(SynapseWithFandScSignIn));
+            Mediator.Instance.RegisterAction(MediatorNotifications.SynapseWithFandSCSignIn, new Action<SynapseWithFandSCDataSourceInfo>(SynapseWithFandScSignIn));
         }
 
         private object GetCheckErrorEnabled()
@@ -1339,7 +1339,7 @@ namespace Telrirex
         {
             // True when at least one configured source is of type CubeOrSQL. An empty list gives
             // false.
-            return JetDataSourceSettings.DataSources.Count(dataSourceInfo => dataSourceInfo.Type == DataSourceType.CubeOrSQL) > 0;
+            return JetDataSourceSettings.DataSources.Count(dataSourceInfo => dataSourceInfo.Type == DataSourceType.Cube) > 0;
         }
 
         private object GetExcelMajorVersion()
@@ -1349,14 +1349,14 @@ namespace Telrirex
 
         private object IsJetFinancialsLicenseExpired()
         {
-            return LicenseManager.Instance.AreJetFinancialsFeaturesExpired(Features.JetFinancials);
+            return LicenseManager.Instance.AreJetFinancialsFeaturesExpired(Features.Financials);
         }
 
         private object IsJetFinancialsActivated()
         {
             // Simulated Financials always counts as activated. Real Financials needs a token and a
             // licence that is not invalid.
-            return ProductManager.Instance.IsSimulatedFinancials || (ProductManager.Instance.IsJetFinancials && LicenseManager.Instance.GetTokenCopy() != null && !LicenseManager.Instance.InvalidJetFinancialsLicense);
+            return ProductManager.Instance.IsSimulatedFinancials || (ProductManager.Instance.IsTelrirexFinancials && LicenseManager.Instance.GetTokenCopy() != null && !LicenseManager.Instance.InvalidJetFinancialsLicense);
         }
 
         private object IsGLFunctionSelected()
@@ -1383,10 +1383,10 @@ namespace Telrirex
             {
                 switch (dataSourceType)
                 {
-                    case DataSourceType.Office365:
+                    case DataSourceType.BusinessCentralWebServicesCloud:
                         loginResult.Item2 = GetOfficeAuthenticationProvider(navInfo);
                         break;
-                    case DataSourceType.SynapseFandSC:
+                    case DataSourceType.SynapseWithFandSC:
                         loginResult.Item2 = GetSynapseWithFandSCOfficeAuthenticationProvider(synapseInfo);
                         break;
                     default:
@@ -1417,7 +1417,7 @@ namespace Telrirex
                 return;
             }
 
-            (bool signedIn, Office365AuthenticationProvider provider) = IsLoggedIn(DataSourceType.Office365, info);
+            (bool signedIn, Office365AuthenticationProvider provider) = IsLoggedIn(DataSourceType.BusinessCentralWebServicesCloud, info);
 
             if (signedIn)
             {
@@ -1447,12 +1447,12 @@ namespace Telrirex
         /// </summary>
         private void SynapseWithFandScSignIn(SynapseWithFandSCDataSourceInfo info)
         {
-            if (info?.Type != DataSourceType.SynapseFandSC)
+            if (info?.Type != DataSourceType.SynapseWithFandSC)
             {
                 return;
             }
 
-            (bool signedIn, Office365AuthenticationProvider provider) = IsLoggedIn(DataSourceType.SynapseFandSC, null, info);
+            (bool signedIn, Office365AuthenticationProvider provider) = IsLoggedIn(DataSourceType.SynapseWithFandSC, null, info);
 
             if (signedIn)
             {
@@ -1513,7 +1513,7 @@ namespace Telrirex
             {
                 // Design rights give FullPermissions. Without design, view rights give ViewOnly.
                 // Without either, the user is RunOnly.
-                return !LicenseManager.Instance.AllowDesign ? LicenseManager.Instance.AllowView ? UserTypes.ViewOnly : UserTypes.RunOnly : UserTypes.FullPermissions;
+                return !LicenseManager.Instance.AllowDesign ? LicenseManager.Instance.AllowView ? UserTypes.Viewer : UserTypes.Invalid : UserTypes.Designer;
             }
         }
 
@@ -1544,13 +1544,13 @@ namespace Telrirex
                 case "Financials":
                 case "Tools":
                     // These controls need both the Financials feature licence and design mode.
-                    return ProductManager.Instance.IsLicensedForFeature(Features.JetFinancials) && ExcelContext.Instance.InDesignMode;
+                    return ProductManager.Instance.IsLicensedForFeature(Features.Financials) && ExcelContext.Instance.InDesignMode;
 
                 case "Login":
                     return JetSettings.Instance.Login;
 
                 case "Notifications":
-                    return JetSettings.Instance.LoggingEnabled || JetSettings.Instance.SimulationMode != SimulationMode.Off;
+                    return JetSettings.Instance.LoggingEnabled || JetSettings.Instance.SimulationMode != SimulationMode.None;
 
                 case "Tab":
                     return RibbonTabsVisible;
@@ -1570,14 +1570,14 @@ namespace Telrirex
                 case "ReportGroup":
                     return true;
                 case "SimulatingNotification":
-                    return JetSettings.Instance.SimulationMode != SimulationMode.Off;
+                    return JetSettings.Instance.SimulationMode != SimulationMode.None;
                 case "Subscription":
                     // The subscription group shows for expired, expiring, missing or invalid
                     // licences.
-                    return LicenseManager.Instance.AreJetFinancialsFeaturesExpired(Features.JetFinancials) || LicenseManager.Instance.IsJetFinancialsSubscriptionExpiring(out int _) ||
+                    return LicenseManager.Instance.AreJetFinancialsFeaturesExpired(Features.Financials) || LicenseManager.Instance.IsJetFinancialsSubscriptionExpiring(out int _) ||
                         LicenseManager.Instance.GetTokenCopy() == null || LicenseManager.Instance.InvalidJetFinancialsLicense;
                 case "SubscriptionExpiredNotification":
-                    return LicenseManager.Instance.AreJetFinancialsFeaturesExpired(Features.JetFinancials);
+                    return LicenseManager.Instance.AreJetFinancialsFeaturesExpired(Features.Financials);
                 case "SubscriptionExpiringNotification":
                     {
                         return LicenseManager.Instance.IsJetFinancialsSubscriptionExpiring(out int _);
@@ -1637,7 +1637,7 @@ namespace Telrirex
                     {
                         if (selectedRange != null && selectedRange.Count == 1)
                         {
-                            using (var formulaWorksheet = ExcelContext.Instance.Report.GetFormulaSheet(activeWorksheet))
+                            using (var formulaWorksheet = ExcelContext.Instance.Report.GetFormulaSheet(activeWorksheet, FormulaSheetType.Design))
                             {
                                 using (var activeCell = ExcelContext.Instance.Application.ActiveCell)
                                 {
@@ -1681,7 +1681,7 @@ namespace Telrirex
                 {
                     if (selectedRange != null && selectedRange.Count == 1)
                     {
-                        using (var formulaWorksheet = ExcelContext.Instance.Report.GetFormulaSheet(activeWorksheet))
+                        using (var formulaWorksheet = ExcelContext.Instance.Report.GetFormulaSheet(activeWorksheet, FormulaSheetType.Design))
                         {
                             using (var activeCell = ExcelContext.Instance.Application.ActiveCell)
                             {
@@ -1747,7 +1747,7 @@ namespace Telrirex
                                                         () => info.Office365ClientApplicationId.Value,
                                                         () => info.Dynamics365AuthenticationTenant.Value,
                                                         () => (string)info.Dynamics365FandSCUrl,
-                                                        () => DataSourceType.SynapseFandSC,
+                                                        () => DataSourceType.SynapseWithFandSC,
                                                         false,
                                                         () => info.Microsoft365UserAccountId.Value);
         }
@@ -1890,7 +1890,7 @@ namespace Telrirex
             // sources, so the next action runs against real settings.
             if (ex is InvalidSimulatedExpressConfigurationException)
             {
-                JetSettings.Instance.SimulationMode = SimulationMode.Off;
+                JetSettings.Instance.SimulationMode = SimulationMode.None;
                 LicenseManager.Instance.Reset(JetSettings.Instance.Platform, false);
                 JetDataSourceSettings.DataSources.Reload();
             }
@@ -1917,7 +1917,7 @@ namespace Telrirex
                                 {
                                     using (var range = worksheet.UsedRange)
                                     {
-                                        foreach (var jetRange in range.FastFindContains(SearchDirection.ByRows, "NP"))
+                                        foreach (var jetRange in range.FastFindContains(SearchDirection.AcrossRows, "NP"))
                                         {
                                             using (jetRange)
                                             {
@@ -1946,13 +1946,13 @@ namespace Telrirex
             switch (functionName)
             {
                 case JetFunctionNames.NF:
-                    return RibbonItems.JfxNf;
+                    return RibbonItems.JfxNF;
                 case JetFunctionNames.NP:
-                    return RibbonItems.JfxNp;
+                    return RibbonItems.JfxNP;
                 case JetFunctionNames.NL:
-                    return RibbonItems.JfxNl;
+                    return RibbonItems.JfxNL;
                 default:
-                    return RibbonItems.JfxGl;
+                    return RibbonItems.JfxGL;
             }
         }
 

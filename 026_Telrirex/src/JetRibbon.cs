@@ -3,20 +3,14 @@ using System.IO;
 using System.Text;
 
 using Telrirex.AI;
-using Telrirex.AI.Author;
 using Telrirex.Browser.TopHat;
 using TalbeTia;
-using TalbeTia.Helpers;
 using Telrirex.Excel;
 using Telrirex.Framework;
-using Telrirex.Framework.WpfElementHost.MVVM;
 using Telrirex.Functions;
 using Telrirex.Licensing;
-using Telrirex.Licensing.Licensing.AI;
 using Telrirex.Licensing.Shared;
-using Telrirex.Licensing.Models.Response;
 using Telrirex.PlatformIntegration;
-using Jet.Pivot;
 using Telrirex.Services.Client;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Settings;
@@ -26,7 +20,9 @@ using Telrirex.Snippets;
 using Telrirex.TableUI;
 using Telrirex.Telemetry.Models;
 using Telrirex.Drilldown;
+#if WORD_EXPORT_WINDOWS
 using Telrirex.WordExport;
+#endif
 
 namespace Telrirex
 {
@@ -221,7 +217,7 @@ namespace Telrirex
         /// </summary>
         public string GetControlCaption(string tag, int daysToJetFinancialsExpiration = 0,
                                         bool isJetExpressUnregistered = false,
-                                        RunType lastRunType = RunType.Run,
+                                        RunType lastRunType = RunType.Report,
                                         bool inDesignMode = true)
         {
 
@@ -255,7 +251,7 @@ namespace Telrirex
                     {
                         return StringResources.DesignCaption;
                     }
-                    else if (JetAddIn.Instance.LastGoToDesignType != GotoDesignType.Create)
+                    else if (JetAddIn.Instance.LastGoToDesignType != GoToDesignType.GoToDesign)
                     {
                         return StringResources.GoToDesignFastCaption;
                     }
@@ -276,11 +272,11 @@ namespace Telrirex
                 case ("SplitRunLarge"):
                     // The split Run button mirrors the last run kind; any run type other than
                     // RunFromCache and Run falls to the background caption.
-                    if (lastRunType == RunType.RunFromCache)
+                    if (lastRunType == RunType.Refresh)
                     {
                         return StringResources.RunFromCacheCaption;
                     }
-                    if (lastRunType == RunType.Run)
+                    if (lastRunType == RunType.Report)
                     {
                         return StringResources.RunCaption;
                     }
@@ -321,7 +317,7 @@ namespace Telrirex
                 case ("JfxGlLarge"):
                     // Only Financials editions, real or simulated, get the long General Ledger
                     // label; everything else shows "GL".
-                    return ProductManager.Instance.IsJetFinancials ||
+                    return ProductManager.Instance.IsTelrirexFinancials ||
                            ProductManager.Instance.IsSimulatedFinancials
                                ? StringResources.GeneralLedgerCaption
                                : "GL";
@@ -461,7 +457,7 @@ namespace Telrirex
                     // The mediator gives back the Word export state, with ConfigureWord assumed
                     // when no one answers; any state other than ConfigureWord shows the generate
                     // wording.
-                    return Mediator.Instance.NotifyFunction<ExportToWord>(GartaDex.MediatorNotifications.GetWordExportButtonState, ExportToWord.ConfigureWord) !=
+                    return Mediator.Instance.NotifyFunction<ExportToWord>(GartaDex.MediatorNotifications.GetLastUsedExportToWord, ExportToWord.ConfigureWord) !=
                            ExportToWord.ConfigureWord
                                ? StringResources.GenerateWordDocumentCaption
                                : StringResources.ConfigureWordExportCaption;
@@ -606,7 +602,7 @@ namespace Telrirex
         /// </summary>
         public string GetControlSupertip(string tag,
                                          bool isJetExpressUnregistered = false,
-                                         RunType lastRunType = RunType.Run,
+                                         RunType lastRunType = RunType.Report,
                                          bool inDesignMode = true)
         {
             switch (tag)
@@ -628,7 +624,7 @@ namespace Telrirex
                     {
                         return StringResources.DesignModeSupertip;
                     }
-                    else if (JetAddIn.Instance.LastGoToDesignType == GotoDesignType.Create)
+                    else if (JetAddIn.Instance.LastGoToDesignType == GoToDesignType.GoToDesign)
                     {
                         return StringResources.GoToDesignSuperTip;
                     }
@@ -646,11 +642,11 @@ namespace Telrirex
                 case ("RunInBackgroundLarge"):
                     return StringResources.RunInBackgroundSupertip;
                 case ("SplitRunLarge"):
-                    if (lastRunType == RunType.RunFromCache)
+                    if (lastRunType == RunType.Refresh)
                     {
                         return StringResources.RunFromCacheSupertip;
                     }
-                    if (lastRunType == RunType.Run)
+                    if (lastRunType == RunType.Report)
                     {
                         return StringResources.RunSupertip;
                     }
@@ -812,7 +808,7 @@ namespace Telrirex
                 case ("ActivateJetFinancials"):
                     return string.Format(StringResources.ActivateJetFinancialsSupertipV2, Strings.BelroTiaFinancials);
                 case ("ExportToWordLarge"):
-                    return Mediator.Instance.NotifyFunction<ExportToWord>(GartaDex.MediatorNotifications.GetWordExportButtonState, ExportToWord.ConfigureWord) !=
+                    return Mediator.Instance.NotifyFunction<ExportToWord>(GartaDex.MediatorNotifications.GetLastUsedExportToWord, ExportToWord.ConfigureWord) !=
                            ExportToWord.ConfigureWord
                                ? StringResources.GenerateWordSupertip
                                : StringResources.ConfigureWordSupertip;
@@ -856,17 +852,17 @@ namespace Telrirex
             // fallback, so when nothing answers, every tag that needs a data source is treated as
             // having none.
             DataSourceType defaultDataSourceType =
-                Mediator.Instance.NotifyFunction<DataSourceType>(MediatorNotifications.GetBaseDataSourceType, DataSourceType.NullDataSource);
+                Mediator.Instance.NotifyFunction<DataSourceType>(MediatorNotifications.GetDefaultDataSourceType, DataSourceType.NoDataSource);
             // This check comes before the edition branch, so even Financials controls are disabled
             // while there is no data source unless TagRequiresDataSource excludes them.
-            if (TagRequiresDataSource(tag) && defaultDataSourceType == DataSourceType.NullDataSource)
+            if (TagRequiresDataSource(tag) && defaultDataSourceType == DataSourceType.NoDataSource)
             {
                 return false;
             }
 
             // Financials and simulated Financials editions use only the separate table below; none
             // of the Platform, role or centralized-settings rules that follow apply to them.
-            if (ProductManager.Instance.IsJetFinancials ||
+            if (ProductManager.Instance.IsTelrirexFinancials ||
                 ProductManager.Instance.IsSimulatedFinancials)
             {
                 return GetControlEnabledJetFinancials(tag, defaultDataSourceType);
@@ -959,7 +955,7 @@ namespace Telrirex
                     return (userType == UserTypes.Designer &&
                             !configurationServiceConnectionError);
                 case ("CheckError"):
-                    return Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.IsDrilldownCheckErrorEnabled, false);
+                    return Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetCheckErrorEnabled, false);
                 case ("RunLarge"):
                 case ("PurgeRun"):
                 case ("RunFromCache"):
@@ -978,7 +974,7 @@ namespace Telrirex
                 case ("Drilldown"):
                     return userType != UserTypes.Viewer &&
                            !configurationServiceConnectionError &&
-                           Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.IsDrilldownEnabled, false);
+                           Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetDrilldownButtonEnabled, false);
                 case ("SaveInBudget"):
                 case ("PublishToService"):
                 case ("SubmitToBudget"):
@@ -1016,12 +1012,12 @@ namespace Telrirex
                 case ("NoDataSourceSettings"):
                     // This is enabled only when there is no data source, and it is exempt from the
                     // data-source gate above, so the user can open settings to add one.
-                    return defaultDataSourceType == DataSourceType.NullDataSource;
+                    return defaultDataSourceType == DataSourceType.NoDataSource;
                 case (TestConnectionControlId):
                     return (userType != UserTypes.Viewer) &&
                            !configurationServiceConnectionError &&
                            !Telrirex.Framework.JetDataSourceSettings.DataSources.IsConfigureAIAuthorAssist &&
-                           defaultDataSourceType != DataSourceType.NullDataSource;
+                           defaultDataSourceType != DataSourceType.NoDataSource;
                 case ("ConfigureReportAssist"):
                     return defaultDataSourceType == DataSourceType.Lineos;
                 case ("ApplicationSettings"):
@@ -1077,7 +1073,7 @@ namespace Telrirex
                            IsFinancialsDataSourceAvailable(defaultDataSourceType);
                 case ("TableBuilder"):
                     // TableBuilder is disabled for a CSV data source whatever the role or edition.
-                    bool isCsv = defaultDataSourceType == DataSourceType.Csv;
+                    bool isCsv = defaultDataSourceType == DataSourceType.TextFile;
                     return (userType == UserTypes.Designer) &&
                            !configurationServiceConnectionError &&
                            !isCsv &&
@@ -1104,11 +1100,11 @@ namespace Telrirex
                     // in its own trial state, so at most one of the three is enabled at a time.
                     return ProductManager.Instance.IsExpress && !isJetExpressUnregistered;
                 case ("TrialButtonEligible"):
-                    return ProductManager.Instance.IsExpress && !isJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.Eligible;
+                    return ProductManager.Instance.IsExpress && !isJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.PreTrial;
                 case ("TrialButtonActive"):
-                    return ProductManager.Instance.IsExpress && !isJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.Registered;
+                    return ProductManager.Instance.IsExpress && !isJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.ActiveTrial;
                 case ("TrialButtonExpired"):
-                    return ProductManager.Instance.IsExpress && !isJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.Expired;
+                    return ProductManager.Instance.IsExpress && !isJetExpressUnregistered && ProductManager.Instance.TrialType == TrialType.ExpiredTrial;
                 case ("LicenseActivation"):
                     // License activation is offered only when not on Platform.
                     return !JetSettings.Instance.Platform;
@@ -1123,7 +1119,7 @@ namespace Telrirex
         /// </summary>
         public string GetControlTooltip(string tag,
                                         bool isJetExpressUnregistered = false,
-                                        RunType lastRunType = RunType.Run,
+                                        RunType lastRunType = RunType.Report,
                                         bool inDesignMode = true)
         {
             switch (tag)
@@ -1148,7 +1144,7 @@ namespace Telrirex
                         return StringResources.DesignModeTip;
                     }
 
-                    if (JetAddIn.Instance.LastGoToDesignType == GotoDesignType.Create)
+                    if (JetAddIn.Instance.LastGoToDesignType == GoToDesignType.GoToDesign)
                     {
                         return StringResources.GoToDesignTip;
                     }
@@ -1164,11 +1160,11 @@ namespace Telrirex
                 case ("RunInBackgroundLarge"):
                     return StringResources.RunInBackgroundTip;
                 case ("SplitRunLarge"):
-                    if (lastRunType == RunType.RunFromCache)
+                    if (lastRunType == RunType.Refresh)
                     {
                         return StringResources.RunFromCacheTip;
                     }
-                    if (lastRunType == RunType.Run)
+                    if (lastRunType == RunType.Report)
                     {
                         return StringResources.RunTip;
                     }
@@ -1312,7 +1308,7 @@ namespace Telrirex
                 case ("ActivateJetFinancials"):
                     return string.Format(StringResources.ActivateJetFinancialsTipV2, Strings.BelroTiaFinancials);
                 case ("ExportToWordLarge"):
-                    return Mediator.Instance.NotifyFunction<ExportToWord>(GartaDex.MediatorNotifications.GetWordExportButtonState, ExportToWord.ConfigureWord) !=
+                    return Mediator.Instance.NotifyFunction<ExportToWord>(GartaDex.MediatorNotifications.GetLastUsedExportToWord, ExportToWord.ConfigureWord) !=
                            ExportToWord.ConfigureWord
                                ? StringResources.GenerateWordDocumentCaption
                                : StringResources.ConfigureWordExportCaption;
@@ -1426,9 +1422,9 @@ namespace Telrirex
         /// </summary>
         private bool IsJfxGlDataSourceAvailable(DataSourceType defaultDatasourceType)
         {
-            return DataSourceSettings.IsDataSourceTypeNav(defaultDatasourceType) ||
-                DataSourceSettings.IsDataSourceTypeBusinessCentral(defaultDatasourceType) ||
-                DataSourceSettings.IsDataSourceTypeGp(defaultDatasourceType);
+            return Services.Shared.Models.DataSourceSettings.IsDataSourceTypeNav(defaultDatasourceType) ||
+                Services.Shared.Models.DataSourceSettings.IsDataSourceTypeBusinessCentral(defaultDatasourceType) ||
+                Services.Shared.Models.DataSourceSettings.IsDataSourceTypeGp(defaultDatasourceType);
         }
 
         /// <summary>
@@ -1436,8 +1432,8 @@ namespace Telrirex
         /// </summary>
         private bool IsFinancialsDataSourceAvailable(DataSourceType defaultDatasourceType)
         {
-            return DataSourceSettings.IsDataSourceTypeNav(defaultDatasourceType) ||
-                DataSourceSettings.IsDataSourceTypeBusinessCentral(defaultDatasourceType);
+            return Services.Shared.Models.DataSourceSettings.IsDataSourceTypeNav(defaultDatasourceType) ||
+                Services.Shared.Models.DataSourceSettings.IsDataSourceTypeBusinessCentral(defaultDatasourceType);
         }
 
         /// <summary>
@@ -1453,7 +1449,7 @@ namespace Telrirex
                 case ("CheckError"):
                     return Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetFinancialsRegistrationStatus, false) &&
                             !Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetSubscriptionExpiredStatus, false) &&
-                            Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.IsDrilldownCheckErrorEnabled, false);
+                            Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetCheckErrorEnabled, false);
                 case ("DesignFast"):
                 case (DesignMenuControlId):
                 case ("RunLarge"):
@@ -1469,7 +1465,7 @@ namespace Telrirex
                 case ("Drilldown"):
                     return Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetFinancialsRegistrationStatus, false) &&
                            !Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetSubscriptionExpiredStatus, false) &&
-                           Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.IsDrilldownEnabled, false);
+                           Mediator.Instance.NotifyFunction<bool>(MediatorNotifications.GetDrilldownButtonEnabled, false);
                 case ("HelpMenu"):
                 case ("Logging"):
                 case ("LicenseActivation"):

@@ -45,7 +45,6 @@ namespace Telrirex
     using Telrirex.Licensing.Views;
     using Telrirex.PlatformIntegration;
     using Telrirex.Scheduler;
-    using Telrirex.Scheduler.Views;
     using Telrirex.Services.Client;
     using Telrirex.Services.Shared;
     using Telrirex.Services.Shared.Models;
@@ -61,9 +60,11 @@ namespace Telrirex
     using Telrirex.TableUI.ViewModels;
     using Telrirex.TableUI.Views;
     using Telrirex.Telemetry.Models;
+#if WORD_EXPORT_WINDOWS
     using Telrirex.WordExport;
     using Telrirex.WordExport.ViewModels;
     using Telrirex.WordExport.Views;
+#endif
     using LicenseManager = Telrirex.Framework.LicenseManager;
 
     /// <summary>
@@ -278,7 +279,7 @@ namespace Telrirex
 
             // The Browser is refused for both the real and the simulated Financials editions, so
             // the simulated flags must stay in every edition check that copies this one.
-            if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Browser is not allowed in BelroTia Express or BelroTia Financials."); }
+            if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Browser is not allowed in BelroTia Express or BelroTia Financials."); }
 
             // A single Browser window is kept. A second call only shows and activates the existing
             // window on its own dispatcher thread and never builds another one.
@@ -395,7 +396,7 @@ namespace Telrirex
         public void ShowSnippets()
         {
             // Snippets are refused in Express and Financials, both real and simulated.
-            if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress || ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("Snippets are not allowed in BelroTia Express or BelroTia Financials."); }
+            if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress || ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("Snippets are not allowed in BelroTia Express or BelroTia Financials."); }
 
             if (this.SnippetsWindow == null)
             {
@@ -782,12 +783,12 @@ namespace Telrirex
         {
             JetLogger.Instance.Log((Func<object>)null);
 
-            if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Jet Scheduler is not allowed in BelroTia Express or BelroTia Financials."); }
+            if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Jet Scheduler is not allowed in BelroTia Express or BelroTia Financials."); }
 
             // Only Scheduler processes in the current session count, so another user's instance on
             // a shared machine is never brought forward.
             int currentSessionId = Process.GetCurrentProcess().SessionId;
-            var processes = Process.GetProcessesByName("Jet.Scheduler").Where(p => p.SessionId == currentSessionId).ToArray();
+            var processes = Process.GetProcessesByName("Telrirex.Scheduler").Where(p => p.SessionId == currentSessionId).ToArray();
             if (processes.Length > 0)
             {
                 // When a Scheduler is already running, it is only focused. No new pipe or wait
@@ -821,7 +822,7 @@ namespace Telrirex
                     this.SchedulerProcessWaitHandle = null;
                 });
 
-                var location = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Jet.Scheduler.exe");
+                var location = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Telrirex.Scheduler.exe");
                 JetLogger.Instance.Log(() => { return "Scheduler Location: " + location; });
                 var arguments = pipeServerId + " " + waitHandleId;
                 var processInfo = new ProcessStartInfo(location, arguments);
@@ -855,7 +856,7 @@ namespace Telrirex
         {
             JetLogger.Instance.Log((Func<object>)null);
 
-            if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Batch Report Wizard is not allowed in BelroTia Express or BelroTia Financials."); }
+            if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Batch Report Wizard is not allowed in BelroTia Express or BelroTia Financials."); }
 
             // Create a new report to prevent any data loss.
             var report = ExcelContext.Instance.Application.AddWorkbook(null);
@@ -869,6 +870,7 @@ namespace Telrirex
                 // it closes depends on StartUIThread blocking until the wizard is done.
                 ThreadUtility.StartUIThread(() =>
                 {
+#if REPORT_WIZARD_WINDOWS
                     var batchReportWizard = new BatchReportWizardWindow();
                     batchReportWizard.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
                     batchReportWizard.Unloaded += this.BatchReportWizard_Unloaded;
@@ -878,6 +880,10 @@ namespace Telrirex
                     // When no report was produced, the empty workbook created above is closed
                     // again.
                     if (batchReportWizard.ReportCreated == false) { report.Close(); }
+#else
+                    report.Close();
+                    throw new NotSupportedException("The Batch Report Wizard window (058) is not built yet.");
+#endif
 
                     return true;
                 });
@@ -895,13 +901,14 @@ namespace Telrirex
         {
             JetLogger.Instance.Log((Func<object>)null);
 
-            if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Report Wizard is not allowed in BelroTia Express or BelroTia Financials."); }
+            if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Report Wizard is not allowed in BelroTia Express or BelroTia Financials."); }
 
             var report = ExcelContext.Instance.Application.AddWorkbook(null); // Create a new report to prevent any data loss.
             ExcelContext.Instance.Application.DisableCalculation();
 
             try
             {
+#if REPORT_WIZARD_WINDOWS
                 var reportWizard = new Telrirex.ReportWizard.Views.ReportWizardWindow();
                 reportWizard.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
                 reportWizard.Unloaded += this.ReportWizard_Unloaded;
@@ -914,6 +921,10 @@ namespace Telrirex
                     JetDataSourceSettings.DataSources.Save();
                     report.Close();
                 }
+#else
+                report.Close();
+                throw new NotSupportedException("The Report Wizard window (058) is not built yet.");
+#endif
             }
             finally
             {
@@ -928,7 +939,7 @@ namespace Telrirex
         {
             JetLogger.Instance.Log((Func<object>)null);
 
-            if (ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Table Builder is not allowed in BelroTia Financials."); }
+            if (ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("The Table Builder is not allowed in BelroTia Financials."); }
 
             // Cube data sources are rejected before a workbook is created, so the exception never
             // leaves an empty workbook behind.
@@ -1105,7 +1116,7 @@ namespace Telrirex
             // Centralized settings go to the data source editor, Financials goes through product
             // setup, and everything else goes to the configuration chooser.
             if (JetSettings.Instance.UseCentralizedSettings) { this.ShowDataSourceSettings(); }
-            else if (ProductManager.Instance.IsJetFinancials)
+            else if (ProductManager.Instance.IsTelrirexFinancials)
             {
                 ActivationTokenManager.Instance.Product.Setup();
                 JetAddIn.Instance.Update();
@@ -1241,7 +1252,7 @@ namespace Telrirex
 
                 // A licensing message appears only when the token carries a Financials feature
                 // entry that is not licensed. A missing entry shows nothing.
-                if (token != null && token.JetCspLicensedFeatures.TryGetValue((int)Feature.BelroTiaFinancials, out var feature) && feature.UnlicensedReason != UnlicensedReason.None)
+                if (token != null && token.JetCspLicensedFeatures.TryGetValue((int)Features.Financials, out var feature) && feature.UnlicensedReason != (int)UnlicensedReason.NotApplicable)
                 {
                     JetMessageBoxNoHeader.Show(token.GetUnlicensedMessage(), ExcelContext.Instance.Handle, JetDialogIcon.Error, "https://go.belrotia.com/j365f-buy", null, StringResources.CspInvalidLicenseCaption);
                 }
@@ -1367,16 +1378,16 @@ namespace Telrirex
             var windowInteropHelper = new WindowInteropHelper(window);
             windowInteropHelper.Owner = ExcelContext.Instance.Handle;
             window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            window.DataContext = new LicensingViewModel(LicenseManager.Instance.GetTokenCopy, new JetSettingsServiceClientProviderConfiguration());
+            window.DataContext = new Telrirex.Licensing.ViewModels.LicensingViewModel(LicenseManager.Instance.GetTokenCopy, new JetSettingsServiceClientProviderConfiguration());
             window.ShowDialog();
             LicenseManager.Instance.Reset(TalbeTia.JetSettings.Instance.Platform);
             // On an upgrade from Lite to Full, the configuration service is tested quietly, ribbon
             // items are reset to the defaults, and the settings are saved.
-            if (product == EditionType.Lite && ProductManager.Instance.EditionType == EditionType.Full)
+            if (product == EditionType.Express && ProductManager.Instance.EditionType == EditionType.Professional)
             {
                 this.TestConfigurationServiceConnection(true, false);
-                Common.JetSettings.Instance.RibbonItemVisibility = RibbonInfo.ItemsShownByDefault;
-                Common.JetSettings.Instance.Save(false);
+                TalbeTia.JetSettings.Instance.RibbonItemVisibility = RibbonInfo.ItemsShownByDefault;
+                TalbeTia.JetSettings.Instance.Save(false);
             }
 
             JetAddIn.Instance?.Update();
@@ -1404,7 +1415,7 @@ namespace Telrirex
             {
                 // A failure sets the connection error flag that other paths read to hide repeated
                 // data source errors.
-                Common.JetSettings.Instance.ConfigurationServiceConnectionError = true;
+                TalbeTia.JetSettings.Instance.ConfigurationServiceConnectionError = true;
                 JetAddIn.Instance.HandleException(e, showError);
             }
 
@@ -1485,7 +1496,7 @@ namespace Telrirex
                             message = string.Format(StringResources.UpdatePivotTableDataSourcesUpdateSuccessfulMessage, viewModel.CurrentWorkbookDataSource.Name, olapInfo.Name);
                             // Pivot tables refresh only after the connection has been swapped, so
                             // they query the new cube.
-                            ExcelContext.Instance.Report.UpdatePivotTables(formatOff: false);
+                            ExcelContext.Instance.Report.UpdatePivotTables();
                             ExcelContext.Instance.SetPivotTableMaxDrillthroughLimit();
                         }
                     }
@@ -1508,8 +1519,12 @@ namespace Telrirex
 
         public void ShowJetFinancialsRenewWindow(bool expired)
         {
+#if FINANCIALS_RENEW_WINDOW
             var window = new JetFinancialsRenewWindow(new JetFinancialsRenewWindowViewModel(expired));
             window.ShowDialog();
+#else
+            throw new NotSupportedException("The Financials renewal window is not written yet.");
+#endif
         }
         /// <summary>
         /// Shows the Jet Hub Publish window.
@@ -1684,7 +1699,7 @@ namespace Telrirex
             var token = LicenseManager.Instance.GetTokenCopy();
             // Without a token, both values fall back to 255 so the byte fields are still filled.
             // The user event itself is only logged when a token exists.
-            byte licenseTypeValue = Convert.ToByte(token?.LicenseType ?? (LicenseType)255);
+            byte licenseTypeValue = Convert.ToByte(token?.LicenseType ?? (Telrirex.Services.Shared.Models.Activation.LicenseType)255);
             byte licenseStatusValue = Convert.ToByte(token?.UserStatus ?? (UserLicenseStatus)255);
             if (token != null)
             {
@@ -1703,13 +1718,13 @@ namespace Telrirex
         /// </summary>
         public void ShowUploadUserData()
         {
-            if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress || ProductManager.Instance.IsJetFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("User Data is not allowed in BelroTia Express or BelroTia Financials."); }
+            if (ProductManager.Instance.IsExpress || ProductManager.Instance.IsSimulatedExpress || ProductManager.Instance.IsTelrirexFinancials || ProductManager.Instance.IsSimulatedFinancials) { throw new InvalidOperationException("User Data is not allowed in BelroTia Express or BelroTia Financials."); }
 
             var defaultDataSource = JetDataSourceSettings.DataSources.Default;
 
             // Only native data sources support user data upload, and the cast below depends on
             // this check.
-            if (defaultDataSource.Type != DataSourceType.NavNative)
+            if (defaultDataSource.Type != DataSourceType.Navision)
             {
                 throw new BelroTiaException(StringResources.UserDataUploadNotSupportedMessage);
             }
@@ -1743,6 +1758,9 @@ namespace Telrirex
 
         public void ShowConfigureWordExport()
         {
+#if !WORD_EXPORT_WINDOWS
+            throw new NotSupportedException("The Word export windows (073) are not built yet.");
+#else
             if (WordInstallationVerifier.IsInstalled() == false)
             {
                 JetMessageBoxNoHeader.Show(StringResources.InstallMicrosoftWordCaption, ExcelContext.Instance.Handle);
@@ -1775,10 +1793,14 @@ namespace Telrirex
                     return false;
                 }
             }, JetAddIn.Instance.EnableExcelRibbon);
+#endif
         }
 
         public void ShowGenerateWord()
         {
+#if !WORD_EXPORT_WINDOWS
+            throw new NotSupportedException("The Word export windows (073) are not built yet.");
+#else
             if (WordInstallationVerifier.IsInstalled() == false)
             {
                 JetMessageBoxNoHeader.Show(StringResources.GenerateWordInstallMicrosoftWordCaption, ExcelContext.Instance.Handle);
@@ -1837,6 +1859,7 @@ namespace Telrirex
                     JetAddIn.Instance.UpdateExportToWordButton();
                 }
             });
+#endif
         }
         public void ConfigureLineos()
         {
@@ -1845,16 +1868,20 @@ namespace Telrirex
             // Only web service sources with no authentication or user name and password
             // authentication qualify. The null check comes first, so the Value access is never
             // reached for other types.
-            if (currentWebServiceDataSourceInfo == null || (currentWebServiceDataSourceInfo.AuthenticationType.Value != NavWebServiceAuthenticationType.None && currentWebServiceDataSourceInfo.AuthenticationType.Value != NavWebServiceAuthenticationType.UserNamePassword))
+            if (currentWebServiceDataSourceInfo == null || (currentWebServiceDataSourceInfo.AuthenticationType.Value != NavWebServiceAuthenticationType.None && currentWebServiceDataSourceInfo.AuthenticationType.Value != NavWebServiceAuthenticationType.UserName))
             {
                 JetMessageBoxNoHeader.Show(StringResources.CannotConfigureForLineosMessage, ExcelContext.Instance.Handle, JetDialogIcon.Error);
                 return;
             }
 
+#if LINEOS_CONFIGURATION_WINDOW
             var window = new LineosConfigurationWindow(currentWebServiceDataSourceInfo);
             window.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
 
             window.ShowDialog();
+#else
+            throw new NotSupportedException("The Lineos configuration window (042) is not built yet.");
+#endif
         }
 
         private void ChangeWindowOwner(Window window)
@@ -2238,7 +2265,7 @@ namespace Telrirex
                     List<EventModelBase> telemetryInfoList = new List<EventModelBase>();
                     ClickEvent snippetInfo = new ClickEvent("ReportManager_DropSnippet");
                     telemetryInfoList.Add(snippetInfo);
-                    telemetryInfoList.Add(new DetailEvent(snippetInfo, key: "IsFastFinancialsSnippet", value: $"{this.DraggedSnippet.LockWorksheet || this.DraggedSnippet.FitColumns}"));
+                    telemetryInfoList.Add(new DetailEvent(snippetInfo, name: "IsFastFinancialsSnippet", value: $"{this.DraggedSnippet.LockWorksheet || this.DraggedSnippet.FitColumns}"));
 
                     ExcelAddInTelemetryManager.Instance.Log(telemetryInfoList);
 
@@ -2366,15 +2393,15 @@ namespace Telrirex
                 {
                     switch ((window.DataContext as DataSourceConfigurationViewModel).ConfigurationType)
                     {
-                        case DataSourceConfigurationType.ImportExistingBelroTiaDataSource:
+                        case DataSourceConfigurationType.Local:
                             // Every choice opens another dialog with a preset view model. An
                             // unknown choice does nothing.
                             this.ShowDataSourceSettings(new DataSourcesViewModel(owner: null) { IsAddDataSourceDefault = true });
                             break;
-                        case DataSourceConfigurationType.ImportExistingBelroTiaSettings:
+                        case DataSourceConfigurationType.Centralized:
                             this.ShowApplicationSettings(new SettingsViewModel(ExcelApplication.OfficeMajorVersion >= 14, window.Handle) { IsCentralizedSettingsDefault = true });
                             break;
-                        case DataSourceConfigurationType.Default:
+                        case DataSourceConfigurationType.Import:
                             this.ShowDataSourceSettings(new DataSourcesViewModel(owner: null) { IsImportDefault = true });
                             break;
                         default:
@@ -2398,14 +2425,14 @@ namespace Telrirex
             // Only .xlsx workbooks are currently supported for publishing, so the file format is checked.
             // Platform file formats can be found here: https://go.microsoft.com/fwlink/?linkid=2119046
             //   Refer to XlFileFormat enumeration
-            if (ExcelContext.Instance.Report.FileFormat != Excel2007FileFormat.Workbook)
+            if (ExcelContext.Instance.Report.FileFormat != Excel2007FileFormat.ExcelWorkbook)
             {
                 JetMessageBoxNoHeader
                     .Show(
                         TalbeTia.JetSettings.Instance.UseBelroTiaOnlineSettings ? StringResources.FileFormatUnsupportedForPublishingToReportsCenterMessage : StringResources.FileFormatUnsupportedForPublishingToPrinoRioMessage,
                         ExcelContext.Instance.Handle,
                         JetDialogIcon.Warning,
-                        ExcelContext.Instance.Report.FileFormat == Excel2007FileFormat.Macro ? "https://go.belrotia.com/macro-support" : null);
+                        ExcelContext.Instance.Report.FileFormat == Excel2007FileFormat.ExcelWorkbookMacroEnabled ? "https://go.belrotia.com/macro-support" : null);
                 return;
             }
 
@@ -2471,13 +2498,13 @@ namespace Telrirex
                     // drops the link from this side, which ends the loop and the thread.
                     while (pipeServer.IsConnected)
                     {
-                        var message = (SchedulerMessage)pipeServer.Read<int>();
+                        var message = (Telrirex.Services.Shared.Requests.RequestType)pipeServer.Read<int>();
                         switch (message)
                         {
-                            case SchedulerMessage.GetReportName:
+                            case Telrirex.Services.Shared.Requests.RequestType.GetActiveWorkbook:
                                 pipeServer.Write<string>(ExcelContext.Instance.ReportName);
                                 break;
-                            case SchedulerMessage.SelectExcel:
+                            case Telrirex.Services.Shared.Requests.RequestType.CloseScheduler:
                                 WinApi.SetForegroundWindow(ExcelContext.Instance.Handle);
                                 pipeServer.Disconnect();
                                 break;
@@ -2707,7 +2734,11 @@ namespace Telrirex
             {
                 // The wizard's handlers are removed in the finally block even if saving favorites
                 // fails.
+#if REPORT_WIZARD_WINDOWS
                 var wizard = sender as Telrirex.ReportWizard.Views.ReportWizardWindow;
+#else
+                var wizard = (Window)sender;
+#endif
                 wizard.Dispatcher.UnhandledException -= this.WpfWindow_UnhandledException;
                 wizard.Unloaded -= this.ReportWizard_Unloaded;
             }
@@ -2725,7 +2756,11 @@ namespace Telrirex
             }
             finally
             {
+#if REPORT_WIZARD_WINDOWS
                 var wizard = sender as BatchReportWizardWindow;
+#else
+                var wizard = (Window)sender;
+#endif
                 wizard.Dispatcher.UnhandledException -= this.WpfWindow_UnhandledException;
                 wizard.Unloaded -= this.BatchReportWizard_Unloaded;
             }

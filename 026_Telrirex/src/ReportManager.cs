@@ -132,7 +132,7 @@ namespace Telrirex
                     }
 
                     JetLogger.Instance.Log(() => "Ending progress");
-                    ProgressManager.Instance.EndProgress();
+                    ProgressManager.Instance.EndProgress(false);
 
                     if (!ProgressManager.Instance.Canceled)
                     {
@@ -292,7 +292,7 @@ namespace Telrirex
                     }
 
                     // Replace usedRange value by updated formulas. Mute formatting detection if there's an exception because values have been changed. Really shouldn't be any.
-                    usedRange.TrySetFormulaList(formulas, false, throwException: true);
+                    usedRange.TrySetFormulaList(formulas, false, true);
                 }
             }
         }
@@ -498,7 +498,7 @@ namespace Telrirex
             {
                 try
                 {
-                    ExcelContext.Instance.Application.ActiveCell.Formula = reportFormulas.GetRange(ExcelContext.Instance.Application.ActiveCell.GetAddress(AddressMode.Local)).FormulaString;
+                    ExcelContext.Instance.Application.ActiveCell.Formula = reportFormulas.GetRange(ExcelContext.Instance.Application.ActiveCell.GetAddress(AddressMode.R1C1Style)).FormulaString;
                 }
                 catch (ExcelCalculationException ex)
                 {
@@ -651,7 +651,7 @@ namespace Telrirex
                 {
                     if (formulas != null)
                     {
-                        using (var restoreCell = formulas.GetReplicationRange(activeCell.GetAddress(AddressMode.Local)))
+                        using (var restoreCell = formulas.GetReplicationRange(activeCell.GetAddress(AddressMode.R1C1Style)))
                         {
                             var newFormula = restoreCell.FormulaString;
                             if (!string.IsNullOrEmpty(newFormula))
@@ -684,7 +684,7 @@ namespace Telrirex
 
                 RestoreExcel(false, true);
                 activeSheet.Dispose();
-                ProgressManager.Instance.EndProgress();
+                ProgressManager.Instance.EndProgress(false);
             }
         }
 
@@ -840,7 +840,7 @@ namespace Telrirex
                 }
                 else if (!DrilldownManager.Instance.FunctionValidForDrilldown(function))
                 {
-                    if (function is GpGLFunction && (ProductManager.Instance.EditionType == EditionType.Express || ProductManager.Instance.EditionType == EditionType.Essentials))
+                    if (function is GpGLFunction && (ProductManager.Instance.EditionType == EditionType.Express || ProductManager.Instance.EditionType == EditionType.Basics))
                     {
                         throw new BelroTiaException(string.Format(StringResources.GpGlDrilldownNotAllowedInExpressV2, ProductManager.Instance.Edition));
                     }
@@ -885,7 +885,7 @@ namespace Telrirex
                 JetAddIn.Instance.DrawDrilldownButton = true;
                 JetAddIn.Instance.ShowDrilldownButton();
                 DataSourceManager.Instance.CloseAll();
-                ProgressManager.Instance.EndProgress(saveDisconnectedData: false);
+                ProgressManager.Instance.EndProgress(false);
             }
         }
 
@@ -921,7 +921,7 @@ namespace Telrirex
             }
             finally
             {
-                ProgressManager.Instance.EndProgress();
+                ProgressManager.Instance.EndProgress(false);
                 DataSourceManager.Instance.CloseAll();
                 DataSourceManager.Instance.KeepConnectionsOpen = false;
                 JetAddIn.Instance.DrawDrilldownButton = false;
@@ -980,7 +980,7 @@ namespace Telrirex
                         }
 
                         // Save user data - not needed for restoring. This may also cause protection issues if it is password protected.
-                        if (userDataSaving == UserDataSaving.Preserve)
+                        if (userDataSaving == UserDataSaving.Save)
                         {
                             SaveUserData(true);
                         }
@@ -1468,7 +1468,7 @@ namespace Telrirex
                 {
                     if (isDashboard)
                     {
-                        throw new BelroTiaException(string.Format(StringResources.DashboardSheetReplicatorMessage, sheet.Name, replicationManager.Current.Cell.GetAddress(AddressMode.Local)));
+                        throw new BelroTiaException(string.Format(StringResources.DashboardSheetReplicatorMessage, sheet.Name, replicationManager.Current.Cell.GetAddress(AddressMode.R1C1Style)));
                     }
 
                     if (ProgressManager.Instance.Canceled)
@@ -1476,7 +1476,7 @@ namespace Telrirex
                         return;
                     }
 
-                    var logMessage = string.Format(StringResources.ExpandingColumnsMessage, sheet.Name, replicationManager.Current.Cell.GetAddress(AddressMode.Local));
+                    var logMessage = string.Format(StringResources.ExpandingColumnsMessage, sheet.Name, replicationManager.Current.Cell.GetAddress(AddressMode.R1C1Style));
                     ProgressManager.Instance.WriteProgress(ProgressType.Calculating, logMessage);
                     JetLogger.Instance.Log(() => logMessage);
 
@@ -1812,11 +1812,11 @@ namespace Telrirex
                             foreach (var replicator in sheetRowReplicators[reportSheet.Name])
                             {
                                 var startRow = replicator.Cell.Row;
-                                var start = ExcelReference.GetString(string.Empty, startRow, 1);
+                                var start = ExcelReference.GetString(string.Empty, startRow, 1, true, true);
                                 // The range covers the replicator's region of rows across the used
                                 // columns. A replicator in row 5 with Region 3 and last used
                                 // column 10 gives A5 to J7 (row 5 to 7, column 1 to 10).
-                                var end = ExcelReference.GetString(string.Empty, startRow + replicator.Info.Region - 1, usedRange.LastColumn);
+                                var end = ExcelReference.GetString(string.Empty, startRow + replicator.Info.Region - 1, usedRange.LastColumn, true, true);
                                 var rowReplicationRange = start + ":" + end;
 
                                 // Calculate the replicated range to kick off the prefetch
@@ -1864,7 +1864,7 @@ namespace Telrirex
                     {
                         if (isDashboard)
                         {
-                            throw new BelroTiaException(string.Format(StringResources.DashboardSheetReplicatorMessage, sheet.Name, tableCell.GetAddress(AddressMode.Local)));
+                            throw new BelroTiaException(string.Format(StringResources.DashboardSheetReplicatorMessage, sheet.Name, tableCell.GetAddress(AddressMode.R1C1Style)));
                         }
 
                         if (ProgressManager.Instance.Canceled)
@@ -1922,7 +1922,7 @@ namespace Telrirex
                 return;
             }
 
-            var logMessage = string.Format(StringResources.ExpandingTablesMessage, sheet.Name, tableCell.GetAddress(AddressMode.Local));
+            var logMessage = string.Format(StringResources.ExpandingTablesMessage, sheet.Name, tableCell.GetAddress(AddressMode.R1C1Style));
             ProgressManager.Instance.WriteProgress(ProgressType.Calculating, logMessage);
 
             var rowCount = tableFunction.LookupValues.GetLength(0);
@@ -1952,9 +1952,9 @@ namespace Telrirex
                 {
                     // Local formulas, or a failed first write, fall back to a muted write that
                     // throws on failure.
-                    if (tableFunction.UseLocalFormulas || !dataRange.TrySetFormulaList(tableFunction.LookupValues))
+                    if (tableFunction.UseLocalFormulas || !dataRange.TrySetFormulaList(tableFunction.LookupValues, false, false))
                     {
-                        dataRange.TrySetFormulaList(tableFunction.LookupValues, mute: true, throwException: true);
+                        dataRange.TrySetFormulaList(tableFunction.LookupValues, false, true);
                     }
                 }
                 catch (COMException e)
@@ -2002,7 +2002,7 @@ namespace Telrirex
                     int column = dataRange.Column + columnIndex;
                     int startRow = dataRange.Row;
                     int endRow = dataRange.LastRow;
-                    string rangeAddress = ExcelReference.GetString(string.Empty, startRow, column) + ":" + ExcelReference.GetString(string.Empty, endRow, column);
+                    string rangeAddress = ExcelReference.GetString(string.Empty, startRow, column, true, true) + ":" + ExcelReference.GetString(string.Empty, endRow, column, true, true);
 
                     using (var range = sheet.GetRange(rangeAddress))
                     {
@@ -2030,7 +2030,7 @@ namespace Telrirex
                 {
                     using (var namedRange = name)
                     {
-                        if (namedRange.AddressMode != AddressMode.Local)
+                        if (namedRange.AddressMode != AddressMode.R1C1Style)
                         {
                             throw new BelroTiaException(StringResources.RelativeCellReferencesWithNLTableNotAllowedMessage);
                         }
@@ -2102,7 +2102,7 @@ namespace Telrirex
                 for (int i = 0; i < columnTypes.Length; i++)
                 {
                     var totalCell = totalRowRange[1, i + 1];
-                    if (columnTypes[i] == NumberFormats.Currency || columnTypes[i] == NumberFormats.Decimal)
+                    if (columnTypes[i] == NumberFormats.Accounting || columnTypes[i] == NumberFormats.Number)
                     {
                         totalCell.Formula = "=SUBTOTAL(109,[" + ExcelApplication.EscapeTableColumnHeader(headerRowRange[1, i + 1].ValueString) + "])";
                     }
@@ -2161,7 +2161,7 @@ namespace Telrirex
                 {
                     if (isDashboard)
                     {
-                        throw new BelroTiaException(string.Format(StringResources.DashboardSheetReplicatorMessage, sheetName, replicationManager.Current.Cell.GetAddress(AddressMode.Local)));
+                        throw new BelroTiaException(string.Format(StringResources.DashboardSheetReplicatorMessage, sheetName, replicationManager.Current.Cell.GetAddress(AddressMode.R1C1Style)));
                     }
 
                     if (ProgressManager.Instance.Canceled)
@@ -2169,7 +2169,7 @@ namespace Telrirex
                         return;
                     }
 
-                    var logMessage = string.Format(StringResources.ExpandingRowsMessage, sheetName, replicationManager.Current.Cell.GetAddress(AddressMode.Local));
+                    var logMessage = string.Format(StringResources.ExpandingRowsMessage, sheetName, replicationManager.Current.Cell.GetAddress(AddressMode.R1C1Style));
                     ProgressManager.Instance.WriteProgress(ProgressType.Calculating, logMessage);
                     JetLogger.Instance.Log(() => logMessage);
 
@@ -2269,7 +2269,7 @@ namespace Telrirex
                         }
                         else
                         {
-                            var logMessage = string.Format(StringResources.DashboardSheetReplicatorMessage, sheet.Name, sheetReplicator.Cell.GetAddress(AddressMode.Local));
+                            var logMessage = string.Format(StringResources.DashboardSheetReplicatorMessage, sheet.Name, sheetReplicator.Cell.GetAddress(AddressMode.R1C1Style));
                             SavedException = new BelroTiaException(logMessage);
                         }
                     }
@@ -2306,7 +2306,7 @@ namespace Telrirex
                         {
                             // The restored design formula lets the recursion follow the real
                             // precedents instead of a frozen value.
-                            checkCell.Formula = reportFormulas.GetReplicationRange(checkCell.GetAddress(AddressMode.Local)).FormulaString;
+                            checkCell.Formula = reportFormulas.GetReplicationRange(checkCell.GetAddress(AddressMode.R1C1Style)).FormulaString;
                         }
 
                         return FindErrorCell(reportFormulas, checkCell, cellsChecked);
@@ -2508,7 +2508,7 @@ namespace Telrirex
             {
                 // Remove the FormulasOnly tag so it is not copied onto the report sheet
                 backup.RemoveTag("FormulasOnly");
-                if (!backup.TryCopyFormulasTo(sheet, removeTags: true))
+                if (!backup.TryCopyFormulasTo(sheet, false, true))
                 {
                     restoredSheet = false;
                 }
@@ -2606,7 +2606,7 @@ namespace Telrirex
 
             var backup = ExcelContext.Instance.Report.GetFormulaSheet(sheet, FormulaSheetType.Design);
 
-            if (backup != null && !backup.TryCopyFormulasTo(sheet, removeTags: true))
+            if (backup != null && !backup.TryCopyFormulasTo(sheet, false, true))
             {
                 restoredSheet = false;
             }
@@ -2636,7 +2636,7 @@ namespace Telrirex
 
                         try
                         {
-                            backupReport.TryCopyFormulasTo(sheet, removeTags: true);
+                            backupReport.TryCopyFormulasTo(sheet, false, true);
                         }
                         finally
                         {
@@ -2729,7 +2729,7 @@ namespace Telrirex
                 if (activeSheet != null)
                 {
                     SavedActiveSheetName = activeSheet.Name;
-                    SavedActiveCellAddress = ExcelContext.Instance.Application.ActiveCell?.GetAddress(AddressMode.Local);
+                    SavedActiveCellAddress = ExcelContext.Instance.Application.ActiveCell?.GetAddress(AddressMode.R1C1Style);
                 }
                 else
                 {
@@ -3007,7 +3007,7 @@ namespace Telrirex
                             using (var formulasSheet = ExcelContext.Instance.Report.GetFormulaSheet(sheet, FormulaSheetType.Report))
                             using (var usedRange = formulasSheet.UsedRange)
                             {
-                                using (var tableRange = usedRange.FastFindStartsWith(SearchDirection.All, ExcelContext.Instance.InDesignMode, "=NL(\"Table\"").FirstOrDefault())
+                                using (var tableRange = usedRange.FastFindStartsWith(SearchDirection.AcrossRows | SearchDirection.DownColumns, ExcelContext.Instance.InDesignMode, "=NL(\"Table\"").FirstOrDefault())
                                 {
                                     if (tableRange != null)
                                     {
@@ -3070,7 +3070,7 @@ namespace Telrirex
             {
                 RestoreExcel(false);
 
-                ProgressManager.Instance.EndProgress();
+                ProgressManager.Instance.EndProgress(false);
                 DataSourceManager.Instance.CloseAll();
                 DataSourceManager.Instance.KeepConnectionsOpen = false;
                 JetAddIn.Instance.DrawDrilldownButton = !ExcelContext.Instance.InDesignMode;
@@ -3098,7 +3098,7 @@ namespace Telrirex
 
                 if (HasReportModeTableFunctions())
                 {
-                    ProgressManager.Instance.EndProgress();
+                    ProgressManager.Instance.EndProgress(false);
                     JetMessageBoxNoHeader.Show(StringResources.UnhideWithTableMessage, ExcelContext.Instance.Handle, JetDialogIcon.Information, null, null, null, JetDialogButtons.OK);
                     return;
                 }
@@ -3121,7 +3121,7 @@ namespace Telrirex
             }
             finally
             {
-                ProgressManager.Instance.EndProgress();
+                ProgressManager.Instance.EndProgress(false);
                 DataSourceManager.Instance.CloseAll();
                 DataSourceManager.Instance.KeepConnectionsOpen = false;
                 JetAddIn.Instance.DrawDrilldownButton = !ExcelContext.Instance.InDesignMode;
@@ -3302,13 +3302,13 @@ namespace Telrirex
                     if (!canceled)
                     {
                         ExcelContext.Instance.InDesignMode = designMode;
-                        ExcelContext.Instance.Report.SaveAs(ExcelContext.Instance.Report.SavedPath, JetWorkbookFileFormats.Default, overwriteExisting : true);
+                        ExcelContext.Instance.Report.SaveAs(ExcelContext.Instance.Report.SavedPath, JetWorkbookFileFormats.ExcelWorkbook, overwriteExisting : true);
 
                         // Start up the service if it is not running
                         var command = new AutoPilotCommand
                         {
                             Id = Guid.NewGuid().ToString(),
-                            Mode = AutoPilotModes.Run,
+                            Mode = AutoPilotModes.Update,
                             RunInBackground = true,
                             InputPath = ExcelContext.Instance.Report.SavedPath,
                             OutputPath = ExcelContext.Instance.Report.SavedPath

@@ -85,12 +85,12 @@ namespace Telrirex.ReportWizard
 
         public IEnumerable<string> Fields
         {
-            get { return ReportFields.Select(field => field.ToString()); }
+            get { return ReportFields.Select(@field => @field.ToString()); }
         }
 
         public IEnumerable<string> FieldCaptions
         {
-            get { return ReportFields.Select(field => field.Caption); }
+            get { return ReportFields.Select(@field => @field.Caption); }
         }
 
         public IEnumerable<ReportFilter> Filters
@@ -150,12 +150,12 @@ namespace Telrirex.ReportWizard
         
         public QueryInfo DetailQuery
         {
-            get { return new QueryInfo(QueryTypes.PagedRecordset, TableId, Fields); }
+            get { return new QueryInfo(QueryTypes.Records, TableId, Fields); }
         }
 
         public ReplicatorInfo DetailReplicator
         {
-            get { return new ReplicatorInfo(ReplicatorTypes.Horizontal, 1); }
+            get { return new ReplicatorInfo(ReplicatorTypes.Rows, 1); }
         }
         
         public bool UseFieldCache { get; set; }

@@ -4,7 +4,7 @@ using TalbeTia.UI.ViewModels;
 namespace Telrirex.ReportWizard.ViewModels
 {
     [Obfuscation(Exclude = true)]
-    internal class StepViewModel : PageViewModel
+    internal partial class StepViewModel : PageViewModel
     {
         #region Properties
         /// <summary>

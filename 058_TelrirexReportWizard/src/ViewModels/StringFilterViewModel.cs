@@ -170,10 +170,10 @@ namespace Telrirex.ReportWizard.ViewModels
                 dataSource = DataSourceManager.Instance.OpenDataSource(DataSourceName, false);
 
                 // The value and scan limits come from settings instead of being fixed here.
-                var query = new QueryInfo(QueryTypes.DistinctValues, Table.Name, SelectedField.Name)
+                var query = new QueryInfo(QueryTypes.Distinct, Table.Name, SelectedField.Name)
                                           {
-                                              Limit = Common.TelrirexSettings.Instance.LookupValueLimit,
-                                              ScanLimit = Common.TelrirexSettings.Instance.LookupScanLimit,
+                                              Limit = TalbeTia.JetSettings.Instance.LookupValueLimit,
+                                              ScanLimit = TalbeTia.JetSettings.Instance.LookupScanLimit,
                                               SmartLookup = true
                                           };
                 return dataSource.ExecuteQuery(query) as object[,];

@@ -4,7 +4,7 @@ using GartaDex;
 
 namespace Telrirex.WordExport.ViewModels {
     [Obfuscation(Exclude = true)]
-    internal class ConfigureWordPageViewModel : PageViewModel {
+    internal partial class ConfigureWordPageViewModel : PageViewModel {
         /// <summary>
         /// Holds the settings object passed in, shared with the other pages, so changes here are
         /// seen by whoever saves it.

@@ -335,7 +335,7 @@ namespace Telrirex.WordExport.ViewModels
                                     // running.
                                     using (TelrirexDocument doc = wordApp.ActiveDocument)
                                     {
-                                        doc?.Close();
+                                        doc?.Close(false);
                                     }
                                     wordApp.Quit();
                                 }
@@ -365,7 +365,7 @@ namespace Telrirex.WordExport.ViewModels
                 {
                     originalActiveWorksheet.Activate();
                     ExcelContext.Instance.Application.RestoreScreenUpdating();
-                    ExcelContext.Instance.Report.Lock();
+                    ExcelContext.Instance.Report.Lock(false);
                 }
             }
         }

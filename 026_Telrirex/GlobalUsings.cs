@@ -1,0 +1,5 @@
+// Shared.Resources.StringResources in ExcelDnaFunctionAttribute is GartaDex.Resources.StringResources (067).
+global using Shared = GartaDex;
+// The settings-service client provider of TalbeTia (036) under its older name.
+global using JetSettingsServiceClientProvider = TalbeTia.TelrirexSettingsServiceClientProvider;
+global using JetSettingsServiceClientProviderConfiguration = TalbeTia.TelrirexSettingsServiceClientProviderConfiguration;
