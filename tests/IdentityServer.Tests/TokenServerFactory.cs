@@ -63,8 +63,9 @@ namespace IdentityServer.Tests
                 services.RemoveAll<IConfigureOptions<KeyManagementOptions>>();
                 services.AddDataProtection().SetApplicationName("IdentityServer")
                     .PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(myWorkDirectory, "dataprotection")));
-                // The bearer handler reads the discovery document from this test server.
+                // The bearer and sign-in handlers read the discovery document from this test server.
                 services.Configure<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme, o => o.BackchannelHttpHandler = Server.CreateHandler());
+                services.Configure<Microsoft.AspNetCore.Authentication.OpenIdConnect.OpenIdConnectOptions>("OpenIdConnect", o => o.BackchannelHttpHandler = Server.CreateHandler());
                 services.AddSingleton<IJetAccountServiceClientProvider>(new AccountServiceStandIn());
             });
         }

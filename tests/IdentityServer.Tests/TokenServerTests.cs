@@ -28,6 +28,24 @@ namespace IdentityServer.Tests
             Assert.Equal("http://127.0.0.1:5005/identity/api/token/issue", (string)document["impersonate_endpoint"]);
         }
 
+        // The accounts admin pages sign in through this server: the challenge goes to the authorize
+        // endpoint, which sends the browser on to the login page with the request as its return URL.
+        [Fact]
+        public async Task AccountsPagesLeadToTheLoginFormAndLogoutReturnsToTheRoot()
+        {
+            var response = await myClient.GetAsync("accounts");
+            string page = await response.Content.ReadAsStringAsync();
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("/identity/account/login", response.RequestMessage.RequestUri.AbsolutePath, System.StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("name=\"Username\"", page);
+            Assert.Contains("name=\"Password\"", page);
+            Assert.Contains("connect/authorize/callback", WebUtility.HtmlDecode(page));
+
+            var logout = await myClient.GetAsync("account/logout");
+            Assert.Equal("/", logout.RequestMessage.RequestUri.AbsolutePath);
+        }
+
         [Fact]
         public async Task ClientCredentialsGiveATokenForTheServersApi()
         {
