@@ -870,7 +870,7 @@ namespace Telrirex
                 // it closes depends on StartUIThread blocking until the wizard is done.
                 ThreadUtility.StartUIThread(() =>
                 {
-#if REPORT_WIZARD_WINDOWS
+#if BATCH_REPORT_WIZARD_WINDOWS
                     var batchReportWizard = new BatchReportWizardWindow();
                     batchReportWizard.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
                     batchReportWizard.Unloaded += this.BatchReportWizard_Unloaded;
@@ -2756,7 +2756,7 @@ namespace Telrirex
             }
             finally
             {
-#if REPORT_WIZARD_WINDOWS
+#if BATCH_REPORT_WIZARD_WINDOWS
                 var wizard = sender as BatchReportWizardWindow;
 #else
                 var wizard = (Window)sender;

@@ -58,6 +58,8 @@ namespace Telrirex.IdentityServer
         {
             // Remove the default claim mapping of SOMETHING --> name where SOMETHING is our JwtSecurityTokenHandler propoerty name claim type
             JwtSecurityTokenHandler.DefaultInboundClaimTypeMap.Clear();
+            // The sign-in and bearer handlers of ASP.NET Core 8+ read tokens with this handler instead.
+            Microsoft.IdentityModel.JsonWebTokens.JsonWebTokenHandler.DefaultInboundClaimTypeMap.Clear();
 
             services.AddMvc(options =>
             {

@@ -10,7 +10,8 @@ using Xunit;
 
 namespace IdentityServer.Tests
 {
-    public class TokenServerTests : IClassFixture<TokenServerFactory>
+    [Collection(TokenServerFactory.Collection)]
+    public class TokenServerTests
     {
         private readonly HttpClient myClient;
 

@@ -101,5 +101,29 @@ namespace TalbeTia.UI
             thread.Start();
             return thread;
         }
+
+        /// <summary>
+        /// As <see cref="StartUIThread(Func{bool})"/>; afterwards, when the dispatcher loop has
+        /// been shut down (or no window opened), the thread runs <paramref name="ended"/>.
+        /// </summary>
+        public static Thread StartUIThread(Func<bool> openWindow, Action ended)
+        {
+            return StartUIThread(() =>
+            {
+                try
+                {
+                    if (openWindow())
+                    {
+                        Dispatcher.Run();
+                    }
+                }
+                finally
+                {
+                    ended?.Invoke();
+                }
+
+                return false;
+            });
+        }
     }
 }

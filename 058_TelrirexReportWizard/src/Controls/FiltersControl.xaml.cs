@@ -16,7 +16,7 @@ namespace Telrirex.ReportWizard.Controls
 
         private void ItemContainerGenerator_ItemsChanged(object sender, ItemsChangedEventArgs e)
         {
-            if (e.Action == System.Windows.Controls.Primitives.ItemsChangeAction.Add)
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Add)
             {
                 Scroller.ScrollToBottom();
             }

@@ -211,6 +211,7 @@ namespace Backend.Tests.ServicesPart
                 () => new BudgetService().ReadBudgets(),
                 () => new DashboardService().ReadDashboards(),
                 () => new ActivationServiceProxy().GetActivationToken(),
+                () => new FileStreamService().DownloadJetInstaller(),
                 () => ScheduledTaskJob.ExecuteTask(42, new SmtpMailer("127.0.0.1", 25, 1000, false), Guid.NewGuid()),
             };
             var errors = new List<Exception>();

@@ -5,6 +5,7 @@ using GartaDex;
 using GartaDex.Resources;
 using Telrirex.Excel;
 using Telrirex.Framework;
+using Telrirex.WordExport;
 using Telrirex.WordExport.ViewModels;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
@@ -57,6 +58,25 @@ namespace Backend.Tests.WordExport
             Assert.True(model.IsUncaughtError);
             Assert.False(model.IsOpenFileVisible);
             Assert.True(sheet.IsProtected);
+        }
+
+        [Fact]
+        public void Word_counts_as_installed_only_while_its_class_is_registered()
+        {
+            Assert.False(WordInstallationVerifier.IsInstalled());
+
+            using (var key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"Word.Application\CLSID"))
+            {
+                key.SetValue(null, "{000209FF-0000-0000-C000-000000000046}");
+            }
+            try
+            {
+                Assert.True(WordInstallationVerifier.IsInstalled());
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree("Word.Application");
+            }
         }
     }
 }

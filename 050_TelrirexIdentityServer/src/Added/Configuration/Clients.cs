@@ -68,6 +68,8 @@ namespace Telrirex.IdentityServer.Configuration
                 RequireClientSecret = false,
                 RequireConsent = false,
                 AllowOfflineAccess = true,
+                // Its sign-in reads the Jet claims (uid, tid, role ...) from the id token alone.
+                AlwaysIncludeUserClaimsInIdToken = true,
                 RedirectUris = { authority + "identity/signin-oidc" },
                 PostLogoutRedirectUris = { authority + "identity/signout-callback-oidc" },
                 AllowedScopes = UserScopes
