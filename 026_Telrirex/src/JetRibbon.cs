@@ -20,9 +20,7 @@ using Telrirex.Snippets;
 using Telrirex.TableUI;
 using Telrirex.Telemetry.Models;
 using Telrirex.Drilldown;
-#if WORD_EXPORT_WINDOWS
 using Telrirex.WordExport;
-#endif
 
 namespace Telrirex
 {

@@ -60,11 +60,9 @@ namespace Telrirex
     using Telrirex.TableUI.ViewModels;
     using Telrirex.TableUI.Views;
     using Telrirex.Telemetry.Models;
-#if WORD_EXPORT_WINDOWS
     using Telrirex.WordExport;
     using Telrirex.WordExport.ViewModels;
     using Telrirex.WordExport.Views;
-#endif
     using LicenseManager = Telrirex.Framework.LicenseManager;
 
     /// <summary>
@@ -908,7 +906,6 @@ namespace Telrirex
 
             try
             {
-#if REPORT_WIZARD_WINDOWS
                 var reportWizard = new Telrirex.ReportWizard.Views.ReportWizardWindow();
                 reportWizard.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
                 reportWizard.Unloaded += this.ReportWizard_Unloaded;
@@ -921,10 +918,6 @@ namespace Telrirex
                     JetDataSourceSettings.DataSources.Save();
                     report.Close();
                 }
-#else
-                report.Close();
-                throw new NotSupportedException("The Report Wizard window (058) is not built yet.");
-#endif
             }
             finally
             {
@@ -1519,12 +1512,8 @@ namespace Telrirex
 
         public void ShowJetFinancialsRenewWindow(bool expired)
         {
-#if FINANCIALS_RENEW_WINDOW
             var window = new JetFinancialsRenewWindow(new JetFinancialsRenewWindowViewModel(expired));
             window.ShowDialog();
-#else
-            throw new NotSupportedException("The Financials renewal window is not written yet.");
-#endif
         }
         /// <summary>
         /// Shows the Jet Hub Publish window.
@@ -1758,9 +1747,6 @@ namespace Telrirex
 
         public void ShowConfigureWordExport()
         {
-#if !WORD_EXPORT_WINDOWS
-            throw new NotSupportedException("The Word export windows (073) are not built yet.");
-#else
             if (WordInstallationVerifier.IsInstalled() == false)
             {
                 JetMessageBoxNoHeader.Show(StringResources.InstallMicrosoftWordCaption, ExcelContext.Instance.Handle);
@@ -1793,14 +1779,10 @@ namespace Telrirex
                     return false;
                 }
             }, JetAddIn.Instance.EnableExcelRibbon);
-#endif
         }
 
         public void ShowGenerateWord()
         {
-#if !WORD_EXPORT_WINDOWS
-            throw new NotSupportedException("The Word export windows (073) are not built yet.");
-#else
             if (WordInstallationVerifier.IsInstalled() == false)
             {
                 JetMessageBoxNoHeader.Show(StringResources.GenerateWordInstallMicrosoftWordCaption, ExcelContext.Instance.Handle);
@@ -1859,7 +1841,6 @@ namespace Telrirex
                     JetAddIn.Instance.UpdateExportToWordButton();
                 }
             });
-#endif
         }
         public void ConfigureLineos()
         {
@@ -1874,14 +1855,10 @@ namespace Telrirex
                 return;
             }
 
-#if LINEOS_CONFIGURATION_WINDOW
             var window = new LineosConfigurationWindow(currentWebServiceDataSourceInfo);
             window.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
 
             window.ShowDialog();
-#else
-            throw new NotSupportedException("The Lineos configuration window (042) is not built yet.");
-#endif
         }
 
         private void ChangeWindowOwner(Window window)
@@ -2734,11 +2711,7 @@ namespace Telrirex
             {
                 // The wizard's handlers are removed in the finally block even if saving favorites
                 // fails.
-#if REPORT_WIZARD_WINDOWS
                 var wizard = sender as Telrirex.ReportWizard.Views.ReportWizardWindow;
-#else
-                var wizard = (Window)sender;
-#endif
                 wizard.Dispatcher.UnhandledException -= this.WpfWindow_UnhandledException;
                 wizard.Unloaded -= this.ReportWizard_Unloaded;
             }

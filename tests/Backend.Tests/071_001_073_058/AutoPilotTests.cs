@@ -23,11 +23,12 @@ namespace Backend.Tests.AutoPilot
             var missing = Guid.NewGuid() + ".xlsx";
             using (var tray = new TrayStatusPipe())
             {
-                var received = Task.Run(() =>
+                // A thread of its own: under a busy pool the tray would not be listening when AutoPilot connects.
+                var received = Task.Factory.StartNew(() =>
                 {
                     tray.Server.WaitForConnection();
                     return Tuple.Create(tray.Read<string>(), (AutoPilotMessageType)tray.Read<int>(), tray.Read<ExceptionInfo>());
-                });
+                }, TaskCreationOptions.LongRunning);
 
                 AutoPilotProgram.Run(new[] { "/I", missing, "/RUNINBACKGROUND", "/ID", "run-7" });
 
