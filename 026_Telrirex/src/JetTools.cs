@@ -868,7 +868,6 @@ namespace Telrirex
                 // it closes depends on StartUIThread blocking until the wizard is done.
                 ThreadUtility.StartUIThread(() =>
                 {
-#if BATCH_REPORT_WIZARD_WINDOWS
                     var batchReportWizard = new BatchReportWizardWindow();
                     batchReportWizard.Dispatcher.UnhandledException += this.WpfWindow_UnhandledException;
                     batchReportWizard.Unloaded += this.BatchReportWizard_Unloaded;
@@ -878,10 +877,6 @@ namespace Telrirex
                     // When no report was produced, the empty workbook created above is closed
                     // again.
                     if (batchReportWizard.ReportCreated == false) { report.Close(); }
-#else
-                    report.Close();
-                    throw new NotSupportedException("The Batch Report Wizard window (058) is not built yet.");
-#endif
 
                     return true;
                 });
@@ -2729,11 +2724,7 @@ namespace Telrirex
             }
             finally
             {
-#if BATCH_REPORT_WIZARD_WINDOWS
                 var wizard = sender as BatchReportWizardWindow;
-#else
-                var wizard = (Window)sender;
-#endif
                 wizard.Dispatcher.UnhandledException -= this.WpfWindow_UnhandledException;
                 wizard.Unloaded -= this.BatchReportWizard_Unloaded;
             }

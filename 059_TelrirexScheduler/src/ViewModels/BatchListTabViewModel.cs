@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 using TalbeTia.UI;
+using TalbeTia.UI.Windows;
 using Telrirex.Data;
 using Telrirex.Data.Shared;
 using Telrirex.Services.Shared.Models;
@@ -254,7 +255,7 @@ namespace Telrirex.Scheduler.ViewModels
 				LoadCompanies();
 
 				var message = StringResources.TestConnectionSucceededMessage + "\n\n" + string.Format(StringResources.ResponseTimeCaption, stopWatch.ElapsedMilliseconds);
-				JetMessageBoxNoHeader.Show(message, null, Common.UI.Windows.JetDialogIcon.Ok, null, null, StringResources.TestConnectionSucceededCaption);
+				JetMessageBoxNoHeader.Show(message, null, JetDialogIcon.Ok, null, null, StringResources.TestConnectionSucceededCaption);
 				IsConnectedWithDatasource = true;
 
 				return true;
@@ -374,7 +375,7 @@ namespace Telrirex.Scheduler.ViewModels
 					var tableInfo = dataSource.Schema.Tables[Table.Name];
 					// For Jet sources only dimensions and measures are listed, which assumes each
 					// field is a CubeMemberInfo; binary fields are excluded for every source type.
-					if (dataSource.Info.Type == DataSourceType.Jet)
+					if (dataSource.Info.Type == DataSourceType.Cube)
 					{
 						var filteredFields = tableInfo.Fields
 							.Where(f => (((Data.Cubes.CubeMemberInfo)f).MemberType == MemberType.Dimension

@@ -146,7 +146,7 @@ namespace Telrirex.Scheduler.ViewModels
 			// Handle the special case where user had specified email send method but never
 			// sets up SMTP server before starting the wizard.
 			if (!hasSmtpSettings && EmailTab.EmailOutputType.Value == EmailSendMethod.Smtp)
-				JetMessageBoxNoHeader.Show(StringResources.SmtpSettingsDoNotExistMessage, Framework.ExcelContext.Instance.Handle, Common.UI.Windows.JetDialogIcon.Warning);
+				JetMessageBoxNoHeader.Show(StringResources.SmtpSettingsDoNotExistMessage, Framework.ExcelContext.Instance.Handle, JetDialogIcon.Warning);
 
 			CurrentPage = DefinitionTab;
 			LoadNames();
@@ -223,6 +223,13 @@ namespace Telrirex.Scheduler.ViewModels
 				BatchListTable = BatchListTab.Table == null ? string.Empty : BatchListTab.Table.Name,
 				BatchListField = BatchListTab.Field == null ? string.Empty : BatchListTab.Field.Name
 			};
+
+			// A data source or company other than the default goes into the batch list too (each
+			// takes one of the filter slots that CanAddItem counts).
+			if (BatchListTab.DataSourceInfo != null && BatchListTab.DataSourceInfo != Telrirex.Framework.JetDataSourceSettings.DataSources.Default)
+				report.SetDataSource(BatchListTab.DataSourceInfo.Name);
+			if (BatchListTab.Company != Telrirex.Framework.JetDataSourceSettings.DataSources.Default?.DefaultCompany)
+				report.Company = BatchListTab.Company;
 
 			// Only valid string filters are added to the report, using the drop caption of each
 			// field.

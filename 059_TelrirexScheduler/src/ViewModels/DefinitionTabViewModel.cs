@@ -1,6 +1,3 @@
-using Telrirex.Scheduler.Infrastructure;
-using Telrirex.Scheduler.Infrastructure.Utilities;
-using Telrirex.Scheduler.ViewModels.Workflows;
 using GartaDex;
 using GartaDex.Resources;
 using System.Collections.ObjectModel;

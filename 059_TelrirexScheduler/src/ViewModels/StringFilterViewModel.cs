@@ -181,7 +181,7 @@ namespace Telrirex.Scheduler.ViewModels
             dataSource = DataSourceManager.Instance.OpenDataSource(DataSourceName, false);
 
             // Create a query
-            QueryInfo query = new QueryInfo(QueryTypes.ForLookupValues, Table.Name, SelectedField.Name)
+            QueryInfo query = new QueryInfo(QueryTypes.Distinct, Table.Name, SelectedField.Name)
             {
                Limit = JetSettings.Instance.LookupValueLimit,
                ScanLimit = JetSettings.Instance.LookupScanLimit,

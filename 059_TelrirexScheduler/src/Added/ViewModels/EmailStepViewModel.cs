@@ -20,7 +20,9 @@ namespace Telrirex.Scheduler.ViewModels
       [ResourceKey("SchedulerEmailOutputTypeOutlookCaption")]
       Outlook,
       [ResourceKey("SchedulerEmailOutputTypeSmtpCaption")]
-      Smtp
+      Smtp,
+      [ResourceKey("SchedulerEmailOutputTypeDoNotEmailCaption")]
+      DoNotSend
    }
 
    /// <summary>
