@@ -4,3 +4,4 @@ global using TelrirexDataSourceSettings = Telrirex.Framework.JetDataSourceSettin
 global using ErrorHandler = TalbeTia.ErrorHandler;
 global using TelrirexDialogIcon = TalbeTia.UI.Windows.JetDialogIcon;
 global using TelrirexDialogButtons = TalbeTia.UI.Windows.JetDialogButtons;
+global using MaxFiltersExceededException = Telrirex.Scheduler.MaxFiltersExceededException;
