@@ -1,35 +1,37 @@
 using System;
-using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Xml.Linq;
 using BelviDor.Accounts.Core.DomainModels;
 using BelviDor.Database.Entities;
 using Telrirex.Services.Management;
 using Telrirex.Services.Management.DatabaseAudit;
+using Telrirex.Services.Management.Resources;
 using Xunit;
 
 namespace Backend.Tests.ServicesManagement
 {
     /// <summary>
-    /// Windows PowerShell is not on these machines, and PowerShellStandard.Library only lets the
-    /// module compile: at run time its Cmdlet does nothing (WriteObject and WriteError return,
-    /// MyInvocation is null, ShouldContinue answers no). These subclasses do the host's part and
-    /// run each cmdlet's processing with the parameters set, as the shell would; the tests check
-    /// what the processing changes. ServiceSettings.config is written beside the test assemblies,
-    /// where the module looks first; other tests that use that file belong in the same collection.
+    /// The cmdlets run in PowerShell 7 (the .NET tool, `pwsh`, see the README), which imports the built
+    /// module, binds and checks the parameters and runs each cmdlet's processing; the tests read what
+    /// the shell printed and what the cmdlet wrote. ServiceSettings.config is written beside the
+    /// module, where it looks first; other tests that use that file belong in the same collection.
+    /// The certificate cmdlets need the machine's personal store, which .NET on Linux lacks: they
+    /// run in this process, under Mono, whose PowerShell library only lets the module compile (its
+    /// Cmdlet writes nothing and has no invocation), so their processing is called directly.
     /// </summary>
     [Collection("ServiceSettings.config")]
     public class ServicesManagementTests : IDisposable
     {
-        private sealed class SetSettings : SetPrinoRioSettingsCommand { public void Run() => Execute(); }
-        private sealed class GetSettings : GetPrinoRioSettingsCommand { public void Run() => Execute(); }
         private sealed class NewCertificate : NewPrinoRioCertificateCommand { public void Run() => Execute(); }
         private sealed class RemoveCertificate : RemovePrinoRioCertificateCommand { public void Run() => Execute(); }
-        private sealed class AuditDatabase : AuditPrinoRioDatabase { public void Run() => Execute(); }
+
+        private static readonly string ModulePath = typeof(JetPsCmdletBase).Assembly.Location;
 
         // The module reads ServiceSettings.config beside itself first.
-        private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(typeof(JetPsCmdletBase).Assembly.Location), "ServiceSettings.config");
+        private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(ModulePath), "ServiceSettings.config");
 
         public ServicesManagementTests()
         {
@@ -42,10 +44,33 @@ namespace Backend.Tests.ServicesManagement
         private static string Setting(string key) =>
             XDocument.Load(SettingsPath).Descendants("add").Single(a => (string)a.Attribute("key") == key).Attribute("value").Value;
 
-        [Fact]
-        public void Set_writes_only_the_settings_passed_and_Get_reads_them_back()
+        /// <summary>
+        /// Runs the commands in PowerShell 7 after importing the module; returns what it printed,
+        /// errors included.
+        /// </summary>
+        private static string Shell(string commands)
         {
-            new SetSettings { DatabaseServer = "sql02", DatabaseSecurity = JetDatabaseSecurity.SqlAuth, DatabaseUsername = "jet", RefreshPivotTables = false }.Run();
+            var pwsh = Environment.GetEnvironmentVariable("PWSH");
+            if (string.IsNullOrEmpty(pwsh))
+                pwsh = (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator).Select(d => Path.Combine(d, "pwsh")).FirstOrDefault(File.Exists)
+                    ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".dotnet", "tools", "pwsh");
+            var script = "$PSStyle.OutputRendering = 'PlainText'; Import-Module '" + ModulePath + "' 3>$null; & { " + commands + " } 2>&1 | Out-String -Width 400";
+            var start = new ProcessStartInfo(pwsh, "-NoProfile -NonInteractive -EncodedCommand " + Convert.ToBase64String(Encoding.Unicode.GetBytes(script)))
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+            using (var process = Process.Start(start))
+            {
+                var output = process.StandardOutput.ReadToEndAsync();
+                var error = process.StandardError.ReadToEnd();
+                process.WaitForExit();
+                return output.Result + error;
+            }
+        }
+
+        [Fact]
+        public void Set_writes_only_the_settings_passed_and_Get_prints_them()
+        {
+            var printed = Shell("Set-PrinoRioSettings -DatabaseServer sql02 -DatabaseSecurity SqlAuth -DatabaseUsername jet -RefreshPivotTables $false -NonInteractive; " +
+                "Get-PrinoRioSettings -SettingNames DatabaseServer,JetHubUrl,DatabaseUsername");
 
             Assert.Equal("sql02", Setting("DatabaseServer"));
             Assert.Equal("SqlAuth", Setting("DatabaseSecurity"));
@@ -55,7 +80,19 @@ namespace Backend.Tests.ServicesManagement
             Assert.Equal("8091", Setting("HttpsPort"));
 
             // A name missing from the file is a non-terminating error; the others still print.
-            new GetSettings { SettingNames = new[] { JetServiceSettings.DatabaseServer, JetServiceSettings.JetHubUrl, JetServiceSettings.DatabaseUsername } }.Run();
+            Assert.Contains("DatabaseServer=sql02", printed);
+            Assert.Contains("DatabaseUsername=jet", printed);
+            Assert.Contains(string.Format(CmdletResources.InvalidJetSettingName, JetServiceSettings.JetHubUrl), printed);
+        }
+
+        [Fact]
+        public void A_port_under_1024_is_refused_before_anything_is_written()
+        {
+            var printed = Shell("Set-PrinoRioSettings -HttpsPort 80 -DatabaseName Other");
+
+            Assert.Contains("Cannot validate argument on parameter 'HttpsPort'", printed);
+            Assert.Equal("8091", Setting("HttpsPort"));
+            Assert.Equal("Jet", Setting("DatabaseName"));
         }
 
         [Fact]
@@ -84,7 +121,9 @@ namespace Backend.Tests.ServicesManagement
         public void Audit_reads_the_schema_version_before_anything_else()
         {
             // No SQL Server here: the audit stops at its first query, before the service is stopped.
-            Assert.ThrowsAny<SqlException>(() => new AuditDatabase { Server = "127.0.0.1,1", Database = "Jet" }.Run());
+            var printed = Shell("Audit-PrinoRioDatabase -Server '127.0.0.1,1' -Database Jet");
+
+            Assert.Contains("Audit-PrinoRioDatabase: A network-related or instance-specific error occurred while establishing a connection to SQL Server", printed);
         }
 
         [Fact]

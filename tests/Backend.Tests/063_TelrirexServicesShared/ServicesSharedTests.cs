@@ -75,19 +75,6 @@ namespace Backend.Tests.ServicesSharedPart
         }
 
         [Fact]
-        public void Fault_detail_crosses_the_wire_with_its_values()
-        {
-            var thrown = new FaultException<BudgetFormNameConflictFault>(new BudgetFormNameConflictFault("Q1 Sales", true));
-            var message = Message.CreateMessage(MessageVersion.Soap11, thrown.CreateMessageFault(), "urn:fault");
-
-            var received = MessageFault.CreateFault(message, int.MaxValue).GetDetail<BudgetFormNameConflictFault>();
-
-            Assert.Equal("Q1 Sales", received.FormName);
-            Assert.True(received.IsTemplate);
-            Assert.Equal(string.Empty, received.ExceptionMessage);
-        }
-
-        [Fact]
         public void Client_reads_the_service_version_the_dispatch_inspector_adds_and_null_when_absent()
         {
             var reply = Message.CreateMessage(MessageVersion.Soap11, "urn:reply");

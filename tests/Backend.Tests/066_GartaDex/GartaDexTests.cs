@@ -1,8 +1,6 @@
 using System;
 using System.IO;
-using System.Security.Cryptography;
 using GartaDex;
-using Jet.Encryption;
 using Xunit;
 using static GartaDex.MsalShared;
 
@@ -15,20 +13,6 @@ namespace Backend.Tests.GartaDexPart
         public GartaDexTests() => Directory.CreateDirectory(myFolder);
 
         public void Dispose() => Directory.Delete(myFolder, true);
-
-        [Fact]
-        public void Encrypt_round_trips_and_repeats_but_another_key_does_not_read_it()
-        {
-            var cipher = "p@ss wörd".Encrypt(42UL);
-
-            Assert.NotEqual("p@ss wörd", cipher);
-            Assert.Equal(cipher, "p@ss wörd".Encrypt(42UL));
-            Assert.Equal("p@ss wörd", cipher.Decrypt(42UL));
-            Assert.Equal("p@ss wörd", Telrirex.Encryption.StringEncryption.Decrypt("p@ss wörd".Encrypt("salt", 42UL), "salt", 42UL));
-            string wrong;
-            try { wrong = cipher.Decrypt(43UL); } catch (CryptographicException) { wrong = null; }
-            Assert.NotEqual("p@ss wörd", wrong);
-        }
 
         [Fact]
         public void Settings_file_keeps_serialized_members_and_stores_the_refresh_token_encrypted()

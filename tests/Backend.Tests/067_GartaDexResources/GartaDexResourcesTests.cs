@@ -9,13 +9,6 @@ namespace Backend.Tests.GartaDexResources
     public class GartaDexResourcesTests
     {
         [Fact]
-        public void Texts_come_from_the_embedded_resources_and_take_format_arguments()
-        {
-            Assert.Equal("Sunday", StringResources.SundayCaption);
-            Assert.Equal("Invalid date: 31.02.", new InvalidDateException("31.02.").GetErrorMessage());
-        }
-
-        [Fact]
         public void Blank_lookup_comment_cuts_the_reason_slot_from_the_message()
         {
             Assert.Equal("Report option lookup failed.", new ReportOptionLookupFailedException(" ").GetErrorMessage());

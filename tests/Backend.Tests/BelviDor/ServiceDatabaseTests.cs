@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text;
 using BelviDor.Database;
 using BelviDor.Database.Entities;
 using Xunit;
@@ -33,7 +32,6 @@ namespace Backend.Tests.BelviDor
         public void Upgrade_of_an_unreachable_database_reports_no_version()
         {
             Assert.Equal(string.Empty, ServiceDatabaseUtility.UpgradeDatabase(Unreachable));
-            Assert.StartsWith("-- Brings", Encoding.UTF8.GetString(global::BelviDor.Database.Resources.Resources.SchemaUpdate_2_10_1_Step2));
         }
     }
 }

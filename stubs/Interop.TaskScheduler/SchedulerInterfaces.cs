@@ -1,3 +1,4 @@
+// Stands in for the Task Scheduler 1.0 interfaces, flags and trigger records (mstask) that the scheduler calls.
 using System;
 using System.Runtime.InteropServices;
 

@@ -1,3 +1,4 @@
+// Stands in for the Windows Task Scheduler 1.0 COM class (mstask): its work items are the files of TaskStore.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

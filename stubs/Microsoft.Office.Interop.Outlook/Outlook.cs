@@ -1,5 +1,6 @@
-// Stands in for the Outlook interop types (Microsoft.Office.Interop.Outlook) that OutlookMail calls
-// beside the embedded copies in src/Microsoft/Office/Interop/Outlook: only the members called.
+// Stands in for the Outlook interop types (Microsoft.Office.Interop.Outlook) that the AutoPilot's
+// OutlookMail calls: only the members called. No Outlook here, so none of them is ever created.
+using System.Collections;
 using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Outlook
@@ -24,9 +25,29 @@ namespace Microsoft.Office.Interop.Outlook
     }
 
     [ComImport]
+    [Guid("00063002-0000-0000-C000-000000000046")]
+    public interface _NameSpace
+    {
+        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
+
+        void Logoff();
+
+        void Logon(object Profile, object Password, object ShowDialog, object NewSession);
+
+        SyncObjects SyncObjects { get; }
+    }
+
+    [ComImport]
     [Guid("00063006-0000-0000-C000-000000000046")]
     public interface MAPIFolder
     {
+    }
+
+    [ComImport]
+    [Guid("00063086-0000-0000-C000-000000000046")]
+    public interface SyncObjects : IEnumerable
+    {
+        SyncObject this[object Index] { get; }
     }
 
     [ComImport]
@@ -39,6 +60,15 @@ namespace Microsoft.Office.Interop.Outlook
 
         void Start();
     }
+
+    [ComImport]
+    [Guid("00063045-0000-0000-C000-000000000046")]
+    public interface Recipient
+    {
+        void Delete();
+    }
+
+    public delegate void SyncObjectEvents_SyncEndEventHandler();
 
     public delegate void SyncObjectEvents_OnErrorEventHandler(int Code, string Description);
 

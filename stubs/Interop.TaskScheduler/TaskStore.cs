@@ -1,3 +1,4 @@
+// Stands in for the Windows Task Scheduler service: the tasks of the V1 and V2 stand-ins, kept as files.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

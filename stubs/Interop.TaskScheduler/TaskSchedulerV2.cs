@@ -1,3 +1,4 @@
+// Stands in for the Task Scheduler 2.0 COM library (taskschd): the members the scheduler calls, over the files of TaskStore.
 using System;
 using System.IO;
 using Telrirex.Scheduler.Interop.V1;

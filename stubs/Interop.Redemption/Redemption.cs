@@ -1,5 +1,5 @@
-// Stands in for the Redemption interop types (Redemption.dll) that OutlookMail calls beside the
-// embedded copy in src/Redemption: only the members called.
+// Stands in for the Redemption interop types (Interop.Redemption, over Redemption.dll) that the
+// AutoPilot's OutlookMail calls: only the members called. No Redemption here: none is ever created.
 using System.Collections;
 using System.Runtime.InteropServices;
 
@@ -25,6 +25,13 @@ namespace Redemption
     public interface MAPIUtils
     {
         void Cleanup();
+    }
+
+    [ComImport]
+    [Guid("82B58FCB-73F3-46DC-A52D-74D3FE359702")]
+    public interface IAttachments : IEnumerable
+    {
+        Attachment Add(object Source, object Type, object Position, object DisplayName);
     }
 
     [ComImport]
