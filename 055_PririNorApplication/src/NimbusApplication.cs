@@ -250,7 +250,7 @@ namespace PririNor.Application
 
         private ExecutionContext Begin(RunReportWorkDefinition definition, ReportModel report, ExcelPackage package, bool performingLookup)
         {
-            DataSourceInfo[] dataSources = Args.DataSources.Select(d => DataSourceInfo.Create(d.Decrypt())).Where(d => d != null).ToArray();
+            DataSourceInfo[] dataSources = Args.DataSources.Select(d => d.Type == DataSourceType.NoDataSource ? new NoDataSourceInfo() : DataSourceInfo.Create(d.Decrypt())).Where(d => d != null).ToArray();
             return ExecutionContext.Begin(report, package, dataSources, Args.DataSourceName, Args.Company, GetBudgetDataSource(definition),
                 Args.SessionId, Args.CeipOptIn, null, performingLookup, Args.RefreshPivotTables, Args.CultureLcid, string.Empty, Args.CultureLcid);
         }

@@ -50,7 +50,7 @@ namespace Telrirex.Scheduler
                     myExcelApplication.DisableInteractivity();
                     myExcelApplication.DisableScreenUpdating();
                     myExcelApplication.DisableUpdateLinkDialog();
-                    myExcelApplication.DisableCancelKey();
+                    myExcelApplication.DisableCommands();
                     myExcelApplication.DisableEvents();
                     // A workbook is opened so the instance has something active before any file is
                     // opened through it.

@@ -88,6 +88,14 @@ namespace Telrirex.Word
 
             this.ContentControl.SetPlaceholderText(null, null, text);
         }
+
+        /// <summary>
+        /// Binds the control to the node the XPath selects in the part, so that it shows the node's value.
+        /// </summary>
+        public void SetXmlMapping(string xpath, Microsoft.Office.Core.CustomXMLPart part)
+        {
+            this.ContentControl.XMLMapping.SetMapping(xpath, Source: part);
+        }
         #endregion
 
         #region IDispose

@@ -150,7 +150,7 @@ namespace Telrirex.Word
         /// The control is added at the current selection. The caller owns the returned wrapper, and
         /// the COM collection is released on every path.
         /// </summary>
-        public JetContentControl AddContentControl()
+        public JetContentControl AddContentControl(WdContentControlType type = WdContentControlType.wdContentControlRichText)
         {
             JetLogger.Instance.Log();
 
@@ -174,7 +174,7 @@ namespace Telrirex.Word
                 contentControls = Document.ContentControls;
 
                 // Add a new content control
-                return new JetContentControl(contentControls.Add(WdContentControlType.wdContentControlRichText));
+                return new JetContentControl(contentControls.Add(type));
             }
             finally
             {
@@ -185,6 +185,11 @@ namespace Telrirex.Word
             }
         }
         
+        /// <summary>
+        /// Attaches the XML to the document as a custom XML part.
+        /// </summary>
+        public Microsoft.Office.Core.CustomXMLPart AddXmlPart(string xml) => Document.CustomXMLParts.Add(xml);
+
         /// <summary>
         /// A zero-length range (end equal to start) is allowed and serves as an insertion point. A
         /// negative start, or an end before the start, is rejected.

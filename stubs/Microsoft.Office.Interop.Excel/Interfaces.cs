@@ -36,6 +36,7 @@ namespace Microsoft.Office.Interop.Excel
         object StatusBar { get; set; }
         object CutCopyMode { get; set; }
         MultiThreadedCalculation MultiThreadedCalculation { get; }
+        Microsoft.Office.Core.CommandBars CommandBars { get; }
         object get_International(object Index);
         Range get_Range(object Cell1, object Cell2 = null);
         Range Union(Range Arg1, Range Arg2, object Arg3 = null);

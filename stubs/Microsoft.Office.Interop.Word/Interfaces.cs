@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Word
 {
-    public enum WdContentControlType { wdContentControlRichText = 0, wdContentControlText = 1 }
+    public enum WdContentControlType { wdContentControlRichText = 0, wdContentControlText = 1, wdContentControlPicture = 2, wdContentControlRepeatingSection = 9 }
 
     public enum WdSaveOptions { wdDoNotSaveChanges = 0, wdSaveChanges = -1, wdPromptToSaveChanges = -2 }
 
@@ -56,6 +56,7 @@ namespace Microsoft.Office.Interop.Word
         InlineShapes InlineShapes { get; }
         Tables Tables { get; }
         ContentControls ContentControls { get; }
+        Microsoft.Office.Core.CustomXMLParts CustomXMLParts { get; }
         Range Range(object Start = null, object End = null);
         ContentControls SelectContentControlsByTitle(string Title);
         void Close(object SaveChanges = null, object OriginalFormat = null, object RouteDocument = null);
@@ -97,8 +98,14 @@ namespace Microsoft.Office.Interop.Word
         Range Range { get; }
         bool LockContents { get; set; }
         bool LockContentControl { get; set; }
+        XMLMapping XMLMapping { get; }
         void Delete(bool DeleteContents = false);
         void SetPlaceholderText(object BuildingBlock = null, object Range = null, object Text = null);
+    }
+
+    public interface XMLMapping
+    {
+        bool SetMapping(string XPath, string PrefixMapping = "", Microsoft.Office.Core.CustomXMLPart Source = null);
     }
 
     public interface InlineShapes : IEnumerable

@@ -33,6 +33,14 @@ namespace Telerik.WinControls
 
     public class RadControl : Control, ISupportInitialize
     {
+        /// <summary>
+        /// Telerik's controls may take a transparent background.
+        /// </summary>
+        public RadControl()
+        {
+            SetStyle(ControlStyles.SupportsTransparentBackColor, true);
+        }
+
         protected List<RadElement> Elements { get; } = new List<RadElement>();
 
         public RadElement GetChildAt(int index) => Elements[index];

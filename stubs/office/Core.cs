@@ -40,6 +40,15 @@ namespace Microsoft.Office.Core
         msoPropertyTypeString = 4
     }
 
+    public interface CommandBar
+    {
+        bool Enabled { get; set; }
+    }
+
+    public interface CommandBars : System.Collections.IEnumerable
+    {
+    }
+
     public interface IRibbonUI
     {
         void Invalidate();
@@ -84,6 +93,11 @@ namespace Microsoft.Office.Core
         CustomXMLPrefixMappings NamespaceManager { get; }
 
         CustomXMLNode SelectSingleNode(string XPath);
+    }
+
+    public interface CustomXMLParts : _IMsoDispObj
+    {
+        CustomXMLPart Add(string XML = "", object SchemaCollection = null);
     }
 
     /// <summary>

@@ -32,6 +32,7 @@ namespace Telrirex.AutoPilot {
                 throw new FileNotFoundException(string.Format(StringResources.FileNotFoundMessage, command.InputPath), command.InputPath);
             }
 
+            JetDataSourceSettings.DataSources.Reload();
             AutoPilotProgram.Log("Running report: " + command.InputPath);
             var converted = CreateApplication(File.ReadAllBytes(command.InputPath)).ConvertReport(CancellationToken.None);
             if (converted.Error != null) {

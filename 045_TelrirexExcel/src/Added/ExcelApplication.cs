@@ -157,6 +157,17 @@ namespace Telrirex.Excel
 
         public void DisableCancelKey() => Application.EnableCancelKey = Excel.XlEnableCancelKey.xlDisabled;
 
+        /// <summary>
+        /// Switches off Excel's menus and shortcut menus.
+        /// </summary>
+        public void DisableCommands()
+        {
+            foreach (Microsoft.Office.Core.CommandBar commandBar in Application.CommandBars)
+            {
+                commandBar.Enabled = false;
+            }
+        }
+
         public void DisableAlerts() => Push(myAlerts, Application.DisplayAlerts, () => Application.DisplayAlerts = false);
 
         public void RestoreAlerts() => Pop(myAlerts, value => Application.DisplayAlerts = value);

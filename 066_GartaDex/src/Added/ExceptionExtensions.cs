@@ -53,10 +53,10 @@ namespace GartaDex
 
     /// <summary>
     /// A data-contract copy of an exception: type name, message, stack trace, the Data entries
-    /// with simple values (text, numbers, enums, dates, Guids) and the inner exception. Rebuilt
-    /// exceptions are created only for types that derive from Exception, through their
-    /// serialization constructor or else a (message[, inner]) one; any other or unknown type
-    /// comes back as a BelroTiaException with the same message and Data.
+    /// and serialized members with simple values (text, numbers, enums, dates, Guids) and the
+    /// inner exception. Rebuilt exceptions are created only for types that derive from Exception,
+    /// through their serialization constructor or else a (message[, inner]) one; any other or
+    /// unknown type comes back as a BelroTiaException with the same message and Data.
     /// </summary>
     [DataContract(Name = "ExceptionInfo", Namespace = "https://BelroTia/Schemas/Exceptions")]
     public class ExceptionInfo
@@ -87,6 +87,15 @@ namespace GartaDex
             }
             if (exception.InnerException != null)
                 InnerException = new ExceptionInfo(exception.InnerException);
+            var members = new SerializationInfo(exception.GetType(), new FormatterConverter());
+            exception.GetObjectData(members, new StreamingContext(StreamingContextStates.All));
+            Members = new List<DataEntry>();
+            foreach (SerializationEntry member in members)
+            {
+                var memberType = member.Value?.GetType() ?? member.ObjectType;
+                if (IsSimple(memberType))
+                    Members.Add(new DataEntry { Key = member.Name, TypeName = memberType.AssemblyQualifiedName, Value = member.Value == null ? null : ToText(member.Value) });
+            }
         }
 
         [DataMember] public string TypeName { get; set; }
@@ -94,6 +103,12 @@ namespace GartaDex
         [DataMember] public string StackTrace { get; set; }
         [DataMember] public List<DataEntry> Data { get; set; }
         [DataMember] public ExceptionInfo InnerException { get; set; }
+
+        /// <summary>
+        /// The exception's own serialized members with simple values (such as ParamName or
+        /// FileName), which its serialization constructor reads back.
+        /// </summary>
+        [DataMember] public List<DataEntry> Members { get; set; }
 
         /// <summary>
         /// The XML form that Parse reads back.
@@ -132,9 +147,18 @@ namespace GartaDex
             var constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(SerializationInfo), typeof(StreamingContext) }, null);
             if (constructor != null)
             {
+                var members = Members ?? new List<DataEntry>();
+                var templateInfo = new SerializationInfo(type, new FormatterConverter());
                 var info = new SerializationInfo(type, new FormatterConverter());
                 var context = new StreamingContext(StreamingContextStates.All);
-                template.GetObjectData(info, context);
+                template.GetObjectData(templateInfo, context);
+                foreach (SerializationEntry entry in templateInfo)
+                {
+                    if (!members.Any(m => m.Key == entry.Name))
+                        info.AddValue(entry.Name, entry.Value, entry.ObjectType);
+                }
+                foreach (var member in members)
+                    info.AddValue(member.Key, FromText(member), Type.GetType(member.TypeName, false) ?? typeof(string));
                 try
                 {
                     return (Exception)constructor.Invoke(new object[] { info, context });

@@ -14,7 +14,8 @@ namespace Telrirex.Word
     /// The add-in Word loads (its VSTO-generated part is not among the sources). The ribbon offers
     /// the ranges and charts that the Excel side lists in the Word export settings; choosing one puts
     /// a locked content control for it at the selection, which the export later fills with the range
-    /// (found by title) or the chart (found by tag, replacing the placeholder picture).
+    /// (found by title) or the chart (found by tag, replacing the placeholder picture). The task pane
+    /// attaches an XML file to the document and puts content controls bound to its elements there.
     /// </summary>
     public sealed partial class ThisAddIn
     {
@@ -24,17 +25,30 @@ namespace Telrirex.Word
         /// </summary>
         private const int ChartPlaceholderWidth = 576;
 
-        public ThisAddIn(Word.Application application)
+        /// <summary>
+        /// Word starts the add-in with the runtime's factory, which makes its task panes.
+        /// </summary>
+        public ThisAddIn(Word.Application application, Microsoft.Office.Tools.Word.ApplicationFactory factory)
         {
             this.Application = application;
             Globals.ThisAddIn = this;
+            Globals.Factory = factory;
             this.WordHost = new WordApplication(application);
             this.WordHost.DocumentChange += this.WordHost_DocumentChange;
+            this.CustomTaskPanes = factory.CreateCustomTaskPaneCollection(null, null, "CustomTaskPanes", "CustomTaskPanes", this);
+            this.TaskPaneControl = new TaskPaneControl();
+            this.TaskPaneControl.InsertContent += this.TaskPaneControl_InsertContent;
+            this.TaskPaneControl.XmlPartUpdated += this.TaskPaneControl_XmlPartUpdated;
+            this.CustomTaskPanes.Add(this.TaskPaneControl, ProductManager.Instance.Edition).Visible = true;
         }
 
         internal Word.Application Application { get; }
 
+        internal Microsoft.Office.Tools.CustomTaskPaneCollection CustomTaskPanes { get; }
+
         private WordApplication WordHost { get; }
+
+        private TaskPaneControl TaskPaneControl { get; }
 
         private Ribbon Ribbon { get; set; }
 
@@ -93,6 +107,35 @@ namespace Telrirex.Word
             finally
             {
                 File.Delete(pictureFile);
+            }
+        }
+
+        /// <summary>
+        /// The XML the pane read is attached to the active document and its elements shown in the pane.
+        /// </summary>
+        private void TaskPaneControl_XmlPartUpdated(object sender, XmlPartUpdatedEventArgs e)
+        {
+            using (JetDocument document = this.WordHost.ActiveDocument)
+            {
+                this.TaskPaneControl.LoadPart(new Core.NavXmlPart(document.AddXmlPart(e.CustomXmlPart)));
+            }
+        }
+
+        /// <summary>
+        /// Puts a content control bound to the element at the selection: its text, its picture, or a
+        /// section that repeats for each element of its name.
+        /// </summary>
+        private void TaskPaneControl_InsertContent(object sender, InsertContentEventArgs e)
+        {
+            var type = e.ContentType == ContentType.Text ? Word.WdContentControlType.wdContentControlText
+                : e.ContentType == ContentType.Picture ? Word.WdContentControlType.wdContentControlPicture
+                : Word.WdContentControlType.wdContentControlRepeatingSection;
+            string xpath = e.ContentType == ContentType.Repeater ? e.Element.XPath.Substring(0, e.Element.XPath.LastIndexOf('[')) : e.Element.XPath;
+            using (JetDocument document = this.WordHost.ActiveDocument)
+            using (JetContentControl control = document.AddContentControl(type))
+            {
+                control.Title = e.Element.DisplayName;
+                control.SetXmlMapping(xpath, this.TaskPaneControl.Part.CustomXml);
             }
         }
 

@@ -78,6 +78,10 @@ namespace Microsoft.Office.Interop.Excel
         }
         public MultiThreadedCalculation MultiThreadedCalculation => this;
         bool MultiThreadedCalculation.Enabled { get; set; } = true;
+        /// <summary>
+        /// The menu bar and the cells' shortcut menu, each enabled until switched off.
+        /// </summary>
+        public Microsoft.Office.Core.CommandBars CommandBars { get; } = new CommandBarsClass { new CommandBarClass(), new CommandBarClass() };
         public bool Quitted { get; private set; }
 
         public object get_International(object Index)

@@ -1,4 +1,4 @@
-// Stand-in for Excel's tables, pictures, pivot tables and charts (part of the Excel interop stand-in).
+// Stand-in for Excel's tables, pictures, pivot tables, charts and command bars (part of the Excel interop stand-in).
 // Tables, pictures, pivot tables and charts are kept on the in-memory sheet; pivot tables and charts
 // hold no data (see Pivots.cs).
 using System;
@@ -186,5 +186,14 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         public IEnumerator GetEnumerator() => mySheet.ChartList.ToList().GetEnumerator();
+    }
+
+    internal class CommandBarsClass : List<CommandBarClass>, CommandBars
+    {
+    }
+
+    internal class CommandBarClass : CommandBar
+    {
+        public bool Enabled { get; set; } = true;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for a Word document (part of the Word interop stand-in). The text is a list of units, one
 // per character position as in Word: characters, the opening and closing marks of content controls,
 // inline pictures and the end marks of table cells and rows. Ranges move with edits made before them.
+// Custom XML parts are kept with the document.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -29,7 +30,7 @@ namespace Microsoft.Office.Interop.Word
         public string Text => Owner is TableClass ? "\r\a" : Owner is ContentControlClass ? string.Empty : Character.ToString();
     }
 
-    public class DocumentClass : Document
+    public class DocumentClass : Document, Microsoft.Office.Core.CustomXMLParts
     {
         private readonly List<Unit> myStory = new List<Unit> { new Unit('\r') };
         private readonly List<RangeClass> myRanges = new List<RangeClass>();
@@ -53,6 +54,15 @@ namespace Microsoft.Office.Interop.Word
         public InlineShapes InlineShapes => Range().InlineShapes;
         public Tables Tables => Range().Tables;
         public ContentControls ContentControls => new ContentControlsClass(this, Controls.OrderBy(c => c.Position).ToList());
+        public Microsoft.Office.Core.CustomXMLParts CustomXMLParts => this;
+        internal List<Microsoft.Office.Core.CustomXMLPart> XmlParts { get; } = new List<Microsoft.Office.Core.CustomXMLPart>();
+
+        Microsoft.Office.Core.CustomXMLPart Microsoft.Office.Core.CustomXMLParts.Add(string XML, object SchemaCollection)
+        {
+            var part = new Microsoft.Office.Core.CustomXMLPartClass("{" + Guid.NewGuid().ToString().ToUpperInvariant() + "}", XML);
+            XmlParts.Add(part);
+            return part;
+        }
 
         public Range Range(object Start = null, object End = null)
         {

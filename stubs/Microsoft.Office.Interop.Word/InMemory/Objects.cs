@@ -1,5 +1,5 @@
-// Stand-in for Word's content controls, pictures, floating shapes and tables (part of the Word interop
-// stand-in), kept in the in-memory document's units.
+// Stand-in for Word's content controls (with their XML mapping), pictures, floating shapes and tables
+// (part of the Word interop stand-in), kept in the in-memory document's units.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -11,11 +11,12 @@ using System.Runtime.InteropServices;
 
 namespace Microsoft.Office.Interop.Word
 {
-    internal class ContentControlClass : ContentControl
+    internal class ContentControlClass : ContentControl, XMLMapping
     {
-        internal ContentControlClass(DocumentClass document)
+        internal ContentControlClass(DocumentClass document, WdContentControlType type)
         {
             Document = document;
+            Type = type;
             Open = new Unit('[', this);
             Close = new Unit(']', this);
         }
@@ -25,6 +26,7 @@ namespace Microsoft.Office.Interop.Word
         internal Unit Close { get; }
         internal int Position => Document.IndexOf(Open);
         internal string PlaceholderText { get; private set; }
+        internal WdContentControlType Type { get; }
 
         public string Tag { get; set; }
         public string Title { get; set; }
@@ -35,6 +37,31 @@ namespace Microsoft.Office.Interop.Word
         /// The content between the control's marks.
         /// </summary>
         public Range Range => Document.NewRange(Document.IndexOf(Open) + 1, Document.IndexOf(Close));
+
+        public XMLMapping XMLMapping => this;
+
+        /// <summary>
+        /// As in Word, a control bound to a node shows its value: a text control the node's text, a
+        /// picture control the picture the node holds (base64); a repeating section keeps its content.
+        /// False when the XPath selects nothing.
+        /// </summary>
+        public bool SetMapping(string XPath, string PrefixMapping = "", Microsoft.Office.Core.CustomXMLPart Source = null)
+        {
+            Microsoft.Office.Core.CustomXMLNode node = Source?.SelectSingleNode(XPath);
+            if (node == null)
+            {
+                return false;
+            }
+
+            if (Type != WdContentControlType.wdContentControlRepeatingSection)
+            {
+                Document.Replace(Document.IndexOf(Open) + 1, Document.IndexOf(Close), Type == WdContentControlType.wdContentControlPicture
+                    ? new[] { new InlineShapeClass(Document, Image.FromStream(new MemoryStream(Convert.FromBase64String(node.Text)))).Unit }
+                    : DocumentClass.Characters(node.Text));
+            }
+
+            return true;
+        }
 
         public void Delete(bool DeleteContents = false)
         {
@@ -83,7 +110,7 @@ namespace Microsoft.Office.Interop.Word
         /// </summary>
         public ContentControl Add(WdContentControlType Type = WdContentControlType.wdContentControlRichText, object Range = null)
         {
-            var control = new ContentControlClass(myDocument);
+            var control = new ContentControlClass(myDocument, Type);
             int at = (Range as RangeClass)?.Start ?? myDocument.Selection.Start;
             myDocument.Replace(at, at, new[] { control.Open, control.Close });
             myDocument.Controls.Add(control);

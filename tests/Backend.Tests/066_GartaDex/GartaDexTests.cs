@@ -64,6 +64,16 @@ namespace Backend.Tests.GartaDexPart
             Assert.Equal(("sign-in failed", 7L, "Sales", MsalErrorCodes.InvalidGrant), (exception.Message, exception.DataSourceId, exception.DataSourceName, exception.MsalErrorCode));
         }
 
+        [Fact]
+        public void Exception_info_text_brings_back_the_members_of_framework_exceptions()
+        {
+            var argument = Assert.IsType<ArgumentNullException>(ExceptionInfo.Parse(new ArgumentNullException("defaultDataSourceName").Serialize().ToString()).Deserialize());
+            var file = Assert.IsType<FileNotFoundException>(ExceptionInfo.Parse(new FileNotFoundException("not found", "in.xlsx").Serialize().ToString()).Deserialize());
+
+            Assert.Equal(("defaultDataSourceName", new ArgumentNullException("defaultDataSourceName").Message), (argument.ParamName, argument.Message));
+            Assert.Equal(("in.xlsx", "not found"), (file.FileName, file.Message));
+        }
+
         [Theory]
         [InlineData("'My Sheet'!$B$3", "My Sheet", 2, 3, AddressMode.Absolute)]
         [InlineData("c$7", "", 3, 7, AddressMode.RowAbsolute)]

@@ -134,11 +134,18 @@ namespace Telrirex.AutoPilot {
                 // The failure is shown only in debug mode; otherwise the run goes on without its
                 // own log.
                 if (command.Debug) {
-                    JetMessageBoxNoHeader.Show(string.Format(StringResources.InitLogFileFailedMessage, Environment.NewLine, ex.Message));
+                    ShowInitLogFailed(ex);
                 }
 
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Kept out of InitAutoPilotLog so that its window type is loaded only when it is shown.
+        /// </summary>
+        private static void ShowInitLogFailed(Exception ex) {
+            JetMessageBoxNoHeader.Show(string.Format(StringResources.InitLogFileFailedMessage, Environment.NewLine, ex.Message));
         }
 
         /// <summary>
@@ -189,6 +196,7 @@ namespace Telrirex.AutoPilot {
 
         private static void WriteStatus(AutoPilotCommand command, AutoPilotMessageType statusType, Exception ex = null) {
             if (ex != null) {
+                JetLogger.Instance.Log(ex);
                 Log(ex);
             } else {
                 Log(string.Format("Command: '{0}', StatusType: '{1}'", (command?.ToString() ?? string.Empty), statusType));
