@@ -1,5 +1,6 @@
 // Stand-in for the cloud connector's DataAccess server (outside service, not available here): it
-// serves the DataAccess gRPC calls and the health check from a SQLite database on loopback.
+// serves the DataAccess gRPC calls and the health check from a SQLite database on loopback, and
+// the stand-in sign-in service whose tokens the DataAccess calls must carry.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -7,6 +8,7 @@ using System.Threading.Tasks;
 using Google.Protobuf;
 using Google.Protobuf.WellKnownTypes;
 using Grpc.Core;
+using Grpc.Core.Interceptors;
 using Grpc.Health.V1;
 using Grpc.HealthCheck;
 using SelviZa.Stelvio.Reporting.Common.Grpc;
@@ -38,13 +40,14 @@ namespace CloudConnectorServer
         {
             UseArm64NativeLibrary();
             var dataAccess = new SqliteDataAccess(databasePath);
+            var signIn = new SignInService();
             var health = new HealthServiceImpl();
             health.SetStatus(ServiceNames.DATA_ACCESS, HealthCheckResponse.Types.ServingStatus.Serving);
 
             var credentials = new SslServerCredentials(new[] { new KeyCertificatePair(certificatePem, privateKeyPem) });
             var server = new Server
             {
-                Services = { BindDataAccess(dataAccess), Health.BindService(health) },
+                Services = { BindDataAccess(dataAccess).Intercept(signIn), signIn.Bind(), Health.BindService(health) },
                 Ports = { new ServerPort("127.0.0.1", port, credentials) }
             };
             server.Start();

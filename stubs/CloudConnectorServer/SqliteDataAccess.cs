@@ -1,11 +1,15 @@
 // Stand-in for the cloud connector's DataAccess server (outside service): the DataAccess calls
-// answered from a SQLite database, with values converted by the reporting mapping profile.
+// answered from a SQLite database, with values converted by the reporting mapping profile. The
+// statements come in SQL Server's dialect and are brought into SQLite's; every table is served
+// with the row_id key column the connector's views have.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Globalization;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AutoMapper;
 using Google.Protobuf.WellKnownTypes;
@@ -23,6 +27,7 @@ namespace CloudConnectorServer
         private const string CATALOG = "main";
         private readonly string _connectionString;
         private readonly IMapper _mapper = new MapperConfiguration(cfg => cfg.AddMaps(typeof(ServiceNames).Assembly)).CreateMapper();
+        private static readonly Regex Top = new Regex(@"\GTOP\s*\(?\s*(\d+)\s*\)?", RegexOptions.IgnoreCase);
 
         public SqliteDataAccess(string databasePath)
         {
@@ -215,13 +220,100 @@ namespace CloudConnectorServer
         {
             var connection = new SqliteConnection(_connectionString);
             connection.Open();
+            AddRowIds(connection);
             return connection;
+        }
+
+        /// <summary>
+        /// The client reads row_id as the record key of every view. A table without that column
+        /// is served, on this connection, through a temporary view of the same name that adds
+        /// SQLite's rowid as row_id; the data file stays as it is.
+        /// </summary>
+        private static void AddRowIds(SqliteConnection connection)
+        {
+            foreach (var row in Query(connection,
+                "SELECT t.name FROM pragma_table_list t WHERE t.schema = 'main' AND t.type = 'table' AND NOT t.wr AND t.name NOT LIKE 'sqlite\\_%' ESCAPE '\\' " +
+                "AND NOT EXISTS (SELECT 1 FROM pragma_table_info(t.name) c WHERE c.name = 'row_id' COLLATE NOCASE)"))
+            {
+                using (var command = connection.CreateCommand())
+                {
+                    var name = "\"" + ((string)row[0]).Replace("\"", "\"\"") + "\"";
+                    command.CommandText = $"CREATE TEMP VIEW IF NOT EXISTS {name} AS SELECT rowid AS row_id, * FROM main.{name}";
+                    command.ExecuteNonQuery();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Brings a statement of SQL Server's dialect into SQLite's: an N'…' literal becomes '…',
+        /// and TOP n leaves its SELECT for a LIMIT n at the SELECT's end (the end of the statement,
+        /// or the bracket that closes a subquery). Literals and quoted names are kept as they are.
+        /// </summary>
+        internal static string ToSqlite(string statement)
+        {
+            var result = new StringBuilder(statement.Length + 16);
+            var limits = new Stack<(int Depth, string Count)>();
+            var depth = 0;
+            for (var i = 0; i < statement.Length; i++)
+            {
+                var c = statement[i];
+                var wordStart = i == 0 || !(char.IsLetterOrDigit(statement[i - 1]) || statement[i - 1] == '_');
+                if (c == '\'' || c == '"' || c == '[')
+                {
+                    var close = c == '[' ? ']' : c;
+                    var end = i + 1;
+                    while (end < statement.Length && !(statement[end] == close && (end + 1 == statement.Length || statement[end + 1] != close)))
+                    {
+                        // A doubled quote stands for the quote itself.
+                        end += statement[end] == close ? 2 : 1;
+                    }
+
+                    result.Append(statement, i, Math.Min(end + 1, statement.Length) - i);
+                    i = end;
+                    continue;
+                }
+
+                Match top;
+                if ((c == 'N' || c == 'n') && wordStart && i + 1 < statement.Length && statement[i + 1] == '\'')
+                {
+                    continue;
+                }
+                else if (wordStart && (top = Top.Match(statement, i)).Success)
+                {
+                    limits.Push((depth, top.Groups[1].Value));
+                    i += top.Length - 1;
+                    continue;
+                }
+                else if (c == '(')
+                {
+                    depth++;
+                }
+                else if (c == ')')
+                {
+                    while (limits.Count > 0 && limits.Peek().Depth == depth)
+                    {
+                        result.Append(" LIMIT ").Append(limits.Pop().Count);
+                    }
+
+                    depth--;
+                }
+
+                result.Append(c);
+            }
+
+            result.Length = result.ToString().TrimEnd().TrimEnd(';').Length;
+            while (limits.Count > 0)
+            {
+                result.Append(" LIMIT ").Append(limits.Pop().Count);
+            }
+
+            return result.ToString();
         }
 
         private SqliteCommand CreateCommand(SqliteConnection connection, DatabaseCommand request)
         {
             var command = connection.CreateCommand();
-            command.CommandText = request.CommandText;
+            command.CommandText = ToSqlite(request.CommandText);
             if (request.CommandTimeout.HasValue)
             {
                 command.CommandTimeout = request.CommandTimeout.Value;
