@@ -1,3 +1,4 @@
+using ExcelDna.Integration.CustomUI;
 using Telrirex.AI;
 using Telrirex.AI.Shared.Models;
 using GartaDex.Resources;
@@ -221,6 +222,12 @@ namespace Telrirex
             AiAssistManager.CreateFormattedReport = CreateFormattedReport;
             AiAssistManager.CreateGroupedReport = CreateGroupedReport;
             AiAssistManager.MoveReportOptions = MoveReportOptions;
+
+            // The assistant's task pane beside the workbook, hidden until its ribbon button shows
+            // it. Its page loads the assistant's script and calls back into Bridge.
+            var pane = new PaneAiAssist();
+            pane.Init("bridge", JetAddIn.Instance.AiConfigurationUrl, new Bridge());
+            AiAssistManager.SetAIPane(new CustomTaskPane(StringResources.LineosCaption, pane), pane);
         }
 
     }

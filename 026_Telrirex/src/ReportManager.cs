@@ -2020,7 +2020,7 @@ namespace Telrirex
         }
         
         /// <summary>
-        /// Any name that is not in local address mode stops table expansion with an error.
+        /// Any name whose reference is not absolute ($A$1) stops table expansion with an error.
         /// </summary>
         private void CheckForRelativeNamedRanges(IJetWorksheet sheet)
         {
@@ -2030,7 +2030,7 @@ namespace Telrirex
                 {
                     using (var namedRange = name)
                     {
-                        if (namedRange.AddressMode != AddressMode.R1C1Style)
+                        if (namedRange.AddressMode != AddressMode.Absolute)
                         {
                             throw new BelroTiaException(StringResources.RelativeCellReferencesWithNLTableNotAllowedMessage);
                         }

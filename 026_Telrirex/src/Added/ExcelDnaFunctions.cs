@@ -5,6 +5,9 @@ using TalbeTia.UI.Windows;
 using Telrirex.AI;
 using Telrirex.Framework;
 using Telrirex.Functions;
+using Telrirex.Settings;
+using Telrirex.Telemetry.Models;
+using TalbeTia;
 
 namespace Telrirex
 {
@@ -104,27 +107,50 @@ namespace Telrirex
             {
                 switch (tag)
                 {
+                    // The split Run button runs what its caption shows: the last run type.
                     case "Run":
                     case "RunLarge":
                     case "SplitRun":
-                    case "SplitRunLarge":
-                        ReportManager.Instance.Report(true, false, false, false, false, out _);
+                    case "SplitRunLarge" when JetAddIn.Instance.LastRunType == RunType.Report:
+                        ReportManager.Instance.Report(true, true, false, false, false, out _);
                         break;
                     case "Refresh":
                     case "RunFromCache":
                     case "RunFromCacheLarge":
-                        ReportManager.Instance.Report(false, false, false, false, false, out _);
+                    case "SplitRunLarge" when JetAddIn.Instance.LastRunType == RunType.Refresh:
+                        ReportManager.Instance.Report(false, true, false, false, false, out _);
                         break;
                     case "RunInBackground":
                     case "RunInBackgroundLarge":
+                    case "SplitRunLarge":
                         ReportManager.Instance.RunInBackground();
                         break;
+                    // The User Data menu: run or go to design after purging the user's data, once asked.
+                    case "PurgeRun":
+                        ReportManager.Instance.Report(true, false, false, false, false, out _);
+                        break;
+                    case "PurgeRunFromCache":
+                        ReportManager.Instance.Report(false, false, false, false, false, out _);
+                        break;
+                    case "PurgeDesign":
+                        ReportManager.Instance.EnterDesignMode(UserDataSaving.PurgeWithPrompt);
+                        break;
                     case "Design":
-                    case "DesignLarge":
+                    case "DesignLarge" when JetAddIn.Instance.LastGoToDesignType == GoToDesignType.GoToDesign:
+                    case "MenuDesign":
                         ReportManager.Instance.EnterDesignMode(UserDataSaving.Save);
                         break;
                     case "DesignFast":
+                    case "DesignLarge":
                         ReportManager.Instance.EnterDesignMode(UserDataSaving.Save, fastMode: true);
+                        break;
+                    case "QuoteMenu":
+                    case "QuoteLarge":
+                    case "QuoteGlobal":
+                        using (var cell = ExcelContext.Instance.Application.ActiveCell)
+                        {
+                            if (tag == "QuoteGlobal") cell?.QuoteFormulaGlobal(); else cell?.QuoteFormulaLocal();
+                        }
                         break;
                     case "Unlock":
                         ReportManager.Instance.Unlock();
@@ -186,16 +212,22 @@ namespace Telrirex
                         JetTools.Instance.ShowScheduler();
                         break;
                     case "PivotTable":
+                    case "PivotTableLarge":
                         JetTools.Instance.ShowInsertPivotTable(false);
                         break;
                     case "PivotChart":
                         JetTools.Instance.ShowInsertPivotTable(true);
                         break;
+                    case "PivotUpdateDataSources":
+                        JetTools.Instance.ShowUpdatePivotTableDataSources();
+                        break;
                     case "SplitExportToWord":
-                    case "ExportToWord":
+                    case "ConfigureWordExport":
+                    case "ExportToWordLarge" when JetAddIn.Instance.LastUsedExportToWord == ExportToWord.ConfigureWord:
                         JetTools.Instance.ShowConfigureWordExport();
                         break;
                     case "GenerateWord":
+                    case "ExportToWordLarge":
                         JetTools.Instance.ShowGenerateWord();
                         break;
                     case "PublishToService":
@@ -211,15 +243,28 @@ namespace Telrirex
                     case "JetHub":
                         JetTools.Instance.OpenJetHubUrl();
                         break;
-                    case "UserData":
+                    case "Upload":
                         JetTools.Instance.ShowUploadUserData();
                         break;
                     case "Settings":
                     case "ApplicationSettings":
                         JetTools.Instance.ShowApplicationSettings();
                         break;
+                    // With the settings kept online, the data sources are edited on their web page.
+                    case "DataSourceSettings" when JetSettings.Instance.UseBelroTiaOnlineSettings:
+                        JetTools.Instance.OpenBelroTiaOnlineDataSourceUrl();
+                        break;
                     case "DataSourceSettings":
                         JetTools.Instance.ShowDataSourceSettings();
+                        break;
+                    case "NoDataSourceSettings":
+                        JetTools.Instance.ResolveNoDataSource();
+                        break;
+                    case "CentralizedSettingsError":
+                        JetAddIn.Instance.TestServiceTierConnection();
+                        break;
+                    case "RibbonModifiedNotification":
+                        JetAddIn.Instance.ShowRibbonModifiedNotification();
                         break;
                     case "DataSource":
                         JetTools.Instance.SetDefaultDataSource();
@@ -230,11 +275,42 @@ namespace Telrirex
                     case "TestConnection":
                         JetTools.Instance.TestConnection();
                         break;
+                    case "ActivateJetEssentials" when JetAddIn.Instance.IsJetExpressUnregistered:
+                        JetTools.Instance.RegisterJetExpress();
+                        break;
+                    case "ActivateJetEssentials":
                     case "LicenseActivation":
                         JetTools.Instance.ShowLicenseActivation();
                         break;
+                    case "ActivateJetFinancials":
+                        JetTools.Instance.ActivateJetFinancials();
+                        break;
+                    case "SubscriptionExpiredNotification":
+                        JetTools.Instance.ShowJetFinancialsRenewWindow(true);
+                        break;
+                    case "SubscriptionExpiringNotification":
+                        JetTools.Instance.ShowJetFinancialsRenewWindow(false);
+                        break;
                     case "TrialButtonEligible":
+                    case "TrialButtonActive":
+                    case "TrialButtonExpired":
                         JetTools.Instance.ShowTrialButton();
+                        break;
+                    case "UpdateAvailable":
+                        UpdateAvailableManager.Instance.ShowWindow(ExcelContext.Instance.Handle);
+                        break;
+                    case "BelroTiaHelp":
+                        JetHelpManager.ShowHelp();
+                        break;
+                    // The assistant pane (029) that the add-in created at its start.
+                    case "LineosDocAssist":
+                        AiAssistManager.ToggleAIPaneVisibility();
+                        break;
+                    case "OpenLineos":
+                        AiAssistManager.MakeAIPaneVisible();
+                        break;
+                    case "ConfigureReportAssist":
+                        JetTools.Instance.ConfigureLineos();
                         break;
                     case "UnlockMoreFeatures":
                         JetTools.Instance.OpenUnlockMoreFeaturesLink();
