@@ -4,6 +4,7 @@ using System;
 using System.Reflection;
 using System.ServiceProcess;
 using System.Threading.Tasks;
+using Telrirex.Services.DomainEvents;
 
 #endregion
 
@@ -35,6 +36,26 @@ namespace Telrirex.Services
         // The exception is logged, not rethrown.
         ServiceLogger.LogException(ex);
       }
+    }
+
+    /// <summary>
+    ///   Subscribes the handlers that carry account events into the service database.
+    /// </summary>
+    internal static void SubscribeEventHandlers()
+    {
+      string connectionString = ServiceSettings.Instance.GetEntityConnectionString();
+      InMemoryPublisher publisher = InMemoryPublisher.Instance;
+      publisher.Subscribe(new AccountsDeprovisionedEventHandler(connectionString));
+      publisher.Subscribe(new AccountsProvisionedEventHandler(connectionString));
+      publisher.Subscribe(new GroupPermissionsUpdatedEventHandler(connectionString));
+      publisher.Subscribe(new GroupRoleUpdatedEventHandler(connectionString));
+      publisher.Subscribe(new GroupsDeletedEventHandler(connectionString));
+      publisher.Subscribe(new GroupsProvisionedEventHandler(connectionString));
+      publisher.Subscribe(new LoginDeletedEventHandler(connectionString));
+      publisher.Subscribe(new LoginUpdatedEventHandler(connectionString));
+      publisher.Subscribe(new UserPermissionsUpdatedEventHandler(connectionString));
+      publisher.Subscribe(new UserProfileUpdatedEventHandler(connectionString));
+      publisher.Subscribe(new UserRoleUpdatedEventHandler(connectionString));
     }
 
     internal static void GetCustomInstaller()

@@ -294,6 +294,11 @@ namespace Telrirex.Services
                         {
                             "quartz.jobStore.tablePrefix",
                             "QRTZ_"
+                        },
+                        {
+                            // Quartz 3 asks for it; binary is the form the 2.x job store wrote.
+                            "quartz.serializer.type",
+                            "binary"
                         }
                     };
             }

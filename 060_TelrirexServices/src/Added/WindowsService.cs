@@ -4,8 +4,9 @@ using System.ServiceProcess;
 namespace Telrirex.Services
 {
     /// <summary>
-    /// The Windows service "Jet.Services": starting opens every service host, schedules the stored
-    /// tasks and budget notifications, and fetches the custom installer; stopping closes the hosts
+    /// The Windows service "Jet.Services": starting subscribes the account event handlers, opens
+    /// every service host, schedules the stored tasks and budget notifications, and fetches the
+    /// custom installer; stopping closes the hosts
     /// and the scheduler.
     /// </summary>
     internal class WindowsService : ServiceBase
@@ -24,6 +25,7 @@ namespace Telrirex.Services
                 ServiceLogger.AddListener();
             }
 
+            Program.SubscribeEventHandlers();
             Hosts.Open();
             Program.RescheduleEvents();
             Program.GetCustomInstaller();

@@ -2,8 +2,10 @@ using Telrirex.Services.Client.MessageHeaderProviders;
 using GartaDex;
 using GartaDex.Networking;
 using System;
+using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
+using System.ServiceModel.Description;
 using Microsoft.IdentityModel.Tokens;
 
 namespace Telrirex.Services.Client.Clients
@@ -24,6 +26,11 @@ namespace Telrirex.Services.Client.Clients
             : base(binding, remoteAddress)
         {
             HeaderProviders = headerProviders;
+            // Mono's WCF does not take contract behaviors from the contract's attributes; the service host adds them the same way.
+            foreach (IContractBehavior contractBehavior in typeof(T).GetCustomAttributes(true).OfType<IContractBehavior>().Where(b => !Endpoint.Contract.Behaviors.Contains(b.GetType())))
+            {
+                Endpoint.Contract.Behaviors.Add(contractBehavior);
+            }
         }
 
         /// <summary>

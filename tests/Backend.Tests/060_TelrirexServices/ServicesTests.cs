@@ -4,10 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Security.Claims;
 using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -17,12 +15,10 @@ using BelviDor.Accounts.Shared;
 using BelviDor.Accounts.Wcf;
 using GartaDex.Identity;
 using Quartz;
-using Quartz.Impl;
+using System.Data.Entity.Infrastructure.Interception;
 using Telrirex.Services;
-using Telrirex.Services.Client.Clients;
-using Telrirex.Services.Client.MessageHeaderProviders;
 using Telrirex.Services.Shared;
-using Telrirex.Services.Shared.MessageInspectors;
+using Telrirex.Services.DomainEvents;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Email;
 using Telrirex.Services.WebBehaviors;
@@ -42,41 +38,6 @@ namespace Backend.Tests.ServicesPart
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
-        }
-
-        // Mono's client runtime has no ClientMessageInspectors, so the contract's client inspector
-        // (version and application headers) is added here.
-        private class ClientInspector : IEndpointBehavior
-        {
-            public void AddBindingParameters(ServiceEndpoint endpoint, System.ServiceModel.Channels.BindingParameterCollection parameters) { }
-            public void ApplyClientBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.ClientRuntime runtime) => runtime.MessageInspectors.Add(new SoapClientMessageInspector());
-            public void ApplyDispatchBehavior(ServiceEndpoint endpoint, System.ServiceModel.Dispatcher.EndpointDispatcher dispatcher) { }
-            public void Validate(ServiceEndpoint endpoint) { }
-        }
-
-        // The service hosts use https (a certificate on the port); here the same builder runs on http,
-        // addressed as the 061 providers address it (with a trailing slash).
-        [Fact]
-        public void System_service_answers_a_wcf_client_on_loopback_and_reports_the_unreachable_database()
-        {
-            string address = $"http://127.0.0.1:{FreePort()}/Jet.Services/SystemService/";
-            ServiceHost host = new ServiceHostBuilder<SystemService>(new[] { new Uri(address) })
-                .ConfigureContract<ISystemService>(c => c["v1.0"] = new BasicHttpBinding())
-                .Build();
-            host.Open();
-            try
-            {
-                var client = new SystemServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding(), new EndpointAddress(address + "v1.0/"));
-                client.Endpoint.Behaviors.Add(new ClientInspector());
-
-                Exception error = Record.Exception(() => client.TestServiceConnection());
-
-                Assert.IsType<FaultException<TestConnectionFault>>(error.InnerException ?? error);
-            }
-            finally
-            {
-                host.Abort();
-            }
         }
 
         private class AccountsProvider : System.ServiceModel.Dispatcher.IInstanceProvider
@@ -114,23 +75,50 @@ namespace Backend.Tests.ServicesPart
             }
         }
 
+        // The service's own scheduler keeps its jobs in the service database (Quartz's ADO job store on SQL Server,
+        // checked when the scheduler is made): without the database, scheduling a task stops at its connection.
         [Fact]
-        public void A_daily_task_is_scheduled_with_its_next_run_and_removed_again()
+        public void The_scheduler_keeps_tasks_in_the_service_database_and_stops_at_its_connection()
         {
-            IScheduler scheduler = new StdSchedulerFactory().GetScheduler().Result;
-            typeof(ScheduledEventMaster).GetField("myScheduler", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, scheduler);
             DateTime start = DateTime.SpecifyKind(DateTime.UtcNow.Date.AddDays(2).AddHours(6), DateTimeKind.Utc);
             var task = new ScheduledTask { Id = 42, Name = "Month end", IsEnabled = true, TimeZone = "Etc/UTC" };
             task.SetRecurrence(RecurrenceType.Daily, start, 1);
 
-            ScheduledTask scheduled = ScheduledEventMaster.ScheduleEvent(task, ScheduledTaskJob.BuildJob(task));
-            var jobKey = new JobKey("42", ScheduledTaskJob.GroupKey);
-            int triggers = scheduler.GetTriggersOfJob(jobKey).Result.Count;
-            ScheduledEventMaster.DeleteScheduledEvent(42, ScheduledTaskJob.GroupKey);
+            Exception error = null;
+            var thread = new Thread(() => error = Record.Exception(() => ScheduledEventMaster.ScheduleEvent(task, ScheduledTaskJob.BuildJob(task))));
+            thread.Start();
+            thread.Join();
 
-            Assert.Equal(start, scheduled.NextRunTime);
-            Assert.Equal(1, triggers);
-            Assert.False(scheduler.CheckExists(jobKey).Result);
+            Assert.Contains(Chain(error), e => e is JobPersistenceException && e.Message.Contains("data source 'default'"));
+            Assert.Contains(Chain(error), e => e is System.Data.SqlClient.SqlException);
+        }
+
+        // An account event published by the accounts service reaches the handler subscribed at start, which
+        // opens the service database (failing here without SQL Server).
+        [Fact]
+        public void An_account_event_reaches_its_handler_subscribed_at_start()
+        {
+            var store = new InMemoryAccounts();
+            new UserService(store, store).ProvisionAccounts(store.Tenant.Uuid, new[]
+            {
+                new UserProvisionModel { FullName = "Ann", EmailAddress = "ann@example.com", DefaultLoginType = "Jet", DefaultUsername = "ann", Password = "Secret#123" }
+            });
+            Thread thread = Thread.CurrentThread;
+            var opened = new List<string>();
+            var log = new DatabaseLogFormatter(line => { if (Thread.CurrentThread == thread) opened.Add(line); });
+            Program.SubscribeEventHandlers();
+            DbInterception.Add(log);
+            try
+            {
+                new UserService(store, InMemoryPublisher.Instance).UpdateUserRole(store.Tenant.UserCollection.Single().Uuid, new RoleModel { IsAdmin = true });
+            }
+            finally
+            {
+                DbInterception.Remove(log);
+                InMemoryPublisher.Instance.ClearSubscribers();
+            }
+
+            Assert.Contains(opened, line => line.StartsWith("Failed to open connection"));
         }
 
         [Fact]

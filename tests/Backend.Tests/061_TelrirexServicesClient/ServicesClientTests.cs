@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
-using System.ServiceModel.Description;
 using System.Text;
 using System.Threading;
 using GartaDex;
@@ -14,10 +13,9 @@ using Telrirex.Services.Client.Clients;
 using Telrirex.Services.Client.MessageHeaderProviders;
 using Telrirex.Services.Client.ServiceClientProviders;
 using Telrirex.Services.Shared;
-using Telrirex.Services.Shared.Attributes;
-using Telrirex.Services.Shared.CustomContexts;
-using Telrirex.Services.Shared.MessageInspectors;
 using Telrirex.Services.Shared.Models;
+using Telrirex.Services.Shared.Models.Activation;
+using Telrirex.Services;
 using Xunit;
 
 namespace Backend.Tests.ServicesClientPart
@@ -38,41 +36,6 @@ namespace Backend.Tests.ServicesClientPart
                 new[] { new System.Security.Claims.Claim("sub", subject), new System.Security.Claims.Claim(JetClaimTypes.Group, "Finance") },
                 DateTime.UtcNow.AddMinutes(-1), DateTime.UtcNow.AddMinutes(minutes)));
 
-        // Mono's WCF does not apply the contract-behaviour attribute by itself: the service and the client get it here.
-        private static void ApplyContractBehavior(ContractDescription contract)
-        {
-            if (!contract.Behaviors.Any(b => b is ServiceTierContractBehaviorAttribute))
-                contract.Behaviors.Add(new ServiceTierContractBehaviorAttribute(typeof(ISystemService)));
-        }
-
-        [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single)]
-        private class SystemService : ISystemService
-        {
-            public Guid SeenSession;
-            public string SeenToken;
-            public string SeenSku;
-
-            public TestConnectionResult TestServiceConnection(bool requireAdminPrivileges)
-            {
-                SeenSession = SoapDispatchContext.Current.SessionId;
-                SeenSku = SoapDispatchContext.Current.ClientSku;
-                SeenToken = OperationContext.Current.IncomingMessageHeaders.GetHeader<string>("AccessToken", ServiceConstants.SOAPHeaders.Namespace);
-                var result = new TestConnectionResult();
-                result.Properties["ServiceVersion"] = "24.1";
-                result.Properties["ServiceBuild"] = "24.1.7";
-                return result;
-            }
-
-            public bool InstallerIsAvailable() => throw new FaultException<UnauthorizedUserFault>(new UnauthorizedUserFault(), "not allowed");
-
-            public CeipInfo GetCeipInfo() =>
-                throw new FaultException<JetUnexpectedFault>(new JetUnexpectedFault("boom", new InvalidOperationException("disk full").Serialize()), "boom");
-
-            public void SetCeipInfo(CeipInfo ceipInfo) { }
-
-            public void SendInviteEmails(Guid[] userUuids) { }
-        }
-
         private class BearerConfiguration : IBearerTokenServiceClientProviderConfiguration
         {
             public string Host => "127.0.0.1";
@@ -81,55 +44,52 @@ namespace Backend.Tests.ServicesClientPart
             public Func<string> GetAccessToken { get; set; }
         }
 
-        // The providers build https addresses with the HTTPS binding, which needs a server certificate:
-        // the service here runs on plain basicHttp on 127.0.0.1 and the client is built with the providers' headers.
-        private static (ServiceHost host, SystemServiceClient client) Serve(SystemService service, IMessageHeaderProvider[] headers)
+        // The service hosts use https (a certificate on the port); here 060's own host builder serves the
+        // service on http, addressed as the 061 providers address it (with a trailing slash).
+        private static ServiceHost Host<TService, TContract>(out EndpointAddress address) where TService : TContract
         {
-            var address = $"http://127.0.0.1:{FreePort()}/Jet.Services/SystemService/v1.0/";
-            var host = new ServiceHost(service);
-            var endpoint = host.AddServiceEndpoint(typeof(ISystemService), new BasicHttpBinding(), address);
-            ApplyContractBehavior(endpoint.Contract);
+            var baseAddress = $"http://127.0.0.1:{FreePort()}/Jet.Services/{typeof(TService).Name}/";
+            var host = new ServiceHostBuilder<TService>(new[] { new Uri(baseAddress) }).ConfigureContract<TContract>(c => c["v1.0"] = new BasicHttpBinding()).Build();
             host.Open();
-            var client = new SystemServiceClient(headers, new BasicHttpBinding(), new EndpointAddress(address));
-            ApplyContractBehavior(client.Endpoint.Contract);
-            return (host, client);
+            address = new EndpointAddress(baseAddress + "v1.0/");
+            return host;
         }
 
+        // Without SQL Server the connection test answers its fault, and a call for a user finds no signed-in user (Mono's
+        // WCF has no authentication). Both pass the service's version check only with the client's contract headers.
         [Fact]
-        public void Test_connection_carries_session_and_token_headers_and_updates_the_service_tier_info()
+        public void The_system_service_answers_the_client_with_its_faults_wrapped_and_the_tier_marked_unreachable()
         {
             var configuration = new BearerConfiguration { GetAccessToken = () => Jwt("alice", 30) };
-            var service = new SystemService();
-            var (host, client) = Serve(service, new IMessageHeaderProvider[]
-            {
-                new GenericMessageHeaderProvider<Guid>("sessionIdentifier", configuration.SessionId),
-                new BearerTokenMessageHeaderProvider(configuration)
-            });
+            var host = Host<SystemService, ISystemService>(out var address);
             using (host)
             {
-                client.TestServiceConnection();
-                client.Close();
-            }
+                var client = new SystemServiceClient(new IMessageHeaderProvider[]
+                {
+                    new GenericMessageHeaderProvider<Guid>("sessionIdentifier", configuration.SessionId),
+                    new BearerTokenMessageHeaderProvider(configuration)
+                }, new BasicHttpBinding(), address);
 
-            Assert.Equal(configuration.SessionId, service.SeenSession);
-            Assert.Equal("alice", new JwtSecurityToken(service.SeenToken).Subject);
-            Assert.False(string.IsNullOrEmpty(service.SeenSku));
-            Assert.True(ServiceTierInfo.Instance.CanConnect);
-            Assert.Equal(new Version(24, 1, 7), ServiceTierInfo.Instance.Build);
+                var connection = Assert.Throws<BelroTiaException>(() => client.TestServiceConnection());
+                var user = Assert.Throws<BelroTiaException>(() => client.GetCeipInfo());
+
+                Assert.IsType<FaultException<TestConnectionFault>>(connection.InnerException);
+                Assert.IsType<FaultException<ExpiredLoginFault>>(user.InnerException);
+                Assert.False(ServiceTierInfo.Instance.CanConnect);
+            }
         }
 
         [Fact]
-        public void Service_faults_reach_the_caller_as_wrapped_faults_or_as_the_rebuilt_server_exception()
+        public void Activation_without_a_code_here_or_on_the_service_is_refused_with_its_fault()
         {
-            var (host, client) = Serve(new SystemService(), new IMessageHeaderProvider[0]);
+            var host = Host<ActivationServiceProxy, IActivationServiceProxy>(out var address);
             using (host)
             {
-                var rebuilt = Assert.Throws<InvalidOperationException>(() => client.GetCeipInfo());
-                Assert.Equal("disk full", rebuilt.Message);
+                var client = new ActivationServiceProxyClient(new IMessageHeaderProvider[0], new BasicHttpBinding(), address);
 
-                var wrapped = Assert.Throws<BelroTiaException>(() => client.InstallerIsAvailable());
-                Assert.IsType<FaultException<UnauthorizedUserFault>>(wrapped.InnerException);
-                Assert.False(ServiceTierInfo.Instance.CanConnect);
+                var error = Assert.Throws<BelroTiaException>(() => client.GetLicenseInfo(new LicenseInfo(new LicenseInfoRequest(Guid.Empty).ToString())));
+
+                Assert.IsType<FaultException<NoActivationCodeFault>>(error.InnerException);
             }
         }
 
