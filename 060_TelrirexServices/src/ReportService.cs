@@ -2166,6 +2166,14 @@ namespace Telrirex.Services
                         JetServicesSettings.Instance.SmtpPort = smtpSettings.Port;
                         JetServicesSettings.Instance.SmtpSendTimeout = smtpSettings.SendTimeout;
                         JetServicesSettings.Instance.SmtpUseSsl = smtpSettings.UseSsl;
+                        JetServicesSettings.Instance.M365ClientID = smtpSettings.M365ClientID;
+                        JetServicesSettings.Instance.M365TenantID = smtpSettings.M365TenantID;
+                        JetServicesSettings.Instance.M365RedirectURI = smtpSettings.M365RedirectURI;
+                        JetServicesSettings.Instance.M365SenderEmail = smtpSettings.M365SenderEmail;
+                        if (smtpSettings.M365HasSecret)
+                        {
+                            JetServicesSettings.Instance.M365Secret = smtpSettings.M365Secret;
+                        }
                         JetServicesSettings.Instance.Save();
                     }
                 }
@@ -2185,12 +2193,18 @@ namespace Telrirex.Services
                     return new SmtpSettings(
                         user.SmtpFrom,
                         user.SmtpUsername,
-                        user.SmtpPassword
+                        user.SmtpPassword,
+                        JetServicesSettings.Instance.M365Secret
                     ) {
                         Server = JetServicesSettings.Instance.SmtpServer ?? String.Empty,
                         Port = JetServicesSettings.Instance.SmtpPort,
                         SendTimeout = JetServicesSettings.Instance.SmtpSendTimeout,
-                        UseSsl = JetServicesSettings.Instance.SmtpUseSsl
+                        UseSsl = JetServicesSettings.Instance.SmtpUseSsl,
+                        M365ClientID = JetServicesSettings.Instance.M365ClientID,
+                        M365TenantID = JetServicesSettings.Instance.M365TenantID,
+                        M365RedirectURI = JetServicesSettings.Instance.M365RedirectURI,
+                        M365SenderEmail = JetServicesSettings.Instance.M365SenderEmail,
+                        M365AccountId = JetServicesSettings.Instance.M365AccountId
                     };
                 }
             }

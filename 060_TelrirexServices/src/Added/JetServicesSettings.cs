@@ -74,5 +74,61 @@ namespace Telrirex.Services
             get { return (bool)this[nameof(SmtpUseSsl)]; }
             set { this[nameof(SmtpUseSsl)] = value; }
         }
+
+        /// <summary>
+        /// The Microsoft 365 mail application (saved with the SMTP settings): client, tenant, redirect
+        /// address, secret (kept encrypted as SmtpSettings holds it) and sender.
+        /// </summary>
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365ClientID
+        {
+            get { return (string)this[nameof(M365ClientID)]; }
+            set { this[nameof(M365ClientID)] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365TenantID
+        {
+            get { return (string)this[nameof(M365TenantID)]; }
+            set { this[nameof(M365TenantID)] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365RedirectURI
+        {
+            get { return (string)this[nameof(M365RedirectURI)]; }
+            set { this[nameof(M365RedirectURI)] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365Secret
+        {
+            get { return (string)this[nameof(M365Secret)]; }
+            set { this[nameof(M365Secret)] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365SenderEmail
+        {
+            get { return (string)this[nameof(M365SenderEmail)]; }
+            set { this[nameof(M365SenderEmail)] = value; }
+        }
+
+        /// <summary>
+        /// The account signed in for mail, and the application's token cache (MSAL's, Base64).
+        /// </summary>
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365AccountId
+        {
+            get { return (string)this[nameof(M365AccountId)]; }
+            set { this[nameof(M365AccountId)] = value; }
+        }
+
+        [UserScopedSetting, DefaultSettingValue("")]
+        public string M365TokenCache
+        {
+            get { return (string)this[nameof(M365TokenCache)]; }
+            set { this[nameof(M365TokenCache)] = value; }
+        }
     }
 }

@@ -195,6 +195,8 @@ namespace Backend.Tests.ServicesPart
             var jobs = new Action[]
             {
                 () => new DataSourceService().ReadDataSources(),
+                () => new DataSourceService().RetrieveConnectors(),
+                () => new ReportService().SendTestMicrosoft365Email("ann@example.test", "Test", "Hello"),
                 () => new ReportService().ReadScheduledTasks(false),
                 () => new BudgetService().ReadBudgets(),
                 () => new DashboardService().ReadDashboards(),
