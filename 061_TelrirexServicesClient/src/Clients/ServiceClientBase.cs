@@ -26,11 +26,13 @@ namespace Telrirex.Services.Client.Clients
             : base(binding, remoteAddress)
         {
             HeaderProviders = headerProviders;
+#if NETFRAMEWORK
             // Mono's WCF does not take contract behaviors from the contract's attributes; the service host adds them the same way.
             foreach (IContractBehavior contractBehavior in typeof(T).GetCustomAttributes(true).OfType<IContractBehavior>().Where(b => !Endpoint.Contract.Behaviors.Contains(b.GetType())))
             {
                 Endpoint.Contract.Behaviors.Add(contractBehavior);
             }
+#endif
         }
 
         /// <summary>
