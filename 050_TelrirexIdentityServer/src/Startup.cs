@@ -74,12 +74,16 @@ namespace Telrirex.IdentityServer
 
             services.AddMemoryCache();
 
-            // Data protection keys are kept under ./keys and encrypted with DPAPI, so they only
-            // work on Windows with the same machine or account.
-            services.AddDataProtection()
+            // Data protection keys are kept under ./keys. On Windows they are encrypted with DPAPI,
+            // so they only work with the same machine or account; elsewhere (no DPAPI) they stay as
+            // ASP.NET Core keeps them by default.
+            var dataProtection = services.AddDataProtection()
                 .SetApplicationName("IdentityServer")
-                .PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(Environment.CurrentDirectory, "keys")))
-                .ProtectKeysWithDpapi();
+                .PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(Environment.CurrentDirectory, "keys")));
+            if (OperatingSystem.IsWindows())
+            {
+                dataProtection.ProtectKeysWithDpapi();
+            }
 
             services.AddSession(options =>
             {
@@ -93,6 +97,10 @@ namespace Telrirex.IdentityServer
                 {
                     // See https://identityserver4.readthedocs.io/en/release/topics/signin.html#federated-sign-out
                     options.Authentication.CookieSlidingExpiration = true;
+
+                    // IdentityServer's errors (unknown client, bad request) go to the error page
+                    // that the exception handler below uses too.
+                    options.UserInteraction.ErrorUrl = "/Error";
 
                     // All IdentityServer events are turned off, so none of them reach the event
                     // sink.

@@ -1,31 +1,31 @@
 using System;
 using System.Collections.Generic;
+using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
-using BelviDor.Accounts.Client;
 using BelviDor.Accounts.Shared;
-using BelviDor.Shared.Client;
 using Telrirex.IdentityServer;
-using Telrirex.IdentityServer.Services;
 using Microsoft.AspNetCore;
-using Microsoft.AspNetCore.Authentication.JwtBearer;
-using Microsoft.AspNetCore.DataProtection;
-using Microsoft.AspNetCore.DataProtection.KeyManagement;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
-using Microsoft.Extensions.Options;
+using Newtonsoft.Json;
 
 namespace IdentityServer.Tests
 {
     /// <summary>
-    /// The token server's Startup with its appsettings.xml, in a test host answering as the
-    /// Authority of that file. DPAPI key protection is Windows only, so keys stay plain in a temp
-    /// folder; the accounts service is a stand-in holding its users and groups in memory.
+    /// The token server's Startup with its appsettings.xml on Kestrel at a free loopback port, its
+    /// Authority pointed there (it asks itself for the refresh of the accounts pages' user token). The
+    /// accounts service of 060 is a stand-in at its address on loopback (see AccountsServiceStandIn).
     /// </summary>
     [Xunit.CollectionDefinition(TokenServerFactory.Collection)]
     public class TokenServerCollection : Xunit.ICollectionFixture<TokenServerFactory>
@@ -34,8 +34,6 @@ namespace IdentityServer.Tests
 
     public class TokenServerFactory : WebApplicationFactory<Startup>
     {
-        public static readonly Uri Authority = new Uri("http://127.0.0.1:5005/identity/");
-
         /// <summary>The test classes share one server (it sets the working directory, and SQLite pools its connection).</summary>
         public const string Collection = "Token server";
 
@@ -50,11 +48,13 @@ namespace IdentityServer.Tests
         };
 
         private readonly string myWorkDirectory = Path.Combine(Path.GetTempPath(), "ids-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly WebApplication myAccountsService = AccountsServiceStandIn.Start();
+        private readonly int myPort = FreePort();
 
         public TokenServerFactory()
         {
-            ClientOptions.BaseAddress = Authority;
-            // The signing key and the grants database go to ./keys.
+            UseKestrel(myPort);
+            // The signing key, data protection keys and the grants database go to ./keys.
             Directory.CreateDirectory(Path.Combine(myWorkDirectory, "keys"));
             Directory.SetCurrentDirectory(myWorkDirectory);
         }
@@ -70,22 +70,34 @@ namespace IdentityServer.Tests
         protected override void ConfigureWebHost(IWebHostBuilder builder)
         {
             builder.UseContentRoot(FindContentRoot()).UseEnvironment("Development");
-            builder.ConfigureTestServices(services =>
+            builder.ConfigureAppConfiguration((context, configuration) => configuration.AddInMemoryCollection(new Dictionary<string, string>
             {
-                services.RemoveAll<IConfigureOptions<KeyManagementOptions>>();
-                services.AddDataProtection().SetApplicationName("IdentityServer")
-                    .PersistKeysToFileSystem(new DirectoryInfo(Path.Combine(myWorkDirectory, "dataprotection")));
-                // The bearer and sign-in handlers read the discovery document from this test server.
-                services.Configure<JwtBearerOptions>(JwtBearerDefaults.AuthenticationScheme, o => o.BackchannelHttpHandler = Server.CreateHandler());
-                // The test client, unlike a browser on 127.0.0.1, sends no Secure cookie over http: the
-                // sign-in's correlation and nonce cookies go as the request goes.
-                services.Configure<Microsoft.AspNetCore.Authentication.OpenIdConnect.OpenIdConnectOptions>("OpenIdConnect", o =>
-                {
-                    o.BackchannelHttpHandler = Server.CreateHandler();
-                    o.CorrelationCookie.SecurePolicy = o.NonceCookie.SecurePolicy = Microsoft.AspNetCore.Http.CookieSecurePolicy.SameAsRequest;
-                });
-                services.AddSingleton<IJetAccountServiceClientProvider>(new AccountServiceStandIn());
-            });
+                ["AppSettings:Authority"] = $"http://127.0.0.1:{myPort}/",
+                ["AppSettings:JetServiceClientProviderOptions:Port"] = new Uri(myAccountsService.Urls.Single()).Port.ToString()
+            }));
+            // The test client, unlike a browser on 127.0.0.1, sends no Secure cookie over http: the
+            // sign-in's correlation and nonce cookies go as the request goes.
+            builder.ConfigureTestServices(services => services.Configure<Microsoft.AspNetCore.Authentication.OpenIdConnect.OpenIdConnectOptions>("OpenIdConnect",
+                o => o.CorrelationCookie.SecurePolicy = o.NonceCookie.SecurePolicy = CookieSecurePolicy.SameAsRequest));
+        }
+
+        /// <summary>A client of the token server below its path base (on Kestrel, ClientOptions is reset to the server's address).</summary>
+        public new System.Net.Http.HttpClient CreateClient() =>
+            CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri($"http://127.0.0.1:{myPort}/identity/") });
+
+        protected override void Dispose(bool disposing)
+        {
+            base.Dispose(disposing);
+            myAccountsService.DisposeAsync().AsTask().Wait();
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         private static string FindContentRoot()
@@ -100,42 +112,65 @@ namespace IdentityServer.Tests
         }
 
         /// <summary>
-        /// The accounts service (020) as the accounts client (016) sees it: users with their Jet
-        /// passwords and groups in memory, answering each query from its method, path and body.
+        /// The accounts service of 060 (AccountsApi, 020) as the accounts client (016) reaches it: https
+        /// on loopback with a certificate of the service's serial number, users with their Jet
+        /// passwords and groups in memory. As the service, it demands the "idsrv_to_service" role of
+        /// the bearer token for the login calls and "admin" for the rest.
         /// </summary>
-        private class AccountServiceStandIn : IJetAccountServiceClientProvider, IHttpClient
+        private static class AccountsServiceStandIn
         {
-            private readonly List<UserModel> myUsers = new List<UserModel> { User };
-            private readonly Dictionary<Guid, string> myPasswords = new Dictionary<Guid, string> { [User.Uuid] = Password };
-            private readonly List<GroupModel> myGroups = new List<GroupModel>();
+            private static readonly List<UserModel> myUsers = new List<UserModel> { User };
+            private static readonly Dictionary<Guid, string> myPasswords = new Dictionary<Guid, string> { [User.Uuid] = Password };
+            private static readonly List<GroupModel> myGroups = new List<GroupModel>();
 
-            public Task<AccountServiceClient> GetAccountServiceClientAsync() => GetServiceToServiceAccountServiceClientAsync();
-
-            public Task<AccountServiceClient> GetServiceToServiceAccountServiceClientAsync() =>
-                Task.FromResult(new AccountServiceClient(this, new WebQueryProvider()));
-
-            public Task<TResult> ExecuteAsync<TResult>(IWebQuery<TResult> query, IErrorHandler errorHandler, IMessageLocalizer localizer) =>
-                Task.FromResult(Execute(query, errorHandler, localizer));
-
-            public TResult Execute<TResult>(IWebQuery<TResult> query, IErrorHandler errorHandler, IMessageLocalizer localizer) => (TResult)Answer(query);
-
-            public void Execute(IWebQuery query, IErrorHandler errorHandler, IMessageLocalizer localizer) => Answer(query);
-
-            private object Answer(IWebQuery query)
+            public static WebApplication Start()
             {
-                string[] path = query.BuildUrl().Split('/');
+                using var rsa = RSA.Create(2048);
+                var request = new CertificateRequest("CN=127.0.0.1", rsa, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var certificate = request.Create(request.SubjectName, X509SignatureGenerator.CreateForRSA(rsa, RSASignaturePadding.Pkcs1),
+                    DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1), Convert.FromHexString(Telrirex.Services.Shared.ServiceConstants.PrinoRioSslSerialNumber));
+                var builder = WebApplication.CreateBuilder();
+                builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, 0, listen => listen.UseHttps(certificate.CopyWithPrivateKey(rsa))));
+                var app = builder.Build();
+                app.Run(AnswerAsync);
+                app.StartAsync().Wait();
+                return app;
+            }
+
+            private static async Task AnswerAsync(HttpContext context)
+            {
+                string body = await new StreamReader(context.Request.Body).ReadToEndAsync();
+                string[] path = context.Request.Path.Value.Substring("/Jet.Services/AccountsApi/v1.0/".Length).Split('/');
+                string bearer = context.Request.Headers.Authorization.ToString();
+                var roles = bearer.StartsWith("Bearer ") ? new JwtSecurityToken(bearer.Substring(7)).Claims.Where(c => c.Type == "role").Select(c => c.Value) : new string[0];
+                if (!roles.Contains(path[0] == "validate" || path[0] == "validatelogin" || path[0] == "getroles" ? "idsrv_to_service" : "admin"))
+                {
+                    context.Response.StatusCode = 403;
+                    await context.Response.WriteAsync(JsonConvert.SerializeObject(new Error { DefaultMessage = "Access is denied." }));
+                    return;
+                }
+                lock (myUsers)
+                {
+                    body = JsonConvert.SerializeObject(Answer(context.Request.Method, path, body));
+                }
+                await context.Response.WriteAsync(body);
+            }
+
+            private static object Answer(string method, string[] path, string body)
+            {
+                T Body<T>() => JsonConvert.DeserializeObject<T>(body);
                 Guid id = path.Length > 1 && Guid.TryParse(path[1], out Guid parsed) ? parsed : Guid.Empty;
                 if (id != Guid.Empty) path[1] = "{id}";
                 UserModel user = myUsers.FirstOrDefault(u => u.Uuid == id);
                 GroupModel group = myGroups.FirstOrDefault(g => g.Uuid == id);
-                switch (query.Method.Method + " " + string.Join("/", path))
+                switch (method + " " + string.Join("/", path))
                 {
                     case "GET users/{id}":
                         return new Response<UserModel> { Data = user };
                     case "GET users":
                         return new Response<PageModel<UserModel>> { Data = new PageModel<UserModel> { Items = myUsers.ToArray() } };
                     case "POST users":
-                        foreach (var add in (UserProvisionModel[])query.Body)
+                        foreach (var add in Body<UserProvisionModel[]>())
                         {
                             var added = new UserModel
                             {
@@ -148,46 +183,42 @@ namespace IdentityServer.Tests
                         }
                         return null;
                     case "DELETE users":
-                        return myUsers.RemoveAll(u => ((Guid[])query.Body).Contains(u.Uuid));
+                        return myUsers.RemoveAll(u => Body<Guid[]>().Contains(u.Uuid));
                     case "PUT users/{id}/profile":
-                        return user.Profile = (ProfileModel)query.Body;
+                        return user.Profile = Body<ProfileModel>();
                     case "PUT users/{id}/role":
-                        return user.IsAdmin = ((RoleModel)query.Body).IsAdmin;
+                        return user.IsAdmin = Body<RoleModel>().IsAdmin;
                     case "GET groups":
                         return new Response<PageModel<GroupModel>> { Data = new PageModel<GroupModel> { Items = myGroups.ToArray() } };
                     case "POST groups":
-                        myGroups.AddRange(((GroupProvisionModel[])query.Body).Select(g => new GroupModel { Uuid = Guid.NewGuid(), Name = g.Name, IsAdmin = g.IsAdmin }));
+                        myGroups.AddRange(Body<GroupProvisionModel[]>().Select(g => new GroupModel { Uuid = Guid.NewGuid(), Name = g.Name, IsAdmin = g.IsAdmin }));
                         return null;
                     case "DELETE groups":
-                        return myGroups.RemoveAll(g => ((Guid[])query.Body).Contains(g.Uuid));
+                        return myGroups.RemoveAll(g => Body<Guid[]>().Contains(g.Uuid));
                     case "PUT groups/{id}/role":
-                        return group.IsAdmin = ((RoleModel)query.Body).IsAdmin;
+                        return group.IsAdmin = Body<RoleModel>().IsAdmin;
                     case "POST validatelogin":
                         // As UserService.ValidateLogin: the user of that Jet login, if the password matches.
-                        var credentials = (CredentialsValidationRequestModel)query.Body;
+                        var credentials = Body<CredentialsValidationRequestModel>();
                         user = Find("Jet", credentials.Username);
                         bool valid = user != null && myPasswords[user.Uuid] == credentials.Password;
                         return new Response<CredentialsValidationResponseModel> { Data = new CredentialsValidationResponseModel { CredentialsAreValid = valid, UserModel = valid ? user : null } };
                     case "POST validate":
                         // A known login is a JST user; an unknown one would need a JST group, which Jet logins have none of.
-                        var provision = ((UserValidationRequestModel)query.Body).UserProvisionModel;
+                        var provision = Body<UserValidationRequestModel>().UserProvisionModel;
                         user = Find(provision.DefaultLoginType, provision.DefaultUsername);
                         return new Response<UserValidationModel> { Data = new UserValidationModel { IsJstUser = user != null, UserModel = user } };
                     case "POST getroles":
-                        var roles = (UserRolesRequestModel)query.Body;
+                        var roles = Body<UserRolesRequestModel>();
                         bool isAdmin = myUsers.Single(u => u.Uuid == roles.Uuid).IsAdmin || myGroups.Any(g => g.IsAdmin && roles.DefaultLoginGroups.Contains(g.Name));
                         return new Response<UserRolesResponseModel> { Data = new UserRolesResponseModel { Uuid = roles.Uuid, IsAdmin = isAdmin } };
                     default:
-                        throw new NotSupportedException(query.Method + " " + query.Url);
+                        throw new NotSupportedException(method + " " + string.Join("/", path));
                 }
             }
 
-            private UserModel Find(string loginType, string username) =>
+            private static UserModel Find(string loginType, string username) =>
                 myUsers.FirstOrDefault(u => u.Logins.Any(l => l.AuthenticationType == loginType && l.Username == username));
-
-            public void Dispose()
-            {
-            }
         }
     }
 }

@@ -25,8 +25,9 @@ namespace IdentityServer.Tests
         {
             var document = JObject.Parse(await myClient.GetStringAsync(".well-known/openid-configuration"));
 
-            Assert.Equal("http://127.0.0.1:5005/identity", (string)document["issuer"]);
-            Assert.Equal("http://127.0.0.1:5005/identity/api/token/issue", (string)document["impersonate_endpoint"]);
+            string authority = myClient.BaseAddress.ToString().TrimEnd('/');
+            Assert.Equal(authority, (string)document["issuer"]);
+            Assert.Equal(authority + "/api/token/issue", (string)document["impersonate_endpoint"]);
         }
 
         // The accounts admin pages sign in through this server: the challenge goes to the authorize
@@ -45,6 +46,23 @@ namespace IdentityServer.Tests
 
             var logout = await myClient.GetAsync("account/logout");
             Assert.Equal("/", logout.RequestMessage.RequestUri.AbsolutePath);
+        }
+
+        // The web app (056) sends its sign-in here as Web.config's client with its OWIN start-up's request;
+        // a client the server doesn't know gets the error page.
+        [Fact]
+        public async Task TheWebAppsSignInLeadsToTheLoginFormAndAnUnknownClientToTheErrorPage()
+        {
+            string authorize = "connect/authorize?redirect_uri=" + WebUtility.UrlEncode(myClient.BaseAddress.GetLeftPart(System.UriPartial.Authority) + "/signin-oidc")
+                + "&response_type=code%20id_token&response_mode=form_post&scope=openid%20profile%20offline_access&nonce=n1&client_id=";
+
+            var login = await myClient.GetAsync(authorize + "webportal");
+            Assert.Equal("/identity/Account/Login", login.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("client_id=webportal", WebUtility.HtmlDecode(await login.Content.ReadAsStringAsync()));
+
+            var error = await myClient.GetAsync(authorize + "nobody");
+            Assert.Equal("/identity/Error", error.RequestMessage.RequestUri.AbsolutePath);
+            Assert.Contains("unauthorized_client", await error.Content.ReadAsStringAsync());
         }
 
         [Fact]

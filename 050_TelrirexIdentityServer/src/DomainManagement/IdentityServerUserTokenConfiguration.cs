@@ -39,7 +39,10 @@ namespace Telrirex.IdentityServer.DomainManagement
 
         public Guid SessionId => Guid.Empty;
 
-        public string ClientId => "00000000-0000-0000-0000-000000000000";
+        /// <summary>
+        /// The client of Startup's "OpenIdConnect" sign-in, to which the session's refresh token was issued.
+        /// </summary>
+        public string ClientId => Configuration.Clients.AccountsAdminClientId;
 
         public string JetHubUri => myConfiguration["AppSettings:Authority"];
 

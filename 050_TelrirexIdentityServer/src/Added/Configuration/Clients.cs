@@ -75,6 +75,23 @@ namespace Telrirex.IdentityServer.Configuration
                 AllowedScopes = UserScopes
             };
 
+            // The web app (056, its Web.config's ClientId): "code id_token" back to the hub's
+            // signin-oidc, the code swapped without a secret; its session reads the Jet claims
+            // (jst_login_username, idp) from the id token.
+            yield return new Client
+            {
+                ClientId = "webportal",
+                ClientName = "Web portal",
+                AllowedGrantTypes = GrantTypes.Hybrid,
+                RequireClientSecret = false,
+                RequireConsent = false,
+                AllowOfflineAccess = true,
+                AlwaysIncludeUserClaimsInIdToken = true,
+                RedirectUris = { authority + "signin-oidc" },
+                PostLogoutRedirectUris = { authority },
+                AllowedScopes = { IdentityServerConstants.StandardScopes.OpenId, IdentityServerConstants.StandardScopes.Profile }
+            };
+
             // The service tier asks for tokens of its users (impersonation) with client credentials.
             yield return new Client
             {
