@@ -45,7 +45,15 @@ namespace Telrirex.Services.Client
         /// </summary>
         public static TokenResponse RefreshToken(IUserTokenServiceClientProviderConfiguration configuration)
         {
-            return RefreshTokenAsync(configuration).GetAwaiter().GetResult();
+            // The configuration is read and saved on the caller's thread: the web app's keeps the token
+            // in the request's session, which the awaits below (ConfigureAwait(false)) leave behind.
+            var response = RefreshTokenAsync(configuration.JetHubUri, configuration.ClientId, configuration.RefreshToken).GetAwaiter().GetResult();
+            if (!response.IsError && !string.IsNullOrEmpty(response.RefreshToken))
+            {
+                configuration.SaveToken(response.RefreshToken);
+            }
+
+            return response;
         }
 
         /// <summary>
@@ -121,21 +129,15 @@ namespace Telrirex.Services.Client
             return discovery;
         }
 
-        private static async Task<TokenResponse> RefreshTokenAsync(IUserTokenServiceClientProviderConfiguration configuration)
+        private static async Task<TokenResponse> RefreshTokenAsync(string jetHubUri, string clientId, string refreshToken)
         {
-            var discovery = await GetDiscoveryResponseAsync(configuration.JetHubUri).ConfigureAwait(false);
-            var response = await myHttpClient.RequestRefreshTokenAsync(new RefreshTokenRequest
+            var discovery = await GetDiscoveryResponseAsync(jetHubUri).ConfigureAwait(false);
+            return await myHttpClient.RequestRefreshTokenAsync(new RefreshTokenRequest
             {
                 Address = discovery.TokenEndpoint,
-                ClientId = configuration.ClientId,
-                RefreshToken = configuration.RefreshToken
+                ClientId = clientId,
+                RefreshToken = refreshToken
             }).ConfigureAwait(false);
-            if (!response.IsError && !string.IsNullOrEmpty(response.RefreshToken))
-            {
-                configuration.SaveToken(response.RefreshToken);
-            }
-
-            return response;
         }
 
         private static string GetAuthority(string jetHubUri)

@@ -86,6 +86,17 @@ namespace Backend.Tests.WebAreas
         }
 
         [Fact]
+        public void TheDashboardClientApiGetsTheSessionItsActionsRead()
+        {
+            // As Application_Start: the Web API route goes to the site's route table.
+            System.Web.Http.GlobalConfiguration.Configure(MvcApplication.RegisterApiRoutes);
+            var context = Context("/api/DashboardClient/ReadDashboards").Object;
+            var data = RouteTable.Routes.GetRouteData(context);
+
+            Assert.IsAssignableFrom<System.Web.SessionState.IRequiresSessionState>(data.RouteHandler.GetHttpHandler(new RequestContext(context, data)));
+        }
+
+        [Fact]
         public void AnonymousPagesGoToSignInAjaxGets401AndAnExpiredSessionSignsOutToTheTimedOutLanding()
         {
             var controller = new PririNor.Web.Areas.Budgets.Controllers.BudgetController();
