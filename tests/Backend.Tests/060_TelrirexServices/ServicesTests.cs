@@ -29,6 +29,7 @@ using Xunit;
 
 namespace Backend.Tests.ServicesPart
 {
+    [Collection("ServiceSettings.config")]
     public class ServicesTests
     {
         private static int FreePort()

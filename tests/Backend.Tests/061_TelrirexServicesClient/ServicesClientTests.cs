@@ -20,6 +20,7 @@ using Xunit;
 
 namespace Backend.Tests.ServicesClientPart
 {
+    [Collection("ServiceSettings.config")]
     public class ServicesClientTests
     {
         private static int FreePort()

@@ -33,13 +33,22 @@ namespace Backend.Tests.ServicesManagement
         // The module reads ServiceSettings.config beside itself first.
         private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(ModulePath), "ServiceSettings.config");
 
+        // The file the build copies there (060's), put back after each test.
+        private readonly string myShippedSettings = File.Exists(SettingsPath) ? File.ReadAllText(SettingsPath) : null;
+
         public ServicesManagementTests()
         {
             File.WriteAllText(SettingsPath, "<configuration><appSettings><add key=\"ServiceTierHost\" value=\"tier.corp.local\" /><add key=\"HttpsPort\" value=\"8091\" />" +
                 "<add key=\"DatabaseServer\" value=\"sql01\" /><add key=\"DatabaseName\" value=\"Jet\" /><add key=\"DatabaseSecurity\" value=\"Windows\" /></appSettings></configuration>");
         }
 
-        public void Dispose() => File.Delete(SettingsPath);
+        public void Dispose()
+        {
+            if (myShippedSettings == null)
+                File.Delete(SettingsPath);
+            else
+                File.WriteAllText(SettingsPath, myShippedSettings);
+        }
 
         private static string Setting(string key) =>
             XDocument.Load(SettingsPath).Descendants("add").Single(a => (string)a.Attribute("key") == key).Attribute("value").Value;
