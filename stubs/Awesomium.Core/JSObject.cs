@@ -26,10 +26,6 @@ namespace Awesomium.Core
 
         public string[] GetMethodNames() => myMethods.Keys.ToArray();
 
-        public bool HasProperty(string name) => myProperties.ContainsKey(name);
-
-        public bool HasMethod(string name) => myMethods.ContainsKey(name);
-
         public void Bind(string methodName, bool hasReturnValue, JavascriptMethodEventHandler handler)
         {
             myMethods[methodName] = handler;

@@ -19,19 +19,9 @@ namespace Awesomium.Core
 
         public static JSValue Undefined => default(JSValue);
 
-        public static JSValue Null => new JSValue((object)null);
-
-        public bool IsUndefined => !myIsDefined;
-
-        public bool IsNull => myIsDefined && myValue == null;
-
         public bool IsObject => myValue is JSObject;
 
         public bool IsArray => myValue is JSValue[];
-
-        public bool IsString => myValue is string;
-
-        public bool IsBoolean => myValue is bool;
 
         /// <summary>The value as a plain .NET object: JSObject, JSValue[], string, bool, number or null.</summary>
         public object Value => myValue;

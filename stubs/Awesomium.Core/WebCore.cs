@@ -47,7 +47,6 @@ namespace Awesomium.Core
 
     public static class WebCore
     {
-        public static bool IsInitialized { get; private set; }
         public static bool IsRunning { get; private set; }
         public static WebConfig Configuration { get; private set; }
         public static IResourceInterceptor ResourceInterceptor { get; set; }
@@ -57,7 +56,6 @@ namespace Awesomium.Core
         public static void Initialize(WebConfig config)
         {
             Configuration = config;
-            IsInitialized = true;
             IsRunning = true;
             Started?.Invoke(null, new CoreStartEventArgs());
         }

@@ -5,7 +5,6 @@ namespace Telrirex.DashboardBuilder.JSWrappers
     using System.IO;
     using System.Linq;
     using System.Reflection;
-    using System.Threading.Tasks;
     using System.Windows.Media;
     using System.Windows.Media.Imaging;
 
@@ -19,8 +18,9 @@ namespace Telrirex.DashboardBuilder.JSWrappers
     using Telrirex.Services.Shared.Models;
 
     /// <summary>
-    /// The page's way to the dashboard service (under &lt;ns&gt;.serviceClient), and the window's
-    /// calls to the service tier for the licence, the connection, usage consent and data sources.
+    /// The page's way to the service settings window (under &lt;ns&gt;.serviceClient), and the
+    /// window's calls to the service tier for the licence, the connection, usage consent, data
+    /// sources and dashboards.
     /// </summary>
     [Obfuscation(Exclude = true)]
     class DashboardServiceClientProxy : JSProxyBase
@@ -32,8 +32,6 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             using (var serviceClient = (JSObject) webControl.CreateGlobalJavascriptObject(string.Format("{0}.{1}", ns, JSNames.Self)))
             {
                 serviceClient.Bind(JSNames.Functions.OpenServiceSettings, true, OpenServiceSettings);
-                serviceClient.Bind(JSNames.Functions.OpenDashboard, false, OpenDashboard);
-                serviceClient.Bind(JSNames.Functions.CloseDashboard, false, CloseDashboard);
             }
             WebControl = webControl;
             MainWindow = window;
@@ -128,45 +126,11 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             }
         }
 
-        private void CloseDashboard(object sender, JavascriptMethodEventArgs e)
-        {
-            CloseDashboard((long) (double) e.Arguments[0]);
-        }
-
         /// <summary>The page learns whether the new settings connect.</summary>
         private void OpenServiceSettings(object sender, JavascriptMethodEventArgs e)
         {
             var window = new ServiceConnectionWindow {Owner = MainWindow};
             e.Result = window.ShowDialog() == true;
-        }
-
-        /// <summary>
-        /// Reads the dashboard off the UI thread, then hands it to the page's onSuccess, or the
-        /// error to its onFail.
-        /// </summary>
-        private void OpenDashboard(object sender, JavascriptMethodEventArgs e)
-        {
-            object callbacks;
-            if (!TryGetCallbacks(e, out callbacks))
-            {
-                return;
-            }
-            var state = new JavascriptCallbackState((JSObject) callbacks, (long) (double) e.Arguments[0]);
-            Task.Factory.StartNew(s =>
-                {
-                    using (var client = TelrirexSettingsServiceClientProvider.Instance.GetDashboardServiceClient())
-                    {
-                        return client.OpenDashboard((long) ((JavascriptCallbackState) s).Arguments[0]);
-                    }
-                }, state)
-                .ContinueWith(t =>
-                {
-                    if (t.Exception == null)
-                    {
-                        state.Result = t.Result.ToJSObject();
-                    }
-                    SendResponse(t);
-                }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         public static new class JSNames
@@ -177,8 +141,6 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             public static class Functions
             {
                 public const string OpenServiceSettings = "openServiceSettings";
-                public const string OpenDashboard = "openDashboard";
-                public const string CloseDashboard = "closeDashboard";
             }
         }
     }

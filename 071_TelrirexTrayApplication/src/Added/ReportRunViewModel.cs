@@ -22,12 +22,10 @@ namespace Telrirex.TrayApplication.ViewModels
     internal class ReportRunViewModel : ViewModelBase
     {
         private Exception myExceptionInfo;
-        private Command myActionCommand;
 
         public ReportRunViewModel(AutoPilotCommand command, bool keepInputFile)
         {
             Command = command ?? throw new ArgumentNullException(nameof(command));
-            KeepInputFile = keepInputFile;
             Name = Path.GetFileName(command.InputPath);
             State = new ReportRunState();
             Options = new ObservableCollection<ReportOptionViewModel>();
@@ -37,8 +35,6 @@ namespace Telrirex.TrayApplication.ViewModels
         public event EventHandler<ReportRunActionEventArgs> ReportRunActionRequested;
 
         public AutoPilotCommand Command { get; }
-
-        public bool KeepInputFile { get; }
 
         public string Name { get; }
 
@@ -64,17 +60,7 @@ namespace Telrirex.TrayApplication.ViewModels
             }
         }
 
-        /// <summary>
-        /// The context menu passes a ReportRunAction; the tray view model acts on it.
-        /// </summary>
-        public Command ActionCommand => myActionCommand ?? (myActionCommand = new Command(p => RequestAction((ReportRunAction)p)));
-
         private Process Process { get; set; }
-
-        public void RequestAction(ReportRunAction action)
-        {
-            ReportRunActionRequested?.Invoke(this, new ReportRunActionEventArgs(action));
-        }
 
         /// <summary>
         /// Starts AutoPilot for the command in the background; it reports the outcome on the tray's

@@ -11,8 +11,7 @@ using Xunit;
 namespace Backend.Tests.TrayApplication
 {
     /// <summary>
-    /// The tray's report run: built from the command the add-in sends over the tray pipe, with the
-    /// run actions its context menu raises.
+    /// The tray's report run: built from the command the add-in sends over the tray pipe.
     /// </summary>
     public class ReportRunViewModelTests
     {
@@ -29,21 +28,6 @@ namespace Backend.Tests.TrayApplication
             Assert.Empty(report.Options);
             Assert.Null(report.NimbusApplication);
             Assert.Equal(ReportRunStatus.Pending, report.State.Status);
-        }
-
-        [Fact]
-        public void AStoppedRunKeepsItsErrorAndTheActionReachesTheQueue()
-        {
-            var report = new ReportRunViewModel(new AutoPilotCommand { InputPath = "Sales.xlsx" }, false);
-            ReportRunAction? requested = null;
-            report.ReportRunActionRequested += (s, e) => requested = e.ReportRunAction;
-
-            report.Stop(ReportRunStatus.Errored, new InvalidOperationException("failed"));
-            report.ActionCommand.Execute(ReportRunAction.ShowError);
-
-            Assert.Equal(ReportRunStatus.Errored, report.State.Status);
-            Assert.Equal("failed", report.ExceptionInfo.Message);
-            Assert.Equal(ReportRunAction.ShowError, requested);
         }
     }
 }

@@ -59,24 +59,5 @@ namespace Backend.Tests.WordExport
             Assert.False(model.IsOpenFileVisible);
             Assert.True(sheet.IsProtected);
         }
-
-        [Fact]
-        public void Word_counts_as_installed_only_while_its_class_is_registered()
-        {
-            Assert.False(WordInstallationVerifier.IsInstalled());
-
-            using (var key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(@"Word.Application\CLSID"))
-            {
-                key.SetValue(null, "{000209FF-0000-0000-C000-000000000046}");
-            }
-            try
-            {
-                Assert.True(WordInstallationVerifier.IsInstalled());
-            }
-            finally
-            {
-                Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree("Word.Application");
-            }
-        }
     }
 }

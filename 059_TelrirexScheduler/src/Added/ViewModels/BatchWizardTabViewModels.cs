@@ -112,11 +112,11 @@ namespace Telrirex.Scheduler.ViewModels
       private NamedRangeViewModel myOption4Range;
       private NamedRangeViewModel myOption5Range;
 
-      public NamedRangeViewModel BatchListRange { get { return myBatchListRange; } set { Set(ref myBatchListRange, value); } }
-      public NamedRangeViewModel Option2Range { get { return myOption2Range; } set { Set(ref myOption2Range, value); } }
-      public NamedRangeViewModel Option3Range { get { return myOption3Range; } set { Set(ref myOption3Range, value); } }
-      public NamedRangeViewModel Option4Range { get { return myOption4Range; } set { Set(ref myOption4Range, value); } }
-      public NamedRangeViewModel Option5Range { get { return myOption5Range; } set { Set(ref myOption5Range, value); } }
+      public NamedRangeViewModel BatchListRange { get { return myBatchListRange; } set { SetProperty(ref myBatchListRange, value); } }
+      public NamedRangeViewModel Option2Range { get { return myOption2Range; } set { SetProperty(ref myOption2Range, value); } }
+      public NamedRangeViewModel Option3Range { get { return myOption3Range; } set { SetProperty(ref myOption3Range, value); } }
+      public NamedRangeViewModel Option4Range { get { return myOption4Range; } set { SetProperty(ref myOption4Range, value); } }
+      public NamedRangeViewModel Option5Range { get { return myOption5Range; } set { SetProperty(ref myOption5Range, value); } }
 
       public new void ClearNamedRanges()
       {

@@ -62,7 +62,7 @@ namespace Telrirex.Scheduler.ViewModels
       public EnumViewModel<EmailSendMethod> EmailOutputType
       {
          get { return myEmailOutputType; }
-         set { Set(ref myEmailOutputType, value); }
+         set { SetProperty(ref myEmailOutputType, value); }
       }
 
       public ObservableCollection<NamedRangeViewModel> NamedRanges { get; } = new ObservableCollection<NamedRangeViewModel>();
@@ -70,21 +70,21 @@ namespace Telrirex.Scheduler.ViewModels
       public bool HasNamedRanges
       {
          get { return myHasNamedRanges; }
-         set { Set(ref myHasNamedRanges, value); }
+         set { SetProperty(ref myHasNamedRanges, value); }
       }
 
-      public string EmailRecipients { get { return myEmailRecipients; } set { Set(ref myEmailRecipients, value); } }
-      public string CcRecipients { get { return myCcRecipients; } set { Set(ref myCcRecipients, value); } }
-      public string BccRecipients { get { return myBccRecipients; } set { Set(ref myBccRecipients, value); } }
-      public NamedRangeViewModel EmailRange { get { return myEmailRange; } set { Set(ref myEmailRange, value); } }
-      public NamedRangeViewModel CcRange { get { return myCcRange; } set { Set(ref myCcRange, value); } }
-      public NamedRangeViewModel BccRange { get { return myBccRange; } set { Set(ref myBccRange, value); } }
-      public string Subject { get { return mySubject; } set { Set(ref mySubject, value); } }
-      public string Body { get { return myBody; } set { Set(ref myBody, value); } }
-      public bool AttachReport { get { return myAttachReport; } set { Set(ref myAttachReport, value); } }
-      public bool IsErrorLogRecipientChecked { get { return myIsErrorLogRecipientChecked; } set { Set(ref myIsErrorLogRecipientChecked, value); } }
-      public string ErrorLogRecipients { get { return myErrorLogRecipients; } set { Set(ref myErrorLogRecipients, value); } }
-      public bool AttachErrorLog { get { return myAttachErrorLog; } set { Set(ref myAttachErrorLog, value); } }
+      public string EmailRecipients { get { return myEmailRecipients; } set { SetProperty(ref myEmailRecipients, value); } }
+      public string CcRecipients { get { return myCcRecipients; } set { SetProperty(ref myCcRecipients, value); } }
+      public string BccRecipients { get { return myBccRecipients; } set { SetProperty(ref myBccRecipients, value); } }
+      public NamedRangeViewModel EmailRange { get { return myEmailRange; } set { SetProperty(ref myEmailRange, value); } }
+      public NamedRangeViewModel CcRange { get { return myCcRange; } set { SetProperty(ref myCcRange, value); } }
+      public NamedRangeViewModel BccRange { get { return myBccRange; } set { SetProperty(ref myBccRange, value); } }
+      public string Subject { get { return mySubject; } set { SetProperty(ref mySubject, value); } }
+      public string Body { get { return myBody; } set { SetProperty(ref myBody, value); } }
+      public bool AttachReport { get { return myAttachReport; } set { SetProperty(ref myAttachReport, value); } }
+      public bool IsErrorLogRecipientChecked { get { return myIsErrorLogRecipientChecked; } set { SetProperty(ref myIsErrorLogRecipientChecked, value); } }
+      public string ErrorLogRecipients { get { return myErrorLogRecipients; } set { SetProperty(ref myErrorLogRecipients, value); } }
+      public bool AttachErrorLog { get { return myAttachErrorLog; } set { SetProperty(ref myAttachErrorLog, value); } }
 
       /// <summary>
       /// The error log needs at least one recipient, and each of the ';'-separated ones must be an

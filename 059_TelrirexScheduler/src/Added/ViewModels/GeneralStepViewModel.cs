@@ -27,13 +27,13 @@ namespace Telrirex.Scheduler.ViewModels
       public string TaskName
       {
          get { return myTaskName; }
-         set { Set(ref myTaskName, value); }
+         set { SetProperty(ref myTaskName, value); }
       }
 
       public bool RunWhenLoggedOff
       {
          get { return myRunWhenLoggedOff; }
-         set { Set(ref myRunWhenLoggedOff, value); }
+         set { SetProperty(ref myRunWhenLoggedOff, value); }
       }
 
       public ObservableCollection<string> NamedRanges { get; } = new ObservableCollection<string>();
@@ -41,13 +41,13 @@ namespace Telrirex.Scheduler.ViewModels
       public bool IsNamedRangeControlEnabled
       {
          get { return myIsNamedRangeControlEnabled; }
-         set { Set(ref myIsNamedRangeControlEnabled, value); }
+         set { SetProperty(ref myIsNamedRangeControlEnabled, value); }
       }
 
       public string BatchRange
       {
          get { return myBatchRange; }
-         set { Set(ref myBatchRange, value); }
+         set { SetProperty(ref myBatchRange, value); }
       }
 
       public void ClearNamedRanges()

@@ -28,31 +28,31 @@ namespace Telrirex.Scheduler.ViewModels
       public bool IsOptionsGridVisible
       {
          get { return myIsOptionsGridVisible; }
-         set { Set(ref myIsOptionsGridVisible, value); }
+         set { SetProperty(ref myIsOptionsGridVisible, value); }
       }
 
       public bool RemoveHiddenElements
       {
          get { return myRemoveHiddenElements; }
-         set { Set(ref myRemoveHiddenElements, value); }
+         set { SetProperty(ref myRemoveHiddenElements, value); }
       }
 
       public bool LoggingEnabled
       {
          get { return myLoggingEnabled; }
-         set { Set(ref myLoggingEnabled, value); }
+         set { SetProperty(ref myLoggingEnabled, value); }
       }
 
       public string LogFilePath
       {
          get { return myLogFilePath; }
-         set { Set(ref myLogFilePath, value); }
+         set { SetProperty(ref myLogFilePath, value); }
       }
 
       public bool RunInBackground
       {
          get { return myRunInBackground; }
-         set { Set(ref myRunInBackground, value); }
+         set { SetProperty(ref myRunInBackground, value); }
       }
 
       public void ClearNamedRanges()

@@ -34,7 +34,7 @@ namespace Telrirex.Scheduler.ViewModels
          get { return myInputLocation; }
          set
          {
-            if (Set(ref myInputLocation, value ?? string.Empty))
+            if (SetProperty(ref myInputLocation, value ?? string.Empty))
             {
                ReloadNamedRanges = true;
             }
@@ -44,7 +44,7 @@ namespace Telrirex.Scheduler.ViewModels
       public string OutputLocation
       {
          get { return myOutputLocation; }
-         set { Set(ref myOutputLocation, value ?? string.Empty); }
+         set { SetProperty(ref myOutputLocation, value ?? string.Empty); }
       }
 
       public bool IsSingleReport
@@ -52,7 +52,7 @@ namespace Telrirex.Scheduler.ViewModels
          get { return myIsSingleReport; }
          set
          {
-            if (Set(ref myIsSingleReport, value))
+            if (SetProperty(ref myIsSingleReport, value))
             {
                ReloadNamedRanges = true;
             }
@@ -64,7 +64,7 @@ namespace Telrirex.Scheduler.ViewModels
       public AutoPilotModes Mode
       {
          get { return myMode; }
-         set { Set(ref myMode, value); }
+         set { SetProperty(ref myMode, value); }
       }
 
       public override void BuildCommand(AutoPilotCommand command)

@@ -58,54 +58,52 @@ namespace Telrirex.Scheduler.ViewModels
       public TriggerTypeViewModel Recurrence
       {
          get { return myRecurrence; }
-         set { Set(ref myRecurrence, value); }
+         set { SetProperty(ref myRecurrence, value); }
       }
 
       public string Date
       {
          get { return myDate; }
-         set { Set(ref myDate, value); }
+         set { SetProperty(ref myDate, value); }
       }
 
       public string Time
       {
          get { return myTime; }
-         set { Set(ref myTime, value); }
+         set { SetProperty(ref myTime, value); }
       }
 
       public int DaysBetweenRuns
       {
          get { return myDaysBetweenRuns; }
-         set { Set(ref myDaysBetweenRuns, value); }
+         set { SetProperty(ref myDaysBetweenRuns, value); }
       }
 
       public int WeeksBetweenRuns
       {
          get { return myWeeksBetweenRuns; }
-         set { Set(ref myWeeksBetweenRuns, value); }
+         set { SetProperty(ref myWeeksBetweenRuns, value); }
       }
 
       public int MinutesToWait
       {
          get { return myMinutesToWait; }
-         set { Set(ref myMinutesToWait, value); }
+         set { SetProperty(ref myMinutesToWait, value); }
       }
 
       public bool ShowRbDaysOfMonthWeek
       {
          get { return myShowRbDaysOfMonthWeek; }
-         set { Set(ref myShowRbDaysOfMonthWeek, value); }
+         set { SetProperty(ref myShowRbDaysOfMonthWeek, value); }
       }
 
       public WeeksOfTheMonthViewModel WeekOfTheMonth
       {
          get { return myWeekOfTheMonth; }
-         set { Set(ref myWeekOfTheMonth, value); }
+         set { SetProperty(ref myWeekOfTheMonth, value); }
       }
 
       public string SelectedDaysOfTheWeekDisplayValue => string.Join(", ", DaysOfTheWeek.Where(d => d.IsChecked).Select(d => d.AbbreviatedDisplayName));
-
-      public string SelectedMonthsDisplayValue => string.Join(", ", Months.Where(m => m.IsChecked).Select(m => m.DisplayName));
 
       public string SelectedDaysOfMonthDisplayValue => string.Join(", ", DaysOfMonth.Where(d => d.IsChecked).Select(d => d.DisplayName));
 
@@ -189,7 +187,6 @@ namespace Telrirex.Scheduler.ViewModels
       private void CalendarItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
       {
          OnPropertyChanged(nameof(SelectedDaysOfTheWeekDisplayValue));
-         OnPropertyChanged(nameof(SelectedMonthsDisplayValue));
          OnPropertyChanged(nameof(SelectedDaysOfMonthDisplayValue));
       }
    }

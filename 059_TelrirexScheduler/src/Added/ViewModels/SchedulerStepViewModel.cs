@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using Telrirex.Framework;
 
 namespace Telrirex.Scheduler.ViewModels
@@ -18,18 +16,6 @@ namespace Telrirex.Scheduler.ViewModels
       public abstract void BuildCommand(AutoPilotCommand command);
 
       public abstract void InitializeTask(AutoPilotCommand command, TaskInfo taskInfo);
-
-      protected bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-      {
-         if (EqualityComparer<T>.Default.Equals(field, value))
-         {
-            return false;
-         }
-
-         field = value;
-         OnPropertyChanged(propertyName);
-         return true;
-      }
    }
 
    /// <summary>
