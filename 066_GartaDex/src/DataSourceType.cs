@@ -132,7 +132,6 @@ namespace GartaDex
         Odbc,
         OleDb,
         TextFile,
-        None,
 
         // Named by the configuration console (038): sources read by QlikView, which cannot launch the Role Tailored client.
         Q,

@@ -170,7 +170,7 @@ namespace Telrirex.TrayApplication
 
             TelrirexDataSourceSettings.DataSources.Reload();
             // Also true when the list is empty, so no sources at all refuses to start.
-            if (TelrirexDataSourceSettings.DataSources.All(ds => ds.Type == DataSourceType.None))
+            if (TelrirexDataSourceSettings.DataSources.All(ds => ds.Type == DataSourceType.NoDataSource))
             {
                 throw new BelroTiaException(StringResources.NoDataSourceConfigurationMessage);
             }

@@ -40,17 +40,13 @@ namespace Backend.Tests.GartaDexPart
         }
 
         [Fact]
-        public void Exception_info_text_brings_back_the_type_and_its_data()
+        public void Exception_info_text_brings_back_the_type_its_data_and_its_members()
         {
             var text = new MsalAuthenticationFailedException("sign-in failed", 7, "Sales", MsalErrorCodes.InvalidGrant).Serialize().ToString();
 
             var exception = Assert.IsType<MsalAuthenticationFailedException>(ExceptionInfo.Parse(text).Deserialize());
             Assert.Equal(("sign-in failed", 7L, "Sales", MsalErrorCodes.InvalidGrant), (exception.Message, exception.DataSourceId, exception.DataSourceName, exception.MsalErrorCode));
-        }
 
-        [Fact]
-        public void Exception_info_text_brings_back_the_members_of_framework_exceptions()
-        {
             var argument = Assert.IsType<ArgumentNullException>(ExceptionInfo.Parse(new ArgumentNullException("defaultDataSourceName").Serialize().ToString()).Deserialize());
             var file = Assert.IsType<FileNotFoundException>(ExceptionInfo.Parse(new FileNotFoundException("not found", "in.xlsx").Serialize().ToString()).Deserialize());
 
