@@ -6,3 +6,6 @@ global using TelrirexDataSourceSettings = Telrirex.Framework.JetDataSourceSettin
 global using TelrirexHelpManager = Telrirex.Framework.JetHelpManager;
 global using TelrirexHelpTopics = Telrirex.Framework.JetHelpTopics;
 global using ErrorHandler = TalbeTia.ErrorHandler;
+// The commands of the drilldown and help buttons are the plain command of GartaDex (066).
+global using DrilldownCommand = GartaDex.Command;
+global using HelpCommand = GartaDex.Command;

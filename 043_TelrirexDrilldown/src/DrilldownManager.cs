@@ -316,7 +316,7 @@ namespace Telrirex.Drilldown
                 dataSource.OpenCompany(companyName);
 
 
-                // The TextFile result type makes ExecuteQuery return a path or an argument string
+                // The Text result type makes ExecuteQuery return a path or an argument string
                 // instead of rows.
                 query.ResultType = ResultTypes.Text;
                 var queryString = GetQueryString(dataSource, query, companyName);

@@ -144,10 +144,8 @@ namespace Xceed.Wpf.DataGrid
     {
         public DataGridVirtualizingCollectionView(object sourceSchema, bool autoCreateItemProperties, int pageSize, int maxRealizedItemCount)
         {
-            PageSize = pageSize;
         }
 
-        public int PageSize { get; }
         public AutoFilterMode AutoFilterMode { get; set; }
         public Dictionary<string, IList> AutoFilterValues { get; } = new Dictionary<string, IList>();
         public ObservableCollection<DataGridItemProperty> ItemProperties { get; } = new ObservableCollection<DataGridItemProperty>();

@@ -15,10 +15,10 @@ namespace Backend.Tests.TelrirexData
     /// </summary>
     public class OdbcDataSourceTests : IDisposable
     {
-        private readonly string myOdbc = Environment.GetEnvironmentVariable("TELRIREX_TEST_ODBC")
+        internal readonly string myOdbc = Environment.GetEnvironmentVariable("TELRIREX_TEST_ODBC")
             ?? "Driver={PostgreSQL Unicode};Server=127.0.0.1;Port=5432;Database=telrirex_test;Uid=telrirex;Pwd=telrirex";
 
-        private readonly string myTable = "item_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        internal readonly string myTable = "item_" + Guid.NewGuid().ToString("N").Substring(0, 8);
 
         public OdbcDataSourceTests()
         {

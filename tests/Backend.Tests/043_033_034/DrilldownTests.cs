@@ -1,9 +1,7 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Threading;
-using Microsoft.Data.Sqlite;
-using Telrirex.Data.Ado;
+using Backend.Tests.TelrirexData;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Drilldown;
@@ -14,26 +12,10 @@ namespace Backend.Tests.Drilldown
 {
     public class DrilldownTests : IDisposable
     {
-        private readonly string myPath = Path.Combine(Path.GetTempPath(), "telrirex-drilldown-" + Guid.NewGuid().ToString("N") + ".db");
+        // The SQLite Customer table of the data source tests.
+        private readonly SqliteDataSourceTests mySource = new SqliteDataSourceTests();
 
-        public DrilldownTests()
-        {
-            using (var connection = new SqliteConnection("Data Source=" + myPath))
-            {
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText =
-                    "CREATE TABLE Customer (No TEXT PRIMARY KEY, Name TEXT, City TEXT, Balance NUMERIC);" +
-                    "INSERT INTO Customer VALUES ('C1', 'Ann', 'Paris', 10), ('C2', 'Bob', 'Oslo', 20), ('C3', 'Cid', 'Paris', 30);";
-                command.ExecuteNonQuery();
-            }
-        }
-
-        public void Dispose()
-        {
-            SqliteConnection.ClearAllPools();
-            File.Delete(myPath);
-        }
+        public void Dispose() => mySource.Dispose();
 
         private static void WaitForLoad(GridDrilldownViewModelBase tab)
         {
@@ -47,11 +29,8 @@ namespace Backend.Tests.Drilldown
         [Fact]
         public void Drilldown_of_a_filtered_sum_shows_the_records_behind_it()
         {
-            var info = new AdoDataSourceInfo("Local");
-            info.AdoConnectionString.Value = "Data Source=" + myPath;
-            using (var dataSource = new SqliteDataSource(info, string.Empty))
+            using (var dataSource = mySource.Open())
             {
-                dataSource.Open();
                 var sum = new QueryInfo(QueryTypes.Sum, "Customer", "Balance");
                 sum.StringFilters.Add("City", "Paris");
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Telrirex.Browser.ViewModels;
 using Telrirex.Data;
@@ -53,7 +52,7 @@ namespace Telrirex.Browser.TopHat.ViewModels
             get => myCurrentDataSource;
             set
             {
-                if (Set(ref myCurrentDataSource, value))
+                if (SetProperty(ref myCurrentDataSource, value))
                 {
                     OnPropertyChanged(nameof(SchemaSets));
                     CurrentSchemaSet = value?.CurrentSchemaSet;
@@ -69,7 +68,7 @@ namespace Telrirex.Browser.TopHat.ViewModels
             get => myCurrentSchemaSet;
             set
             {
-                if (Set(ref myCurrentSchemaSet, value))
+                if (SetProperty(ref myCurrentSchemaSet, value))
                 {
                     LoadTables();
                 }
@@ -79,7 +78,7 @@ namespace Telrirex.Browser.TopHat.ViewModels
         public ObservableCollection<TableViewModel> Tables
         {
             get => myTables;
-            private set => Set(ref myTables, value);
+            private set => SetProperty(ref myTables, value);
         }
 
         /// <summary>
@@ -90,7 +89,7 @@ namespace Telrirex.Browser.TopHat.ViewModels
             get => myCurrentTable;
             set
             {
-                if (Set(ref myCurrentTable, value) && value != null)
+                if (SetProperty(ref myCurrentTable, value) && value != null)
                 {
                     LoadFields(value);
                 }
@@ -115,7 +114,7 @@ namespace Telrirex.Browser.TopHat.ViewModels
             get => myCurrentAction;
             set
             {
-                if (Set(ref myCurrentAction, value) && value != null)
+                if (SetProperty(ref myCurrentAction, value) && value != null)
                 {
                     bool records = value.Action == ActionTypes.Rows || value.Action == ActionTypes.Columns || value.Action == ActionTypes.Table;
                     CurrentDropResultType = DropResultTypes.First(type => type.DropResultType == (records ? Telrirex.Framework.DropResultTypes.Records : Telrirex.Framework.DropResultTypes.Values));
@@ -132,25 +131,25 @@ namespace Telrirex.Browser.TopHat.ViewModels
         public DropResultTypeViewModel CurrentDropResultType
         {
             get => myCurrentDropResultType;
-            set => Set(ref myCurrentDropResultType, value);
+            set => SetProperty(ref myCurrentDropResultType, value);
         }
 
         public object Details
         {
             get => myDetails;
-            set => Set(ref myDetails, value);
+            set => SetProperty(ref myDetails, value);
         }
 
         public bool IsBusy
         {
             get => myIsBusy;
-            private set => Set(ref myIsBusy, value);
+            private set => SetProperty(ref myIsBusy, value);
         }
 
         public bool IsLoadingFields
         {
             get => myIsLoadingFields;
-            private set => Set(ref myIsLoadingFields, value);
+            private set => SetProperty(ref myIsLoadingFields, value);
         }
 
         /// <summary>
@@ -159,19 +158,19 @@ namespace Telrirex.Browser.TopHat.ViewModels
         public bool IsDataSourceConnectionError
         {
             get => myIsDataSourceConnectionError;
-            private set => Set(ref myIsDataSourceConnectionError, value);
+            private set => SetProperty(ref myIsDataSourceConnectionError, value);
         }
 
         public bool FieldSelected
         {
             get => myFieldSelected;
-            set => Set(ref myFieldSelected, value);
+            set => SetProperty(ref myFieldSelected, value);
         }
 
         public bool DetailsOpen
         {
             get => myDetailsOpen;
-            private set => Set(ref myDetailsOpen, value);
+            private set => SetProperty(ref myDetailsOpen, value);
         }
 
         /// <summary>
@@ -183,25 +182,25 @@ namespace Telrirex.Browser.TopHat.ViewModels
         public bool ClosedSelectionMessage
         {
             get => myClosedSelectionMessage;
-            set => Set(ref myClosedSelectionMessage, value);
+            set => SetProperty(ref myClosedSelectionMessage, value);
         }
 
         public bool ChildNodeSelected
         {
             get => myChildNodeSelected;
-            set => Set(ref myChildNodeSelected, value);
+            set => SetProperty(ref myChildNodeSelected, value);
         }
 
         public bool ParentNodeSelected
         {
             get => myParentNodeSelected;
-            set => Set(ref myParentNodeSelected, value);
+            set => SetProperty(ref myParentNodeSelected, value);
         }
 
         public int SelectedFieldCount
         {
             get => mySelectedFieldCount;
-            set => Set(ref mySelectedFieldCount, value);
+            set => SetProperty(ref mySelectedFieldCount, value);
         }
 
         /// <summary>
@@ -275,7 +274,7 @@ namespace Telrirex.Browser.TopHat.ViewModels
         /// <summary>
         /// Lists the tables of the schema set in the open data source, by display name.
         /// </summary>
-        internal void LoadTables(IJetDataSource dataSource, string schemaSetName)
+        private void LoadTables(IJetDataSource dataSource, string schemaSetName)
         {
             if (dataSource.Info.SupportsCompanies)
             {
@@ -334,18 +333,6 @@ namespace Telrirex.Browser.TopHat.ViewModels
             {
                 IsLoadingFields = false;
             }
-        }
-
-        private bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<T>.Default.Equals(field, value))
-            {
-                return false;
-            }
-
-            field = value;
-            OnPropertyChanged(propertyName);
-            return true;
         }
     }
 }
