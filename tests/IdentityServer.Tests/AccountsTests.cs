@@ -25,7 +25,7 @@ namespace IdentityServer.Tests
         }
 
         [Fact]
-        public async Task LoginOfAnAccountServiceUserReturnsToTheAccountsPageAndAWrongPasswordIsRefused()
+        public async Task LoginOfAnAccountServiceUserReturnsToTheAccountsPageAWrongPasswordIsRefusedAndLogoutReturnsToTheRoot()
         {
             var client = myFactory.CreateClient();
             var refused = await SignInAsync(client, "wrong");
@@ -36,6 +36,9 @@ namespace IdentityServer.Tests
             Assert.True(accounts.StatusCode == HttpStatusCode.OK, accounts.RequestMessage.RequestUri + " " + accounts.StatusCode + " " + await accounts.Content.ReadAsStringAsync());
             Assert.Equal("/identity/accounts", accounts.RequestMessage.RequestUri.AbsolutePath, ignoreCase: true);
             Assert.Contains("Signed in as Alice Admin", await accounts.Content.ReadAsStringAsync());
+
+            var logout = await client.GetAsync("account/logout");
+            Assert.Equal("/", logout.RequestMessage.RequestUri.AbsolutePath);
         }
 
         [Fact]

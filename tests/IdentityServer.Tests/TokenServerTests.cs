@@ -30,24 +30,6 @@ namespace IdentityServer.Tests
             Assert.Equal(authority + "/api/token/issue", (string)document["impersonate_endpoint"]);
         }
 
-        // The accounts admin pages sign in through this server: the challenge goes to the authorize
-        // endpoint, which sends the browser on to the login page with the request as its return URL.
-        [Fact]
-        public async Task AccountsPagesLeadToTheLoginFormAndLogoutReturnsToTheRoot()
-        {
-            var response = await myClient.GetAsync("accounts");
-            string page = await response.Content.ReadAsStringAsync();
-
-            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-            Assert.Contains("/identity/account/login", response.RequestMessage.RequestUri.AbsolutePath, System.StringComparison.OrdinalIgnoreCase);
-            Assert.Contains("name=\"Username\"", page);
-            Assert.Contains("name=\"Password\"", page);
-            Assert.Contains("connect/authorize/callback", WebUtility.HtmlDecode(page));
-
-            var logout = await myClient.GetAsync("account/logout");
-            Assert.Equal("/", logout.RequestMessage.RequestUri.AbsolutePath);
-        }
-
         // The web app (056) sends its sign-in here as Web.config's client with its OWIN start-up's request;
         // a client the server doesn't know gets the error page.
         [Fact]

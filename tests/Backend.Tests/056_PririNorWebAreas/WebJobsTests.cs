@@ -139,6 +139,7 @@ namespace Backend.Tests.WebAreas
             var dataSources = new PririNor.Web.Areas.DataSources.Controllers.DataSourceController();
             var settings = new PririNor.Web.Areas.Settings.Controllers.SettingController();
             var reports = new PririNor.Web.Areas.Reports.Controllers.ReportController();
+            var reportsApp = new PririNor.Web.Areas.ReportsApp.Controllers.ReportController();
             var jobs = new (Controller, Action)[]
             {
                 (budgets, () => budgets.ReadBudgets("2025")),
@@ -146,6 +147,7 @@ namespace Backend.Tests.WebAreas
                 (dataSources, () => dataSources.DeleteDataSources(new long[] { 1 })),
                 (settings, () => settings.SendTestEmail("me@example.test", new PririNor.Web.Areas.Settings.Models.EmailSettingsViewModel("Email"))),
                 (reports, () => reports.RunReports(new[] { Guid.NewGuid() })),
+                (reportsApp, () => reportsApp.ReportsGrid(new Telrirex.Services.Shared.Web.DataRequest(), null)),
             };
             foreach (var (controller, job) in jobs)
             {
@@ -154,7 +156,10 @@ namespace Backend.Tests.WebAreas
                 var context = Context("/", ajax: true);
                 var exceptionContext = new ExceptionContext(new ControllerContext(context.Object, new RouteData(), controller), exception);
                 ((IExceptionFilter)controller).OnException(exceptionContext);
+                Assert.True(exceptionContext.ExceptionHandled);
                 Assert.Equal(400, context.Object.Response.StatusCode);
+                var data = ((JsonResult)exceptionContext.Result).Data;
+                Assert.Equal(exception.GetType().Name, data.GetType().GetProperty("exceptionType").GetValue(data));
             }
         }
 

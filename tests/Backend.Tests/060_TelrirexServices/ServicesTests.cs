@@ -32,15 +32,6 @@ namespace Backend.Tests.ServicesPart
     [Collection("ServiceSettings.config")]
     public class ServicesTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private class AccountsProvider : System.ServiceModel.Dispatcher.IInstanceProvider
         {
             public static readonly InMemoryAccounts Store = new InMemoryAccounts();
@@ -53,7 +44,7 @@ namespace Backend.Tests.ServicesPart
         [Fact]
         public void Accounts_api_answers_json_and_an_accounts_error_as_400_with_its_code()
         {
-            string address = $"http://127.0.0.1:{FreePort()}/Jet.Services/AccountsApi/";
+            string address = $"http://127.0.0.1:{AccountServiceClientTests.FreePort()}/Jet.Services/AccountsApi/";
             ServiceHost host = new ServiceHostBuilder<AccountsApi>(new[] { new Uri(address) })
                 .ConfigureContract<IAccountsApi>(c => c["v1.0"] = new WebHttpBinding())
                 .AddServiceBehavior(new JetWebServiceBehavior<AccountsProvider>())

@@ -3,10 +3,10 @@ using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
+using Backend.Tests.BelviDor;
 using GartaDex;
 using Telrirex.Services.Client;
 using Telrirex.Services.Client.Clients;
@@ -23,15 +23,6 @@ namespace Backend.Tests.ServicesClientPart
     [Collection("ServiceSettings.config")]
     public class ServicesClientTests
     {
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static string Jwt(string subject, int minutes) =>
             new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken("test", "jst",
                 new[] { new System.Security.Claims.Claim("sub", subject), new System.Security.Claims.Claim(JetClaimTypes.Group, "Finance") },
@@ -49,7 +40,7 @@ namespace Backend.Tests.ServicesClientPart
         // service on http, addressed as the 061 providers address it (with a trailing slash).
         private static ServiceHost Host<TService, TContract>(out EndpointAddress address) where TService : TContract
         {
-            var baseAddress = $"http://127.0.0.1:{FreePort()}/Jet.Services/{typeof(TService).Name}/";
+            var baseAddress = $"http://127.0.0.1:{AccountServiceClientTests.FreePort()}/Jet.Services/{typeof(TService).Name}/";
             var host = new ServiceHostBuilder<TService>(new[] { new Uri(baseAddress) }).ConfigureContract<TContract>(c => c["v1.0"] = new BasicHttpBinding()).Build();
             host.Open();
             address = new EndpointAddress(baseAddress + "v1.0/");
@@ -98,7 +89,7 @@ namespace Backend.Tests.ServicesClientPart
         public void Unreachable_service_gives_a_BelroTia_error_and_an_aborted_client()
         {
             var client = new SystemServiceClient(new IMessageHeaderProvider[0], new BasicHttpBinding { SendTimeout = TimeSpan.FromSeconds(10) },
-                new EndpointAddress($"http://127.0.0.1:{FreePort()}/Jet.Services/SystemService/v1.0/"));
+                new EndpointAddress($"http://127.0.0.1:{AccountServiceClientTests.FreePort()}/Jet.Services/SystemService/v1.0/"));
 
             var error = Assert.Throws<BelroTiaException>(() => client.TestServiceConnection());
 
@@ -131,7 +122,7 @@ namespace Backend.Tests.ServicesClientPart
 
             public TokenServer()
             {
-                HubUri = $"http://127.0.0.1:{FreePort()}/";
+                HubUri = $"http://127.0.0.1:{AccountServiceClientTests.FreePort()}/";
                 myListener.Prefixes.Add(HubUri);
                 myListener.Start();
                 new Thread(Serve) { IsBackground = true }.Start();
