@@ -1,9 +1,7 @@
 using System.Collections.Generic;
-using System.Data;
-using System.Linq;
 using System.Reflection;
+using GartaDex;
 using GartaDex.Resources;
-using Microsoft.AnalysisServices.AdomdClient;
 using Telrirex.Data.Shared.Cubes;
 
 namespace Telrirex.DataSourceSettings.ViewModels
@@ -34,16 +32,13 @@ namespace Telrirex.DataSourceSettings.ViewModels
         }
 
         /// <summary>
-        /// The catalogs (databases) of the configured Analysis Services server.
+        /// The catalogs (databases) of the configured Analysis Services server, signed in as the
+        /// authentication page says.
         /// </summary>
         private IEnumerable<string> GetDatabases()
         {
-            using (var connection = new AdomdConnection("Data Source=" + Info.Server.Value))
-            {
-                connection.Open();
-                return connection.GetSchemaDataSet("DBSCHEMA_CATALOGS", null).Tables[0].Rows
-                    .Cast<DataRow>().Select(row => (string)row["CATALOG_NAME"]).ToList();
-            }
+            return DatabaseUtility.GetCubeDatabases(Info.Server.Value, Info.AuthenticationType.Value == CubeAuthenticationType.WindowsCurrentUser,
+                Info.Domain.Value, Info.UserId.Value, Info.Password.Value);
         }
     }
 }

@@ -176,7 +176,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                 case UserTypes.Designer:
                 case UserTypes.Viewer:
                     // Designer and Viewer both count as licensed; an expiring professional license
-                    // maps to Marketplace. Every other user type is NotLicensed.
+                    // maps to Expiring. Every other user type is NotLicensed.
                     return LicenseManager.Instance.IsJetProfessionalExpiring() ? LicenseType.Expiring : LicenseType.Licensed;
 
                 default:
@@ -393,7 +393,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     }
 
                     return true;
-                } );
+                }, null );
             }
         }
 

@@ -28,25 +28,5 @@ namespace Telrirex.Settings.ViewModels
                 OnPropertyChanged(nameof(UseCentralizedSettings));
             }
         }
-
-        public string ConfigurationServiceServer
-        {
-            get => JetSettings.Instance.ConfigurationServiceServer;
-            set
-            {
-                JetSettings.Instance.ConfigurationServiceServer = value;
-                OnPropertyChanged(nameof(ConfigurationServiceServer));
-            }
-        }
-
-        public int ConfigurationServicePort
-        {
-            get => JetSettings.Instance.ConfigurationServicePort;
-            set
-            {
-                JetSettings.Instance.ConfigurationServicePort = value;
-                OnPropertyChanged(nameof(ConfigurationServicePort));
-            }
-        }
     }
 }
