@@ -227,7 +227,7 @@ namespace Telrirex
             // it. Its page loads the assistant's script and calls back into Bridge.
             var pane = new PaneAiAssist();
             pane.Init("bridge", JetAddIn.Instance.AiConfigurationUrl, new Bridge());
-            AiAssistManager.SetAIPane(new CustomTaskPane(StringResources.LineosCaption, pane), pane);
+            AiAssistManager.SetAIPane(CustomTaskPaneFactory.CreateCustomTaskPane(pane, StringResources.LineosCaption), pane);
         }
 
     }

@@ -120,17 +120,36 @@ namespace ExcelDna.Integration.CustomUI
     /// <summary>
     /// A task pane beside the workbook window holding a user control.
     /// </summary>
-    public class CustomTaskPane
+    public interface CustomTaskPane
     {
-        public CustomTaskPane(string title, object contentControl)
+        bool Visible { get; set; }
+    }
+
+    /// <summary>
+    /// Makes the task panes.
+    /// </summary>
+    public static class CustomTaskPaneFactory
+    {
+        public static CustomTaskPane CreateCustomTaskPane(object control, string title)
         {
+            return new InMemoryTaskPane(control, title);
+        }
+    }
+
+    /// <summary>
+    /// There is no Excel window here, so a pane is only its control, its title and whether it shows.
+    /// </summary>
+    internal class InMemoryTaskPane : CustomTaskPane
+    {
+        public InMemoryTaskPane(object control, string title)
+        {
+            Control = control;
             Title = title;
-            ContentControl = contentControl;
         }
 
-        public string Title { get; }
+        public object Control { get; }
 
-        public object ContentControl { get; }
+        public string Title { get; }
 
         public bool Visible { get; set; }
     }

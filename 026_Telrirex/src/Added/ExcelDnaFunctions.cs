@@ -147,9 +147,10 @@ namespace Telrirex
                     case "QuoteMenu":
                     case "QuoteLarge":
                     case "QuoteGlobal":
+                    case "Unquote":
                         using (var cell = ExcelContext.Instance.Application.ActiveCell)
                         {
-                            if (tag == "QuoteGlobal") cell?.QuoteFormulaGlobal(); else cell?.QuoteFormulaLocal();
+                            if (tag == "QuoteGlobal") cell?.QuoteFormulaGlobal(); else if (tag == "Unquote") cell?.UnquoteFormula(); else cell?.QuoteFormulaLocal();
                         }
                         break;
                     case "Unlock":

@@ -126,6 +126,27 @@ namespace Backend.Tests.AddIn
         }
 
         /// <summary>
+        /// Quote (local, or global inside the Local tag) turns the active cell's formula into its
+        /// text; Unquote turns that text back into the formula, which computes again.
+        /// </summary>
+        [Fact]
+        public void The_Unquote_button_turns_a_quoted_formula_back_into_a_working_formula()
+        {
+            var cell = mySheet.Cell(3, 2);
+            cell.Activate();
+            foreach (var quote in new[] { "QuoteMenu", "QuoteGlobal" })
+            {
+                cell.Formula = "=\"North\"";
+                myRibbon.ButtonClick(Find(quote));
+                Assert.Equal(quote == "QuoteGlobal" ? "=Local(\"North\")" : "=\"North\"", cell.Value);
+
+                myRibbon.ButtonClick(Find("Unquote"));
+                Assert.Equal("=\"North\"", cell.FormulaString);
+                Assert.Equal("North", cell.Value);
+            }
+        }
+
+        /// <summary>
         /// ReportManager's constructor hands ProgressManager (WPF) to the batch run, so the test
         /// makes the object without it and calls the step that expands one NL("Table") cell.
         /// Fetching the table's records needs a data source and reports progress (WPF): this
