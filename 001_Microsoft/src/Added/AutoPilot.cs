@@ -34,7 +34,10 @@ namespace Telrirex.AutoPilot {
 
             JetDataSourceSettings.DataSources.Reload();
             AutoPilotProgram.Log("Running report: " + command.InputPath);
-            var converted = CreateApplication(File.ReadAllBytes(command.InputPath)).ConvertReport(CancellationToken.None);
+            // The engine matches option values by id: a first conversion counts the options, the second gives each its own.
+            var workbook = File.ReadAllBytes(command.InputPath);
+            var count = CreateApplication(workbook).ConvertReport(CancellationToken.None).ReportOptions.Count();
+            var converted = CreateApplication(workbook, Enumerable.Range(0, count).Select(i => Guid.NewGuid()).ToArray()).ConvertReport(CancellationToken.None);
             if (converted.Error != null) {
                 throw converted.Error.Deserialize();
             }
@@ -70,11 +73,11 @@ namespace Telrirex.AutoPilot {
             return Directory.Exists(command.OutputPath) ? Path.Combine(command.OutputPath, Path.GetFileName(command.InputPath)) : command.OutputPath;
         }
 
-        private static NimbusApplication CreateApplication(byte[] workbook) {
+        private static NimbusApplication CreateApplication(byte[] workbook, Guid[] reportOptionIds = null) {
             var dataSources = JetDataSourceSettings.DataSources.Select(d => d.ToSettings()).ToArray();
             var defaultName = dataSources.Length > 0 ? JetDataSourceSettings.DataSources.Default?.Name : null;
             return new NimbusApplication(new NimbusApplicationArgs(CultureInfo.CurrentCulture.LCID, defaultName ?? string.Empty, null, dataSources, workbook,
-                                                                   Guid.NewGuid(), null, null, 0, Guid.Empty, false, Guid.Empty));
+                                                                   Guid.NewGuid(), reportOptionIds, null, 0, Guid.Empty, false, Guid.Empty));
         }
 
         private static void SendMail(AutoPilotCommand command, string outputPath) {

@@ -45,7 +45,7 @@ namespace Backend.Tests.AutoPilot
         }
 
         [Fact]
-        public void A_workbook_runs_with_the_option_given_to_its_output_and_the_run_is_logged()
+        public void A_workbook_runs_with_the_option_given_and_the_others_default_to_its_output_and_the_run_is_logged()
         {
             // Relative: on Unix an absolute path starts with the switch character.
             var name = "AutoPilot" + Guid.NewGuid().ToString("N");
@@ -54,12 +54,16 @@ namespace Backend.Tests.AutoPilot
                 ExcelWorksheet sales = package.Workbook.Worksheets.Add("Sales");
                 sales.Cells["B2"].Value = 5;
                 sales.Cells["C2"].Formula = "B2*Options!C2";
+                sales.Cells["D2"].Formula = "Options!C3&C2";
                 ExcelWorksheet options = package.Workbook.Worksheets.Add("Options");
                 options.Cells["B1"].Value = "Title";
                 options.Cells["C1"].Value = "Value";
                 options.Cells["A2"].Value = "Option";
                 options.Cells["B2"].Value = "Rate";
                 options.Cells["C2"].Value = 2;
+                options.Cells["A3"].Value = "Option";
+                options.Cells["B3"].Value = "Region";
+                options.Cells["C3"].Value = "North";
                 package.SaveAs(new FileInfo(name + ".xlsx"));
             }
 
@@ -71,7 +75,11 @@ namespace Backend.Tests.AutoPilot
 
                 using (var output = new ExcelPackage(new FileInfo(name + "-out.xlsx")))
                 {
+                    // Each option holds its own value: Rate the one given, Region its default.
+                    Assert.Equal(3d, Convert.ToDouble(output.Workbook.Worksheets["Options"].Cells["C2"].Value));
+                    Assert.Equal("North", output.Workbook.Worksheets["Options"].Cells["C3"].Value);
                     Assert.Equal(15d, Convert.ToDouble(output.Workbook.Worksheets["Sales"].Cells["C2"].Value));
+                    Assert.Equal("North15", output.Workbook.Worksheets["Sales"].Cells["D2"].Value);
                 }
                 Assert.Contains("Report saved: " + name + "-out.xlsx", File.ReadAllText(Directory.GetFiles(name).Single()));
             }
