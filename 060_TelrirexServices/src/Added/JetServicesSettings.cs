@@ -115,20 +115,13 @@ namespace Telrirex.Services
         }
 
         /// <summary>
-        /// The account signed in for mail, and the application's token cache (MSAL's, Base64).
+        /// The account signed in for mail.
         /// </summary>
         [UserScopedSetting, DefaultSettingValue("")]
         public string M365AccountId
         {
             get { return (string)this[nameof(M365AccountId)]; }
             set { this[nameof(M365AccountId)] = value; }
-        }
-
-        [UserScopedSetting, DefaultSettingValue("")]
-        public string M365TokenCache
-        {
-            get { return (string)this[nameof(M365TokenCache)]; }
-            set { this[nameof(M365TokenCache)] = value; }
         }
     }
 }

@@ -7,7 +7,10 @@ using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using BelviDor.Database.Entities;
-using Microsoft.Identity.Client;
+using GartaDex;
+using Telrirex.Data.Shared;
+using Telrirex.Data.Shared.Nav;
+using Telrirex.Data.Shared.Wrappers;
 using Telrirex.Services.Shared;
 using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Shared.Models.Email;
@@ -71,6 +74,12 @@ namespace Telrirex.Services
         private static readonly string[] MailScopes = { "mail.send.shared" };
 
         /// <summary>
+        /// The provider of the last mail sign-in, kept until sign-out: for Caller.Bi the provider's token
+        /// cache lasts one MSAL call, so the test mails use the token that it holds from the sign-in.
+        /// </summary>
+        private static Office365AuthenticationProvider myMailProvider;
+
+        /// <summary>
         /// Exchanges the code of an administrator's Microsoft 365 sign-in (to the mail application saved with
         /// the SMTP settings) for a token; the signed-in account then sends the service's Microsoft 365 mail.
         /// </summary>
@@ -80,15 +89,21 @@ namespace Telrirex.Services
             using (var entities = new JetServiceEntities(ServiceSettings.Instance.GetEntityConnectionString()))
             {
                 new AuthorizationManager(GetClaimsPrincipal(), entities).AuthorizeAdmin();
-                AuthenticationResult result;
+                IAuthenticationResultWrapper result;
                 try
                 {
-                    result = GetMailApplication().AcquireTokenByAuthorizationCode(MailScopes, authCode).ExecuteAsync().GetAwaiter().GetResult();
+                    myMailProvider = GetMailProvider();
+                    result = myMailProvider.GetMicrosoft365AccessToken(authCode, MailScopes);
                 }
-                catch (Exception ex) when (ex is MsalException || ex is ArgumentException)
+                catch (NavWebServiceOffice365AuthCodeToAccessTokenException ex)
                 {
                     ServiceLogger.LogException(ex, ClassName, "ProcessAuthorizationCodeForEmail");
                     throw new FaultException<Office365AuthCodeToAccessTokenFault>(new Office365AuthCodeToAccessTokenFault());
+                }
+
+                if (result == null)
+                {
+                    return false;
                 }
 
                 JetServicesSettings.Instance.M365AccountId = result.Account.HomeAccountId.Identifier;
@@ -109,8 +124,13 @@ namespace Telrirex.Services
                 new AuthorizationManager(GetClaimsPrincipal(), entities).AuthorizeAdmin();
                 try
                 {
-                    IConfidentialClientApplication application = GetMailApplication();
-                    AuthenticationResult token = application.AcquireTokenSilent(MailScopes, application.GetAccountAsync(JetServicesSettings.Instance.M365AccountId).GetAwaiter().GetResult()).ExecuteAsync().GetAwaiter().GetResult();
+                    Office365AuthenticationProvider provider = myMailProvider ?? GetMailProvider();
+                    IAuthenticationResultWrapper token = provider.AuthenticationResult?.ExpiresOn > DateTimeOffset.UtcNow.AddMinutes(1) ? provider.AuthenticationResult : provider.GetMicrosoft365AccessToken(string.Empty, MailScopes);
+                    if (token == null)
+                    {
+                        return false;
+                    }
+
                     var sender = new EmailConfiguration.EmailAddress { Address = JetServicesSettings.Instance.M365SenderEmail, Name = JetServicesSettings.Instance.M365SenderEmail };
                     var message = new EmailConfiguration.M365EmailMessage
                     {
@@ -141,7 +161,7 @@ namespace Telrirex.Services
         }
 
         /// <summary>
-        /// Removes the signed-in mail account from the token cache; false when none is signed in.
+        /// Signs the mail account out through the provider and forgets it; false when none is signed in.
         /// </summary>
         public bool SignOutOfMicrosoft365Email()
         {
@@ -154,13 +174,8 @@ namespace Telrirex.Services
                     return false;
                 }
 
-                IConfidentialClientApplication application = GetMailApplication();
-                IAccount account = application.GetAccountAsync(JetServicesSettings.Instance.M365AccountId).GetAwaiter().GetResult();
-                if (account != null)
-                {
-                    application.RemoveAsync(account).GetAwaiter().GetResult();
-                }
-
+                (myMailProvider ?? GetMailProvider()).SignOut(JetServicesSettings.Instance.M365AccountId);
+                myMailProvider = null;
                 JetServicesSettings.Instance.M365AccountId = string.Empty;
                 JetServicesSettings.Instance.Save();
                 return true;
@@ -168,26 +183,24 @@ namespace Telrirex.Services
         }
 
         /// <summary>
-        /// The mail application saved with the SMTP settings, its token cache kept in the service settings.
+        /// The product's Microsoft 365 sign-in for the mail application saved with the SMTP settings; the
+        /// provider decrypts the secret that it is given (null when none is saved).
         /// </summary>
-        private static IConfidentialClientApplication GetMailApplication()
+        private static Office365AuthenticationProvider GetMailProvider()
         {
             JetServicesSettings settings = JetServicesSettings.Instance;
-            IConfidentialClientApplication application = ConfidentialClientApplicationBuilder.Create(settings.M365ClientID)
-                .WithClientSecret(new SmtpSettings(null, null, null, settings.M365Secret).GetDecryptedO365Secret())
-                .WithTenantId(settings.M365TenantID)
-                .WithRedirectUri(settings.M365RedirectURI)
-                .Build();
-            application.UserTokenCache.SetBeforeAccess(args => args.TokenCache.DeserializeMsalV3(string.IsNullOrEmpty(settings.M365TokenCache) ? null : Convert.FromBase64String(settings.M365TokenCache)));
-            application.UserTokenCache.SetAfterAccess(args =>
-            {
-                if (args.HasStateChanged)
-                {
-                    settings.M365TokenCache = Convert.ToBase64String(args.TokenCache.SerializeMsalV3());
-                    settings.Save();
-                }
-            });
-            return application;
+            return new Office365AuthenticationProvider(
+                () => NavWebServiceAuthenticationType.Office365,
+                () => settings.M365SenderEmail,
+                () => string.Empty,
+                () => settings.M365TenantID,
+                () => string.Empty,
+                () => settings.M365ClientID,
+                () => settings.M365TenantID,
+                false, Caller.Bi,
+                () => string.IsNullOrEmpty(settings.M365Secret) ? null : settings.M365Secret,
+                () => settings.M365AccountId,
+                () => settings.M365RedirectURI);
         }
     }
 }
