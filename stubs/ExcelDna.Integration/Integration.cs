@@ -132,25 +132,15 @@ namespace ExcelDna.Integration.CustomUI
     {
         public static CustomTaskPane CreateCustomTaskPane(object control, string title)
         {
-            return new InMemoryTaskPane(control, title);
+            return new InMemoryTaskPane();
         }
     }
 
     /// <summary>
-    /// There is no Excel window here, so a pane is only its control, its title and whether it shows.
+    /// There is no Excel window here, so a pane is only whether it shows.
     /// </summary>
     internal class InMemoryTaskPane : CustomTaskPane
     {
-        public InMemoryTaskPane(object control, string title)
-        {
-            Control = control;
-            Title = title;
-        }
-
-        public object Control { get; }
-
-        public string Title { get; }
-
         public bool Visible { get; set; }
     }
 }

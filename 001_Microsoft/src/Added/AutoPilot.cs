@@ -36,7 +36,7 @@ namespace Telrirex.AutoPilot {
             AutoPilotProgram.Log("Running report: " + command.InputPath);
             // The engine matches option values by id: a first conversion counts the options, the second gives each its own.
             var workbook = File.ReadAllBytes(command.InputPath);
-            var count = CreateApplication(workbook).ConvertReport(CancellationToken.None).ReportOptions.Count();
+            var count = CreateApplication(workbook).ConvertReport(CancellationToken.None).ReportOptions?.Count() ?? 0;
             var converted = CreateApplication(workbook, Enumerable.Range(0, count).Select(i => Guid.NewGuid()).ToArray()).ConvertReport(CancellationToken.None);
             if (converted.Error != null) {
                 throw converted.Error.Deserialize();
