@@ -64,7 +64,6 @@ namespace BelviDor.Database.Entities
         public virtual DbSet<ScheduledTaskReportOption> ScheduledTaskReportOptions { get; set; }
         public virtual DbSet<FolderEntity> FolderEntities { get; set; }
         public virtual DbSet<CustomInstaller> CustomInstallers { get; set; }
-        public virtual DbSet<PlatformConnector> PlatformConnectors { get; set; }
         public virtual DbSet<ReportRunOutput> ReportRunOutputs { get; set; }
         public virtual DbSet<ReportVersionTemplate> ReportVersionTemplates { get; set; }
         public virtual DbSet<BudgetEntity> BudgetEntities { get; set; }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.ServiceModel;
 using BelviDor.Database.Entities;
 using GartaDex;
@@ -20,6 +19,11 @@ namespace Telrirex.Services
     {
         private const string DataSourceFormatString = "Data Source ID: {0}";
         private const string UserFormatString = "User ID: {0}";
+
+        /// <summary>
+        /// Connector codes of the licence last synchronized by a client; kept while the service runs.
+        /// </summary>
+        private static List<string> mySynchronizedConnectors = new List<string>();
 
         public void AuthenticateBcDataSource(long dataSourceId, UserCredentials userCredentials)
         {
@@ -89,14 +93,12 @@ namespace Telrirex.Services
         {
             using (new TraceActivity("SynchronizeConnectors", ClassName, "SynchronizeConnectors"))
             {
-                // The connector codes of the licence last synchronized by a client replace the stored ones.
                 using (var entities = new JetServiceEntities(ServiceSettings.Instance.GetEntityConnectionString()))
                 {
                     new AuthorizationManager(GetClaimsPrincipal(), entities);
-                    entities.PlatformConnectors.RemoveRange(entities.PlatformConnectors);
-                    entities.PlatformConnectors.AddRange((connectors ?? new List<string>()).Distinct().Select(code => new PlatformConnector { Code = code }));
-                    entities.SaveChanges();
                 }
+
+                mySynchronizedConnectors = new List<string>(connectors ?? new List<string>());
             }
         }
 
@@ -107,13 +109,13 @@ namespace Telrirex.Services
         {
             using (new TraceActivity("RetrieveConnectors", ClassName, "RetrieveConnectors"))
             {
-                var connectors = new PlatformConnectorHelper();
                 using (var entities = new JetServiceEntities(ServiceSettings.Instance.GetEntityConnectionString()))
                 {
                     new AuthorizationManager(GetClaimsPrincipal(), entities);
-                    connectors.MapSKUs(entities.PlatformConnectors.Select(c => c.Code).ToList());
                 }
 
+                var connectors = new PlatformConnectorHelper();
+                connectors.MapSKUs(mySynchronizedConnectors);
                 return connectors;
             }
         }

@@ -23,7 +23,7 @@ namespace BelviDor.Database
         /// <summary>
         /// The schema version of the database this method expects.
         /// </summary>
-        public static readonly Version SchemaVersion = new Version(2, 10, 2);
+        public static readonly Version SchemaVersion = new Version(2, 10, 1);
 
         /// <summary>
         /// One step of the schema upgrade: the target version it brings the database to, and the
@@ -72,10 +72,9 @@ namespace BelviDor.Database
                 yield return new SchemaUpgradePackage(new Version(2, 9, 0), "SchemaUpdate_2_9_0");
                 yield return new SchemaUpgradePackage(new Version(2, 9, 1), "SchemaUpdate_2_9_1");
                 yield return new SchemaUpgradePackage(new Version(2, 10, 0), "SchemaUpdate_2_10_0");
-                // Both 2.10.1 step scripts run one after another under the same version check; the
-                // last entry should match SchemaVersion.
+                // The last entry should match SchemaVersion; both step scripts run one after
+                // another under the same version check.
                 yield return new SchemaUpgradePackage(new Version(2, 10, 1), "SchemaUpdate_2_10_1_Step1", "SchemaUpdate_2_10_1_Step2");
-                yield return new SchemaUpgradePackage(new Version(2, 10, 2), "SchemaUpdate_2_10_2");
             }
         } 
 
