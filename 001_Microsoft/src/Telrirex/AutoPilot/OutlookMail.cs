@@ -58,8 +58,8 @@ namespace Telrirex.AutoPilot {
         {
             if (MailItem == null) InitMailItem();
             if (MailItem != null && MailItem.Recipients != null)
-                foreach (Recipient recipient in MailItem.Recipients) {
-                    recipient.Delete();
+                for (int i = MailItem.Recipients.Count; i >= 1; i--) {
+                    ((Recipient)MailItem.Recipients[i]).Delete();
                 }
         }
 
