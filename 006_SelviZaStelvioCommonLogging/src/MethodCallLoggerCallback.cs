@@ -96,13 +96,28 @@ namespace SelviZa.Stelvio.Common.Logging
         {
             var propertyList = new Dictionary<string, object>();
 
-            // Only public instance properties are read; a getter that throws here aborts the log
-            // call, and an indexed property fails because GetValue gets no index.
+            // Only public instance properties are read; indexed properties and properties whose
+            // getter throws are left out of the log.
             foreach (PropertyInfo property in input.Target.GetType().GetProperties())
             {
+                if (property.GetIndexParameters().Length > 0)
+                {
+                    continue;
+                }
+
+                object value;
+                try
+                {
+                    value = property.GetValue(input.Target);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
+
                 // Adds each property under its name; a new property hiding an inherited one of the
                 // same name would make Add throw.
-                propertyList.Add(property.Name, property.GetValue(input.Target));
+                propertyList.Add(property.Name, value);
             }
 
             return propertyList;
