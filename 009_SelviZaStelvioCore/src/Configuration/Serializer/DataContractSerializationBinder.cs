@@ -42,20 +42,23 @@ namespace SelviZa.Stelvio.Core.Configuration.Serializer
             get
             {
                 // Assemblies loaded later are added by the AssemblyLoad handler. This check runs
-                // outside the lock, but LoadAssemblyContracts takes it and skips assemblies
-                // already present.
-                if (_assemblyContractsCache == null)
+                // under the lock, so other threads wait until the initial scan is complete, and
+                // LoadAssemblyContracts re-enters it and skips assemblies already present.
+                lock (_assemblyContractsCacheLock)
                 {
-                    _assemblyContractsCache = new CacheStore<AssemblyName, CacheStore<AssemblyTypeKey, (Type type, ContractInfo contractInfo)>>();
-                    var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies();
-
-                    foreach (var assembly in loadedAssemblies)
+                    if (_assemblyContractsCache == null)
                     {
-                        LoadAssemblyContracts(assembly);
-                    }
-                }
+                        _assemblyContractsCache = new CacheStore<AssemblyName, CacheStore<AssemblyTypeKey, (Type type, ContractInfo contractInfo)>>();
+                        var loadedAssemblies = AppDomain.CurrentDomain.GetAssemblies();
 
-                return _assemblyContractsCache;
+                        foreach (var assembly in loadedAssemblies)
+                        {
+                            LoadAssemblyContracts(assembly);
+                        }
+                    }
+
+                    return _assemblyContractsCache;
+                }
             }
         }
 
