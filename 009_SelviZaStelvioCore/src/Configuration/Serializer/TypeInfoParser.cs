@@ -207,6 +207,9 @@ namespace SelviZa.Stelvio.Core.Configuration.Serializer
                 }
             }
 
+            if (!end)
+                throw new FormatException("Missing ] in array suffix");
+
             return currentRank;
         }
 
@@ -340,9 +343,10 @@ namespace SelviZa.Stelvio.Core.Configuration.Serializer
                 }
             }
 
-            if (type.DeclaringType != null)
+            var declaringSource = typeInfo.IsArray ? type.GetElementType() : type;
+            if (declaringSource?.DeclaringType != null)
             {
-                foreach (var tuple2 in ZipTypeAndTypeInfo(type.DeclaringType, typeInfo.DeclaringType))
+                foreach (var tuple2 in ZipTypeAndTypeInfo(declaringSource.DeclaringType, typeInfo.DeclaringType))
                 {
                     yield return tuple2;
                 }
