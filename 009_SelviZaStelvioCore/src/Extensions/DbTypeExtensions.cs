@@ -29,9 +29,10 @@ namespace SelviZa.Stelvio.Core.Extensions
       {
          switch (dbType)
          {
-            // The fixed-length Unicode type StringFixedLength is not in this list, so it returns
-            // false.
+            // The fixed-length Unicode type StringFixedLength is in this list, so it returns
+            // true.
             case DbType.AnsiStringFixedLength:
+            case DbType.StringFixedLength:
             case DbType.AnsiString:
             case DbType.String:
                return true;
