@@ -22,7 +22,7 @@ namespace SelviZa.Stelvio.Core.IO
         {
             var file = FileSystem.File;
             // The original is moved aside first so the working file can take its name.
-            if (file.Exists(OriginalFile))
+            if (file.Exists(OriginalFile) && file.Exists(TempWorkingFile))
             {
                 TempBackupFile = GetTempFilePath(OriginalFile, BAK_FILE_SUFFIX);
                 file.Move(OriginalFile, TempBackupFile);
