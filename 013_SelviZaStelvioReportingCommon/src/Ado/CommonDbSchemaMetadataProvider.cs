@@ -30,8 +30,8 @@ namespace SelviZa.Stelvio.Reporting.Common.Ado
         /// <inheritdoc />
         public Task<DataTable> GetSchemaAsync(string collectionName, string[] restrictions, CancellationToken cancellationToken)
         {
-            // A new connection is made on each call and is neither opened nor disposed here, so
-            // GetSchema runs on whatever state the callback returns.
+            // A new connection is made on each call and is not opened here, so GetSchema runs on
+            // whatever state the callback returns; it is disposed once the schema has been read.
             var con = this.CreateConnectionCallback.Invoke();
 
             if (con == null)
@@ -40,24 +40,31 @@ namespace SelviZa.Stelvio.Reporting.Common.Ado
             }
 
             DataTable result;
-            // With no collection name, the connection's default GetSchema overload is used and the
-            // restrictions are ignored.
-            if (string.IsNullOrEmpty(collectionName))
+            try
             {
-                result = con.GetSchema();
-            }
-            else
-            {
-                // A null restrictions array picks the single-argument overload instead of passing
-                // null into the restricted one.
-                if (restrictions == null)
+                // With no collection name, the connection's default GetSchema overload is used and the
+                // restrictions are ignored.
+                if (string.IsNullOrEmpty(collectionName))
                 {
-                    result = con.GetSchema(collectionName);
+                    result = con.GetSchema();
                 }
                 else
                 {
-                    result = con.GetSchema(collectionName, restrictions);
+                    // A null restrictions array picks the single-argument overload instead of passing
+                    // null into the restricted one.
+                    if (restrictions == null)
+                    {
+                        result = con.GetSchema(collectionName);
+                    }
+                    else
+                    {
+                        result = con.GetSchema(collectionName, restrictions);
+                    }
                 }
+            }
+            finally
+            {
+                con.Dispose();
             }
 
             // The work is done synchronously and the cancellation token is not observed; the Task
