@@ -28,6 +28,7 @@ namespace SelviZa.Stelvio.Reporting.Common.Grpc {
   public enum DataRowVersionEnum {
     [pbr::OriginalName("DataRowVersionEnum_ProtoDefault")] ProtoDefault = 0,
     [pbr::OriginalName("Original")] Original = 256,
+    [pbr::OriginalName("Current")] Current = 512,
     [pbr::OriginalName("Proposed")] Proposed = 1024,
     [pbr::OriginalName("Default")] Default = 1536,
   }
