@@ -102,7 +102,7 @@ namespace SelviZa.Stelvio.Reporting.Grpc.Common.Mappers
                         result = ((long)valueDescriptor.Value).ToString(valueDescriptor.Format);
                         break;
                     case "System.DateTime":
-                        result = ((DateTime)valueDescriptor.Value).ToString(valueDescriptor.Format);
+                        result = ((DateTime)valueDescriptor.Value).ToString(valueDescriptor.Format, CultureInfo.InvariantCulture);
                         break;
                     case "System.Boolean":
                         result = ((bool)valueDescriptor.Value).ToString(CultureInfo.InvariantCulture);
