@@ -92,10 +92,9 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
         }
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && !_disposed)
             {
-                // A second Dispose throws ObjectDisposedException instead of being ignored.
-                CheckDisposed();
+                // A second Dispose is ignored.
                 Close();
                 _disposed = true;
             }
