@@ -58,7 +58,12 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
             return dataTable.Rows.Count;
         }
 
-        public async Task<int> FillAsync(DataTable dataTable)
+        public Task<int> FillAsync(DataTable dataTable)
+        {
+            return FillAsync(dataTable, 0, 0);
+        }
+
+        private async Task<int> FillAsync(DataTable dataTable, int startRecord, int maxRecords)
         {
             using (var dataReader = await SelectCommand.ExecuteReaderAsync())
             {
@@ -68,22 +73,34 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
                 {
                     for (var i = 0; i < dataReader.FieldCount; i++)
                     {
-                        var dataColumn = new DataColumn(dataReader.GetName(i), dataReader.GetFieldType(i));
+                        var columnName = dataReader.GetName(i);
+                        var columnExists = dataTable.Columns.Contains(columnName);
+                        var dataColumn = columnExists ? dataTable.Columns[columnName] : new DataColumn(columnName, dataReader.GetFieldType(i));
                         // Columns are matched to schema rows by exact ordinal name; duplicate or
                         // missing names make Single throw.
                         var schemaRow = schemaTable.Single(dataRow => dataRow.Field<string>("ColumnName").Equals(dataColumn.ColumnName, StringComparison.Ordinal));
-                        // Key columns are marked unique as well, so a key column with repeated
-                        // values fails on load.
-                        dataColumn.Unique = schemaRow.Field<bool>("IsUnique") || schemaRow.Field<bool>("IsKey");
-                        dataTable.Columns.Add(dataColumn);
+                        // Key columns are constrained through the primary key rather than
+                        // individually.
+                        if (!columnExists)
+                        {
+                            dataColumn.Unique = schemaRow.Field<bool>("IsUnique");
+                            dataTable.Columns.Add(dataColumn);
+                        }
                         if (schemaRow.Field<bool>("IsKey"))
                         {
                             primaryKeyColumns.Add(dataColumn);
                         }
                     }
                     var values = new object[dataReader.FieldCount];
-                    while (dataReader.Read())
+                    var recordIndex = 0;
+                    var loadedRecords = 0;
+                    while ((maxRecords == 0 || loadedRecords < maxRecords) && dataReader.Read())
                     {
+                        if (recordIndex++ < startRecord)
+                        {
+                            continue;
+                        }
+                        loadedRecords++;
                         dataReader.GetValues(values);
                         // acceptChanges true leaves loaded rows Unchanged; with a primary key set,
                         // a matching row is updated in place.
@@ -113,8 +130,7 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
                 throw new ArgumentNullException(nameof(dataTables));
             }
 
-            // Only the first table is filled; startRecord and maxRecords are validated but do not
-            // limit the rows read.
+            // Only the first table is filled; startRecord and maxRecords limit the rows loaded.
             var table = dataTables?.FirstOrDefault();
             if (table == null)
             {
@@ -148,7 +164,7 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
             // deadlock on the caller's context.
             return AsyncContext.Run(() =>
             {
-                return FillAsync(table);
+                return FillAsync(table, startRecord, maxRecords);
             });
         }
     }
