@@ -64,9 +64,9 @@ namespace BelviDor.Accounts.Client
 
 			Response<int> result = await this.ExecuteAsync(query, errorHandler);
 
-			// Unlike the other reads, this does not check the response for null, so a null
-			// response throws NullReferenceException instead of returning zero.
-			return result.Data;
+			// Like the other reads, this checks the response for null, so a null
+			// response returns zero.
+			return result?.Data ?? 0;
 		}
 
 		/// <summary>
@@ -620,9 +620,8 @@ namespace BelviDor.Accounts.Client
 
 			var response = Execute(query, errorHandler);
 
-			// The response is not null-checked here, so a null response throws instead of
-			// returning null.
-			return response.Data;
+			// The response is null-checked here, so a null response returns null.
+			return response?.Data;
 		}
 
 		/// <summary>
