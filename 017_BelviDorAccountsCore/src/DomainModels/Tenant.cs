@@ -103,9 +103,11 @@ namespace BelviDor.Accounts.Core.DomainModels
         {
             var login = new Login(defaultLoginType, defaultLoginUsername);
 
-            // Matching uses Login.Equals, so for a Jet login the lookup also compares its null
-            // password and salt with the stored login's.
-            var existing = UserCollection.FirstOrDefault(u => u.LoginCollection.Contains(login));
+            // A Jet login matches by username alone, because a stored Jet login may carry a password
+            // and salt that this one lacks. Other types match by Login.Equals.
+            var existing = (defaultLoginType == AuthenticationType.Jet)
+                ? UserCollection.FirstOrDefault(u => u.LoginCollection.Any(l => l.UserName == login.UserName))
+                : UserCollection.FirstOrDefault(u => u.LoginCollection.Contains(login));
             if (existing != null)
             {
                 throw new DuplicateLoginException();
