@@ -69,9 +69,9 @@ namespace BelviDor.Shared.Client
             var urlBuilder = new StringBuilder(Url);
             urlBuilder.Append("?");
 
-            // Values are written with their ToString() as they stand.
+            // Names and values are written with their ToString(), URL-encoded.
             foreach (var kvp in QueryString)
-                urlBuilder.Append($"{kvp.Key}={kvp.Value}&");
+                urlBuilder.Append($"{Uri.EscapeDataString(kvp.Key)}={Uri.EscapeDataString($"{kvp.Value}")}&");
 
             urlBuilder.Length--;
             return urlBuilder.ToString();
