@@ -143,8 +143,15 @@ namespace Telrirex.GpUpdater
                             {
                                 // The same command object is reused for every batch of every view.
                                 // Only CommandText changes.
-                                AddView(viewPair.Value, connection, command);
-                                logItem.SetResult(LogItemResult.Success, string.Format(GpUpdaterResources.LogViewInstalledMessage, viewPair.Key));
+                                if (VerifyTables(viewPair.Value, connection))
+                                {
+                                    AddView(viewPair.Value, connection, command);
+                                    logItem.SetResult(LogItemResult.Success, string.Format(GpUpdaterResources.LogViewInstalledMessage, viewPair.Key));
+                                }
+                                else
+                                {
+                                    logItem.SetResult(LogItemResult.Warning, "Required tables are missing; the view was not installed.");
+                                }
                             }
                             catch (Exception exception)
                             {
@@ -164,8 +171,7 @@ namespace Telrirex.GpUpdater
 
         private void AddView(string view, SqlConnection connection, SqlCommand command)
         {
-            // If any listed table is missing, the view is skipped with no error, but it is still
-            // logged as installed.
+            // If any listed table is missing, the view is skipped with no error.
             if (VerifyTables(view, connection))
             {
                 var viewCommands = view.Split(new[] { ViewCommandSeparator }, StringSplitOptions.RemoveEmptyEntries);
