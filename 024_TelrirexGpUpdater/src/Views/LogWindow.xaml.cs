@@ -66,6 +66,10 @@ namespace Telrirex.GpUpdater.Views
 
             double newWidth = (LogTreeView.ActualWidth - leftPadding) - timeColumnWidth - 5;
             newWidth -= VerticalScrollBar.ActualWidth;
+            if (newWidth < 0)
+            {
+                newWidth = 0;
+            }
 
             HeaderGrid.ColumnDefinitions[0].Width = new GridLength(newWidth);
             foreach (var subItem in item.Items)
