@@ -124,7 +124,23 @@ namespace Telrirex.BatchExecution
         {
             // Because of operator precedence, when StartReference is present its hash is added and
             // EndReference is ignored; when it is null, only EndReference's hash is used.
-            return (Value?.GetHashCode() ?? 0) + StartReference?.GetHashCode() ?? EndReference?.GetHashCode() ?? 0;
+            return (GetValueHashCode(Value)) + StartReference?.GetHashCode() ?? EndReference?.GetHashCode() ?? 0;
+        }
+
+        private static int GetValueHashCode(object value)
+        {
+            if (value is IEnumerable<object> || value is Array)
+            {
+                var hash = 17;
+                foreach (var item in (IEnumerable)value)
+                {
+                    hash = unchecked(hash * 31 + (item?.GetHashCode() ?? 0));
+                }
+
+                return hash;
+            }
+
+            return value?.GetHashCode() ?? 0;
         }
     }
 }
