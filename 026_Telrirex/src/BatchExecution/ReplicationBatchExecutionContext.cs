@@ -242,10 +242,9 @@ namespace Telrirex.BatchExecution
         private void SetReportContextProperties()
         {
             this.Report = Current.Report;
-            // Copies the cache fields as they are now; if they are still null, each context fills
-            // its own cache.
-            this.mySheets = Current.mySheets;
-            this.myNames = Current.myNames;
+            // Shares the enclosing context's caches, loading them there first if still empty.
+            this.mySheets = Current.Sheets;
+            this.myNames = Current.Names;
         }
 
         public void Dispose()
