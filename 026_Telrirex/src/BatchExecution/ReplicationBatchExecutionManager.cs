@@ -609,15 +609,15 @@ namespace Telrirex.BatchExecution
 				List<object> queryResults = new List<object>();
 				// Once a parent query fails, every descendant is written as #VALUE! without
 				// running its queries.
-				queryExecutedSuccessfully = queryExecutedSuccessfully && TryExecuteQueries(queries, errorIndices, dataSourceName, companyName, out queryResults);
+				bool tokenQueryExecutedSuccessfully = queryExecutedSuccessfully && TryExecuteQueries(queries, errorIndices, dataSourceName, companyName, out queryResults);
 
-				if (queryExecutedSuccessfully && token.ReverseSign) { ReverseSigns(queryResults); }
+				if (tokenQueryExecutedSuccessfully && token.ReverseSign) { ReverseSigns(queryResults); }
 
-				InsertJetFunctionResults(token, queryResults, queryExecutedSuccessfully);
+				InsertJetFunctionResults(token, queryResults, tokenQueryExecutedSuccessfully);
 
 				// This token's results become the precedent values for its dependents, so the tree
 				// is filled top-down.
-				InsertJetFunctionValues(queryResults.ToArray(), token.Dependents, token.FunctionRange, queryExecutedSuccessfully);
+				InsertJetFunctionValues(queryResults.ToArray(), token.Dependents, token.FunctionRange, tokenQueryExecutedSuccessfully);
 			}
 		}
 
