@@ -517,6 +517,7 @@ namespace Telrirex.BatchExecution
                     return true;
             }
 
+            arg = null;
             return false;
         }
 
@@ -529,7 +530,7 @@ namespace Telrirex.BatchExecution
 
             if (dataSourceArgument != null)
             {
-                dataSource = dataSourceArgument.IsRange ? Convert.ToString(dataSourceArgument.RangeValue) : dataSourceArgument.Literal;
+                dataSource = dataSourceArgument.IsRange ? Convert.ToString(dataSourceArgument.RangeValue) : dataSourceArgument.Literal.Unquote();
             }
 
             var isGPDS = JetDataSourceSettings.DataSources[dataSource].IsGpDataSource;
