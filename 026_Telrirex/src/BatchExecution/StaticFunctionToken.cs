@@ -304,6 +304,11 @@ namespace Telrirex.BatchExecution
                     continue;
                 }
 
+                if (token.Arguments.Count <= argPos + 1 || token.Arguments[argPos + 1] == null)
+                {
+                    continue;
+                }
+
                 argument = token.Arguments[argPos + 1];
                 argString = GetValue(argument, functionCell);
 
@@ -664,7 +669,7 @@ namespace Telrirex.BatchExecution
 
         /// <summary>
         /// Only text, number and logical literals are accepted. double.TryParse here uses the
-        /// current culture; bool.TryParse accepts "TRUE" and "FALSE" in any case.
+        /// invariant culture; bool.TryParse accepts "TRUE" and "FALSE" in any case.
         /// </summary>
         private static bool TryParseLiteral(FunctionToken token, out object value)
         {
@@ -673,7 +678,7 @@ namespace Telrirex.BatchExecution
             {
                 value = token.Value;
             }
-            else if (token.Subtype == FunctionTokenSubtype.Number && double.TryParse(token.Value, out double parsedDouble))
+            else if (token.Subtype == FunctionTokenSubtype.Number && double.TryParse(token.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double parsedDouble))
             {
                 value = parsedDouble;
             }
