@@ -365,9 +365,9 @@ namespace Telrirex
                 // A startRow of -1 means the first function row. Any other value snaps to a
                 // function row found with closestBefore false.
                 startRow = GetClosestRow(rows, startRow, false, rows.First.Index);
-                // An endRow of -1 or 0 skips this check and is resolved below, where -1 means the
+                // An endRow of -1 skips the order check and is resolved below, where -1 means the
                 // last function row.
-                if (startRow > endRow && endRow > 0)
+                if (startRow == int.MaxValue || (startRow > endRow && endRow >= 0))
                 {
                     offset = Point.Empty;
                     address = string.Empty;
@@ -674,8 +674,7 @@ namespace Telrirex
                 !rows.Search(new Axis(row), closestBefore, out var lower))
             {
                 // With no neighbour on a forward search, the row lies past the last function row.
-                // int.MaxValue then makes the caller's start > end check fail whenever an end row
-                // above 0 is given.
+                // int.MaxValue then makes the caller return false.
                 if(lower == null && !closestBefore)
                 {
                     // We are outside the spreadsheet, so
@@ -737,7 +736,7 @@ namespace Telrirex
                 // We remove the selected cells, here axis represents a row.
                 for (int i = 0, j = 0; j < axis.Cells.Count && i < columns.Count; j++)
                 {
-                    if (axis.Cells[j].Column.Index == columns[i])
+                    if (columns.Contains(axis.Cells[j].Column.Index))
                     {
                         // Step j back so the cell that shifted into this slot is examined on the
                         // next pass.
@@ -803,7 +802,7 @@ namespace Telrirex
                 // We remove the selected cells, here axis represents a column.
                 for (int i = 0, j = 0; j < axis.Cells.Count && i < rows.Count; j++)
                 {
-                    if (axis.Cells[j].Row.Index == rows[i])
+                    if (rows.Contains(axis.Cells[j].Row.Index))
                     {
                         axis.Cells.RemoveAt(j--);
                         i++;
