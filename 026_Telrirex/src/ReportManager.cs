@@ -271,10 +271,10 @@ namespace Telrirex
                     // Replace function token cells with their results
                     foreach (var location in ReportRunContext.Current.JetFunctions.GetJetFunctionLocations(sheetName, startRow, endRow))
                     {
-                        // Function locations are absolute sheet coordinates; subtracting the used
-                        // range's top-left gives zero-based array indexes. For example, a function
-                        // at column 5, row 10 in a range whose top-left is column 2, row 8 maps to
-                        // [2, 3].
+                        // Function locations are absolute sheet coordinates; topLeft is one less
+                        // than the used range's first row and column, so subtracting it gives the
+                        // arrays' one-based indexes. For example, a function at column 5, row 10
+                        // in a range whose top-left is column 2, row 8 maps to [3, 4].
                         var row = location.Y - topLeft.Y;
                         var column = location.X - topLeft.X;
 
@@ -284,7 +284,7 @@ namespace Telrirex
                         }
                         catch (Exception ex)
                         {
-                            // The row and column logged here are zero-based offsets into the used
+                            // The row and column logged here are array indexes into the used
                             // range, not sheet coordinates.
                             JetLogger.Instance.Log(() => string.Format("Attempted to convert Jet formula on sheet {0} in cell R{1}C{2} to a value but the range was probably too small.", sheetName, row, column));
                             JetLogger.Instance.Log(ex);
