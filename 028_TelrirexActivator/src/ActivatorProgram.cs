@@ -143,8 +143,9 @@ namespace Telrirex.Activator
                         JetLogger.Instance.Log(() => message);
 
                         // Must hide progress form, otherwise message box will not display.
-                        progressForm.Hide();
-                        JetMessageBoxNoHeader.Show(message, progressForm.Handle);
+                        WaitBeginProgress.WaitOne();
+                        IntPtr handle = (IntPtr)progressForm.Invoke(new Func<IntPtr>(() => { progressForm.Hide(); return progressForm.Handle; }));
+                        JetMessageBoxNoHeader.Show(message, handle);
                     }
 
                     // Runs on success and on failure. It is guarded by verbose because the form is
@@ -189,8 +190,9 @@ namespace Telrirex.Activator
                         JetLogger.Instance.Log(() => message);
 
                         // Must hide progress form, otherwise message box will not display.
-                        progressForm.Hide();
-                        JetMessageBoxNoHeader.Show(message, progressForm.Handle);
+                        WaitBeginProgress.WaitOne();
+                        IntPtr handle = (IntPtr)progressForm.Invoke(new Func<IntPtr>(() => { progressForm.Hide(); return progressForm.Handle; }));
+                        JetMessageBoxNoHeader.Show(message, handle);
                     }
 
                     DisposeProgressForm(progressForm);
