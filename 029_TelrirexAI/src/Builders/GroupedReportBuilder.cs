@@ -438,9 +438,8 @@ namespace Telrirex.AI.Builders {
 					// Check if this is an aggregate source field in "Table.Field" format
 					string strippedName = fieldKey.Substring(dotIndex + 1);
 					// Skips a field whose bare name is listed as an aggregate source. This applies
-					// even when HideDetails is off, so that column keeps its header but gets no NF
-					// formula.
-					if (aggregateSourceFields.Contains(strippedName)) {
+					// only when HideDetails is on.
+					if (myOptions.HideDetails && aggregateSourceFields.Contains(strippedName)) {
 						continue; // Skip aggregate sources
 					}
 				} else {
@@ -544,9 +543,8 @@ namespace Telrirex.AI.Builders {
 						if (FieldToColumn.ContainsKey(aggField) || myOptions.HideDetails) {
 							// Parse aggregate field (format: "Table.Field")
 							int tableSepIndex = aggField.IndexOf('.');
-							// This assumes agg.Field contains a dot. With no dot, Substring(0, -1)
-							// throws.
-							string aggTableName = aggField.Substring(0, tableSepIndex);
+							// A bare field name with no dot is taken from the primary table.
+							string aggTableName = tableSepIndex >= 0 ? aggField.Substring(0, tableSepIndex) : Tables[0].TableName;
 							string aggFieldName = aggField.Substring(tableSepIndex + 1);
 
 							// Build the aggregate NL formula
@@ -556,7 +554,7 @@ namespace Telrirex.AI.Builders {
 							sb.Append($"=NL(\"{agg.Function}\",\"{aggTableName}\",");
 							sb.Append($"\"{aggFieldName}\"");
 
-							// Add group filters: in HideDetails mode use all groups, otherwise use only subtotal group
+							// Add group filters: in HideDetails mode use all groups, otherwise use the subtotal group and its parents
 							if (myOptions.HideDetails) {
 								for (int i = 0; i < myGroups.Count; i++) {
 									if (TryGetColumn(myGroups[i], out int groupCol)) {
@@ -564,6 +562,11 @@ namespace Telrirex.AI.Builders {
 									}
 								}
 							} else {
+								for (int i = 0; i < groupIndex; i++) {
+									if (TryGetColumn(myGroups[i], out int parentCol)) {
+										sb.Append($",\"{myGroups[i].Field}\",\"@@\"&{Cell(groupRow, parentCol - 1)}");
+									}
+								}
 								sb.Append($",\"{group.Field}\",\"@@\"&{labelCell2}");
 							}
 
@@ -648,6 +651,18 @@ namespace Telrirex.AI.Builders {
 				if (agg.Function.Equals("Sum", StringComparison.OrdinalIgnoreCase)) {
 					string colLetter = ExcelReference.GetColumnLetter(aggCol);
 					string formula = $"=SUBTOTAL({SUBTOTAL_FUNCTION_SUM},{colLetter}{detailStartRow}:{colLetter}{firstGroupEndRow + 1})";
+					if (myGroups.Count > 1 && !myOptions.HideDetails) {
+						// Nested group totals would be summed more than once, so the total is queried directly
+						int sepIndex = aggField.IndexOf('.');
+						var sb = new StringBuilder();
+						sb.Append($"=NL(\"Sum\",\"{(sepIndex >= 0 ? aggField.Substring(0, sepIndex) : Tables[0].TableName)}\",\"{aggField.Substring(sepIndex + 1)}\"");
+						AppendFiltersAndLinks(sb);
+						if (SheetPerCo) {
+							AppendCompanyReference(sb);
+						}
+						sb.Append(")");
+						formula = sb.ToString();
+					}
 					
 					sheet.Cells[grandTotalRow, aggCol].Formula = formula;
 					sheet.Cells[grandTotalRow, aggCol].Bold = true;
