@@ -120,7 +120,7 @@ namespace Telrirex.AI.Builders
                 var x = 5 + i;
                 var join = Joins[i];
                 // A join whose left side is the current end of the chain is linked without a table
-                // name; joins from the main table, or from any other table, name the main table.
+                // name; joins from the main table, or from any other table, name their left table.
                 if (join.LeftTable == mainTable)
                 {
                     formula.Append($",\"InclusiveLink={mainTable}\",R{LinksLabelRow}C{x}");
@@ -129,7 +129,7 @@ namespace Telrirex.AI.Builders
                     formula.Append($",\"InclusiveLink=\",R{LinksLabelRow}C{x}");
                     currenttable = join.RightTable;
                 } else {
-                    formula.Append($",\"InclusiveLink={mainTable}\",R{LinksLabelRow}C{x}");
+                    formula.Append($",\"InclusiveLink={join.LeftTable}\",R{LinksLabelRow}C{x}");
                     currenttable = join.RightTable;
                 }
             }
