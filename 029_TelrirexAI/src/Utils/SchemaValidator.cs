@@ -153,7 +153,7 @@ namespace Telrirex.AI.Utils
             // Canonical groups are written back only when the caller passed a mutable list. For
             // any other sequence the normalised results are discarded, and the call then only
             // validates.
-            if (groupSpecs is IList<GroupSpec> groupList)
+            if (groupSpecs is IList<GroupSpec> groupList && !groupList.IsReadOnly)
             {
                 groupList.Clear();
                 foreach (var g in canonicalGroups)
@@ -172,7 +172,7 @@ namespace Telrirex.AI.Utils
                     canonicalSubtotals.Add(ResolveFieldSpecToQualifiedCaption(spec, tablesDict, tablesSpecs, "subtotal"));
                 }
                 // The same rule applies here: a read-only list is validated but left unchanged.
-                if (subtotalFields is IList<string> subtotalList)
+                if (subtotalFields is IList<string> subtotalList && !subtotalList.IsReadOnly)
                 {
                     subtotalList.Clear();
                     foreach (var s in canonicalSubtotals)
