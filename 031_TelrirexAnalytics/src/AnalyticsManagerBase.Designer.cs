@@ -261,6 +261,7 @@ namespace Telrirex.Analytics
                     var key = new FunctionKey(type, what, dataSource, primaryTable);
 
                     AggregatedFunctionResults functionResult;
+                    lock (AggregatedFunctionDataByType)
                     if (AggregatedFunctionDataByType.TryGetValue(key, out functionResult))
                     {
                         functionResult.TotalResultCount += resultCount;
@@ -289,6 +290,7 @@ namespace Telrirex.Analytics
                     new ExceptionKey(sourceId, exception);
 
                     List<AggregatedExceptionResults> exceptionResults;
+                    lock (AggregatedExceptionDataByType)
                     if (AggregatedExceptionDataByType.TryGetValue(sourceId, out exceptionResults))
                     {
                         var alreadyHasExceptionTypeRecored = exceptionResults.Find(e => e.Exception == exception);
