@@ -71,6 +71,8 @@ namespace Telrirex.BatchExecution
                 return false;
             if (string.IsNullOrEmpty(sheetName))
                 sheetName = defaultSheetName ?? string.Empty;
+            if (string.IsNullOrEmpty(sheetName))
+                return false;
             CellKey start = CellKey.Create(sheetName, location.Start.Y, location.Start.X);
             CellKey end = CellKey.Create(sheetName, location.End.Y, location.End.X);
             collection = new CellKeyCollection(start, end);
