@@ -275,7 +275,7 @@ namespace Telrirex.BatchExecution
                 startRow = GetClosestRow(myRows, startRow, false, myRows.First.Index);
                 // An end of -1 or 0 never ends the query here. With rows 5 and 9, a start of 6 and
                 // an end of 7 give a start of 9, past the end, so there is no range.
-                if (startRow > endRow && endRow > 0)
+                if (startRow > endRow && endRow > 0 || startRow == Int32.MaxValue)
                 {
                     offset = Point.Empty;
                     address = String.Empty;
@@ -330,15 +330,17 @@ namespace Telrirex.BatchExecution
         /// <summary> Handles changes in the workbook structure by inserting new rows. </summary>
         private void InsertRows(String sheetName, Int32 row, Int32 count)
         {
-            if (Rows.TryGetValue(sheetName, out SkipList<Axis> myRows))
-                Insert(row, myRows, count);
+            using (Lock.EnterWrite())
+                if (Rows.TryGetValue(sheetName, out SkipList<Axis> myRows))
+                    Insert(row, myRows, count);
         }
 
         /// <summary> Handles changes in the workbook structure by inserting new columns. </summary>
         private void InsertColumns(String sheetName, Int32 column, Int32 count)
         {
-            if (Columns.TryGetValue(sheetName, out SkipList<Axis> myColumns))
-                Insert(column, myColumns, count);
+            using (Lock.EnterWrite())
+                if (Columns.TryGetValue(sheetName, out SkipList<Axis> myColumns))
+                    Insert(column, myColumns, count);
         }
 
         /// <summary> Handles changes in the workbook structure by inserting new rows or columns. </summary>
@@ -356,10 +358,13 @@ namespace Telrirex.BatchExecution
         {
             JetLogger.Instance.Log(() => String.Format("Sheet: {0} Row: {1} Region: {2} Count: {3} ExcludeColumn: {4}", sheetName, row, region, count, excludeColumn));
 
-            if (Rows.TryGetValue(sheetName, out var myRows) && Columns.TryGetValue(sheetName, out var myColumns))
+            using (Lock.EnterWrite())
             {
-                var myAxesToCopy = GetAxesTocopy(row, region, myRows);
-                CopyAxes(myRows, myColumns, myAxesToCopy, count, region, excludeColumn);
+                if (Rows.TryGetValue(sheetName, out var myRows) && Columns.TryGetValue(sheetName, out var myColumns))
+                {
+                    var myAxesToCopy = GetAxesTocopy(row, region, myRows);
+                    CopyAxes(myRows, myColumns, myAxesToCopy, count, region, excludeColumn);
+                }
             }
         }
 
@@ -368,10 +373,13 @@ namespace Telrirex.BatchExecution
         {
             JetLogger.Instance.Log(() => String.Format("Sheet: {0} Column: {1} Region: {2} Count: {3} ExcludeColumn: {4}", sheetName, column, region, count, excludeRow));
 
-            if (Rows.TryGetValue(sheetName, out var myRows) && Columns.TryGetValue(sheetName, out var myColumns))
+            using (Lock.EnterWrite())
             {
-                var myAxesToCopy = GetAxesTocopy(column, region, myColumns);
-                CopyAxes(myColumns, myRows, myAxesToCopy, count, region, excludeRow);
+                if (Rows.TryGetValue(sheetName, out var myRows) && Columns.TryGetValue(sheetName, out var myColumns))
+                {
+                    var myAxesToCopy = GetAxesTocopy(column, region, myColumns);
+                    CopyAxes(myColumns, myRows, myAxesToCopy, count, region, excludeRow);
+                }
             }
         }
 
@@ -420,44 +428,47 @@ namespace Telrirex.BatchExecution
         {
             JetLogger.Instance.Log(() => sheetName);
 
-            foreach (var myNewSheetName in newSheetNames)
+            using (Lock.EnterWrite())
             {
-                var myNewColumns = new SkipList<Axis>();
-                var myNewRows = new List<Axis>();
-
-                if (Rows.TryGetValue(sheetName, out SkipList<Axis> myRows))
+                foreach (var myNewSheetName in newSheetNames)
                 {
-                    foreach (var myRow in myRows)
+                    var myNewColumns = new SkipList<Axis>();
+                    var myNewRows = new List<Axis>();
+
+                    if (Rows.TryGetValue(sheetName, out SkipList<Axis> myRows))
                     {
-                        // excludeCell holds the column in X and the row in Y. Only the row equal
-                        // to Y drops a cell, the one in column X.
-                        var myExclusion = myRow.Index == excludeCell.Y ? excludeCell.X : -1;
-                        var myNewRow = myRow.Clone(myRow.Index, myExclusion, false);
-                        // A row whose only cell was excluded is left out entirely.
-                        if (myNewRow.Cells.Count <= 0)
-                            continue;
-
-                        myNewRows.Add(myNewRow);
-
-                        foreach (var myCell in myNewRow.Cells)
+                        foreach (var myRow in myRows)
                         {
-                            // The cloned cell still points at the source sheet's column. Here it
-                            // is re-pointed to this sheet's column axis for the same index, and
-                            // that axis is shared by every cell in that column.
-                            myCell.Column = myNewColumns.Add(new Axis(myCell.Column.Index));
-                            myCell.Column.Cells.Add(myCell);
+                            // excludeCell holds the column in X and the row in Y. Only the row equal
+                            // to Y drops a cell, the one in column X.
+                            var myExclusion = myRow.Index == excludeCell.Y ? excludeCell.X : -1;
+                            var myNewRow = myRow.Clone(myRow.Index, myExclusion, false);
+                            // A row whose only cell was excluded is left out entirely.
+                            if (myNewRow.Cells.Count <= 0)
+                                continue;
+
+                            myNewRows.Add(myNewRow);
+
+                            foreach (var myCell in myNewRow.Cells)
+                            {
+                                // The cloned cell still points at the source sheet's column. Here it
+                                // is re-pointed to this sheet's column axis for the same index, and
+                                // that axis is shared by every cell in that column.
+                                myCell.Column = myNewColumns.Add(new Axis(myCell.Column.Index));
+                                myCell.Column.Cells.Add(myCell);
+                            }
                         }
                     }
-                }
 
-                // A copied sheet with no remaining cells gets no entry, so it reports no Jet
-                // functions.
-                if (myNewRows.Count > 0)
-                {
-                    var myAxes = new SkipList<Axis>();
-                    myAxes.AddRange(myNewRows.ToArray(), true);
-                    Rows.Add(myNewSheetName, myAxes);
-                    Columns.Add(myNewSheetName, myNewColumns);
+                    // A copied sheet with no remaining cells gets no entry, so it reports no Jet
+                    // functions.
+                    if (myNewRows.Count > 0)
+                    {
+                        var myAxes = new SkipList<Axis>();
+                        myAxes.AddRange(myNewRows.ToArray(), true);
+                        Rows.Add(myNewSheetName, myAxes);
+                        Columns.Add(myNewSheetName, myNewColumns);
+                    }
                 }
             }
         }
@@ -467,16 +478,19 @@ namespace Telrirex.BatchExecution
         {
             // A rename moves the same lists under the new key. Rows and columns are moved
             // independently.
-            if (Rows.TryGetValue(oldName, out SkipList<Axis> myRows))
+            using (Lock.EnterWrite())
             {
-                Rows.Remove(oldName);
-                Rows.Add(newName, myRows);
-            }
+                if (Rows.TryGetValue(oldName, out SkipList<Axis> myRows))
+                {
+                    Rows.Remove(oldName);
+                    Rows.Add(newName, myRows);
+                }
 
-            if (Columns.TryGetValue(oldName, out SkipList<Axis> myColumns))
-            {
-                Columns.Remove(oldName);
-                Columns.Add(newName, myColumns);
+                if (Columns.TryGetValue(oldName, out SkipList<Axis> myColumns))
+                {
+                    Columns.Remove(oldName);
+                    Columns.Add(newName, myColumns);
+                }
             }
         }
 
@@ -491,7 +505,7 @@ namespace Telrirex.BatchExecution
                 if (myAxis == null && !closestBefore)
                     row = Int32.MaxValue;
                 else
-                    row = myAxis.Index;
+                    row = myAxis?.Index ?? defaultValue;
             }
             // A row of -1 means no bound, so the first or last row is used instead.
             if (row == -1)
@@ -532,12 +546,12 @@ namespace Telrirex.BatchExecution
         {
             if (Rows.TryGetValue(sheetName, out var myRows) && myRows.Search(new Axis(row), false, out var myRow))
             {
-                // Walks the row's cells and the requested columns together. After a match, j--
-                // keeps j on the cell that slid into the removed slot, and i moves on to the next
-                // requested column.
+                // Walks the row's cells, removing each whose column is requested. After a match,
+                // j-- keeps j on the cell that slid into the removed slot, and i counts the cells
+                // removed so far.
                 for (int i = 0, j = 0; j < myRow.Cells.Count && i < columns.Count; j++)
                 {
-                    if (myRow.Cells[j].Column.Index == columns[i])
+                    if (columns.Contains(myRow.Cells[j].Column.Index))
                     {
                         myRow.Cells.RemoveAt(j--);
                         i++;
@@ -584,10 +598,10 @@ namespace Telrirex.BatchExecution
         {
             if (Columns.TryGetValue(sheetName, out var myColumns) && myColumns.Search(new Axis(column), false, out var myColumn))
             {
-                // Same paired walk as for rows, matching on row index within this column.
+                // Same walk as for rows, matching on row index within this column.
                 for (int i = 0, j = 0; j < myColumn.Cells.Count && i < rows.Count; j++)
                 {
-                    if (myColumn.Cells[j].Row.Index == rows[i])
+                    if (rows.Contains(myColumn.Cells[j].Row.Index))
                     {
                         myColumn.Cells.RemoveAt(j--);
                         i++;
