@@ -38,6 +38,8 @@ namespace Telrirex.BatchExecution
 		private Dictionary<string, ITelrirexWorksheet> mySheets;
 		private Dictionary<string, ITelrirexNamedRange> myNames;
 		private ReplicatorKey myReplicatorKey;
+		// The context that was current on this thread when this one was created.
+		private readonly ReplicationBatchExecutionContext myPrevious = myCurrent;
 
 
 		public static ReplicationBatchExecutionContext Current
@@ -77,6 +79,11 @@ namespace Telrirex.BatchExecution
 					return mySheets;
 				}
 
+				if (Type != ContextType.Workbook)
+				{
+					return myPrevious.Sheets;
+				}
+
 				// Names are compared under the current culture, ignoring case. Two sheets whose
 				// names differ only by case would make Add throw.
 				mySheets = new Dictionary<string, ITelrirexWorksheet>(StringComparer.CurrentCultureIgnoreCase);
@@ -101,6 +108,11 @@ namespace Telrirex.BatchExecution
 				if (myNames != null)
 				{
 					return myNames;
+				}
+
+				if (Type != ContextType.Workbook)
+				{
+					return myPrevious.Names;
 				}
 
 				myNames = new Dictionary<string, ITelrirexNamedRange>(StringComparer.CurrentCultureIgnoreCase);
@@ -142,9 +154,8 @@ namespace Telrirex.BatchExecution
 		{
 			Type = ContextType.Worksheet;
 
-			// The dictionaries are shared by reference only if the parent has already built them.
-			// If it has not, this context builds its own copy on first use, and the parent never
-			// sees it.
+			// The dictionaries are shared by reference if the parent has already built them.
+			// If it has not, lookups are passed up to the enclosing context.
 			SetReportContextProperties();
 
 			Sheet = sheet;
@@ -183,8 +194,8 @@ namespace Telrirex.BatchExecution
 				throw new ArgumentNullException(nameof(report));
 			}
 
-			// Begin replaces the thread's current context outright. Nothing in this class restores
-			// the outer context when a nested one is disposed.
+			// Begin replaces the thread's current context. Disposing a context restores the one
+			// that was current before it.
 			myCurrent = new ReplicationBatchExecutionContext(report, nfValueReplicationEnabled);
 			return myCurrent;
 		}
@@ -302,6 +313,11 @@ namespace Telrirex.BatchExecution
 		{
 			// Each level releases only what it owns. Only the workbook level disposes the cached
 			// sheets and names, and only the replicator level disposes its key.
+			if (myCurrent == this)
+			{
+				myCurrent = myPrevious;
+			}
+
 			switch (Type)
 			{
 				case ContextType.Workbook:
