@@ -738,8 +738,7 @@ namespace Telrirex.BatchExecution
         }
 
         /// <summary>
-        /// Takes the first non-empty of arguments 12 and 22. On false, arg may still hold the last
-        /// empty argument examined, and the caller passes it on.
+        /// Takes the first non-empty of arguments 12 and 22. On false, arg is null.
         /// </summary>
         private static bool TryGetGLDataSourceArgumentToken(ReplicationJetFunctionToken token, out ReplicationArgumentToken arg)
         {
@@ -762,6 +761,7 @@ namespace Telrirex.BatchExecution
                 }
             }
 
+            arg = null;
             return false;
         }
 
@@ -777,7 +777,7 @@ namespace Telrirex.BatchExecution
             {
                 dataSourceKey = dataSourceArgument.IsRange
                     ? Convert.ToString(dataSourceArgument.RangeValue)
-                    : dataSourceArgument.Literal;
+                    : dataSourceArgument.Literal.Unquote();
             }
 
             var index = myJetDataSourceSettings[dataSourceKey].IsGpDataSource ? 21 : 11;
