@@ -148,6 +148,10 @@ namespace Telrirex.BatchExecution
                 BoundingRectangle bounds = RemovedFormulas.GetBoundingRectangle(sheetName);
                 IJetWorksheet worksheet = StaticBatchExecutionContext.Current.GetSheet(sheetName);
                 IJetWorksheet shadowSheet = StaticBatchExecutionContext.Current.Workbook.GetFormulaSheet(worksheet, type);
+                if (shadowSheet == null)
+                {
+                    continue;
+                }
                 string address = ExcelReference.GetString(string.Empty, bounds.Top, bounds.Left, true, true) + ":" +
                                  ExcelReference.GetString(string.Empty, bounds.Bottom, bounds.Right, true, true);
                 using (IJetRange range = shadowSheet.GetReplicationRange(address))
