@@ -275,8 +275,8 @@ namespace Telrirex.BatchExecution
                     var argString = GetValue(argument, functionCell);
                     if (!string.IsNullOrEmpty(argString) && specialFilters.Any(sf => argString == sf || JetTags.AreEqual(argString, sf)))
                     {
-                        argument = token.Arguments[i + 1];
-                        argString = GetValue(argument, functionCell);
+                        argument = token.Arguments.Count > i + 1 ? token.Arguments[i + 1] : null;
+                        argString = argument != null ? GetValue(argument, functionCell) : null;
                         if (!string.IsNullOrEmpty(argString))
                         {
                             return argString;
@@ -657,7 +657,7 @@ namespace Telrirex.BatchExecution
         }
 
         /// <summary>
-        /// Numbers use double.TryParse under the current culture; logicals need the text "True" or
+        /// Numbers use double.TryParse under the invariant culture; logicals need the text "True" or
         /// "False", any case.
         /// </summary>
         private static bool TryParseLiteral(FunctionToken token, out object value)
@@ -667,7 +667,7 @@ namespace Telrirex.BatchExecution
             {
                 value = token.Value;
             }
-            else if (token.Subtype == FunctionTokenSubtype.Number && double.TryParse(token.Value, out var number))
+            else if (token.Subtype == FunctionTokenSubtype.Number && double.TryParse(token.Value, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out var number))
             {
                 value = number;
             }
