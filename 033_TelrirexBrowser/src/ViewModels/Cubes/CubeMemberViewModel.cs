@@ -212,12 +212,11 @@ namespace Telrirex.Browser.ViewModels.Cubes
                 // Ensure that the query is marked as a smart lookup.
                 query.SmartLookup = true;
 
-                // If the query throws BelroTiaException, this placeholder object becomes the
-                // single value shown instead of a result.
+                // Replaced by the query result below; a failed query never reaches the value list.
                 object measureValue = new object();
 
-                // On BelroTiaException the source is closed here and again in the outer finally,
-                // so Close runs twice on that path.
+                // A BelroTiaException is passed on to the caller, and the outer finally closes
+                // the source once.
                 try
                 {
                     // Evaluate the measure.
@@ -225,8 +224,8 @@ namespace Telrirex.Browser.ViewModels.Cubes
                 }
                 catch (BelroTiaException)
                 {
-                    // Close the connection.
-                    source.Close();
+                    // Pass the error on; the outer finally closes the connection.
+                    throw;
                 }
 
                 // Construct the valuemodel list:
