@@ -120,7 +120,7 @@ namespace Telrirex.Browser.ViewModels
             {
                 // A favourite table with no favourite fields shows all its fields, even while
                 // favourites are shown.
-                if (CurrentTable.IsFavorite && CurrentTable.FavoriteFields.Count == 0)
+                if (CurrentTable != null && CurrentTable.IsFavorite && CurrentTable.FavoriteFields.Count == 0)
                     return false;
 
                 return ShowFavorites;
