@@ -35,9 +35,9 @@ namespace Telrirex.Browser.ViewModels
       {
         if (myDrilldownCommand == null)
         {
-          // Created lazily once and reused; can-execute reflects AllowDrilldown, fixed at
-          // construction.
-          myDrilldownCommand = new DrilldownCommand(Drilldown, arg => AllowDrilldown);
+          // Created lazily once and reused; can-execute reflects AllowDrilldown and a non-null
+          // Value, both fixed at construction.
+          myDrilldownCommand = new DrilldownCommand(Drilldown, arg => AllowDrilldown && Value != null);
         }
         return myDrilldownCommand;
       }
@@ -96,8 +96,8 @@ namespace Telrirex.Browser.ViewModels
     #region Private Methods
 
     /// <summary>
-    /// Filters the table on this field by the value's string form, so a null Value throws here; the
-    /// constructor accepts a null value.
+    /// Filters the table on this field by the value's string form; the command's can-execute keeps
+    /// a null Value, which the constructor accepts, from reaching here.
     /// </summary>
     private void Drilldown()
     {
