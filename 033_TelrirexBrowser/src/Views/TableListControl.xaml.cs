@@ -58,6 +58,7 @@ namespace Telrirex.Browser.Views
             var lv = sender as ListView;
 
             MouseStartPoint = e.GetPosition(lv);
+            DraggedTable = null;
 
             if (lv != null)
             {
