@@ -261,6 +261,10 @@ namespace Telrirex.CaptionEditor.ViewModels
                     EndOperation();
                 }
             }
+            else
+            {
+                EndOperation();
+            }
         }
 
         private void Export(object parameter)
@@ -290,6 +294,10 @@ namespace Telrirex.CaptionEditor.ViewModels
                     EndOperation();
                 }
             }
+            else
+            {
+                EndOperation();
+            }
         }
 
         private FieldCaptionViewModel GetCurrentField()
@@ -309,8 +317,8 @@ namespace Telrirex.CaptionEditor.ViewModels
         #region Status Bar
 
         /// <summary>
-        /// Paired with EndOperation, which runs from RunWorkerCompleted or when the file dialog is
-        /// cancelled.
+        /// Paired with EndOperation, which runs from RunWorkerCompleted, when the file dialog is
+        /// cancelled or when no data source or company is selected.
         /// </summary>
         private void StartOperation(string statusMessage)
         {
@@ -435,6 +443,11 @@ namespace Telrirex.CaptionEditor.ViewModels
             BackgroundWorker.DoWork -= BackgroundWorker_DoWorkImport;
 
             EndOperation();
+
+            if (e.Error != null)
+            {
+                ErrorHandler.ShowError(e.Error);
+            }
         }
 
         #endregion Background Worker
