@@ -47,7 +47,7 @@ namespace Telrirex.CaptionEditor.ViewModels
                 if (myInvalid != value)
                 {
                     myInvalid = value;
-                    OnPropertyChanged("myInvalid");
+                    OnPropertyChanged("Invalid");
                 }
             }
         }
