@@ -31,8 +31,8 @@ namespace Telrirex.CaptionEditor.Views
             fieldViewModel.CurrentValueCaption.Value = input;
             if (string.IsNullOrEmpty(input))
             {
-                CaptionValidator.IsValid = false;
-                CaptionValidator.Message = StringResources.EnterPositiveIntegerMessage;
+                validator.IsValid = false;
+                validator.Message = StringResources.EnterPositiveIntegerMessage;
                 return;
             }
 
