@@ -130,7 +130,7 @@ namespace TalbeTia
 		/// <summary>
 		/// A regex pattern that matches valid command line arguments.
 		/// </summary>
-		private const string ParsePattern = "/(?<code>[\\w]+)([\\s]+(?<argument>\"([^\"]|\"\")*\"|[^/]{1}[\\S]*))*";
+		private const string ParsePattern = "/(?<code>[\\w]+)([\\s]+(?<argument>\"([^\"]|\"\")*\"|[^/\\s]{1}[\\S]*))*";
 
 		/// <summary>
 		/// Name of the group that component parts of the command line switch are matched to.
