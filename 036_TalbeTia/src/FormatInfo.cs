@@ -228,7 +228,7 @@ namespace TalbeTia {
 			NumberFormat = formatToCopy.NumberFormat;
 			CustomNumberFormat = formatToCopy.CustomNumberFormat;
 			FontSize = formatToCopy.FontSize;
-			Borders = formatToCopy.Borders;
+			Borders = BorderCollection.LoadXml(formatToCopy.Borders.ToElement());
 		}
 
 		/// <summary>
@@ -319,8 +319,8 @@ namespace TalbeTia {
 			// XOR of the member hashes, where equal contributions cancel. For example, Bold and
 			// Italics both true give 1 ^ 1 = 0, the same as both false.
 			return 0
-				^ BackgroundColor.GetHashCode()
-				^ ForegroundColor.GetHashCode()
+				^ BackgroundColor.ToArgb().GetHashCode()
+				^ ForegroundColor.ToArgb().GetHashCode()
 				^ Bold.GetHashCode()
 				^ Italics.GetHashCode()
 				^ Indent.GetHashCode()
