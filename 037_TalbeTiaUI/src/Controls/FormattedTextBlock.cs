@@ -50,8 +50,8 @@ namespace TalbeTia.UI.Controls {
 
 		public void SetFormattedText(string text)
 		{
-			// Null or whitespace text returns before clearing, so the previous content stays
-			// shown.
+			// Null or whitespace text clears the previous content and shows nothing.
+			Inlines.Clear();
 			if (string.IsNullOrWhiteSpace(text))
 			{
 				return;
