@@ -344,7 +344,10 @@ namespace TalbeTia.UI.Controls
             // Removing before adding keeps one marker at a time. The data payload is the dragged
             // item's Position, set in PreviewMouseMove.
             this.RemoveDropLocationAdorner();
-            this.AddDropLocationAdorner(e.GetPosition(this), (int)e.Data.GetData(typeof(Int32)));
+            if (e.Data.GetData(typeof(Int32)) is int draggedItemPosition)
+            {
+                this.AddDropLocationAdorner(e.GetPosition(this), draggedItemPosition);
+            }
         }
 
         private void UserControl_Drop(object sender, DragEventArgs e)
@@ -356,7 +359,7 @@ namespace TalbeTia.UI.Controls
                 this.CanDrop = false;
                 try
                 {
-                    int draggedItemPosition = (int)e.Data.GetData(typeof(Int32));
+                    if (!(e.Data.GetData(typeof(Int32)) is int draggedItemPosition)) { return; }
 
                     if (this.InputHitTest(e.GetPosition(this)) is FrameworkElement element)
                     {
@@ -458,6 +461,9 @@ namespace TalbeTia.UI.Controls
                     // Blocks until the drop finishes. The payload is the item's Position, which
                     // DragOver and Drop read back as Int32.
                     DragDrop.DoDragDrop(element, sourceItem.Position, DragDropEffects.Move);
+
+                    this.RemoveDropLocationAdorner();
+                    this.RemoveAdorner();
                 }
             }
         }
