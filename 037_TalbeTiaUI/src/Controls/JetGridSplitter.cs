@@ -74,18 +74,18 @@ namespace TalbeTia.UI.Controls
             {
                 var mousePosition = this.PointToScreen(e.GetPosition(this));
 
-                // CurrentAndNext shrinks the definition at GridLocation + GridSpan + 1; any other
+                // CurrentAndNext shrinks the definition at GridLocation + GridSpan; any other
                 // mode grows the one at GridLocation - 1. Example: a column splitter in column 2
-                // with span 1 shrinks column 4 in the first case and grows column 1 in the second.
+                // with span 1 shrinks column 3 in the first case and grows column 1 in the second.
                 if (this.ResizeBehavior == GridResizeBehavior.CurrentAndNext)
                 {
                     if (this.ResizeDirection == GridResizeDirection.Columns)
                     {
-                        this.AdjustColumn(ParentGrid.ColumnDefinitions[this.GridLocation + this.GridSpan + 1], mousePosition, true);
+                        this.AdjustColumn(ParentGrid.ColumnDefinitions[this.GridLocation + this.GridSpan], mousePosition, true);
                     }
                     else if (this.ResizeDirection == GridResizeDirection.Rows)
                     {
-                        this.AdjustRow(ParentGrid.RowDefinitions[this.GridLocation + this.GridSpan + 1], mousePosition, true);
+                        this.AdjustRow(ParentGrid.RowDefinitions[this.GridLocation + this.GridSpan], mousePosition, true);
                     }
                 }
                 else
@@ -142,7 +142,15 @@ namespace TalbeTia.UI.Controls
         /// </summary>
         private new void JetGridSplitter_Loaded(object sender, RoutedEventArgs e)
         {
-            AdornerLayer.GetAdornerLayer(this).Add(this.Adorner);
+            if (VisualTreeHelper.GetParent(this.Adorner) is AdornerLayer oldLayer)
+            {
+                oldLayer.Remove(this.Adorner);
+            }
+            AdornerLayer layer = AdornerLayer.GetAdornerLayer(this);
+            if (layer != null)
+            {
+                layer.Add(this.Adorner);
+            }
 
             this.GridLocation = this.ResizeDirection == GridResizeDirection.Columns
                     ? Convert.ToInt32(this.GetValue(Grid.ColumnProperty))
@@ -177,13 +185,13 @@ namespace TalbeTia.UI.Controls
         private void AdjustRow(RowDefinition row, Point currentPosition, Boolean shrink)
         {
             double increment = currentPosition.Y - this.MouseStartPoint.Y;
-            row.Height = shrink ? new GridLength(row.ActualHeight - increment) : new GridLength(row.ActualHeight + increment);
+            row.Height = new GridLength(Math.Max(0, shrink ? row.ActualHeight - increment : row.ActualHeight + increment));
         }
 
         private void AdjustColumn(ColumnDefinition column, Point currentPosition, Boolean shrink)
         {
             double increment = currentPosition.X - this.MouseStartPoint.X;
-            column.Width = shrink ? new GridLength(column.ActualWidth - increment) : new GridLength(column.ActualWidth + increment);
+            column.Width = new GridLength(Math.Max(0, shrink ? column.ActualWidth - increment : column.ActualWidth + increment));
         }
 
         /// <summary>
