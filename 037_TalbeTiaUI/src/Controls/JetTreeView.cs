@@ -263,6 +263,8 @@ namespace TalbeTia.UI.Controls
         {
           if (SelectedItems.Contains(filteredItem))
             SelectedItems.Remove(filteredItem);
+          if (FindTreeViewItem(filteredItem) is TreeViewItem unselectedItem)
+            SetItemIsSelected(unselectedItem, false);
         }
         else if (!SelectedItems.Contains(filteredItem))
         {
