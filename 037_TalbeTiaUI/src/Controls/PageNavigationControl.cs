@@ -104,7 +104,7 @@ namespace TalbeTia.UI.Controls
                 if (e.Property == CurrentPageProperty)
                 {
                     c.CurrentPage = e.NewValue as PageViewModel;
-                    c.ErrorIsVisible = c.CurrentPage.ErrorIsVisible;
+                    c.ErrorIsVisible = c.CurrentPage != null && c.CurrentPage.ErrorIsVisible;
 
                     // With ValidateOnErrors on, every page is revalidated on each page change.
                     // Styling is enabled on every page except the current one, so errors show only
