@@ -23,7 +23,7 @@ internal class ValueSubtractionConverter : IValueConverter
                 {
                     var value2 = number - subtrahend;
                     // Clamped at zero, e.g. 100 with parameter 8 gives 92, while 5 with 8 gives 0.
-                    return value2 > 0 ? (object) value2 : 0;
+                    return value2 > 0 ? (object) value2 : 0d;
                 }
 
                 return number;
