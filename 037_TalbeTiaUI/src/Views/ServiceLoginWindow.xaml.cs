@@ -207,8 +207,11 @@ namespace TalbeTia.UI.Views
             {
                 await tcs.Task;
             }
-            catch
+            catch (Exception e)
             {
+                System.Windows.MessageBox.Show(e.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                Close();
+                throw;
             }
         }
 
