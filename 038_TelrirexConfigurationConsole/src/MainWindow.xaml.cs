@@ -77,7 +77,7 @@ namespace Telrirex.Configuration.Console
 
             // The continuation runs whether Reset completes or throws, so the wait cursor is
             // always released once the reset attempt ends.
-            task.ContinueWith(t => wpfWaitCursor.Dispose());
+            task.ContinueWith(t => wpfWaitCursor.Dispose(), TaskScheduler.FromCurrentSynchronizationContext());
 
             task.Start();
         }
