@@ -24,10 +24,10 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
             : base(settingValue)
         {
             JetLogger.Instance.Log();
-            // The name is title-cased with the current culture, so "user id" becomes "User Id".
+            // The name is title-cased with the invariant culture, so "user id" becomes "User Id".
             // This is the name later lookups use, and the name written back into the rebuilt
             // connection string.
-            this.AttributeName = CultureInfo.CurrentCulture.TextInfo.ToTitleCase(attributeName);
+            this.AttributeName = CultureInfo.InvariantCulture.TextInfo.ToTitleCase(attributeName);
         }
     }
 }
