@@ -234,7 +234,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
         {
             get
             {
-                return GpRemoteServiceDataSource.AllowedCertificateThumbprint;
+                return GpRemoteServiceDataSource.AllowedCertificateThumbprint.Value;
             }
 
             set
