@@ -212,7 +212,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
         {
             get
             {
-                return WarehouseRemoteServiceDataSource.AllowedCertificateThumbprint;
+                return WarehouseRemoteServiceDataSource.AllowedCertificateThumbprint.Value;
             }
 
             set
