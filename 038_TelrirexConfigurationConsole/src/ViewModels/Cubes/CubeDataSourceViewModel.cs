@@ -90,7 +90,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Cubes
             {
                 // Built on first read from the stored authentication type and then cached, so
                 // later changes made straight to CubeDataSource are not seen here.
-                return myAuthenticationType ?? (myAuthenticationType = new EnumViewModel<CubeAuthenticationType>(CubeDataSource.AuthenticationType));
+                return myAuthenticationType ?? (myAuthenticationType = new EnumViewModel<CubeAuthenticationType>(CubeDataSource.AuthenticationType.Value));
             }
             set
             {
