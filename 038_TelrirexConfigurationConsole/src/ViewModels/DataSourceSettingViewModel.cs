@@ -55,12 +55,12 @@ namespace Telrirex.Configuration.Console.ViewModels
             set
             {
                 // A null value or an unchanged scope is ignored and raises no event. The setter
-                // updates myScope through the getter's instance, which exists only if the getter
-                // has run first.
+                // updates myScope through the getter, which creates the instance when it is
+                // still missing.
                 if ((value != null) && (SettingValue.Scope != value.Value))
                 {
                     SettingValue.Scope = value.Value;
-                    myScope.Value = value.Value;
+                    Scope.Value = value.Value;
                     OnPropertyChanged("Scope");
                 }
             }
