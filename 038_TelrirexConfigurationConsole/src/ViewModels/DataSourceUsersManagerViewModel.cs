@@ -29,7 +29,7 @@ namespace Telrirex.Configuration.Console.ViewModels
                 // then, check boxes keep the user state they read when they were built.
                 if (RefreshMap || myDataSourceUserMap == null)
                 {
-                    myDataSourceUserMap = CreateDataSourceUserPairings(Users, DataSources);
+                    myDataSourceUserMap = CreateDataSourceUserPairings(Users ?? Enumerable.Empty<UserViewModel>(), DataSources ?? Enumerable.Empty<DataSourceViewModel>());
                     RefreshMap = false;
                 }
                 return myDataSourceUserMap;
@@ -41,9 +41,9 @@ namespace Telrirex.Configuration.Console.ViewModels
         /// </summary>
         public bool HasDataSources
         {
-            // This throws if DataSources is still null, which happens when Reset was never able to
-            // assign it because the connection was invalid.
-            get { return DataSources.Any(); }
+            // DataSources is still null when Reset was never able to assign it because the
+            // connection was invalid; there are then no data sources.
+            get { return DataSources != null && DataSources.Any(); }
         }
 
         /// <summary>
