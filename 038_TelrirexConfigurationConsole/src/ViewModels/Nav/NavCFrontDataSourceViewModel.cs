@@ -374,6 +374,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             UpdateScopes(defaults);
             NavCFrontDataSource.BudgetUploadForm.Scope = defaults.BudgetUploadForm.Scope;
             NavCFrontDataSource.CFrontDirectory.Scope = defaults.CFrontDirectory.Scope;
+            NavCFrontDataSource.CFrontTempFilesDirectory.Scope = defaults.CFrontTempFilesDirectory.Scope;
             NavCFrontDataSource.DatabaseName.Scope = defaults.DatabaseName.Scope;
             NavCFrontDataSource.LanguageModuleDirectory.Scope = defaults.LanguageModuleDirectory.Scope;
             NavCFrontDataSource.NetType.Scope = defaults.NetType.Scope;
