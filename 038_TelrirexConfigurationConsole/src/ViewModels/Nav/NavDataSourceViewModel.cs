@@ -51,7 +51,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
                     myLanguage = value;
                     // Only the LCID is stored, so the language is persisted as its numeric locale
                     // identifier.
-                    NavDataSource.LCID = myLanguage.LCID;
+                    NavDataSource.LCID.Value = myLanguage.LCID;
                     OnPropertyChanged(nameof(Language));
                 }
             }
