@@ -435,7 +435,7 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
         {
             get
             {
-                return this[nameof(Port)];
+                return this[nameof(PortString)];
             }
         }
 
