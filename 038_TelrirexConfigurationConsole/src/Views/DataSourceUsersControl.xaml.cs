@@ -21,11 +21,19 @@ namespace Telrirex.Configuration.Console.Views
 		{
 			InitializeComponent();
 			DataContextChanged += DataSourceUsersControl_DataContextChanged;
+			DataSourceUserGridPersonal.LoadingRow += DataSourceUserGridPersonal_LoadingRow;
+		}
+
+		private void DataSourceUserGridPersonal_LoadingRow(object sender, DataGridRowEventArgs e)
+		{
+			e.Row.Visibility = e.Row.Item is DataSourceUserPairingsViewModel pairings && pairings.IsGroupIdentity
+				? Visibility.Collapsed
+				: Visibility.Visible;
 		}
 
 		/// <summary>
-		/// Columns are added, never removed, so each DataContext change that yields a
-		/// DataSourceUsersManagerViewModel appends another full set of columns to both grids.
+		/// Existing columns are cleared first, so each DataContext change that yields a
+		/// DataSourceUsersManagerViewModel rebuilds the full set of columns in both grids.
 		/// </summary>
 		void DataSourceUsersControl_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
@@ -33,6 +41,8 @@ namespace Telrirex.Configuration.Console.Views
 
 			if (DataContext is DataSourceUsersManagerViewModel viewModel)
 			{
+				DataSourceUserGridShared.Columns.Clear();
+				DataSourceUserGridPersonal.Columns.Clear();
                 // Both grids show the same DataSourceUsers list; the shared grid gets name and
                 // domain columns here and the personal grid gets its own copies below, because one
                 // column object cannot belong to two grids.
@@ -118,8 +128,8 @@ namespace Telrirex.Configuration.Console.Views
 		}
 
 		/// <summary>
-		/// Runs once on Loaded. Only rows whose containers exist at that point are checked, so rows
-		/// that are virtualized or generated later keep their default visibility.
+		/// Runs once on Loaded. Only rows whose containers exist at that point are checked here; rows
+		/// that are virtualized or generated later are handled as they load.
 		/// </summary>
 		private void DataSourceUserGridPersonal_OnLoaded(object sender, RoutedEventArgs e)
 		{
