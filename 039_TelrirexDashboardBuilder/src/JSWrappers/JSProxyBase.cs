@@ -60,16 +60,15 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             // must be invoked inside this block, before disposal.
             using (var state = (JavascriptCallbackState) t.AsyncState)
             {
-                // A null Result is routed to the failure branch even when the task completed
-                // without an exception.
-                if (t.Exception == null && state.Result != null)
+                // A task that completed without an exception is reported as a success, even when
+                // it left no Result.
+                if (t.Exception == null)
                 {
                     state.SuccessCallback.Invoke(state.Result);
                 }
                 else
                 {
-                    // On that path t.Exception may be null, and the failure branch dereferences
-                    // it.
+                    // Only reached when t.Exception is set.
                     ErrorHandler.Handle(t.Exception);
                     state.FailureCallback.Invoke(t.Exception.GetErrorMessage(false));
                 }
