@@ -315,9 +315,9 @@ namespace Telrirex.DashboardBuilder {
         }
 
         /// <summary>
-        /// Saves the window position even if saving the dashboard fails later. Every error is
-        /// swallowed so that closing is never blocked by a failure. Only choosing Cancel in the
-        /// save dialog keeps the window open.
+        /// Saves the window position even if saving the dashboard fails later. Other errors are
+        /// swallowed so that closing is not blocked by them. Choosing Cancel in the save dialog,
+        /// or a failed save, keeps the window open.
         /// </summary>
         private void MainWindow_Closing(object sender, CancelEventArgs e) {
             try {
@@ -344,17 +344,25 @@ namespace Telrirex.DashboardBuilder {
                                 if (result == UtilityProxy.MessageBoxResult.Confirm) {
                                     // The thumbnail is attached to the dashboard before saving, so
                                     // the stored copy carries it.
-                                    applicationConfiguration.currentDashboard.imageByteString = JSProxyManager.DashboardServiceClientProxy.GetDashboardThumbnail();
-                                    JSProxyManager.DashboardServiceClientProxy.SaveDashboard(applicationConfiguration.currentDashboard);
+                                    try {
+                                        applicationConfiguration.currentDashboard.imageByteString = JSProxyManager.DashboardServiceClientProxy.GetDashboardThumbnail();
+                                        JSProxyManager.DashboardServiceClientProxy.SaveDashboard(applicationConfiguration.currentDashboard);
+                                    }
+                                    catch (Exception exc) {
+                                        ErrorHandler.Handle(exc);
+                                        TelrirexMessageBox.Show(exc.GetErrorMessage(), string.Format(DashboardResources.TelrirexDashboardBuilderCaption, "Telrirex"), new MessageBoxButtonViewModel { IsDefault = true, Text = DashboardResources.OKCaption });
+                                        e.Cancel = true;
+                                        return;
+                                    }
                                 }
                                 else if (result == UtilityProxy.MessageBoxResult.Cancel) {
                                     e.Cancel = true;
+                                    return;
                                 }
                             }
 
-                            // This runs whether the user saved, declined or cancelled. So a
-                            // cancelled close also reaches CloseDashboard for the current
-                            // dashboard.
+                            // This runs when the user saved or declined. A cancelled close
+                            // returns above and keeps the dashboard open.
                             JSProxyManager.DashboardServiceClientProxy.CloseDashboard(applicationConfiguration.currentDashboard.id);
                         }
                     }
