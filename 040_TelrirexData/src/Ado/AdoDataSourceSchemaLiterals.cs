@@ -406,7 +406,7 @@ namespace Telrirex.Data.Ado
 			// Bare digit runs of 6 or 8, or d/m/y forms with almost any separator, are first
 			// normalized by DateUtility.
 			if (Regex.IsMatch(date, @"^(\d{6}|\d{8})$") ||
-				Regex.IsMatch(date, @"^(\d{1,2}[/|.|-|,|\\|;|""|$|~|!|@|#|`|%|^|_|+|']\d{1,2}[/|.|-|,|\\|;|""|$|~|!|@|#|`|%|^|_|+|']\d{2,4})$"))
+				Regex.IsMatch(date, @"^(\d{1,2}[/|.|\-|,|\\|;|""|$|~|!|@|#|`|%|^|_|+|']\d{1,2}[/|.|\-|,|\\|;|""|$|~|!|@|#|`|%|^|_|+|']\d{2,4})$"))
 			{
 				date = DateUtility.FormatDate(date);
 			}
