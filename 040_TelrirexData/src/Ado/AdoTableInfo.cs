@@ -108,7 +108,13 @@ namespace Telrirex.Data.Ado
 			}
 		}
 
-		private object IndexesLock { get; } = new object();
+		private object IndexesLock { get; set; } = new object();
+
+		[OnDeserializing]
+		private void OnDeserializing(StreamingContext context)
+		{
+			IndexesLock = new object();
+		}
 
 		#endregion
 
