@@ -946,8 +946,9 @@ namespace Telrirex.Data.Ado
 		protected bool IntraPeriodRequired()
 		{
 			// True only when both dates exist and the end date falls in the same fiscal period as
-			// the start date. Date.Value throws if either Date is null.
-			if (Info.StartPeriod != null && Info.EndPeriod != null)
+			// the start date. A missing Date on either side returns false.
+			if (Info.StartPeriod != null && Info.EndPeriod != null &&
+				Info.StartPeriod.Date.HasValue && Info.EndPeriod.Date.HasValue)
 			{
 				if (GetFiscalYearFromDate(Info.StartPeriod.Date.Value) != null)
 				{
