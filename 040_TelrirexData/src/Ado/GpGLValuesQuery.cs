@@ -73,8 +73,11 @@ namespace Telrirex.Data.Ado
             StringBuilder whereString = new StringBuilder(BuildWhere());
             // This limits the account categories to those present in the category master.
             // BuildWhere never returns an empty string here because UseCategoryMaster has already
-            // failed, so at least one filter exists and " AND " has a left side.
-            whereString.Append(BuildCategoryMasterFilter());
+            // failed, but it may hold no term, and then the leading " AND " is dropped.
+            string categoryMasterFilter = BuildCategoryMasterFilter();
+            if (whereString.ToString().Trim() == "WHERE")
+                categoryMasterFilter = categoryMasterFilter.Substring(" AND ".Length);
+            whereString.Append(categoryMasterFilter);
             string orderByString = string.Format("ORDER BY {0}", segmentField);
             string queryString = SqlQuery.BuildQuery(selectString, joinString, whereString.ToString(), orderByString);
             return new[] { new AdoQueryStringInfo(queryString, AccountMasterTable.Name), new AdoQueryStringInfo(queryString, AccountIndexMasterTable.Name) };
@@ -397,7 +400,8 @@ namespace Telrirex.Data.Ado
 
         private string BuildCategoryFilter()
         {
-            AdoTableInfo table = (string.IsNullOrEmpty(Info.BudgetFilter))
+            AdoTableInfo table = (string.IsNullOrEmpty(Info.BudgetFilter)
+                    || (Info.What == GpGLWhats.Categories && Info.BudgetFilter.IsWildcardFilter()))
                 ? AccountMasterTable
                 : BudgetSummaryTable;
             var filters = new StringFilterCollection { { AccountCategoryField.Name, Info.CategoryFilter } };
@@ -439,6 +443,9 @@ namespace Telrirex.Data.Ado
             {
                 filter.Append(BuildFullPeriodTransactionFilter(partialPeriodQuery));
             }
+
+            if (filter.ToString().EndsWith(" IN ("))
+                filter.Append("SELECT NULL");
 
             filter.Append(")");
             return filter.ToString();
