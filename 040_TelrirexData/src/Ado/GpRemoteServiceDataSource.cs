@@ -654,8 +654,9 @@ namespace Telrirex.Data.Ado
 
 		public override object[] ExecuteQueries(IQuery[] queries)
 		{
-			// Filters are converted in place before sending. Unlike ExecuteQuery, this path does
-			// not call VerifyConnectionOpen.
+			// Filters are converted in place before sending. Like ExecuteQuery, this path calls
+			// VerifyConnectionOpen first.
+			VerifyConnectionOpen();
 			QueryConverter.ConvertFilters(queries);
 			return Client.ExecuteQueries(queries);
 		}
