@@ -163,7 +163,7 @@ namespace Telrirex.Data.Ado
 		}
 
 		/// <summary>
-		/// The Convert calls use the current culture and ignore the culture argument. Bad input
+		/// The Convert calls use the culture argument, or the current culture when it is null. Bad input
 		/// throws FormatException or OverflowException.
 		/// </summary>
 		protected override object ParseFieldValue( int fieldType, string value, CultureInfo culture )
@@ -171,7 +171,7 @@ namespace Telrirex.Data.Ado
 			switch ((OdbcType)fieldType)
 			{
 				case OdbcType.BigInt:
-					return Convert.ToInt64( value );
+					return Convert.ToInt64( value, culture );
 
 				case OdbcType.Bit:
 					return this.IsTrue( value );
@@ -180,27 +180,27 @@ namespace Telrirex.Data.Ado
 				case OdbcType.SmallDateTime:
 				case OdbcType.Date:
 				case OdbcType.Time:
-					return Convert.ToDateTime( value );
+					return Convert.ToDateTime( value, culture );
 
 				case OdbcType.Decimal:
 				case OdbcType.Numeric:
-					return Convert.ToDecimal( value );
+					return Convert.ToDecimal( value, culture );
 
 				case OdbcType.Double:
-					return Convert.ToDouble( value );
+					return Convert.ToDouble( value, culture );
 
 				case OdbcType.Int:
-					return Convert.ToInt32( value );
+					return Convert.ToInt32( value, culture );
 
 				case OdbcType.Real:
-					return Convert.ToSingle( value );
+					return Convert.ToSingle( value, culture );
 
 				case OdbcType.SmallInt:
-					return Convert.ToInt16( value );
+					return Convert.ToInt16( value, culture );
 
 				case OdbcType.TinyInt:
 					// ODBC TinyInt parses to an unsigned byte, so 255 works and -1 overflows.
-					return Convert.ToByte( value );
+					return Convert.ToByte( value, culture );
 
 				default:
 					return value;
