@@ -112,10 +112,9 @@ namespace Telrirex.Data.Ado {
             bool tryLoadRecordCount = !Info.DisplayEmptyTables || Info.DisplayRecordCount;
             using( var connection = (SqlConnection) CreateConnection() ) {
                 OpenConnection( connection );
-                // The comparer choice looks inverted against the flag name, but the code uses it
-                // as written. It decides whether names that differ only by case clash in this
-                // dictionary.
-                Dictionary<string, AdoTableInfo> tables = new Dictionary<string, AdoTableInfo>( Info.CaseSensitiveSchema ? StringComparer.CurrentCultureIgnoreCase : StringComparer.CurrentCulture );
+                // The comparer follows the flag. It decides whether names that differ only by
+                // case clash in this dictionary.
+                Dictionary<string, AdoTableInfo> tables = new Dictionary<string, AdoTableInfo>( Info.CaseSensitiveSchema ? StringComparer.CurrentCulture : StringComparer.CurrentCultureIgnoreCase );
                 var schema = connection.GetSchema( SqlClientMetaDataCollectionNames.Tables );
                 foreach( DataRow row in schema.Rows ) {
                     uint? recordCount = null;
