@@ -94,6 +94,7 @@ namespace Telrirex.Data.Ado
 								// that was already open before the call.
 								EnsureConnectionClosed(InsertCommand.Connection);
 								rowsAffected++;
+								row.AcceptChanges();
 							}
 
 							break;
@@ -106,6 +107,7 @@ namespace Telrirex.Data.Ado
 								UpdateCommand.ExecuteNonQuery();
 								EnsureConnectionClosed(UpdateCommand.Connection);
 								rowsAffected++;
+								row.AcceptChanges();
 							}
 
 							break;
@@ -118,6 +120,7 @@ namespace Telrirex.Data.Ado
 								DeleteCommand.ExecuteNonQuery();
 								EnsureConnectionClosed(DeleteCommand.Connection);
 								rowsAffected++;
+								row.AcceptChanges();
 							}
 
 							break;
