@@ -52,6 +52,8 @@ namespace Telrirex.Data.Ado
 
 		private object ConnectionLock { get; } = new object();
 
+		private DbTransaction tableTransaction;
+
 		protected override DbDataAdapter CreateDataAdapter(string query, DbConnection connection)
 		{
 			return new SqliteDataAdapter(query, (SqliteConnection)connection);
@@ -412,6 +414,7 @@ namespace Telrirex.Data.Ado
 				// before Commit leaves nothing committed.
 				using (var transaction = Connection.BeginTransaction())
 				{
+					tableTransaction = transaction;
 					CreateTable(name, fieldInfos, primaryKey, transaction.Connection);
 					PopulateTable(name, fieldInfos, data, transaction.Connection);
 					CreateIndexes(name, fieldInfos, indexInfos, transaction.Connection);
@@ -552,6 +555,7 @@ namespace Telrirex.Data.Ado
 			using (var command = connection.CreateCommand())
 			{
 				command.CommandText = connectionInfo.ToString();
+				command.Transaction = tableTransaction;
 
 				try
 				{
@@ -609,6 +613,7 @@ namespace Telrirex.Data.Ado
 			using (var command = connection.CreateCommand())
 			{
 				var fieldList = fields.ToList();
+				command.Transaction = tableTransaction;
 
 				for (int i = 0; i < data.GetLength(0); i++)
 				{
@@ -643,6 +648,7 @@ namespace Telrirex.Data.Ado
 			{
 				var fieldInfos = fields.ToList();
 				var fieldCollections = indexes.ToList();
+				command.Transaction = tableTransaction;
 
 				for (int i = 0; i < fieldCollections.Count; i++)
 				{
@@ -746,7 +752,7 @@ namespace Telrirex.Data.Ado
 					// 0; numbers are formatted with the invariant culture so a decimal point is
 					// always used.
 					return Convert.ToString(
-						double.TryParse(value.ToString(), out var _) ? value : 0,
+						double.TryParse(value?.ToString(), out var _) ? value : 0,
 						CultureInfo.InvariantCulture);
 
 				case OleDbType.Boolean:
