@@ -161,7 +161,7 @@ namespace Telrirex.Data.Ado
 
             // With no rows read, no columns were created; schema captions are used as column
             // headers so the result still has a shape.
-            if (recordCount == 0)
+            if ((recordCount == 0) && (table != null))
             {
                 this.AddColumns(result, table);
             }
@@ -200,8 +200,7 @@ namespace Telrirex.Data.Ado
         /// <param name="dataTable">The data table.</param>
         private void AddDataColumns(IDataReader reader, TableInfo table, QueryInfo query, DataTable dataTable)
         {
-            // Only reader columns that match a schema field get a column, so a row wider than the
-            // column set would fail when added.
+            // Every reader column gets a column; a matching schema field only adjusts its type.
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 var columnName = reader.GetName(i);
@@ -224,12 +223,12 @@ namespace Telrirex.Data.Ado
                         // column must hold strings.
                         columnType = typeof(string);
                     }
-                    // Guards against a name returned twice by the reader, which would otherwise
-                    // make Columns.Add throw.
-                    if (!dataTable.Columns.Contains(columnName))
-                    {
-                        dataTable.Columns.Add(new DataColumn(columnName, columnType));
-                    }
+                }
+                // Guards against a name returned twice by the reader, which would otherwise
+                // make Columns.Add throw.
+                if (!dataTable.Columns.Contains(columnName))
+                {
+                    dataTable.Columns.Add(new DataColumn(columnName, columnType));
                 }
             }
         }
@@ -243,9 +242,9 @@ namespace Telrirex.Data.Ado
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 FieldInfo field;
-                if (table.Fields.TryGetSchemaObject(reader.GetName(i), out field) && field.HasValueCaptions)
+                if (table.Fields.TryGetSchemaObject(reader.GetName(i), out field) && field.HasValueCaptions && !Convert.IsDBNull(recordData[i]))
                 {
-                    // Assumes coded values convert to Int32; a DBNull value or a non-numeric value
+                    // Assumes coded values convert to Int32; a non-numeric value
                     // throws here and empties the whole result.
                     int value = Convert.ToInt32(recordData[i]);
                     string caption = field.GetValueCaption(value);
