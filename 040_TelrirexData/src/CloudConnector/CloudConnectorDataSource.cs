@@ -290,12 +290,13 @@ namespace Telrirex.Data.CloudConnector
                     {
                         int result = 0;
                         // CommandText is still empty here, so the log and progress report hold no
-                        // SQL; the count query itself runs through OpenReader.
+                        // SQL; the count query itself is set on the command below.
                         JetLogger.Instance.Log(() => command.CommandText);
                         ReportQueryProgress(QueryProgressType.SqlQuery, command.CommandText);
                         try
                         {
-                            var reader = OpenReader(SqlQuery.BuildCountQuery(AdoSchema, query));
+                            command.CommandText = SqlQuery.BuildCountQuery(AdoSchema, query);
+                            var reader = command.ExecuteReader();
                             object value = null;
 
                             if (reader.FieldCount > 0)
@@ -332,7 +333,8 @@ namespace Telrirex.Data.CloudConnector
                     ReportQueryProgress(QueryProgressType.SqlQuery, command.CommandText);
                     try
                     {
-                        var reader = OpenReader(SqlQuery.BuildSumQuery(AdoSchema, query, false));
+                        command.CommandText = SqlQuery.BuildSumQuery(AdoSchema, query, false);
+                        var reader = command.ExecuteReader();
                         object obj = null;
 
                         if (reader.FieldCount > 0)
