@@ -314,9 +314,11 @@ namespace Telrirex.Data.Cubes
                     throw new DatabaseMissingException();
                 }
                 // The connection is opened before State becomes Open. GetConnection registers only
-                // connections made while the state is Open, so this first connection is not stored
-                // in Connections.
-                this.OpenConnection(this.Connection);
+                // connections made while the state is Open, so this first connection is stored
+                // in Connections here.
+                var connection = this.Connection;
+                this.OpenConnection(connection);
+                this.Connections.TryAdd(Thread.CurrentThread.ManagedThreadId, connection);
 
                 this.State = DataSourceState.Open;
             }
@@ -2626,9 +2628,9 @@ namespace Telrirex.Data.Cubes
         private IEnumerable<object> SortResults(IEnumerable<object> results, IEnumerable<CubeSortInfo> sortFields, CellSet cellSet)
         {
             // This assumes results line up one-to-one with the row positions in the cell set. Rows
-            // with equal sort keys overwrite each other in the SortedDictionary.
+            // with equal sort keys are kept together in the SortedDictionary, in their original order.
             int i = 0;
-            var sortedResults = new SortedDictionary<CubeSortKey, object>();
+            var sortedResults = new SortedDictionary<CubeSortKey, List<object>>();
             foreach (var result in results)
             {
                 var sortKey = new CubeSortKey();
@@ -2645,13 +2647,17 @@ namespace Telrirex.Data.Cubes
                         sortKey.AddValue(sortField, value);
                     }
                 }
-                // The indexer replaces an entry with an equal key, so duplicates keep the last
-                // result only.
-                sortedResults[sortKey] = result;
+                // Results with an equal key are added to the same list, so none are lost.
+                if (!sortedResults.TryGetValue(sortKey, out var sameKeyResults))
+                {
+                    sameKeyResults = new List<object>();
+                    sortedResults[sortKey] = sameKeyResults;
+                }
+                sameKeyResults.Add(result);
                 i++;
             }
 
-            return sortedResults.Values;
+            return sortedResults.Values.SelectMany(group => group);
         }
 
         /// <summary>
@@ -3044,7 +3050,7 @@ namespace Telrirex.Data.Cubes
                 // order.
                 if (this.Members.SortFieldsWithIndexes.Count > 0)
                 {
-                    return new List<object[]>(sortedRows.Values);
+                    return new List<object[]>(sortedRows.Values.SelectMany(group => group.Cast<object[]>()));
                 }
 
                 return rows;
@@ -3302,9 +3308,9 @@ namespace Telrirex.Data.Cubes
                     }
                     sortKey.AddValue(sortField.Key, fieldValue);
                 }
-                // Rows with equal sort keys overwrite each other, so only the last such row is
-                // kept. The key must include enough fields to stay unique, or rows are lost.
-                sortedRows[sortKey] = row;
+                // Rows with equal sort keys are stored together under one key, in the order they
+                // were added.
+                sortedRows[sortKey] = (sortedRows.TryGetValue(sortKey, out var sameKeyRows) ? sameKeyRows : new object[0]).Concat(new object[] { row }).ToArray();
             }
         }
         #endregion
