@@ -58,13 +58,13 @@ namespace Telrirex.Data.Cubes
         protected override object ParseFieldValue(int fieldType, string value, CultureInfo culture)
         {
             if (fieldType == 2)
-                return Convert.ToDouble(value);
+                return Convert.ToDouble(value, culture);
             else
             {
                 DateTime dateValue;
                 // A date type whose value fails to parse is returned as the original string rather
                 // than throwing.
-                if (IsDateType(fieldType) && DateTime.TryParse(value, out dateValue))
+                if (IsDateType(fieldType) && DateTime.TryParse(value, culture, DateTimeStyles.None, out dateValue))
                 {
                     return dateValue;
                 }
