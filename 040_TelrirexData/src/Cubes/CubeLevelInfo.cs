@@ -260,14 +260,14 @@ namespace Telrirex.Data.Cubes
             {
                 return true;
             }
-            else if (value.Contains(this.Parent.Name))
+            else if (value.StartsWith(this.Parent.Name, StringComparison.Ordinal))
             {
                 // E.g. '[Customer].[ABC]' with parent '[Customer]' leaves '.[ABC' after TrimEnd,
-                // and Substring(2) then gives 'ABC'; for '.&[ABC' the result is '[ABC'.
+                // and Substring(2) then gives 'ABC'; for '.&[ABC' Substring(3) likewise gives 'ABC'.
                 label = value.Substring(this.Parent.Name.Length, value.Length - this.Parent.Name.Length).TrimEnd(']');
                 if (label.Length > 2)
                 {
-                    label = label.Substring(2);
+                    label = label.Substring(label.StartsWith(".&[", StringComparison.Ordinal) ? 3 : 2);
                     return true;
                 }
             }
