@@ -79,7 +79,7 @@ namespace Telrirex.Data.Cubes
 
             foreach (var item in sortFields)
             {
-                // Measures are located by member Name in the measure tuples and other fields by
+                // Measures are located by member UniqueName in the measure tuples and other fields by
                 // position in fields; either can be -1 when not found.
                 var index = item.Field.MemberType == MemberType.Measure ?
                         GetMeasureTupleIndex(item, measureTuples) :
@@ -175,7 +175,7 @@ namespace Telrirex.Data.Cubes
         {
             for (int i = 0; i < measureTuples.Count; i++)
             {
-                // Matches on UniqueName here, while GetMeasureTupleIndex compares Members[0].Name.
+                // Matches on UniqueName here, as GetMeasureTupleIndex does.
                 if (measureTuples[i].Members[0].UniqueName == field.Name)
                 {
                     FieldMemberIndexes.Add(field, i);
@@ -265,7 +265,7 @@ namespace Telrirex.Data.Cubes
             int index = -1;
             for (int i = 0; i < measureTuples.Count; i++)
             {
-                if (measureTuples[i].Members[0].Name == sortField.Field.Name)
+                if (measureTuples[i].Members[0].UniqueName == sortField.Field.Name)
                 {
                     index = i;
                     break;
