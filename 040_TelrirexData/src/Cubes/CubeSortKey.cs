@@ -44,9 +44,8 @@ namespace Telrirex.Data.Cubes
                     return results;
             }
 
-            // Equal keys return -1, not 0, so no two keys ever compare equal, and a key compared
-            // with itself is less than itself.
-            return -1;
+            // Keys equal in every sort field compare equal.
+            return 0;
         }
 
         // Compares the the two sortKeys for their ordinal location to determine equality or custom sorting relationship (>= <).
