@@ -64,7 +64,7 @@ using System; using System.Collections.Generic; using System.Data; using System.
                         if (myCompanies == null) {
                             // Case-insensitive keys, matching the StringComparer used when
                             // OpenCompany checks company names.
-                            myCompanies = new LargeDictionary<string, GpCompany>(StringComparer.CurrentCultureIgnoreCase);
+                            var companies = new LargeDictionary<string, GpCompany>(StringComparer.CurrentCultureIgnoreCase);
                             foreach (KeyValuePair<string, string> company in ExecuteCompaniesQuery("*")) {
                                 var companyInfo = (AdoDataSourceInfo)Info.Clone(company.Key);
                                 string companyConnectionString = AdoConnectionString.BuildSqlConnectionString(Info.Server.Value, company.Value, Info.WindowsAuthentication, Info.UserId.Value, Info.Password.Value, null, Info.SqlAuthenticationMethodType.Value);
@@ -73,8 +73,9 @@ using System; using System.Collections.Generic; using System.Data; using System.
                                 GpCompany gpCompany = new GpCompany(companyInfo, Info.Name);
                                 gpCompany.GpSchema.FavoritesChanged += Schema_FavoritesChanged;
                                 gpCompany.QueryProgressReported += Company_QueryProgressReported;
-                                myCompanies.Add(companyInfo.Name, gpCompany);
+                                companies.Add(companyInfo.Name, gpCompany);
                             }
+                            myCompanies = companies;
                         }
                     }
                 }
@@ -311,6 +312,8 @@ using System; using System.Collections.Generic; using System.Data; using System.
                 if (table.Fields.TryGetSchemaObject(reader.GetName(i), out field) && field.HasValueCaptions) {
                     // Value-caption fields are assumed to hold integer keys; a non-numeric value
                     // throws here.
+                    if (Convert.IsDBNull(recordData[i]))
+                        continue;
                     int key = Convert.ToInt32(recordData[i]);
                     string valueCaption = field.GetValueCaption(key);
                     if (!string.IsNullOrEmpty(valueCaption))
