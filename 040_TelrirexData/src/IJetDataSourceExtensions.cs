@@ -150,15 +150,18 @@ namespace Telrirex.Data
                 }
                 else
                 {
-                    // An entry that exists but is not a favourite is added to the list again here,
-                    // and the field is added without a duplicate check.
+                    // An entry that exists but is not a favourite is reused here,
+                    // and the field is added only once.
                     if (favoriteTable == null)
                     {
                         favoriteTable = new FavoriteTable(parentTable.Name);
+                        dataSource.Info.FavoriteTables.Add(favoriteTable);
                     }
 
-                    favoriteTable.Fields.Add(field.Name);
-                    dataSource.Info.FavoriteTables.Add(favoriteTable);
+                    if (!favoriteTable.Fields.Contains(field.Name))
+                    {
+                        favoriteTable.Fields.Add(field.Name);
+                    }
                 }
             }
             else
@@ -166,9 +169,9 @@ namespace Telrirex.Data
                 if (favoriteTable != null)
                 {
                     favoriteTable.Fields.Remove(field.Name);
-                    // An entry left with no fields is dropped even if its table was marked
+                    // An entry left with no fields is dropped unless its table is marked
                     // favourite.
-                    if (favoriteTable.Fields.Count == 0)
+                    if (favoriteTable.Fields.Count == 0 && !favoriteTable.IsFavorite)
                     {
                         dataSource.Info.FavoriteTables.Remove(favoriteTable);
                     }
