@@ -796,9 +796,12 @@ namespace Telrirex.Data
                     return false;
                 }
 
-                // The result of link-filter conversion is ignored, so a link that cannot be
-                // converted does not stop prefetching.
-                TryConvertLinkFiltersForPrefetching(table, convertedQuery.LinkFilters);
+                // A link that cannot be converted stops prefetching.
+                if (!TryConvertLinkFiltersForPrefetching(table, convertedQuery.LinkFilters))
+                {
+                    return false;
+                }
+
                 if (!TryConvertFlowFieldsForPrefetching(table, convertedQuery.FlowFields))
                 {
                     return false;
@@ -1274,7 +1277,7 @@ namespace Telrirex.Data
                     linkField.Value = valueField.Name;
                 }
 
-                if (!TryConvertStringFiltersForPrefetching(table, link.StringFilters, null))
+                if (!TryConvertStringFiltersForPrefetching(linkTable, link.StringFilters, null))
                 {
                     return false;
                 }
