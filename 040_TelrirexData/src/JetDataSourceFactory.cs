@@ -213,12 +213,15 @@ namespace Telrirex.Data
 
                 string clientDirectory = dataSource.CFrontInfo.ClientDirectory;
 
-                // This removal happens outside NavLock.
-                InProcessNavClients.RemoveAll(
-                    delegate(string inProcessClient)
-                    {
-                        return inProcessClient.IsEquivalentTo(clientDirectory);
-                    });
+                // This removal happens under NavLock.
+                lock (NavLock)
+                {
+                    InProcessNavClients.RemoveAll(
+                        delegate(string inProcessClient)
+                        {
+                            return inProcessClient.IsEquivalentTo(clientDirectory);
+                        });
+                }
             }
         }
         #endregion Methods
