@@ -220,14 +220,14 @@ namespace Telrirex.Data.Local
 
                 // An AND narrows the range: the larger min and the smaller max are kept. For >2&<8
                 // the result is 2..8.
-                if (!TryCompareFactorLiterals(min, parensMin, true, out min))
+                if (!TryCompareFactorLiterals(min, parensMin, false, out min))
                 {
                     return false;
                 }
 
                 // An open bound on one side of the AND takes the other side's bound, because the
                 // intersection keeps the stricter limit.
-                if (!TryCompareFactorLiterals(max, parensMax, false, out max))
+                if (!TryCompareFactorLiterals(max, parensMax, true, out max))
                 {
                     return false;
                 }
@@ -425,7 +425,7 @@ namespace Telrirex.Data.Local
                 return false;
             }
 
-            // With reverse true the smaller literal is kept (for a min in an OR, or an AND). With
+            // With reverse true the smaller literal is kept (for a min in an OR, or a max in an AND). With
             // it false the larger one is kept. Equal literals give literal2.
             literal = !reverse && compareResult > 0 || reverse && compareResult < 0 ? literal1 : literal2;
             return true;
