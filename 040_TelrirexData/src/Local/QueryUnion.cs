@@ -219,7 +219,7 @@ namespace Telrirex.Data.Local
             }
             else
             {
-                NonFieldQueryAdded[table] = queryType != QueryTypes.TableFields;
+                NonFieldQueryAdded[table] = NonFieldQueryAdded[table] || queryType != QueryTypes.TableFields;
             }
         }
 
