@@ -182,7 +182,11 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>A hash code for the current native Navision code.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            if (memberCode != null)
+                foreach (byte b in memberCode)
+                    hash = unchecked(hash * 31 + b);
+            return hash;
         }
 
         /// <summary>
