@@ -317,7 +317,7 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return BCD_To_Double(this.memberDecimal).GetHashCode();
         }
 
         public override string ToString()
