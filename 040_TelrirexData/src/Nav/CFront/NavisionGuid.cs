@@ -121,7 +121,16 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            if (memberGuid == null)
+            {
+                return 0;
+            }
+            int hash = 0;
+            foreach (byte b in memberGuid)
+            {
+                hash = unchecked(hash * 31 + b);
+            }
+            return hash;
         }
 
         public override string ToString()
