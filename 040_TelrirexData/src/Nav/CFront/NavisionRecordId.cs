@@ -91,7 +91,15 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            if (memberRecordID != null)
+            {
+                foreach (byte b in memberRecordID)
+                {
+                    hash = unchecked(hash * 31 + b);
+                }
+            }
+            return hash;
         }
 
         public override string ToString()
