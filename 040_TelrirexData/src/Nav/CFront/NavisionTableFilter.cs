@@ -92,7 +92,16 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            if (memberTableFilter == null)
+            {
+                return 0;
+            }
+            int hash = 17;
+            foreach (byte b in memberTableFilter)
+            {
+                hash = unchecked(hash * 31 + b);
+            }
+            return hash;
         }
 
         public override string ToString()
