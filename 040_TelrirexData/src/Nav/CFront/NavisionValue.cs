@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace Telrirex.Data.Nav.CFront
 {
@@ -55,13 +56,13 @@ namespace Telrirex.Data.Nav.CFront
     public override bool Equals(object x)
     {
       // Any object that is not a NavisionValue raises CFrontException. Otherwise only Bytes is
-      // compared, and array Equals is reference equality. Two values are therefore equal only when
-      // they hold the same array instance, and FieldType is ignored. The == and != operators reach
+      // compared, by content. Two values are therefore equal when their arrays hold the same
+      // bytes, and FieldType is ignored. The == and != operators reach
       // this override through object.Equals.
       if (x.GetType() != typeof(NavisionValue))
         throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
       else
-        return Bytes.Equals(((NavisionValue)x).Bytes);
+        return ReferenceEquals(Bytes, ((NavisionValue)x).Bytes) || (Bytes != null && ((NavisionValue)x).Bytes != null && Bytes.SequenceEqual(((NavisionValue)x).Bytes));
     }
 
     /// <summary>
@@ -80,7 +81,7 @@ namespace Telrirex.Data.Nav.CFront
     /// <returns>
     ///     A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
     /// </returns>
-    public override int GetHashCode() => base.GetHashCode();
+    public override int GetHashCode() => Bytes == null ? 0 : Bytes.Aggregate(0, (hash, b) => unchecked(hash * 31 + b));
     #endregion
   }
 }
