@@ -747,10 +747,10 @@ namespace Telrirex.Data.Nav
 				}
 				catch
 				{
+					throw;
 				}
-				// The dimension codes are cached for each company even when reading failed. An
-				// empty or partial list is stored, and every later call for that company returns
-				// it until this object is discarded.
+				// The dimension codes are cached for each company once reading succeeded, and
+				// every later call for that company returns them until this object is discarded.
 				myDimCodes.Add(CurrentCompany, retCodes.ToArray());
 			}
 			return myDimCodes[CurrentCompany];
