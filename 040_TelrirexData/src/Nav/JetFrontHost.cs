@@ -317,10 +317,10 @@ namespace Telrirex.Data.Nav
 				}
 				finally
 				{
-					// Dispose runs after the in-process instance is created and sets Disposed, so
-					// this host deletes its temp directory. Dispose also unloads the new domain,
-					// but only when JetFrontDomain has already been assigned.
-					Dispose();
+					// The unused domain is unloaded once the in-process instance is created; the
+					// temp directory stays until this host is disposed.
+					AppDomain.Unload(JetFrontDomain);
+					JetFrontDomain = null;
 				}
 			}
 		}
