@@ -159,6 +159,9 @@ namespace Telrirex.Data.Nav
     public static string GetTimeFromBytes(byte[] bytes, int index = 0)
     {
       var time = BitConverter.ToInt32(bytes, index);
+      // Zero is the stored blank time, given as the quoted empty filter literal.
+      if (time == 0)
+        return "''";
       // The stored value is milliseconds plus one, converted here to ticks. The result is only
       // formatted as a time of day.
       var time2 = new DateTime(10000L * (time - 1));
