@@ -522,6 +522,8 @@ namespace Telrirex.Data.Nav
             hTable = OpenTable(key.Table, out table);
             try
             {
+                // A record not cached before is opened with its own handle, freed once read.
+                var cached = OpenRecords.ContainsKey(key);
                 var record = OpenRecord(hTable, key);
                 if (record != null)
                 {
@@ -536,6 +538,10 @@ namespace Telrirex.Data.Nav
                         SetFlowFilters(record.TableHandle, filters.StringFilters);
                     }
                     value = record[navField];
+                    if (!cached)
+                    {
+                        TelrirexFront.FreeRecord(record.Handle);
+                    }
                 }
             }
             finally
@@ -576,6 +582,7 @@ namespace Telrirex.Data.Nav
             {
                 CloseTable(hTable);
             }
+            CFrontInfo.DrilldownFormRequested -= NavCFrontInfo_DrilldownFormRequested;
             CFrontInfo.DrilldownFormRequested += NavCFrontInfo_DrilldownFormRequested;
             return NavCFrontDrilldownUrlBuilder.BuildDrilldownUrl(CFrontInfo, table, CurrentCompany, viewData, position);
         }
@@ -1003,10 +1010,17 @@ namespace Telrirex.Data.Nav
             if (!filters.HasSpecialFilters && !sortRequired)
             {
                 int hRec = TelrirexFront.OpenRecord(hTable);
-                if (TelrirexFront.FindRecord(hTable, hRec, recordNumber))
+                try
                 {
-                    var key = BuildRecordKey(hTable, hRec);
-                    return getResult(OpenRecord(hTable, hRec, key, false));
+                    if (TelrirexFront.FindRecord(hTable, hRec, recordNumber))
+                    {
+                        var key = BuildRecordKey(hTable, hRec);
+                        return getResult(OpenRecord(hTable, hRec, key, false));
+                    }
+                }
+                finally
+                {
+                    TelrirexFront.FreeRecord(hRec);
                 }
             }
             else
@@ -1760,6 +1774,7 @@ namespace Telrirex.Data.Nav
                     hRec = TelrirexFront.OpenRecord(hTable);
                     if (!FindRecord(hTable, hRec, key))
                     {
+                        TelrirexFront.FreeRecord(hRec);
                         return null;
                     }
                 }
