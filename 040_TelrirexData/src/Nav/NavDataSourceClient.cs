@@ -218,13 +218,13 @@ namespace Telrirex.Data.Nav
             get { return myNotifyDelegate; }
             set
             {
-                myNotifyDelegate = value;
-                // Notify is only switched on at the service; setting null leaves UseNotifyCallback
-                // as it was.
-                if (myNotifyDelegate != null)
+                // Notify is switched on at the service when a delegate is set and off when the
+                // one set before is cleared.
+                if (value != null || myNotifyDelegate != null)
                 {
-                    DataSource.UseNotifyCallback = true;
+                    DataSource.UseNotifyCallback = value != null;
                 }
+                myNotifyDelegate = value;
             }
         }
 
@@ -272,6 +272,7 @@ namespace Telrirex.Data.Nav
                 }
             }
 
+            task.GetAwaiter().GetResult();
             return result;
         }
 
@@ -602,9 +603,9 @@ namespace Telrirex.Data.Nav
             {
                 try
                 {
-                    // The service is only told to dispose while the channel is open; a faulted or
-                    // closed channel is skipped.
-                    if ((DataSource as ICommunicationObject)?.State == CommunicationState.Opened)
+                    // The service is only told to dispose from Dispose and while the channel is
+                    // open; a faulted or closed channel is skipped.
+                    if (disposing && (DataSource as ICommunicationObject)?.State == CommunicationState.Opened)
                     {
                         LastError = null;
                         DataSource.Dispose();
@@ -628,7 +629,7 @@ namespace Telrirex.Data.Nav
 
         ~NavDataSourceClient()
         {
-            // disposing is not consulted, so the finalizer takes the same path as Dispose.
+            // The finalizer skips the service call and only marks the client disposed.
             Dispose(false);
         }
         #endregion
