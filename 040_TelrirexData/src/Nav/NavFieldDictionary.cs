@@ -107,9 +107,8 @@ class NavFieldDictionary : FieldDictionary {
     public override bool Contains(string fieldId) {
         if (!string.IsNullOrEmpty(fieldId)) {
             if (!base.Contains(fieldId)) {
-                // Unparsed input leaves number at 0, so this then tests whether field 0 exists.
-                this.TryParseFieldNumber(fieldId, out var number);
-                return this.Contains(number);
+                // Falls back to the leading field number when the text parses as one.
+                return this.TryParseFieldNumber(fieldId, out var number) && this.Contains(number);
             }
 
             return true;
