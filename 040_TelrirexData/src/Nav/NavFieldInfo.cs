@@ -252,13 +252,13 @@ class NavFieldInfo : FieldInfo, IComparable<NavFieldInfo> {
         
         string[] options = OptionStringCaption.GetFieldOptions();
 
-        if (index < options.Length) {
+        if (index >= 0 && index < options.Length) {
             return options[index];
         }
 
         options = OptionString.GetFieldOptions();
 
-        if (index < options.Length) {
+        if (index >= 0 && index < options.Length) {
             return options[index];
         }
 
