@@ -714,7 +714,7 @@ namespace Telrirex.Data.Nav
                     {
                         // The end value is the text after the last range separator in the builder.
                         string endValue = filter.ToString().Substring(filter.ToString().LastIndexOf(FilterConstants.RangeSeparator) + FilterConstants.RangeSeparator.Length);
-                        if (CompareStartEndTimes(startValue, endValue))
+                        if (endValue.Length > 0 && CompareStartEndTimes(startValue, endValue))
                         {
                             filter.Clear();
                             filter.Append(startValue);
