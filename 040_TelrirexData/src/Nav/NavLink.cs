@@ -37,10 +37,10 @@ namespace Telrirex.Data.Nav
                 throw new ArgumentNullException(nameof(namespaceName));
             }
 
-            // Needs a non-null LinkField here, even though the constructor allows null.
+            // The link field attribute is written only when LinkField is not null.
             return new XElement(XName.Get(name, namespaceName),
                                 new XAttribute(XmlFieldAttribute, Field.Number),
-                                new XAttribute(XmlLinkFieldAttribute, LinkField.Number));
+                                LinkField == null ? null : new XAttribute(XmlLinkFieldAttribute, LinkField.Number));
         }
 
         public override bool Equals(object obj)
