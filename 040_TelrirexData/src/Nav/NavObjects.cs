@@ -126,11 +126,15 @@ namespace Telrirex.Data.Nav
                 throw new NavObjectsLoadException(ex.Message, ex);
             }
 
-            // Documents with no version attribute load as an empty result, with no table details.
+            // Documents with no version attribute hold the table details directly in the document element.
             if (!string.IsNullOrEmpty(XmlUtility.GetStringAttributeValue(document.DocumentElement.Attributes[XmlVersionAttribute])))
             {
                 // Version 2 introduced a wrapping XML document element
                 result.TableDetailsDictionary.LoadXml((XmlElement)document.DocumentElement.FirstChild);
+            }
+            else
+            {
+                result.TableDetailsDictionary.LoadXml(document.DocumentElement);
             }
 
             return result;
