@@ -1155,10 +1155,10 @@ namespace Telrirex.Data.Nav
 
             if (manualSort)
             {
-                // A limit of 5 with 3 sorted rows would index past the end in the notifying loop
-                // below, which runs exactly resultsToReturn times, unlike Take in the
-                // non-notifying branch.
-                int resultsToReturn = limit > 0 ? limit : sortedResults.Count;
+                // The limit is capped at the number of sorted rows, so the notifying loop below,
+                // which runs exactly resultsToReturn times, stays within the list like Take in
+                // the non-notifying branch.
+                int resultsToReturn = limit > 0 ? Math.Min(limit, sortedResults.Count) : sortedResults.Count;
 
                 if (notifyDelegate == null)
                 {
