@@ -107,11 +107,10 @@ namespace Telrirex.Data.Nav
                         if (!string.IsNullOrEmpty(val.ToString()) && !string.IsNullOrWhiteSpace(val.ToString()))
                         {
                             // The value is normalized to invariant text with up to six decimals,
-                            // then parsed with the OS culture. For example, 1.5 becomes "1.5";
-                            // under a culture that uses a comma as the decimal separator, that
-                            // text may parse differently or fail, and then val keeps its original
-                            // value.
-                            if (decimal.TryParse(Convert.ToDecimal(val, CultureInfo.InvariantCulture).ToString("0.######", CultureInfo.InvariantCulture), NumberStyles.Any, EnvironmentUtility.CurrentOSCulture, out decimal decval))
+                            // then parsed back with the invariant culture. For example, 1.5
+                            // becomes "1.5" and parses back as 1.5; if parsing fails, val keeps
+                            // its original value.
+                            if (decimal.TryParse(Convert.ToDecimal(val, CultureInfo.InvariantCulture).ToString("0.######", CultureInfo.InvariantCulture), NumberStyles.Any, CultureInfo.InvariantCulture, out decimal decval))
                             {
                                 val = decval;
                             }
