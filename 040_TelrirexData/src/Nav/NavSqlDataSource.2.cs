@@ -148,7 +148,7 @@ namespace Telrirex.Data.Nav
             {
                 if (navTable.IsAppDatabaseTable)
                 {
-                    return (double)ExecuteAppAdoQuery(adoQuery, navTable.IsVirtual);
+                    return Convert.ToDouble(ExecuteAppAdoQuery(adoQuery, navTable.IsVirtual));
                 }
                 else
                 {
