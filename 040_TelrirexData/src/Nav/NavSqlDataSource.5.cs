@@ -353,9 +353,8 @@ namespace Telrirex.Data.Nav
                 if (TryGetAdoTable(table, out adoTable))
                 {
                     AdoTableInfo joinTable;
-                    // The app-database flag starts as false here instead of being taken from the
-                    // table.
-                    var isAppDatabaseTable = false;
+                    // The app-database flag is taken from the table.
+                    var isAppDatabaseTable = table.IsAppDatabaseTable;
 
                     if (TryGetAdoTable(table.Name, table.IsDataPerCompany, table.SourceAppId, ref isAppDatabaseTable, out joinTable, false, linkField.SourceAppId))
                     {
