@@ -581,9 +581,9 @@ namespace Telrirex.Data.Nav
                     var links = new string[result.GetLength(1)];
                     for (int c = 0; c < result.GetLength(1); c++)
                     {
-                        // Result columns are assumed to follow the order of this filter's link
-                        // list, and each value is converted using that link's field type.
-                        links[c] = FieldValueToString(result[r, c], linkFilter.Links[c].Field.Type, null);
+                        // Result columns follow the order of the next filter's link list, and
+                        // each value is converted using that link field's type.
+                        links[c] = FieldValueToString(result[r, c], nextLinkFilter.Links[c].LinkField.Type, null);
                     }
                     values.Add(links);
                 }
