@@ -330,11 +330,10 @@ namespace Telrirex.Data.Nav
 
 			public override int GetHashCode()
 			{
-				// The table hash is case-sensitive while Equals ignores case, so tables differing
-				// only in case may hash apart.
-				int hashCode = Table.GetHashCode();
+				// The table and field hashes ignore case under the current culture, matching Equals.
+				int hashCode = StringComparer.CurrentCultureIgnoreCase.GetHashCode(Table);
 				// Addition keeps the hash independent of field order.
-				Fields.ForEach(f => hashCode += f.GetHashCode());
+				Fields.ForEach(f => hashCode += StringComparer.CurrentCultureIgnoreCase.GetHashCode(f));
 				return hashCode;
 			}
 		}
