@@ -156,8 +156,7 @@ namespace Telrirex.Data.Nav
         {
             if (this.TableNumberDictionary.Count != this.SortedDictionary.Count)
             {
-                // That list is built once and cached, so tables added afterwards do not appear in
-                // it.
+                // That list is built once and cached until another table is added.
                 IEnumerator<TableInfo> sortedEnumerator = this.SortedTables.GetEnumerator();
                 return sortedEnumerator;
             }
@@ -175,6 +174,7 @@ namespace Telrirex.Data.Nav
             this.TableNumberDictionary.TryAdd(navTable.Number, () =>
             {
                 base.AddEntry(navTable);
+                this.mySortedTables = null;
                 return navTable;
             }, null);
         }
