@@ -146,7 +146,9 @@ namespace Telrirex.Data.Nav
             {
                 // The full group is added, and the value starts a new group. It is added later
                 // when another value closes the group or when the walk ends.
-                partitionedFilters.Add(partitionedFilter.ToString());
+                if (inOrFilter)
+                    partitionedFilters.Add(partitionedFilter.ToString());
+                inOrFilter = true;
                 partitionedFilter.Clear();
                 partitionedFilter.Append(filterValue);
             }
