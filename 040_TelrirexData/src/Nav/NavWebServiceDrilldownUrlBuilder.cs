@@ -253,7 +253,7 @@ namespace Telrirex.Data.Nav
                     // This writes the trimmed value back into the caller's filter object, so a
                     // second call on the same filters finds no "@@" prefix left.
                     if (filter.Field.Type == NavFieldType.Option &&
-                        filter.Value.StartsWith("@@"))
+                        filter.Value != null && filter.Value.StartsWith("@@"))
                     {
                         filter.Value = filter.Value.Substring(2);
                     }
