@@ -576,6 +576,7 @@ namespace Telrirex.Data.Shared
             this.DisplayFavorites = copyFrom.DisplayFavorites.Clone();
             this.DisplayEmptyTables = copyFrom.DisplayEmptyTables.Clone();
             this.DisplayRecordCount = copyFrom.DisplayRecordCount.Clone();
+            this.TableListFilter = copyFrom.TableListFilter.Clone();
             this.IsShared = copyFrom.IsShared;
             this.IsRunningInServiceTier = copyFrom.IsRunningInServiceTier;
             this.ImpersonationUsername = copyFrom.ImpersonationUsername;
