@@ -3,6 +3,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows.Forms;
@@ -32,7 +33,11 @@ namespace Telrirex.Data.Shared.Dialogs
 			InitializeComponent();
 			myJetHubDataSourceRedirectUrl = jetHubDataSourceRedirectUrl;
 			MfaClientId = mfaClientId;
-			InitializeWebView();
+			InitializeWebView().ContinueWith(t =>
+			{
+				MessageBox.Show(this, t.Exception.GetBaseException().Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+				Close();
+			}, CancellationToken.None, TaskContinuationOptions.OnlyOnFaulted, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		private async Task InitializeWebView()
