@@ -104,6 +104,11 @@ namespace Telrirex.Data.Shared
 		}
 		private bool IsWriting { get; set; }
 		private object WriteLock { get; set; }
+		[OnDeserialized]
+		private void OnDeserialized(StreamingContext context)
+		{
+			WriteLock = new object();
+		}
 		public ExtensionDataObject ExtensionData { get; set; }
 
 		public FavoriteTableCollection()
@@ -337,7 +342,7 @@ namespace Telrirex.Data.Shared
 				try
 				{
 					XDeclaration declaration = new XDeclaration(XmlVersion, XmlEncoding, XmlStandAlone);
-					XElement startElement = new XElement(XName.Get(XmlStartElement));
+					XElement startElement = new XElement(XName.Get(XmlStartElement, XmlNamespace));
 					XAttribute namespaceAttribute = new XAttribute(XmlNamespaceAttribute, XmlNamespace);
 					startElement.Add(namespaceAttribute);
 
@@ -395,12 +400,12 @@ namespace Telrirex.Data.Shared
 		{
 			foreach (FavoriteTable table in Tables)
 			{
-				XElement tableElement = new XElement(XmlTableStartElement);
+				XElement tableElement = new XElement(XName.Get(XmlTableStartElement, XmlNamespace));
 				XAttribute idAttribute = new XAttribute(XmlIdAttribute, table.Id);
 				tableElement.Add(idAttribute);
 				XAttribute isFavoriteAttribute = new XAttribute(XmlIsFavoriteAttribute, table.IsFavorite);
 				tableElement.Add(isFavoriteAttribute);
-				XElement fieldsElement = new XElement(XmlFieldsStartElement);
+				XElement fieldsElement = new XElement(XName.Get(XmlFieldsStartElement, XmlNamespace));
 				WriteFields(table, fieldsElement);
 				tableElement.Add(fieldsElement);
 				startElement.Add(tableElement);
@@ -410,7 +415,7 @@ namespace Telrirex.Data.Shared
 		{
 			foreach (string id in table.Fields)
 			{
-				XElement fieldElement = new XElement(XmlFieldStartElement);
+				XElement fieldElement = new XElement(XName.Get(XmlFieldStartElement, XmlNamespace));
 				XAttribute idAttribute = new XAttribute(XmlIdAttribute, id);
 				fieldElement.Add(idAttribute);
 				favoriteFieldsElement.Add(fieldElement);
