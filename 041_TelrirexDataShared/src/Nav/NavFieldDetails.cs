@@ -215,10 +215,9 @@ namespace Telrirex.Data.Shared.Nav
 		/// <returns>The hash code value.</returns>
 		public override int GetHashCode()
 		{
-			// This reads CalcFormulaTable.GetHashCode, which throws if a caller has set the
-			// property to null.
+			// A null CalcFormulaTable is hashed as an empty one.
 			return 0 ^ Number.GetHashCode() ^ Name.GetHashCode() ^ CalcFormula.GetHashCode() ^
-				UsedFields.GetHashCode() ^ TableRelations.GetHashCode() ^ CalcFormulaTable.GetHashCode();
+				UsedFields.GetHashCode() ^ TableRelations.GetHashCode() ^ (CalcFormulaTable ?? string.Empty).GetHashCode();
 		}
 
 		/// <summary>
