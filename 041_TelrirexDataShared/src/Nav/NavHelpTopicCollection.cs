@@ -149,9 +149,9 @@ namespace Telrirex.Data.Shared.Nav
 				{
 					NavHelpTopic navHelp = new NavHelpTopic();
 					// Topics without a ContextID attribute are skipped. Unlike Add, this does not
-					// check the "T_" prefix and throws on a repeated id.
+					// check the "T_" prefix; the first topic for an id wins.
 					string contextId = helpTopic.GetAttribute(ContextIDAttribute);
-					if (!string.IsNullOrEmpty(contextId))
+					if (!string.IsNullOrEmpty(contextId) && !Topics.ContainsKey(contextId))
 					{
 						navHelp.LoadXml(helpTopic);
 						Topics.Add(contextId, navHelp);
