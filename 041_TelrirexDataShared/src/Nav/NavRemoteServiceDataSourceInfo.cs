@@ -361,9 +361,8 @@ namespace Telrirex.Data.Shared.Nav
       IisUserPassword = copyFrom.IisUserPassword.Clone();
       IisUserDomain = copyFrom.IisUserDomain.Clone();
 
-      // This assigns the source's SettingValue reference as is; unlike the settings above it is
-      // not cloned.
-      AllowedCertificateThumbprint = copyFrom.AllowedCertificateThumbprint;
+      // Like the settings above, this setting is cloned.
+      AllowedCertificateThumbprint = copyFrom.AllowedCertificateThumbprint.Clone();
     }
 
     public NavRemoteServiceDataSourceInfo(DataSourceSettings settings)
