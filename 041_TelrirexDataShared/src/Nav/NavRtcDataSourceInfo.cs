@@ -252,11 +252,12 @@ namespace Telrirex.Data.Shared.Nav
             {
               if (runKey != null)
               {
-                // The command value has the form <exe path> "%1". The lazy group keeps everything
-                // before the trailing quoted argument, and only its directory is used. Example:
+                // The command value has the form <exe path> "%1", where the exe path may be quoted.
+                // The lazy group keeps everything before the trailing quoted argument, without the
+                // quotes, and only its directory is used. Example:
                 // C:\Client\client.exe "%1" gives C:\Client.
                 var mo = Regex.Match(Convert.ToString(runKey.GetValue(string.Empty)),
-                  "^(?<path>.+?) \"%1\"$");
+                  "^\"?(?<path>.+?)\"? \"%1\"$");
                 if (mo.Success)
                 {
                   clientPath = Path.GetDirectoryName(mo.Groups["path"].Value);
