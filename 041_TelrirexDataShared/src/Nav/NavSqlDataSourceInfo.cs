@@ -658,12 +658,17 @@ namespace Telrirex.Data.Shared.Nav
         {
             // Every field compared in Equals is XORed in here, so two equal instances hash alike.
             // Keep this list in step with Equals when a setting is added.
-            return base.GetHashCode() ^ Server.GetHashCode() ^ Database.GetHashCode() ^ CommandTimeout.Value.GetHashCode()
-                ^ AuthenticationType.GetHashCode() ^ UserRoleType.GetHashCode() ^ NavUserId.GetHashCode() ^ NavPassword.GetHashCode()
-                ^ MultitenantAppServer.GetHashCode() ^ MultitenantAppDatabase.GetHashCode() ^ MultitenantAppCommandTimeout.GetHashCode()
-                ^ MultitenantAppAuthenticationType.GetHashCode() ^ MultitenantAppDomain.GetHashCode()
-                ^ MultitenantAppUserId.GetHashCode() ^ MultitenantAppPassword.GetHashCode() ^ (SqlitePath ?? string.Empty).GetHashCode()
+            return base.GetHashCode() ^ IgnoreCaseHash(Server) ^ IgnoreCaseHash(Database) ^ CommandTimeout.Value.GetHashCode()
+                ^ AuthenticationType.GetHashCode() ^ UserRoleType.GetHashCode() ^ IgnoreCaseHash(NavUserId) ^ NavPassword.GetHashCode()
+                ^ IgnoreCaseHash(MultitenantAppServer) ^ IgnoreCaseHash(MultitenantAppDatabase) ^ MultitenantAppCommandTimeout.GetHashCode()
+                ^ MultitenantAppAuthenticationType.GetHashCode() ^ IgnoreCaseHash(MultitenantAppDomain)
+                ^ IgnoreCaseHash(MultitenantAppUserId) ^ MultitenantAppPassword.GetHashCode() ^ IgnoreCaseHash(SqlitePath)
                 ^ UseNoLockHint.GetHashCode();
+        }
+
+        private static int IgnoreCaseHash(string value)
+        {
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(value ?? string.Empty);
         }
 
         #endregion  //Overrides of Object
