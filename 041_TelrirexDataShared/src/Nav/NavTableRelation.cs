@@ -98,11 +98,11 @@ namespace Telrirex.Data.Shared.Nav
                 return null;
             }
 
-            // Field relations are read only from the first child node; further children are
+            // Field relations are read only from the first child element; further children are
             // ignored.
             var info = new NavTableRelation(XmlUtility.GetStringAttributeValue(element.Attributes[XmlNameAttribute]))
             {
-                FieldRelations = NavFieldRelationCollection.LoadXml((XmlElement)element.FirstChild, fieldName)
+                FieldRelations = NavFieldRelationCollection.LoadXml(element.SelectSingleNode("*") as XmlElement, fieldName)
             };
 
             return info;
