@@ -93,8 +93,8 @@ namespace Telrirex.Data.Shared.Nav
         }
 
         /// <summary>
-        /// A child that is not a "tableRelation" element gives null, and that null is added to the
-        /// list.
+        /// A child that is not a "tableRelation" element gives null, and that null is not added to
+        /// the list.
         /// </summary>
         public void LoadXml(XmlElement element, string fieldName = "")
         {
@@ -105,9 +105,13 @@ namespace Telrirex.Data.Shared.Nav
 
             foreach (var item in element.ChildNodes)
             {
-                var relationElement = (XmlElement)(XmlNode)item;
+                var relationElement = item as XmlElement;
+                if (relationElement == null)
+                    continue;
+
                 var info = NavTableRelation.LoadXml(relationElement, fieldName);
-                TableRelations.Add(info);
+                if (info != null)
+                    TableRelations.Add(info);
             }
         }
 
