@@ -382,6 +382,7 @@ namespace Telrirex.Data.Shared.Nav
             WebServiceCodeunit = copyFrom.WebServiceCodeunit.Clone();
             PageSizeV2 = copyFrom.PageSizeV2.Clone();
             MaxMessageSize = copyFrom.MaxMessageSize.Clone();
+            MaxRequestDuration = copyFrom.MaxRequestDuration.Clone();
             // Copying Dynamics365 sign-in switches Type to the cloud source type through the
             // setter.
             AuthenticationType = copyFrom.AuthenticationType.Clone();
