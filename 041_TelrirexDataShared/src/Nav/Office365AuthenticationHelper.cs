@@ -62,7 +62,7 @@ namespace Telrirex.Data.Shared.Nav
                         () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).UserId, 
                         () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).Password,
                         () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).Office365AzureActiveDirectoryTenantId,
-                        () => ((NavWebServiceDataSourceInfo)dataSourceInfo).Office365ServerApplicationIdUri,
+                        () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).Office365ServerApplicationIdUri,
                         () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).Dynamics365FandSCClientID,
                         () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).Dynamics365AuthenticationTenant,
                         () => ((SynapseWithFandSCDataSourceInfo)dataSourceInfo).Dynamics365FandSCUrl,
