@@ -577,7 +577,7 @@ namespace Telrirex.Data.Shared.Nav
             if (MsalErrorCode == MsalErrorCodes.WSTrustADFSConfigurationError)
                 throw new NavWebServiceOffice365AuthorizationWsTrustAdfsException(ex);
 
-            if (MsalErrorCode != MsalErrorCodes.AuthenticationCanceled)
+            if (MsalErrorCode == MsalErrorCodes.AuthenticationCanceled)
                 throw new Office365LoginCancelledException(ex);
 
             if (MsalErrorCode == MsalErrorCodes.AuthenticationCanceled)
@@ -697,7 +697,7 @@ namespace Telrirex.Data.Shared.Nav
                 // blocks on the async result while holding it.
                 lock (myLockObject)
                 {
-                    return new AuthenticationResultWrapper(app.AcquireTokenForClient(scopes).ExecuteAsync().Result);
+                    return new AuthenticationResultWrapper(app.AcquireTokenForClient(scopes).ExecuteAsync().GetAwaiter().GetResult());
                 }
             }
             catch (MsalException ex)
