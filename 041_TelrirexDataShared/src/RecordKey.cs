@@ -112,12 +112,14 @@ namespace Telrirex.Data.Shared
             // A cached result is reused here only when extra fields are given and their number
             // equals the running total. Otherwise the entry is dropped and the key is parsed
             // again.
-            if (Cache.ContainsKey(key) && fieldsArgs != null && fieldsArgs.Count == fieldsCount)
+            var cacheKey = fieldsArgs == null ? key : key + "\0" + string.Join("\0", fieldsArgs);
+
+            if (Cache.ContainsKey(cacheKey) && fieldsArgs != null && fieldsArgs.Count == fieldsCount)
             {
-                return Cache[key];
+                return Cache[cacheKey];
             }
 
-            Cache.Remove(key);
+            Cache.Remove(cacheKey);
 
             RecordKey enterpriseKey;
 
@@ -182,7 +184,7 @@ namespace Telrirex.Data.Shared
                 }
 
                 // The same key text is not added twice, because the entry was removed above.
-                Cache.Add(key, enterpriseKey);
+                Cache.Add(cacheKey, enterpriseKey);
             }
             else
             {
