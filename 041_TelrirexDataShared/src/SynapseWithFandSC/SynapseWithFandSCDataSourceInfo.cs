@@ -249,8 +249,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
 
         /// <summary>
         /// Each setting is cloned so the copy and the source never share SettingValue instances.
-        /// AccessToken is not cloned here, so a copy compares unequal to its source whenever the
-        /// source holds a token.
+        /// AccessToken is cloned too, so a copy compares equal to its source.
         /// </summary>
         protected SynapseWithFandSCDataSourceInfo(string name, SynapseWithFandSCDataSourceInfo copyFrom) : base(name, copyFrom)
         {
@@ -264,6 +263,7 @@ namespace Telrirex.Data.Shared.SynapseWithFandSC
             AuthenticationType = copyFrom.AuthenticationType.Clone();
             UserId = copyFrom.UserId.Clone();
             Password = copyFrom.Password.Clone();
+            AccessToken = copyFrom.AccessToken.Clone();
         }
 
         public override DataSourceInfo Clone(string name)
