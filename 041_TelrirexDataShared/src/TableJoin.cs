@@ -22,6 +22,7 @@ namespace Telrirex.Data.Shared
             // Lazily created because deserialization skips constructors and can leave the backing
             // field null.
             get { return this.myQueryFields ?? (this.myQueryFields = new StringCollection()); }
+            private set { this.myQueryFields = value; }
         }
 
         #endregion
