@@ -1578,6 +1578,7 @@ namespace Telrirex.Data.Shared
             clone.NestedLinks.AddRange(this.NestedLinks.Select(nestedLink => (LinkFilterInfo)nestedLink.Clone()));
             clone.IsInclusive = this.IsInclusive;
             clone.MatchesBlanks = this.MatchesBlanks;
+            clone.TableIsIndexedView = this.TableIsIndexedView;
             clone.JoinTables.AddRange(this.JoinTables);
 
             return clone;
