@@ -135,7 +135,7 @@ namespace Telrirex.Data.Shared.Wrappers
 			// login turned off.
 			if (string.IsNullOrEmpty(clientSecret))
 			{
-				return GetAccessToken(clientId, tenant, userAccountId, false);
+				return GetAccessToken(clientId, tenant, userAccountId, false, customScope: customScope);
 			}
 			if (string.IsNullOrEmpty(redirectUri))
 				redirectUri = myMsalSettings.RedirectUri;
