@@ -109,9 +109,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
 			{
 				try
 				{
-					// Replaces the whole string, keeping the source's shared flag, with no
-					// per-attribute shared check.
-					Info.AdoConnectionString = new AdoConnectionStringSetting(connection.ConnectionString, Info.IsShared);
+					// Merges the edited string into the stored one, checking each shared attribute.
+					SetConnectionString(connection.ConnectionString, connection.Provider);
 				}
 				finally
 				{
