@@ -41,18 +41,18 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
                             if (e.Value == CubeAuthenticationType.WindowsCurrentUser)
                             {
-                                Info.UserId = string.Empty;
-                                Info.Password = string.Empty;
-                                Info.Domain = string.Empty;
+                                Info.UserId.Value = string.Empty;
+                                Info.Password.Value = string.Empty;
+                                Info.Domain.Value = string.Empty;
                             }
                             else
                             {
-                                // These are read from the backing fields, not the lazy properties,
-                                // so they are null if UserName, Password or Domain was never
+                                // These are read through the lazy properties, so the view models
+                                // are created here if UserName, Password or Domain was never
                                 // accessed first.
-                                Info.UserId = this.myUserName.Value;
-                                Info.Password = this.myPassword.Value;
-                                Info.Domain = this.myDomain.Value;
+                                Info.UserId.Value = this.UserName.Value;
+                                Info.Password.Value = this.Password.Value;
+                                Info.Domain.Value = this.Domain.Value;
                             }
                         };
                 }
