@@ -612,7 +612,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         {
             get
             {
-                return JetDataSourceSettings.DataSources.IsConfigureAIAuthorAssist;
+                return !JetDataSourceSettings.DataSources.IsConfigureAIAuthorAssist;
             }
         }
 
