@@ -201,7 +201,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
     /// <summary>
     /// Returns the server's companies plus the saved default if the server lacks it, sorted
-    /// ignoring case. A BelroTiaException yields whatever was gathered, possibly an empty list.
+    /// ignoring case. A BelroTiaException is reported to the user and yields whatever was gathered
+    /// plus the saved default.
     /// </summary>
     IEnumerable<string> GetCompanies()
     {
@@ -225,9 +226,16 @@ namespace Telrirex.DataSourceSettings.ViewModels
             }
           }
 
-          catch (BelroTiaException)
+          catch (BelroTiaException ex)
           {
-            // Ignore.
+            // The saved default stays selectable and the user is told why the list is incomplete.
+            if (!companies.Contains(Info.DefaultCompany) &&
+                  !string.IsNullOrEmpty(Info.DefaultCompany))
+            {
+              companies.Add(Info.DefaultCompany);
+            }
+
+            TalbeTia.ErrorHandler.ShowError(ex);
           }
 
           finally
