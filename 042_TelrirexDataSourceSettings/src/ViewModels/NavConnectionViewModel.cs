@@ -84,7 +84,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                         // compares ServerType alone, so re-selecting the same type keeps the
                         // chosen protocol.
                         if (myCurrentServerType != null && !myCurrentServerType.Value.Equals(e.Value))
-                            CurrentNetType.Value = NetTypes.First();
+                            CurrentNetType.Value = (e.Value.ServerType == NavServerType.Sql ? SqlNetTypes : NativeNetTypes).First();
 
                         Info.ServerType.Value = e.Value.ServerType;
                         // The company list depends on the server type, so it must be fetched
