@@ -155,10 +155,9 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
         private void AuthenticationViewModel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            // This relies on the connection page being at index 1, directly after the general
-            // page. If the page order changes, the cast gives null and nothing is flagged for
-            // reload.
-            var connectionViewModel = Pages.ElementAt(1) as NavSqlConnectionViewModel;
+            // The connection page is found by its type, so its position in the page list does
+            // not matter. If it is absent, nothing is flagged for reload.
+            var connectionViewModel = Pages.OfType<NavSqlConnectionViewModel>().FirstOrDefault();
             if (connectionViewModel != null)
             {
                 // Sign-in changes can alter which databases and companies are visible, so both
