@@ -298,6 +298,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     // show what sign-in stored.
                     Office365ClientApplicationId.Value = Info.Office365ClientApplicationId;
                     UserName.Value = Info.UserId.Value;
+                    Microsoft365UserAccountId.Value = Info.Microsoft365UserAccountId.Value;
 
                     // Marked logged in only after the ids are copied, so the page never shows
                     // signed in with empty fields.
