@@ -55,10 +55,10 @@ namespace Telrirex.DataSourceSettings.ViewModels
             {
                 if (myCurrentAuthenticationType == null)
                 {
-                    // First throws if the stored type is not in the list for this data source
+                    // FirstOrDefault yields null if the stored type is not in the list for this data source
                     // type, for example a type saved for a different data source type.
-                    myCurrentAuthenticationType = new SettingViewModel<NavRtcAuthenticationTypeViewModel<NavWebServiceAuthenticationType>>() { Value = AuthenticationTypes.First(a => a.AuthenticationType == Info.AuthenticationType.Value), IsShared = Info.AuthenticationType.Scope == SettingScope.Server };
-                    myCurrentAuthenticationType.ValueChanging += (sender, e) => { Info.AuthenticationType.Value = e.Value.AuthenticationType; };
+                    myCurrentAuthenticationType = new SettingViewModel<NavRtcAuthenticationTypeViewModel<NavWebServiceAuthenticationType>>() { Value = AuthenticationTypes.FirstOrDefault(a => a.AuthenticationType == Info.AuthenticationType.Value), IsShared = Info.AuthenticationType.Scope == SettingScope.Server };
+                    myCurrentAuthenticationType.ValueChanging += (sender, e) => { if (e.Value != null) Info.AuthenticationType.Value = e.Value.AuthenticationType; };
                 }
 
                 return myCurrentAuthenticationType;
