@@ -29,7 +29,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     myUserName =
                         new SettingViewModel<string>
                             {
-                                Value = Info.UserId,
+                                Value = Info.UserId.Value,
                                 IsShared = Info.UserId.Scope == SettingScope.Global
                             };
                     myUserName.ValueChanging += (sender, e) =>
