@@ -125,7 +125,8 @@ namespace Telrirex.Drilldown
             }
 
             result.QueryType = GetQueryType(queryInfo, dataSource);
-            // Cube queries keep the original field list on top of the cloned one.
+            // Cube queries keep the original field list.
+            result.Fields.Clear();
             result.Fields.AddRange(queryInfo.Fields);
             result.SortFields.Clear();
             result.ApplyDefaultSort = false;
