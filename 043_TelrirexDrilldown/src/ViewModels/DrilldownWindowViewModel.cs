@@ -329,8 +329,8 @@ namespace Telrirex.Drilldown.ViewModels {
 					throw new Exception(StringResources.ExportToExcelFailedMessage);
 				}
 
-				// The table is named after the selected tab, not the tab being written.
-				worksheet.AddTable(range, SelectedTab.Title);
+				// The table is named after the tab being written.
+				worksheet.AddTable(range, tab.Title);
 			}
 		}
 
