@@ -526,7 +526,7 @@ namespace Telrirex.Drilldown.ViewModels
                }
             });
 
-            filteredRows.ForEach(rowSet => result = !result.Any() ? rowSet : result.Intersect(rowSet));
+            result = filteredRows.Count > 0 ? filteredRows.Aggregate((acc, rowSet) => acc.Intersect(rowSet)) : result;
          }
          return result;
       }
@@ -596,7 +596,7 @@ namespace Telrirex.Drilldown.ViewModels
                   filteredRows.Add(new List<DataRow>(filterRows));
                });
 
-               filteredRows.ForEach(rowSet => result = !result.Any() ? rowSet : result.Intersect(rowSet));
+               result = filteredRows.Count > 0 ? filteredRows.Aggregate((acc, rowSet) => acc.Intersect(rowSet)) : result;
             }
             return result;
          }
@@ -610,6 +610,8 @@ namespace Telrirex.Drilldown.ViewModels
       /// </summary>
       private bool ValuesEqual(object value1, object value2, Type columnType)
       {
+         if (value1 == null || value2 == null || value1 == DBNull.Value || value2 == DBNull.Value)
+            return (value1 ?? DBNull.Value).Equals(value2 ?? DBNull.Value);
          return Convert.ChangeType(value1, columnType).Equals(Convert.ChangeType(value2, columnType));
       }
 
@@ -692,6 +694,7 @@ namespace Telrirex.Drilldown.ViewModels
                QueryThread = new BackgroundWorker();
                QueryThread.DoWork += Worker_DoWork;
                QueryThread.RunWorkerCompleted += Worker_RunWorkerCompleted;
+               QueryThread.RunWorkerCompleted += (s, c) => ReportWorkerError(e, c.Error);
 
                QueryThread.RunWorkerAsync(e);
                return;
@@ -752,6 +755,8 @@ namespace Telrirex.Drilldown.ViewModels
                int end = Math.Min(start + args.AsyncQueryInfo.RequestedItemCount, rows.Count);
                args.AsyncQueryInfo.EndQuery(rows.GetRange(start, end - start).ToArray());
             }
+            else
+               args.AsyncQueryInfo.EndQuery(new object[0]);
          }
       }
 
@@ -759,6 +764,16 @@ namespace Telrirex.Drilldown.ViewModels
       {
          QueryThread.Dispose();
          QueryThread = null;
+      }
+
+      private void ReportWorkerError(QueryItemsEventArgs args, Exception error)
+      {
+         if (error == null)
+            return;
+
+         var message = string.Format(StringResources.DrilldownQueryErroredMessage, error.GetErrorMessage(false));
+         args.AsyncQueryInfo.Error = message;
+         JetLogger.Instance.Log(() => message);
       }
 
       #endregion Private Methods
