@@ -153,7 +153,14 @@ namespace Telrirex.Drilldown.ViewModels
 
         private void FillFieldCompleted(bool success, string field, Exception ex = null)
         {
-            FillCompleted(success, ex);
+            LoadingData = false;
+            LoadingComplete = true;
+            // A failed column is only logged: setting Error would make the grid answer every page
+            // with the error, hiding the rows already loaded.
+            if (!success)
+            {
+                JetLogger.Instance.Log(ex);
+            }
             // The field counts as loaded after either outcome, so CanCalculateField stops offering
             // it.
             LoadedFlowFields.Add(field);
@@ -223,10 +230,10 @@ namespace Telrirex.Drilldown.ViewModels
             // The FlowField is the last entry, as built in CalculateFieldValue.
             var flowFieldName = (queryFields as FieldCollection)[(queryFields as FieldCollection).Count - 1];
 
-            ((INavDataSource)DataSource).Open();
-            ((INavDataSource)DataSource).OpenCompany(CompanyName);
             try
             {
+                ((INavDataSource)DataSource).Open();
+                ((INavDataSource)DataSource).OpenCompany(CompanyName);
                 DataSource.ExecuteQuery(query);
                 FillFieldCompleted(true, flowFieldName);
             }
