@@ -31,9 +31,11 @@ namespace Telrirex.Drilldown.ViewModels
                     // do not see it partly filled.
                     lock (this.Data)
                     {
+                        var columnMap = new string[remoteData.Columns.Count];
                         foreach (DataColumn column in remoteData.Columns)
                         {
                             var columnName = UseCustomColumnNames() ? base.GetGLFieldCaption(column.ColumnName) : column.ColumnName;
+                            columnMap[column.Ordinal] = columnName;
                             // Two remote columns that map to the same caption share one column
                             // instead of making Add throw.
                             if (!this.Data.Columns.Contains(columnName))
@@ -49,7 +51,15 @@ namespace Telrirex.Drilldown.ViewModels
                             // written back before adding the row to Data.
                             base.NormalizeDecimalValues(values);
                             row.ItemArray = values;
-                            this.Data.Rows.Add(row.ItemArray);
+                            var newRow = this.Data.NewRow();
+                            for (int i = 0; i < values.Length; i++)
+                            {
+                                if (newRow[columnMap[i]] == DBNull.Value)
+                                {
+                                    newRow[columnMap[i]] = values[i];
+                                }
+                            }
+                            this.Data.Rows.Add(newRow);
                         }
                     }
                 }
