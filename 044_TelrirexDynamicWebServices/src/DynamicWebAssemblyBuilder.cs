@@ -123,7 +123,7 @@ namespace Telrirex.DynamicWebServices
 
 				foreach (var error in compiled.Errors)
 				{
-					throw new NavWebServiceCompilationException(((CompilerError)error).ErrorText);
+					if (!((CompilerError)error).IsWarning) throw new NavWebServiceCompilationException(((CompilerError)error).ErrorText);
 				}
 
 				return compiled.CompiledAssembly;
