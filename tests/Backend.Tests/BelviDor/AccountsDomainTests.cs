@@ -33,6 +33,16 @@ namespace Backend.Tests.BelviDor
         }
 
         [Fact]
+        public void A_group_user_cannot_take_the_username_of_a_jet_account_with_a_password()
+        {
+            var store = new InMemoryAccounts();
+            ServiceWithAnn(store);
+
+            Assert.Throws<DuplicateLoginException>(() => store.Tenant.ProvisionGroupUser("Ann Two", "ann2@example.com", AuthenticationType.Jet, "ann"));
+            Assert.Single(store.Tenant.UserCollection);
+        }
+
+        [Fact]
         public void Weak_password_is_refused_and_the_old_hash_kept()
         {
             var login = new Login(AuthenticationType.Jet, "ann");
