@@ -102,5 +102,13 @@ namespace Backend.Tests.BelviDor
             Assert.Equal(ClientErrorCodes.ServiceTierNotRunning, seen.Code);
             Assert.Equal(new[] { baseUrl }, seen.Parameters);
         }
+
+        [Fact]
+        public void GetMyProfile_returns_null_when_a_handled_error_leaves_no_response()
+        {
+            var baseUrl = $"http://127.0.0.1:{FreePort()}/";
+
+            Assert.Null(ClientFor(baseUrl).GetMyProfile(e => e.ServiceNotRunning = error => false));
+        }
     }
 }
