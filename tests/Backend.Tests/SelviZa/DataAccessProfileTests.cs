@@ -1,5 +1,6 @@
 using System;
 using System.Data.Common;
+using System.Globalization;
 using AutoMapper;
 using SelviZa.Stelvio.Reporting.Abstractions;
 using SelviZa.Stelvio.Reporting.Common.Ado;
@@ -27,6 +28,29 @@ namespace Backend.Tests.SelviZa
             Assert.Equal("2024-05-06 07:08:09", message.Value.Value);
             Assert.Equal("@from", received.ParameterName);
             Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), received.Value);
+        }
+
+        [Fact]
+        public void ADateTimeParameterTravelsUnderACultureWithOtherSeparators()
+        {
+            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.DateSeparator = ".";
+            culture.DateTimeFormat.TimeSeparator = ".";
+            var previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = culture;
+            try
+            {
+                var parameter = new CloudConnectorDbParameter { ParameterName = "@from", Value = new DateTime(2024, 5, 6, 7, 8, 9) };
+
+                var message = _mapper.Map<CloudConnectorDbParameter, DbParameterMessage>(parameter);
+                var received = _mapper.Map<DbParameterMessage, DbParameter>(message, new CloudConnectorDbParameter());
+
+                Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), received.Value);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         [Fact]
