@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.IO.Abstractions;
+using SelviZa.Stelvio.Core.IO;
 using SelviZa.Stelvio.Core.Replication;
 using SelviZa.Stelvio.Core.Replication.Filtering;
 using Xunit;
@@ -37,6 +40,24 @@ namespace Backend.Tests.SelviZa
             Assert.Equal(new[] { "Company", "Year" }, node.ChildNodes.ConvertAll(c => ((FieldNode)c.ChildNodes[0]).FieldName));
             Assert.Equal("2020", ((ValueNode)node.ChildNodes[1].ChildNodes[1]).GetStringValue());
             Assert.Null(new Query().CreateRebuildFilterTree());
+        }
+
+        [Fact]
+        public void ReplacingWithNoWorkingFileWrittenKeepsTheOriginal()
+        {
+            var path = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(path, "kept");
+
+                new ReplaceFileWithBackup(new FileSystem(), path).Dispose();
+
+                Assert.Equal("kept", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
         }
     }
 }
