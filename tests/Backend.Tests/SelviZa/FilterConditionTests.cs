@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Abstractions;
+using SelviZa.Stelvio.Core.Configuration.Serializer;
 using SelviZa.Stelvio.Core.IO;
 using SelviZa.Stelvio.Core.Replication;
 using SelviZa.Stelvio.Core.Replication.Filtering;
@@ -58,6 +59,12 @@ namespace Backend.Tests.SelviZa
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void ATypeNameWithAnUnclosedArraySuffixIsRefused()
+        {
+            Assert.Throws<FormatException>(() => TypeInfoParser.ParseFullTypeName("System.Int32[,"));
         }
     }
 }
