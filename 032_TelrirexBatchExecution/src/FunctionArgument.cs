@@ -116,7 +116,20 @@ namespace Telrirex.BatchExecution
             // ?? binds looser than +, so this reads as a + (StartReference?.GetHashCode()) ?? (0 +
             // ...). When StartReference is null, the whole sum is null and the end-reference hash
             // is used instead.
-            return (Value?.GetHashCode() ?? 0) + StartReference?.GetHashCode() ?? 0 + EndReference?.GetHashCode() ?? 0;
+            return GetValueHashCode(Value) + StartReference?.GetHashCode() ?? 0 + EndReference?.GetHashCode() ?? 0;
+        }
+
+        private static int GetValueHashCode(object value)
+        {
+            // Arrays are compared by their elements in Equals, so they are hashed the same way.
+            if (value is IEnumerable<object> || value is Array)
+            {
+                var hash = 17;
+                foreach (var item in (IEnumerable)value)
+                    hash = unchecked(hash * 31 + (item?.GetHashCode() ?? 0));
+                return hash;
+            }
+            return value?.GetHashCode() ?? 0;
         }
 
         #endregion // Object interface
