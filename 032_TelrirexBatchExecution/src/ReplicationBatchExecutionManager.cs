@@ -672,21 +672,21 @@ namespace Telrirex.BatchExecution
                 List<IQuery> queries = CreateJetFunctionQueries(token, values, out List<int> errorIndices, out string dataSourceName, out string companyName);
 
                 List<object> results = new List<object>();
-                // Once a query fails, the false flag passes to later tokens and their dependents,
-                // so they all receive #VALUE! without querying.
-                queryExecutedSuccessfully = queryExecutedSuccessfully && TryExecuteQueries(queries, errorIndices, dataSourceName, companyName, out results);
+                // Once a parent query fails, this token and its dependents receive #VALUE!
+                // without querying; later siblings still run their own queries.
+                bool tokenQueryExecutedSuccessfully = queryExecutedSuccessfully && TryExecuteQueries(queries, errorIndices, dataSourceName, companyName, out results);
 
-                if (queryExecutedSuccessfully && token.ReverseSign)
+                if (tokenQueryExecutedSuccessfully && token.ReverseSign)
                 {
                     // Signs are only reversed on successful results, so #VALUE! markers never
                     // reach the negation.
                     ReverseSigns(results);
                 }
 
-                InsertJetFunctionResults(token, results, queryExecutedSuccessfully);
+                InsertJetFunctionResults(token, results, tokenQueryExecutedSuccessfully);
                 // The results, after any sign reversal, become the input values for the dependent
                 // tokens of this function cell.
-                InsertJetFunctionValues(results.ToArray(), token.Dependents, token.FunctionRange, queryExecutedSuccessfully, out bool dependentErrorsExpected);
+                InsertJetFunctionValues(results.ToArray(), token.Dependents, token.FunctionRange, tokenQueryExecutedSuccessfully, out bool dependentErrorsExpected);
                 replicationErrorsExpected |= dependentErrorsExpected;
             }
         }
