@@ -107,6 +107,10 @@ namespace Telrirex.BatchExecution
                 BoundingRectangle boundingRectangle = RemovedFormulas.GetBoundingRectangle(sheetName);
                 JetWorksheet worksheet = StaticBatchExecutionContext.Current.GetSheet(sheetName);
                 JetWorksheet shadowSheet = StaticBatchExecutionContext.Current.Workbook.GetFormulaSheet(worksheet, type);
+                if (shadowSheet == null)
+                {
+                    continue;
+                }
 
                 // This builds an absolute A1 range with no sheet name, covering the rectangle of
                 // removed cells.
