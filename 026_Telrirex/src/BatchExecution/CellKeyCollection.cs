@@ -58,11 +58,15 @@ namespace Telrirex.BatchExecution
                 return false;
             }
 
-            // A reference without a sheet takes the default; if that is null too, CellKey.Create
-            // throws for the empty name.
+            // A reference without a sheet takes the default; if that is empty too, parsing fails.
             if (string.IsNullOrEmpty(sheetName))
             {
                 sheetName = defaultSheetName ?? string.Empty;
+            }
+
+            if (string.IsNullOrEmpty(sheetName))
+            {
+                return false;
             }
 
             // Location uses X for column and Y for row, so the order swaps when creating keys.
