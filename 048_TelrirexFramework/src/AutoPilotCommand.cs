@@ -73,7 +73,7 @@ namespace Telrirex.Framework
 
 		// Format: /<code> [<argument>]
 		//      or /P [<pname1> <pvalue1> ... <pnamen> <pvaluen>]
-		private const string ParsePattern = @"/(?<code>[\w]+)([\s]+(?<argument>""([^""]|"""")*""|[^/]{1}[\S]*))*";
+		private const string ParsePattern = @"/(?<code>[\w]+)([\s]+(?<argument>""([^""]|"""")*""|[^/\s]{1}[\S]*))*";
 		private const string CodeGroupName = "code";
 		private const string ArgumentGroupName = "argument";
 		public const string AutoPilotFilename = "AutoPilot.exe";
