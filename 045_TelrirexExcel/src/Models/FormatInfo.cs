@@ -238,9 +238,7 @@ namespace Telrirex.Excel.Models
             this.NumberFormat = formatToCopy.NumberFormat;
             this.CustomNumberFormat = formatToCopy.CustomNumberFormat;
             this.FontSize = formatToCopy.FontSize;
-            // Borders is assigned by reference, so afterwards both FormatInfo objects share one
-            // BorderCollection.
-            this.Borders = formatToCopy.Borders;
+            this.Borders = BorderCollection.LoadXml(formatToCopy.Borders.ToElement());
         }
 
         /// <summary>
@@ -341,8 +339,8 @@ namespace Telrirex.Excel.Models
         {
             int hashCode = 0;
 
-            hashCode ^= this.BackgroundColor.GetHashCode();
-            hashCode ^= this.ForegroundColor.GetHashCode();
+            hashCode ^= this.BackgroundColor.ToArgb().GetHashCode();
+            hashCode ^= this.ForegroundColor.ToArgb().GetHashCode();
             hashCode ^= this.Bold.GetHashCode();
             hashCode ^= this.Italics.GetHashCode();
             hashCode ^= this.Indent.GetHashCode();
