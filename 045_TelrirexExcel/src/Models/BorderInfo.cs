@@ -205,9 +205,8 @@ namespace Telrirex.Excel.Models
             hashCode ^= this.Index.GetHashCode();
             hashCode ^= this.Style.GetHashCode();
             hashCode ^= this.Weight.GetHashCode();
-            // Color.GetHashCode can differ for colors that EquivalentTo treats as equal, such as a
-            // named color and its ARGB twin.
-            hashCode ^= this.Color.GetHashCode();
+            // ToArgb keeps the hash equal for colors that EquivalentTo treats as equal.
+            hashCode ^= this.Color.ToArgb().GetHashCode();
 
             return hashCode;
         }
