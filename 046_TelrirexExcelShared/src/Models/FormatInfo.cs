@@ -274,9 +274,7 @@ namespace Telrirex.Excel.Shared.Models
             NumberFormat = formatToCopy.NumberFormat;
             CustomNumberFormat = formatToCopy.CustomNumberFormat;
             FontSize = formatToCopy.FontSize;
-            // The border collection is shared between both formats, not copied, so changing one
-            // format's borders changes the other's.
-            Borders = formatToCopy.Borders;
+            Borders = BorderCollection.LoadXml(formatToCopy.Borders.ToElement());
         }
 
         /// <summary>
@@ -376,8 +374,8 @@ namespace Telrirex.Excel.Shared.Models
         public override int GetHashCode()
         {
             return 0 ^
-                BackgroundColor.GetHashCode() ^
-                ForegroundColor.GetHashCode() ^
+                BackgroundColor.ToArgb().GetHashCode() ^
+                ForegroundColor.ToArgb().GetHashCode() ^
                 Bold.GetHashCode() ^
                 Italics.GetHashCode() ^
                 Indent.GetHashCode() ^
