@@ -194,13 +194,12 @@ namespace Telrirex.Excel.Shared.Models
         /// hash table.</returns>
         public override int GetHashCode()
         {
-            // Color.GetHashCode can differ for colors that are equal under EquivalentTo, so equal
-            // borders may still hash differently.
+            // ToArgb keeps the hash equal for colors that are equal under EquivalentTo.
             return 0 ^
                 Index.GetHashCode() ^
                 Style.GetHashCode() ^
                 Weight.GetHashCode() ^
-                Color.GetHashCode();
+                Color.ToArgb().GetHashCode();
         }
     }
 }
