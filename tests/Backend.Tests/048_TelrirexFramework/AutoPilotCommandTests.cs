@@ -46,5 +46,14 @@ namespace Backend.Tests.Framework
         {
             Assert.Throws<BelroTiaException>(() => new AutoPilotCommand("/I in.xlsx /P Year 2024 Region"));
         }
+
+        [Fact]
+        public void AFlagSwitchAfterTwoSpacesIsStillRead()
+        {
+            var command = new AutoPilotCommand("/I in.xlsx  /N");
+
+            Assert.Equal("in.xlsx", command.InputPath);
+            Assert.False(command.AttachReportToEmail);
+        }
     }
 }
