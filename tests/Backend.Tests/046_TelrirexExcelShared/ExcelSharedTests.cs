@@ -26,5 +26,29 @@ namespace Backend.Tests.ExcelSharedPart
             Assert.Equal(format, loaded);
             Assert.Equal((4, BorderStyle.Continuous, (byte)30), (loaded.Borders.Count, loaded.Borders[0].Style, loaded.Borders[0].Color.B));
         }
+
+        [Fact]
+        public void A_copied_format_gets_its_own_borders()
+        {
+            var original = new FormatInfo(true, Color.Black);
+            var copy = new FormatInfo();
+            copy.Copy(original);
+
+            copy.Borders[0].Style = BorderStyle.Continuous;
+            copy.Borders.RemoveAt(3);
+
+            Assert.Equal((4, BorderStyle.None), (original.Borders.Count, original.Borders[0].Style));
+        }
+
+        [Fact]
+        public void A_default_format_and_its_loaded_copy_hash_the_same()
+        {
+            var format = new FormatInfo(true, Color.White);
+
+            var loaded = FormatInfo.LoadXml(XElement.Parse(format.ToElement().ToString()));
+
+            Assert.Equal(format, loaded);
+            Assert.Equal(format.GetHashCode(), loaded.GetHashCode());
+        }
     }
 }
