@@ -434,15 +434,14 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
         private void ShowAdoProperties()
         {
-            // Unlike ShowAdoPropertiesForm, this replaces the whole string without the
-            // shared-attribute merge, carrying the data source's own IsShared flag for the whole
-            // setting.
+            // Like ShowAdoPropertiesForm, this merges the edited string into the stored one,
+            // checking each shared attribute.
             _Connection connection = !string.IsNullOrEmpty(Info.AdoConnectionString) ? PromptAdoEditDialog() : (_Connection)DataLinkDialog.PromptNew();
             if (connection != null)
             {
                 try
                 {
-                    Info.AdoConnectionString = new Telrirex.Services.Shared.Models.AdoConnectionStringSetting(connection.ConnectionString, Info.IsShared);
+                    SetConnectionString(connection.ConnectionString);
                 }
                 finally
                 {
