@@ -395,6 +395,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
                     Office365ClientApplicationId.Value = Info.Office365ClientApplicationId;
                     UserName.Value = Info.UserId.Value;
+                    Microsoft365UserAccountId.Value = Info.Microsoft365UserAccountId.Value;
 
                     SetLoggedInStatus(isLoggedIn: true);
 
