@@ -30,9 +30,11 @@ namespace Telrirex.Drilldown.ViewModels
                 DataTable remoteData = ((GpRemoteServiceDataSource)this.DataSource).ExecuteRemoteDrilldownQuery(this.Query, this.DrilldownInfo);
                 lock (Data)
                 {
+                    var columnMap = new string[remoteData.Columns.Count];
                     foreach (DataColumn column in remoteData.Columns)
                     {
                         var columnName = this.UseCustomColumnNames() ? base.GetGLFieldCaption(column.ColumnName) : column.ColumnName;
+                        columnMap[column.Ordinal] = columnName;
                         if (!this.Data.Columns.Contains(columnName))
                         {
                             this.Data.Columns.Add(columnName, column.DataType);
@@ -44,7 +46,16 @@ namespace Telrirex.Drilldown.ViewModels
                         object[] values = row.ItemArray;
                         base.NormalizeDecimalValues(values);
                         row.ItemArray = values;
-                        this.Data.Rows.Add(row.ItemArray);
+                        // Two remote columns that map to the same caption share one column.
+                        var newRow = this.Data.NewRow();
+                        for (int i = 0; i < values.Length; i++)
+                        {
+                            if (newRow[columnMap[i]] == DBNull.Value)
+                            {
+                                newRow[columnMap[i]] = values[i];
+                            }
+                        }
+                        this.Data.Rows.Add(newRow);
                     }
                 }
                 // The source is closed after a remote query here because this override does not
