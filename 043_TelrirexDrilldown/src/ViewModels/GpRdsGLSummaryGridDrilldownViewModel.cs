@@ -86,9 +86,11 @@ namespace Telrirex.Drilldown.ViewModels
 		private void AddSummaryRecords(GpRemoteServiceDataSource rds, DataTable stagingTable)
 		{
 			DataTable remoteData = rds.ExecuteRemoteDrilldownQuery(this.Query, this.DrilldownInfo);
+			var columnMap = new string[remoteData.Columns.Count];
 			foreach (DataColumn column in remoteData.Columns)
 			{
 				var columnName = this.UseCustomColumnNames() ? GetGLFieldCaption(column.ColumnName) : column.ColumnName;
+				columnMap[column.Ordinal] = columnName;
 				if (!stagingTable.Columns.Contains(columnName))
 				{
 					stagingTable.Columns.Add(columnName, column.DataType);
@@ -100,7 +102,16 @@ namespace Telrirex.Drilldown.ViewModels
 				var columnData = row.ItemArray;
 				NormalizeDecimalValues(columnData);
 				row.ItemArray = columnData;
-				stagingTable.Rows.Add(row.ItemArray);
+				// Two remote columns that map to the same caption share one column.
+				var newRow = stagingTable.NewRow();
+				for (int i = 0; i < columnData.Length; i++)
+				{
+					if (newRow[columnMap[i]] == DBNull.Value)
+					{
+						newRow[columnMap[i]] = columnData[i];
+					}
+				}
+				stagingTable.Rows.Add(newRow);
 			}
 		}
 
