@@ -338,7 +338,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
         /// <summary>
         /// Opens a temporary data source built from the current settings and reads its companies.
-        /// On error it returns whatever was collected, which may be an empty list.
+        /// After a failed login it returns whatever was collected; any other error is reported and
+        /// the saved company stays in the list.
         /// </summary>
         private IEnumerable<String> GetCompanies()
         {
@@ -369,9 +370,14 @@ namespace Telrirex.DataSourceSettings.ViewModels
                     // example once credentials are corrected.
                     isloginfailed = true;
                 }
-                catch (BelroTiaException)
+                catch (BelroTiaException ex)
                 {
-                    // nop
+                    // The saved company stays selectable and the user is told why the list is
+                    // incomplete.
+                    if (!String.IsNullOrEmpty(Company.Value) && !companies.Contains(Company.Value))
+                        companies.Add(Company.Value);
+
+                    TalbeTia.ErrorHandler.ShowError(ex);
                 }
                 finally
                 {
