@@ -246,8 +246,16 @@ namespace Telrirex.DataSourceSettings.ViewModels
                         Company.Value = (companies.Count == 0) ? string.Empty : companies[0];
                     }
                 }
-                catch (BelroTiaException)
+                catch (BelroTiaException ex)
                 {
+                    // The saved company stays selectable and the user is told why the list is
+                    // incomplete.
+                    if (!string.IsNullOrEmpty(Company.Value) && !companies.Contains(Company.Value))
+                    {
+                        companies.Add(Company.Value);
+                    }
+
+                    TalbeTia.ErrorHandler.ShowError(ex);
                 }
                 finally
                 {
