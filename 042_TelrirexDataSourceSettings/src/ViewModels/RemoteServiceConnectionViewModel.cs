@@ -165,8 +165,8 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
 
         /// <summary>
-        /// Returns the server's companies sorted case-insensitively; returns an empty list if the
-        /// data source fails.
+        /// Returns the server's companies sorted case-insensitively; if the data source fails, the
+        /// error is reported and the saved company stays in the list.
         /// </summary>
         private IEnumerable<string> GetCompanies()
         {
@@ -187,7 +187,17 @@ namespace Telrirex.DataSourceSettings.ViewModels
                         Company.Value = result.Count == 0 ? string.Empty : result[0];
                     }
                 }
-                catch (BelroTiaException) { }
+                catch (BelroTiaException ex)
+                {
+                    // The saved company stays selectable and the user is told why the list is
+                    // incomplete.
+                    if (!string.IsNullOrEmpty(Company.Value) && !result.Contains(Company.Value))
+                    {
+                        result.Add(Company.Value);
+                    }
+
+                    TalbeTia.ErrorHandler.ShowError(ex);
+                }
                 finally
                 {
                     // Cleared even on failure, so a failed load is not retried until a setting
