@@ -4,6 +4,7 @@ using GartaDex;
 using TalbeTia.UI.ViewModels;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
+using Telrirex.Data.Shared.Cubes;
 using Telrirex.Data.Shared.Nav;
 using Telrirex.DataSourceSettings.ViewModels;
 using Xunit;
@@ -41,6 +42,41 @@ namespace Backend.Tests.DataSourceSettingsPart
 
             advanced.CFrontTempFilesDirectory = string.Empty;
             Assert.Null(advanced[nameof(advanced.CFrontTempFilesDirectory)]);
+        }
+
+        [Fact]
+        public void Azure_cube_source_opens_with_its_stored_credentials()
+        {
+            var info = new CubeDataSourceInfo("Cube");
+            info.Server.Value = "asazure://westeurope.example/cube";
+            info.UserId.Value = "ann";
+
+            new CubeAuthenticationViewModel(info, "Authentication", "Authentication");
+
+            Assert.Equal(CubeAuthenticationType.WindowsOtherUser, info.AuthenticationType.Value);
+            Assert.Equal("ann", info.UserId.Value);
+        }
+
+        [Fact]
+        public void Switching_to_sql_server_stores_a_sql_protocol()
+        {
+            var info = new NavCFrontDataSourceInfo("Nav", false);
+            var connection = new NavConnectionViewModel(info, "Connection", "Connection");
+            connection.CurrentServerType.Value = connection.ServerTypes.Single(t => t.ServerType == NavServerType.Sql);
+
+            Assert.Equal(NavNetType.SqlDefault, info.NetType.Value);
+        }
+
+        [Fact]
+        public void Web_service_source_with_a_type_not_offered_opens_with_no_selection()
+        {
+            var info = new NavWebServiceDataSourceInfo("Cloud", false, DataSourceType.BusinessCentralWebServicesCloud);
+            info.AuthenticationType.Value = NavWebServiceAuthenticationType.Windows;
+
+            var authentication = new NavWebServiceAuthenticationViewModel(info);
+
+            Assert.Null(authentication.CurrentAuthenticationType.Value);
+            Assert.Equal(NavWebServiceAuthenticationType.Windows, info.AuthenticationType.Value);
         }
     }
 }
