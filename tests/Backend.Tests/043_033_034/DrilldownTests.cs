@@ -3,7 +3,9 @@ using System.Diagnostics;
 using System.Threading;
 using Backend.Tests.TelrirexData;
 using Telrirex.Data.Shared;
+using Telrirex.Data.Cubes;
 using Telrirex.Data.Shared.Ado;
+using Telrirex.Data.Shared.Cubes;
 using Telrirex.Drilldown;
 using Telrirex.Drilldown.ViewModels;
 using Xunit;
@@ -52,6 +54,17 @@ namespace Backend.Tests.Drilldown
                     var noColumn = Array.IndexOf(new[] { data[0, 0], data[0, 1], data[0, 2], data[0, 3] }, "No");
                     Assert.Equal(new object[] { "C1", "C3" }, new[] { data[1, noColumn], data[2, noColumn] });
                 }
+            }
+        }
+
+        [Fact]
+        public void Drilldown_of_a_cube_query_lists_each_field_once()
+        {
+            using (var cube = new CubeDataSource(new CubeDataSourceInfo("Cube")))
+            {
+                var query = QueryInfoToDrilldownConverter.Convert(new QueryInfo(QueryTypes.Sum, "Sales", "Amount"), cube);
+
+                Assert.Equal(new[] { "Amount" }, query.Fields);
             }
         }
     }
