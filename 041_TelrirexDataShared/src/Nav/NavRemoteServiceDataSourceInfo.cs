@@ -478,22 +478,23 @@ namespace Telrirex.Data.Shared.Nav
 
     /// <summary>
     /// Sums the base hash and each setting's hash. In the default unchecked context the sum wraps
-    /// on overflow instead of throwing.
+    /// on overflow instead of throwing. Settings that Equals compares with IsEquivalentTo are hashed
+    /// ignoring case, so equal objects hash alike.
     /// </summary>
     public override int GetHashCode()
     {
       return base.GetHashCode()
-        + ((object) Server).GetHashCode()
+        + StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) Server ?? string.Empty)
         + ((object) Port).GetHashCode()
         + ((object) AuthenticationType).GetHashCode()
-        + ((object) NavUserId).GetHashCode()
+        + StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) NavUserId ?? string.Empty)
         + ((object) NavPassword).GetHashCode()
         + ((object) Instance).GetHashCode()
         + ((object) Timeout).GetHashCode()
-        + ((object) IisUserName).GetHashCode()
-        + ((object) IisUserPassword).GetHashCode()
-        + ((object) IisUserDomain).GetHashCode()
-        + ((object) AllowedCertificateThumbprint).GetHashCode();
+        + StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) IisUserName ?? string.Empty)
+        + StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) IisUserPassword ?? string.Empty)
+        + StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) IisUserDomain ?? string.Empty)
+        + StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) AllowedCertificateThumbprint ?? string.Empty);
     }
   }
 }
