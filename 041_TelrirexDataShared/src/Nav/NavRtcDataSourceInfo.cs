@@ -387,20 +387,20 @@ namespace Telrirex.Data.Shared.Nav
 
     /// <summary>
     /// Combines the base hash with each setting's hash by XOR; the leading 0 does not change the
-    /// result.
+    /// result. String settings are hashed ignoring case, as Equals compares them.
     /// </summary>
     public override int GetHashCode()
     {
       return 0
         ^ base.GetHashCode()
-        ^ ((object) DrilldownServer).GetHashCode()
+        ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) DrilldownServer ?? string.Empty)
         ^ ((object) RoleTailoredClientDrilldownPort).GetHashCode()
         ^ ((object) WebClientDrilldownPort).GetHashCode()
-        ^ ((object) WebClientDrilldownInstance).GetHashCode()
+        ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) WebClientDrilldownInstance ?? string.Empty)
         ^ ((object) DrilldownUsesSsl).GetHashCode()
-        ^ ((object) RoleTailoredClientInstance).GetHashCode()
-        ^ ((object) Domain).GetHashCode()
-        ^ ((object) WebClientDrilldownRegionFormat).GetHashCode();
+        ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) RoleTailoredClientInstance ?? string.Empty)
+        ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) Domain ?? string.Empty)
+        ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string) WebClientDrilldownRegionFormat ?? string.Empty);
     }
   }
 }
