@@ -431,8 +431,8 @@ namespace Telrirex.Data.Shared.Nav
             var target = (NavCFrontDataSourceInfo)obj;
 
             if (!base.Equals(target)) return false;
-            // Text settings are compared with IsEquivalentTo, while GetHashCode hashes them
-            // directly; keep the two consistent if the comparison rules change.
+            // Text settings are compared with IsEquivalentTo, and GetHashCode hashes them
+            // ignoring case the same way; keep the two consistent if the comparison rules change.
             if (!((string)Server).IsEquivalentTo(target.Server)) return false;
             if (!((string)DatabaseName).IsEquivalentTo(target.DatabaseName)) return false;
             if (!((string)CFrontDirectory).IsEquivalentTo(target.CFrontDirectory)) return false;
@@ -454,12 +454,12 @@ namespace Telrirex.Data.Shared.Nav
             // Starting from 0 has no effect on the XOR; it only lines up the terms.
             return 0
             ^ base.GetHashCode()
-            ^ Server.GetHashCode()
+            ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string)Server ?? string.Empty)
             ^ ServerType.GetHashCode()
-            ^ DatabaseName.GetHashCode()
-            ^ CFrontDirectory.GetHashCode()
-            ^ CFrontTempFilesDirectory.GetHashCode()
-            ^ LanguageModuleDirectory.GetHashCode()
+            ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string)DatabaseName ?? string.Empty)
+            ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string)CFrontDirectory ?? string.Empty)
+            ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string)CFrontTempFilesDirectory ?? string.Empty)
+            ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode((string)LanguageModuleDirectory ?? string.Empty)
             ^ NetType.GetHashCode()
             ^ CacheSize.GetHashCode()
             ^ CommitCache.GetHashCode()
