@@ -199,8 +199,8 @@ namespace Telrirex.Data.Shared.Nav
 				return false;
 			}
 
-			// CalcFormulaTable is compared with IsEquivalentTo, while GetHashCode hashes it
-			// directly; keep the two consistent if either changes.
+			// CalcFormulaTable is compared with IsEquivalentTo, and GetHashCode hashes it ignoring
+			// case the same way; keep the two consistent if either changes.
 			if (!CalcFormulaTable.IsEquivalentTo(compareTo.CalcFormulaTable))
 			{
 				return false;
@@ -215,9 +215,9 @@ namespace Telrirex.Data.Shared.Nav
 		/// <returns>The hash code value.</returns>
 		public override int GetHashCode()
 		{
-			// A null CalcFormulaTable is hashed as an empty one.
+			// A null CalcFormulaTable is hashed as an empty one, ignoring case as Equals does.
 			return 0 ^ Number.GetHashCode() ^ Name.GetHashCode() ^ CalcFormula.GetHashCode() ^
-				UsedFields.GetHashCode() ^ TableRelations.GetHashCode() ^ (CalcFormulaTable ?? string.Empty).GetHashCode();
+				UsedFields.GetHashCode() ^ TableRelations.GetHashCode() ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode(CalcFormulaTable ?? string.Empty);
 		}
 
 		/// <summary>
