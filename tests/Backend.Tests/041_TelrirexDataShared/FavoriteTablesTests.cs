@@ -1,3 +1,4 @@
+using System.Runtime.Serialization;
 using System.Xml;
 using Telrirex.Data.Shared;
 using Xunit;
@@ -19,6 +20,25 @@ namespace Backend.Tests.DataShared
 
                 Assert.True(table.IsFavorite);
                 Assert.Equal(new[] { "No.", "Name" }, table.Fields);
+            }
+        }
+
+        [Fact]
+        public void Favourite_tables_received_by_data_contract_are_written_to_xml_and_load_back()
+        {
+            var serializer = new DataContractSerializer(typeof(FavoriteTableCollection));
+            var stream = new System.IO.MemoryStream();
+            serializer.WriteObject(stream, new FavoriteTableCollection(new[] { new FavoriteTable("Customer", new[] { "No.", "Name" }) }));
+            stream.Position = 0;
+            var tables = (FavoriteTableCollection)serializer.ReadObject(stream);
+            var text = new System.IO.StringWriter();
+            var writer = new XmlTextWriter(text);
+            tables.Write(writer);
+            writer.Flush();
+
+            using (var reader = XmlReader.Create(new System.IO.StringReader(text.ToString())))
+            {
+                Assert.Equal(new[] { "No.", "Name" }, FavoriteTableCollection.Load(reader)["Customer"].Fields);
             }
         }
     }
