@@ -21,5 +21,13 @@ namespace Backend.Tests.DataShared
 
             Assert.Equal(link, loaded.Single());
         }
+
+        [Fact]
+        public void Link_filter_on_an_indexed_view_clones_equal()
+        {
+            var link = new LinkFilterInfo { LinkTable = "Item Ledger View", TableIsIndexedView = true };
+
+            Assert.Equal(link, link.Clone());
+        }
     }
 }
