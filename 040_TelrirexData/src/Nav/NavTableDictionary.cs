@@ -114,8 +114,8 @@ namespace Telrirex.Data.Nav
         #region Methods
 
         /// <summary>
-        /// Empty or null ids are never found. When the name is not known, a failed parse leaves the
-        /// number at zero, so the answer depends on whether table 0 is present.
+        /// Empty or null ids are never found. When the name is not known, the leading table number
+        /// is looked up if the id parses as one.
         /// </summary>
         public override bool Contains(string tableId)
         {
@@ -123,8 +123,7 @@ namespace Telrirex.Data.Nav
             {
                 if (!base.Contains(tableId))
                 {
-                    this.TryParseTableNumber(tableId, out var num);
-                    return this.Contains(num);
+                    return this.TryParseTableNumber(tableId, out var num) && this.Contains(num);
                 }
 
                 return true;
