@@ -66,8 +66,8 @@ class NavFieldDictionary : FieldDictionary {
             if (mySortedFields == null) {
                 lock (SortedFieldLock) {
                     if (mySortedFields == null) {
-                        // Sorted once via NavFieldInfo.CompareTo and cached; fields added later
-                        // are not reflected.
+                        // Sorted via NavFieldInfo.CompareTo and cached until another field is
+                        // added.
                         var fields = new List<NavFieldInfo>(FieldNumberDictionary.Values);
                         fields.Sort();
                         mySortedFields = fields;
@@ -143,6 +143,7 @@ class NavFieldDictionary : FieldDictionary {
         // A field whose number is already present is dropped entirely, also from the base entries.
         FieldNumberDictionary.TryAdd(navField.Number, () => {
             base.AddEntry(navField);
+            mySortedFields = null;
             return navField;
         });
     }
