@@ -1,5 +1,8 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml;
 using GartaDex;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
@@ -69,5 +72,14 @@ namespace Backend.Tests.TelrirexData
             Assert.Equal("<5&>1", Parse(amount, "<5&>1"));
             Assert.Throws<InvalidFilterException>(() => Parse(amount, "1000000000000000"));
         }
+
+        [Fact]
+        public void Keeps_a_time_range_without_end_as_an_open_range()
+        {
+            var time = new NavFieldInfo(5, "Starting Time", NavFieldType.Time);
+
+            Assert.DoesNotContain("|", Parse(time, "10:00:00.."));
+        }
+
     }
 }
