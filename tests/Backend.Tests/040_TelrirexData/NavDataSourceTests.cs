@@ -81,5 +81,11 @@ namespace Backend.Tests.TelrirexData
             Assert.DoesNotContain("|", Parse(time, "10:00:00.."));
         }
 
+        [Fact]
+        public void Reads_a_blank_time_literal_as_the_empty_filter()
+        {
+            Assert.Equal("''", NavByteConverter.GetTimeFromBytes(new byte[4]));
+        }
+
     }
 }
