@@ -87,5 +87,16 @@ namespace Backend.Tests.TelrirexData
             Assert.Equal("''", NavByteConverter.GetTimeFromBytes(new byte[4]));
         }
 
+        [Fact]
+        public void Sends_a_long_first_value_of_an_array_filter_alone()
+        {
+            var longValue = new string('A', 300);
+            var filter = new NavFilterInfo<string[]>(new NavFieldInfo(1, "No.", NavFieldType.Code, 20), new[] { longValue, "B" });
+
+            var values = new NavWebServiceArrayFilterIterator(new[] { filter }).Select(filters => filters[0].Value).ToList();
+
+            Assert.Equal(new[] { longValue, "B" }, values);
+        }
+
     }
 }
