@@ -98,5 +98,14 @@ namespace Backend.Tests.TelrirexData
             Assert.Equal(new[] { longValue, "B" }, values);
         }
 
+        [Fact]
+        public void Loads_table_details_of_an_unversioned_document()
+        {
+            var xml = "<tables><table number=\"18\" name=\"Customer\" /></tables>";
+
+            var objects = NavObjects.Load(XmlReader.Create(new StringReader(xml)));
+
+            Assert.True(objects.TableDetailsDictionary.TryFindTable("Customer", out _));
+        }
     }
 }
