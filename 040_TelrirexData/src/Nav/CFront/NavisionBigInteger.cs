@@ -367,11 +367,9 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>true if obj is a native Navision big integer and its value is the same as this instance, otherwise, false.</returns>
         public override bool Equals(object x)
         {
-            // An argument not exactly of this struct type throws CFrontException instead of
-            // returning false, and a null argument fails at GetType. Callers must therefore pass
-            // only this type.
-            if (x.GetType() != typeof(NavisionBigInteger))
-                throw new CFrontException(String.Format(Resources.TypeNotEqual, this.GetType().Name, x.GetType().Name));
+            // An argument that is null or not exactly of this struct type gives false.
+            if (x == null || x.GetType() != typeof(NavisionBigInteger))
+                return false;
 
             return Equals(this, (NavisionBigInteger)x);
         }
