@@ -158,10 +158,9 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>true if obj is a native Navision code and its value is the same as this instance, otherwise, false.</returns>
         public override bool Equals(object x)
         {
-            // An argument not exactly of this struct type throws CFrontException instead of
-            // returning false, and a null argument fails at GetType.
-            if (x.GetType() != typeof(NavisionCode))
-                throw new CFrontException(String.Format(Resources.TypeNotEqual, this.GetType().Name, x.GetType().Name));
+            // An argument that is null or not exactly of this struct type gives false.
+            if (x == null || x.GetType() != typeof(NavisionCode))
+                return false;
 
             return Equals(this, (NavisionCode)x);
         }
