@@ -302,10 +302,9 @@ namespace Telrirex.Data.Nav.CFront
 
         public override bool Equals(object x)
         {
-            // Comparing with an object of any other type throws CFrontException instead of
-            // returning false.
-            if (x.GetType() != typeof(NavisionDecimal))
-                throw new CFrontException(string.Format(Resources.TypeNotEqual, this.GetType().Name, x.GetType().Name));
+            // Comparing with null or an object of any other type gives false.
+            if (x == null || x.GetType() != typeof(NavisionDecimal))
+                return false;
 
             return Equals(this, (NavisionDecimal) x);
         }
