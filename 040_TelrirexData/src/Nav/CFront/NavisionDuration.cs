@@ -117,8 +117,8 @@ namespace Telrirex.Data.Nav.CFront
 
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionDuration))
-                throw new CFrontException(string.Format(Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+            if (x == null || x.GetType() != typeof(NavisionDuration))
+                return false;
 
             return Equals(this, (NavisionDuration)x);
         }
