@@ -104,13 +104,13 @@ namespace Telrirex.Data.Nav.CFront
         }
 
         /// <summary>
-        /// Another type makes this throw CFrontException rather than return false.
+        /// Null or another type gives false.
         /// </summary>
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionGuid))
+            if (x == null || x.GetType() != typeof(NavisionGuid))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionGuid)x);
         }
