@@ -247,13 +247,13 @@ namespace Telrirex.Data.Nav.CFront
         }
 
         /// <summary>
-        /// Another type makes this throw CFrontException rather than return false.
+        /// Null or another type gives false.
         /// </summary>
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionInteger))
+            if (x == null || x.GetType() != typeof(NavisionInteger))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionInteger)x);
         }
