@@ -77,9 +77,9 @@ namespace Telrirex.Data.Nav.CFront
 
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionRecordId))
+            if (x == null || x.GetType() != typeof(NavisionRecordId))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionRecordId)x);
         }
