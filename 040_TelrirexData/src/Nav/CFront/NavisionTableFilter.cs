@@ -79,9 +79,9 @@ namespace Telrirex.Data.Nav.CFront
 
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionTableFilter))
+            if (x == null || x.GetType() != typeof(NavisionTableFilter))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionTableFilter)x);
         }
