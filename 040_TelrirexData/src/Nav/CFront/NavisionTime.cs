@@ -252,9 +252,9 @@ namespace Telrirex.Data.Nav.CFront
     /// </returns>
     public override bool Equals(object x)
     {
-      // Any object that is not a NavisionTime raises CFrontException instead of returning false.
-      if (x.GetType() != typeof(NavisionTime))
-        throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+      // Null or any object that is not a NavisionTime gives false.
+      if (x == null || x.GetType() != typeof(NavisionTime))
+        return false;
       else
         return Equals(this, (NavisionTime)x);
     }
