@@ -55,12 +55,12 @@ namespace Telrirex.Data.Nav.CFront
     /// </returns>
     public override bool Equals(object x)
     {
-      // Any object that is not a NavisionValue raises CFrontException. Otherwise only Bytes is
+      // Null or any object that is not a NavisionValue gives false. Otherwise only Bytes is
       // compared, by content. Two values are therefore equal when their arrays hold the same
       // bytes, and FieldType is ignored. The == and != operators reach
       // this override through object.Equals.
-      if (x.GetType() != typeof(NavisionValue))
-        throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+      if (x == null || x.GetType() != typeof(NavisionValue))
+        return false;
       else
         return ReferenceEquals(Bytes, ((NavisionValue)x).Bytes) || (Bytes != null && ((NavisionValue)x).Bytes != null && Bytes.SequenceEqual(((NavisionValue)x).Bytes));
     }
