@@ -127,10 +127,9 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>true if obj is a native Navision BLOB and its value is the same as this instance, otherwise, false.</returns>
         public override bool Equals(object x)
         {
-            // An argument not exactly of this struct type throws CFrontException instead of
-            // returning false, and a null argument fails at GetType.
-            if (x.GetType() != typeof(NavisionBlob))
-                throw new CFrontException(String.Format(Resources.TypeNotEqual, this.GetType().Name, x.GetType().Name));
+            // An argument that is null or not exactly of this struct type gives false.
+            if (x == null || x.GetType() != typeof(NavisionBlob))
+                return false;
             return Equals(this, (NavisionBlob)x);
         }
 
@@ -150,7 +149,11 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>A hash code for the current native Navision blob.</returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            if (memberBlob != null)
+                foreach (byte b in memberBlob)
+                    hash = unchecked(hash * 31 + b);
+            return hash;
         }
 
         /// <summary>
