@@ -112,9 +112,9 @@ namespace Telrirex.Data.Nav.CFront
 
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionOption))
+            if (x == null || x.GetType() != typeof(NavisionOption))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionOption)x);
         }
@@ -125,7 +125,11 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            int hash = 0;
+            if (memberOption != null)
+                foreach (byte b in memberOption)
+                    hash = unchecked(hash * 31 + b);
+            return hash;
         }
 
         /// <summary>
