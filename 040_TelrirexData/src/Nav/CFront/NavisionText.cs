@@ -142,9 +142,9 @@ namespace Telrirex.Data.Nav.CFront
     /// </returns>
     public override bool Equals(object x)
     {
-      // Any object that is not a NavisionText raises CFrontException instead of returning false.
-      if (x.GetType() != typeof(NavisionText))
-        throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+      // Null or any object that is not a NavisionText gives false.
+      if (x == null || x.GetType() != typeof(NavisionText))
+        return false;
       else
         return Equals(this, (NavisionText)x);
     }
@@ -162,7 +162,14 @@ namespace Telrirex.Data.Nav.CFront
     /// <returns>
     ///     A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
     /// </returns>
-    public override int GetHashCode() => base.GetHashCode();
+    public override int GetHashCode()
+    {
+      int hash = 0;
+      if (memberText != null)
+        foreach (byte b in memberText)
+          hash = unchecked(hash * 31 + b);
+      return hash;
+    }
 
     /// <summary>
     ///     Returns a <see cref="string" /> that represents this instance.
