@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -163,7 +164,7 @@ namespace Telrirex.Configuration.Console.Views
 			JetLogger.Instance.Log();
 
 			int i = 0;
-			foreach (DataSourceViewModel sourceViewModel in viewModel.DataSources)
+			foreach (DataSourceViewModel sourceViewModel in viewModel.DataSources ?? Enumerable.Empty<DataSourceViewModel>())
 			{
 				DataGridColumn column;
 				if (sourceViewModel.IsShared)
