@@ -7,6 +7,7 @@ using GartaDex;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
 using Telrirex.Data.Nav;
+using Telrirex.Data.Nav.CFront;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Data.Shared.Nav;
@@ -106,6 +107,26 @@ namespace Backend.Tests.TelrirexData
             var objects = NavObjects.Load(XmlReader.Create(new StringReader(xml)));
 
             Assert.True(objects.TableDetailsDictionary.TryFindTable("Customer", out _));
+        }
+
+        [Fact]
+        public void CFront_values_with_the_same_bytes_are_equal_and_hash_alike()
+        {
+            var first = new NavisionValue { Bytes = new byte[] { 65, 66, 0 }, FieldType = NavisionFieldType.Code };
+            var second = new NavisionValue { Bytes = new byte[] { 65, 66, 0 }, FieldType = NavisionFieldType.Code };
+
+            Assert.True(first == second);
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+            Assert.Equal(((NavisionCode)first).GetHashCode(), ((NavisionCode)second).GetHashCode());
+        }
+
+        [Fact]
+        public void CFront_boolean_is_not_equal_to_null_or_another_type()
+        {
+            var value = new NavisionBoolean(true);
+
+            Assert.False(value.Equals(null));
+            Assert.False(value.Equals(true));
         }
     }
 }
