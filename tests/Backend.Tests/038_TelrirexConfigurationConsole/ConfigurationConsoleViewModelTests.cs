@@ -1,6 +1,9 @@
 using System;
+using GartaDex;
+using TalbeTia.UI.ViewModels;
 using Telrirex.Configuration.Console.Properties;
 using Telrirex.Configuration.Console.ViewModels;
+using Telrirex.Services.Shared.Models;
 using Telrirex.Services.Client.ServiceClientProviders;
 using Xunit;
 
@@ -22,6 +25,25 @@ namespace Backend.Tests.ConfigurationConsole
             Assert.ThrowsAny<Exception>(() => viewModel.IsServiceUsingVerboseLogging = true);
 
             Assert.False(viewModel.IsServiceUsingVerboseLogging);
+        }
+
+        // Without a data source service connection, Reset keeps no users and no data sources.
+        [Fact]
+        public void DataSourceUsersPage_NoServiceConnection_HasNoDataSources()
+        {
+            var viewModel = new DataSourceUsersManagerViewModel(null, null, null);
+
+            Assert.False(viewModel.HasDataSources);
+        }
+
+        [Fact]
+        public void SettingScope_SetBeforeItIsRead_TakesTheNewScope()
+        {
+            var setting = new DataSourceSettingViewModel<string>(new SettingValue<string>("value", SettingScope.User));
+
+            setting.Scope = new EnumViewModel<SettingScope>(SettingScope.Machine);
+
+            Assert.Equal(SettingScope.Machine, setting.Scope.Value);
         }
     }
 }
