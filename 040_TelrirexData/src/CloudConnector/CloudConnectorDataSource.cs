@@ -437,9 +437,9 @@ namespace Telrirex.Data.CloudConnector
                 {
 
                     connection.Open();
-                    // The comparer is flipped: a case-sensitive schema gets the ignore-case
+                    // The comparer follows the flag: a case-sensitive schema gets the case-sensitive
                     // comparer.
-                    var tables = new Dictionary<string, AdoTableInfo>(Info.CaseSensitiveSchema ? StringComparer.CurrentCultureIgnoreCase : StringComparer.CurrentCulture);
+                    var tables = new Dictionary<string, AdoTableInfo>(Info.CaseSensitiveSchema ? StringComparer.CurrentCulture : StringComparer.CurrentCultureIgnoreCase);
                     // Only the Views collection is read, so every view is listed as a physical
                     // table.
                     foreach (DataRow row in connection.GetSchema(SqlClientMetaDataCollectionNames.Views).Rows)
