@@ -311,7 +311,7 @@ namespace Telrirex.Drilldown.ViewModels {
 				// Make sure the field exists in the query table before adding the value caption
 				// if it exists then it will be in the FieldInfo
 				FieldInfo fieldInfo;
-				if (QueryTable.Fields.TryGetSchemaObject(reader.GetName(j), out fieldInfo) && fieldInfo.HasValueCaptions) {
+				if (QueryTable.Fields.TryGetSchemaObject(reader.GetName(j), out fieldInfo) && fieldInfo.HasValueCaptions && !Convert.IsDBNull(recordData[j])) {
 					// Value captions assume integer codes; a non-numeric value makes Convert
 					// throw, which ends the load through the catch in FillDataFromDataSource.
 					int val = Convert.ToInt32(recordData[j]);
