@@ -220,7 +220,7 @@ namespace Telrirex.Data.Ado
         {
             switch ((SqlDbType)fieldType) {
                 case SqlDbType.BigInt:
-                    return Convert.ToInt64(value);
+                    return Convert.ToInt64(value, culture);
                 case SqlDbType.Bit:
                     return IsTrue(value);
                 case SqlDbType.Date:
@@ -228,27 +228,27 @@ namespace Telrirex.Data.Ado
                 case SqlDbType.SmallDateTime:
                 case SqlDbType.DateTime2:
                 case SqlDbType.DateTimeOffset:
-                    return Convert.ToDateTime(value);
+                    return Convert.ToDateTime(value, culture);
                 case SqlDbType.Decimal:
                 case SqlDbType.Money:
                 case SqlDbType.SmallMoney:
                     try {
-                        return Convert.ToDecimal(value);
+                        return Convert.ToDecimal(value, culture);
                     } catch (OverflowException) {
-                        return Convert.ToDouble(value);
+                        return Convert.ToDouble(value, culture);
                     } catch (FormatException) {
-                        return Convert.ToDouble(value);
+                        return Convert.ToDouble(value, culture);
                     }
                 case SqlDbType.Float:
-                    return Convert.ToDouble(value);
+                    return Convert.ToDouble(value, culture);
                 case SqlDbType.Int:
-                    return Convert.ToInt32(value);
+                    return Convert.ToInt32(value, culture);
                 case SqlDbType.Real:
-                    return Convert.ToSingle(value);
+                    return Convert.ToSingle(value, culture);
                 case SqlDbType.SmallInt:
-                    return Convert.ToInt16(value);
+                    return Convert.ToInt16(value, culture);
                 case SqlDbType.TinyInt:
-                    return Convert.ToByte(value);
+                    return Convert.ToByte(value, culture);
             }
 
             return value;
