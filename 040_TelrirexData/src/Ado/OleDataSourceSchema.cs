@@ -172,15 +172,15 @@ namespace Telrirex.Data.Ado
 		}
 
 		/// <summary>
-		/// Parsing uses the current culture through Convert, and the culture argument is not
-		/// consulted. Unlisted types come back as the raw string.
+		/// Parsing uses the culture argument through Convert, or the current culture when it is
+		/// null. Unlisted types come back as the raw string.
 		/// </summary>
 		protected override object ParseFieldValue( int fieldType, string value, CultureInfo culture )
 		{
 			switch ((OleDbType)fieldType)
 			{
 				case OleDbType.BigInt:
-					return Convert.ToInt64( value );
+					return Convert.ToInt64( value, culture );
 
 				case OleDbType.Boolean:
 					return this.IsTrue( value );
@@ -189,45 +189,45 @@ namespace Telrirex.Data.Ado
 				case OleDbType.Decimal:
 				case OleDbType.Numeric:
 				case OleDbType.VarNumeric:
-					return Convert.ToDecimal( value );
+					return Convert.ToDecimal( value, culture );
 
 				case OleDbType.Date:
 				case OleDbType.Filetime:
 				case OleDbType.DBDate:
 				case OleDbType.DBTime:
 				case OleDbType.DBTimeStamp:
-					return Convert.ToDateTime( value );
+					return Convert.ToDateTime( value, culture );
 
 				case OleDbType.Double:
-					return Convert.ToDouble( value );
+					return Convert.ToDouble( value, culture );
 
 				case OleDbType.Integer:
 				// Error codes parse as 32-bit integers alongside Integer.
 				case OleDbType.Error:
-					return Convert.ToInt32( value );
+					return Convert.ToInt32( value, culture );
 
 				case OleDbType.Single:
-					return Convert.ToSingle( value );
+					return Convert.ToSingle( value, culture );
 
 				case OleDbType.SmallInt:
-					return Convert.ToInt16( value );
+					return Convert.ToInt16( value, culture );
 
 				case OleDbType.TinyInt:
 					// OLE DB TinyInt is signed, so the range is -128..127, unlike ODBC TinyInt,
 					// which parses as a byte.
-					return Convert.ToSByte( value );
+					return Convert.ToSByte( value, culture );
 
 				case OleDbType.UnsignedBigInt:
-					return Convert.ToUInt64( value );
+					return Convert.ToUInt64( value, culture );
 
 				case OleDbType.UnsignedInt:
-					return Convert.ToUInt32( value );
+					return Convert.ToUInt32( value, culture );
 
 				case OleDbType.UnsignedSmallInt:
-					return Convert.ToUInt16( value );
+					return Convert.ToUInt16( value, culture );
 
 				case OleDbType.UnsignedTinyInt:
-					return Convert.ToByte( value );
+					return Convert.ToByte( value, culture );
 
 				default:
 					return value;
