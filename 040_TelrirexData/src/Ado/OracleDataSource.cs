@@ -235,23 +235,23 @@ namespace Telrirex.Data.Ado {
 			return false;
 		}
 		/// <summary>
-		/// The culture argument is ignored; the Convert calls use the current culture, and
-		/// malformed input throws a FormatException.
+		/// The Convert calls use the culture argument, or the current culture when it is null,
+		/// and malformed input throws a FormatException.
 		/// </summary>
 		protected override object ParseFieldValue(int fieldType, string value, System.Globalization.CultureInfo culture) {
 			switch ((OracleDbType)fieldType) {
 				case OracleDbType.IntervalDayToSecond:
-					return TimeSpan.Parse(value);
+					return TimeSpan.Parse(value, culture);
 				case OracleDbType.IntervalYearToMonth:
-					return Convert.ToInt32(value);
+					return Convert.ToInt32(value, culture);
 				case OracleDbType.DateTime:
 				case OracleDbType.Timestamp:
 				case OracleDbType.TimestampWithLocalTimeZone:
 				case OracleDbType.TimestampWithTimeZone:
-					return Convert.ToDateTime(value);
+					return Convert.ToDateTime(value, culture);
 				case OracleDbType.Number:
 				case OracleDbType.Float:
-					return Convert.ToDecimal(value);
+					return Convert.ToDecimal(value, culture);
 				default:
 					return value;
 			}
