@@ -1,9 +1,13 @@
 using System;
+using System.Data;
+using System.Data.OleDb;
 using System.IO;
 using System.Linq;
+using GartaDex;
 using Microsoft.Data.Sqlite;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
+using Telrirex.Data.Local;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Xunit;
@@ -72,6 +76,30 @@ namespace Backend.Tests.TelrirexData
 
                 Assert.Equal(50d, dataSource.ExecuteQuery(sum));
                 Assert.Equal(2, dataSource.ExecuteQuery(count));
+            }
+        }
+
+        [Fact]
+        public void A_cache_table_stores_a_missing_number_as_zero()
+        {
+            using (var dataSource = Open())
+            {
+                dataSource.CreateTable("Item", new[] { new FieldInfo("No", (int)OleDbType.VarChar), new FieldInfo("Qty", (int)OleDbType.Integer) },
+                    new[] { "No" }, new FieldCollection[0], new object[,] { { "I1", 5 }, { "I2", null } });
+            }
+
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "SELECT Qty FROM Item ORDER BY No";
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(5L, reader.GetInt64(0));
+                    Assert.True(reader.Read());
+                    Assert.Equal(0L, reader.GetInt64(0));
+                }
             }
         }
     }
