@@ -102,5 +102,24 @@ namespace Backend.Tests.TelrirexData
                 }
             }
         }
+
+        [Fact]
+        public void A_second_update_does_not_run_the_written_rows_again()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                var adapter = new SqliteDataAdapter("SELECT No, Name FROM Customer", connection)
+                {
+                    InsertCommand = new SqliteCommand("INSERT INTO Customer (No, Name) VALUES ('C4', 'Dee')", connection)
+                };
+                var table = new DataTable("Customer");
+                table.Columns.Add("No");
+                table.Columns.Add("Name");
+                table.Rows.Add("C4", "Dee");
+
+                Assert.Equal(1, adapter.Update(table));
+                Assert.Equal(0, adapter.Update(table));
+            }
+        }
     }
 }
