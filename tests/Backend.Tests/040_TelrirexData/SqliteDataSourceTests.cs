@@ -121,5 +121,28 @@ namespace Backend.Tests.TelrirexData
                 Assert.Equal(0, adapter.Update(table));
             }
         }
+
+        [Fact]
+        public void Lookups_before_and_after_a_field_query_are_unioned_for_the_cache()
+        {
+            var union = new QueryUnion(1000, (string table, string field, string filter1, string filter2, out int result) =>
+            {
+                result = string.CompareOrdinal(filter1, filter2);
+                return true;
+            });
+            var paris = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "Name" });
+            paris.StringFilters.Add("City", "Paris");
+            var oslo = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "Name" });
+            oslo.StringFilters.Add("City", "Oslo");
+
+            union.Add("Customer", paris);
+            union.Add("Customer", new QueryInfo(QueryTypes.TableFields, new RecordKey("Local", string.Empty, "Customer"), "Balance"));
+            union.Add("Customer", oslo);
+
+            var filter = union.GetResults().Single().StringFilters.Cast<StringFilterPair>().Single();
+            Assert.Equal("City", filter.Field);
+            Assert.Contains("Paris", filter.Value);
+            Assert.Contains("Oslo", filter.Value);
+        }
     }
 }
