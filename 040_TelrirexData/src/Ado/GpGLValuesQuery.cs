@@ -205,6 +205,9 @@ namespace Telrirex.Data.Ado
             string selectString = (IsDrilldown) ? "SELECT *" : BuildSelect(QueryTypes.Distinct, Schema, AccountIndexMasterTable, segmentField, 0, IsDistinctQuery(), false);
             string fromString = BuildAccountsSegmentsFrom(out string[] tables);
             string whereString = BuildWhere();
+            // A wildcard budget filter alone leaves a bare WHERE with no term, which is dropped.
+            if (whereString.Trim() == "WHERE")
+                whereString = string.Empty;
             string orderByString = string.Format("ORDER BY {0}", segmentField);
             string queryString = SqlQuery.BuildQuery(selectString, fromString, whereString, orderByString);
 
