@@ -80,6 +80,20 @@ namespace Backend.Tests.TelrirexData
         }
 
         [Fact]
+        public void Unmarking_the_last_favourite_field_keeps_the_table_a_favourite()
+        {
+            using (var dataSource = Open())
+            {
+                var table = dataSource.Schema.Tables["Customer"];
+                table.IsFavorite = true;
+                table.Fields["Name"].IsFavorite = true;
+                table.Fields["Name"].IsFavorite = false;
+
+                Assert.True(dataSource.IsFavorite(table));
+            }
+        }
+
+        [Fact]
         public void A_cache_table_stores_a_missing_number_as_zero()
         {
             using (var dataSource = Open())
