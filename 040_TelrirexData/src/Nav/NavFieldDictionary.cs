@@ -66,8 +66,8 @@ class NavFieldDictionary : FieldDictionary {
             if (mySortedFields == null) {
                 lock (SortedFieldLock) {
                     if (mySortedFields == null) {
-                        // Sorted once via NavFieldInfo.CompareTo and cached; fields added later
-                        // are not reflected.
+                        // Sorted via NavFieldInfo.CompareTo and cached until another field is
+                        // added.
                         var fields = new List<NavFieldInfo>(FieldNumberDictionary.Values);
                         fields.Sort();
                         mySortedFields = fields;
@@ -107,9 +107,8 @@ class NavFieldDictionary : FieldDictionary {
     public override bool Contains(string fieldId) {
         if (!string.IsNullOrEmpty(fieldId)) {
             if (!base.Contains(fieldId)) {
-                // Unparsed input leaves number at 0, so this then tests whether field 0 exists.
-                this.TryParseFieldNumber(fieldId, out var number);
-                return this.Contains(number);
+                // Falls back to the leading field number when the text parses as one.
+                return this.TryParseFieldNumber(fieldId, out var number) && this.Contains(number);
             }
 
             return true;
@@ -144,6 +143,7 @@ class NavFieldDictionary : FieldDictionary {
         // A field whose number is already present is dropped entirely, also from the base entries.
         FieldNumberDictionary.TryAdd(navField.Number, () => {
             base.AddEntry(navField);
+            mySortedFields = null;
             return navField;
         });
     }

@@ -1,9 +1,13 @@
 using System;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Xml;
 using GartaDex;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
 using Telrirex.Data.Nav;
+using Telrirex.Data.Nav.CFront;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Data.Shared.Nav;
@@ -68,6 +72,61 @@ namespace Backend.Tests.TelrirexData
 
             Assert.Equal("<5&>1", Parse(amount, "<5&>1"));
             Assert.Throws<InvalidFilterException>(() => Parse(amount, "1000000000000000"));
+        }
+
+        [Fact]
+        public void Keeps_a_time_range_without_end_as_an_open_range()
+        {
+            var time = new NavFieldInfo(5, "Starting Time", NavFieldType.Time);
+
+            Assert.DoesNotContain("|", Parse(time, "10:00:00.."));
+        }
+
+        [Fact]
+        public void Reads_a_blank_time_literal_as_the_empty_filter()
+        {
+            Assert.Equal("''", NavByteConverter.GetTimeFromBytes(new byte[4]));
+        }
+
+        [Fact]
+        public void Sends_a_long_first_value_of_an_array_filter_alone()
+        {
+            var longValue = new string('A', 300);
+            var filter = new NavFilterInfo<string[]>(new NavFieldInfo(1, "No.", NavFieldType.Code, 20), new[] { longValue, "B" });
+
+            var values = new NavWebServiceArrayFilterIterator(new[] { filter }).Select(filters => filters[0].Value).ToList();
+
+            Assert.Equal(new[] { longValue, "B" }, values);
+        }
+
+        [Fact]
+        public void Loads_table_details_of_an_unversioned_document()
+        {
+            var xml = "<tables><table number=\"18\" name=\"Customer\" /></tables>";
+
+            var objects = NavObjects.Load(XmlReader.Create(new StringReader(xml)));
+
+            Assert.True(objects.TableDetailsDictionary.TryFindTable("Customer", out _));
+        }
+
+        [Fact]
+        public void CFront_values_with_the_same_bytes_are_equal_and_hash_alike()
+        {
+            var first = new NavisionValue { Bytes = new byte[] { 65, 66, 0 }, FieldType = NavisionFieldType.Code };
+            var second = new NavisionValue { Bytes = new byte[] { 65, 66, 0 }, FieldType = NavisionFieldType.Code };
+
+            Assert.True(first == second);
+            Assert.Equal(first.GetHashCode(), second.GetHashCode());
+            Assert.Equal(((NavisionCode)first).GetHashCode(), ((NavisionCode)second).GetHashCode());
+        }
+
+        [Fact]
+        public void CFront_boolean_is_not_equal_to_null_or_another_type()
+        {
+            var value = new NavisionBoolean(true);
+
+            Assert.False(value.Equals(null));
+            Assert.False(value.Equals(true));
         }
     }
 }

@@ -1,9 +1,13 @@
 using System;
+using System.Data;
+using System.Data.OleDb;
 using System.IO;
 using System.Linq;
+using GartaDex;
 using Microsoft.Data.Sqlite;
 using Telrirex.Data;
 using Telrirex.Data.Ado;
+using Telrirex.Data.Local;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Xunit;
@@ -73,6 +77,86 @@ namespace Backend.Tests.TelrirexData
                 Assert.Equal(50d, dataSource.ExecuteQuery(sum));
                 Assert.Equal(2, dataSource.ExecuteQuery(count));
             }
+        }
+
+        [Fact]
+        public void Unmarking_the_last_favourite_field_keeps_the_table_a_favourite()
+        {
+            using (var dataSource = Open())
+            {
+                var table = dataSource.Schema.Tables["Customer"];
+                table.IsFavorite = true;
+                table.Fields["Name"].IsFavorite = true;
+                table.Fields["Name"].IsFavorite = false;
+
+                Assert.True(dataSource.IsFavorite(table));
+            }
+        }
+
+        [Fact]
+        public void A_cache_table_stores_a_missing_number_as_zero()
+        {
+            using (var dataSource = Open())
+            {
+                dataSource.CreateTable("Item", new[] { new FieldInfo("No", (int)OleDbType.VarChar), new FieldInfo("Qty", (int)OleDbType.Integer) },
+                    new[] { "No" }, new FieldCollection[0], new object[,] { { "I1", 5 }, { "I2", null } });
+            }
+
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText = "SELECT Qty FROM Item ORDER BY No";
+                using (var reader = command.ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal(5L, reader.GetInt64(0));
+                    Assert.True(reader.Read());
+                    Assert.Equal(0L, reader.GetInt64(0));
+                }
+            }
+        }
+
+        [Fact]
+        public void A_second_update_does_not_run_the_written_rows_again()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                var adapter = new SqliteDataAdapter("SELECT No, Name FROM Customer", connection)
+                {
+                    InsertCommand = new SqliteCommand("INSERT INTO Customer (No, Name) VALUES ('C4', 'Dee')", connection)
+                };
+                var table = new DataTable("Customer");
+                table.Columns.Add("No");
+                table.Columns.Add("Name");
+                table.Rows.Add("C4", "Dee");
+
+                Assert.Equal(1, adapter.Update(table));
+                Assert.Equal(0, adapter.Update(table));
+            }
+        }
+
+        [Fact]
+        public void Lookups_before_and_after_a_field_query_are_unioned_for_the_cache()
+        {
+            var union = new QueryUnion(1000, (string table, string field, string filter1, string filter2, out int result) =>
+            {
+                result = string.CompareOrdinal(filter1, filter2);
+                return true;
+            });
+            var paris = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "Name" });
+            paris.StringFilters.Add("City", "Paris");
+            var oslo = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "Name" });
+            oslo.StringFilters.Add("City", "Oslo");
+
+            union.Add("Customer", paris);
+            union.Add("Customer", new QueryInfo(QueryTypes.TableFields, new RecordKey("Local", string.Empty, "Customer"), "Balance"));
+            union.Add("Customer", oslo);
+
+            var filter = union.GetResults().Single().StringFilters.Cast<StringFilterPair>().Single();
+            Assert.Equal("City", filter.Field);
+            Assert.Contains("Paris", filter.Value);
+            Assert.Contains("Oslo", filter.Value);
         }
     }
 }

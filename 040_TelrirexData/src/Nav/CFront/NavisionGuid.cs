@@ -104,13 +104,13 @@ namespace Telrirex.Data.Nav.CFront
         }
 
         /// <summary>
-        /// Another type makes this throw CFrontException rather than return false.
+        /// Null or another type gives false.
         /// </summary>
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionGuid))
+            if (x == null || x.GetType() != typeof(NavisionGuid))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionGuid)x);
         }
@@ -121,7 +121,16 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            if (memberGuid == null)
+            {
+                return 0;
+            }
+            int hash = 0;
+            foreach (byte b in memberGuid)
+            {
+                hash = unchecked(hash * 31 + b);
+            }
+            return hash;
         }
 
         public override string ToString()

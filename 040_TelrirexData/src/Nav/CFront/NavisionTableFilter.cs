@@ -79,9 +79,9 @@ namespace Telrirex.Data.Nav.CFront
 
         public override bool Equals(object x)
         {
-            if (x.GetType() != typeof(NavisionTableFilter))
+            if (x == null || x.GetType() != typeof(NavisionTableFilter))
             {
-                throw new CFrontException(string.Format(Properties.Resources.TypeNotEqual, GetType().Name, x.GetType().Name));
+                return false;
             }
             return Equals(this, (NavisionTableFilter)x);
         }
@@ -92,7 +92,16 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            if (memberTableFilter == null)
+            {
+                return 0;
+            }
+            int hash = 17;
+            foreach (byte b in memberTableFilter)
+            {
+                hash = unchecked(hash * 31 + b);
+            }
+            return hash;
         }
 
         public override string ToString()
