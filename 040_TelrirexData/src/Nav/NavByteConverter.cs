@@ -223,6 +223,20 @@ namespace Telrirex.Data.Nav
     }
 
     /// <summary>
+    /// A hash of the bytes, so arrays holding the same bytes hash alike; null gives 0.
+    /// </summary>
+    /// <param name="bytes">The bytes.</param>
+    /// <returns>The hash code.</returns>
+    public static int GetBytesHashCode(byte[] bytes)
+    {
+      int hash = 0;
+      if (bytes != null)
+        foreach (byte b in bytes)
+          hash = unchecked(hash * 31 + b);
+      return hash;
+    }
+
+    /// <summary>
     /// Gets the RecordID from byte converted to a string.
     /// </summary>
     /// <param name="schema">The schema provider.</param>

@@ -154,11 +154,7 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>A hash code for the current native Navision binary.</returns>
         public override int GetHashCode()
         {
-            int hash = 0;
-            if (memberBinary != null)
-                foreach (byte b in memberBinary)
-                    hash = unchecked(hash * 31 + b);
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberBinary);
         }
 
         /// <summary>

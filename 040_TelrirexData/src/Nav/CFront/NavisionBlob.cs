@@ -149,11 +149,7 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>A hash code for the current native Navision blob.</returns>
         public override int GetHashCode()
         {
-            int hash = 0;
-            if (memberBlob != null)
-                foreach (byte b in memberBlob)
-                    hash = unchecked(hash * 31 + b);
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberBlob);
         }
 
         /// <summary>

@@ -181,11 +181,7 @@ namespace Telrirex.Data.Nav.CFront
         /// <returns>A hash code for the current native Navision code.</returns>
         public override int GetHashCode()
         {
-            int hash = 0;
-            if (memberCode != null)
-                foreach (byte b in memberCode)
-                    hash = unchecked(hash * 31 + b);
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberCode);
         }
 
         /// <summary>

@@ -121,16 +121,7 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            if (memberGuid == null)
-            {
-                return 0;
-            }
-            int hash = 0;
-            foreach (byte b in memberGuid)
-            {
-                hash = unchecked(hash * 31 + b);
-            }
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberGuid);
         }
 
         public override string ToString()

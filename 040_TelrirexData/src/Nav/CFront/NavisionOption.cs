@@ -125,11 +125,7 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            int hash = 0;
-            if (memberOption != null)
-                foreach (byte b in memberOption)
-                    hash = unchecked(hash * 31 + b);
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberOption);
         }
 
         /// <summary>

@@ -91,15 +91,7 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            int hash = 0;
-            if (memberRecordID != null)
-            {
-                foreach (byte b in memberRecordID)
-                {
-                    hash = unchecked(hash * 31 + b);
-                }
-            }
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberRecordID);
         }
 
         public override string ToString()

@@ -92,16 +92,7 @@ namespace Telrirex.Data.Nav.CFront
 
         public override int GetHashCode()
         {
-            if (memberTableFilter == null)
-            {
-                return 0;
-            }
-            int hash = 17;
-            foreach (byte b in memberTableFilter)
-            {
-                hash = unchecked(hash * 31 + b);
-            }
-            return hash;
+            return NavByteConverter.GetBytesHashCode(memberTableFilter);
         }
 
         public override string ToString()

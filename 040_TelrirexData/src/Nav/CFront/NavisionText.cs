@@ -162,14 +162,7 @@ namespace Telrirex.Data.Nav.CFront
     /// <returns>
     ///     A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
     /// </returns>
-    public override int GetHashCode()
-    {
-      int hash = 0;
-      if (memberText != null)
-        foreach (byte b in memberText)
-          hash = unchecked(hash * 31 + b);
-      return hash;
-    }
+    public override int GetHashCode() => NavByteConverter.GetBytesHashCode(memberText);
 
     /// <summary>
     ///     Returns a <see cref="string" /> that represents this instance.

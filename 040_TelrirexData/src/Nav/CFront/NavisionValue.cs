@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace Telrirex.Data.Nav.CFront
 {
@@ -62,7 +61,7 @@ namespace Telrirex.Data.Nav.CFront
       if (x == null || x.GetType() != typeof(NavisionValue))
         return false;
       else
-        return ReferenceEquals(Bytes, ((NavisionValue)x).Bytes) || (Bytes != null && ((NavisionValue)x).Bytes != null && Bytes.SequenceEqual(((NavisionValue)x).Bytes));
+        return CFWrapper.CheckByteArray(Bytes, ((NavisionValue)x).Bytes);
     }
 
     /// <summary>
@@ -81,7 +80,7 @@ namespace Telrirex.Data.Nav.CFront
     /// <returns>
     ///     A hash code for this instance, suitable for use in hashing algorithms and data structures like a hash table.
     /// </returns>
-    public override int GetHashCode() => Bytes == null ? 0 : Bytes.Aggregate(0, (hash, b) => unchecked(hash * 31 + b));
+    public override int GetHashCode() => NavByteConverter.GetBytesHashCode(Bytes);
     #endregion
   }
 }
