@@ -212,7 +212,7 @@ namespace Telrirex.Excel
                     throw new BelroTiaException(string.Format(StringResources.UnableToGetRangeFormulaMessage, GetAddress()), ex);
                 }
 
-                if (this.Count > 1)
+                if ((this.Count > 1) && (formula is Array))
                 {
                     formula = ((object[,])formula)[1, 1];
                 }
@@ -326,7 +326,7 @@ namespace Telrirex.Excel
             {
                 object value = this.Value;
                 // Get the value of the first cell.
-                if (this.Count > 1)
+                if ((this.Count > 1) && (value is Array))
                 {
                     value = ((object[,])value)[1, 1];
                 }
@@ -792,7 +792,7 @@ namespace Telrirex.Excel
         /// <summary>
         /// Breadth-first walk over all precedents, starting from this range, which is itself left
         /// out. The list is reversed, so the farthest precedents come first and the direct ones
-        /// last. There is no visited set, so a cell reached through two paths appears twice.
+        /// last. A visited set keeps each cell to a single appearance.
         /// </summary>
         public IEnumerable<JetRange> GetPrecedents()
         {
@@ -800,6 +800,8 @@ namespace Telrirex.Excel
             
             Queue<JetRange> queue = new Queue<JetRange>(); // Queue for Breadth First Search implementation
             queue.Enqueue(this);
+            HashSet<JetRange> visited = new HashSet<JetRange>();
+            visited.Add(this);
 
             while (queue.Count > 0)
             {
@@ -810,7 +812,10 @@ namespace Telrirex.Excel
 
                 foreach (JetRange childItem in GetDirectPrecedents(queueItem))
                 {
-                    queue.Enqueue(childItem);
+                    if (visited.Add(childItem))
+                    {
+                        queue.Enqueue(childItem);
+                    }
                 }
             }
 
@@ -1064,7 +1069,7 @@ namespace Telrirex.Excel
         }
 
         /// <summary>
-        /// Applies the tag to every non-null formula, then writes the matrix: first with useLocal
+        /// Applies the tag to every non-null formula, then writes the matrix: first without useLocal
         /// and no fallback, then without useLocal and with the cell-by-cell fallback. Throws only
         /// if both report failure.
         /// </summary>
@@ -1088,7 +1093,7 @@ namespace Telrirex.Excel
                 }
             }
 
-            if (!(TrySetFormulaList (formulas, true, false) || TrySetFormulaList (formulas, false, true)))
+            if (!(TrySetFormulaList (formulas, false, false) || TrySetFormulaList (formulas, false, true)))
             {
                 throw new InvalidOperationException ("Tag " + tag + " could not be added to cell " + this.GetAddress () + ".");
             }
@@ -2460,7 +2465,7 @@ namespace Telrirex.Excel
                 Excel.Range mergeArea = Range.MergeArea;
                 try
                 {
-                    return mergeArea.Top;
+                    return Convert.ToInt32(mergeArea.Top);
                 }
                 finally
                 {
@@ -2476,7 +2481,7 @@ namespace Telrirex.Excel
                 Excel.Range mergeArea = Range.MergeArea;
                 try
                 {
-                    return mergeArea.Width;
+                    return Convert.ToInt32(mergeArea.Width);
                 }
                 finally
                 {
@@ -2492,7 +2497,7 @@ namespace Telrirex.Excel
                 Excel.Range mergeArea = Range.MergeArea;
                 try
                 {
-                    return mergeArea.Height;
+                    return Convert.ToInt32(mergeArea.Height);
                 }
                 finally
                 {
