@@ -71,6 +71,7 @@ namespace Telrirex.Excel.Models
                         // Dictionary.Add throws on a duplicate id, and an element with a missing
                         // or non-integer id is skipped.
                         referenceCache.References.Add(id, Reference.LoadXml(referenceElement));
+                        referenceCache.NextId = Math.Max(referenceCache.NextId, id + 1);
                     }
                 }
             }
@@ -89,8 +90,8 @@ namespace Telrirex.Excel.Models
         /// <returns>The reference identifier.</returns>
         public int Add(Reference reference)
         {
-            // NextId is not restored by LoadXml, so calling Add on a loaded cache starts again at
-            // 0 and overwrites the entry with id 0.
+            // LoadXml sets NextId past the highest loaded id, so calling Add on a loaded cache
+            // does not overwrite loaded entries.
             this.References[this.NextId] = reference;
             int returnValue = this.NextId;
             this.NextId++;
