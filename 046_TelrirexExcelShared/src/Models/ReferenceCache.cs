@@ -66,8 +66,12 @@ namespace Telrirex.Excel.Shared.Models
         /// <returns>Id of added Reference.</returns>
         public int Add(Reference reference)
         {
-            // Uses the indexer, so an id that LoadXml already filled at NextId is overwritten. For
-            // example, after loading ids 0 and 1, the first Add replaces id 0.
+            // Ids that LoadXml already filled are skipped, so no loaded reference is overwritten. For
+            // example, after loading ids 0 and 1, the first Add uses id 2.
+            while (References.ContainsKey(NextId))
+            {
+                NextId++;
+            }
             References[NextId] = reference;
             int returnValue = NextId;
             // Ids are handed out in order 0, 1, 2 and so on; they are never reused within this
