@@ -120,6 +120,12 @@ namespace Telrirex.FastFinancials.Views
                 AdornerLayer.GetAdornerLayer(this.MainGrid)?.Remove(this.DragAdorner);
                 this.DragAdorner = null;
 
+                if (this.MouseHookId != IntPtr.Zero)
+                {
+                    UnhookWindowsHookEx(this.MouseHookId);
+                    this.MouseHookId = IntPtr.Zero;
+                }
+
                 JetLogger.Instance.SafeCallAndLog(WinApi.ThrowLastWin32Error);
             }
         }
@@ -548,6 +554,9 @@ namespace Telrirex.FastFinancials.Views
         private CancellationTokenSource CancellationTokenSource { get; set; }
 
         private object TokenLock { get; } = new object();
+
+        [DllImport("user32.dll", SetLastError = true)]
+        private static extern bool UnhookWindowsHookEx(IntPtr hhk);
         #endregion Fields
     }
 }
