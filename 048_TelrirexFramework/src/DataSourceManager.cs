@@ -216,11 +216,14 @@ namespace Telrirex.Framework
                     catch (RemoteDataServiceCertificateValidationException ex)
                     {
                         // Unlike the login path, AllowPrompting is called without a null check
-                        // here. When it returns false, the exception is swallowed and the source
-                        // stays closed.
+                        // here. When it returns false, the exception is rethrown.
                         if (AllowPrompting())
                         {
                             HandleCertificateValidationException(dataSource, ex);
+                        }
+                        else
+                        {
+                            throw;
                         }
                     }
 
