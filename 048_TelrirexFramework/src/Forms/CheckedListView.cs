@@ -33,8 +33,8 @@ namespace Telrirex.Framework.Forms
             // draw check box
             var checkboxSize = CheckBoxRenderer.GetGlyphSize(e.Graphics, CheckBoxState.CheckedNormal);
             var captionSize = e.Graphics.MeasureString(Columns[e.ColumnIndex].Text, e.Font).ToSize();
-            // The glyph sits at (3,3) and the caption starts 6 px past the glyph's width.
-            CheckBoxRenderer.DrawCheckBox(e.Graphics, new Point(3, 3), new Rectangle(checkboxSize.Width + 6, 3, captionSize.Width, captionSize.Height), Columns[e.ColumnIndex].Text, e.Font, false, HeaderCheckBoxState);
+            // The glyph sits at (3,3) within the header's bounds and the caption starts 6 px past the glyph's width.
+            CheckBoxRenderer.DrawCheckBox(e.Graphics, new Point(e.Bounds.X + 3, e.Bounds.Y + 3), new Rectangle(e.Bounds.X + checkboxSize.Width + 6, e.Bounds.Y + 3, captionSize.Width, captionSize.Height), Columns[e.ColumnIndex].Text, e.Font, false, HeaderCheckBoxState);
         }
 
         protected override void OnDrawItem(DrawListViewItemEventArgs e)
