@@ -110,8 +110,8 @@ namespace Telrirex.Framework
                 if (!designMode && JetSettings.Instance.IsCeipEnabled())
                 {
                     // Row count for telemetry: null counts as 0, an array as its length, and
-                    // anything else as 1. A non-object array, such as int[], would fail this cast.
-                    int rows = result is null ? 0 : result.GetType().IsArray ? ((object[]) result).Length : 1;
+                    // anything else as 1. Any array rank or element type is counted this way.
+                    int rows = result is null ? 0 : result.GetType().IsArray ? ((Array) result).Length : 1;
 
                     // Enum.Parse throws if the function name is not a JetFunctionNames member. The
                     // value must also fit in a byte for Convert.ToByte below.
