@@ -388,6 +388,11 @@ namespace Telrirex.Framework
                 throw new ArgumentNullException("name");
             }
 
+            if (DataSourceCache.TryGetValue(name, out DataSourceInfo existingSource) && existingSource != sourceToRename)
+            {
+                throw new ArgumentException(string.Format(StringResources.DataSourceAlreadyExistsMessage, name));
+            }
+
             // Captured before anything is renamed: Default resolves through the old name, so after
             // the cache key changes it would no longer match and the default would be lost.
             var isCurrentDefault = sourceToRename == Default;
