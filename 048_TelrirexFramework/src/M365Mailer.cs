@@ -72,11 +72,15 @@ namespace Telrirex.Framework
             }
             set
             {
-                // Null or empty values are ignored, so a path once set stays until a non-empty one
-                // replaces it.
+                // Null or empty values clear the path. Send clears it too, so each mail carries
+                // only the attachment set for it.
                 if (!string.IsNullOrEmpty(value))
                 {
                     myAttachmentPath = value;
+                }
+                else
+                {
+                    myAttachmentPath = null;
                 }
             }
         }
@@ -142,12 +146,12 @@ namespace Telrirex.Framework
                     {
                         var fileName = Path.GetFileName(AttachmentPath);
                         email.Attachments.Add(new AttachmentInfo(attachment, fileName, attachmentContentType));
-                        Send(email);
+                        Send(email).EnsureSuccessStatusCode();
                     }
                 }
                 else
                 {
-                    Send(email);
+                    Send(email).EnsureSuccessStatusCode();
                 }
             }
             catch (ArgumentNullException ex)
@@ -170,6 +174,10 @@ namespace Telrirex.Framework
             {
                 throw new JetMailException(StringResources.SendEmailFailedMessage, ex);
             }
+            catch (HttpRequestException ex)
+            {
+                throw new JetMailException(StringResources.SendEmailFailedMessage, ex);
+            }
             catch (System.Net.Mail.SmtpFailedRecipientException ex)
             {
                 throw new JetMailException(StringResources.SendEmailFailedMessage, ex);
@@ -178,11 +186,15 @@ namespace Telrirex.Framework
             {
                 throw new JetMailException(StringResources.SendEmailFailedMessage + Environment.NewLine + (ex.InnerException != null ? ex.InnerException.Message : ex.Message), ex);
             }
+            finally
+            {
+                myAttachmentPath = null;
+            }
         }
 
         /// <summary>
-        /// Returns the Graph response without checking its status, so callers of Send() see no
-        /// error for a rejected message.
+        /// Returns the Graph response without checking its status; Send() checks it and reports
+        /// a rejected message as an error.
         /// </summary>
         public HttpResponseMessage Send(MessageInfo messageInfo)
         {
