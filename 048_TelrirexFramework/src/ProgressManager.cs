@@ -106,7 +106,14 @@ namespace Telrirex.Framework
         /// Writes go straight to the view model only while a visible window exists and the run is
         /// not cancelled. Otherwise activity text is cached in PendingMessage.
         /// </summary>
-        private bool WriteAllowed => !Canceled && ProgressWindow != null && ProgressWindow.Visibility == System.Windows.Visibility.Visible;
+        private bool WriteAllowed
+        {
+            get
+            {
+                var window = ProgressWindow;
+                return !Canceled && window != null && window.Dispatcher.Invoke(() => window.Visibility) == System.Windows.Visibility.Visible;
+            }
+        }
 
         private IntPtr ParentHandle { get; set; }
 
@@ -384,6 +391,11 @@ namespace Telrirex.Framework
                 lock (ProgressWindowLock)
                 {
                     JetLogger.Instance.Log(() => "Acquired progress window lock.");
+
+                    if (Finished)
+                    {
+                        return false;
+                    }
 
                     State = ProgressManagerState.Running;
                     ProgressWindowViewModel = new Telrirex.Progress.ViewModels.ProgressWindowViewModel(showCancel);
@@ -724,8 +736,11 @@ namespace Telrirex.Framework
             JetLogger.Instance.Log();
 
             // TelemetryStopwatch is set only in ContentRendered. Cleanup before the first render
-            // would throw here.
-            ExcelAddInTelemetryManager.Instance.Log(new Telemetry.Models.WindowEvent("Progress", TelemetryStopwatch.Elapsed.TotalSeconds, Canceled), false);
+            // skips this log.
+            if (TelemetryStopwatch != null)
+            {
+                ExcelAddInTelemetryManager.Instance.Log(new Telemetry.Models.WindowEvent("Progress", TelemetryStopwatch.Elapsed.TotalSeconds, Canceled), false);
+            }
 
             ProgressWindow.Closed -= ProgressWindow_Closed;
             ProgressWindow.ContentRendered -= ProgressWindow_ContentRendered;
