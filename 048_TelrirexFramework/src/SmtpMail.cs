@@ -180,6 +180,7 @@ namespace Telrirex.Framework
             {
                 // Resets recipients, subject and attachments whether or not the send succeeded.
                 // The next access creates a fresh message.
+                myMessage?.Dispose();
                 Message = null;
                 // The client is disposed after each send. ReloadClient replaces it before the next
                 // one.
