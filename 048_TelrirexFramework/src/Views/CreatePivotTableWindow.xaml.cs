@@ -136,21 +136,28 @@ namespace Telrirex.Framework.Views
             }
             else if (ExcelReference.ParseString(ViewModel.Location, out string sheetName))
             {
-                using(JetExcelShared.Interfaces.IJetWorksheetCollection worksheets = ExcelContext.Instance.Report.ReportSheets)
+                try
                 {
-                    using(JetExcelShared.Interfaces.IJetWorksheet worksheet = worksheets[sheetName])
+                    using(JetExcelShared.Interfaces.IJetWorksheetCollection worksheets = ExcelContext.Instance.Report.ReportSheets)
                     {
-                        using(JetExcelShared.Interfaces.IJetRange replicationRange = worksheet.GetReplicationRange(ViewModel.Location))
+                        using(JetExcelShared.Interfaces.IJetWorksheet worksheet = worksheets[sheetName])
                         {
-                            // Cell A1 of a report sheet is refused as a pivot location.
-                            if (replicationRange != null && replicationRange.Row == 1 && replicationRange.Column == 1)
+                            using(JetExcelShared.Interfaces.IJetRange replicationRange = worksheet.GetReplicationRange(ViewModel.Location))
                             {
-                                JetMessageBoxNoHeader.Show(string.Format(StringResources.InsertPivotTableLocationNotAllowedMessage, ViewModel.Location), this, JetDialogIcon.Stop);
-                                location = ViewModel.Location;
-                                return false;
+                                // Cell A1 of a report sheet is refused as a pivot location.
+                                if (replicationRange != null && replicationRange.Row == 1 && replicationRange.Column == 1)
+                                {
+                                    JetMessageBoxNoHeader.Show(string.Format(StringResources.InsertPivotTableLocationNotAllowedMessage, ViewModel.Location), this, JetDialogIcon.Stop);
+                                    location = ViewModel.Location;
+                                    return false;
+                                }
                             }
                         }
                     }
+                }
+                catch
+                {
+                    // A location that is not on a report sheet is checked by TryValidateReference.
                 }
                 // An unparsable reference falls through to the invalid-location message below.
                 return TryValidateReference(sheetName, out location);
