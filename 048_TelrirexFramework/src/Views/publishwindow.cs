@@ -64,7 +64,7 @@ namespace Telrirex.Framework.Views
             // Folder and path are updated together. The path drives the read-only ComboBox text
             // through a one-way binding.
             this.ViewModel.RootFolder.SelectedFolder = folder;
-            this.ViewModel.RootFolder.SelectedFolderPath = folder.FolderPath;
+            this.ViewModel.RootFolder.SelectedFolderPath = folder?.FolderPath;
         }
     }
 }
