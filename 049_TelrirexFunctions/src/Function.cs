@@ -54,7 +54,7 @@ namespace Telrirex.Functions
 
         private string?[]? SupportedExcelLookup()
         {
-            for (var i = 0; i < InternationalExcelFunctionInfo.SupportedExcelFunctionInfo.GetLength(0) - 1; i++)
+            for (var i = 0; i < InternationalExcelFunctionInfo.SupportedExcelFunctionInfo.GetLength(0); i++)
             {
                 if (InternationalExcelFunctionInfo.SupportedExcelFunctionInfo[i, 0].IsEquivalentTo(Name))
                 {
