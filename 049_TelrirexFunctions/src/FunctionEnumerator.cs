@@ -210,6 +210,7 @@ namespace Telrirex.Functions
             var processedFunction = new StringBuilder("=" + TokenEnumerator.Current.Value + "(");
             while (startStopCounter > 0 && TokenEnumerator.MoveNext())
             {
+                var closesArrayRow = false;
                 // Nested starts and stops of functions that are themselves in the evaluation set
                 // are not counted, because SetCurrent evaluates those recursively and consumes
                 // their whole span.
@@ -218,17 +219,28 @@ namespace Telrirex.Functions
                 {
                     if (TokenEnumerator.Current.Subtype == FunctionTokenSubtype.Start)
                     {
-                        startStopCounter++;
+                        if (TokenEnumerator.Current.Value != "ARRAYROW")
+                        {
+                            startStopCounter++;
+                        }
                     }
                     else if (TokenEnumerator.Current.Subtype == FunctionTokenSubtype.Stop)
                     {
-                        startStopCounter--;
+                        closesArrayRow = IsProcessingArrayRow;
+                        if (!closesArrayRow)
+                        {
+                            startStopCounter--;
+                        }
                     }
                 }
                 // SetCurrent handles quoting, braces and nested evaluation. Its return value is
                 // ignored here, so a skipped ARRAYROW token appends the text of the token after
                 // it.
                 SetCurrent();
+                if (closesArrayRow && !IsProcessingArray)
+                {
+                    startStopCounter--;
+                }
                 processedFunction.Append(Current);
             }
             // The text is passed with a leading "=", for example "=SUM(1,2)", and the result
