@@ -157,7 +157,7 @@ namespace Telrirex.Functions
             {
                     // Recursion adds one frame per token in an argument, so very long arguments
                     // deepen the call stack accordingly.
-                    arg.Append(tokens.Current?.Value);
+                    arg.Append(GetText(tokens.Current));
                     MoveNext(tokens);
                     arg.Append(ParseArg(tokens, literals).ToString());
             }
@@ -194,7 +194,7 @@ namespace Telrirex.Functions
                 {
                     if (!TryParseEmbeddedFunction(tokens, arg, literals))
                     {
-                        arg.Append(tokens.Current?.Value);
+                        arg.Append(GetText(tokens.Current));
                         MoveNext(tokens);
                     }
                 }
@@ -315,9 +315,16 @@ namespace Telrirex.Functions
 
         private static bool EndsArgument(FunctionToken token)
         {
-            // Any Stop subtype also ends an argument, including the close of a subexpression, not
-            // only argument separators and function stops.
-            return token.Type == FunctionTokenType.Argument || token.Subtype == FunctionTokenSubtype.Stop;
+            // Only argument separators and function stops end an argument. The close of a
+            // subexpression stays part of the argument.
+            return token.Type == FunctionTokenType.Argument || EndsFunction(token);
+        }
+
+        private static string GetText(FunctionToken token)
+        {
+            // Subexpression tokens carry no text, so their parentheses are written here.
+            return token.Type != FunctionTokenType.Subexpression ? token.Value
+                : token.Subtype == FunctionTokenSubtype.Start ? FunctionLiterals.FunctionStart : FunctionLiterals.FunctionEnd;
         }
 
         private static void MoveNext(IEnumerator<FunctionToken> tokens)
