@@ -29,7 +29,7 @@ namespace Telrirex.Functions
 			if (String.IsNullOrEmpty(functionArgs.Length > 0 ? functionArgs[replaceKeyArg].ExtractString() : null) && key != null)
 			{
 				// An empty argument array gets one slot so the key has somewhere to go.
-				if (functionArgs.Length == 0) functionArgs = new object[1];
+				functionArgs = functionArgs.Length == 0 ? new object[1] : (object[])functionArgs.Clone();
 				functionArgs[replaceKeyArg] = key.ToString();
 			}
 			return ToHashString(NF, functionArgs);
