@@ -1014,7 +1014,7 @@ namespace Telrirex.Functions
                                 LookupHeaders[index] = GetHeaderValue(fieldArg);
                             }
                         }
-                        else
+                        else if (LookupHeaders.Count > index)
                         {
                             missingHeaderIndices.Add(index);
                         }
@@ -1795,9 +1795,8 @@ namespace Telrirex.Functions
                 }
             }
 
-            // A link with no calculated-field pair is discarded as null. Callers add the result to
-            // LinkFilters unchecked, so that list can hold null entries; AddLinkFields guards with
-            // ?. for this reason.
+            // A link with no calculated-field pair is discarded as null. Callers add the result
+            // unchecked; LinkFilterCollection.Add skips null items, so no null entry is stored.
             return link.Links.Count > 0 ? link : null;
         }
 
