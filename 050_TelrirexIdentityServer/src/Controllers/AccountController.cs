@@ -180,7 +180,8 @@ namespace Telrirex.IdentityServer.Controllers
             else
             {
                 var error = GetInvalidCredentialsErrorMessage();
-                return View(new LoginViewModel(myConfiguration, model.ReturnUrl, error, false, false, false));
+                var isLinking = ControllerContext.ActionDescriptor.ActionName == nameof(LinkWindowsAccount);
+                return View("Login", new LoginViewModel(myConfiguration, model.ReturnUrl, error, false, false, isLinking));
             }
         }
 
