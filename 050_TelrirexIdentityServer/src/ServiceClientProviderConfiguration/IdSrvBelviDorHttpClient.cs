@@ -119,8 +119,8 @@ namespace Telrirex.IdentityServer.ServiceClientProviderConfiguration
                 Result result = new Result() { IsError = true };
                 try
                 {
-                    var response = Client.SendAsync(request).Result;
-                    result.Data = response.Content.ReadAsStringAsync().Result;
+                    var response = Client.SendAsync(request).GetAwaiter().GetResult();
+                    result.Data = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                     result.IsError = !response.IsSuccessStatusCode;
                 }
                 catch (HttpRequestException)
