@@ -92,7 +92,8 @@ namespace Telrirex.Jfx.ViewModels
 
 					if (ValidateFormula(value, true))
 					{
-						TooltipRange.FormulaLocal = value;
+						if (TooltipRange != null)
+							TooltipRange.FormulaLocal = value;
 						RemoveError();
 					}
 					else
@@ -118,7 +119,8 @@ namespace Telrirex.Jfx.ViewModels
 					// than FormulaLocal, unlike the other three cells.
 					if (ValidateFormula(value, false))
 					{
-						LookupFormulaRange.Formula = value;
+						if (LookupFormulaRange != null)
+							LookupFormulaRange.Formula = value;
 						RemoveError();
 					}
 					else
