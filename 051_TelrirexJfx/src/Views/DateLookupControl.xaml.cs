@@ -101,7 +101,7 @@ namespace Telrirex.Jfx.Views {
         /// </summary>
         private void SetDateFilter() {
             if (this.Calendar.SelectionMode == CalendarSelectionMode.SingleDate) {
-                this.Date = this.Calendar.SelectedDate.Value.DateToString();
+                this.Date = this.Calendar.SelectedDate is null ? string.Empty : this.Calendar.SelectedDate.Value.DateToString();
             } else {
                 StringBuilder dateBuilder = new StringBuilder();
 
