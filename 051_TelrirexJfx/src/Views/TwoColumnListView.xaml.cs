@@ -27,8 +27,8 @@ namespace Telrirex.Jfx.Views
         }
 
         /// <summary>
-        /// The callback does not run for the default of true, so SelectionMode keeps ListView's own
-        /// default until the property changes.
+        /// The callback does not run for the default of true, so the constructor sets SelectionMode
+        /// from the initial value.
         /// </summary>
         public static DependencyProperty CanMultiSelectValuesProperty = DependencyProperty.Register("CanMultiSelectValues", typeof(bool), typeof(TwoColumnListView),new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnCanMultiSelectValuesChanged));
 
@@ -41,16 +41,17 @@ namespace Telrirex.Jfx.Views
         public TwoColumnListView()
         {
             this.InitializeComponent();
+            this.SelectionMode = this.CanMultiSelectValues ? SelectionMode.Extended : SelectionMode.Single;
         }
 
         /// <summary>
-        /// When focus arrives without a mouse press, the first item is selected if none is, and
+        /// When focus arrives on the list itself without a mouse press, the first item is selected if none is, and
         /// focus moves to the selected item's container. After a mouse press, the click's own
         /// selection is left alone.
         /// </summary>
         private void ListView_GotFocus(object sender, RoutedEventArgs e)
         {
-            if (this.HasItems && !this.IsMouseDown)
+            if (e.OriginalSource == this && this.HasItems && !this.IsMouseDown)
             {
                 //Needed to be this precise, because Filling the listview with only SelectedItems instead of SelectedIndel 
                 //broke the MouseDown part of this equation because found item was 0 instead of the next record.
