@@ -47,8 +47,7 @@ namespace PririNor.Conversion
         private CultureInfo CultureInfo { get; set; }
         /// <summary>
         /// Holds pairs of a data source formula and the cell it came from. Both the DataSource= and
-        /// Filters= handlers add entries. The list is never cleared, so repeated Convert calls on
-        /// the same instance keep adding to it.
+        /// Filters= handlers add entries. The list is cleared at the start of every Convert call.
         /// </summary>
         private List<Tuple<string, CellModel>> DataSourceEqualsArguments { get; } = new List<Tuple<string, CellModel>>();
 
@@ -81,6 +80,9 @@ namespace PririNor.Conversion
             CurrentId = 0;   // Always start the CurrentId at 0, we want zero based ids for each sheet.
             CurrentReport = new ReportModel();
             Workbook = excelWorkbook ?? throw new ArgumentNullException(nameof(excelWorkbook));
+            DataSourceEqualsArguments.Clear();
+            WorksheetConverter.OnReportOptionConverted -= WorksheetConverter_OnReportOptionConverted;
+            WorksheetConverter.OnReportOptionConverted += WorksheetConverter_OnReportOptionConverted;
             ExcelWorksheet reportOptionsSheet = null;
             // Very hidden sheets are skipped entirely.
             foreach (var worksheet in Workbook.Worksheets.Where(ws => ws.Hidden != eWorkSheetHidden.VeryHidden))  // Must convert hidden worksheets as well. This includes worksheets with Report Options.
@@ -90,7 +92,7 @@ namespace PririNor.Conversion
 
                 // This check relies on the options list being filled only by the handler. Once any
                 // option exists, the handler is unsubscribed, so only the first sheet that
-                // contains options contributes them, even on later Convert calls.
+                // contains options contributes them. It is subscribed again on each Convert call.
                 if (CurrentReport.ReportOptions.Count > 0)
                 {
                     // The worksheet that contains report options is not tagged and is the one that is being converted when report options are encountered.
