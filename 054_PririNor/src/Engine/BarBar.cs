@@ -168,8 +168,8 @@ namespace PririNor.Engine {
 
         // Keeps each item of the first list that is absent from the second, then sorts and removes
         // duplicates.
-        foreach (var item in processedArg1) {
-          if (!processedArg2.Contains(item)) {
+        foreach (var item in processedArg1 ?? Enumerable.Empty<object>()) {
+          if (processedArg2 == null || !processedArg2.Contains(item)) {
             differenceResult.Add(item);
           }
         }
