@@ -34,9 +34,9 @@ namespace PririNor.Engine
             var expansionSummary = new ExpansionSummary(context.Replicator.Column, context.Replicator.Region, context.Replicator.ChildReplicators.Count, resultCount);
             // Reserves one child slot per child replicator for each result, so that the summary's
             // Children layout follows result order. When there are no results but there are
-            // children, one slot is still reserved, so the child that is expanded afterwards has a
-            // place to attach.
-            int requiredSpace = resultCount == 0 && context.Replicator.ChildReplicators.Count > 0 ? 1 : context.Replicator.ChildReplicators.Count * resultCount;
+            // children, one slot per child replicator is still reserved, so each child that is
+            // expanded afterwards has a place to attach.
+            int requiredSpace = resultCount == 0 ? context.Replicator.ChildReplicators.Count : context.Replicator.ChildReplicators.Count * resultCount;
             expansionSummary.Children.AddRange(Enumerable.Repeat((ExpansionSummary)null, requiredSpace));
 
             // An empty stack means a top-level replicator, whose summary goes into the sorted
