@@ -160,8 +160,8 @@ namespace PririNor.Engine
                 }
 
                 int xAxisAddressStartRow = xAxisAddress.Start.Row;
-                // The start row moves only when it lies below the replicator. The end row moves in
-                // every case, so a series that covers the replicator grows by newRegionSpace.
+                // The start row moves only when it lies below the replicator. The end row moves unless
+                // it lies above the replicator, so a series that covers the replicator grows by newRegionSpace.
                 if (xAxisAddress.Start.Row > context.Replicator.Row)
                 {
                     xAxisAddressStartRow += newRegionSpace;
@@ -169,7 +169,7 @@ namespace PririNor.Engine
 
                 string xAxisAddressString = ExcelCellBase.GetAddress(xAxisAddressStartRow,
                     xAxisAddress.Start.Column,
-                    xAxisAddress.End.Row + newRegionSpace,
+                    xAxisAddress.End.Row + (xAxisAddress.End.Row >= context.Replicator.Row ? newRegionSpace : 0),
                     xAxisAddress.End.Column,
                     xAxisAddress.Start.IsRowFixed,
                     xAxisAddress.Start.IsColumnFixed,
@@ -195,7 +195,7 @@ namespace PririNor.Engine
 
                 string yAxisAddressString = ExcelCellBase.GetAddress(yAxisAddressStartRow,
                     yAxisAddress.Start.Column,
-                    yAxisAddress.End.Row + newRegionSpace,
+                    yAxisAddress.End.Row + (yAxisAddress.End.Row >= context.Replicator.Row ? newRegionSpace : 0),
                     yAxisAddress.End.Column,
                     yAxisAddress.Start.IsRowFixed,
                     yAxisAddress.Start.IsColumnFixed,
