@@ -168,7 +168,7 @@ namespace PririNor
 
             FunctionConverter = new FunctionConverter(true, embeddedLiterals, embeddedLcid);
             LiteralsQueue = embeddedLiterals == null ? FunctionConverter.ParsingFallbackLiterals : new Queue<FunctionLiterals>(new[] { embeddedLiterals });
-            Culture = GetCultureInfo(cultureLcid, defaultCultureID);
+            Culture = GetCultureInfo(cultureLcid, defaultCultureID != 0 ? defaultCultureID : hubCultureLcid);
             SqlServerConnectionString = sqlServerConnectionString;
         }
 
