@@ -78,6 +78,11 @@ namespace PririNor.Functions.ExcelFunctions
                 {
                     foreach (var cell in holidayArg.ValueAsRangeInfo)
                     {
+                        if (cell.Value == null)
+                        {
+                            continue;
+                        }
+
                         // One unparseable cell fails the whole call; a holiday list with a bad
                         // entry is never partly applied.
                         if (TryParseDate(cell.Value.ToString(), out DateTime date))
