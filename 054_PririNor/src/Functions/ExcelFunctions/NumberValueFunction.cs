@@ -159,6 +159,12 @@ namespace PririNor.Functions.ExcelFunctions
                             continue;
                         }
 
+                        // A leading minus sign marks a negative number and is left for the parse.
+                        if (character == '-' && i == 0)
+                        {
+                            continue;
+                        }
+
                         return false;
                     }
                 }
