@@ -101,10 +101,16 @@ namespace PririNor.Functions.ExcelFunctions
 				string formattedText;
 
 				// Formats made only of '@' or only of '#' skip the locale translation and simply
-				// print the value as a plain number or as its own text.
-				if (PureAtSignFormatRegex.IsMatch(inputFormat) || PurePoundSignFormatRegex.IsMatch(inputFormat))
+				// print the value as a plain number (rounded to an integer for '#') or as its own text.
+				if (PureAtSignFormatRegex.IsMatch(inputFormat))
 				{
 					formattedText = HandlePureRoundingFormat(value);
+				}
+				else if (PurePoundSignFormatRegex.IsMatch(inputFormat))
+				{
+					formattedText = EPPlus.EPPlusUtility.TryParseObjectToDecimal(value, out double rounded)
+						? Math.Round(rounded, MidpointRounding.AwayFromZero).ToString()
+						: HandlePureRoundingFormat(value);
 				}
 				else
 				{
@@ -130,13 +136,13 @@ namespace PririNor.Functions.ExcelFunctions
 
 		/// <summary>
 		/// Returns the value as a number string when it parses as a number, otherwise the value's
-		/// own ToString(). A null value would throw here.
+		/// own ToString(). A null value gives empty text.
 		/// </summary>
 		private string HandlePureRoundingFormat(object value)
 		{
 			if (!EPPlus.EPPlusUtility.TryParseObjectToDecimal(value, out double dbl))
 			{
-				return value.ToString();
+				return value?.ToString() ?? string.Empty;
 			}
 
 			return dbl.ToString();
