@@ -9,12 +9,13 @@ namespace PririNor.Web.Areas.DataSources
 
         public override void RegisterArea(AreaRegistrationContext context)
         {
-            // The optional {tab} segment also matches "edit", so a URL under DataSources/edit/...
-            // is taken by this first route before the edit route below is tried.
+            // The optional {tab} segment is constrained not to match "edit", so a URL under DataSources/edit/...
+            // is left for the edit route below.
             context.MapRoute(
                 "DataSources",
                 "DataSources/{tab}/{id}",
-                new { controller = "DataSource", action = "Index", tab = UrlParameter.Optional, id = UrlParameter.Optional });
+                new { controller = "DataSource", action = "Index", tab = UrlParameter.Optional, id = UrlParameter.Optional },
+                new { tab = @"(?!edit$).*" });
 
             context.MapRoute(
                 "DataSourcesEdit",
