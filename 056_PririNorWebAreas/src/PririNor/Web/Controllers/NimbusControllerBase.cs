@@ -268,12 +268,15 @@ namespace PririNor.Web.Controllers
 				DataSourceServiceClient client;
 				if (TryGetDataSourceServiceClient(out client))
 				{
-					var identity = client.ReadIdentities()
-						.Where(i => i.Id == id)
-						.FirstOrDefault();
-					if (identity != null)
+					using (client)
 					{
-						identityModel = new IdentityViewModel(identity);
+						var identity = client.ReadIdentities()
+							.Where(i => i.Id == id)
+							.FirstOrDefault();
+						if (identity != null)
+						{
+							identityModel = new IdentityViewModel(identity);
+						}
 					}
 				}
 			}
