@@ -465,6 +465,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
 
         }
 
+        [HttpPost]
         public ActionResult DeleteReportRun(Guid reportId, long reportRunId)
         {
             ReportServiceClient serviceClient;
@@ -482,6 +483,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
 
         }
 
+        [HttpPost]
         public ActionResult RestoreReportVersion(Guid reportId, long versionId)
         {
             ReportServiceClient serviceClient;
@@ -861,6 +863,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
 
+        [HttpPost]
         public ActionResult DeleteReportVersion(long reportVersionId)
         {
             ReportServiceClient serviceClient;
