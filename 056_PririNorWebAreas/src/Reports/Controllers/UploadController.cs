@@ -50,10 +50,8 @@ namespace PririNor.Web.Areas.Reports.Controllers
                     // the comparison is case-insensitive through ToLower.
                     if (Path.GetExtension(contentFile.FileName).ToLower() == ".xlsx")
                     {
-                        fileBytes = new byte[contentFile.ContentLength];
-                        // A single Read call is assumed to fill the whole buffer of ContentLength
-                        // bytes.
-                        contentFile.InputStream.Read(fileBytes, 0, contentFile.ContentLength);
+                        // The stream is read until ContentLength bytes have been taken or it ends.
+                        fileBytes = new BinaryReader(contentFile.InputStream).ReadBytes(contentFile.ContentLength);
                     }
 
                     //Create report upload context
@@ -180,8 +178,7 @@ namespace PririNor.Web.Areas.Reports.Controllers
                     // the file and the allowed extensions.
                     if (excelExtensions.Contains(extension))
                     {
-                        fileBytes = new byte[contentFile.ContentLength];
-                        contentFile.InputStream.Read(fileBytes, 0, contentFile.ContentLength);
+                        fileBytes = new BinaryReader(contentFile.InputStream).ReadBytes(contentFile.ContentLength);
 
                         //create model as a budget form assignment file
                         //Id is 0 as we only allow one excel assigned at anytime for each assignment,
