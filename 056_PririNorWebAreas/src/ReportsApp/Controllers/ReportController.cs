@@ -452,10 +452,13 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             ReportServiceClient client;
             if (TryGetReportServiceClient(out client))
             {
-                // This client is never disposed here, unlike the actions that wrap it in a using
+                // This client is disposed here, like the actions that wrap it in a using
                 // block.
-                client.SaveGeneralSettings(new GeneralSettings(reportOpenType));
-                return new HttpStatusCodeResult(HttpStatusCode.OK);
+                using (client)
+                {
+                    client.SaveGeneralSettings(new GeneralSettings(reportOpenType));
+                    return new HttpStatusCodeResult(HttpStatusCode.OK);
+                }
             }
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
@@ -469,8 +472,11 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             ReportServiceClient client;
             if (TryGetReportServiceClient(out client))
             {
-                // The client is not disposed here either.
-                return Json(client.ReadGeneralSettings().ReportOpenType);
+                // The client is disposed here as well.
+                using (client)
+                {
+                    return Json(client.ReadGeneralSettings().ReportOpenType);
+                }
             }
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
@@ -485,9 +491,12 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             ReportServiceClient client;
             if (TryGetReportServiceClient(out client))
             {
-                // The client is not disposed here either.
-                client.CancelReports(ids);
-                return new HttpStatusCodeResult(HttpStatusCode.OK);
+                // The client is disposed here as well.
+                using (client)
+                {
+                    client.CancelReports(ids);
+                    return new HttpStatusCodeResult(HttpStatusCode.OK);
+                }
             }
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
