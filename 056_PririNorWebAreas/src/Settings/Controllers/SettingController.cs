@@ -218,7 +218,10 @@ namespace PririNor.Web.Areas.Settings.Controllers
         [HttpPost]
         public void SaveStorageSettings(string onlineStorage)
         {
-            WebConfigurationManager.AppSettings["OnlineStorage"] = onlineStorage;
+            var configuration = WebConfigurationManager.OpenWebConfiguration("~");
+            configuration.AppSettings.Settings.Remove("OnlineStorage");
+            configuration.AppSettings.Settings.Add("OnlineStorage", onlineStorage);
+            configuration.Save();
         }
 
         /// <summary>
