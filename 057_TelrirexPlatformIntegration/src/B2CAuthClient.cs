@@ -67,9 +67,9 @@ namespace Telrirex.PlatformIntegration
             {
                 var config = LoadConfig();
                 var configKey = CreateConfigKey(config);
-                // Accounts are removed only from a client stored under this config's key; if none
-                // was stored, only the browser sign-out runs.
-                if (myClients.TryGetValue(configKey, out var client))
+                // Accounts are removed from the client stored under this config's key, or else from
+                // the client used for sign-in; if neither exists, only the browser sign-out runs.
+                if (myClients.TryGetValue(configKey, out var client) || (client = myClient) != null)
                 {
                     var accounts = (await client.GetAccountsAsync()).ToList();
                     foreach (var account in accounts)
@@ -180,10 +180,10 @@ namespace Telrirex.PlatformIntegration
 
             // Reached when the silent call returned null or needed UI; with OnlySilent a null
             // silent result yields null here rather than an exception. The interactive retry
-            // ignores the caller's scopes and uses UserLoginScopes.
+            // uses the same scopes as the silent attempt.
             JetAuthenticationResult jetAuthenticationResult =
                 authenticationBehavior != AzureAdAuthenticationBehavior.OnlySilent
-                    ? await GetTokenInteractiveAsync(client, cancellationToken) : null;
+                    ? await GetTokenInteractiveAsync(client, cancellationToken, scopes) : null;
             return jetAuthenticationResult;
         }
 
