@@ -202,7 +202,8 @@ namespace Telrirex.PlatformIntegration
         {
             JetLogger.Instance.Log(myLogfile, "Entered GetUsersAsync");
 
-            if(myPlatformCache.TryGetValue(GetUsersCacheKey, out GetUsersResponse cachedResponse))
+            var usersCacheKey = $"{GetUsersCacheKey}:{request?.OrganizationId}:{request?.AuthenticationResult?.AccessToken}:{request?.AccessToken}";
+            if(myPlatformCache.TryGetValue(usersCacheKey, out GetUsersResponse cachedResponse))
             {
                 JetLogger.Instance.Log(myLogfile, "Retrieved GetUsersAsync from cache");
                 return cachedResponse;
@@ -233,7 +234,7 @@ namespace Telrirex.PlatformIntegration
                     .SetPriority(CacheItemPriority.Normal)
                     .SetSize(1024);
 
-                myPlatformCache.Set(GetUsersCacheKey, cachedResponse, cacheEntryOptions);
+                myPlatformCache.Set(usersCacheKey, cachedResponse, cacheEntryOptions);
             }
 
             JetLogger.Instance.Log(myLogfile, "Exiting GetUsersAsync");
@@ -605,7 +606,8 @@ namespace Telrirex.PlatformIntegration
         {
             JetLogger.Instance.Log(myLogfile, "Entered GetUsersS2S-IC");
 
-            if (myPlatformCache.TryGetValue(GetUsersS2SCacheKey, out List<CloudUser> value))
+            var usersS2SCacheKey = $"{GetUsersS2SCacheKey}:{clientId}:{tenantId}:{secret}:{organizationId}";
+            if (myPlatformCache.TryGetValue(usersS2SCacheKey, out List<CloudUser> value))
             {
                 return value;
             }
@@ -626,7 +628,7 @@ namespace Telrirex.PlatformIntegration
                .SetPriority(CacheItemPriority.Normal)
                .SetSize(1024);
 
-            myPlatformCache.Set(GetUsersS2SCacheKey, value, cacheEntryOptions);
+            myPlatformCache.Set(usersS2SCacheKey, value, cacheEntryOptions);
 
             JetLogger.Instance.Log(myLogfile, "Exiting GetUsersS2S-IC");
 
@@ -946,7 +948,7 @@ namespace Telrirex.PlatformIntegration
                 if(result.Users != null && !String.IsNullOrEmpty(userEmail))
                 {
                     var user = result.Users.Where(u => u.Email == userEmail).ToList();
-                    result.Users = user;
+                    result = new GetUsersResponse { Users = user, HasErrors = result.HasErrors, Exception = result.Exception, ErrorMessage = result.ErrorMessage };
                 }
                 if (!result.HasErrors)
                 {
