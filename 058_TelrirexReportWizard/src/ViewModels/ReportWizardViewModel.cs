@@ -504,6 +504,10 @@ namespace Telrirex.ReportWizard.ViewModels
                     }));
                 }
             }
+            else
+            {
+                Update();
+            }
         }
 
         private void Page_PropertyChanged(object sender, PropertyChangedEventArgs e)
