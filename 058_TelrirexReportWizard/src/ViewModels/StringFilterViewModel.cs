@@ -140,7 +140,16 @@ namespace Telrirex.ReportWizard.ViewModels
         /// </summary>
         private void Lookup()
         {
-            var dataValues = LookupValues();
+            object[,] dataValues;
+            try
+            {
+                dataValues = LookupValues();
+            }
+            catch (BelroTiaException)
+            {
+                // LookupValues has already shown the error.
+                return;
+            }
             const string selectedValue = "";
             var fields = new StringCollection();
             fields.Add(SelectedField.Name);
