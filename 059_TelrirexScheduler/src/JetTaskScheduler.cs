@@ -167,11 +167,11 @@ namespace Telrirex.Scheduler
                 }
                 // 0x2000 is passed as a raw flag for "run only if logged on". SetFlags replaces
                 // all flags, so for a disabled task that is not run logged off, this call
-                // overwrites the Disabled flag set just above.
+                // sets the Disabled flag again together with 0x2000.
                 if (!task.RunLoggedOff)
                 {
                     // Run only if logged on
-                    nativeTask.SetFlags(0x2000u);
+                    nativeTask.SetFlags(0x2000u | (task.Disabled ? (uint)TaskFlags.Disabled : 0u));
                 }
 
                 // Set task application, which is always the autopilot executable
