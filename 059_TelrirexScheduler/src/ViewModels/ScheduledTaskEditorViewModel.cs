@@ -311,7 +311,7 @@ namespace Telrirex.Scheduler.ViewModels
             return false;
          }
 
-         if (ReportsStep.IsSingleReport && !File.Exists(ReportsStep.InputLocation))
+         if (ReportsStep.IsSingleReport && !File.Exists(ReportsStep.InputLocation) && !ExcelUtility.IsValidURL(ReportsStep.InputLocation))
          {
             JetMessageBoxNoHeader.Show(StringResources.InputPathMustBeASingleReportMessage, Owner, JetDialogIcon.Error);
             return false;
