@@ -86,7 +86,7 @@ namespace Telrirex.Scheduler.ViewModels
       /// <summary>
       /// Gets the child items for this table.
       /// </summary>
-      public ObservableCollection<ISelectableSchemaObject> Children { get; }
+      public ObservableCollection<ISelectableSchemaObject> Children { get; } = new ObservableCollection<ISelectableSchemaObject>();
 
       /// <summary>
       /// Gets the caption to use when the item is dragged and dropped.
