@@ -1263,7 +1263,7 @@ namespace Telrirex.Services
 
                     DeleteBudgetStructureNodeChildren(entities, nodeEntity);
 
-                    entities.BudgetStructureNodes.Where(n => n.ParentId == nodeEntity.ParentId && n.OrderNumber > nodeEntity.OrderNumber).ForEach(n =>
+                    entities.BudgetStructureNodes.Where(n => n.BudgetId == budgetEntity.Id && n.ParentId == nodeEntity.ParentId && n.OrderNumber > nodeEntity.OrderNumber).ForEach(n =>
                     {
                         n.OrderNumber -= 1;
                     });
