@@ -76,6 +76,7 @@ namespace Telrirex.Services.Budgeting
 
                 WriteTotalingFunctions(sheets, info.Allocation != 0, entryRegion);
                 WriteJetTags(formSheet, formulasSheet, assignment.Id, entryRegion);
+                WriteValueIds(formulasSheet, assignment, form, entryRegion);
                 // Autofit is off here so column widths already in the workbook are kept.
                 AddFormSheetStyling(formSheet, info.Allocation != decimal.Zero, entryRegion, false);
 
