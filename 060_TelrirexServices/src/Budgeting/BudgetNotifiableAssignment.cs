@@ -85,7 +85,7 @@ namespace Telrirex.Services.Budgeting
                 this.Assignment.BudgetComments.Add(this.CreateComment(updatingUser, message, BudgetCommentMessageType.SendBack));
             }
             // Sent back to 'Pending'
-            else if (this.InitialState.Status == BudgetAssignmentStatus.Approved && finalState.Status != BudgetAssignmentStatus.Saved)
+            else if (this.InitialState.Status == BudgetAssignmentStatus.Approved && finalState.Status != BudgetAssignmentStatus.Saved && finalState.Status != BudgetAssignmentStatus.Approved)
             {
                 this.Notifications.AddRange(AssignmentEmailManager.GetSendBackAssignmentApprovalNotifications(finalState, this.InitialState, message));
                 this.Assignment.BudgetComments.Add(this.CreateComment(updatingUser, message, BudgetCommentMessageType.SendBack));
