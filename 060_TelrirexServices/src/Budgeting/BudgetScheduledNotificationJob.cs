@@ -121,7 +121,7 @@ namespace Telrirex.Services.Budgeting
 				// 3, whatever the time of day.
 				int daysFromDeadline = (runDateTime.Date - assignment.Deadline.ToLocalTime().Date).Days;
 				if (budgetNotification.NotificationType == BudgetNotificationType.AfterDeadline &&
-					daysFromDeadline == (-budgetNotification.NotificationTypeInterval))
+					daysFromDeadline == budgetNotification.NotificationTypeInterval)
 				{
 					assignmentsToSend.Add(assignment);
 				}
@@ -134,7 +134,7 @@ namespace Telrirex.Services.Budgeting
 						assignmentsToSend.Add(assignment);
 					}
 					// if we repeat, then we need to see if we have sent one then based on the frequency
-					else if (hasRepeat && daysFromDeadline > 0)
+					else if (hasRepeat && daysFromDeadline > 0 && daysFromDeadline > budgetNotification.NotificationTypeInterval)
 					{ 
 						// days from deadline needs to be positive and divisible by the repeat frequency
 						if ((daysFromDeadline - budgetNotification.NotificationTypeInterval) % budgetNotification.RepeatFrequency.Value == 0)
