@@ -13,7 +13,7 @@ namespace Telrirex.Services
   {
     private const string ClassName = "CustomInstallerManager";
 
-    private const string BaseCustomInstallerUri = "http://downloads.example/GetCustomInstaller";
+    private const string BaseCustomInstallerUri = "https://downloads.example/GetCustomInstaller";
     private const string TelrirexSetupFileName = "Telrirex Reports Setup.exe";
 
     #region Class
