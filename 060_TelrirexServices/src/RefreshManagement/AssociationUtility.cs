@@ -24,9 +24,9 @@ namespace Telrirex.Services.RefreshManagement
       if (dataVisual.VisualType == VisualType.Slicer || (dataVisual.VisualType == VisualType.RangeSlicer && !rangeSlicerAsVisual))
       {
         var associationIds = GetChartAssociations(dataVisual);
-        // Yields null for any linked id with no matching visual. The query is lazy, so it reads
+        // Skips any linked id with no matching visual. The query is lazy, so it reads
         // allDataVisuals each time it is enumerated.
-        return associationIds.Select(a => allDataVisuals.FirstOrDefault(dv => dv.Id.ToString() == a));
+        return associationIds.Select(a => allDataVisuals.FirstOrDefault(dv => dv.Id.ToString() == a)).Where(dv => dv != null);
       }
 
       return allDataVisuals.Where(dv => GetChartAssociations(dv).Contains(dataVisual.Id.ToString()));
