@@ -218,9 +218,10 @@ namespace Telrirex.Services.RefreshManagement
             object[] firstRow = null;
             if (results as object[][] != null)
             {
-                // Only the first row of jagged results is checked. An empty outer array would fail
-                // on the [0] index.
-                firstRow = ((object[][])results)[0];
+                // Only the first row of jagged results is checked. An empty outer array counts as
+                // an empty row.
+                object[][] rows = (object[][])results;
+                firstRow = rows.Length > 0 ? rows[0] : new object[0];
             }
             else if (results as object[] != null)
             {
