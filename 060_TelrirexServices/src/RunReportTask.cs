@@ -172,7 +172,7 @@ namespace Telrirex.Services
 
                 bool ceipOptIn = user.CeipOptIn ?? false;
 
-                var dataSource = report.DataSource.Name;
+                var dataSource = report.DataSource?.Name ?? string.Empty;
                 var company = report.Company;
 
                 // Mark start of execution.
