@@ -203,8 +203,15 @@ namespace Telrirex.Services
                                 foreach (ScheduledTaskEntity entity in context.ScheduledTaskEntities
                                                                               .Where(task => task.Enabled))
                                 {
-                                    ScheduledTask schedule = entity.ToModel(context, entity.User);
-                                    ScheduleEvent(schedule, ScheduledTaskJob.BuildJob(schedule));
+                                    try
+                                    {
+                                        ScheduledTask schedule = entity.ToModel(context, entity.User);
+                                        ScheduleEvent(schedule, ScheduledTaskJob.BuildJob(schedule));
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ServiceLogger.LogException(ex, ClassName, "ScheduleScheduledTasksAsync");
+                                    }
                                 }
                         }
                     });
