@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
@@ -85,9 +86,8 @@ namespace Telrirex.Services.Client.AnglesService
                 TelrirexLogger.Instance.Log(ex);
             }
 
-            // A default HttpResponseMessage has status 200 and no content, so a failed upload
-            // still reports a success status here.
-            return new HttpResponseMessage();
+            // A failed upload reports a failure status here.
+            return new HttpResponseMessage(HttpStatusCode.InternalServerError);
         }
 
         public IEnumerable<AnglesConnection> GetConnections()
