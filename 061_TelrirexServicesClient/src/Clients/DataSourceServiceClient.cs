@@ -136,7 +136,7 @@ namespace Telrirex.Services.Client.Clients
         /// <returns>DataSource settings</returns>
         public DataSourceSettings ReadDataSource(long id)
 		{
-			return this.Invoke(() => this.Channel.ReadDataSource(id));
+			return this.Invoke(() => this.Channel.ReadDataSource(id)).Decrypt();
 		}
 
         /// <summary>
