@@ -179,7 +179,7 @@ namespace Telrirex.Services.Client
         {
           // File.Move fails when the target already exists on this framework, so an existing file
           // with the new name is removed first and is overwritten.
-          if (File.Exists(newPath))
+          if (File.Exists(newPath) && !string.Equals(oldPath, newPath, StringComparison.OrdinalIgnoreCase))
           {
             File.Delete(newPath);
           }
