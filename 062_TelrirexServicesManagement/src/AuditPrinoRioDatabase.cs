@@ -78,6 +78,8 @@ namespace Telrirex.Services.Management
             if (CanAuditDatabase(out dataBaseVersion))
             {
                 bool serviceWasRunning = false;
+                try
+                {
                 // Declining this prompt skips the audit entirely, and the service keeps running.
                 if (ShouldContinue(CmdletResources.AuditConfirmStopJetService, ""))
                 {
@@ -166,11 +168,15 @@ namespace Telrirex.Services.Management
 
                     WriteObject(CmdletResources.AuditComplete);
                 }
+                }
+                finally
+                {
                 if(serviceWasRunning)
                 {
                     WriteObject(CmdletResources.AuditStartingService);
                     StartService("PrinoRio", TimeSpan.FromMilliseconds(60000));
                     WriteObject(CmdletResources.AuditStartedService);
+                }
                 }
             }
             else
