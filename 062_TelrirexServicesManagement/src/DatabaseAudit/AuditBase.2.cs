@@ -25,10 +25,9 @@ namespace Telrirex.Services.Management.DatabaseAudit
 
 			Truth = truth;
 			TaskList = new List<(string, Action)>();
-			// This is a virtual call from the base constructor, so subclass fields are not
-			// initialised yet. Target stays null and TaskList empty, so the audit reports valid
-			// once the row is queued.
-			AddNewEntry();
+			// The row is missing, so adding it is queued as a fix rather than run from the base
+			// constructor, where subclass fields are not initialised yet.
+			AddRecord(typeof(TTruth).Name + " has no matching database entry", AddNewEntry);
 		}
 
 		protected AuditBase(TTruth truth, TTarget target)
