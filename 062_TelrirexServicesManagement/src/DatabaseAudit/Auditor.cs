@@ -78,9 +78,9 @@ namespace Telrirex.Services.Management.DatabaseAudit
 			}
 			else
 			{
-				// Only the stored address is lowercased here, so a login name holding any capitals
-				// never matches.
-				userEntity = Entities.UserEntities.FirstOrDefault(u => u.O365EmailAddress != null && u.O365EmailAddress.ToLower() == login.UserName);
+				// Both the stored address and the login name are lowercased, so case is ignored.
+				var emailAddress = login.UserName?.ToLower();
+				userEntity = Entities.UserEntities.FirstOrDefault(u => u.O365EmailAddress != null && u.O365EmailAddress.ToLower() == emailAddress);
 			}
 			return userEntity != null;
 		}
