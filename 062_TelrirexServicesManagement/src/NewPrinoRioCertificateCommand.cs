@@ -114,7 +114,7 @@ namespace Telrirex.Services.Management
             catch (Exception ex)
             {
                 var exceptionErrorRecord = new ErrorRecord(ex, null, ErrorCategory.InvalidOperation, null);
-                exceptionErrorRecord.ErrorDetails = new ErrorDetails(string.Format(ex.Message));
+                exceptionErrorRecord.ErrorDetails = new ErrorDetails(ex.Message);
                 WriteError(exceptionErrorRecord);
             }
             finally
