@@ -84,8 +84,8 @@ namespace Telrirex.Services.Shared.Models.Budgeting
             if((AssignmentFileData is null) ^ (other.AssignmentFileData is null)) {
                 return false;
             }
-            // Content compares byte by byte, but the hash uses the array's reference hash, so
-            // equal copies in separate arrays usually hash differently.
+            // Content compares byte by byte, and the hash uses only the array length, so
+            // equal copies in separate arrays hash alike.
             if(AssignmentFileData != null && !AssignmentFileData.SequenceEqual(other.AssignmentFileData)) {
                 return false;
             }
@@ -95,7 +95,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 
         public override int GetHashCode()
         {
-            return Id.GetHashCode() + (Name?.ToLower().GetHashCode() ?? 0) + AssignmentId.GetHashCode() + (AssignmentFileData?.GetHashCode() ?? 0);
+            return Id.GetHashCode() + (Name?.ToLower().GetHashCode() ?? 0) + AssignmentId.GetHashCode() + (AssignmentFileData?.Length.GetHashCode() ?? 0);
         }
     }
 }
