@@ -203,9 +203,11 @@ namespace Telrirex.Services.Shared.Models.Budgeting
                 return false;
             }
 
-            // Form is dereferenced directly, so both Form values are expected to be set when
-            // comparing.
-            if(!Form.Equals(other.Form)) {
+            // A null Form equals only another null Form.
+            if((Form is null) ^ (other.Form is null)) {
+                return false;
+            }
+            if(Form != null && !Form.Equals(other.Form)) {
                 return false;
             }
 
@@ -255,7 +257,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
                 Status.GetHashCode() +
                 EntryType.GetHashCode() +
                 CompletionType.GetHashCode() +
-                Form.GetHashCode() +
+                (Form?.GetHashCode() ?? 0) +
                 BudgetId.GetHashCode() +
                 (BudgetName?.GetHashCode() ?? 0) +
                 NodeId.GetHashCode() +
@@ -265,11 +267,11 @@ namespace Telrirex.Services.Shared.Models.Budgeting
                 IsCurrentUserApprover.GetHashCode() +
                 ContributorId.GetHashCode() +
                 ApproverId.GetHashCode() +
-                Files.Sum((file) => file != null ? file.GetHashCode() : 0) +
-                Owners.Sum(ownerId => ownerId.GetHashCode()) +
-                FormFilters.Sum(filter => filter.GetHashCode()) +
-                Approvers.Sum(approver => approver != null ? approver.GetHashCode() : 0) +
-                GroupApprovers.Sum(groupApprover => groupApprover != null ? groupApprover.GetHashCode() : 0);
+                Files.Aggregate(0, (sum, file) => unchecked(sum + (file != null ? file.GetHashCode() : 0))) +
+                Owners.Aggregate(0, (sum, ownerId) => unchecked(sum + ownerId.GetHashCode())) +
+                FormFilters.Aggregate(0, (sum, filter) => unchecked(sum + filter.GetHashCode())) +
+                Approvers.Aggregate(0, (sum, approver) => unchecked(sum + (approver != null ? approver.GetHashCode() : 0))) +
+                GroupApprovers.Aggregate(0, (sum, groupApprover) => unchecked(sum + (groupApprover != null ? groupApprover.GetHashCode() : 0)));
         }
     }
 }
