@@ -141,10 +141,10 @@ namespace Telrirex.Services.Shared.Models.Budgeting {
 				( FilterNames?.GetHashCode() ?? 0 ) +
 				( ColumnNames?.GetHashCode() ?? 0 ) +
 				NodeId.GetHashCode() +
-				GLAccounts.Where( dimension => dimension != null ).Sum( dimension => dimension.GetHashCode() ) +
-				Filters.Where( filter => filter != null ).Sum( filter => filter.GetHashCode() ) +
-				Columns.Where( column => column != null ).Sum( column => column.GetHashCode() ) +
-				DimensionValues.Where( value => value != null ).Sum( value => value.GetHashCode() );
+				GLAccounts.Where( dimension => dimension != null ).Aggregate( 0, ( sum, dimension ) => unchecked( sum + dimension.GetHashCode() ) ) +
+				Filters.Where( filter => filter != null ).Aggregate( 0, ( sum, filter ) => unchecked( sum + filter.GetHashCode() ) ) +
+				Columns.Where( column => column != null ).Aggregate( 0, ( sum, column ) => unchecked( sum + column.GetHashCode() ) ) +
+				DimensionValues.Where( value => value != null ).Aggregate( 0, ( sum, value ) => unchecked( sum + value.GetHashCode() ) );
 		}
 	}
 }
