@@ -73,13 +73,16 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 
             // Arrays are compared element by element in order; the same filters in a different
             // order are unequal.
-            if(DimensionFilters.Length != other.DimensionFilters.Length) {
+            if((DimensionFilters is null) ^ (other.DimensionFilters is null)) {
+                return false;
+            }
+            if(DimensionFilters != null && DimensionFilters.Length != other.DimensionFilters.Length) {
                 return false;
             }
 
             // Each element pair is unequal when exactly one is null or the non-null one fails
             // Equals.
-            if(DimensionFilters
+            if(DimensionFilters != null && DimensionFilters
                 .Where((m, i) => (m is null) ^ (other.DimensionFilters[i] is null) || (m != null && !m.Equals(other.DimensionFilters[i])))
                 .Any()) {
                 return false;
