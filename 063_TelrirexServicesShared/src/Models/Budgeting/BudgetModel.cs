@@ -137,7 +137,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting {
 			return
 				Id.GetHashCode() +
 				Name.ToLower().GetHashCode() +
-				Description.ToLower().GetHashCode() +
+				( Description ?? string.Empty ).ToLower().GetHashCode() +
 				DataSource.GetHashCode() +
 				Company.ToLower().GetHashCode() +
 				CreatedDate.GetHashCode() +
