@@ -69,6 +69,7 @@ namespace Telrirex.Services.Shared.Models
             var other = (CartesianChartOptions)obj;
 
             if (Stacked != other.Stacked) return false;
+            if (!Equals(XAxisLabelRotation, other.XAxisLabelRotation)) return false;
             if (TrendLines.Count != other.TrendLines.Count) return false;
 
             for (var i = 0; i < TrendLines.Count; i++)
