@@ -88,7 +88,7 @@ namespace Telrirex.Services.Shared.Models.Email
 		{
 			return 0 +
 					this.UserId.GetHashCode() + 
-					(this.Address?.GetHashCode() ?? 0);
+					(this.Address == null ? 0 : StringComparer.InvariantCultureIgnoreCase.GetHashCode(this.Address));
 		}
 
 		#endregion
