@@ -94,7 +94,7 @@ namespace Telrirex.Services.Shared.Models
             // A window like 22:00 to 02:00 UTC cannot be one daily range, so it is split into an
             // evening trigger up to 23:59:59 and a morning trigger from the first slot after
             // midnight.
-            if (RunBetweenTimesCrossMidnightUtc)
+            if (RunsBetweenSetTimes && RunBetweenTimesCrossMidnightUtc)
                 {
                 var evening = TriggerBuilder.Create().WithIdentity(identitySeed + "-1")
                     .WithSchedule(GetSchedule(DailyStartTime, new TimeOfDay(23, 59, 59)))
@@ -164,8 +164,8 @@ namespace Telrirex.Services.Shared.Models
             // 25 minute steps gives 110 % 25 = 10.
             var timeFromDailyStartTimeToMidnightInMinutes = (((23 - DailyStartTime.Hour) * 60) + (60 - DailyStartTime.Minute)) % RecurrenceIntervalInMinutes;
             // Continuing that example, 25 - 10 = 15, so the first slot after midnight is 00:15. An
-            // exact multiple gives a full interval, not 00:00.
-            var timeToFireTriggerInMinutes = RecurrenceIntervalInMinutes - timeFromDailyStartTimeToMidnightInMinutes;
+            // exact multiple gives 00:00.
+            var timeToFireTriggerInMinutes = (RecurrenceIntervalInMinutes - timeFromDailyStartTimeToMidnightInMinutes) % RecurrenceIntervalInMinutes;
             var minutesTail = timeToFireTriggerInMinutes % 60;
             var hoursPart = (timeToFireTriggerInMinutes - minutesTail) / 60;
             return new TimeOfDay(hoursPart, minutesTail, 00);
