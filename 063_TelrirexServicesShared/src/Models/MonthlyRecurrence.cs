@@ -118,19 +118,19 @@ namespace Telrirex.Services.Shared.Models
 							var fixedYear = now.Year;
 							fixedDate = null;
 
+							var timeZoneStartTime = TimeZoneInfo.ConvertTimeFromUtc(startTime, timeZone);
+							if (timeZoneStartTime.Date != startTime.Date)
+							{
+								// When converting to the target zone moves the day, the date
+								// is shifted by one the opposite way so the local day stays
+								// the chosen one.
+								fixedDate = timeZoneStartTime.Date < startTime.Date ? date + 1 : date - 1;
+							}
+
 							// A date earlier in this year than now, or today at an earlier time,
 							// is pushed to the next year if it is still in the past.
 							if (datesByMonthIndexItem.Key < now.Month || (datesByMonthIndexItem.Key == now.Month && (date < now.Day || (date == now.Day && (startTime.Hour < now.Hour || (startTime.Hour == now.Hour && startTime.Minute < now.Minute))))))
 							{
-								var timeZoneStartTime = TimeZoneInfo.ConvertTimeFromUtc(startTime, timeZone);
-								if (timeZoneStartTime.Day != startTime.Day)
-								{
-									// When converting to the target zone moves the day, the date
-									// is shifted by one the opposite way so the local day stays
-									// the chosen one.
-									fixedDate = timeZoneStartTime.Day < startTime.Day ? date + 1 : date - 1;
-								}
-
 								// SafeDateimeUTC clamps the day, so 31 in February becomes 28 or
 								// 29 instead of throwing.
 								if (SafeDateimeUTC(fixedYear, datesByMonthIndexItem.Key, fixedDate ?? date, startTime.Hour, startTime.Minute,startTime.Second)
@@ -255,8 +255,8 @@ namespace Telrirex.Services.Shared.Models
 
 				months = months.TrimStart(',');
 				months = months.TrimEnd(',');
-				// For example months 0 and 6 with interval 1 give "1,7/1".
-				month = months + "/" + RecurrenceInterval;
+				// For example months 0 and 6 give "1,7"; a single month 2 with interval 1 gives "3/1".
+				month = months.Contains(",") ? months : months + "/" + RecurrenceInterval;
 
 				// if we select a literal date
 				foreach (var taskMonthlyOccurences in selectedTaskDayOfWeekTypes)
@@ -278,8 +278,8 @@ namespace Telrirex.Services.Shared.Models
 
 						// Every day
 						case 7:
-							// Gives for example "1W", the weekday nearest the 1st.
-							dayOfMonth = Convert.ToString((int)scheduleFrequencytype) + "W";
+							// Gives for example "1", the 1st day of the month.
+							dayOfMonth = ConvertFrequencyTypeToString(scheduleFrequencytype);
 							break;
 						// Weekday
 						case 8:
