@@ -47,14 +47,17 @@ namespace Telrirex.Services.Shared.Models
             if (MonthlyScheduleType == MonthlyScheduleType.SpecificDay)
                 {
                 var builder = GetSchedule(timeZone);
-                // RecurrenceDay must be a valid day for the start month, or DateTime throws.
-                var specificDay = GetScheduleSpecificDay(timeZone).ToUniversalTime();
+                // RecurrenceDay is limited to the last day of the start month.
+                var localDay = GetScheduleSpecificDay(timeZone);
+                var specificDay = new DateTimeOffset(localDay, timeZone.GetUtcOffset(localDay)).UtcDateTime;
 
-                // Compares day, hour and minute only, not the month; a time not yet after now is
-                // moved a full year ahead.
-                if (specificDay.Day < DateTime.UtcNow.Day ||
-                    (specificDay.Day == DateTime.UtcNow.Day && specificDay.Hour < DateTime.UtcNow.Hour) ||
-                    (specificDay.Day == DateTime.UtcNow.Day && specificDay.Hour == DateTime.UtcNow.Hour && specificDay.Minute <= DateTime.UtcNow.Minute)) specificDay = specificDay.AddYears(1);
+                // A time not yet after now is moved ahead by whole recurrence intervals.
+                var interval = RecurrenceInterval > 0 ? RecurrenceInterval : 1;
+                for (var step = 1; specificDay <= DateTime.UtcNow; step++)
+                    {
+                    var nextDay = localDay.AddMonths(interval * step);
+                    specificDay = new DateTimeOffset(nextDay, timeZone.GetUtcOffset(nextDay)).UtcDateTime;
+                    }
 
                 var specificDayTrigger = TriggerBuilder.Create()
                     .WithIdentity(identitySeed + " -1")
@@ -93,8 +96,8 @@ namespace Telrirex.Services.Shared.Models
             var seconds = startTimeWithOffset.Second;
             var minutes = startTimeWithOffset.Minute;
             var hours = startTimeWithOffset.Hour;
-            var day = RecurrenceDay;
             var month = startTimeWithOffset.Month;
+            var day = Math.Min(RecurrenceDay, DateTime.DaysInMonth(startTimeWithOffset.Year, month));
 
             return new DateTime(startTimeWithOffset.Year, month, day, hours, minutes, seconds);
         }
