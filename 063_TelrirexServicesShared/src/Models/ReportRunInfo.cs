@@ -134,9 +134,8 @@ namespace Telrirex.Services.Shared.Models
             hashcode += User != null ? User.GetHashCode() : 0;
             hashcode += ScheduledTaskId != null ? ScheduledTaskId.GetHashCode() : 0;
             hashcode += Status.GetHashCode();
-            // The hash uses the full Time, while Equals rounds to milliseconds, so equal objects
-            // can hash differently.
-            hashcode += Time.GetHashCode();
+            // The hash uses Time only to the millisecond, matching the precision used by Equals.
+            hashcode += (Time.Ticks / TimeSpan.TicksPerMillisecond).GetHashCode();
             hashcode += Duration != null ? Duration.GetHashCode() : 0;
             hashcode += Exception != null ? Exception.GetHashCode() : 0;
             hashcode += Logged.GetHashCode();
