@@ -94,8 +94,12 @@ namespace Telrirex.Services.Shared.Models
 				return false;
 			}
 
-			// A null filter on this side matches any filter on the other side, so equality is not
-			// symmetric here.
+			// A null filter matches only a null filter on the other side.
+			if ((RelativeDateSlicerFilter == null) ^ (other.RelativeDateSlicerFilter == null))
+			{
+				return false;
+			}
+
 			if (RelativeDateSlicerFilter != null && !RelativeDateSlicerFilter.Equals(other.RelativeDateSlicerFilter))
 			{
 				return false;
