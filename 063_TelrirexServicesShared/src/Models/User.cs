@@ -54,18 +54,11 @@ namespace Telrirex.Services.Shared.Models
 		}
 
 		/// <summary>
-		/// This hashes more fields than Equals compares, so two equal users with different names
-		/// get different hashes.
+		/// This hashes only Id, the same field Equals compares, so equal users get equal hashes.
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return 0 ^
-					Id.GetHashCode() ^
-					(UserName?.GetHashCode() ?? 0) ^
-					(Domain?.GetHashCode() ?? 0) ^
-					(FullName?.GetHashCode() ?? 0) ^
-					(DomainId?.GetHashCode() ?? 0) ^
-					(Email?.GetHashCode() ?? 0);
+			return Id.GetHashCode();
 		}
 	}
 }
