@@ -67,9 +67,8 @@ namespace Telrirex.Services.Shared.Models
             // 0.
             localStartTimes.Sort((a,b) => a.CompareTo(b)); // Ascending sort
 
-            // Adjust any next start time to be adjusted to better align with the daylight savings threshold time in order to "pre-shift" the daylight savings factor over to the calculation for the next start time
-            // If we don't do this the quartz trigger that is created for the next start time may miss it's scheduled execution time
-            localStartTimes = AdjustStartTimesForDaylightSavings(localStartTimes, timeZone);
+            // Each start is a clock time in the schedule's zone and takes that zone's offset on its
+            // own date, so a start past a daylight-saving change keeps the chosen hour.
 
             // Add a trigger for each of the next start times for each of the week day to recurr on the any specified interval
             int i = 0;
@@ -81,7 +80,7 @@ namespace Telrirex.Services.Shared.Models
                     .WithIdentity($"{identitySeed}-{i}")
                     .WithDescription(localStartTime.DayOfWeek.ToString())
                     .WithSchedule(cronSchedule)
-                    .StartAt(localStartTime)
+                    .StartAt(new DateTimeOffset(DateTime.SpecifyKind(localStartTime, DateTimeKind.Unspecified), timeZone.GetUtcOffset(DateTime.SpecifyKind(localStartTime, DateTimeKind.Unspecified))))
                     .Build();
                 triggers.Add(weeklyTrigger);
                 i++;
@@ -104,26 +103,6 @@ namespace Telrirex.Services.Shared.Models
                 .PreserveHourOfDayAcrossDaylightSavings(true) // Keeps the trigger in sync with daylight savings changes
                 .InTimeZone(timeZone)
                 .WithMisfireHandlingInstructionDoNothing(); // Children will be scheduled on update schedule event
-        }
-
-        /// <summary>
-        /// Returns the collection of possibly adjusted start times based on daylight savings time threshold
-        /// </summary>
-        /// <param name="startTimes">Collection of next start times</param>
-        /// <param name="timeZone">Local time zone</param>
-        /// <returns>Collection of possibly adjusted start times</returns>
-        private List<DateTime> AdjustStartTimesForDaylightSavings(List<DateTime> startTimes, TimeZoneInfo timeZone)
-        {
-           // Each start time is moved by the offset gap between now and that date. For example,
-           // with now at UTC+1 and a start at UTC+2, the start moves back one hour.
-           return startTimes.Select(startTime =>
-            {
-                // DateTime.Now is the machine's clock, so the result depends on when and where
-                // this runs.
-                var utcOffsetNow = timeZone.GetUtcOffset(DateTime.Now);
-                var utcOffsetStartTime = timeZone.GetUtcOffset(startTime);
-                return startTime.Add(utcOffsetNow - utcOffsetStartTime);
-            }).ToList();
         }
     }
 }
