@@ -23,6 +23,7 @@ namespace Telrirex.Settings.Views
 
         private bool IsCancelled { get; set; }
         public bool IsUpdateSkipped { get; private set; }
+        private SecurityProtocolType PreviousSecurityProtocol { get; set; }
 
         private InstallerFileInfo FileInfo { get; }
 
@@ -76,10 +77,12 @@ namespace Telrirex.Settings.Views
 
         private void DownloadFromWeb()
         {
-            // TLS 1.2 and 1.3 are added to the process-wide setting and the previous value is
-            // restored in finally. DownloadFileAsync returns before the download ends, so the
-            // restore happens while it is still running.
+            // TLS 1.2 and 1.3 are added to the process-wide setting. DownloadFileAsync returns
+            // before the download ends, so the previous value is restored when it completes, or
+            // in finally if the download did not start.
             SecurityProtocolType securityProtocol = ServicePointManager.SecurityProtocol;
+            PreviousSecurityProtocol = securityProtocol;
+            bool downloadStarted = false;
 
             try
             {
@@ -110,11 +113,15 @@ namespace Telrirex.Settings.Views
                     WebClient.DownloadProgressChanged += WebClient_DownloadProgressChanged;
                     WebClient.DownloadFileCompleted += WebClient_DownloadFileCompleted;
                     WebClient.DownloadFileAsync(url, FileInfo.FullPath);
+                    downloadStarted = true;
                 }
             }
             finally
             {
-                ServicePointManager.SecurityProtocol = securityProtocol;
+                if (!downloadStarted)
+                {
+                    ServicePointManager.SecurityProtocol = securityProtocol;
+                }
             }
         }
 
@@ -130,6 +137,7 @@ namespace Telrirex.Settings.Views
                     return;
                 }
 
+                IsCancelled = false;
                 ViewModel.SetDownloadingState();
 
                 // Internet access takes priority. The service tier is used only when there is no
@@ -248,8 +256,13 @@ namespace Telrirex.Settings.Views
 
         private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
+            if (sender == WebClient)
+            {
+                ServicePointManager.SecurityProtocol = PreviousSecurityProtocol;
+            }
+
             // After a user cancel, the completion event is ignored so the cancelled state is kept.
-            if (!IsCancelled)
+            if (!IsCancelled && !e.Cancelled)
             {
                 if (e.Error != null)
                 {
@@ -302,9 +315,9 @@ namespace Telrirex.Settings.Views
 
             public InstallerFileInfo(string newVersion)
             {
-                // With centralized settings, the zip with the build number is always used,
-                // whatever the edition.
-                if (JetSettings.Instance.UseCentralizedSettings)
+                // With centralized settings and no internet access, the zip with the build number
+                // is always used, whatever the edition.
+                if (JetSettings.Instance.UseCentralizedSettings && !EnvironmentUtility.HasInternetAccess)
                 {
                     Extension = Zip;
                     FileName = $"BelroTia Setup Build {newVersion}";
