@@ -29,15 +29,13 @@ namespace Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates
             // Appending "._" means only types in sibling namespaces starting with an underscore,
             // such as "_2_2_to_2_3", are considered as upgrade steps.
             var currentNamespace = GetType().Namespace + "._";
-            // For version 2.2 this yields "..._2_2_to_"; the namespace "..._2_2_to_2_3" sorts
-            // after it and is picked up, while "..._2_1_to_2_2" sorts before it and is skipped.
-            var upgradeNamespace = string.Format("{0}{1}_{2}_to_",  currentNamespace, majorVersion, minorVersion);
-
+            // For version 2.2 the namespace "..._2_2_to_2_3" starts at 2.2 and is picked up,
+            // while "..._2_1_to_2_2" starts earlier and is skipped.
             var assemblyTypes = Assembly.GetExecutingAssembly()
                 .GetTypes()
                 .Where(t => t.Namespace != null 
                     && t.Namespace.StartsWith(currentNamespace)
-                    && string.Compare(t.Namespace, upgradeNamespace) > 0);
+                    && new Version(majorVersion, minorVersion).CompareTo(GetSourceVersion(t.Namespace)) <= 0);
 
             this.ChartBaseTransforms = new List<TransformVisualBase<ChartBase>>(GetTransforms<ChartBase>(assemblyTypes));
         }
@@ -66,12 +64,20 @@ namespace Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates
 
         private IEnumerable<TransformVisualBase<T>> GetTransforms<T>(IEnumerable<Type> assemblyTypes) where T : VisualBase
         {
-            // Ordering by namespace runs the steps in upgrade order, for example "_2_2_to_2_3"
+            // Ordering by source version runs the steps in upgrade order, for example "_2_2_to_2_3"
             // before "_2_3_to_2_4".
             var transformTypes = assemblyTypes.Where(
                     t => t.UnderlyingSystemType.IsSubclassOf(typeof(TransformVisualBase<T>)))
-                .OrderBy(t => t.Namespace);
+                .OrderBy(t => GetSourceVersion(t.Namespace)).ThenBy(t => t.Namespace);
             return transformTypes.Select(t => (TransformVisualBase<T>) Activator.CreateInstance(t));
+        }
+
+        private static Version GetSourceVersion(string ns)
+        {
+            var parts = ns.Substring(typeof(DashboardUpdater).Namespace.Length + 2).Split('_');
+            int major, minor;
+            return parts.Length > 1 && int.TryParse(parts[0], out major) && int.TryParse(parts[1], out minor)
+                ? new Version(major, minor) : null;
         }
     }
 }
