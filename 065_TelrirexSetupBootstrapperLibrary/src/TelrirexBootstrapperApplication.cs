@@ -295,6 +295,7 @@ namespace Telrirex.Setup.BootstrapperLibrary
                     TelrirexMessageBox.Show(ExceptionExtensions.GetLogMessage(exc, false), View, TelrirexDialogIcon.Warning, null, null, MessageBoxTitle, TelrirexDialogButtons.OK);
 
                 Dispatcher.InvokeShutdown();
+                return;
             }
 
 
