@@ -611,7 +611,11 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             }
 
             // Requesting the add-in Present is what drives its installation on Install and Modify.
-            excelAddinComponent.RequestedState = RequestState.Present;
+            if (excelAddinComponent != null)
+            {
+                excelAddinComponent.RequestedState = RequestState.Present;
+            }
+
             return true;
         }
 
