@@ -41,8 +41,9 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             this.Description = description;
             this.Parent = parent;
             // Set before Component, so the first check-state pass runs with no package attached;
-            // Parent is already assigned, so the parent's state is recomputed here too.
-            this.IsChecked = isChecked;
+            // the parent is then recomputed with this node, which is not yet in its Children.
+            this.SetIsChecked(isChecked, updateChildren: true, updateParent: false);
+            this.Parent?.UpdateCheckState(this);
             this.Component = component;
         }
 
@@ -87,14 +88,15 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
 
         /// <summary>
         /// All children equal gives that value; any difference gives null. With no children the
-        /// result is null.
+        /// result is null. A child being built, not yet in Children, is counted as the last one.
         /// </summary>
-        private void UpdateCheckState()
+        private void UpdateCheckState(ComponentItemViewModel newChild = null)
         {
+            var children = newChild == null ? this.Children : new List<ComponentItemViewModel>(this.Children) { newChild };
             var allChildrenCheckBoxRetVal = default(bool?);
-            for (var i = 0; i < this.Children.Count; ++i)
+            for (var i = 0; i < children.Count; ++i)
             {
-                var currentChildCheckBoxRetVal = this.Children[i].IsChecked;
+                var currentChildCheckBoxRetVal = children[i].IsChecked;
                 if (i == 0)
                 {
                     allChildrenCheckBoxRetVal = currentChildCheckBoxRetVal;
