@@ -162,6 +162,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                 OnPropertyChanged("InstallationInProgress");
                 OnPropertyChanged("ExcelInstallationPending");
                 OnPropertyChanged("TelrirexFinancialsInstallationComplete");
+                OnPropertyChanged("WebComponentInstalled");
                 OnPropertyChanged("IsLaunchVisible");
                 OnPropertyChanged("IsPreviousVisible");
                 OnPropertyChanged("CancelCaption");
