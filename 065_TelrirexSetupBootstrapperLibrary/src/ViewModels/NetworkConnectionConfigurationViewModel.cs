@@ -87,6 +87,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                     WriteVariable("ServiceTierPort", value.HasValue ? Convert.ToString(value.Value) : string.Empty);
                     this.OnPropertyChanged("ServiceTierPort");
                     this.UserSetToNull = !this.ServiceTier.ServiceTierPort.HasValue;
+                    this.OnPropertyChanged("IsNextEnabled");
                 }
             }
         }
@@ -254,8 +255,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             {
                 if (propertyName == "ServiceTierPort")
                 {
-                    // allowNull is passed but ValidatePort ignores it, so an empty port is always
-                    // reported.
+                    // allowNull lets an empty port pass when host and port are optional.
                     return this.ValidatePort(this.ServiceTierPort, !this.IsHostAndPortRequired);
                 }
 
@@ -309,7 +309,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
         {
             if (!port.HasValue)
             {
-                return BootstrapperResources.NoPortCaption;
+                return allowNull ? null : BootstrapperResources.NoPortCaption;
             }
 
             // Valid ports are 1 to 65535 inclusive.
