@@ -467,7 +467,7 @@ namespace GartaDex
             var uniqueSids = new Hashtable();
             using (var currentContext = GetUserPrincipalContext(machineName, domain))
             {
-                using (var currentUser = UserPrincipal.FindByIdentity(currentContext, username))
+                using (var currentUser = currentContext == null ? null : UserPrincipal.FindByIdentity(currentContext, username))
                 {
                     if (currentUser != null)
                     {
