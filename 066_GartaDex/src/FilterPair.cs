@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace GartaDex
@@ -47,15 +48,15 @@ namespace GartaDex
             }
 
             var o = (FilterPair<T>)obj;
-            // Value.Equals throws when this Value is null for a reference type T.
-            return Field == o.Field && Value.Equals(o.Value);
+            // Values are compared with the default equality comparer, which accepts null.
+            return Field == o.Field && EqualityComparer<T>.Default.Equals(Value, o.Value);
         }
 
         public override int GetHashCode()
         {
-            // Throws if Field or Value is null, which the parameterless constructor allows.
-            return 0 ^ Field.GetHashCode()
-                     ^ Value.GetHashCode();
+            // A null Field or Value, which the parameterless constructor allows, hashes as zero.
+            return 0 ^ (Field == null ? 0 : Field.GetHashCode())
+                     ^ EqualityComparer<T>.Default.GetHashCode(Value);
         }
     }
 }
