@@ -56,7 +56,13 @@ namespace GartaDex.Networking
 		private byte[] ReadBytes()
 		{
 			byte[] lenBuf = new byte[4];
-			Stream.Read(lenBuf, 0, 4);
+			int headerRead = 0;
+			while (headerRead < 4)
+			{
+				int n = Stream.Read(lenBuf, headerRead, 4 - headerRead);
+				if (n == 0) throw new EndOfStreamException("Stream ended before the message length was read.");
+				headerRead += n;
+			}
 			int len = lenBuf.ToInt();
 			// A header whose first byte is 0x80 or more decodes as a negative length.
 			if (len < 0) throw new InvalidDataException("Invalid message length.");
