@@ -67,7 +67,18 @@ namespace GartaDex.Networking
 			Stream.BeginWaitForConnection((result) =>
 			{
 				// Runs on a pool thread. If completing the wait throws, callback is not called.
-				Stream.EndWaitForConnection(result);
+				try
+				{
+					Stream.EndWaitForConnection(result);
+				}
+				catch (ObjectDisposedException)
+				{
+					return;
+				}
+				catch (System.IO.IOException)
+				{
+					return;
+				}
 				callback();
 			}, null);
 		}
