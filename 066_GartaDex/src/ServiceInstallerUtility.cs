@@ -19,9 +19,9 @@ namespace GartaDex
         private const string GermanNetworkService = "NETZWERKDIENST";
         private const string FrenchLanguageCode = "fr";
         /// <summary>
-        /// The French authority value is the same text as the German one.
+        /// The French authority value as shown on French installations.
         /// </summary>
-        private const string FrenchNtAuthority = "NT-AUTORITÄT";
+        private const string FrenchNtAuthority = "AUTORITE NT";
         private const string FrenchLocalService = "SERVICE LOCAL";
         private const string FrenchNetworkService = "SERVICE RÉSEAU";
         private const string ItalianLanguageCode = "it";
