@@ -34,7 +34,7 @@ namespace GartaDex
 		/// </summary>
 		public SkipList(int initialCapacity = -1)
 		{
-			Height = (initialCapacity <= -1 ? 4 : (int)Math.Ceiling(Math.Log(initialCapacity, 2)));
+			Height = (initialCapacity <= 0 ? 4 : (int)Math.Ceiling(Math.Log(initialCapacity, 2)));
 		}
 
 		#endregion
