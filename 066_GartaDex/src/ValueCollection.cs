@@ -335,6 +335,11 @@ namespace GartaDex
       /// <returns>The comparison same as <see cref="int"/> but for numbers and empty objects.</returns>
       private int CompareNumeric(object x, object y)
       {
+        // Decimal has no operators shared with double, so such pairs are compared as doubles.
+        if (x is decimal || y is decimal)
+        {
+          return Convert.ToDouble(x).CompareTo(Convert.ToDouble(y));
+        }
         dynamic a = x;
         dynamic b = y;
         dynamic difference = a - b;
