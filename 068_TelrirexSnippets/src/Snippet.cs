@@ -348,6 +348,8 @@ namespace Telrirex.Snippets
                                     FitColumns = FitColumns, 
                                     LockWorksheet = LockWorksheet, 
                                     OptionsGridIndex = OptionsGridIndex,
+                                    Description = Description,
+                                    UnsupportedFormattingInSnippet = UnsupportedFormattingInSnippet,
                                 };
 
             foreach (LayoutElementInfo layoutElement in LayoutElements)
@@ -359,8 +361,8 @@ namespace Telrirex.Snippets
                 List<int> referenceIds = ReferenceCache.GetLocationsAt(oldReferenceIds)
                     .Select(reference => clone.ReferenceCache.Add(reference))
                     .ToList();
-                // Description and UnsupportedFormattingInSnippet are not copied, so the clone
-                // keeps the constructor defaults for these.
+                // Description and UnsupportedFormattingInSnippet are copied with the other
+                // properties when the clone is created.
                 LayoutElementInfo cloneElement = new LayoutElementInfo(layoutElement.Value, layoutElement.Location, referenceIds);
                 cloneElement.Format.Copy(layoutElement.Format);
                 clone.LayoutElements.Add(cloneElement);
