@@ -456,6 +456,7 @@ namespace Telrirex.Snippets.ViewModels
                 }
                 else
                 {
+                    Snippets.Add(snippetViewModel.Snippet);
                     TelrirexMessageBoxNoHeader.Show(StringResources.InvalidSnippetSelectionMessage, Handle, TelrirexDialogIcon.Warning, null, null, null, TelrirexDialogButtons.Ok);
                 }
 
