@@ -353,6 +353,8 @@ namespace Telrirex.Snippets.Views
 
         void SnippetsListView_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
+            // An earlier press must not leave a drag candidate; an item press sets it again afterwards.
+            DraggedItemViewModel = null;
             // The hit test returns the ScrollViewer only when the click lands on empty list space
             // rather than on an item.
             ScrollViewer view = (SnippetsListView.InputHitTest(e.GetPosition(SnippetsListView)) as ScrollViewer);
