@@ -143,7 +143,7 @@ namespace Telrirex.TableUI.ViewModels
                            // it may not be reference-equal to any item in the cloned list. Setting
                            // it through the property still raises SelectedFieldChanged on the new
                            // instance.
-                           SelectedObject = ((ReportFieldViewModel)SelectedObject).Clone() as ReportFieldViewModel
+                           SelectedObject = SelectedObject == null ? null : ((ReportFieldViewModel)SelectedObject).Clone() as ReportFieldViewModel
                        };
         }
     }
