@@ -157,9 +157,9 @@ namespace Telrirex.TableUI.ViewModels
 
 		void LinkTables_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
 		{
-			// A table with no link tables has nothing to validate, so it returns to valid when the
-			// last one is removed.
-			if (LinkTables.Count == 0)
+			// A table returns to valid when every remaining link table is valid, including when
+			// the last one is removed.
+			if (LinkTables.All(t => t.LinksAreValid))
 				LinksAreValid = true;
 		}
 
