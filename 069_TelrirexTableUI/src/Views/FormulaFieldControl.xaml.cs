@@ -66,6 +66,7 @@ namespace Telrirex.TableUI.Views
     {
       // Clears the previous filter so the full column list shows each time "@" is typed.
       IntellisenseListView.Items.Filter = null;
+      IntellisenseFilterString = string.Empty;
       IntellisensePopup.PlacementRectangle = FormulaTextBox.GetRectFromCharacterIndex(change.Offset, true);
       IntellisensePopup.IsOpen = true;
       // Runs after the "@" is inserted, so the caret sits one past it.
