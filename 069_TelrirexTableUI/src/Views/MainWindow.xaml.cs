@@ -175,9 +175,9 @@ namespace Telrirex.TableUI.Views
                     case JetDialogResult.Yes:
                         bool? saveResult;
                         this.SaveTemplate(out saveResult);
-                        // false means the user dismissed the Save As dialog, so the close is
-                        // vetoed. null means the file was written to its existing path without a
-                        // dialog, and the close goes ahead.
+                        // false means the user dismissed the Save As dialog or the write failed,
+                        // so the close is vetoed. null means the file was written to its existing
+                        // path without a dialog, and the close goes ahead.
                         if (saveResult == false)
                         {
                             this.CancelClose = true;
@@ -204,9 +204,9 @@ namespace Telrirex.TableUI.Views
                 {
                     bool? saveResult;
                     this.SaveTemplate(out saveResult);
-                    // The open only goes ahead when the save reports true. A declined prompt, or
+                    // The open goes ahead unless the save reports false. A declined prompt, or
                     // no changes at all, falls through to true.
-                    return saveResult == true;
+                    return saveResult != false;
                 }
             }
             return true;
@@ -286,6 +286,10 @@ namespace Telrirex.TableUI.Views
                 if (!String.IsNullOrEmpty(report.TemplateFilePath))
                 {
                     WriteTemplate(report);
+                    if (this.IsDirty)
+                    {
+                        saveResult = false;
+                    }
                 }
                 else
                 {
@@ -299,16 +303,22 @@ namespace Telrirex.TableUI.Views
             Mouse.OverrideCursor = Cursors.Wait;
             try
             {
-                // ReportTemplate is replaced before the file is written, so IsDirty becomes false
-                // even if the write later throws.
-                report.ReportTemplate = report.GenerateTemplate();
+                // ReportTemplate is replaced only after the file is written, so IsDirty stays true
+                // if the write throws.
+                var template = report.GenerateTemplate();
 
                 using (var xmlWriter = new XmlTextWriter(report.TemplateFilePath, Encoding.UTF8))
                 {
-                    report.ReportTemplate.WriteXml(xmlWriter);
+                    template.WriteXml(xmlWriter);
                 }
+
+                report.ReportTemplate = template;
             }
             catch (BelroTiaException ex)
+            {
+                ErrorHandler.ShowError(ex);
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {
                 ErrorHandler.ShowError(ex);
             }
