@@ -280,6 +280,8 @@ namespace Telrirex.TableUI.Views
             foreach (var subItem in control.Items)
             {
                 var itemsControl = control.ItemContainerGenerator.ContainerFromItem(subItem) as TreeViewItem;
+                if (itemsControl == null)
+                    continue;
                 var foundItem = GetTreeViewItem(itemsControl, item);
                 if (foundItem != null)
                     return foundItem;
