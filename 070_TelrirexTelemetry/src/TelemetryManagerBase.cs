@@ -129,8 +129,10 @@ namespace Telrirex.Telemetry
                 var task = Task.Run(() =>
                 {
                     var key = new FunctionKey(type, what, dataSource, primaryTable);
-                    // The read-modify-write on an existing entry is not atomic, so two tasks for
-                    // the same key can race.
+                    // The read-modify-write on an existing entry runs under a lock, so two tasks for
+                    // the same key cannot race.
+                    lock (AggregatedFunctionDataByType)
+                    {
                     if (AggregatedFunctionDataByType.TryGetValue(key, out var aggregatedFunctionDataByType))
                     {
                         //aggregate data
@@ -143,9 +145,9 @@ namespace Telrirex.Telemetry
                     }
                     else
                     {
-                        // If another task added the key first, TryAdd fails and this call's counts
-                        // are dropped.
+                        // The lock ensures no other task added the key first, so TryAdd succeeds.
                         AggregatedFunctionDataByType.TryAdd(key, new AggregatedFunctionResults(1, resultCount, resultCount));
+                    }
                     }
                 });
 
@@ -164,6 +166,8 @@ namespace Telrirex.Telemetry
                 var task = Task.Run(() =>
                 {
                     var key = new ExceptionKey(sourceId, exception);
+                    lock (AggregatedExceptionDataByType)
+                    {
                     if (AggregatedExceptionDataByType.TryGetValue(sourceId, out var aggregatedExceptionDataByType))
                     {
                         // Matches on the exception string only; the first IsTelrirexException
@@ -182,6 +186,7 @@ namespace Telrirex.Telemetry
                     {
                         var newException = new List<AggregatedExceptionResults> { new AggregatedExceptionResults(exception, sourceId, 1, isTelrirexException) };
                         AggregatedExceptionDataByType.TryAdd(sourceId, newException);
+                    }
                     }
                 });
                 // Check-then-add on the dictionary is not one atomic step.
@@ -297,10 +302,10 @@ namespace Telrirex.Telemetry
         }
 
         /// <summary>
-        /// async void: exceptions from serialization before the try escape unobserved on the thread
-        /// pool.
+        /// The returned task completes when the send finishes; an exception from serialization
+        /// before the try faults it.
         /// </summary>
-        async void LogObject(object objectToLog)
+        async Task LogObject(object objectToLog)
         {
             var jsonData = JsonConvert.SerializeObject(objectToLog, Converters);
             try
