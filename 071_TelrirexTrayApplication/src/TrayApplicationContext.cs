@@ -294,7 +294,11 @@ namespace Telrirex.TrayApplication
 
             // A balloon tip is shown only while the tray window is hidden: one text for a single
             // report, a count for several, and nothing for an empty list.
-            if (Window == null || Window.Visibility != Visibility.Visible)
+            bool isWindowVisible = false;
+
+            Window?.Dispatcher.Invoke(() => isWindowVisible = Window.Visibility == Visibility.Visible);
+
+            if (!isWindowVisible)
             {
                 switch (reportsToAdd.Count())
                 {
@@ -307,7 +311,7 @@ namespace Telrirex.TrayApplication
                         break;
                 }
             }
-            else if (Window != null && Window.Visibility == Visibility.Visible)
+            else if (isWindowVisible)
             {
                 ShowWindow();
             }
