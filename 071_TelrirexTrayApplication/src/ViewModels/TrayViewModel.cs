@@ -408,16 +408,20 @@ namespace Telrirex.TrayApplication.ViewModels
             JetLogger.Instance.Log();
             // Only running reports are searched, so a message for a report that was cancelled or
             // removed meanwhile is dropped and only logged.
-            var report = RunningReports.FirstOrDefault(r => r.Command.Id == reportId);
+            Dispatcher.BeginInvoke(
+                new Action(() =>
+                        {
+                            var report = RunningReports.FirstOrDefault(r => r.Command.Id == reportId);
 
-            if (report == null)
-            {
-                JetLogger.Instance.Log(() => "Report with command ID " + reportId + " not found.");
-            }
-            else
-            {
-                SetReportStatus(report, status, error);
-            }
+                            if (report == null)
+                            {
+                                JetLogger.Instance.Log(() => "Report with command ID " + reportId + " not found.");
+                            }
+                            else
+                            {
+                                SetReportStatus(report, status, error);
+                            }
+                        }));
         }
 
         private void SetReportStatus(ReportRunViewModel report, AutoPilotMessageType status, ExceptionInfo error)
