@@ -139,6 +139,7 @@ namespace Telrirex.Word
                         JetLogger.Instance.Log(exception);
                         
                         contentControl.Delete();
+                        continue;
                     }
                         
                     contentControl.Delete(false);
