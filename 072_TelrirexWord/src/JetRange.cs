@@ -106,7 +106,7 @@ namespace Telrirex.Word
                                         {
                                             cellRange = cell.Range;
 
-                                            string currency = cellRange.Text;
+                                            string currency = cellRange.Text?.TrimEnd('\r', '\a');
 
                                             if (this.IsCurrency(currency))
                                             {
