@@ -274,7 +274,7 @@ namespace Telrirex.Word
                     string ruri = item + "∞" + item2 + "∞" + item3;
 
                     content.Append(
-                        string.Format("<button id=\"Insert{0}\" tag=\"{1}\" label=\"{2}\" onAction=\"{3}\"/>",
+                        string.Format("<button id=\"InsertChart{0}\" tag=\"{1}\" label=\"{2}\" onAction=\"{3}\"/>",
                         i, ruri, item, onAction)
                     );
                 }
@@ -283,7 +283,7 @@ namespace Telrirex.Word
             {
                 string noCharts = SecurityElement.Escape(StringResources.NoChartsFoundCaption);
                 // Same disabled placeholder pattern as for ranges.
-                content.Append("<button id=\"Insert0\" enabled=\"false\" tag=\"" + noCharts + "\" label=\"" + noCharts + "\" />");
+                content.Append("<button id=\"InsertChart0\" enabled=\"false\" tag=\"" + noCharts + "\" label=\"" + noCharts + "\" />");
             }
 
             content.Append("</menu>");
