@@ -154,9 +154,9 @@ namespace Telrirex.Word
                 {
                     try
                     {
-                        // The file is decoded as UTF-16; the reader is not disposed separately
-                        // because the enclosing using closes the stream.
-                        var reader = new IO.StreamReader(stream, Encoding.Unicode);
+                        // The file is decoded as UTF-8 unless a byte-order mark says otherwise; the
+                        // reader is not disposed separately because the enclosing using closes the stream.
+                        var reader = new IO.StreamReader(stream, Encoding.UTF8);
                         this.OnXmlPartUpdated(new XmlPartUpdatedEventArgs(reader.ReadToEnd()));
                     }
                     catch (Exception ex)
