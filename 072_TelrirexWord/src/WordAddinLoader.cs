@@ -35,9 +35,9 @@ namespace Telrirex.Word
         /// </summary>
         public static void Load()
         {
-            // The Office key is opened writable and must already exist. CreateSubKey opens
+            // The Office key is opened writable, or created when absent. CreateSubKey opens
             // Word\Addins, or creates it when absent.
-            using (RegistryKey officeKey = Registry.CurrentUser.OpenSubKey(OfficeRegistryPath, true))
+            using (RegistryKey officeKey = Registry.CurrentUser.CreateSubKey(OfficeRegistryPath))
             using (RegistryKey addinsKey = officeKey.CreateSubKey(WordAddinsPath))
             {
                 // A first install writes the full registration. Otherwise only LoadBehavior is
@@ -68,7 +68,7 @@ namespace Telrirex.Word
             // Manifest is the folder of this assembly plus the .vsto file name, with the
             // "|vstolocal" suffix stored as part of the value.
             string codeBase = Assembly.GetExecutingAssembly().CodeBase;
-            codeBase = System.IO.Path.GetDirectoryName(codeBase);
+            codeBase = System.IO.Path.GetDirectoryName(new System.Uri(codeBase).LocalPath);
             codeBase += @"\Jet.Word.vsto|vstolocal";
 
             using (RegistryKey jetWordKey = addinsKey.CreateSubKey(JetWordAddInId))
