@@ -127,7 +127,7 @@ namespace Telrirex.Word.Core
             if (!Disposed)
             {
                 // Release COM object
-                Marshal.ReleaseComObject(CustomXml);
+                if (disposing && CustomXml != null) Marshal.ReleaseComObject(CustomXml);
                 // Setting the flag stops a second call from releasing the same COM object again.
                 Disposed = true;
             }
@@ -135,7 +135,7 @@ namespace Telrirex.Word.Core
 
         ~NavXmlPart()
         {
-            // The finalizer still releases the COM object when Dispose was never called.
+            // The finalizer leaves the COM object alone; only Dispose releases it.
             Dispose(false);
         }
     }
