@@ -22,5 +22,17 @@ namespace Backend.Tests.ExcelSharedPart
             Assert.Equal((2, 3, 4, 6, 8), (moved[0].Location.GridIndex, moved[0].Location.Start.X, moved[0].Location.Start.Y, moved[0].Location.End.X, moved[0].Location.End.Y));
             Assert.Equal("Total", moved[1].Name);
         }
+
+        [Fact]
+        public void A_reference_added_to_a_loaded_cache_gets_a_new_id_and_keeps_the_loaded_ones()
+        {
+            var cache = new ReferenceCache();
+            cache.Add(new Reference("Start"));
+            cache.Add(new Reference("End"));
+            var loaded = ReferenceCache.LoadXml(XElement.Parse(cache.ToElement().ToString()));
+
+            Assert.Equal(2, loaded.Add(new Reference("Company")));
+            Assert.Equal(new[] { "Start", "End", "Company" }, System.Array.ConvertAll(loaded.GetLocationsAt(0, 1, 2), reference => reference.Name));
+        }
     }
 }
