@@ -58,6 +58,17 @@ namespace Backend.Tests.ExcelPart
         }
 
         [Fact]
+        public void First_cell_of_a_range_of_several_areas_whose_first_area_is_one_cell_is_read()
+        {
+            var sheet = NewSheet(out _);
+            sheet.Cell(1, 1).Value = "Total";
+            var range = sheet.GetRange("A1,C3:D4");
+
+            Assert.Equal("Total", range.ValueString);
+            Assert.Equal("Total", range.FormulaLocalString);
+        }
+
+        [Fact]
         public void Workbook_name_is_refused_twice_and_a_sheet_name_is_found_only_with_its_sheet()
         {
             var sheet = NewSheet(out _);
