@@ -71,6 +71,12 @@ namespace Backend.Tests.FunctionsPart
         }
 
         [Fact]
+        public void Parenthesized_argument_stays_one_argument_with_its_parentheses()
+        {
+            Assert.Equal(new object[] { "\"Rows\"", "\"Customer\"", "(1+2)*3" }, FunctionParser.Parse("=NL(\"Rows\",\"Customer\",(1+2)*3)").Args);
+        }
+
+        [Fact]
         public void Unclosed_or_unbalanced_formulas_are_rejected()
         {
             Assert.Throws<ArgumentException>(() => FunctionParser.Parse("=NL(\"Rows\",\"Customer\""));
