@@ -71,6 +71,12 @@ namespace Backend.Tests.FunctionsPart
         }
 
         [Fact]
+        public void Excel_calls_with_their_usual_argument_counts_are_valid()
+        {
+            Assert.True(FunctionParser.Parse("=NL(\"Rows\",\"Customer\",IF(A1,1),OR(A1,A2),REPLACE(A1,1,2,\"x\"),SWITCH(A1,1,2))").IsArgumentCountValid());
+        }
+
+        [Fact]
         public void Parenthesized_argument_stays_one_argument_with_its_parentheses()
         {
             Assert.Equal(new object[] { "\"Rows\"", "\"Customer\"", "(1+2)*3" }, FunctionParser.Parse("=NL(\"Rows\",\"Customer\",(1+2)*3)").Args);
