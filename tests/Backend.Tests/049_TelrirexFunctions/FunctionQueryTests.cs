@@ -32,6 +32,14 @@ namespace Backend.Tests.FunctionsPart
         }
 
         [Fact]
+        public void NL_lookup_headers_skip_a_blank_field_and_keep_the_later_ones()
+        {
+            var lookup = new NLFunction(new object[] { "Lookup", "Customer", new object[] { "Name", "", "City" } });
+
+            Assert.Equal(new[] { "Name", "City" }, lookup.LookupHeaders);
+        }
+
+        [Fact]
         public void GL_what_picks_the_entry_table_and_amount_field()
         {
             Func<string, string, (string, string)> gl = (what, view) =>
