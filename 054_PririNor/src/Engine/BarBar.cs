@@ -111,7 +111,7 @@ namespace PririNor.Engine {
         for (var i = 1; i < (args.Length); i++) {
 
           var processedArg = ProcessArgument(args[i], currentWorksheet);
-          unionResult.AddRange(processedArg);
+          unionResult.AddRange(processedArg ?? Enumerable.Empty<object>());
         }
         unionResult.Sort();
         // Sorting before Distinct keeps the result sorted, because Distinct keeps the first
