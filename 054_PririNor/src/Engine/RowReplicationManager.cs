@@ -28,10 +28,10 @@ namespace PririNor.Engine
         {
             ExpansionSummary expansionSummary = new ExpansionSummary(context.Replicator.Row, context.Replicator.Region, context.Replicator.ChildReplicators.Count, resultCount);
 
-            // With no results, one slot is still reserved when children exist. For example, 3
-            // children and 0 results reserve 1 slot, while 3 children and 2 results reserve 6.
-            int expandChildren = resultCount == 0 && context.Replicator.ChildReplicators.Count != 0
-                ? 1
+            // With no results, one slot per child is still reserved. For example, 3 children and
+            // 0 results reserve 3 slots, while 3 children and 2 results reserve 6.
+            int expandChildren = resultCount == 0
+                ? context.Replicator.ChildReplicators.Count
                 : context.Replicator.ChildReplicators.Count * resultCount;
 
             expansionSummary.Children.AddRange(Enumerable.Repeat((ExpansionSummary)null, expandChildren));
