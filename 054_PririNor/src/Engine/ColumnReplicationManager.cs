@@ -152,9 +152,9 @@ namespace PririNor.Engine
                 if (nameAddress.Start.Column > context.Replicator.Column)
                     startCol = startCol + newRegionSpace;
 
-                // The end column is always widened, so a series that spans the replicated columns
-                // grows to cover the copies.
-                string shiftedNameAddress = ExcelCellBase.GetAddress(nameAddress.Start.Row, startCol, nameAddress.End.Row, nameAddress.End.Column + newRegionSpace, nameAddress.Start.IsRowFixed, nameAddress.Start.IsColumnFixed, nameAddress.End.IsRowFixed, nameAddress.End.IsColumnFixed);
+                // The end column is widened unless it lies left of the replicator, so a series that
+                // spans the replicated columns grows to cover the copies.
+                string shiftedNameAddress = ExcelCellBase.GetAddress(nameAddress.Start.Row, startCol, nameAddress.End.Row, nameAddress.End.Column + (nameAddress.End.Column >= context.Replicator.Column ? newRegionSpace : 0), nameAddress.Start.IsRowFixed, nameAddress.Start.IsColumnFixed, nameAddress.End.IsRowFixed, nameAddress.End.IsColumnFixed);
                 serie.XSeries = new ExcelAddress(wsName + shiftedNameAddress).Address;
 
                 var numAddress = new ExcelAddress(serie.Series);
@@ -166,7 +166,7 @@ namespace PririNor.Engine
                 if (numAddress.Start.Column > context.Replicator.Column)
                     startCol2 = startCol2 + newRegionSpace;
 
-                string shiftedNumAddress = ExcelCellBase.GetAddress(numAddress.Start.Row, startCol2, numAddress.End.Row, numAddress.End.Column + newRegionSpace, numAddress.Start.IsRowFixed, numAddress.Start.IsColumnFixed, numAddress.End.IsRowFixed, numAddress.End.IsColumnFixed);
+                string shiftedNumAddress = ExcelCellBase.GetAddress(numAddress.Start.Row, startCol2, numAddress.End.Row, numAddress.End.Column + (numAddress.End.Column >= context.Replicator.Column ? newRegionSpace : 0), numAddress.Start.IsRowFixed, numAddress.Start.IsColumnFixed, numAddress.End.IsRowFixed, numAddress.End.IsColumnFixed);
                 serie.Series = new ExcelAddress(wsName + shiftedNumAddress).Address;
             }
         }
