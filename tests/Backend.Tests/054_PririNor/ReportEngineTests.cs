@@ -103,5 +103,28 @@ namespace Backend.Tests.PririNorTests
                 Assert.Equal(new CellModel("Report", 5, 3), model.InvalidRowReplicatorRegionCell);
             }
         }
+
+        [Fact]
+        public void Run_ColumnReplicatorWithNoResultsExpandsEachOfItsChildReplicators()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B2"].Formula = "\"a\"";
+                sheet.Cells["C3"].Formula = "\"b\"";
+                sheet.Cells["D4"].Formula = "\"c\"";
+
+                var status = Run(package, report =>
+                {
+                    var parent = new ReplicatorModel { Type = FunctionType.ColumnReplicator, SheetName = "Report", Row = 2, Column = 2, Region = 3 };
+                    parent.ChildReplicators.Add(new ReplicatorModel { Type = FunctionType.ColumnReplicator, SheetName = "Report", Row = 3, Column = 3, Region = 1 });
+                    parent.ChildReplicators.Add(new ReplicatorModel { Type = FunctionType.ColumnReplicator, SheetName = "Report", Row = 4, Column = 4, Region = 1 });
+                    report.Sheets[0].ColumnReplicators.Add(parent);
+                    ExecutionContext.Instance.LastResult = null;
+                });
+
+                Assert.Equal(ReportStatus.Complete, status);
+            }
+        }
     }
 }
