@@ -126,5 +126,19 @@ namespace Backend.Tests.PririNorTests
                 Assert.Equal(ReportStatus.Complete, status);
             }
         }
+
+        [Fact]
+        public void Run_NumberValueReadsALeadingMinusSign()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B2"].Formula = "NUMBERVALUE(\"-1,234.5\",\".\",\",\")";
+
+                Assert.Equal(ReportStatus.Complete, Run(package));
+
+                Assert.Equal(-1234.5d, Convert.ToDouble(sheet.Cells["B2"].Value));
+            }
+        }
     }
 }
