@@ -140,5 +140,22 @@ namespace Backend.Tests.PririNorTests
                 Assert.Equal(-1234.5d, Convert.ToDouble(sheet.Cells["B2"].Value));
             }
         }
+
+        [Fact]
+        public void Run_NetworkdaysSkipsBlankCellsInTheHolidayRange()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["D1"].Value = "2020-03-03";
+                // A formatted cell that holds no value, as holiday lists often have.
+                sheet.Cells["D2"].Style.Numberformat.Format = "d-mmm-yy";
+                sheet.Cells["B2"].Formula = "NETWORKDAYS(\"2020-03-02\",\"2020-03-06\",D1:D2)";
+
+                Assert.Equal(ReportStatus.Complete, Run(package));
+
+                Assert.Equal(4d, Convert.ToDouble(sheet.Cells["B2"].Value));
+            }
+        }
     }
 }
