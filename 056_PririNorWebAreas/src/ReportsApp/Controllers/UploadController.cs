@@ -47,10 +47,8 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
                         // way.
                         if (Path.GetExtension(file.FileName).ToLower() == ".xlsx")
                         {
-                            fileContents = new byte[file.ContentLength];
-                            // A single Read is not guaranteed to fill the buffer, so the bytes are
-                            // taken as whatever this one call returns.
-                            file.InputStream.Read(fileContents, 0, file.ContentLength);
+                            // The stream is read until ContentLength bytes have been taken or it ends.
+                            fileContents = new BinaryReader(file.InputStream).ReadBytes(file.ContentLength);
                         }
 
                         var reportUploadContext = new ReportUploadContext(ReportUploadSource.Report,
@@ -144,8 +142,7 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
                     var allowedUpload = allowedFileTypes.Contains(fileFormat);
                     if (allowedUpload)
                     {
-                        fileContents = new byte[file.ContentLength];
-                        file.InputStream.Read(fileContents, 0, file.ContentLength);
+                        fileContents = new BinaryReader(file.InputStream).ReadBytes(file.ContentLength);
                         // Zero is passed as the id of the new file record.
                         var budgetFormAssignmentFileModel = new BudgetFormAssignmentFileModel(0, file.FileName, assignmentId, fileContents);
 
