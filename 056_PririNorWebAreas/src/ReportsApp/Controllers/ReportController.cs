@@ -52,6 +52,7 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
         /// Deletes the reports in one service call. The ids are passed through as received, so an
         /// empty or null array goes to the service unchecked.
         /// </summary>
+        [HttpPost]
         public ActionResult Delete(Guid[] ids)
         {
             ReportServiceClient reportServiceClient;
@@ -67,6 +68,7 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
 
+        [HttpPost]
         public ActionResult DeleteReportVersion(long reportVersionId)
         {
             ReportServiceClient reportServiceClient;
