@@ -153,7 +153,16 @@ namespace Telrirex.Scheduler.ViewModels
       /// </summary>
       private void Lookup()
       {
-         var values = LookupValues();
+         Object[,] values;
+         try
+         {
+            values = LookupValues();
+         }
+         catch (BelroTiaException)
+         {
+            // LookupValues has already shown the error.
+            return;
+         }
          var caption = String.Empty;
 
          FilterLookupViewModel viewModel = new FilterLookupViewModel(caption, values, new StringCollection() { SelectedField.Name }, true);
