@@ -56,6 +56,26 @@ namespace Backend.Tests.Scheduler
         }
 
         [Fact]
+        public void A_disabled_task_run_only_when_logged_on_is_stored_disabled()
+        {
+            var task = new TaskInfo("Test" + Guid.NewGuid().ToString("N").Substring(0, 8)) { Disabled = true, Parameters = new AutoPilotCommand().ToString() };
+            var scheduler = new JetTaskScheduler();
+            try
+            {
+                scheduler.Add(task);
+
+                Assert.True(scheduler.GetTask(task.Name).Disabled);
+            }
+            finally
+            {
+                if (scheduler.GetTasks().Contains(task))
+                {
+                    scheduler.Remove(task);
+                }
+            }
+        }
+
+        [Fact]
         public void A_name_the_scheduler_cannot_store_is_refused_and_leaves_no_task()
         {
             var task = new TaskInfo("Monthly.Report", @"DOMAIN\user") { Parameters = new AutoPilotCommand().ToString() };
