@@ -1224,7 +1224,7 @@ namespace Telrirex.Services
 
                     budget.BudgetStructureNodes.Add(nodeEntity);
 
-                    entities.BudgetStructureNodes.Where(n => n.ParentId == node.ParentId).ForEach(n =>
+                    entities.BudgetStructureNodes.Where(n => n.BudgetId == budget.Id && n.ParentId == node.ParentId).ForEach(n =>
                     {
                         n.OrderNumber += 1;
                     });
