@@ -235,8 +235,15 @@ namespace Telrirex.Services
                             foreach (BudgetScheduledNotification notification in context.BudgetScheduledNotifications
                                                                           .Where(task => task.Enabled))
                             {
-                                BudgetScheduledNotificationModel notificationModel = notification.ToModel();
-                                ScheduleEvent(notificationModel, BudgetScheduledNotificationJob.BuildJob(notificationModel));
+                                try
+                                {
+                                    BudgetScheduledNotificationModel notificationModel = notification.ToModel();
+                                    ScheduleEvent(notificationModel, BudgetScheduledNotificationJob.BuildJob(notificationModel));
+                                }
+                                catch (Exception ex)
+                                {
+                                    ServiceLogger.LogException(ex, ClassName, "ScheduleBudgetNotificationsAsync");
+                                }
                             }
                         }
                     });
