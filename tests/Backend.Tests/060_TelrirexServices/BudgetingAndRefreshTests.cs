@@ -1,0 +1,30 @@
+using System;
+using System.Linq;
+using BelviDor.Database.Entities;
+using Telrirex.Services.Budgeting;
+using Telrirex.Services.RefreshManagement;
+using Telrirex.Services.Shared.Models;
+using Telrirex.Services.Shared.Models.Budgeting;
+using Xunit;
+
+namespace Backend.Tests.ServicesPart
+{
+    [Collection("ServiceSettings.config")]
+    public class BudgetingAndRefreshTests
+    {
+        // An after-deadline reminder goes out the given number of days after the deadline, and a repeating
+        // deadline reminder first goes out on its own day, never in the days before it.
+        [Fact]
+        public void Deadline_reminders_go_out_on_their_days_after_the_deadline()
+        {
+            var assignment = new BudgetFormAssignment { Status = (short)BudgetAssignmentStatus.Submitted, Deadline = new DateTime(2026, 3, 10, 12, 0, 0, DateTimeKind.Utc) };
+            DateTime deadlineDay = assignment.Deadline.ToLocalTime().Date;
+            var afterDeadline = new BudgetScheduledNotificationModel { NotificationType = BudgetNotificationType.AfterDeadline, NotificationTypeInterval = 2 };
+            var repeating = new BudgetScheduledNotificationModel { NotificationType = BudgetNotificationType.Deadline, NotificationTypeInterval = 5, Repeat = true, RepeatFrequency = 2 };
+
+            Assert.Single(BudgetScheduledNotificationJob.GetBudgetFormAssignmentNotifications(afterDeadline, new[] { assignment }, deadlineDay.AddDays(2)));
+            Assert.Empty(BudgetScheduledNotificationJob.GetBudgetFormAssignmentNotifications(repeating, new[] { assignment }, deadlineDay.AddDays(1)));
+            Assert.Single(BudgetScheduledNotificationJob.GetBudgetFormAssignmentNotifications(repeating, new[] { assignment }, deadlineDay.AddDays(7)));
+        }
+    }
+}
