@@ -26,5 +26,22 @@ namespace Backend.Tests.ServicesPart
             Assert.Empty(BudgetScheduledNotificationJob.GetBudgetFormAssignmentNotifications(repeating, new[] { assignment }, deadlineDay.AddDays(1)));
             Assert.Single(BudgetScheduledNotificationJob.GetBudgetFormAssignmentNotifications(repeating, new[] { assignment }, deadlineDay.AddDays(7)));
         }
+
+        // The owner moving an approved work item to another section leaves it approved: nothing is sent back.
+        [Fact]
+        public void Owner_moving_an_approved_work_item_sends_nothing_back()
+        {
+            var owner = new UserEntity { Id = 1, Name = "owner" };
+            var assignment = new BudgetFormAssignment { Id = 5, Name = "Q1", Status = (short)BudgetAssignmentStatus.Approved, Form = new BudgetForm { Name = "Q1", Budget = new BudgetEntity { Id = 3, Owner = owner } } };
+            var notifiable = new BudgetNotifiableAssignment(assignment);
+            var model = assignment.ToModel();
+            model.NodeId = 7;
+
+            notifiable.Update(model, owner, null);
+
+            Assert.Equal(7, assignment.NodeId);
+            Assert.Empty(assignment.BudgetComments);
+            Assert.Empty(notifiable.GetNotifications());
+        }
     }
 }
