@@ -43,5 +43,17 @@ namespace Backend.Tests.ServicesPart
             Assert.Empty(assignment.BudgetComments);
             Assert.Empty(notifiable.GetNotifications());
         }
+
+        // A slicer whose query finds no rows keeps none of its selected values.
+        [Fact]
+        public void A_slicer_whose_query_finds_no_rows_drops_its_selection()
+        {
+            var slicer = new Slicer { Id = Guid.NewGuid(), Member = "[Region]" };
+            slicer.SlicerFilterValues.Add("East");
+
+            FilterBuilder.SynchronizeSlicerFilterValues(slicer, new DataVisualResult(slicer.Id, new object[0][]));
+
+            Assert.Empty(slicer.SlicerFilterValues);
+        }
     }
 }
