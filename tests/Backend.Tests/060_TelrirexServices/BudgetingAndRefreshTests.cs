@@ -55,5 +55,19 @@ namespace Backend.Tests.ServicesPart
 
             Assert.Empty(slicer.SlicerFilterValues);
         }
+
+        // A slicer still linked to a deleted chart finds the slicers of its other charts.
+        [Fact]
+        public void Related_slicers_pass_over_a_deleted_chart()
+        {
+            var chart = new PerformanceTile { Id = Guid.NewGuid() };
+            var slicer = new Slicer { Id = Guid.NewGuid(), DataVisualOptions = new SlicerOptions { ChartAssociations = { Guid.NewGuid().ToString(), chart.Id.ToString() } } };
+            var other = new Slicer { Id = Guid.NewGuid(), DataVisualOptions = new SlicerOptions { ChartAssociations = { chart.Id.ToString() } } };
+            var all = new DataVisualBase[] { chart, slicer, other };
+
+            var related = AssociationUtility.GetRelatedSlicers(slicer, AssociationUtility.GetAssociations(slicer, all), all).ToList();
+
+            Assert.Same(other, Assert.Single(related));
+        }
     }
 }
