@@ -147,16 +147,16 @@ namespace Telrirex.Services.Shared.Models.Budgeting {
 					IsCurrentUserOwner.GetHashCode() +
 					Periods
 						.Where( period => period != null )
-						.Sum( period => period.GetHashCode() ) +
+						.Aggregate( 0, ( sum, period ) => unchecked( sum + period.GetHashCode() ) ) +
 					BudgetStructureNodes
 						.Where( node => node != null )
-						.Sum( node => node.GetHashCode() ) +
+						.Aggregate( 0, ( sum, node ) => unchecked( sum + node.GetHashCode() ) ) +
 					Forms
 						.Where( form => form != null )
-						.Sum( form => form.GetHashCode() ) +
+						.Aggregate( 0, ( sum, form ) => unchecked( sum + form.GetHashCode() ) ) +
 					Dimensions
 						.Where( dimension => dimension != null )
-						.Sum( dimension => dimension.GetHashCode() ) );
+						.Aggregate( 0, ( sum, dimension ) => unchecked( sum + dimension.GetHashCode() ) ) );
 		}
 	}
 }
