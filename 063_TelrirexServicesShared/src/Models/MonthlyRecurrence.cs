@@ -301,7 +301,7 @@ namespace Telrirex.Services.Shared.Models
 
 				lmonths = lmonths.TrimStart(',');
 				lmonths = lmonths.TrimEnd(',');
-				month = lmonths + "/" + RecurrenceInterval;
+				month = lmonths.Contains(",") ? lmonths : lmonths + "/" + RecurrenceInterval;
 
 				// if we select a literal date
 				foreach (var taskMonthlyOccurences in selectedTaskDayOfWeekTypes)
