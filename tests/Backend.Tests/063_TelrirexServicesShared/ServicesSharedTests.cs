@@ -61,6 +61,18 @@ namespace Backend.Tests.ServicesSharedPart
         }
 
         [Fact]
+        public void Minutely_window_across_midnight_whose_step_reaches_midnight_fires_at_midnight()
+        {
+            var start = new DateTime(2024, 3, 4, 0, 0, 0, DateTimeKind.Utc);
+            var schedule = new MinutelySchedule(start, 30, true,
+                new DateTime(2024, 3, 4, 22, 0, 0, DateTimeKind.Utc), new DateTime(2024, 3, 4, 2, 0, 0, DateTimeKind.Utc));
+
+            var morning = schedule.GetTriggers("task", TimeZoneInfo.Utc).OrderBy(t => t.Key.Name).Last();
+
+            Assert.Equal(new[] { TimeSpan.Zero, new TimeSpan(0, 30, 0) }, FireTimes(morning, 2).Select(t => t.UtcDateTime.TimeOfDay));
+        }
+
+        [Fact]
         public void Stored_hourly_recurrence_is_read_back_as_an_hourly_schedule()
         {
             var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);
