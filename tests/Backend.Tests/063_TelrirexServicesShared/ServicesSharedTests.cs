@@ -73,6 +73,19 @@ namespace Backend.Tests.ServicesSharedPart
         }
 
         [Fact]
+        public void Weekly_start_past_a_daylight_saving_change_keeps_the_chosen_hour_of_the_schedule_zone()
+        {
+            var berlin = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
+            // Saturday 2025-03-29 09:00 in Berlin (UTC+1); Monday the 31st is already UTC+2.
+            var schedule = new WeeklySchedule(new DateTime(2025, 3, 29, 8, 0, 0, DateTimeKind.Utc), 1, new Collection<DayOfWeek> { DayOfWeek.Monday });
+
+            var trigger = schedule.GetTriggers("task", berlin).Single();
+
+            // 09:00 in Berlin on that Monday is 07:00 UTC.
+            Assert.Equal(new DateTime(2025, 3, 31, 7, 0, 0), trigger.StartTimeUtc.UtcDateTime);
+        }
+
+        [Fact]
         public void Stored_hourly_recurrence_is_read_back_as_an_hourly_schedule()
         {
             var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);
