@@ -86,6 +86,18 @@ namespace Backend.Tests.ServicesSharedPart
         }
 
         [Fact]
+        public void Monthly_specific_day_in_a_later_month_first_runs_in_that_month()
+        {
+            var now = DateTime.UtcNow;
+            var start = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc).AddMonths(2);
+            var schedule = new MonthlySchedule(start, 1) { MonthlyScheduleType = MonthlyScheduleType.SpecificDay, RecurrenceDay = 1 };
+
+            var fires = FireTimes(schedule.GetTriggers("task", TimeZoneInfo.Utc).Single(), 2);
+
+            Assert.Equal(new[] { start, start.AddMonths(1) }, fires.Select(t => t.UtcDateTime));
+        }
+
+        [Fact]
         public void Stored_hourly_recurrence_is_read_back_as_an_hourly_schedule()
         {
             var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);
