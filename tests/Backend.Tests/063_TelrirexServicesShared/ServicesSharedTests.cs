@@ -98,6 +98,18 @@ namespace Backend.Tests.ServicesSharedPart
         }
 
         [Fact]
+        public void Monthly_recurrence_on_the_first_day_fires_on_the_1st_of_the_chosen_months()
+        {
+            // February and March; the 1st of both in 2026 is a Sunday.
+            var schedule = new MonthlyRecurrence(new DateTime(2025, 12, 15, 8, 0, 0, DateTimeKind.Utc), 0, new Collection<int?> { 1, 2 },
+                new Collection<ScheduledTaskDayOfWeekType> { ScheduledTaskDayOfWeekType.Day }, (int)ScheduledTaskDayOfWeekFrequencyType.First, 1);
+
+            var fires = FireTimes(schedule.GetTriggers("task", TimeZoneInfo.Utc).Single(), 3);
+
+            Assert.Equal(new[] { new DateTime(2026, 2, 1, 8, 0, 0), new DateTime(2026, 3, 1, 8, 0, 0), new DateTime(2027, 2, 1, 8, 0, 0) }, fires.Select(t => t.UtcDateTime));
+        }
+
+        [Fact]
         public void Stored_hourly_recurrence_is_read_back_as_an_hourly_schedule()
         {
             var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);
