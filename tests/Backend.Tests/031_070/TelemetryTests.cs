@@ -31,6 +31,15 @@ namespace Backend.Tests.TelemetryPart
             }
         }
 
+        class SlowClient : RecordingClient
+        {
+            public override async Task SendAsync(IEnumerable<EventData> eventBatch, CancellationToken cancellationToken = default)
+            {
+                await Task.Delay(500);
+                await base.SendAsync(eventBatch, cancellationToken);
+            }
+        }
+
         class Manager : TelemetryManagerBase
         {
             public Manager() : base("Excel") { }
@@ -55,6 +64,17 @@ namespace Backend.Tests.TelemetryPart
             var click = client.Sent.Single(e => (int)e["EventType"] == (int)EventType.Click);
             Assert.Equal((sessionId, "Excel", "2.0"), ((Guid)session["Id"], (string)session["Engine"], (string)session["EventVersion"]));
             Assert.Equal(("Ribbon_Run", "1", sessionId), ((string)click["Button"], click["MainRibbon"].ToString(), (Guid)click["SessionId"]));
+        }
+
+        [Fact]
+        public void A_waited_log_returns_only_once_the_event_was_sent()
+        {
+            var client = new SlowClient();
+            typeof(EventHubClientManager).GetProperty("Client", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, client);
+
+            new Manager().LogAndWait(new ClickEvent("Ribbon_Run", true), Guid.NewGuid());
+
+            Assert.Single(client.Sent);
         }
     }
 }
