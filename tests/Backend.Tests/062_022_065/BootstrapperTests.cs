@@ -93,5 +93,15 @@ namespace Backend.Tests.ServicesManagement
             Assert.Equal(8091, again.ServiceTierPort);
             Assert.Equal(@"CORP\svc-jet", new ServiceConfigurationViewModel("Service", new ServiceTier(), engine.StringVariables).RunAsAccount);
         }
+
+        [Fact]
+        public void A_cleared_port_lets_the_network_page_go_on_when_host_and_port_are_optional()
+        {
+            var network = new NetworkConnectionConfigurationViewModel("Network", new ServiceTier(), EngineOver(new VariableEngine()).StringVariables) { ServiceTierPort = 8091 };
+            network.ServiceTierPort = null;
+
+            Assert.True(network.IsNextEnabled);
+        }
+
     }
 }
