@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -103,5 +104,16 @@ namespace Backend.Tests.ServicesManagement
             Assert.True(network.IsNextEnabled);
         }
 
+        [Fact]
+        public void A_component_group_starts_checked_only_when_every_part_in_it_is_installed()
+        {
+            var present = new[] { "JetExcelAddIn", "JetAdministrationConsole", "JetDashboardBuilder", "PrinoRio" };
+            var components = present.Concat(new[] { "JetWebPortal" }).Select(name =>
+                new Component(name, name, new[] { new Package(name) { State = present.Contains(name) ? PackageState.Present : PackageState.Absent } }, null));
+
+            var page = new ComponentSelectionViewModel("Components", components);
+
+            Assert.Equal(new bool?[] { true, null }, page.AvailableComponentItems.Select(g => g.IsChecked));
+        }
     }
 }
