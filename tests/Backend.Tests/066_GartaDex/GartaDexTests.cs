@@ -84,5 +84,24 @@ namespace Backend.Tests.GartaDexPart
             Assert.Equal("45292", ExcelUtility.ConvertToFormula(new DateTime(2024, 1, 1)));
             Assert.Equal("", ExcelUtility.ConvertToFormula(null));
         }
+
+        [Fact]
+        public void Filter_pairs_without_a_value_compare_and_hash()
+        {
+            var set = new System.Collections.Generic.HashSet<StringFilterPair> { new StringFilterPair("No", null) };
+
+            Assert.Contains(new StringFilterPair("No", null), set);
+            Assert.DoesNotContain(new StringFilterPair("No", "10000"), set);
+        }
+
+        [Fact]
+        public void Decimal_values_sort_among_doubles_and_ints()
+        {
+            var values = new ValueCollection { 2.5m, 1.25, 3 };
+
+            values.Sort();
+
+            Assert.Equal(new object[] { 1.25, 2.5m, 3 }, values);
+        }
     }
 }
