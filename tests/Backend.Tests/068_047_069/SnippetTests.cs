@@ -61,5 +61,13 @@ namespace Backend.Tests.Snippets
 
             Assert.Throws<BelroTiaException>(() => Snippet.LoadXml(XmlReader.Create(new StringReader(xml)), "Bad"));
         }
+
+        [Fact]
+        public void Clone_of_a_described_snippet_equals_it()
+        {
+            var snippet = new Snippet { Name = "Sales", Description = "Monthly sales" };
+
+            Assert.Equal(snippet, snippet.Clone());
+        }
     }
 }
