@@ -69,5 +69,24 @@ namespace Backend.Tests.TableBuilder
                 Assert.Equal(template, reopened.GenerateTemplate());
             }
         }
+
+        [Fact]
+        public void Primary_table_is_valid_again_once_its_only_unlinked_table_is_removed()
+        {
+            using (var dataSource = Open())
+            {
+                var report = NewReport(dataSource, "Name");
+                var primary = report.PrimaryTable;
+                var linked = new ReportLinkTableViewModel(dataSource.Schema, primary.DataSourceTable, primary, report.IsReportField, false);
+                linked.Links.AddCommand.Execute(null);
+                var unlinked = new ReportLinkTableViewModel(dataSource.Schema, primary.DataSourceTable, primary, report.IsReportField, false);
+                primary.LinkTables.Add(linked);
+                primary.LinkTables.Add(unlinked);
+
+                primary.LinkTables.Remove(unlinked);
+
+                Assert.True(primary.LinksAreValid);
+            }
+        }
     }
 }
