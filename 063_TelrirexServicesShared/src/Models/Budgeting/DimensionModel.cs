@@ -96,7 +96,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting {
 				IsMainAccount.GetHashCode() +
 				Values
 					.Where( value => value != null )
-					.Sum( value => value.GetHashCode() );
+					.Aggregate( 0, ( sum, value ) => unchecked( sum + value.GetHashCode() ) );
 		}
 	}
 }
