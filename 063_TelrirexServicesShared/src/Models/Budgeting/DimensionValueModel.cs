@@ -103,7 +103,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting {
 				Removed.GetHashCode() +
 				Children
 					.Where( child => child != null )
-					.Sum( child => child.GetHashCode() );
+					.Aggregate( 0, ( sum, child ) => unchecked( sum + child.GetHashCode() ) );
 		}
 	}
 }
