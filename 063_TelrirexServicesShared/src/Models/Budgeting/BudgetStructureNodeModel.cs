@@ -147,7 +147,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 					ParentId.GetHashCode() +
 					OrderNumber.GetHashCode() +
 					CreatedDate.GetHashCode() +
-					ChildNodes.Where(node => node != null).Sum(node => node.GetHashCode());
+					ChildNodes.Where(node => node != null).Aggregate(0, (sum, node) => unchecked(sum + node.GetHashCode()));
 		}
 
 		#endregion
