@@ -203,8 +203,15 @@ namespace Telrirex.Services
                                 foreach (ScheduledTaskEntity entity in context.ScheduledTaskEntities
                                                                               .Where(task => task.Enabled))
                                 {
-                                    ScheduledTask schedule = entity.ToModel(context, entity.User);
-                                    ScheduleEvent(schedule, ScheduledTaskJob.BuildJob(schedule));
+                                    try
+                                    {
+                                        ScheduledTask schedule = entity.ToModel(context, entity.User);
+                                        ScheduleEvent(schedule, ScheduledTaskJob.BuildJob(schedule));
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ServiceLogger.LogException(ex, ClassName, "ScheduleScheduledTasksAsync");
+                                    }
                                 }
                         }
                     });
@@ -228,8 +235,15 @@ namespace Telrirex.Services
                             foreach (BudgetScheduledNotification notification in context.BudgetScheduledNotifications
                                                                           .Where(task => task.Enabled))
                             {
-                                BudgetScheduledNotificationModel notificationModel = notification.ToModel();
-                                ScheduleEvent(notificationModel, BudgetScheduledNotificationJob.BuildJob(notificationModel));
+                                try
+                                {
+                                    BudgetScheduledNotificationModel notificationModel = notification.ToModel();
+                                    ScheduleEvent(notificationModel, BudgetScheduledNotificationJob.BuildJob(notificationModel));
+                                }
+                                catch (Exception ex)
+                                {
+                                    ServiceLogger.LogException(ex, ClassName, "ScheduleBudgetNotificationsAsync");
+                                }
                             }
                         }
                     });

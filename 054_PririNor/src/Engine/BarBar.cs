@@ -111,7 +111,7 @@ namespace PririNor.Engine {
         for (var i = 1; i < (args.Length); i++) {
 
           var processedArg = ProcessArgument(args[i], currentWorksheet);
-          unionResult.AddRange(processedArg);
+          unionResult.AddRange(processedArg ?? Enumerable.Empty<object>());
         }
         unionResult.Sort();
         // Sorting before Distinct keeps the result sorted, because Distinct keeps the first
@@ -168,8 +168,8 @@ namespace PririNor.Engine {
 
         // Keeps each item of the first list that is absent from the second, then sorts and removes
         // duplicates.
-        foreach (var item in processedArg1) {
-          if (!processedArg2.Contains(item)) {
+        foreach (var item in processedArg1 ?? Enumerable.Empty<object>()) {
+          if (processedArg2 == null || !processedArg2.Contains(item)) {
             differenceResult.Add(item);
           }
         }

@@ -34,9 +34,9 @@ namespace PririNor.Engine
             var expansionSummary = new ExpansionSummary(context.Replicator.Column, context.Replicator.Region, context.Replicator.ChildReplicators.Count, resultCount);
             // Reserves one child slot per child replicator for each result, so that the summary's
             // Children layout follows result order. When there are no results but there are
-            // children, one slot is still reserved, so the child that is expanded afterwards has a
-            // place to attach.
-            int requiredSpace = resultCount == 0 && context.Replicator.ChildReplicators.Count > 0 ? 1 : context.Replicator.ChildReplicators.Count * resultCount;
+            // children, one slot per child replicator is still reserved, so each child that is
+            // expanded afterwards has a place to attach.
+            int requiredSpace = resultCount == 0 ? context.Replicator.ChildReplicators.Count : context.Replicator.ChildReplicators.Count * resultCount;
             expansionSummary.Children.AddRange(Enumerable.Repeat((ExpansionSummary)null, requiredSpace));
 
             // An empty stack means a top-level replicator, whose summary goes into the sorted
@@ -152,9 +152,9 @@ namespace PririNor.Engine
                 if (nameAddress.Start.Column > context.Replicator.Column)
                     startCol = startCol + newRegionSpace;
 
-                // The end column is always widened, so a series that spans the replicated columns
-                // grows to cover the copies.
-                string shiftedNameAddress = ExcelCellBase.GetAddress(nameAddress.Start.Row, startCol, nameAddress.End.Row, nameAddress.End.Column + newRegionSpace, nameAddress.Start.IsRowFixed, nameAddress.Start.IsColumnFixed, nameAddress.End.IsRowFixed, nameAddress.End.IsColumnFixed);
+                // The end column is widened unless it lies left of the replicator, so a series that
+                // spans the replicated columns grows to cover the copies.
+                string shiftedNameAddress = ExcelCellBase.GetAddress(nameAddress.Start.Row, startCol, nameAddress.End.Row, nameAddress.End.Column + (nameAddress.End.Column >= context.Replicator.Column ? newRegionSpace : 0), nameAddress.Start.IsRowFixed, nameAddress.Start.IsColumnFixed, nameAddress.End.IsRowFixed, nameAddress.End.IsColumnFixed);
                 serie.XSeries = new ExcelAddress(wsName + shiftedNameAddress).Address;
 
                 var numAddress = new ExcelAddress(serie.Series);
@@ -166,7 +166,7 @@ namespace PririNor.Engine
                 if (numAddress.Start.Column > context.Replicator.Column)
                     startCol2 = startCol2 + newRegionSpace;
 
-                string shiftedNumAddress = ExcelCellBase.GetAddress(numAddress.Start.Row, startCol2, numAddress.End.Row, numAddress.End.Column + newRegionSpace, numAddress.Start.IsRowFixed, numAddress.Start.IsColumnFixed, numAddress.End.IsRowFixed, numAddress.End.IsColumnFixed);
+                string shiftedNumAddress = ExcelCellBase.GetAddress(numAddress.Start.Row, startCol2, numAddress.End.Row, numAddress.End.Column + (numAddress.End.Column >= context.Replicator.Column ? newRegionSpace : 0), numAddress.Start.IsRowFixed, numAddress.Start.IsColumnFixed, numAddress.End.IsRowFixed, numAddress.End.IsColumnFixed);
                 serie.Series = new ExcelAddress(wsName + shiftedNumAddress).Address;
             }
         }

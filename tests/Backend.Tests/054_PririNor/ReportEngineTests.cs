@@ -103,5 +103,59 @@ namespace Backend.Tests.PririNorTests
                 Assert.Equal(new CellModel("Report", 5, 3), model.InvalidRowReplicatorRegionCell);
             }
         }
+
+        [Fact]
+        public void Run_ColumnReplicatorWithNoResultsExpandsEachOfItsChildReplicators()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B2"].Formula = "\"a\"";
+                sheet.Cells["C3"].Formula = "\"b\"";
+                sheet.Cells["D4"].Formula = "\"c\"";
+
+                var status = Run(package, report =>
+                {
+                    var parent = new ReplicatorModel { Type = FunctionType.ColumnReplicator, SheetName = "Report", Row = 2, Column = 2, Region = 3 };
+                    parent.ChildReplicators.Add(new ReplicatorModel { Type = FunctionType.ColumnReplicator, SheetName = "Report", Row = 3, Column = 3, Region = 1 });
+                    parent.ChildReplicators.Add(new ReplicatorModel { Type = FunctionType.ColumnReplicator, SheetName = "Report", Row = 4, Column = 4, Region = 1 });
+                    report.Sheets[0].ColumnReplicators.Add(parent);
+                    ExecutionContext.Instance.LastResult = null;
+                });
+
+                Assert.Equal(ReportStatus.Complete, status);
+            }
+        }
+
+        [Fact]
+        public void Run_NumberValueReadsALeadingMinusSign()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B2"].Formula = "NUMBERVALUE(\"-1,234.5\",\".\",\",\")";
+
+                Assert.Equal(ReportStatus.Complete, Run(package));
+
+                Assert.Equal(-1234.5d, Convert.ToDouble(sheet.Cells["B2"].Value));
+            }
+        }
+
+        [Fact]
+        public void Run_NetworkdaysSkipsBlankCellsInTheHolidayRange()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["D1"].Value = "2020-03-03";
+                // A formatted cell that holds no value, as holiday lists often have.
+                sheet.Cells["D2"].Style.Numberformat.Format = "d-mmm-yy";
+                sheet.Cells["B2"].Formula = "NETWORKDAYS(\"2020-03-02\",\"2020-03-06\",D1:D2)";
+
+                Assert.Equal(ReportStatus.Complete, Run(package));
+
+                Assert.Equal(4d, Convert.ToDouble(sheet.Cells["B2"].Value));
+            }
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -92,6 +93,27 @@ namespace Backend.Tests.ServicesManagement
             var again = new NetworkConnectionConfigurationViewModel("Network", new ServiceTier(), engine.StringVariables);
             Assert.Equal(8091, again.ServiceTierPort);
             Assert.Equal(@"CORP\svc-jet", new ServiceConfigurationViewModel("Service", new ServiceTier(), engine.StringVariables).RunAsAccount);
+        }
+
+        [Fact]
+        public void A_cleared_port_lets_the_network_page_go_on_when_host_and_port_are_optional()
+        {
+            var network = new NetworkConnectionConfigurationViewModel("Network", new ServiceTier(), EngineOver(new VariableEngine()).StringVariables) { ServiceTierPort = 8091 };
+            network.ServiceTierPort = null;
+
+            Assert.True(network.IsNextEnabled);
+        }
+
+        [Fact]
+        public void A_component_group_starts_checked_only_when_every_part_in_it_is_installed()
+        {
+            var present = new[] { "JetExcelAddIn", "JetAdministrationConsole", "JetDashboardBuilder", "PrinoRio" };
+            var components = present.Concat(new[] { "JetWebPortal" }).Select(name =>
+                new Component(name, name, new[] { new Package(name) { State = present.Contains(name) ? PackageState.Present : PackageState.Absent } }, null));
+
+            var page = new ComponentSelectionViewModel("Components", components);
+
+            Assert.Equal(new bool?[] { true, null }, page.AvailableComponentItems.Select(g => g.IsChecked));
         }
     }
 }

@@ -61,6 +61,55 @@ namespace Backend.Tests.ServicesSharedPart
         }
 
         [Fact]
+        public void Minutely_window_across_midnight_whose_step_reaches_midnight_fires_at_midnight()
+        {
+            var start = new DateTime(2024, 3, 4, 0, 0, 0, DateTimeKind.Utc);
+            var schedule = new MinutelySchedule(start, 30, true,
+                new DateTime(2024, 3, 4, 22, 0, 0, DateTimeKind.Utc), new DateTime(2024, 3, 4, 2, 0, 0, DateTimeKind.Utc));
+
+            var morning = schedule.GetTriggers("task", TimeZoneInfo.Utc).OrderBy(t => t.Key.Name).Last();
+
+            Assert.Equal(new[] { TimeSpan.Zero, new TimeSpan(0, 30, 0) }, FireTimes(morning, 2).Select(t => t.UtcDateTime.TimeOfDay));
+        }
+
+        [Fact]
+        public void Weekly_start_past_a_daylight_saving_change_keeps_the_chosen_hour_of_the_schedule_zone()
+        {
+            var berlin = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
+            // Saturday 2025-03-29 09:00 in Berlin (UTC+1); Monday the 31st is already UTC+2.
+            var schedule = new WeeklySchedule(new DateTime(2025, 3, 29, 8, 0, 0, DateTimeKind.Utc), 1, new Collection<DayOfWeek> { DayOfWeek.Monday });
+
+            var trigger = schedule.GetTriggers("task", berlin).Single();
+
+            // 09:00 in Berlin on that Monday is 07:00 UTC.
+            Assert.Equal(new DateTime(2025, 3, 31, 7, 0, 0), trigger.StartTimeUtc.UtcDateTime);
+        }
+
+        [Fact]
+        public void Monthly_specific_day_in_a_later_month_first_runs_in_that_month()
+        {
+            var now = DateTime.UtcNow;
+            var start = new DateTime(now.Year, now.Month, 1, 0, 0, 0, DateTimeKind.Utc).AddMonths(2);
+            var schedule = new MonthlySchedule(start, 1) { MonthlyScheduleType = MonthlyScheduleType.SpecificDay, RecurrenceDay = 1 };
+
+            var fires = FireTimes(schedule.GetTriggers("task", TimeZoneInfo.Utc).Single(), 2);
+
+            Assert.Equal(new[] { start, start.AddMonths(1) }, fires.Select(t => t.UtcDateTime));
+        }
+
+        [Fact]
+        public void Monthly_recurrence_on_the_first_day_fires_on_the_1st_of_the_chosen_months()
+        {
+            // February and March; the 1st of both in 2026 is a Sunday.
+            var schedule = new MonthlyRecurrence(new DateTime(2025, 12, 15, 8, 0, 0, DateTimeKind.Utc), 0, new Collection<int?> { 1, 2 },
+                new Collection<ScheduledTaskDayOfWeekType> { ScheduledTaskDayOfWeekType.Day }, (int)ScheduledTaskDayOfWeekFrequencyType.First, 1);
+
+            var fires = FireTimes(schedule.GetTriggers("task", TimeZoneInfo.Utc).Single(), 3);
+
+            Assert.Equal(new[] { new DateTime(2026, 2, 1, 8, 0, 0), new DateTime(2026, 3, 1, 8, 0, 0), new DateTime(2027, 2, 1, 8, 0, 0) }, fires.Select(t => t.UtcDateTime));
+        }
+
+        [Fact]
         public void Stored_hourly_recurrence_is_read_back_as_an_hourly_schedule()
         {
             var start = new DateTime(2024, 3, 4, 8, 0, 0, DateTimeKind.Utc);

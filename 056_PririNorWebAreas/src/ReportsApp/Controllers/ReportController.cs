@@ -52,6 +52,7 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
         /// Deletes the reports in one service call. The ids are passed through as received, so an
         /// empty or null array goes to the service unchecked.
         /// </summary>
+        [HttpPost]
         public ActionResult Delete(Guid[] ids)
         {
             ReportServiceClient reportServiceClient;
@@ -67,6 +68,7 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
 
+        [HttpPost]
         public ActionResult DeleteReportVersion(long reportVersionId)
         {
             ReportServiceClient reportServiceClient;
@@ -452,10 +454,13 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             ReportServiceClient client;
             if (TryGetReportServiceClient(out client))
             {
-                // This client is never disposed here, unlike the actions that wrap it in a using
+                // This client is disposed here, like the actions that wrap it in a using
                 // block.
-                client.SaveGeneralSettings(new GeneralSettings(reportOpenType));
-                return new HttpStatusCodeResult(HttpStatusCode.OK);
+                using (client)
+                {
+                    client.SaveGeneralSettings(new GeneralSettings(reportOpenType));
+                    return new HttpStatusCodeResult(HttpStatusCode.OK);
+                }
             }
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
@@ -469,8 +474,11 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             ReportServiceClient client;
             if (TryGetReportServiceClient(out client))
             {
-                // The client is not disposed here either.
-                return Json(client.ReadGeneralSettings().ReportOpenType);
+                // The client is disposed here as well.
+                using (client)
+                {
+                    return Json(client.ReadGeneralSettings().ReportOpenType);
+                }
             }
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
@@ -485,9 +493,12 @@ namespace PririNor.Web.Areas.ReportsApp.Controllers
             ReportServiceClient client;
             if (TryGetReportServiceClient(out client))
             {
-                // The client is not disposed here either.
-                client.CancelReports(ids);
-                return new HttpStatusCodeResult(HttpStatusCode.OK);
+                // The client is disposed here as well.
+                using (client)
+                {
+                    client.CancelReports(ids);
+                    return new HttpStatusCodeResult(HttpStatusCode.OK);
+                }
             }
             return ActionError(StringResources.ErrorProcessingRequestMessage);
         }
