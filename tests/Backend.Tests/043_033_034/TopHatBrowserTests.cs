@@ -12,7 +12,9 @@ namespace Backend.Tests.BrowserTopHat
 {
     /// <summary>
     /// Runs against the PostgreSQL table of the ODBC data source tests (040).
+    /// The add-in host tests reload the same data source settings, so they do not run alongside.
     /// </summary>
+    [Collection("ActivationTokenManager")]
     public class TopHatBrowserTests : IDisposable
     {
         private readonly OdbcDataSourceTests mySource = new OdbcDataSourceTests();

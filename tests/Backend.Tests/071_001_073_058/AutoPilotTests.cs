@@ -19,6 +19,7 @@ namespace Backend.Tests.AutoPilot
     /// output, and, for a background run, tells the tray the outcome on the tray's status pipe: the
     /// command Id, the status and the error.
     /// </summary>
+    [Collection("ActivationTokenManager")]
     public class AutoPilotProgramTests
     {
         [Fact]
