@@ -122,7 +122,7 @@ namespace Telrirex.FastFinancials.Views
 
                 if (this.MouseHookId != IntPtr.Zero)
                 {
-                    UnhookWindowsHookEx(this.MouseHookId);
+                    WinApi.UnhookWindowsHookEx(this.MouseHookId);
                     this.MouseHookId = IntPtr.Zero;
                 }
 
@@ -554,9 +554,6 @@ namespace Telrirex.FastFinancials.Views
         private CancellationTokenSource CancellationTokenSource { get; set; }
 
         private object TokenLock { get; } = new object();
-
-        [DllImport("user32.dll", SetLastError = true)]
-        private static extern bool UnhookWindowsHookEx(IntPtr hhk);
         #endregion Fields
     }
 }

@@ -85,7 +85,7 @@ namespace PririNor.Engine
                         // Pivot sources on this sheet are widened so they still cover the data
                         // after the insertion.
                         ExcelRangeBase newSource = context.Replicator.Type == FunctionType.ColumnReplicator
-                            ? AddColumns(spcdSource, context.MappedColumn + context.Replicator.Region, spaceToInsert)
+                            ? EPPlusUtility.AddColumn(spcdSource, context.MappedColumn + context.Replicator.Region, spaceToInsert)
                             : EPPlusUtility.AddRow(spcdSource, context.MappedRow + context.Replicator.Region, spaceToInsert);
                         spcd.SetSourceRangeAddress(this.Worksheet, newSource.Address);
                     }
@@ -160,23 +160,6 @@ namespace PririNor.Engine
             // The returned value is the total growth caused by this replicator: its own last copy
             // offset plus the growth of its children.
             return innerExpansionShift + currentReplicatorResultOffsets.LastOrDefault();
-        }
-
-        private static ExcelRangeBase AddColumns(ExcelRangeBase range, int columnFrom, int columns)
-        {
-            int startColumn = range.Start.Column;
-            int endColumn = range.End.Column;
-            if (columnFrom <= startColumn)
-            {
-                startColumn += columns;
-                endColumn += columns;
-            }
-            else if (columnFrom <= endColumn)
-            {
-                endColumn += columns;
-            }
-
-            return range.Worksheet.Cells[range.Start.Row, startColumn, range.End.Row, endColumn];
         }
 
         private void ModifyExcelDrawingDataRange(RangeReplicationContext context, int newRegionSpace)

@@ -217,6 +217,25 @@ namespace PririNor.EPPlus
         }
 
         /// <summary>
+        /// The same for columns inserted at columnFrom.
+        /// </summary>
+        public static ExcelRangeBase AddColumn(ExcelRangeBase range, int columnFrom, int columns)
+        {
+            int startColumn = range.Start.Column, endColumn = range.End.Column;
+            if (columnFrom <= startColumn)
+            {
+                startColumn += columns;
+                endColumn += columns;
+            }
+            else if (columnFrom <= endColumn)
+            {
+                endColumn += columns;
+            }
+
+            return range.Worksheet.Cells[range.Start.Row, startColumn, range.End.Row, endColumn];
+        }
+
+        /// <summary>
         /// Resolves a defined name (sheet-level first, then workbook-level) to the cells it refers
         /// to.
         /// </summary>
