@@ -6,7 +6,7 @@ using Telrirex.Scheduler;
 namespace Telrirex.Scheduler.Elevation {
     /// <summary>
     /// Helper process that raises one scheduled task to highest privileges; takes exactly three
-    /// arguments: task id, encrypted machine name, encrypted client path.
+    /// arguments: task name, encrypted account, encrypted password.
     /// </summary>
     class Program {
         static void Main ( string [] args) {
@@ -14,18 +14,18 @@ namespace Telrirex.Scheduler.Elevation {
             const ulong decryptionKey = 4353992509381601693ul;
 
             if ( args.Length == expectedArgumentCount ) {
-                string taskId        = args [ 0];
-                string machineName   = args [ 1];
-                string clientAssPath = args [ 2];
+                string taskName      = args [ 0];
+                string account       = args [ 1];
+                string password      = args [ 2];
 
                 // Decryption runs outside the try, so a failure here is not shown through
                 // ErrorHandler.
-                machineName = machineName.Decrypt ( decryptionKey);
-                clientAssPath = clientAssPath.Decrypt ( decryptionKey);
+                account = account.Decrypt ( decryptionKey);
+                password = password.Decrypt ( decryptionKey);
 
                 // Failures are reported to the user rather than rethrown.
                 try {
-                    JetTaskScheduler.SetHighestPrivilegeLevel ( taskId, machineName, clientAssPath);
+                    JetTaskScheduler.SetHighestPrivilegeLevel ( taskName, account, password);
                 }
                 catch ( Exception e) {
                     ErrorHandler.ShowError ( e);
