@@ -213,9 +213,9 @@ namespace Telrirex.AutoPilot {
                         client.Write((int)statusType);
                         if (ex != null) client.Write(ex.Serialize());
                     }
-                } catch (Exception ex2) {
+                } catch (Exception pipeException) {
                     // Pipe failures are only logged, so they never replace the run's own result.
-                    Log(ex2);
+                    Log(pipeException);
                 }
             }
         }
