@@ -54,9 +54,9 @@ namespace SelviZa.Stelvio.Core.Configuration
 
             // Sources come before targets; both are handled through SettingsBase so each Export
             // override runs.
-            foreach (var obj in config.Sources.Concat<SettingsBase>(config.Targets))
+            foreach (var settings in config.Sources.Concat<SettingsBase>(config.Targets))
             {
-                obj.Export();
+                settings.Export();
             }
         }
 
@@ -73,13 +73,13 @@ namespace SelviZa.Stelvio.Core.Configuration
             var src2NewIds = new Dictionary<string, string>();
 
             // Generate ids for sources and store mapping
-            foreach (var obj in self.Config.Sources.Concat<SettingsBase>(self.Config.Targets))
+            foreach (var settings in self.Config.Sources.Concat<SettingsBase>(self.Config.Targets))
             {
                 var newId = SettingsBase.NewId();
                 // Keyed by the old id; if two settings share an id, the later one wins and tasks
                 // follow it.
-                src2NewIds[obj.Id] = newId;
-                obj.Id = newId;
+                src2NewIds[settings.Id] = newId;
+                settings.Id = newId;
             }
 
             // Generate ids for tasks and update their source/target id's

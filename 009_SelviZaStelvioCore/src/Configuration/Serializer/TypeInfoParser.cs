@@ -334,9 +334,9 @@ namespace SelviZa.Stelvio.Core.Configuration.Serializer
 
                 for (int index = 0; index < typeInfo.GenericTypeArguments.Count; index++)
                 {
-                    var t = currentType.GenericTypeArguments[index];
-                    var t2 = typeInfo.GenericTypeArguments[index];
-                    foreach (var tuple in ZipTypeAndTypeInfo(t, t2))
+                    var argumentType = currentType.GenericTypeArguments[index];
+                    var argumentTypeInfo = typeInfo.GenericTypeArguments[index];
+                    foreach (var tuple in ZipTypeAndTypeInfo(argumentType, argumentTypeInfo))
                     {
                         yield return tuple;
                     }
@@ -346,9 +346,9 @@ namespace SelviZa.Stelvio.Core.Configuration.Serializer
             var declaringSource = typeInfo.IsArray ? type.GetElementType() : type;
             if (declaringSource?.DeclaringType != null)
             {
-                foreach (var tuple2 in ZipTypeAndTypeInfo(declaringSource.DeclaringType, typeInfo.DeclaringType))
+                foreach (var tuple in ZipTypeAndTypeInfo(declaringSource.DeclaringType, typeInfo.DeclaringType))
                 {
-                    yield return tuple2;
+                    yield return tuple;
                 }
             }
             
