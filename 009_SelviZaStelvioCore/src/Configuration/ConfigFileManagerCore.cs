@@ -78,8 +78,7 @@ namespace SelviZa.Stelvio.Core.Configuration
         {
             var configsDir = _fileSystem.Path.Combine(baseDirectory, "configs");
             var configPath = _fileSystem.Path.Combine(configsDir, "config.json");
-            var configFile = _fileSystem.FileInfo.FromFileName(configPath);
-            return configFile;
+            return _fileSystem.FileInfo.FromFileName(configPath);
         }
     }
 }

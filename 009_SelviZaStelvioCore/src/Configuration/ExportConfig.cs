@@ -67,13 +67,11 @@ namespace SelviZa.Stelvio.Core.Configuration
         {
             // Sources and targets get new ids first, so the old-to-new map is complete before any
             // task is rewritten.
-            var self = this;
-
             // Hold the mappings from old source/target id's to their new id's. Keys = old id, Values = new id.
             var src2NewIds = new Dictionary<string, string>();
 
             // Generate ids for sources and store mapping
-            foreach (var settings in self.Config.Sources.Concat<SettingsBase>(self.Config.Targets))
+            foreach (var settings in Config.Sources.Concat<SettingsBase>(Config.Targets))
             {
                 var newId = SettingsBase.NewId();
                 // Keyed by the old id; if two settings share an id, the later one wins and tasks
@@ -83,7 +81,7 @@ namespace SelviZa.Stelvio.Core.Configuration
             }
 
             // Generate ids for tasks and update their source/target id's
-            foreach (var task in self.Tasks)
+            foreach (var task in Tasks)
             {
                 var newTaskId = ReplicationTask.NewId();
                 task.Id = newTaskId;

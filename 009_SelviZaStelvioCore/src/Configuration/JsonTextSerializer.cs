@@ -32,8 +32,7 @@ namespace SelviZa.Stelvio.Core.Configuration
 
                     // Read inside the writer's using block; JsonTextWriter writes through to the
                     // StringBuilder without an explicit flush here.
-                    var jsonString = sb.ToString();
-                    return jsonString;
+                    return sb.ToString();
                 }
             }
         }
@@ -46,9 +45,7 @@ namespace SelviZa.Stelvio.Core.Configuration
             {
                 using (JsonTextReader jr = new JsonTextReader(sr))
                 {
-                    var instance = serializer.Deserialize<T>(jr);
-
-                    return instance;
+                    return serializer.Deserialize<T>(jr);
                 }
             }
         }
@@ -93,14 +90,13 @@ namespace SelviZa.Stelvio.Core.Configuration
             // TypeNameHandling.All writes a type name for every object, and the binder turns it
             // into the data contract namespace and name instead of the CLR name. Property names
             // are written in snake_case, for example SourceId becomes source_id.
-            var serializer = new JsonSerializer
+            return new JsonSerializer
             {
                 Formatting = Formatting.Indented,
                 TypeNameHandling = TypeNameHandling.All,
                 ContractResolver = new DefaultContractResolver { NamingStrategy = new SnakeCaseNamingStrategy() },
                 SerializationBinder = new DataContractSerializationBinder()
             };
-            return serializer;        
         }
     }
 }

@@ -72,8 +72,7 @@ namespace SelviZa.Stelvio.Core.Extensions
             cancellationToken.ThrowIfCancellationRequested();
          }
 
-         Stream result = await readTask;
-         return result;
+         return await readTask;
       }
 
       /// <summary>
@@ -90,8 +89,7 @@ namespace SelviZa.Stelvio.Core.Extensions
             cancellationToken.ThrowIfCancellationRequested();
          }
 
-         string result = await readTask;
-         return result;
+         return await readTask;
       }
 
       /// <summary>

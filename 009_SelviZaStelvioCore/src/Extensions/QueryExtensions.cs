@@ -176,15 +176,13 @@ namespace SelviZa.Stelvio.Core.Extensions
 
       private static PrimaryKeyField CopyPrimaryKeyField(PrimaryKeyField field, string tableName, string fieldName)
       {
-         var newField = new PrimaryKeyField
+         return new PrimaryKeyField
          {
             FieldName = fieldName,
             KeySequence = field.KeySequence,
             Name = field.Name,
             TableName = tableName
          };
-
-         return newField;
       }
    }
 }

@@ -33,13 +33,11 @@ namespace SelviZa.Stelvio.Core.Extensions
          // name is changed to the target name.
          Field sourceField = sourceTable.GetFieldByName(queryField.SourceName);
 
-         var outputField = new Field(queryField.GetActualTargetName(), sourceField.DataType)
+         return new Field(queryField.GetActualTargetName(), sourceField.DataType)
          {
             Nullable = sourceField.Nullable,
             AdditionalProperties = sourceField.AdditionalProperties
          };
-
-         return outputField;
       }
    }
 }

@@ -53,8 +53,7 @@ namespace SelviZa.Stelvio.Core.IO
         {
             return _syncRunner.Run(async () =>
             {
-                var result = await ReadAsync(buffer, offset, count, CancellationToken.None);
-                return result;
+                return await ReadAsync(buffer, offset, count, CancellationToken.None);
             });
         }
 

@@ -33,8 +33,7 @@ namespace SelviZa.Stelvio.Core.IO
             var stream = await dataFile.GetStreamAsync(cancellationToken);
             // The caller owns the returned stream. Disposing it also disposes the underlying file
             // stream.
-            var gzipStream = new GZipStream(stream, CompressionMode.Decompress);
-            return gzipStream;
+            return new GZipStream(stream, CompressionMode.Decompress);
         }
 
         public Task<IEnumerable<string>> GetEntryFileNamesAsync(IDataFile dataFile, CancellationToken cancellationToken = default)

@@ -27,8 +27,7 @@ namespace SelviZa.Stelvio.Core.IO
             // in Path.Combine.
             var pathsCombined = new[] { _tempRootDirectory.FullName }.Concat(paths).ToArray();
             var fullPath = _fileSystem.Path.Combine(pathsCombined);
-            var tempDirectory = _fileSystem.DirectoryInfo.FromDirectoryName(fullPath);
-            return tempDirectory;
+            return _fileSystem.DirectoryInfo.FromDirectoryName(fullPath);
         }
     }
 }

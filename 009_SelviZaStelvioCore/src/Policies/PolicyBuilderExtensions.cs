@@ -24,13 +24,12 @@ namespace SelviZa.Stelvio.Core.Policies
             // A missing RetryCount becomes 0, so the policy does not retry. A missing WaitTime
             // becomes TimeSpan.Zero, so retries happen with no delay. The wait is the same for
             // every attempt.
-            var policy = policyBuilder.WaitAndRetryAsync
+            return policyBuilder.WaitAndRetryAsync
             (
                 settings.RetryCount.GetValueOrDefault(),
                 _ => settings.WaitTime.GetValueOrDefault(),
                 onRetry
             );
-            return policy;
         }
 
         /// <summary>
@@ -46,13 +45,12 @@ namespace SelviZa.Stelvio.Core.Policies
             // the retry.
             onRetry ??= (_, __, ___, ____) => Task.CompletedTask;
 
-            var policy = policyBuilder.WaitAndRetryAsync
+            return policyBuilder.WaitAndRetryAsync
             (
                 settings.RetryCount.GetValueOrDefault(),
                 _ => settings.WaitTime.GetValueOrDefault(),
                 onRetry
             );
-            return policy;
         }
     }
 }

@@ -79,8 +79,7 @@ public class SourceExceptionDecorator : IData
         {
             // The await must stay inside the try. Faults of the returned task surface only at the
             // await, so returning the task directly would let them escape unwrapped.
-            var result = await this._data.GetFieldCountAsync();
-            return result;
+            return await this._data.GetFieldCountAsync();
         }
         catch (Exception ex)
         {
@@ -106,8 +105,7 @@ public class SourceExceptionDecorator : IData
     {
         try
         {
-            var result = await this._data.GetFieldsAsync();
-            return result;
+            return await this._data.GetFieldsAsync();
         }
         catch (Exception ex)
         {
@@ -161,8 +159,7 @@ public class SourceExceptionDecorator : IData
         {
             // Cancellation is wrapped too, so a canceled read surfaces as SourceConnectorException
             // rather than OperationCanceledException.
-            var result = await this._data.ReadAsync(cancellationToken);
-            return result;
+            return await this._data.ReadAsync(cancellationToken);
         }
         catch (Exception ex)
         {

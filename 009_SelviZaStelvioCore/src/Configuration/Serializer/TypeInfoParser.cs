@@ -179,8 +179,7 @@ namespace SelviZa.Stelvio.Core.Configuration.Serializer
             var itemEnd = item.Index + item.Length - 1;
             var parentStart = parent.Index;
             var parentEnd = parent.Index + parent.Length - 1;
-            var valid = itemStart >= parentStart && itemEnd <= parentEnd;
-            return valid;
+            return itemStart >= parentStart && itemEnd <= parentEnd;
         }
 
         /// <summary>

@@ -32,8 +32,7 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 			// The inner provider is cleared first, then the store. Only the store's response is
 			// returned.
 			await _metadataProvider.ClearCacheAsync(cancellationToken);
-			var clearCacheResponse = await _cacheStore.ClearCacheAsync();
-			return clearCacheResponse;
+			return await _cacheStore.ClearCacheAsync();
 		}
 
 		/// <inheritdoc />

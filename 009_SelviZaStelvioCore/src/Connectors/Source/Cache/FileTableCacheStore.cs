@@ -149,8 +149,7 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 			// The table name is used as the file name unchanged: "Orders" becomes Orders.json in
 			// the cache directory.
 			var cacheFilePath = fileSystem.Path.Combine(_cacheDirectory.FullName, tableName + ".json");
-			var cacheFile = fileSystem.FileInfo.FromFileName(cacheFilePath);
-			return cacheFile;
+			return fileSystem.FileInfo.FromFileName(cacheFilePath);
 		}
 
 		private void OnException(Exception exception)

@@ -29,8 +29,7 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 			// "caches/7-Sales". Changing either points to a different directory, and older files
 			// are no longer found.
 			var cacheDirectory = GetCacheDirectory(_applicationPath, _fileSystem, settings.Id + "-" + settings.Name);
-			var cacheStore = new FileTableCacheStore(cacheDirectory, _serializer);
-			return cacheStore;
+			return new FileTableCacheStore(cacheDirectory, _serializer);
 		}
 
 		private static IDirectoryInfo GetCacheDirectory(IApplicationPath applicationPath, IFileSystem fileSystem, string id)
@@ -38,8 +37,7 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 			var cachesDirectoryPath = applicationPath.GetFolder(CACHES_DIRECTORY_NAME);
 			var cacheDirectoryPath = fileSystem.Path.Combine(cachesDirectoryPath, id);
 			// Only builds the path. The directory is created by the store on its first write.
-			var cacheDirectory = fileSystem.DirectoryInfo.FromDirectoryName(cacheDirectoryPath);
-			return cacheDirectory;
+			return fileSystem.DirectoryInfo.FromDirectoryName(cacheDirectoryPath);
 		}
 	}
 }

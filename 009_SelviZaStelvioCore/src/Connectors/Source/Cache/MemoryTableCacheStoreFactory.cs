@@ -10,8 +10,7 @@ namespace SelviZa.Stelvio.Core.Connectors.Source.Cache
 		/// </summary>
 		public ITableCacheStore Create(SettingsBase settings)
 		{
-			var tableCacheStore = new MemoryTableCacheStore();
-			return tableCacheStore;
+			return new MemoryTableCacheStore();
 		}
 	}
 }
