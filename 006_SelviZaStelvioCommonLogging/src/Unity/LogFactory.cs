@@ -75,9 +75,7 @@ namespace SelviZa.Stelvio.Common.Logging.Unity
             }
             // Both paths tag events with the same fixed source context.
             logger = logger.ForContext(DEFAULT_SOURCE_NAME);
-            var eventLogger = new SeriLogger(logger, logLevel);
-
-            return eventLogger;
+            return new SeriLogger(logger, logLevel);
         }
 
         private ILogger CreateSerilogLogger()
@@ -86,9 +84,7 @@ namespace SelviZa.Stelvio.Common.Logging.Unity
             var config = _configManagerFactory.Invoke(eventLogConfigFile).GetLoggerConfigFromFile();
             // The level switch is passed in so the minimum level can be changed at run time
             // without rebuilding the logger.
-            var logger = SeriLoggerFactory.ConfigureSerilog(new LoggerConfiguration(), config, _loggingLevelSwitch).CreateLogger();
-
-            return logger;
+            return SeriLoggerFactory.ConfigureSerilog(new LoggerConfiguration(), config, _loggingLevelSwitch).CreateLogger();
         }
     }
 }
