@@ -50,9 +50,7 @@ namespace SelviZa.Stelvio.Common.Services.Security
 
             // The certificate is built from the bytes and the password; a wrong password or a
             // malformed file makes this constructor throw a cryptographic exception.
-            var certificate = new X509Certificate2(byteCertificate, password);
-
-            return certificate;
+            return new X509Certificate2(byteCertificate, password);
         }
     }
 }
