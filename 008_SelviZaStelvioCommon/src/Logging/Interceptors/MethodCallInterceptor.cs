@@ -146,8 +146,7 @@ namespace SelviZa.Stelvio.Common.Logging.Interceptors
             // Looked up by name with NonPublic binding, so renaming or making
             // AsyncFunctionCallback public breaks this lookup.
             var genericMethod = GetType().GetMethod("AsyncFunctionCallback", BindingFlags.Instance | BindingFlags.NonPublic);
-            var typedMethod = genericMethod.MakeGenericMethod(new[] {typeArgument});
-            return typedMethod;
+            return genericMethod.MakeGenericMethod(new[] {typeArgument});
         }
 
         private IMethodReturn Synchronous(IMethodInvocation input, GetNextInterceptionBehaviorDelegate getNext)
