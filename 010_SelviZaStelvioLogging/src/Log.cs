@@ -168,10 +168,7 @@ namespace SelviZa.Stelvio.Logging
                 propertyValueContent[i++] = pair.Value;
             }
 
-            var finalMessageTemplate = messageTemplateContent.ToString();
-            var finalPropertyValueArray = propertyValueContent;
-
-            return (finalMessageTemplate, finalPropertyValueArray);
+            return (messageTemplateContent.ToString(), propertyValueContent);
         }
 
         private string GetEncryptedUserId()
