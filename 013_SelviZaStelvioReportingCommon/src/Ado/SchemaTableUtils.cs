@@ -50,8 +50,7 @@ namespace SelviZa.Stelvio.Reporting.Common.Ado
         {
             // Values are placed by position, so this argument order must match the column order in
             // CreateEmptySchemaTable: name, ordinal, size, type, allowDbNull, isUnique, isKey.
-            var row = schemaTable.Rows.Add(columnName, ordinal, columnSize, dataType, allowDbNull, isUnique, isKey);
-            return row;
+            return schemaTable.Rows.Add(columnName, ordinal, columnSize, dataType, allowDbNull, isUnique, isKey);
         }
 
         /// <summary>

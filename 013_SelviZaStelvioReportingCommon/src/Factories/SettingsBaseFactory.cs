@@ -50,9 +50,7 @@ namespace SelviZa.Stelvio.Reporting.Common.Factories
             var dataSourceSettings = _fileSystem.File.ReadAllText(pathToDataSourceSettings);
             // Whatever the serializer returns is passed straight back, including a null it might
             // give for empty content.
-            var settingsBase       = _serializer.Deserialize<SettingsBase>(dataSourceSettings);
-
-            return settingsBase;
+            return _serializer.Deserialize<SettingsBase>(dataSourceSettings);
         }
 
         private readonly IApplicationPath _applicationPath;
