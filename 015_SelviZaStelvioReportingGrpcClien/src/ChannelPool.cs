@@ -156,9 +156,8 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
 
             // The configured host is expanded for the DataAccess service before use; the same
             // expansion is used for the health check host.
-            var host = HostNameUtils.ExpandHostName(connectionStringBuilder.Host,
+            return HostNameUtils.ExpandHostName(connectionStringBuilder.Host,
                 HostServiceType.DataAccess);
-            return host;
         }
         private static int GetPort(CloudConnectorConnectionStringBuilder connectionStringBuilder)
         {

@@ -233,16 +233,14 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
             var errorsWrapper = new RpcExceptionWrapper(() => false, null);
             var rpcExceptionHandler = new RpcExceptionInterceptor(errorsWrapper);
             var dataAccessClient = new GrpcDataAccessClient(channel.Intercept(rpcExceptionHandler));
-            var dataAccess = new DataAccessClient(dataAccessClient);
-            return dataAccess;
+            return new DataAccessClient(dataAccessClient);
         }
         #endregion
         #region private methods
         private static IMapper CreateMapper()
         {
             // Mapping profiles are loaded from the assembly that holds ServiceNames.
-            var mapper = new MapperConfiguration(cfg => cfg.AddMaps(typeof(ServiceNames).Assembly)).CreateMapper();
-            return mapper;
+            return new MapperConfiguration(cfg => cfg.AddMaps(typeof(ServiceNames).Assembly)).CreateMapper();
         }
         private void CheckDisposed()
         {
@@ -254,8 +252,7 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
         private HealthClient CreateHealthCheckClient()
         {
             VerifyChannel("create Health Check client");
-            var healthClient = _healthCheckClientFactory(GetChannel());
-            return healthClient;
+            return _healthCheckClientFactory(GetChannel());
         }
         private ChannelBase GetChannel()
         {
@@ -272,8 +269,7 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
             // The metadata call uses a plain client without the exception interceptor added in
             // DataAccessClientFactory.
             var client = new GrpcDataAccessClient(GetChannel());
-            var databaseMetadata = await client.GetDatabaseMetadataAsync(new Google.Protobuf.WellKnownTypes.Empty());
-            return databaseMetadata;
+            return await client.GetDatabaseMetadataAsync(new Google.Protobuf.WellKnownTypes.Empty());
         }
         private void GetSchemaBuildMetaDataTable(ResultMetaData metaData, DataTable dataTable)
         {
