@@ -450,8 +450,7 @@ namespace GartaDex.Resources
                 {
                     // Only the text between the first and second "=" is used, so anything after a
                     // second "=" in the part is dropped.
-                    string[] values = tagPart.Split(TagValueOperator)[1].Split(TagValueSeparator);
-                    return values;
+                    return tagPart.Split(TagValueOperator)[1].Split(TagValueSeparator);
                 }
             }
 
