@@ -472,7 +472,7 @@ namespace GartaDex.Resources
         /// </summary>
         private static string GetCertificateErrorMessage(SslPolicyErrors sslPolicyErrors, X509Certificate2 certificate, System.Collections.Generic.IEnumerable<X509ChainStatus> chainStatus)
         {
-            StringBuilder str = new StringBuilder();
+            StringBuilder message = new StringBuilder();
 
             if (certificate != null)
             {
@@ -481,12 +481,12 @@ namespace GartaDex.Resources
                 // certificate can be neither expired nor not-yet-valid, so both lines may be left
                 // out.
                 if (DateTime.Now > certificate.NotAfter)
-                    str.Append(string.Format("{0}{1}", StringResources.CertificateExpiredMessage, Environment.NewLine));
+                    message.Append(string.Format("{0}{1}", StringResources.CertificateExpiredMessage, Environment.NewLine));
                 if (DateTime.Now < certificate.NotBefore)
-                    str.Append(string.Format("{0}{1}", StringResources.CertificateNotYetValidMessage, Environment.NewLine));
+                    message.Append(string.Format("{0}{1}", StringResources.CertificateNotYetValidMessage, Environment.NewLine));
             }
             else
-                str.Append(StringResources.RemoteDataServiceCertificateValidationExceptionMessage);
+                message.Append(StringResources.RemoteDataServiceCertificateValidationExceptionMessage);
 
             switch (sslPolicyErrors)
             {
@@ -496,34 +496,34 @@ namespace GartaDex.Resources
                 // label adds nothing past the date lines above.
                 case SslPolicyErrors.RemoteCertificateNotAvailable | SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors:
                     // The chain details are listed first, since they carry the most specific text.
-                    AppendChainErrors(str, chainStatus);
-                    AppendNameMismatchError(str);
-                    AppendNotFoundError(str);
+                    AppendChainErrors(message, chainStatus);
+                    AppendNameMismatchError(message);
+                    AppendNotFoundError(message);
                     break;
                 // This label is the same as the one above, minus the name mismatch.
                 case SslPolicyErrors.RemoteCertificateNotAvailable | SslPolicyErrors.RemoteCertificateChainErrors:
-                    AppendChainErrors(str, chainStatus);
-                    AppendNotFoundError(str);
+                    AppendChainErrors(message, chainStatus);
+                    AppendNotFoundError(message);
                     break;
                 // This label is the same as the first one, minus the missing-certificate case.
                 case SslPolicyErrors.RemoteCertificateNameMismatch | SslPolicyErrors.RemoteCertificateChainErrors:
-                    AppendChainErrors(str, chainStatus);
-                    AppendNameMismatchError(str);
+                    AppendChainErrors(message, chainStatus);
+                    AppendNameMismatchError(message);
                     break;
                 case SslPolicyErrors.RemoteCertificateNameMismatch:
-                    AppendNameMismatchError(str);
+                    AppendNameMismatchError(message);
                     break;
                 case SslPolicyErrors.RemoteCertificateChainErrors:
-                    AppendChainErrors(str, chainStatus);
+                    AppendChainErrors(message, chainStatus);
                     break;
                 case SslPolicyErrors.RemoteCertificateNotAvailable:
-                    AppendNotFoundError(str);
+                    AppendNotFoundError(message);
                     break;
             }
 
             // Each appended line ends with a newline, so the trailing one is trimmed off. When
             // nothing at all was appended, the result is an empty string.
-            return str.ToString().TrimEnd();
+            return message.ToString().TrimEnd();
         }
 
         /// <summary>

@@ -674,13 +674,13 @@ namespace GartaDex.Resources
 
             foreach (var tagEntry in englishResourceSet)
             {
-                var ID = (string)((DictionaryEntry)tagEntry).Key;
+                var key = (string)((DictionaryEntry)tagEntry).Key;
                 var name = (string)((DictionaryEntry)tagEntry).Value;
-                var tagResource = new TagResource(ID);
+                var tagResource = new TagResource(key);
 
                 foreach (var resourceCulture in resourceCultures)
                 {
-                    var localName = TagResources.ResourceManager.GetString(ID, resourceCulture);
+                    var localName = TagResources.ResourceManager.GetString(key, resourceCulture);
                     tagResource.LocalTags.Add(resourceCulture, localName);
                 }
 
