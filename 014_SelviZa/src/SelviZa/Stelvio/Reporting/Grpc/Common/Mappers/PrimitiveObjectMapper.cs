@@ -129,7 +129,7 @@ namespace SelviZa.Stelvio.Reporting.Grpc.Common.Mappers
         private static object GetObjectValue(string value, Func<string, object> convert)
         {
             return value == null
-                ? (object)DBNull.Value
+                ? DBNull.Value
                 : convert.Invoke(value);
         }
     }
