@@ -34,8 +34,7 @@ namespace SelviZa.Stelvio.Reporting.Grpc.Common.Converters
             }
 
             // GetOrAdd may run the factory more than once under contention; only one result is
-            // stored. A null from the inner converter is not cached-safe: ConcurrentDictionary
-            // rejects null values? No, it stores null, so a miss is remembered too.
+            // stored. A null from the inner converter is stored too, so a miss is remembered.
             return _resolvedTypes.GetOrAdd(sourceMember, typeAsString => _targetMapper.Convert(typeAsString, context));
         }
 
