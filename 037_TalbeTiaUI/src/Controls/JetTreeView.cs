@@ -165,13 +165,13 @@ namespace TalbeTia.UI.Controls
       if (index < 0)
         return;
       // 28.0 is used when the measured height is NaN.
-      double num = !double.IsNaN(TreeViewItemHeight) ? TreeViewItemHeight : 28.0;
+      double itemHeight = !double.IsNaN(TreeViewItemHeight) ? TreeViewItemHeight : 28.0;
       try
       {
         itemsHost.BringIndexIntoViewPublic(index);
         // This assumes every row has the measured height. For example, offsetIndex 3 and index 2
         // with a height of 28 give an offset of 140.
-        itemsHost.SetVerticalOffset((offsetIndex + index) * num);
+        itemsHost.SetVerticalOffset((offsetIndex + index) * itemHeight);
         if (!(FindTreeViewItem(item) is TreeViewItem treeViewItem))
           return;
         if (selectItem)
@@ -213,15 +213,15 @@ namespace TalbeTia.UI.Controls
 
     public void HighlightItem(object item)
     {
-      TreeViewItem treeViewItem1 = FindTreeViewItem(item);
+      TreeViewItem treeViewItem = FindTreeViewItem(item);
       // In Single mode only one highlight is kept. Duplicates are never added to HighlightedItems.
       if (SelectionMode == SelectionMode.Single)
         ClearHighlightedItems();
       if (!HighlightedItems.Contains(item))
         HighlightedItems.Add(item);
-      if (treeViewItem1 != null)
-        SetItemIsHighlighted(treeViewItem1, true);
-      treeViewItem1?.BringIntoView();
+      if (treeViewItem != null)
+        SetItemIsHighlighted(treeViewItem, true);
+      treeViewItem?.BringIntoView();
     }
 
     public void SelectHighlightedItem()
@@ -241,8 +241,8 @@ namespace TalbeTia.UI.Controls
 
     public void ClearFilter()
     {
-      foreach (TreeViewItem itemsRecursively in GetItemsRecursively(this))
-        itemsRecursively.Items.Filter = null;
+      foreach (TreeViewItem treeViewItem in GetItemsRecursively(this))
+        treeViewItem.Items.Filter = null;
       Items.Filter = null;
     }
 
@@ -333,12 +333,12 @@ namespace TalbeTia.UI.Controls
 
     private void ClearSelection(List<object> removedItems)
     {
-      foreach (TreeViewItem itemsRecursively in GetItemsRecursively(this).Where<TreeViewItem>(new Func<TreeViewItem, bool>(GetItemIsSelected)))
+      foreach (TreeViewItem treeViewItem in GetItemsRecursively(this).Where<TreeViewItem>(new Func<TreeViewItem, bool>(GetItemIsSelected)))
       {
         // Only items with a realized container are reported as removed. SelectedItems is still
         // cleared entirely.
-        removedItems.Add(itemsRecursively.DataContext);
-        SetItemIsSelected(itemsRecursively, false);
+        removedItems.Add(treeViewItem.DataContext);
+        SetItemIsSelected(treeViewItem, false);
       }
       SelectedItems.Clear();
     }
@@ -378,9 +378,9 @@ namespace TalbeTia.UI.Controls
           int index = itemsRecursively.IndexOf(item);
           if (index >= 0)
           {
-            int num = index + ((key == Key.Up) ? -1 : 1);
-            if (num >= 0 && num < itemsRecursively.Count)
-              return itemsRecursively[num];
+            int relativeIndex = index + ((key == Key.Up) ? -1 : 1);
+            if (relativeIndex >= 0 && relativeIndex < itemsRecursively.Count)
+              return itemsRecursively[relativeIndex];
           }
           return item;
       }
@@ -431,34 +431,34 @@ namespace TalbeTia.UI.Controls
       }
       else
       {
-        bool flag = false;
+        bool inRange = false;
         ClearSelection(removedItems);
         foreach (object filteredItem in GetFilteredItems())
         {
-          TreeViewItem treeViewItem1 = FindTreeViewItem(filteredItem);
+          TreeViewItem filteredTreeViewItem = FindTreeViewItem(filteredItem);
           // An endpoint flips the in-range flag, so items from the first endpoint met to the
           // second, both included, are selected in GetFilteredItems order. With order A,B,C,D,E,
           // anchor B and target D, B, C and D are selected.
           if (filteredItem == treeViewItem.DataContext || filteredItem == AnchorItem.DataContext)
           {
-            flag = !flag;
+            inRange = !inRange;
             if (!SelectedItems.Contains(filteredItem))
               SelectedItems.Add(filteredItem);
-            if (treeViewItem1 != null)
-              SelectItem(treeViewItem1, addedItems);
+            if (filteredTreeViewItem != null)
+              SelectItem(filteredTreeViewItem, addedItems);
             else
               addedItems.Add(filteredItem);
           }
-          else if (flag)
+          else if (inRange)
           {
-            if (treeViewItem1 == null)
+            if (filteredTreeViewItem == null)
             {
               if (!SelectedItems.Contains(filteredItem))
                 SelectedItems.Add(filteredItem);
               addedItems.Add(filteredItem);
             }
             else
-              SelectItem(treeViewItem1, addedItems);
+              SelectItem(filteredTreeViewItem, addedItems);
           }
         }
       }
@@ -466,7 +466,7 @@ namespace TalbeTia.UI.Controls
 
     private void SelectHighlightedItems(List<object> removedItems, List<object> addedItems)
     {
-      bool flag = false;
+      bool anyUnselected = false;
       // If any highlighted item is unselected, Space selects all of them. Only when every one is
       // already selected does Space unselect them all. For example, highlights {A selected, B not}
       // selects both, and {A, B both selected} unselects both.
@@ -474,14 +474,14 @@ namespace TalbeTia.UI.Controls
       {
         if (!SelectedItems.Contains(highlightedItem))
         {
-          flag = true;
+          anyUnselected = true;
           break;
         }
       }
       foreach (object highlightedItem in (IEnumerable)HighlightedItems)
       {
         TreeViewItem treeViewItem = FindTreeViewItem(highlightedItem);
-        if (flag)
+        if (anyUnselected)
         {
           // Items without a realized container still join SelectedItems and addedItems, so
           // selection covers nested or virtualized data.
@@ -515,21 +515,21 @@ namespace TalbeTia.UI.Controls
       }
       else
       {
-        bool flag = false;
+        bool inRange = false;
         ClearHighlightedItems();
         foreach (object filteredItem in GetFilteredItems())
         {
-          TreeViewItem treeViewItem1 = FindTreeViewItem(filteredItem);
+          TreeViewItem filteredTreeViewItem = FindTreeViewItem(filteredItem);
           if (filteredItem == treeViewItem.DataContext || filteredItem == AnchorItem.DataContext)
           {
-            flag = !flag;
-            SetItemIsHighlighted(treeViewItem1, true);
+            inRange = !inRange;
+            SetItemIsHighlighted(filteredTreeViewItem, true);
             HighlightedItems.Add(filteredItem);
           }
-          else if (flag)
+          else if (inRange)
           {
-            if (treeViewItem1 != null)
-              SetItemIsHighlighted(treeViewItem1, true);
+            if (filteredTreeViewItem != null)
+              SetItemIsHighlighted(filteredTreeViewItem, true);
             HighlightedItems.Add(filteredItem);
           }
         }
@@ -583,8 +583,8 @@ namespace TalbeTia.UI.Controls
     private void ClearHighlightedItems()
     {
       HighlightedItems.Clear();
-      foreach (TreeViewItem itemsRecursively in GetItemsRecursively(this))
-        SetItemIsHighlighted(itemsRecursively, false);
+      foreach (TreeViewItem treeViewItem in GetItemsRecursively(this))
+        SetItemIsHighlighted(treeViewItem, false);
     }
 
     private VirtualizingStackPanel FindItemsHost(ItemsControl itemsControl)
@@ -623,15 +623,15 @@ namespace TalbeTia.UI.Controls
     private int FindItemIndexInChildren(object itemToFind, object itemToSearch)
     {
       IEnumerable<object> subItems = GetSubItems(itemToSearch);
-      int num = 0;
-      foreach (object itemToSearch1 in subItems)
+      int position = 0;
+      foreach (object subItem in subItems)
       {
-        ++num;
-        if (itemToSearch1 == itemToFind)
-          return num;
-        int childrenRecursive = FindItemIndexInChildren(itemToFind, itemToSearch1);
+        ++position;
+        if (subItem == itemToFind)
+          return position;
+        int childrenRecursive = FindItemIndexInChildren(itemToFind, subItem);
         if (childrenRecursive >= 0)
-          return num + childrenRecursive;
+          return position + childrenRecursive;
       }
       return -1;
     }
@@ -647,13 +647,13 @@ namespace TalbeTia.UI.Controls
 
     private int GetItemIndex(object item, out int verticalOffsetIndex)
     {
-      int itemIndex1 = Items.IndexOf(item);
+      int itemIndex = Items.IndexOf(item);
       verticalOffsetIndex = 0;
       // For a nested item the index stays 0, and verticalOffsetIndex is set from the first root
       // whose subtree contains it.
-      if (itemIndex1 < 0 && DisplayExpanders)
+      if (itemIndex < 0 && DisplayExpanders)
       {
-        itemIndex1 = 0;
+        itemIndex = 0;
         foreach (object itemToSearch in (IEnumerable) Items)
         {
           verticalOffsetIndex = FindItemIndexInChildren(item, itemToSearch);
@@ -661,7 +661,7 @@ namespace TalbeTia.UI.Controls
             break;
         }
       }
-      return itemIndex1;
+      return itemIndex;
     }
 
     private void HighlightAll()
@@ -847,9 +847,9 @@ namespace TalbeTia.UI.Controls
       // whether or not a match was found.
       if (sender is DispatcherTimer dispatcherTimer)
         dispatcherTimer.Stop();
-      object obj = FindItemMatchingJumpToFilter(JumpToFilter.ToString());
-      if (obj != null)
-        ScrollIntoView(obj, true);
+      object matchingItem = FindItemMatchingJumpToFilter(JumpToFilter.ToString());
+      if (matchingItem != null)
+        ScrollIntoView(matchingItem, true);
       JumpToFilter.Clear();
     }
 
@@ -918,17 +918,17 @@ namespace TalbeTia.UI.Controls
     {
       if (ItemContainerGenerator.Status != GeneratorStatus.ContainersGenerated)
         return;
-      bool flag = true;
-      foreach (TreeViewItem itemsRecursively in GetItemsRecursively(this))
+      bool isFirst = true;
+      foreach (TreeViewItem treeViewItem in GetItemsRecursively(this))
       {
-        if (flag)
+        if (isFirst)
         {
           // Row height is taken from the first realized container and used by ScrollIntoView.
-          TreeViewItemHeight = itemsRecursively.ActualHeight;
-          flag = false;
+          TreeViewItemHeight = treeViewItem.ActualHeight;
+          isFirst = false;
         }
-        itemsRecursively.RequestBringIntoView += new RequestBringIntoViewEventHandler(TreeViewItem_RequestBringIntoView);
-        itemsRecursively.Loaded += new RoutedEventHandler(Item_Loaded);
+        treeViewItem.RequestBringIntoView += new RequestBringIntoViewEventHandler(TreeViewItem_RequestBringIntoView);
+        treeViewItem.Loaded += new RoutedEventHandler(Item_Loaded);
       }
     }
 
