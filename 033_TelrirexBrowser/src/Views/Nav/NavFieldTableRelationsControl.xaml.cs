@@ -27,19 +27,19 @@ namespace Telrirex.Browser.Views.Nav
         {
             InitializeComponent();
 
-            var col1 = new DataGridTextColumn();
-            col1.Header = StringResources.RelatedTableCaption;
-            col1.Binding = new Binding("RelatedTable");
+            var relatedTableColumn = new DataGridTextColumn();
+            relatedTableColumn.Header = StringResources.RelatedTableCaption;
+            relatedTableColumn.Binding = new Binding("RelatedTable");
             // Both columns use star width 1, so each takes half the grid width.
-            col1.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+            relatedTableColumn.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
 
-            var col2 = new DataGridTextColumn();
-            col2.Header = StringResources.RelatedFieldCaption;
-            col2.Binding = new Binding("RelatedField");
-            col2.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
+            var relatedFieldColumn = new DataGridTextColumn();
+            relatedFieldColumn.Header = StringResources.RelatedFieldCaption;
+            relatedFieldColumn.Binding = new Binding("RelatedField");
+            relatedFieldColumn.Width = new DataGridLength(1, DataGridLengthUnitType.Star);
 
-            TableRelationsDataGrid.Columns.Add(col1);
-            TableRelationsDataGrid.Columns.Add(col2);
+            TableRelationsDataGrid.Columns.Add(relatedTableColumn);
+            TableRelationsDataGrid.Columns.Add(relatedFieldColumn);
         }
 
         /// <summary>

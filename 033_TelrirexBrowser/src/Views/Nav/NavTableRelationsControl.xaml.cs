@@ -39,24 +39,24 @@ namespace Telrirex.Browser.Views.Nav
 		{
 			InitializeComponent();
 
-			System.Windows.Controls.DataGridTextColumn column1 = new System.Windows.Controls.DataGridTextColumn();
-			column1.Header = StringResources.RelatedTableCaption;
-			column1.Binding = new System.Windows.Data.Binding("RelatedTable");
-			column1.Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Star);
+			System.Windows.Controls.DataGridTextColumn relatedTableColumn = new System.Windows.Controls.DataGridTextColumn();
+			relatedTableColumn.Header = StringResources.RelatedTableCaption;
+			relatedTableColumn.Binding = new System.Windows.Data.Binding("RelatedTable");
+			relatedTableColumn.Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Star);
 
-			System.Windows.Controls.DataGridTextColumn column2 = new System.Windows.Controls.DataGridTextColumn();
-			column2.Header = StringResources.FieldCaption;
-			column2.Binding = new System.Windows.Data.Binding("Field");
-			column2.Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Star);
+			System.Windows.Controls.DataGridTextColumn fieldColumn = new System.Windows.Controls.DataGridTextColumn();
+			fieldColumn.Header = StringResources.FieldCaption;
+			fieldColumn.Binding = new System.Windows.Data.Binding("Field");
+			fieldColumn.Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Star);
 
-			System.Windows.Controls.DataGridTextColumn column3 = new System.Windows.Controls.DataGridTextColumn();
-			column3.Header = StringResources.RelatedFieldCaption;
-			column3.Binding = new System.Windows.Data.Binding("RelatedField");
-			column3.Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Star);
+			System.Windows.Controls.DataGridTextColumn relatedFieldColumn = new System.Windows.Controls.DataGridTextColumn();
+			relatedFieldColumn.Header = StringResources.RelatedFieldCaption;
+			relatedFieldColumn.Binding = new System.Windows.Data.Binding("RelatedField");
+			relatedFieldColumn.Width = new System.Windows.Controls.DataGridLength(1, System.Windows.Controls.DataGridLengthUnitType.Star);
 
-			this.TableRelationsDataGrid.Columns.Add(column1);
-			this.TableRelationsDataGrid.Columns.Add(column2);
-			this.TableRelationsDataGrid.Columns.Add(column3);
+			this.TableRelationsDataGrid.Columns.Add(relatedTableColumn);
+			this.TableRelationsDataGrid.Columns.Add(fieldColumn);
+			this.TableRelationsDataGrid.Columns.Add(relatedFieldColumn);
 		}
 
 		#endregion Constructor
