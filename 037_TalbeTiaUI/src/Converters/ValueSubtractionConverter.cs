@@ -21,9 +21,9 @@ internal class ValueSubtractionConverter : IValueConverter
                 var subtrahend = System.Convert.ToDouble(parameter);
                 if (subtrahend > 0)
                 {
-                    var value2 = number - subtrahend;
+                    var difference = number - subtrahend;
                     // Clamped at zero, e.g. 100 with parameter 8 gives 92, while 5 with 8 gives 0.
-                    return value2 > 0 ? (object) value2 : 0d;
+                    return difference > 0 ? (object) difference : 0d;
                 }
 
                 return number;
