@@ -133,9 +133,7 @@ namespace TalbeTia.UI.Controls {
 			{
 				// Every list item must be a string or the cast throws.
 				var items = listView.Items.Cast<string>();
-				var match = items.Where(item => item.ToUpper() == FilterValue.ToUpper()).FirstOrDefault();
-
-				return match;
+				return items.Where(item => item.ToUpper() == FilterValue.ToUpper()).FirstOrDefault();
 			}
 			else
 			{

@@ -298,7 +298,7 @@ namespace TalbeTia.UI.Controls
       SelectItem(item, addedItems);
       // A re-selected item is taken out of removedItems, so it is not reported as both removed and
       // added.
-      addedItems.ForEach((Action<object>) (i => removedItems.Remove(i)));
+      addedItems.ForEach(i => removedItems.Remove(i));
       // The anchor is where a later Shift range starts.
       AnchorItem = item as TreeViewItem;
       SetItemIsHighlighted(AnchorItem, true);
@@ -411,7 +411,7 @@ namespace TalbeTia.UI.Controls
     /// <summary>
     /// Matching uses reference equality on the data item. Each call walks every realized container.
     /// </summary>
-    private TreeViewItem FindTreeViewItem(object dataContext) => GetItemsRecursively(this).FirstOrDefault<TreeViewItem>((Func<TreeViewItem, bool>) (i => i.DataContext == dataContext));
+    private TreeViewItem FindTreeViewItem(object dataContext) => GetItemsRecursively(this).FirstOrDefault<TreeViewItem>(i => i.DataContext == dataContext);
 
     private int FindTreeViewItemIndex(TreeViewItem item) => item == null ? -1 : GetItemsRecursively(this).IndexOf(item);
 
@@ -470,7 +470,7 @@ namespace TalbeTia.UI.Controls
       // If any highlighted item is unselected, Space selects all of them. Only when every one is
       // already selected does Space unselect them all. For example, highlights {A selected, B not}
       // selects both, and {A, B both selected} unselects both.
-      foreach (object highlightedItem in (IEnumerable)HighlightedItems)
+      foreach (object highlightedItem in HighlightedItems)
       {
         if (!SelectedItems.Contains(highlightedItem))
         {
@@ -478,7 +478,7 @@ namespace TalbeTia.UI.Controls
           break;
         }
       }
-      foreach (object highlightedItem in (IEnumerable)HighlightedItems)
+      foreach (object highlightedItem in HighlightedItems)
       {
         TreeViewItem treeViewItem = FindTreeViewItem(highlightedItem);
         if (anyUnselected)
@@ -679,7 +679,7 @@ namespace TalbeTia.UI.Controls
 
     private void TreeViewItem_MouseLeftButtonDown(object sender, RoutedEventArgs args)
     {
-      ModifierPressed = Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Control) || Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Shift);
+      ModifierPressed = Keyboard.Modifiers.HasFlag(ModifierKeys.Control) || Keyboard.Modifiers.HasFlag(ModifierKeys.Shift);
       // A click counts only when it lands inside a TreeViewItem. Clicks on empty tree space are
       // ignored.
       if (!(GetParent(args.OriginalSource as DependencyObject) is TreeViewItem parent))
@@ -699,7 +699,7 @@ namespace TalbeTia.UI.Controls
           break;
         case SelectionMode.Multiple:
         case SelectionMode.Extended:
-          if (Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Shift))
+          if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
           {
             // In checkbox mode, clicks and arrow keys change only highlighting. Selection changes
             // with Space or Return, but SelectionChanged is still raised, with empty lists.
@@ -709,7 +709,7 @@ namespace TalbeTia.UI.Controls
               SelectMultipleItemsContinuously(parent, removedItems, addedItems);
             break;
           }
-          if (Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Control))
+          if (Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
           {
             if (DisplayCheckBoxes)
             {
@@ -751,7 +751,7 @@ namespace TalbeTia.UI.Controls
 
     private void TreeViewItem_PreviewKeyDown(object sender, KeyEventArgs e)
     {
-      ModifierPressed = Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Control) || Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Shift);
+      ModifierPressed = Keyboard.Modifiers.HasFlag(ModifierKeys.Control) || Keyboard.Modifiers.HasFlag(ModifierKeys.Shift);
       List<object> outAddedItems = new List<object>();
       List<object> removedItems = new List<object>();
       if (!(e.OriginalSource is TreeViewItem originalSource))
@@ -764,7 +764,7 @@ namespace TalbeTia.UI.Controls
         SelectHighlightedItems(removedItems, outAddedItems);
         RaiseEvent(new SelectionChangedEventArgs(SelectionChangedEvent, removedItems, outAddedItems));
       }
-      else if (SelectionMode != SelectionMode.Single && e.Key == Key.A && Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Control))
+      else if (SelectionMode != SelectionMode.Single && e.Key == Key.A && Keyboard.Modifiers.HasFlag(ModifierKeys.Control))
       {
         if (DisplayCheckBoxes)
           HighlightAll();
@@ -780,7 +780,7 @@ namespace TalbeTia.UI.Controls
           return;
         if (DisplayCheckBoxes)
         {
-          if (Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Shift))
+          if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
           {
             HighlightMultipleItemsContinously(treeViewItem);
           }
@@ -803,7 +803,7 @@ namespace TalbeTia.UI.Controls
               break;
             case SelectionMode.Multiple:
             case SelectionMode.Extended:
-              if (Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Shift))
+              if (Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
               {
                 SelectMultipleItemsContinuously(treeViewItem, removedItems, outAddedItems);
                 break;
@@ -816,7 +816,7 @@ namespace TalbeTia.UI.Controls
       }
       else if (e.Key == Key.Tab)
       {
-        TraversalRequest request = Keyboard.Modifiers.HasFlag((Enum) ModifierKeys.Shift) ? new TraversalRequest(FocusNavigationDirection.Previous) : new TraversalRequest(FocusNavigationDirection.Right);
+        TraversalRequest request = Keyboard.Modifiers.HasFlag(ModifierKeys.Shift) ? new TraversalRequest(FocusNavigationDirection.Previous) : new TraversalRequest(FocusNavigationDirection.Right);
         originalSource.MoveFocus(request);
       }
       else

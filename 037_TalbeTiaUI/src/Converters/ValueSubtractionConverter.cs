@@ -23,7 +23,7 @@ internal class ValueSubtractionConverter : IValueConverter
                 {
                     var difference = number - subtrahend;
                     // Clamped at zero, e.g. 100 with parameter 8 gives 92, while 5 with 8 gives 0.
-                    return difference > 0 ? (object) difference : 0d;
+                    return difference > 0 ? difference : 0d;
                 }
 
                 return number;
