@@ -1,4 +1,4 @@
-// Built here from 034 (linked in Jet.Browser.csproj), which references this assembly.
+// Built here from Telrirex.Browser.TopHat (linked in Jet.Browser.csproj), which references this assembly.
 global using ActionTypeViewModel = Telrirex.Browser.TopHat.ViewModels.ActionTypeViewModel;
 // Jet* and Telrirex* names of one thing: the callers' name points at the class that exists.
 global using ITelrirexDataSource = Telrirex.Data.IJetDataSource;
@@ -6,6 +6,6 @@ global using TelrirexDataSourceSettings = Telrirex.Framework.JetDataSourceSettin
 global using TelrirexHelpManager = Telrirex.Framework.JetHelpManager;
 global using TelrirexHelpTopics = Telrirex.Framework.JetHelpTopics;
 global using ErrorHandler = TalbeTia.ErrorHandler;
-// The commands of the drilldown and help buttons are the plain command of GartaDex (066).
+// The commands of the drilldown and help buttons are the plain command of GartaDex.
 global using DrilldownCommand = GartaDex.Command;
 global using HelpCommand = GartaDex.Command;
