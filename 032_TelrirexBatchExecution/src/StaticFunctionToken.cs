@@ -168,8 +168,7 @@ namespace Telrirex.BatchExecution
             {
                 if (argument.StartReference.Name != null)
                 {
-                    var resolvedName = StaticBatchExecutionContext.Current.TryGetNameValue(argument.StartReference.Name, functionCell, out value);
-                    return resolvedName;
+                    return StaticBatchExecutionContext.Current.TryGetNameValue(argument.StartReference.Name, functionCell, out value);
                 }
                 else if (argument.EndReference == null || argument.EndReference.Equals(argument.StartReference))
                 {
@@ -706,8 +705,7 @@ namespace Telrirex.BatchExecution
             }
 
             argument = new FunctionArgument(new ArgumentReference(token.Value, CellKey.Create(functionSheetName, 1, 1)), null);
-            var nameExists = StaticBatchExecutionContext.Current.NameExists(token.Value, functionSheetName);
-            return nameExists;
+            return StaticBatchExecutionContext.Current.NameExists(token.Value, functionSheetName);
         }
 
         /// <summary>
