@@ -410,8 +410,8 @@ namespace Telrirex.BatchExecution
 			if (!RelativeNameOffsets.TryGetValue(localName, out offsets) && !RelativeNameOffsets.TryGetValue(name, out offsets)) return false;
 
 			CellKey cellKey;
-			// RangeRelative keeps the stored row and shifts only the column. For example, a stored
-			// column offset of 2 used from column 4 gives column 6. AbsoluteRow shifts only the
+			// RowAbsolute keeps the stored row and shifts only the column. For example, a stored
+			// column offset of 2 used from column 4 gives column 6. ColumnAbsolute shifts only the
 			// row, and the remaining modes shift both.
 			if (offsets.Item1 == AddressMode.RowAbsolute)
 			{
@@ -772,7 +772,7 @@ namespace Telrirex.BatchExecution
 										{
 											if (name.AddressMode == AddressMode.RowAbsolute)
 											{
-												// RangeRelative stores the absolute row and the
+												// RowAbsolute stores the absolute row and the
 												// column distance from the replication cell.
 												myRelativeNameOffsets.Add(key,
 													new Tuple<AddressMode, string, int, int>(mode, sheetName, nameRange.Row,
@@ -780,7 +780,7 @@ namespace Telrirex.BatchExecution
 											}
 											else if (name.AddressMode == AddressMode.ColumnAbsolute)
 											{
-												// AbsoluteRow stores the row distance and the
+												// ColumnAbsolute stores the row distance and the
 												// absolute column.
 												myRelativeNameOffsets.Add(key,
 													new Tuple<AddressMode, string, int, int>(mode, sheetName, nameRange.Row - replicationRange.Row,
