@@ -47,20 +47,20 @@ namespace Telrirex.BatchExecution
         /// </summary>
         public int Compare(CellKey x, CellKey y)
         {
-            int val = System.StringComparer.CurrentCultureIgnoreCase.Compare(x.SheetName, y.SheetName);
-            if (val != 0)
-                return val;
+            int comparison = System.StringComparer.CurrentCultureIgnoreCase.Compare(x.SheetName, y.SheetName);
+            if (comparison != 0)
+                return comparison;
             if (ByColumn)
             {
                 // Subtracting cannot overflow because rows and columns are bounded by the limits
                 // in CellKey.Create.
-                val = x.Column - y.Column;
-                return val != 0 ? val : x.Row - y.Row;
+                comparison = x.Column - y.Column;
+                return comparison != 0 ? comparison : x.Row - y.Row;
             }
             else
             {
-                val = x.Row - y.Row;
-                return val != 0 ? val : x.Column - y.Column;
+                comparison = x.Row - y.Row;
+                return comparison != 0 ? comparison : x.Column - y.Column;
             }
         }
 

@@ -641,11 +641,11 @@ namespace Telrirex.BatchExecution
 					return true;
 				}
 
-				object temp;
+				object nameValue;
 				// A range token that does not parse as an address is tried as a defined name.
-				if (TryGetNameValue(token.Value, key, out temp))
+				if (TryGetNameValue(token.Value, key, out nameValue))
 				{
-					value = Convert.ToString(temp);
+					value = Convert.ToString(nameValue);
 					return true;
 				}
 			}

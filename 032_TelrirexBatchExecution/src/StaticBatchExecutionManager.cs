@@ -172,10 +172,10 @@ namespace Telrirex.BatchExecution
                     {
                         for (int column = 1; column <= formulas.GetLength(1); column++)
                         {
-                            string str = Convert.ToString(formulas[row, column]);
-                            if (!string.IsNullOrEmpty(str) && !str.StartsWith("'"))
+                            string cellValue = Convert.ToString(formulas[row, column]);
+                            if (!string.IsNullOrEmpty(cellValue) && !cellValue.StartsWith("'"))
                             {
-                                formulas[row, column] = "'" + str;
+                                formulas[row, column] = "'" + cellValue;
                             }
                         }
                     }
