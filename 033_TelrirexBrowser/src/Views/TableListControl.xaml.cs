@@ -213,15 +213,15 @@ namespace Telrirex.Browser.Views
         private void DoTableDragDrop(DependencyObject source)
         {
             var ds = JetDataSourceSettings.DataSources[DraggedTable.DataSourceName];
-            string dsArg = string.Empty;
-            string cArg = DraggedTable.CompanyName;
+            string dataSourceArgument = string.Empty;
+            string companyArgument = DraggedTable.CompanyName;
             var action = Action.Action;
 
             if (ds.Name != JetDataSourceSettings.DataSources.Default.Name)
-                dsArg = DraggedTable.DataSourceName;
+                dataSourceArgument = DraggedTable.DataSourceName;
 
-            if (cArg == JetDataSourceSettings.DataSources[ds.Name].DefaultCompany)
-                cArg = string.Empty;
+            if (companyArgument == JetDataSourceSettings.DataSources[ds.Name].DefaultCompany)
+                companyArgument = string.Empty;
 
             try
             {
@@ -242,11 +242,11 @@ namespace Telrirex.Browser.Views
                             // Only data sources that support companies get the company argument.
                             if (ds.SupportsCompanies)
                             {
-                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Default, DraggedTable.DropCaption, null, dsArg, cArg, null);
+                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Default, DraggedTable.DropCaption, null, dataSourceArgument, companyArgument, null);
                             }
                             else
                             {
-                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Default, DraggedTable.DropCaption, null, dsArg, null);
+                                dragStr = DropStringBuilder.Build(action, DropResultTypes.Default, DraggedTable.DropCaption, null, dataSourceArgument, null);
                             }
                             DragDrop.DoDragDrop(source, dragStr, DragDropEffects.Move);
                         }
