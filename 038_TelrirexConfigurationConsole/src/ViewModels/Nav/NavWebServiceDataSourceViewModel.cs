@@ -229,39 +229,39 @@ namespace Telrirex.Configuration.Console.ViewModels.Nav
             JetLogger.Instance.Log((Func<object>)null);
 
             // The fresh object only supplies the scopes. Its values are never copied back.
-            var temp = new NavWebServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceInfo.Type, IsShared, false));
-            UpdateScopes(temp);
+            var defaults = new NavWebServiceDataSourceInfo(new DataSourceSettings(Name, DataSourceInfo.Type, IsShared, false));
+            UpdateScopes(defaults);
             
-            NavWebServiceDataSource.PageSizeV2.Scope = temp.PageSizeV2.Scope;
-            NavWebServiceDataSource.MaxMessageSize.Scope = temp.MaxMessageSize.Scope;
-            NavWebServiceDataSource.WebServiceCodeunit.Scope = temp.WebServiceCodeunit.Scope;
-            NavWebServiceDataSource.TenantId.Scope = temp.TenantId.Scope;
-            NavWebServiceDataSource.AuthenticationType.Scope = temp.AuthenticationType.Scope;
+            NavWebServiceDataSource.PageSizeV2.Scope = defaults.PageSizeV2.Scope;
+            NavWebServiceDataSource.MaxMessageSize.Scope = defaults.MaxMessageSize.Scope;
+            NavWebServiceDataSource.WebServiceCodeunit.Scope = defaults.WebServiceCodeunit.Scope;
+            NavWebServiceDataSource.TenantId.Scope = defaults.TenantId.Scope;
+            NavWebServiceDataSource.AuthenticationType.Scope = defaults.AuthenticationType.Scope;
             // User ID and password scopes apply only to sign-in types that use a stored
             // credential. Windows and Office 365 are excluded.
             if (NavWebServiceDataSource.AuthenticationType.Value != NavWebServiceAuthenticationType.Windows && NavWebServiceDataSource.AuthenticationType.Value != NavWebServiceAuthenticationType.Office365)
             {
-                NavWebServiceDataSource.UserId.Scope = temp.UserId.Scope;
-                NavWebServiceDataSource.Password.Scope = temp.Password.Scope;
+                NavWebServiceDataSource.UserId.Scope = defaults.UserId.Scope;
+                NavWebServiceDataSource.Password.Scope = defaults.Password.Scope;
                 // The password is cleared once its scope has been reset, so the user has to enter
                 // it again.
                 Password = string.Empty.ConvertToSecureString();
                 // The domain is part of the credential only for user name sign-in.
                 if (NavWebServiceDataSource.AuthenticationType.Value == NavWebServiceAuthenticationType.UserName)
                 {
-                    NavWebServiceDataSource.Domain.Scope = temp.Domain.Scope;
+                    NavWebServiceDataSource.Domain.Scope = defaults.Domain.Scope;
                 }
             }
             else if (NavWebServiceDataSource.AuthenticationType.Value == NavWebServiceAuthenticationType.Office365)
             {
-                NavWebServiceDataSource.Office365AzureActiveDirectoryTenantId.Scope = temp.Office365AzureActiveDirectoryTenantId.Scope;
-                NavWebServiceDataSource.Office365ClientApplicationId.Scope = temp.Office365ClientApplicationId.Scope;
-                NavWebServiceDataSource.Office365ClientApplicationUri.Scope = temp.Office365ClientApplicationUri.Scope;
-                NavWebServiceDataSource.Office365ServerApplicationIdUri.Scope = temp.Office365ServerApplicationIdUri.Scope;
+                NavWebServiceDataSource.Office365AzureActiveDirectoryTenantId.Scope = defaults.Office365AzureActiveDirectoryTenantId.Scope;
+                NavWebServiceDataSource.Office365ClientApplicationId.Scope = defaults.Office365ClientApplicationId.Scope;
+                NavWebServiceDataSource.Office365ClientApplicationUri.Scope = defaults.Office365ClientApplicationUri.Scope;
+                NavWebServiceDataSource.Office365ServerApplicationIdUri.Scope = defaults.Office365ServerApplicationIdUri.Scope;
             }
             // The refresh token scope is updated for every sign-in type, so it always follows the
             // current sharing setting.
-            NavWebServiceDataSource.Microsoft365UserAccountId.Scope = temp.Microsoft365UserAccountId.Scope;
+            NavWebServiceDataSource.Microsoft365UserAccountId.Scope = defaults.Microsoft365UserAccountId.Scope;
 
             // Reloads the scopes so the view reflects them.
             ReloadScopes();
