@@ -20,8 +20,7 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             // The filter type is sent as its integer value, so script code must match the enum
             // numbering.
             dynamicFilter.relativeDateFilterType = (int)filter.RelativeDateFilterType;
-            JSObject jsFilterObject = dynamicFilter;
-            return jsFilterObject;
+            return dynamicFilter;
         }
     }
 }
