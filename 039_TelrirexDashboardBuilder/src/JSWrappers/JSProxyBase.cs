@@ -196,20 +196,20 @@ namespace Telrirex.DashboardBuilder.JSWrappers
             {
                 if (value.IsArray)
                 {
-                    foreach (var jsv in ((JSValue[]) value))
+                    foreach (var element in ((JSValue[]) value))
                     {
-                        DeepCleanJSValue(jsv);
+                        DeepCleanJSValue(element);
                     }
                     return;
                 }
                 if (value.IsObject)
                 {
-                    var o = (JSObject) value;
-                    foreach (var jso in o.GetPropertyNames())
+                    var jsObject = (JSObject) value;
+                    foreach (var propertyName in jsObject.GetPropertyNames())
                     {
-                        DeepCleanJSValue(o[jso]);
+                        DeepCleanJSValue(jsObject[propertyName]);
                     }
-                    o.Dispose();
+                    jsObject.Dispose();
                 }
             }
         }

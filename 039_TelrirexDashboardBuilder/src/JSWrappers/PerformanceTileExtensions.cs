@@ -16,14 +16,14 @@ namespace Telrirex.DashboardBuilder.JSWrappers {
       if (jsVisual == null) {
         throw new ArgumentNullException("jsVisual");
       }
-      dynamic o = jsVisual;
-      o.measure = performanceTile.Measure;
-      o.targetMeasure = performanceTile.TargetMeasure;
-      o.targetValue = performanceTile.TargetValue;
+      dynamic dynamicVisual = jsVisual;
+      dynamicVisual.measure = performanceTile.Measure;
+      dynamicVisual.targetMeasure = performanceTile.TargetMeasure;
+      dynamicVisual.targetValue = performanceTile.TargetValue;
       // Each filter becomes its own browser object; a null TargetDimensionFilters list throws
       // here, before the description is written.
-      o.targetDimensionFilters = performanceTile.TargetDimensionFilters.Select(f => f.ToJSObject()).ToArray();
-      o.targetDescription = performanceTile.TargetDescription;
+      dynamicVisual.targetDimensionFilters = performanceTile.TargetDimensionFilters.Select(f => f.ToJSObject()).ToArray();
+      dynamicVisual.targetDescription = performanceTile.TargetDescription;
       return jsVisual;
     }
   }

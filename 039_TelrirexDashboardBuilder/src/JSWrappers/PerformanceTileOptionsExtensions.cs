@@ -13,20 +13,20 @@ namespace Telrirex.DashboardBuilder.JSWrappers {
       if (performanceTileOptions == null) {
         throw new ArgumentNullException("performanceTileOptions");
       }
-      dynamic o = jsPerformanceTileOptions;
-      o.showMeasure = performanceTileOptions.ShowMeasure;
-      o.showTargetDescription = performanceTileOptions.ShowTargetDescription;
-      o.showTargetValue = performanceTileOptions.ShowTargetValue;
-      o.titleFontSize = performanceTileOptions.TitleFontSize;
-      o.measureFontSize = performanceTileOptions.MeasureFontSize;
-      o.targetDescriptionFontSize = performanceTileOptions.TargetDescriptionFontSize;
-      o.targetValueFontSize = performanceTileOptions.TargetValueFontSize;
+      dynamic dynamicOptions = jsPerformanceTileOptions;
+      dynamicOptions.showMeasure = performanceTileOptions.ShowMeasure;
+      dynamicOptions.showTargetDescription = performanceTileOptions.ShowTargetDescription;
+      dynamicOptions.showTargetValue = performanceTileOptions.ShowTargetValue;
+      dynamicOptions.titleFontSize = performanceTileOptions.TitleFontSize;
+      dynamicOptions.measureFontSize = performanceTileOptions.MeasureFontSize;
+      dynamicOptions.targetDescriptionFontSize = performanceTileOptions.TargetDescriptionFontSize;
+      dynamicOptions.targetValueFontSize = performanceTileOptions.TargetValueFontSize;
       // Ranges are copied in list order into a new array.
-      o.indicatorRanges = performanceTileOptions.IndicatorRanges.Select(i => i.ToJSObject()).ToArray();
+      dynamicOptions.indicatorRanges = performanceTileOptions.IndicatorRanges.Select(i => i.ToJSObject()).ToArray();
       // Enums are sent as their integer values, since the browser side receives numbers rather
       // than names.
-      o.targetValueDisplayType = (int)performanceTileOptions.TargetValueDisplayType;
-      o.thresholdType = (int)performanceTileOptions.ThresholdType;
+      dynamicOptions.targetValueDisplayType = (int)performanceTileOptions.TargetValueDisplayType;
+      dynamicOptions.thresholdType = (int)performanceTileOptions.ThresholdType;
       return jsPerformanceTileOptions;
     }
   }

@@ -10,12 +10,12 @@ namespace Telrirex.DashboardBuilder.JSWrappers {
       }
       // Starts from the sort member object so limit fields sit alongside the sort fields on one
       // browser object.
-      dynamic o = SortMemberExtensions.ToJSObject(queryLimit);
-      o.limit = queryLimit.Limit;
+      dynamic dynamicLimit = SortMemberExtensions.ToJSObject(queryLimit);
+      dynamicLimit.limit = queryLimit.Limit;
       // Sent as an integer, like other enums here.
-      o.limitType = (int)queryLimit.LimitType;
-      o.showOtherCategory = queryLimit.ShowOtherCategory;
-      return o;
+      dynamicLimit.limitType = (int)queryLimit.LimitType;
+      dynamicLimit.showOtherCategory = queryLimit.ShowOtherCategory;
+      return dynamicLimit;
     }
   }
 }
