@@ -293,15 +293,15 @@ namespace Telrirex.Analytics
                     lock (AggregatedExceptionDataByType)
                     if (AggregatedExceptionDataByType.TryGetValue(sourceId, out exceptionResults))
                     {
-                        var alreadyHasExceptionTypeRecored = exceptionResults.Find(e => e.Exception == exception);
+                        var recordedException = exceptionResults.Find(e => e.Exception == exception);
 
-                        if (alreadyHasExceptionTypeRecored == null)
+                        if (recordedException == null)
                         {
                             exceptionResults.Add(new AggregatedExceptionResults(exception, sourceId, 1, isJetException));
                         }
                         else
                         {
-                            alreadyHasExceptionTypeRecored.Count++;
+                            recordedException.Count++;
                         }
                     }
                     else
