@@ -78,7 +78,7 @@ namespace Telrirex.Excel
 			}
 		}
 
-		// The Excel add-in (026) checks a batch of results before it expands the current replicator.
+		// The Excel add-in (Telrirex) checks a batch of results before it expands the current replicator.
 		internal void VerifyExcelLimits(object[] values) => VerifyExcelLimits(values.Length * Info.Region);
 			
 		/// <summary>

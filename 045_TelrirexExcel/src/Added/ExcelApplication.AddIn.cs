@@ -5,7 +5,7 @@ namespace Telrirex.Excel
     using Excel = Microsoft.Office.Interop.Excel;
 
     /// <summary>
-    /// Settings the Excel add-in (026) reads and changes on the application.
+    /// Settings the Excel add-in (Telrirex) reads and changes on the application.
     /// </summary>
     internal partial class ExcelApplication
     {

@@ -11,7 +11,7 @@ namespace Telrirex.Excel
     using MsoCore = Microsoft.Office.Core;
 
     /// <summary>
-    /// What the Excel add-in (026) does to a whole report when it runs it or goes back to design:
+    /// What the Excel add-in (Telrirex) does to a whole report when it runs it or goes back to design:
     /// each member applies the sheet-level step to every report sheet.
     /// </summary>
     internal partial class JetWorkbook

@@ -6,7 +6,7 @@ using System.Linq;
 namespace Telrirex.Excel
 {
     /// <summary>
-    /// What the Word export (073) reads from and keeps in the report: its export settings, held
+    /// What the Word export (Telrirex.WordExport) reads from and keeps in the report: its export settings, held
     /// serialized in a custom document property, and the charts of every sheet.
     /// </summary>
     internal partial class JetWorkbook
