@@ -13,7 +13,7 @@ namespace Telrirex.Excel.Shared.Enums
         Report,
         Design,
         DesignLocal,
-        // Asked by the Excel add-in (026) report run.
+        // Asked by the Excel add-in (Telrirex) report run.
         ReportLocal
     }
 }
