@@ -12,7 +12,7 @@ namespace Telrirex.Framework
         CurrentKey,
         RecordsMatched,
         RecordsScanned,
-        // Shown by the Excel add-in (026) while a report calculates.
+        // Shown by the Excel add-in (Telrirex) while a report calculates.
         Calculating
     }
 }
