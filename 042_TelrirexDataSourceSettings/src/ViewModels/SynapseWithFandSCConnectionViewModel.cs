@@ -454,18 +454,18 @@ namespace Telrirex.DataSourceSettings.ViewModels
         private _Connection PromptAdoEditDialog()
         {
             _Connection result;
-            object obj;
+            object connectionObject;
 
             result = new ADODB.Connection();
             result.ConnectionString = Info.AdoConnectionString;
 
-            obj = result;
+            connectionObject = result;
 
             // PromptEdit receives the connection through a ref object; false means the user
             // cancelled, and result is the same instance the dialog edited.
-            bool ucanceled = !DataLinkDialog.PromptEdit(ref obj);
+            bool canceled = !DataLinkDialog.PromptEdit(ref connectionObject);
 
-            return (ucanceled) ? null : result;
+            return (canceled) ? null : result;
         }
 
         private void SetConnectionString(string connectionString)
