@@ -77,8 +77,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         }
 
         // Clears the error left by an earlier failed check.
-        var result = Error = null;
-        return result;
+        return Error = null;
       }
     }
   }

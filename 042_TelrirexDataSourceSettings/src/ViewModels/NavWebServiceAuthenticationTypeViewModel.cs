@@ -385,8 +385,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
 
         private BusinessCentralDataSourceInitializer GetBusinessCentralDataSourceInitializer()
         {
-            var initializer = new BusinessCentralDataSourceInitializer(GetDataSourceProvider());
-            return initializer;
+            return new BusinessCentralDataSourceInitializer(GetDataSourceProvider());
         }
     }
 }
