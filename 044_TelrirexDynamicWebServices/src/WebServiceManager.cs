@@ -99,8 +99,7 @@ namespace Telrirex.DynamicWebServices
 			setup.ApplicationBase = Path.GetDirectoryName(appBaseDir);
 			setup.PrivateBinPath = String.Empty;
 
-			var appDomain = AppDomain.CreateDomain(Guid.NewGuid().ToString(), null, setup);
-			return appDomain;
+			return AppDomain.CreateDomain(Guid.NewGuid().ToString(), null, setup);
 		}
 
 		private DynamicNavWebService CreateServiceInAppDomain(AppDomain appDomain, string server, int port,
