@@ -258,8 +258,7 @@ namespace Telrirex.Framework
 
                 // Blocks on the send from a thread-pool task for the same deadlock reason as the
                 // token call.
-                var response = Task.Run(async () => await client.SendAsync(request)).Result;
-                return response;
+                return Task.Run(async () => await client.SendAsync(request)).Result;
             }
         }
 
