@@ -25,10 +25,10 @@ namespace Telrirex.Framework.Forms
 
             // SortColumn must be below each item's SubItems count or the indexer throws; a
             // non-item compares as null and sorts first.
-            string x1 = itemX?.SubItems[SortColumn].Text;
-            string y1 = itemY?.SubItems[SortColumn].Text;
+            string textX = itemX?.SubItems[SortColumn].Text;
+            string textY = itemY?.SubItems[SortColumn].Text;
 
-            var result = CaseInsensitiveComparer.Default.Compare(x1, y1);
+            var result = CaseInsensitiveComparer.Default.Compare(textX, textY);
             switch (SortOrder)
             {
                 case SortOrder.Ascending:
