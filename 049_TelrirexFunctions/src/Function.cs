@@ -30,8 +30,7 @@ namespace Telrirex.Functions
                 if (MaxNumberOfArgumentsIsZero())
                 {
                     // ReSharper disable once CanSimplifyStringEqualsWithEmpty
-                    var invalid = arg is string && string.IsNullOrEmpty((string)arg);
-                    return invalid;
+                    return arg is string && string.IsNullOrEmpty((string)arg);
                 }
 
                 if (arg is string listOfFunctionsInArgString && !string.IsNullOrEmpty(listOfFunctionsInArgString))
