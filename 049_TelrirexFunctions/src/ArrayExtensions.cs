@@ -62,17 +62,17 @@ namespace Telrirex.Functions
             var lastColumn = array.GetUpperBound(0);
             var lastRow = array.GetUpperBound(1);
 
-            var list = new object[array.Length];
+            var flattened = new object[array.Length];
             for (var row = firstRow; row <= lastRow; row++)
             {
                 for (var column = firstColumn; column <= lastColumn; column++)
                 {
-                    list[count] = array.GetValue(column, row);
+                    flattened[count] = array.GetValue(column, row);
                     ++count;
                 }
             }
 
-            return list;
+            return flattened;
         }
 
         private static object[] Flatten2DimensionalArrayByRow(Array array)
@@ -83,17 +83,17 @@ namespace Telrirex.Functions
             var lastColumn = array.GetUpperBound(0);
             var lastRow = array.GetUpperBound(1);
 
-            var list = new object[array.Length];
+            var flattened = new object[array.Length];
             for (var column = firstColumn; column <= lastColumn; column++)
             {
                 for (var row = firstRow; row <= lastRow; row++)
                 {
-                    list[count] = array.GetValue(column, row);
+                    flattened[count] = array.GetValue(column, row);
                     ++count;
                 }
             }
 
-            return list;
+            return flattened;
         }
 
         public static object[,] Expand(this Array array, bool byRow = false, bool convertSingleRowToColumn = false)
