@@ -418,7 +418,7 @@ namespace Telrirex.Functions
         /// </summary>
         private void AddAggregateFilters(string operation, ValueCollection collection)
         {
-            for (int argumentIndex = 3; argumentIndex < 23; argumentIndex += 2)
+            for (int argumentIndex = ReplicatorValues.FilterFieldIndex; argumentIndex < 23; argumentIndex += 2)
             {
                 ValidateAggregateFilter(operation, argumentIndex, out string filterField, out string filter);
 
@@ -643,7 +643,7 @@ namespace Telrirex.Functions
         {
             int keyIndex = -1;
 
-            for (int argumentIndex = 3; argumentIndex < ArgCount; argumentIndex += 2)
+            for (int argumentIndex = ReplicatorValues.FilterFieldIndex; argumentIndex < ArgCount; argumentIndex += 2)
             {
                 string filterField = Args[argumentIndex].ExtractString();
                 // Only the last Key= pair that has a value argument is kept. Its array is
@@ -1951,7 +1951,7 @@ namespace Telrirex.Functions
         /// </summary>
         private bool ContainsFilterArguments()
         {
-            for (int argIndex = 3; argIndex < 23; argIndex += 2)
+            for (int argIndex = ReplicatorValues.FilterFieldIndex; argIndex < 23; argIndex += 2)
             {
                 object filterFieldArg = GetArg(argIndex, false, () => StringResources.FilterFieldCaption);
                 object filterArg = GetArg(argIndex + 1, false, () => StringResources.FilterCaption);
