@@ -324,8 +324,8 @@ namespace Telrirex.Drilldown.ViewModels {
 			// The range starts at A1 and spans the data, for example 10 rows and 4 columns end at
 			// D10.
 			var range = "$A$1:" + ExcelReference.GetString(string.Empty, data.GetLength(0), data.GetLength(1), true, true);
-			using (var range2 = worksheet.GetReplicationRange(range)) {
-				if (!range2.TrySetFormulaList(data, false, true)) {
+			using (var replicationRange = worksheet.GetReplicationRange(range)) {
+				if (!replicationRange.TrySetFormulaList(data, false, true)) {
 					throw new Exception(StringResources.ExportToExcelFailedMessage);
 				}
 
