@@ -125,9 +125,9 @@ namespace Telrirex.Excel
 							// Each formatted cell in the first column becomes a full-width row
 							// strip of the source. For a merged cell the strip extends to the
 							// merge's last row so the whole merge is covered.
-							TelrirexRange start2 = sheet.Cell(cell.Row, source.Column);
+							TelrirexRange stripStart = sheet.Cell(cell.Row, source.Column);
 							int row = cell.Row;
-							TelrirexRange end2;
+							TelrirexRange stripEnd;
 							if (cell.IsMergedCell)
 							{
 								using (TelrirexRange mergeArea = (TelrirexRange)cell.MergeArea)
@@ -136,16 +136,16 @@ namespace Telrirex.Excel
 								}
 							}
 
-							end2 = sheet.Cell(row, source.LastColumn);
+							stripEnd = sheet.Cell(row, source.LastColumn);
 							
 							try
 							{
-								result.Add(sheet.GetRange(start2, end2));
+								result.Add(sheet.GetRange(stripStart, stripEnd));
 							}
 							finally
 							{
-								start2?.Dispose();
-								end2?.Dispose();
+								stripStart?.Dispose();
+								stripEnd?.Dispose();
 							}
 						}
 					}
