@@ -52,7 +52,7 @@ namespace Telrirex.Excel
             // description.
             if (IsError((int)error))
             {
-                return JetTags.Translate(EnumUtility.GetDescriptionFromValue((ExcelErrorCodes)error));
+                return JetTags.Translate(EnumUtility.GetDescriptionFromValue(error));
             }
 
             return string.Empty;
