@@ -96,13 +96,13 @@ namespace Telrirex.Excel
                         var value = array[i, j];
                         // Dates go through DateUtility rather than Convert.ToString, whose output
                         // depends on the current culture.
-                        string temp = value is DateTime d ? DateUtility.DateTimeToString(d) : Convert.ToString(value);
+                        string text = value is DateTime d ? DateUtility.DateTimeToString(d) : Convert.ToString(value);
                         // Only non-numeric values are quoted; numbers stay bare.
                         if (quoteStrings && !array[i, j].IsNumeric())
                         {
-                            temp = temp.Quote();
+                            text = text.Quote();
                         }
-                        sb.Append(temp);
+                        sb.Append(text);
                     }
 
                     if (j < columnCount)
