@@ -1052,7 +1052,7 @@ namespace Telrirex.DataSourceSettings.ViewModels
         private void AddDataSource()
         {
             ExcelAddInTelemetryManager.Instance.Log(new ClickEvent("DataSourceSettings_AddDataSource", false), false);
-            AddNewDataSourceViewModel viewModel = new AddNewDataSourceViewModel(false, LicenseManager.Instance.GetTokenCopy(), true, (PlatformConnectorHelper)null);
+            AddNewDataSourceViewModel viewModel = new AddNewDataSourceViewModel(false, LicenseManager.Instance.GetTokenCopy(), true, null);
             AddNewDataSourceWindow wdw = new AddNewDataSourceWindow { DataContext = viewModel, Owner = Owner };
             wdw.ShowDialog();
 

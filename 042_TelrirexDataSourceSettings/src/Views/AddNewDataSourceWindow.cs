@@ -47,7 +47,7 @@ namespace Telrirex.DataSourceSettings.Views
 
                 // Used when DataContext is not an AddNewDataSourceViewModel; a new instance is
                 // built on each access, so nothing set on it carries over to the next read.
-                return new AddNewDataSourceViewModel(true, (ActivationToken)null, true, (PlatformConnectorHelper)null);
+                return new AddNewDataSourceViewModel(true, (ActivationToken)null, true, null);
             }
         }
         #endregion
