@@ -1023,11 +1023,11 @@ namespace Telrirex.Functions
                     }
 
                     missingHeaderIndices.Reverse();
-                    missingHeaderIndices.ForEach(num => 
+                    missingHeaderIndices.ForEach(missingIndex => 
                                                  {
-                                                     if(LookupHeaders.Count > num)
+                                                     if(LookupHeaders.Count > missingIndex)
                                                      {
-                                                        LookupHeaders.RemoveAt(num);
+                                                        LookupHeaders.RemoveAt(missingIndex);
                                                      }
                                                  });
                 }
