@@ -97,19 +97,19 @@ namespace Telrirex.Jfx.Views
             // LookupValues must be a two-dimensional object array or the cast throws. The last
             // argument is true when the query has no sort fields or its first sort field is its
             // first field.
-            var arg = new FilterLookupViewModel(
+            var lookupViewModel = new FilterLookupViewModel(
                 optionModel.Value,
                 (object[,])function.LookupValues,
                 function.LookupHeaders,
                 function.QueryInfo.SortFields.Count == 0 || function.QueryInfo.SortFields.FirstOrDefault()?.Name == function.QueryInfo.Fields.FirstOrDefault());
-            var window = new FilterLookupWindow(arg)
+            var window = new FilterLookupWindow(lookupViewModel)
             {
                 Owner = this, Title = StringResources.ReportOptionsCaption + " - " + StringResources.LookupFilterCaption
             };
             // The option's value is written back only when the lookup window returns true.
             if (window.ShowDialog().Value)
             {
-                optionModel.Value = arg.Value;
+                optionModel.Value = lookupViewModel.Value;
                 this.OkButton.Focus();
                 this.OptionsGrid.Focus();
             }
@@ -135,10 +135,10 @@ namespace Telrirex.Jfx.Views
                     range.Formula = optionModel.LookupFormula;
                 }
 
-                var jetfunc = Framework.FunctionCache.LastFunction;
+                var lastFunction = Framework.FunctionCache.LastFunction;
                 // A formula that evaluates to anything other than a Telrirex function only
                 // produces a warning that quotes the formula's local text.
-                if (jetfunc == null || jetfunc.FunctionType != Functions.FunctionTypes.Lookup)
+                if (lastFunction == null || lastFunction.FunctionType != Functions.FunctionTypes.Lookup)
                 {
                     TelrirexMessageBoxNoHeader.Show(string.Format(StringResources.InvalidLookupFormulaMessage, range.FormulaLocalString), this, TelrirexDialogIcon.Warning);
                 }
