@@ -62,11 +62,11 @@ namespace Telrirex.Licensing.Views
         {
             // The environment has to exist before EnsureCoreWebView2Async. CoreWebView2 is null
             // until that await finishes, so the settings and the navigation must come after it.
-            var evn = await CoreWebView2Environment.CreateAsync(
+            var webViewEnvironment = await CoreWebView2Environment.CreateAsync(
                 null,
                 Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "BelroTia", "AddInWebView2Cache"),
                 new CoreWebView2EnvironmentOptions("--disable-features=RendererCodeIntegrity"));
-            await this.Browser.EnsureCoreWebView2Async(evn);
+            await this.Browser.EnsureCoreWebView2Async(webViewEnvironment);
             this.Browser.CoreWebView2.Settings.AreDefaultScriptDialogsEnabled = false;
             this.Browser.ZoomFactor = 0.90;
             this.Browser.CoreWebView2.Navigate(this.BuildRegistrationUrl());
