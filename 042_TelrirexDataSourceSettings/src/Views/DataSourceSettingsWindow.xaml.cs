@@ -40,9 +40,9 @@ namespace Telrirex.DataSourceSettings.Views
             this.InitializeComponent();
 
             this.Loaded += DataSourceSettingsWindow_Loaded;
-            WindowInteropHelper wndHlpr = new WindowInteropHelper(this);
+            WindowInteropHelper helper = new WindowInteropHelper(this);
             // Owned by the spreadsheet window so it stays on top of it and can be centred over it.
-            wndHlpr.Owner = ExcelContext.Instance.Handle;
+            helper.Owner = ExcelContext.Instance.Handle;
             this.WindowStartupLocation = WindowStartupLocation.CenterOwner;
         }
 
