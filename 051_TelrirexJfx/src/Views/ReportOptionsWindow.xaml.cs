@@ -46,8 +46,8 @@ namespace Telrirex.Jfx.Views
             this.InitializeComponent();
 
             // Set owner (gives modal lifetime control, ensures taskbar button isn't shown, gives owner ability to block interaction with dialog, etc...)
-            System.Windows.Interop.WindowInteropHelper wih = new System.Windows.Interop.WindowInteropHelper(this);
-            wih.Owner = ExcelContext.Instance.Handle;
+            System.Windows.Interop.WindowInteropHelper helper = new System.Windows.Interop.WindowInteropHelper(this);
+            helper.Owner = ExcelContext.Instance.Handle;
         }
 
         /// <summary>
