@@ -1,5 +1,5 @@
-// Stand-ins for .NET Framework types that the linked files of 061, 063 and 057 name but .NET 10
-// lacks: WebHttpBinding (System.ServiceModel.Web), IContractBehaviorAttribute (System.ServiceModel),
+// Stand-ins for .NET Framework types that the linked files of Telrirex.Services.Client,
+// Telrirex.Services.Shared and Telrirex.PlatformIntegration name but .NET 10 lacks: WebHttpBinding (System.ServiceModel.Web), IContractBehaviorAttribute (System.ServiceModel),
 // the WPF Dispatcher (WindowsBase) and WebRequestHandler (System.Net.Http.WebRequest). The token
 // server reaches none of them: only the members named are here, and they throw when called.
 #if NET

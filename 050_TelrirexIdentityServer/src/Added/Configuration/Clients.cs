@@ -75,7 +75,7 @@ namespace Telrirex.IdentityServer.Configuration
                 AllowedScopes = UserScopes
             };
 
-            // The web app (056, its Web.config's ClientId): "code id_token" back to the hub's
+            // The web app (PririNor.Web, its Web.config's ClientId): "code id_token" back to the hub's
             // signin-oidc, the code swapped without a secret; its session reads the Jet claims
             // (jst_login_username, idp) from the id token.
             yield return new Client
