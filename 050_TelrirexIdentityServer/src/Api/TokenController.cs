@@ -85,8 +85,7 @@ namespace Telrirex.IdentityServer.Api
             // The user is read through the service-to-service client, not with the caller's
             // credentials.
             var client = await myServiceClientProvider.GetServiceToServiceAccountServiceClientAsync();
-            var userModel = await client.GetUser(uuid, null);
-            return userModel;
+            return await client.GetUser(uuid, null);
         }
     }
 }

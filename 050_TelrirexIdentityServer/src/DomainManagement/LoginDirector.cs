@@ -78,9 +78,7 @@ namespace Telrirex.IdentityServer.DomainManagement
             var isDefaultLogin = (defaultLoginType == currentLoginType);
 
             var accountsClient = await myAccountServiceClientProvider.GetServiceToServiceAccountServiceClientAsync();
-            var userValidationResponse = await CallValidateUser(accountsClient, currentLoginResolver, currentLoginType, isDefaultLogin, selectedLanguage);
-
-            return userValidationResponse;
+            return await CallValidateUser(accountsClient, currentLoginResolver, currentLoginType, isDefaultLogin, selectedLanguage);
         }
 
         private async Task<UserValidationModel> CallValidateUser(AccountServiceClient accountsClient, IClaimsResolver currentLoginResolver,

@@ -78,8 +78,7 @@ namespace Telrirex.IdentityServer.DomainManagement
 
         public async Task<IEnumerable<string>> GetGroupNamesAsync()
         {
-            var groups = await ResolveGroupNamesAsync();
-            return groups;
+            return await ResolveGroupNamesAsync();
         }
 
         public IEnumerable<string> GetGroupNames()

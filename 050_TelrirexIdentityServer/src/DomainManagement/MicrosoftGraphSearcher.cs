@@ -93,15 +93,13 @@ namespace Telrirex.IdentityServer.DomainManagement
 
         private GraphServiceClient GetGraphClient()
         {
-            var client = new GraphServiceClient(new DelegateAuthenticationProvider(async (requestMessage) =>
+            return new GraphServiceClient(new DelegateAuthenticationProvider(async (requestMessage) =>
             {
                 // A token is fetched per request, so a token refreshed between calls is picked up.
                 var accessToken = myTokenManager.GetOffice365AccessToken();
 
                 requestMessage.Headers.Authorization = new AuthenticationHeaderValue(BearerTokenType, accessToken);
             }));
-
-            return client;
         }
     }
 }

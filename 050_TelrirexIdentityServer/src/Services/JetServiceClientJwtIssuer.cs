@@ -25,8 +25,7 @@ namespace Telrirex.IdentityServer.Services
             claims.Add(new Claim(JwtClaimTypes.Role, "idsrv_to_service"));
             ClaimsIdentity claimsIdentity = new ClaimsIdentity(claims);
             var jetPrincipal = new JetPrincipal(claimsIdentity);
-            var token = await myTools.IssueJwtAsync(3600 /* 1 hr */, jetPrincipal.Claims);
-            return token;
+            return await myTools.IssueJwtAsync(3600 /* 1 hr */, jetPrincipal.Claims);
         }
 
         public async Task<string> IssueImpersonatedJwtAsync(JetPrincipal jetPrincipal)
@@ -39,8 +38,7 @@ namespace Telrirex.IdentityServer.Services
             List<Claim> claims = GetDefaultClaims();
             claims.AddRange(jetPrincipal.Claims);
 
-            var token = await myTools.IssueJwtAsync(3600 /* 1 hr */, claims);
-            return token;
+            return await myTools.IssueJwtAsync(3600 /* 1 hr */, claims);
         }
 
         private List<Claim> GetDefaultClaims()
