@@ -389,7 +389,7 @@ namespace PririNor.Engine
             {
                 foreach (int mappedRow in this.GetRowShifts(row)
                     .Select(rowOffset => row + rowOffset)
-                    .Where(mappedRow => mappedRow >= 1 && mappedRow <= 1048576))
+                    .Where(mappedRow => mappedRow >= 1 && mappedRow <= ExcelPackage.MaxRows))
                 {
                     rows.Add(mappedRow);
                 }

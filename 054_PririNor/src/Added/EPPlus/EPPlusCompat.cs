@@ -70,8 +70,6 @@ namespace PririNor
     /// </summary>
     internal static class EPPlusCompat
     {
-        private const int MaxRows = 1048576;
-        private const int MaxColumns = 16384;
         private const string ErrorCommentAuthor = "Report Engine";
         extension(ParsingContext context)
         {
@@ -130,7 +128,7 @@ namespace PririNor
         /// </summary>
         public static bool IsValidRowCol(this ExcelAddressBase address)
         {
-            return address.Start.Row >= 1 && address.Start.Column >= 1 && address.End.Row <= MaxRows && address.End.Column <= MaxColumns
+            return address.Start.Row >= 1 && address.Start.Column >= 1 && address.End.Row <= ExcelPackage.MaxRows && address.End.Column <= ExcelPackage.MaxColumns
                 && address.Start.Row <= address.End.Row && address.Start.Column <= address.End.Column;
         }
 

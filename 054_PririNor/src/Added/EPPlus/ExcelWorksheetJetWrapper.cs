@@ -16,9 +16,6 @@ namespace PririNor.EPPlus
     /// </summary>
     internal class ExcelWorksheetJetWrapper : IJetWorksheet
     {
-        private const int ExcelMaxRows = 1048576;
-        private const int ExcelMaxColumns = 16384;
-
         private readonly ExcelWorksheet myWorksheet;
 
         public ExcelWorksheetJetWrapper(ExcelWorksheet worksheet)
@@ -38,7 +35,7 @@ namespace PririNor.EPPlus
 
         public IJetRange ReplicationCell(int row, int column) => new ExcelRangeJetWrapper(myWorksheet.Cells[row, column]);
 
-        public IJetRange Cells => new ExcelRangeJetWrapper(myWorksheet.Cells[1, 1, ExcelMaxRows, ExcelMaxColumns]);
+        public IJetRange Cells => new ExcelRangeJetWrapper(myWorksheet.Cells[1, 1, ExcelPackage.MaxRows, ExcelPackage.MaxColumns]);
 
         /// <summary>
         /// Copies the sheet, right after this one.
@@ -244,9 +241,9 @@ namespace PririNor.EPPlus
 
         public ReportOptionCollection GetReportOptions() => throw NotSupported(nameof(GetReportOptions));
 
-        public int MaxColumns => ExcelMaxColumns;
+        public int MaxColumns => ExcelPackage.MaxColumns;
 
-        public int MaxRows => ExcelMaxRows;
+        public int MaxRows => ExcelPackage.MaxRows;
 
         public PictureCellCollection PictureCells => throw NotSupported(nameof(PictureCells));
 
