@@ -491,14 +491,14 @@ namespace PririNor.Engine
 
                 if (sheetModel.IsDashboardMode)
                 {
-                    foreach (string shadowSheetName in JetTags.GetTagValues(((ExcelRangeBase)worksheet.Cells[1, 1]).Value.ExtractString(), "Formulas"))
+                    foreach (string shadowSheetName in JetTags.GetTagValues(worksheet.Cells[1, 1].Value.ExtractString(), "Formulas"))
                     {
                         if (!string.IsNullOrEmpty(shadowSheetName))
                         {
                             if (shadowSheetName.StartsWith("INVARIANT"))
                             {
                                 // Restore formulas if this is an invariant sheet
-                                foreach (ExcelRangeBase cell in (ExcelRangeBase)ExecutionContext.Instance.ExcelPackage.Workbook.Worksheets[shadowSheetName].Cells)
+                                foreach (ExcelRangeBase cell in ExecutionContext.Instance.ExcelPackage.Workbook.Worksheets[shadowSheetName].Cells)
                                 {
                                     string value = cell.Value.ExtractString();
                                     // Only cells whose stored text begins with "=" are restored;
@@ -817,7 +817,7 @@ namespace PririNor.Engine
             {
                 // The hide tag is read from B2; a sheet is hidden only when conditional row or
                 // column hiding is enabled.
-                string hideTag = ((ExcelRangeBase)worksheet.Cells[2, 2]).Value.ExtractString();
+                string hideTag = worksheet.Cells[2, 2].Value.ExtractString();
                 return !string.IsNullOrEmpty(hideTag) && JetTags.AreEqual(hideTag, "HideSheet");
             }
 
@@ -974,7 +974,7 @@ namespace PririNor.Engine
         /// </summary>
         private static void CopyFormulasToShadowSheet(string excelAddinId, ExcelWorksheet sheet, ExcelWorksheet formulaSheet)
         {
-            foreach (ExcelRangeBase cell in (ExcelRangeBase)sheet.Cells)
+            foreach (ExcelRangeBase cell in sheet.Cells)
             {
                 ExcelRange newCell = formulaSheet.Cells[cell.Address];
                 newCell.Style.QuotePrefix = true;
