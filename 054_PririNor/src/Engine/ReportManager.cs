@@ -199,8 +199,7 @@ namespace PririNor.Engine
                 return null;
             }
 
-            IDisposable disposer = new TransformDisposer(this);
-            return disposer;
+            return new TransformDisposer(this);
         }
 
         #endregion Private Methods

@@ -66,10 +66,8 @@ namespace PririNor.Extensions
 					{
 						// Scans column 1 from A2 down to the last used row. A 1-row sheet gives a
 						// reversed range here.
-						bool col1ContainsTag = worksheet.Cells[2, 1, worksheet.Dimension.End.Row, 1]
+						return worksheet.Cells[2, 1, worksheet.Dimension.End.Row, 1]
 							.Any(c => JetTags.ValueContainsTag(c.Value.ExtractString(), "Data"));
-
-						return col1ContainsTag;
 					}
 				}
 
