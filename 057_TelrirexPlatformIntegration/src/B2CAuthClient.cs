@@ -181,10 +181,8 @@ namespace Telrirex.PlatformIntegration
             // Reached when the silent call returned null or needed UI; with OnlySilent a null
             // silent result yields null here rather than an exception. The interactive retry
             // uses the same scopes as the silent attempt.
-            JetAuthenticationResult jetAuthenticationResult =
-                authenticationBehavior != AzureAdAuthenticationBehavior.OnlySilent
+            return authenticationBehavior != AzureAdAuthenticationBehavior.OnlySilent
                     ? await GetTokenInteractiveAsync(client, cancellationToken, scopes) : null;
-            return jetAuthenticationResult;
         }
 
         private B2CConfig LoadConfig()

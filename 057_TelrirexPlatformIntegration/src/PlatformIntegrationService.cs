@@ -164,9 +164,7 @@ namespace Telrirex.PlatformIntegration
             {
                 Variables = myConfigurationVariables
             };
-            var result = await client.LogoutAsync(CancellationToken.None);
-            
-            return result;
+            return await client.LogoutAsync(CancellationToken.None);
         }
 
 

@@ -164,11 +164,10 @@ namespace Telrirex.PlatformIntegration.Authentication
         {
             try
             {
-                var response = new BaseAuthenticationResponse()
+                return new BaseAuthenticationResponse()
                 {
                     AuthenticationResult = await myGetTokenAsUserAdapter.GetToken(cancellationToken, scopes, forceRefresh, authenticationBehavior, isReportsCenter: isReportsCenter)
                 };
-                return response;
             }
             catch(Exception e)
             {

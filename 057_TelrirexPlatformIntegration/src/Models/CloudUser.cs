@@ -174,7 +174,7 @@ namespace Telrirex.PlatformIntegration.Models
 
             // Licenses and LicenseAssignments are both taken from AssignedLicenses, so they line
             // up index by index and are both null when that list is null.
-            var productAuthenticatedUser = new CloudUser
+            return new CloudUser
             {
                 UserId = userDto.Id,
                 Email = userDto.Email,
@@ -187,7 +187,6 @@ namespace Telrirex.PlatformIntegration.Models
                 OrganizationName = userDto.Organization?.Name,
                 SignInMethod = userDto.SigninMethod
             };
-            return productAuthenticatedUser;
         }
     }
 }
