@@ -214,7 +214,7 @@ namespace PririNor.Web.Areas.Budgets.Models {
         /// 14:30 local time before the conversion.
         /// </summary>
         internal BudgetFormAssignmentModel ToModel(int? clientTimezoneOffset) {
-            var modelToUse = new BudgetFormAssignmentModel {
+            return new BudgetFormAssignmentModel {
                 Id = Id,
                 FormId = FormId,
                 ContributorId = ContributorId,
@@ -229,7 +229,6 @@ namespace PririNor.Web.Areas.Budgets.Models {
                 IsExcelEntryRequired = IsExcelEntryRequired,
                 NodeId = NodeId
             };
-            return modelToUse;
         }
 
         public class AssignmentUser {

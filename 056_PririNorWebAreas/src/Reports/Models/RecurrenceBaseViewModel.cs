@@ -67,9 +67,7 @@ namespace PririNor.Web.Areas.Reports.Models
             {
                 // Convert to utc manually since the time is coming from a browser.
                 var startTimeUtc = StartTime.AddMinutes(clientTimeZoneOffset.Value * -1);
-                var result = DateTime.SpecifyKind(startTimeUtc, DateTimeKind.Utc);
-
-                return result;              
+                return DateTime.SpecifyKind(startTimeUtc, DateTimeKind.Utc);              
             }
 
             // Return the server time.
