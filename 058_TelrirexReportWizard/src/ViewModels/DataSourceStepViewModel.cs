@@ -209,10 +209,9 @@ namespace Telrirex.ReportWizard.ViewModels
         {
             // A null PreviousTable never counts as a change, so a step stored before any table was
             // picked reports changes only for source or company.
-            bool valuesChanged = DataSourceInfo != PreviousDataSourceInfo ||
+            return DataSourceInfo != PreviousDataSourceInfo ||
                 Company != PreviousCompany ||
                 (!(Table == PreviousTable || PreviousTable == null));
-            return valuesChanged;
         }
         #endregion Methods
 
