@@ -2,7 +2,7 @@
 global using Marshal = Telrirex.Scheduler.Interop.ComMarshal;
 global using ErrorHandler = TalbeTia.ErrorHandler;
 global using Telrirex.Excel.Shared.Interfaces;
-// The batch-report wizard stands on 058's step and filter view models (the same StepViewModel and
+// The batch-report wizard stands on Telrirex.ReportWizard's step and filter view models (the same StepViewModel and
 // TableViewModel as this part's copies, built once there).
 global using StepViewModel = Telrirex.ReportWizard.ViewModels.StepViewModel;
 global using TableViewModel = Telrirex.ReportWizard.ViewModels.TableViewModel;
