@@ -547,15 +547,15 @@ namespace Telrirex.Scheduler
                 // Reads the string pointers from the last one back to the first, so names come out
                 // in reverse order. GetTasks sorts them afterwards, so the order does not matter
                 // there. Each string is freed as soon as it is copied.
-                var p2 = Marshal.ReadIntPtr(pointer, count * IntPtr.Size);
+                var stringPointer = Marshal.ReadIntPtr(pointer, count * IntPtr.Size);
 
                 try
                 {
-                    names.Add(GetStringFromPointer(p2));
+                    names.Add(GetStringFromPointer(stringPointer));
                 }
                 finally
                 {
-                    Marshal.FreeCoTaskMem(p2);
+                    Marshal.FreeCoTaskMem(stringPointer);
                 }
             }
 
