@@ -182,7 +182,7 @@ namespace PririNor.Engine
             // inserted earlier and 5 needed now gives 2 more.
             if (InsertedColumns.ContainsKey(tableCell.Column))
             {
-                int previousInserts = (int) InsertedColumns[tableCell.Column];
+                int previousInserts = InsertedColumns[tableCell.Column];
                 insertColumns = Math.Max(0, insertColumns - previousInserts);
                 InsertedColumns[tableCell.Column] = previousInserts + insertColumns;
                 insertColumnPostition += previousInserts;
@@ -223,7 +223,7 @@ namespace PririNor.Engine
 
             if (InsertedRows.ContainsKey(tableCell.Row))
             {
-                int previousInserts = (int) InsertedRows[tableCell.Row];
+                int previousInserts = InsertedRows[tableCell.Row];
                 rowCount = Math.Max(0, rowCount - previousInserts);
                 InsertedRows[tableCell.Row] = previousInserts + rowCount;
                 insertRowPostition += previousInserts;
