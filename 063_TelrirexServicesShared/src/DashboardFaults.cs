@@ -38,7 +38,7 @@ namespace Telrirex.Services.Shared
 			/// </summary>
 			NoPages = 0,
 			VisualsNotOnPage = 1,
-			// Names the service tier (060) uses.
+			// Names the service tier (Telrirex.Services) uses.
 			TabNullOrEmpty = 2
 		}
 	}

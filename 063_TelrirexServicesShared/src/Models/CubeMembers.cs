@@ -57,7 +57,7 @@ namespace Telrirex.Services.Shared.Models
 		BubbleChart,
 		[GartaDex.ResourceKey("ChartVisualType_ScatterChart")]
 		ScatterChart,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		BubbleFinancial
 	}
 
@@ -106,7 +106,7 @@ namespace Telrirex.Services.Shared.Models
 	{
 		FolderAdmin,
 		ReportChangeOwner,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		AdministratorPrivilege,
 		EditBudgets,
 		Folders,
@@ -139,11 +139,11 @@ namespace Telrirex.Services.Shared.Models
 		Error,
 		Cancelled,
 		FatalError,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Pending,
 		RanOnPreset,
 
-		// Names the web app (056) uses.
+		// Names the web app (PririNor.Web) uses.
 		Other,
 		ScheduledTasksRequiringAttention,
 		TimedOut
@@ -166,7 +166,7 @@ namespace Telrirex.Services.Shared.Models
 		New,
 		Copy,
 		Overwrite,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Rename
 	}
 
@@ -179,7 +179,7 @@ namespace Telrirex.Services.Shared.Models
 		Error,
 		NameConflict,
 		InvalidFile,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Incompatible,
 		AbortedValidation
 	}
@@ -192,7 +192,7 @@ namespace Telrirex.Services.Shared.Models
 		SmtpFailure,
 		UnspecifiedFailure,
 		M365EmailAuthenticationFailed,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		NoSmtpSettings,
 		SwitchedOff
 	}
@@ -205,7 +205,7 @@ namespace Telrirex.Services.Shared.Models
 		User,
 		[GartaDex.ResourceKey("SecurityLevel_Admin")]
 		Admin,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Developer
 	}
 
@@ -282,7 +282,7 @@ namespace Telrirex.Services.Shared.Models
 		Hierarchy,
 		Level,
 		Measure,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Field,
 		Descendant,
 		Member
@@ -342,7 +342,7 @@ namespace Telrirex.Services.Shared.Models
 		DataGrid,
 		RangeSlicer,
 		PerformanceTile,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Pivot
 	}
 

@@ -34,7 +34,7 @@ namespace Telrirex.Services.Shared.Models
 		String,
 		Numeric,
 		Date,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Table
 	}
 
@@ -85,7 +85,7 @@ namespace Telrirex.Services.Shared.Models
 		TimeMinutes = 1028,
 		TimeSeconds = 2052,
 		TimeUndefined = 4100,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Date
 	}
 
@@ -103,7 +103,7 @@ namespace Telrirex.Services.Shared.Models
 		Ask,
 		ExcelOnline,
 		Download,
-		// Names the web app (056) uses.
+		// Names the web app (PririNor.Web) uses.
 		Link,
 		AsPreviousClient
 	}

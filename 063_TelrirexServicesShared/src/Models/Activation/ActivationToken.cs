@@ -238,7 +238,7 @@ namespace Telrirex.Services.Shared.Models.Activation
 		}
 
 		/// <summary>
-		/// Gets the activation budgeting license keys (read by the web app, 056); empty unless the
+		/// Gets the activation budgeting license keys (read by the web app, PririNor.Web); empty unless the
 		/// activation grants budgeting.
 		/// </summary>
 		[DataMember]

@@ -13,7 +13,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 		PendingApproval,
 		Approved,
 		Complete,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Saved,
 		Submitted,
 		Rejected,
@@ -61,7 +61,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 		Periods,
 		Dimensions,
 		DimensionValues,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		FormLineCodes
 	}
 
@@ -69,7 +69,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 	{
 		AfterDeadline,
 		BeforeDeadline,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		AssignmentIdentified,
 		Reminder,
 		Deadline
@@ -81,7 +81,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 	{
 		Monthly,
 		Custom,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Annual
 	}
 
@@ -92,7 +92,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 		NAV,
 		GP,
 		Generic,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		Loading,
 		Manual,
 		Excel
@@ -102,7 +102,7 @@ namespace Telrirex.Services.Shared.Models.Budgeting
 	{
 		Self,
 		User,
-		// Names the service tier (060) uses.
+		// Names the service tier (Telrirex.Services) uses.
 		AllContributorsComplete,
 		OwnerApprovalUploadOwner,
 		Schedule,

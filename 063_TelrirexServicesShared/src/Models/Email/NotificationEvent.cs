@@ -18,7 +18,7 @@ namespace Telrirex.Services.Shared.Models.Email
 		BudgetAssignmentComment,
 		BudgetOwnerChange,
 
-		// Names the web app (056) uses.
+		// Names the web app (PririNor.Web) uses.
 		SchedulingChanged
 	}
 }
