@@ -75,7 +75,7 @@ namespace GartaDex
         NavRtcSoapWebClient,
         Angles,
 
-        // Names the web app (056) uses.
+        // Names the web app (PririNor.Web) uses.
         BelroTia,
         BusinessCentralOnline100,
         BusinessCentralOnline110,
@@ -133,13 +133,13 @@ namespace GartaDex
         OleDb,
         TextFile,
 
-        // Named by the configuration console (038): sources read by QlikView, which cannot launch the Role Tailored client.
+        // Named by the configuration console (Telrirex.Configuration.Console): sources read by QlikView, which cannot launch the Role Tailored client.
         Q,
 
-        // Named by the data-source settings (042): Business Central sources extended with web services.
+        // Named by the data-source settings (Telrirex.DataSourceSettings): Business Central sources extended with web services.
         BusinessCentralExtendedSql,
         BusinessCentralExtendedRemoteService,
-        // Named by the Excel add-in (026) ribbon.
+        // Named by the Excel add-in (Telrirex) ribbon.
         Lineos
     }
 }

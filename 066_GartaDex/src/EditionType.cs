@@ -18,7 +18,7 @@ namespace GartaDex
         Core,
         Standalone,
         Professional2023,
-        // Named by the Excel add-in (026) ribbon.
+        // Named by the Excel add-in (Telrirex) ribbon.
         Starter
     }
 }

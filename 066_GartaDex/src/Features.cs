@@ -17,7 +17,7 @@ namespace GartaDex
 
         None = 0,
 
-        // Asked by the Excel add-in (026) ribbon for its GL analysis button.
+        // Asked by the Excel add-in (Telrirex) ribbon for its GL analysis button.
         GLAnalysis = 4
     }
 }

@@ -35,12 +35,12 @@ namespace GartaDex
         SynapseWithFandSCSignIn,
         SetSettingsEnabled,
         FilterNotSupported,
-        // Asked by the Excel add-in (026) ribbon.
+        // Asked by the Excel add-in (Telrirex) ribbon.
         GetFinancialsRegistrationStatus,
         GetSubscriptionExpiredStatus,
         IsAnalyzerEnabled,
         JfxPeriodNotFound,
-        // Asked by the dashboard builder (039) page to open the licensing window.
+        // Asked by the dashboard builder (Telrirex.DashboardBuilder) page to open the licensing window.
         DisplayDashboardBuilderActivationWindow
     }
 }

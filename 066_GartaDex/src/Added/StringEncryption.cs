@@ -13,7 +13,7 @@ namespace Jet.Encryption
     public static class StringEncryption
     {
         /// <summary>
-        /// Index used by the overloads that take none. The scheduler's elevation helper (002)
+        /// Index used by the overloads that take none. The scheduler's elevation helper (Telrirex.Scheduler.Elevation)
         /// decrypts, with this index, the account texts that the scheduler encrypts without one.
         /// </summary>
         private const ulong DefaultIndex = 4353992509381601693UL;
