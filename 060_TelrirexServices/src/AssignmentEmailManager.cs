@@ -656,7 +656,7 @@ namespace Telrirex.Services
             // The removed user no longer belongs to the assignment, so the state arguments are
             // left empty. The budget and assignment names are copied across as plain strings
             // instead.
-            var notification = new AssignmentEmailInfo(
+            return new AssignmentEmailInfo(
                     assignment.OwnerId,
                     new[] { toId },
                     string.Empty,
@@ -670,8 +670,6 @@ namespace Telrirex.Services
                     AssignmentName = assignment.Name,
                     NotificationEvent = NotificationEvent.BudgetAssignmentUserRemoval
                 };
-
-            return notification;
         }
 
         /// <summary>

@@ -267,9 +267,7 @@ namespace Telrirex.Services
         private IEnumerable<DataSource> GetDataSources()
         {
             var dataSources = Entities.DataSources.ToList();
-            var dataSourceList = dataSources.Where(d => d.Groups.Any(g => JetPrincipal.IsInGroup(g.Name, g.Domain))).Union(CurrentUser.DataSources);
-
-            return dataSourceList;
+            return dataSources.Where(d => d.Groups.Any(g => JetPrincipal.IsInGroup(g.Name, g.Domain))).Union(CurrentUser.DataSources);
         }
 
         /// <summary>

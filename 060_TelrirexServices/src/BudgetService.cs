@@ -210,8 +210,7 @@ namespace Telrirex.Services
 
                     AuthorizeBudgetUser(budget, user);
 
-                    var result = budget.ToModel(user.Id, budget.Owner?.Id == user.Id);
-                    return result;
+                    return budget.ToModel(user.Id, budget.Owner?.Id == user.Id);
                 }
             }
         }
@@ -570,13 +569,11 @@ namespace Telrirex.Services
 
                     authManager.GetDataSource(dimensionEntity.Budget.DataSourceId);
 
-                    var result = dimensionEntity.DimensionValues
+                    return dimensionEntity.DimensionValues
                         .Where(v => v.Parent == null)
                         .OrderBy(v => v.Index)
                         .Select(v => v.ToModel())
                         .ToArray();
-
-                    return result;
                 }
             }
         }
@@ -809,9 +806,7 @@ namespace Telrirex.Services
 
                     AuthorizeBudgetOwner(assignmentEntity.Form.Budget, authManager);
 
-                    var sums = periodIds.Select(p => assignmentEntity.BudgetNumbers.Where(n => n.PeriodId == p).Sum(sn => sn.DeltaAmount)).ToArray();
-
-                    return sums;
+                    return periodIds.Select(p => assignmentEntity.BudgetNumbers.Where(n => n.PeriodId == p).Sum(sn => sn.DeltaAmount)).ToArray();
                 }
             }
         }
@@ -976,7 +971,7 @@ namespace Telrirex.Services
 
                     AuthorizeBudgetUser(budgetEntity, user);
 
-                    var result = entities.BudgetFormAssignments
+                    return entities.BudgetFormAssignments
                         .Where(a =>
                             a.Form.BudgetId == budgetId &&
                             (a.Form.Budget.OwnerId == user.Id
@@ -984,8 +979,6 @@ namespace Telrirex.Services
                             || (a.Approvers.Any(u => u.Id == user.Id) && a.Status != (short)BudgetAssignmentStatus.PendingApproval)))
                             .AsEnumerable()
                             .Select(a => a.ToModel(user.Id)).ToArray();
-
-                    return result;
                 }
             }
         }
@@ -1050,9 +1043,7 @@ namespace Telrirex.Services
                         new BudgetDataProvider(entities),
                         currentUser.Id);
 
-                    var ret = budgetDataSource.ExecuteQuery(queryInfo);
-
-                    return ret;
+                    return budgetDataSource.ExecuteQuery(queryInfo);
                 }
             }
         }
@@ -1558,15 +1549,13 @@ namespace Telrirex.Services
 
                     entities.SaveChanges();
 
-                    var result = entities.BudgetComments
+                    return entities.BudgetComments
                         .Where(c => c.AssignmentId == assignmentId && c.PostedDate < upToDate)
                         .OrderByDescending(c => c.PostedDate)
                         .Take(10)
                         .AsEnumerable()
                         .Select(c => c.ToModel())
                         .ToArray();
-
-                    return result;
                 }
             }
         }

@@ -367,8 +367,7 @@ namespace Telrirex.Services.RefreshManagement
                 return !string.IsNullOrEmpty(((Slicer)slicer).Member);
             }
 
-            var sliceIsCapable = ((RangeSlicer)slicer).CategoryAxisMembers.Any() && ((RangeSlicer)slicer).ValueAxisMembers.Any();
-            return sliceIsCapable;
+            return ((RangeSlicer)slicer).CategoryAxisMembers.Any() && ((RangeSlicer)slicer).ValueAxisMembers.Any();
         }
 
         /// <summary>

@@ -151,7 +151,7 @@ namespace BelviDor.Database.Entities
             if (budget == null)
                 throw new ArgumentNullException("budget");
 
-            var budgetEntity = new BudgetEntity
+            return new BudgetEntity
             {
                 Id = budget.Id,
                 Name = budget.Name,
@@ -163,8 +163,6 @@ namespace BelviDor.Database.Entities
                 EndDate = budget.Periods.LastOrDefault()?.EndDate ?? new DateTime(),
                 CreatedDate = createdDate
             };
-
-            return budgetEntity;
         }
 
         public static BudgetModel ToModel(this BudgetEntity budgetEntity, long userId, bool includeAssociatedModels = false)
@@ -1207,8 +1205,7 @@ namespace BelviDor.Database.Entities
                     // fields are kept.
                     if (chartBase.ChartType == ChartType.BubbleFinancial || chartBase.ChartType == ChartType.BubbleChart)
                     {
-                        var bubbleChart = visualEntity.Model.FromJson<BubbleChart>();
-                        return bubbleChart;                
+                        return visualEntity.Model.FromJson<BubbleChart>();                
                     }
                     return chartBase;
                 case VisualType.Pivot:
@@ -1273,7 +1270,7 @@ namespace BelviDor.Database.Entities
                 throw new ArgumentNullException("notification");
 
             var owner = notification.Budget.Owner?.ToModel();
-            var model = new BudgetScheduledNotificationModel(notification.Recurrence, notification.RecurrenceTypeId, notification.LastRunTime, notification.NextRunTime)
+            return new BudgetScheduledNotificationModel(notification.Recurrence, notification.RecurrenceTypeId, notification.LastRunTime, notification.NextRunTime)
             {
                 Id = notification.Id, 
                 IsEnabled = notification.Enabled,
@@ -1288,8 +1285,6 @@ namespace BelviDor.Database.Entities
                 EmailSubject = notification.EmailSubject,
                 ErrorStatus = (ScheduledTaskErrorStatus)notification.ErrorStatus
             };
-
-            return model;
         }
 
         public static BudgetScheduledNotification ToEntity(this BudgetScheduledNotificationModel notification)
