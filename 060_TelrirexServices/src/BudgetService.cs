@@ -2378,33 +2378,33 @@ namespace Telrirex.Services
 
             foreach (var value in dimensionValues)
             {
-                var value2 = budgetDimensionValues.FirstOrDefault(dv => dv.Code == value.Code);
-                if (value2 == null)
+                var budgetValue = budgetDimensionValues.FirstOrDefault(dv => dv.Code == value.Code);
+                if (budgetValue == null)
                 {
-                    value2 = value;
-                    budgetDimensionValues.Add(value2);
+                    budgetValue = value;
+                    budgetDimensionValues.Add(budgetValue);
                 }
                 else
                 {
-                    value2.Code = value.Code;
-                    value2.Value = value.Value;
-                    value2.Index = value.Index;
-                    value2.Totaling = value.Totaling;
-                    value2.Removed = false;
+                    budgetValue.Code = value.Code;
+                    budgetValue.Value = value.Value;
+                    budgetValue.Index = value.Index;
+                    budgetValue.Totaling = value.Totaling;
+                    budgetValue.Removed = false;
                 }
 
                 foreach (var child in UpdateBudgetDimensionValues(value.Children, budgetDimensionValues))
                 {
-                    var duplicate = value2.Children.FirstOrDefault(c => c.Code == child.Code);
+                    var duplicate = budgetValue.Children.FirstOrDefault(c => c.Code == child.Code);
                     if (duplicate != null)
                     {
-                        value2.Children.Remove(duplicate);
+                        budgetValue.Children.Remove(duplicate);
                     }
 
-                    value2.Children.Add(child);
+                    budgetValue.Children.Add(child);
                 }
 
-                updatedValues.Add(value2);
+                updatedValues.Add(budgetValue);
             }
 
             return updatedValues;
