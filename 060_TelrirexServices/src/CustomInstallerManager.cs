@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Threading.Tasks;
 using BelviDor.Database.Entities;
+using Telrirex.Services.Shared;
 
 namespace Telrirex.Services
 {
@@ -42,7 +43,7 @@ namespace Telrirex.Services
       if (string.IsNullOrEmpty(server))
         throw new ArgumentException(nameof(server));
 
-      if (port < 1 || port > 65535)
+      if (port < ServiceConstants.MinimumPort || port > ServiceConstants.MaximumPort)
         throw new ArgumentOutOfRangeException(nameof(port));
 
       await Task.Run(() =>

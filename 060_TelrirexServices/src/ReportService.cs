@@ -2110,7 +2110,7 @@ namespace Telrirex.Services
 
                     return !string.IsNullOrWhiteSpace(JetServicesSettings.Instance.SmtpServer) &&
                            JetServicesSettings.Instance.SmtpPort > 0 &&
-                           JetServicesSettings.Instance.SmtpPort <= 65535;
+                           JetServicesSettings.Instance.SmtpPort <= ServiceConstants.MaximumPort;
                 }
             }
         }
