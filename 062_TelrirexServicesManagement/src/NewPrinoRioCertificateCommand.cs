@@ -143,10 +143,10 @@ namespace Telrirex.Services.Management
                 {
                     if (hostAndDomain.Equals(value, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        var value2 = hostAndDomain.IndexOf("." + domainName, StringComparison.InvariantCultureIgnoreCase);
-                        if (value2 > -1)
+                        var domainSuffixIndex = hostAndDomain.IndexOf("." + domainName, StringComparison.InvariantCultureIgnoreCase);
+                        if (domainSuffixIndex > -1)
                         {
-                            sans.Add(hostAndDomain.Remove(value2));
+                            sans.Add(hostAndDomain.Remove(domainSuffixIndex));
                         }
                     }
                     else
