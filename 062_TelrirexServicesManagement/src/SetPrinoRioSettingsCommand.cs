@@ -12,7 +12,7 @@ namespace Telrirex.Services.Management
         public string JetHubUrl { get; set; }
 
         [Parameter(Mandatory = false, ParameterSetName = "DefaultSet")]
-        [ValidateRange(1024, 65535)]
+        [ValidateRange(1024, ServiceConstants.MaximumPort)]
         public int? HttpsPort { get; set; }
 
         [Parameter(Mandatory = false, ParameterSetName = "DefaultSet")]
