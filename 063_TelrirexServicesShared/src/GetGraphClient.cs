@@ -40,12 +40,10 @@ namespace Telrirex.Services.Shared
             {
                 // Task.Run moves the async work onto the thread pool, so blocking on Result does
                 // not deadlock a caller that has a UI synchronization context.
-                var temp = Task.Run(async () =>
+                newStream = Task.Run(async () =>
                 {
                     return (await GetFileStream(workbookPath));
-                });
-
-                newStream = temp.Result;
+                }).Result;
 
                 // On failure GetFileStream has already logged the error and returned null, so
                 // false here means the download failed.
@@ -60,12 +58,10 @@ namespace Telrirex.Services.Shared
             {
                 AuthenticationResult authResult = null;
                 
-                var temp = Task.Run(async () =>
+                authResult = Task.Run(async () =>
                 {
                     return (await Authenticate(ClientId));
-                });
-
-                authResult = temp.Result;
+                }).Result;
 
                 if (authResult != null) { return CallGraph(authResult.AccessToken); }
             }

@@ -128,22 +128,18 @@ namespace Telrirex.Services.Shared.Models
         {
             if (RunsBetweenSetTimes)
         {
-                var singleDayScheduler = DailyTimeIntervalScheduleBuilder.Create()
+                return DailyTimeIntervalScheduleBuilder.Create()
                 .WithIntervalInMinutes(RecurrenceIntervalInMinutes)
                 .StartingDailyAt(startTime)
                 .EndingDailyAt(endTime)
                 .InTimeZone(TimeZoneInfo.Utc)
                 .WithMisfireHandlingInstructionDoNothing();
-            
-                return singleDayScheduler;
             }
 
-            var intervalScheduler = SimpleScheduleBuilder.Create()
+            return SimpleScheduleBuilder.Create()
             .RepeatForever()
             .WithIntervalInMinutes(RecurrenceIntervalInMinutes)
             .WithMisfireHandlingInstructionNextWithRemainingCount();
-
-            return intervalScheduler;
         }
 
         protected virtual int MaxIntervalSize

@@ -370,14 +370,11 @@ namespace Telrirex.Services.Shared.Models
 				case 5:
 				case 6:
 					// so just add 1 since cron supports SUN as 1
-					var result = Convert.ToString(dayId + 1) + "#" + ConvertFrequencyTypeToString(FrequencyType);
-					return result;
+					return Convert.ToString(dayId + 1) + "#" + ConvertFrequencyTypeToString(FrequencyType);
 				case 7: //All days
-					var pre = ConvertFrequencyTypeToString(FrequencyType);
-					return pre;
+					return ConvertFrequencyTypeToString(FrequencyType);
 				case 8: //Weekday
-					var rest = Convert.ToString(FrequencyType) + "W";
-					return rest;
+					return Convert.ToString(FrequencyType) + "W";
 				default:
 					return null;
 			}
