@@ -398,7 +398,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
 
                 InstallationProgressPage.State = InstallationState.Complete;
             }
-            else if ((int)result == 1602)
+            else if (result == ActionResult.UserExit)
             {
                 InstallationProgressPage.State = InstallationState.Canceled;
             }

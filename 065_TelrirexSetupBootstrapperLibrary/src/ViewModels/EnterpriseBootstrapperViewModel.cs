@@ -548,7 +548,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             catch (Exception ex)
             {
                 string exMessage;
-                if (ex is System.Data.SqlClient.SqlException jex && jex.Number == 18456)
+                if (ex is System.Data.SqlClient.SqlException jex && jex.Number == DatabaseUtility.SqlErrorNumbers.LoginFailed)
                 {
                     // login error
                     exMessage = string.Format(BootstrapperResources.InstallingUserMustBeAdminMessageV2,

@@ -6,6 +6,7 @@ using System.Windows.Input;
 using Telrirex.Setup.BootstrapperLibrary.Models;
 using Telrirex.Setup.BootstrapperLibrary.Resources;
 using GartaDex;
+using Telrirex.Services.Shared;
 using static Microsoft.Tools.WindowsInstallerXml.Bootstrapper.Engine;
 
 namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
@@ -72,7 +73,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                     {
                         // Goes through the setter so the 7090 default is also written to the
                         // ServiceTierPort variable.
-                        this.ServiceTierPort = 7090;
+                        this.ServiceTierPort = ServiceConstants.DefaultServiceTierPort;
                     }
                 }
 
@@ -313,7 +314,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             }
 
             // Valid ports are 1 to 65535 inclusive.
-            if (port.Value <= 0 || port.Value > 65535)
+            if (port.Value <= 0 || port.Value > ServiceConstants.MaximumPort)
             {
                 return BootstrapperResources.InvalidPortCaption;
             }
