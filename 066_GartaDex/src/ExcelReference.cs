@@ -198,15 +198,15 @@ namespace GartaDex
         public static int GetColumnIndex(string column)
         {
             char[] characters = new List<char>(column.ToUpper().Reverse()).ToArray();
-            var num = 0;
+            var columnIndex = 0;
             for (var index = 0; index <= column.Length - 1; ++index)
             {
-                int num2 = (int)Math.Pow(26.0, index);
+                int placeValue = (int)Math.Pow(26.0, index);
                 // Characters that are not letters give values outside 1..26 instead of an error.
-                int num3 = characters[index] - 64;
-                num = num+(num2 * num3);
+                int letterValue = characters[index] - 64;
+                columnIndex = columnIndex+(placeValue * letterValue);
             }
-            return num;
+            return columnIndex;
         }
 
         /// <summary>
@@ -220,8 +220,8 @@ namespace GartaDex
                 // Taking one off first makes 26 map to "Z", not "A@"; e.g. 26 -> 25 -> 'Z', then 0
                 // ends the loop.
                 --column;
-                var num = column % 26;
-                var ch = (char)(65 + num);
+                var letterOffset = column % 26;
+                var ch = (char)(65 + letterOffset);
                 reference.Insert(0, ch);
                 column /= 26;
             }
