@@ -129,12 +129,11 @@ namespace GartaDex
             if (builder is null)
                 throw new ArgumentNullException(nameof(builder));
 
-            var b = builder;
             // The callback discards every message and sleeps 1 ms. At Verbose level MSAL calls it
             // for every message, so each one adds that pause.
             LogCallback logCallback = (level, message, containsPii) => { Thread.Sleep(1); };
 
-            return b.WithLogging(logCallback, LogLevel.Verbose);
+            return builder.WithLogging(logCallback, LogLevel.Verbose);
 
         }
     }
