@@ -25,7 +25,7 @@ namespace IdentityServer.Tests
     /// <summary>
     /// The token server's Startup with its appsettings.xml on Kestrel at a free loopback port, its
     /// Authority pointed there (it asks itself for the refresh of the accounts pages' user token). The
-    /// accounts service of 060 is a stand-in at its address on loopback (see AccountsServiceStandIn).
+    /// accounts service of Telrirex.Services is a stand-in at its address on loopback (see AccountsServiceStandIn).
     /// </summary>
     [Xunit.CollectionDefinition(TokenServerFactory.Collection)]
     public class TokenServerCollection : Xunit.ICollectionFixture<TokenServerFactory>
@@ -112,7 +112,7 @@ namespace IdentityServer.Tests
         }
 
         /// <summary>
-        /// The accounts service of 060 (AccountsApi, 020) as the accounts client (016) reaches it: https
+        /// The accounts service of Telrirex.Services (AccountsApi, BelviDor.Accounts.Wcf) as the accounts client (BelviDor.Accounts.Client) reaches it: https
         /// on loopback with a certificate of the service's serial number, users with their Jet
         /// passwords and groups in memory. As the service, it demands the "idsrv_to_service" role of
         /// the bearer token for the login calls and "admin" for the rest.

@@ -30,7 +30,7 @@ namespace IdentityServer.Tests
             Assert.Equal(authority + "/api/token/issue", (string)document["impersonate_endpoint"]);
         }
 
-        // The web app (056) sends its sign-in here as Web.config's client with its OWIN start-up's request;
+        // The web app (PririNor.Web) sends its sign-in here as Web.config's client with its OWIN start-up's request;
         // a client the server doesn't know gets the error page.
         [Fact]
         public async Task TheWebAppsSignInLeadsToTheLoginFormAndAnUnknownClientToTheErrorPage()

@@ -10,7 +10,7 @@ using Xunit;
 namespace Backend.Tests.AddIn
 {
     /// <summary>
-    /// The batch execution (032): the function locations of a report run, which the batch and the
+    /// The batch execution (Telrirex.BatchExecution): the function locations of a report run, which the batch and the
     /// break-links step of the report manager read, and the formulas it batches.
     /// </summary>
     public class BatchExecutionTests

@@ -10,7 +10,7 @@ namespace Backend.Tests.AddIn
 {
     /// <summary>
     /// The worksheet functions as Excel calculates them, one cell at a time. A data source query
-    /// goes through DataSourceManager, whose progress reports need WPF (048's ProgressManager),
+    /// goes through DataSourceManager, whose progress reports need WPF (Telrirex.Framework's ProgressManager),
     /// which Mono lacks; this cell needs no query.
     /// </summary>
     [Collection("ExcelContext")]
@@ -27,7 +27,7 @@ namespace Backend.Tests.AddIn
         [Fact]
         public void A_cell_shows_what_the_batch_run_fetched_for_its_function_without_a_query()
         {
-            // The batch (032) executes the queries of many cells at once and caches each result.
+            // The batch (Telrirex.BatchExecution) executes the queries of many cells at once and caches each result.
             var function = JetFunctionFactory.CreateFunction(JetFunctionNames.NL, new object[] { "Sum", "Customer", "Balance", "City", "Paris" });
             FunctionCacheWrapper.Instance.CacheResultWrapper(function, 40d, ExcelContext.Instance.InDesignMode);
 

@@ -11,7 +11,7 @@ namespace Backend.Tests.ConfigurationConsole
 {
     public class ConfigurationConsoleViewModelTests
     {
-        // The settings page sends the service's logging level through the 061 data source service
+        // The settings page sends the service's logging level through the Telrirex.Services.Client data source service
         // client, built as the console builds it; a service that does not answer leaves the box unticked.
         [Fact]
         public void ServiceVerboseLogging_ServiceUnreachable_ThrowsAndKeepsOldValue()

@@ -11,7 +11,7 @@ using Xunit;
 namespace Backend.Tests.BrowserTopHat
 {
     /// <summary>
-    /// Runs against the PostgreSQL table of the ODBC data source tests (040).
+    /// Runs against the PostgreSQL table of the ODBC data source tests (Telrirex.Data).
     /// The add-in host tests reload the same data source settings, so they do not run alongside.
     /// </summary>
     [Collection("ActivationTokenManager")]

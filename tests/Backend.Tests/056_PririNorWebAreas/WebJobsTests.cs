@@ -133,7 +133,7 @@ namespace Backend.Tests.WebAreas
         [Fact]
         public void EachAreasServiceJobStopsAtTheServiceTierWithTheControllersAjaxError()
         {
-            // No service tier is configured here: each job reaches the 061 client, which refuses.
+            // No service tier is configured here: each job reaches the Telrirex.Services.Client client, which refuses.
             var budgets = new PririNor.Web.Areas.Budgets.Controllers.BudgetController();
             var tasks = new PririNor.Web.Areas.Reports.Controllers.ScheduledTaskController();
             var dataSources = new PririNor.Web.Areas.DataSources.Controllers.DataSourceController();

@@ -36,8 +36,8 @@ namespace Backend.Tests.ServicesClientPart
             public Func<string> GetAccessToken { get; set; }
         }
 
-        // The service hosts use https (a certificate on the port); here 060's own host builder serves the
-        // service on http, addressed as the 061 providers address it (with a trailing slash).
+        // The service hosts use https (a certificate on the port); here Telrirex.Services' own host builder serves the
+        // service on http, addressed as the Telrirex.Services.Client providers address it (with a trailing slash).
         private static ServiceHost Host<TService, TContract>(out EndpointAddress address) where TService : TContract
         {
             var baseAddress = $"http://127.0.0.1:{AccountServiceClientTests.FreePort()}/Jet.Services/{typeof(TService).Name}/";
@@ -110,7 +110,7 @@ namespace Backend.Tests.ServicesClientPart
         }
 
         /// <summary>
-        /// Stands for the token server (050) on 127.0.0.1: discovery, token endpoint and the impersonation API.
+        /// Stands for the token server (Telrirex.IdentityServer) on 127.0.0.1: discovery, token endpoint and the impersonation API.
         /// </summary>
         private sealed class TokenServer : IDisposable
         {

@@ -33,7 +33,7 @@ namespace Backend.Tests.ServicesManagement
         // The module reads ServiceSettings.config beside itself first.
         private static readonly string SettingsPath = Path.Combine(Path.GetDirectoryName(ModulePath), "ServiceSettings.config");
 
-        // The file the build copies there (060's), put back after each test.
+        // The file the build copies there (Telrirex.Services'), put back after each test.
         private readonly string myShippedSettings = File.Exists(SettingsPath) ? File.ReadAllText(SettingsPath) : null;
 
         public ServicesManagementTests()
