@@ -1,5 +1,5 @@
 // Stand-in for SecureBlackbox (X.509 part), which NuGet does not serve. Only the members that
-// 062 Telrirex.Services.Management calls: a self-signed RSA certificate built and signed with
+// Telrirex.Services.Management calls: a self-signed RSA certificate built and signed with
 // BouncyCastle and saved as PFX, which System.Security.Cryptography.X509Certificates then loads.
 using System;
 using System.Collections.Generic;
