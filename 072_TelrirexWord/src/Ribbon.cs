@@ -266,16 +266,16 @@ namespace Telrirex.Word
             {
                 for (int i = 0; i < chartInfos.Length; i++)
                 {
-                    string item = SecurityElement.Escape(chartInfos[i].Name);
-                    string item2 = SecurityElement.Escape(chartInfos[i].HeightProportion.ToString());
-                    string item3 = SecurityElement.Escape(chartInfos[i].UniqueName.ToString());
+                    string name = SecurityElement.Escape(chartInfos[i].Name);
+                    string heightProportion = SecurityElement.Escape(chartInfos[i].HeightProportion.ToString());
+                    string uniqueName = SecurityElement.Escape(chartInfos[i].UniqueName.ToString());
                     // Each part is escaped separately before joining, so the separator itself is
                     // never escaped.
-                    string ruri = item + "∞" + item2 + "∞" + item3;
+                    string tag = name + "∞" + heightProportion + "∞" + uniqueName;
 
                     content.Append(
                         string.Format("<button id=\"InsertChart{0}\" tag=\"{1}\" label=\"{2}\" onAction=\"{3}\"/>",
-                        i, ruri, item, onAction)
+                        i, tag, name, onAction)
                     );
                 }
             }
