@@ -266,19 +266,19 @@ namespace Telrirex.TableUI.ViewModels
                 return false;
             }
 
-            var mObj = (FilterLookupViewModel) obj; 
+            var other = (FilterLookupViewModel) obj; 
             // Two lookups that both have no field are equal whatever values they hold.
-            if (ReportField == null && mObj.ReportField == null)
+            if (ReportField == null && other.ReportField == null)
             {
                 return true;
             }
-            if (ReportField == null ^ mObj.ReportField == null)
+            if (ReportField == null ^ other.ReportField == null)
             {
                 return false;
             }
             // Otherwise both the field and the selected value must match. GetHashCode combines the
             // same two members so that it stays consistent.
-            return ReportField != null && ReportField.Equals(mObj.ReportField) && (SelectedValue == mObj.SelectedValue);
+            return ReportField != null && ReportField.Equals(other.ReportField) && (SelectedValue == other.SelectedValue);
         }
 
         /// <summary>
