@@ -168,9 +168,7 @@ namespace Telrirex.TableUI.ViewModels
 			if(DataSourceField is NavFieldInfo)
 				return Table.AllFields.Where(field => ((NavFieldInfo)field.DataSourceField).Class == NavFieldClass.FlowFilter);
 
-			var empty = new List<ReportFieldViewModel>();
-
-			return empty;
+			return new List<ReportFieldViewModel>();
 		}
 
 		public override void ReloadFields(bool displayFavorites)
