@@ -79,11 +79,11 @@ namespace Telrirex.TrayApplication
                 // A unique event name lets a later instance signal this one; the context is given
                 // the name before the wait.
                 var eventName = Guid.NewGuid().ToString();
-                var evntWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
+                var eventWaitHandle = new EventWaitHandle(false, EventResetMode.AutoReset, eventName);
                 var context = new TrayApplicationContext(eventName);
                 // Gives the context up to three seconds to signal readiness; on timeout startup
                 // continues anyway.
-                evntWaitHandle.WaitOne(3000);
+                eventWaitHandle.WaitOne(3000);
                 // The first argument is treated as the name of an event a launching process waits
                 // on; OpenExisting throws if no such event exists, which ends up in ShowError.
                 if (args != null && args.Length > 0 && !string.IsNullOrEmpty(args[0]))
