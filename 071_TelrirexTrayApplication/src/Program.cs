@@ -186,7 +186,7 @@ namespace Telrirex.TrayApplication
                 {
                     using (var systemServiceClient = TelrirexSettingsServiceClientProvider.Instance.GetSystemServiceClient())
                     {
-                        // throwIfNoResponse is false, so only exceptions raised by the client mark
+                        // The result is not checked, so only exceptions raised by the client mark
                         // the connection error.
                         systemServiceClient.TestServiceConnection();
                     }
