@@ -1,5 +1,5 @@
 // Stand-in for Excel-DNA's ExcelDna.Integration assembly, the host bridge of an Excel add-in, which
-// these machines lack: only the types and members the parts call. There is no Excel process here, so
+// these machines lack: only the types and members the solution calls. There is no Excel process here, so
 // ExcelDnaUtil.Application is whatever application object the host (or a test) sets, and queued
 // macros run at once on the calling thread.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the Excel primary interop assembly (Microsoft.Office.Interop.Excel): the enumerations
-// the parts pass to Excel, with Excel's own values.
+// the solution passes to Excel, with Excel's own values.
 namespace Microsoft.Office.Interop.Excel
 {
     public enum XlReferenceStyle { xlR1C1 = -4150, xlA1 = 1 }

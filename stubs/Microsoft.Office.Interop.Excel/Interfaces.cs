@@ -1,6 +1,6 @@
 // Stand-in for the Excel primary interop assembly (Microsoft.Office.Interop.Excel), which these machines
 // lack: the COM interfaces keep their interop names and shape (Application, Workbook, Worksheet, Range
-// ...), with only the members the parts call. Parameters Excel types as VARIANT stay object; an
+// ...), with only the members the solution calls. Parameters Excel types as VARIANT stay object; an
 // omitted one may be passed as Type.Missing or null. The in-memory classes beside this file
 // (ApplicationClass and the objects it hands out) implement them.
 using System.Collections;

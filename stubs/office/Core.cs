@@ -1,5 +1,5 @@
 // Stand-in for the Office core type library (assembly "office", namespace Microsoft.Office.Core), which
-// these machines lack: only the types and members the parts call, as plain interfaces and enums.
+// these machines lack: only the types and members the solution calls, as plain interfaces and enums.
 using System.Collections.Generic;
 using System.Xml;
 
