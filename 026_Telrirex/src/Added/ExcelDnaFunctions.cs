@@ -303,7 +303,7 @@ namespace Telrirex
                     case "BelroTiaHelp":
                         JetHelpManager.ShowHelp();
                         break;
-                    // The assistant pane (029) that the add-in created at its start.
+                    // The assistant pane (Telrirex.AI) that the add-in created at its start.
                     case "LineosDocAssist":
                         AiAssistManager.ToggleAIPaneVisibility();
                         break;

@@ -11,7 +11,7 @@ namespace Telrirex
     /// <summary>
     /// Computes the worksheet functions for Excel, one call at a time: the result comes from the
     /// function cache when it holds one, otherwise from the function's data source (or, for a
-    /// utility, from UtilityEvaluator), and is cached for the next call. Batch runs (032) fill the
+    /// utility, from UtilityEvaluator), and is cached for the next call. Batch runs (Telrirex.BatchExecution) fill the
     /// cache first, so their cells are answered from it.
     /// </summary>
     internal class JetFunctionEvaluator : IDisposable
