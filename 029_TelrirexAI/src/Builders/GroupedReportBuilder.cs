@@ -533,7 +533,7 @@ namespace Telrirex.AI.Builders {
 					}
 
 					// Create aggregate formulas
-					string labelCell2 = Cell(labelRow, labelCol);
+					string groupLabelCell = Cell(labelRow, labelCol);
 					foreach (var kvp in myAggregateColumns) {
 						var agg = kvp.Key;
 						var aggCol = kvp.Value;
@@ -567,7 +567,7 @@ namespace Telrirex.AI.Builders {
 										sb.Append($",\"{myGroups[i].Field}\",\"@@\"&{Cell(groupRow, parentCol - 1)}");
 									}
 								}
-								sb.Append($",\"{group.Field}\",\"@@\"&{labelCell2}");
+								sb.Append($",\"{group.Field}\",\"@@\"&{groupLabelCell}");
 							}
 
 							AppendFiltersAndLinks(sb);

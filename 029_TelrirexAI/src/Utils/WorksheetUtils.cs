@@ -45,44 +45,44 @@ namespace Telrirex.AI.Utils
                 int startRow = GetNextAvailableReportOptionRow(optionsSheet);
                 foreach (ReportOption option in reportOptions)
                 {
-                    using (JetRange range1 = optionsSheet.Cell(startRow, 1))
+                    using (JetRange tagCell = optionsSheet.Cell(startRow, 1))
                     {
                         // The tag in column A is what marks the row as an option when the sheet is
                         // read back.
-                        range1.AddTag("Option");
-                        using (JetRange range2 = optionsSheet.Cell(startRow, 2))
+                        tagCell.AddTag("Option");
+                        using (JetRange titleCell = optionsSheet.Cell(startRow, 2))
                         {
-                            range2.Value = option.Title;
+                            titleCell.Value = option.Title;
 
                             //set lookup
                             activeWorksheet.Cells[option.Row, reportOptions.TitleColumn,false].Value = $"='{optionsSheet.Name}'!B{startRow}";
                         }
-                        using (JetRange range3 = optionsSheet.Cell(startRow, 3))
+                        using (JetRange valueCell = optionsSheet.Cell(startRow, 3))
                         {
                             // A formula is copied as a formula so it keeps evaluating on the new
                             // sheet; otherwise only the value is copied.
                             if (!string.IsNullOrEmpty(option.ValueRange.FormulaString))
                             {
-                                range3.Formula = option.ValueRange.FormulaString;
+                                valueCell.Formula = option.ValueRange.FormulaString;
                             }
                             else
                             {
-                                range3.Value = option.ValueRange.Value;
+                                valueCell.Value = option.ValueRange.Value;
                             }
                             //set lookup
                             activeWorksheet.Cells[option.Row, reportOptions.ValueColumn,false].Value = $"='{optionsSheet.Name}'!C{startRow}";
                         }
                         if (option.LookupRange != null)
                         {
-                            using (JetRange range4 = optionsSheet.Cell(startRow, 4))
+                            using (JetRange lookupCell = optionsSheet.Cell(startRow, 4))
                             {
                                 if (!string.IsNullOrEmpty(option.LookupRange.FormulaString))
                                 {
-                                    range4.Formula = option.LookupRange.FormulaString;
+                                    lookupCell.Formula = option.LookupRange.FormulaString;
                                 }
                                 else
                                 {
-                                    range4.Value = option.LookupRange.Value;
+                                    lookupCell.Value = option.LookupRange.Value;
                                 }                               
                                 //set lookup
                                 activeWorksheet.Cells[option.Row, reportOptions.LookupColumn,false].Value = $"='{optionsSheet.Name}'!D{startRow}";
@@ -90,8 +90,8 @@ namespace Telrirex.AI.Utils
                         }
                         if(option.Tooltip != null)
                         {
-                            using(JetRange range5 = optionsSheet.Cell(startRow,5)) { 
-                                range5.Value = option.Tooltip;                           
+                            using(JetRange tooltipCell = optionsSheet.Cell(startRow,5)) { 
+                                tooltipCell.Value = option.Tooltip;                           
                             }
 
                             activeWorksheet.Cells[option.Row, reportOptions.TooltipColumn,false].Value = $"='{optionsSheet.Name}'!E{startRow}";
