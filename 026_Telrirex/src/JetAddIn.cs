@@ -1907,9 +1907,9 @@ namespace Telrirex
                 // "NP" are recalculated. Errors are logged only.
                 if (!Framework.ExcelContext.Instance.InDesignMode && !JetFunctionEvaluator.Instance.SlicersLoaded(Framework.ExcelContext.Instance.Report.Name))
                 {
-                    using (var WSs = Framework.ExcelContext.Instance.Report.ReportSheets)
+                    using (var reportSheets = Framework.ExcelContext.Instance.Report.ReportSheets)
                     {
-                        foreach (var worksheet in WSs)
+                        foreach (var worksheet in reportSheets)
                         {
                             using (worksheet)
                             {

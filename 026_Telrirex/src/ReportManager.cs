@@ -860,8 +860,8 @@ namespace Telrirex
                 {
                     // The drilldown uses a fresh function built from the evaluated name and
                     // arguments, so the cached instance is not changed.
-                    var dd = JetFunctionFactory.CreateFunction(function.Name, function.GetArgs());
-                    DrilldownManager.Instance.Drilldown(dd.QueryInfo, function.DataSourceName, function.CompanyName);
+                    var drilldownFunction = JetFunctionFactory.CreateFunction(function.Name, function.GetArgs());
+                    DrilldownManager.Instance.Drilldown(drilldownFunction.QueryInfo, function.DataSourceName, function.CompanyName);
                 }
             }
             finally
