@@ -138,10 +138,9 @@ namespace Telrirex.AI.Builders {
 					var headerCell = sheet.Cells[HeaderRowLabel, currentCol];
 					headerCell.Value = field;
 					headerCell.Bold = true;
-					string fieldKey2 = primaryTable.TableName + "." + field;
-					FieldToColumn[fieldKey2] = currentCol;
+					FieldToColumn[fieldKey] = currentCol;
 					if (ShouldHaveSubtotal(primaryTable.TableName, field)) {
-						mySubtotalColumns[fieldKey2] = currentCol;
+						mySubtotalColumns[fieldKey] = currentCol;
 					}
 					currentCol++;
 				}
