@@ -1177,7 +1177,7 @@ namespace Telrirex
                             // The check-error button is enabled only when the active cell holds a
                             // boxed int equal to this exact error code. A double, a string or any
                             // other int leaves it disabled.
-                            CheckErrorEnabled = value is int errValue && errValue == -2146826273;
+                            CheckErrorEnabled = value is int errValue && errValue == (int)ExcelErrorCodes.Value;
                             JetLogger.Instance.Log(() => string.Format("The check error enabled: {0}", CheckErrorEnabled));
                         }
                         else
