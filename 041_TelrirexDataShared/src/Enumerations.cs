@@ -213,7 +213,7 @@ namespace Telrirex.Data.Shared
       [ ResourceKey( "NavKeyAlgorithm_PrioritizeMost" ) ]
       PrioritizeMost,
 
-      // Names the web app (056) uses.
+      // Names the web app (PririNor.Web) uses.
       ECDSA,
       RSA
     }
@@ -274,7 +274,7 @@ namespace Telrirex.Data.Shared
       // The web service account of IIS (IisUserName, IisUserPassword, IisUserDomain).
       IIS,
 
-      // Names the configuration console (038) uses.
+      // Names the configuration console (Telrirex.Configuration.Console) uses.
       Basic,
       Ntlm,
       Default
@@ -326,7 +326,7 @@ namespace Telrirex.Data.Shared
       [ ResourceKey( "NavServerType_Sql" ) ]
       Sql,
 
-      // Names the configuration console (038) uses.
+      // Names the configuration console (Telrirex.Configuration.Console) uses.
       NativeV5
     }
 
@@ -393,11 +393,11 @@ namespace Telrirex.Data.Shared
       Mailer,
       WebServiceAccessKey,
 
-      // Names the configuration console (038) uses.
+      // Names the configuration console (Telrirex.Configuration.Console) uses.
       WindowsCredentials,
       Certificate,
 
-      // A web service without authentication, which the Excel add-in (026) accepts for Lineos.
+      // A web service without authentication, which the Excel add-in (Telrirex) accepts for Lineos.
       None
     }
 
@@ -436,7 +436,7 @@ namespace Telrirex.Data.Shared
       Oracle,
       DB2,
 
-      // Names the caption editor (035) uses.
+      // Names the caption editor (Telrirex.CaptionEditor) uses.
       MySql,
       PostgreSql
     }
@@ -551,7 +551,7 @@ namespace Telrirex.Data.Shared
 
     SynapseWithFandSC,      // Business Central Synapse Connection        
 
-    // Names the web app (056) uses.
+    // Names the web app (PririNor.Web) uses.
     CubeDataServiceRemote,
     DynamicNavisionSql,
     DynamicNavisionSqlMulti,
@@ -633,7 +633,7 @@ namespace Telrirex.Data.Shared
     /// </summary>
     SynapseWithFandSC,
 
-    // Names the web app (056) uses.
+    // Names the web app (PririNor.Web) uses.
     CubeV1,
     DynamicsSaas,
     Gp,
