@@ -431,9 +431,9 @@ using System; using System.Collections.Generic; using System.Data; using System.
                     while (reader.Read()) {
                         object key = string.Empty;
                         if (!reader.IsDBNull(0)) {
-                            object o = reader.GetValue(0);
-                            if (o != null) {
-                                key = o;
+                            object value = reader.GetValue(0);
+                            if (value != null) {
+                                key = value;
                             }
                         }
                         recordData.Add(key);
@@ -460,9 +460,9 @@ using System; using System.Collections.Generic; using System.Data; using System.
                     while (reader.Read()) {
                         object key = string.Empty;
                         if (!reader.IsDBNull(0)) {
-                            object o = reader.GetValue(0);
-                            if (o != null) {
-                                key = o;
+                            object value = reader.GetValue(0);
+                            if (value != null) {
+                                key = value;
                             }
                         }
                         result.Add(key);

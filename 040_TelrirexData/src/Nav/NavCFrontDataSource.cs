@@ -1722,14 +1722,14 @@ namespace Telrirex.Data.Nav
             RecordKey key = new RecordKey(Info.Name, CurrentCompany, table.Number.ToString());
             foreach (NavFieldInfo navField in table.PrimaryKey.Fields)
             {
-                string str = string.Empty;
-                object objA = GetFieldData(hTable, hRec, navField);
-                if (objA != null)
+                string fieldValue = string.Empty;
+                object fieldData = GetFieldData(hTable, hRec, navField);
+                if (fieldData != null)
                 {
-                    str = FieldValueToString(objA, navField.Type);
+                    fieldValue = FieldValueToString(fieldData, navField.Type);
                 }
 
-                key.Fields.Add(navField.Number.ToString(), str, objA);
+                key.Fields.Add(navField.Number.ToString(), fieldValue, fieldData);
             }
 
             return key;

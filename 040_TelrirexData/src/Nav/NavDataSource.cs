@@ -73,10 +73,10 @@ namespace Telrirex.Data.Nav
 				get
 				{
 					var filterFields = new List<NavFieldInfo>(this.FilterCount);
-					foreach (var value in this.StringFilters.Where(filter => !string.IsNullOrEmpty(filter.Value) && !filter.Value.IsWildcardFilter() && !filterFields.Contains(filter.Field)))
-						filterFields.Add(value.Field);
-					foreach (var value1 in this.ArrayFilters.Where(filter => !filterFields.Contains(filter.Field)))
-						filterFields.Add(value1.Field);
+					foreach (var stringFilter in this.StringFilters.Where(filter => !string.IsNullOrEmpty(filter.Value) && !filter.Value.IsWildcardFilter() && !filterFields.Contains(filter.Field)))
+						filterFields.Add(stringFilter.Field);
+					foreach (var arrayFilter in this.ArrayFilters.Where(filter => !filterFields.Contains(filter.Field)))
+						filterFields.Add(arrayFilter.Field);
 					return filterFields;
 				}
 			}

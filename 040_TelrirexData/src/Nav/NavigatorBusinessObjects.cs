@@ -38,8 +38,8 @@ namespace Telrirex.Data.Nav
                 return false;
             }
 
-            NavigatorBusinessObjects o = (NavigatorBusinessObjects)obj;
-            if (Count != o.Count)
+            NavigatorBusinessObjects other = (NavigatorBusinessObjects)obj;
+            if (Count != other.Count)
             {
                 return false;
             }
@@ -47,7 +47,7 @@ namespace Telrirex.Data.Nav
             foreach (string businessObject in BusinessObjects.Keys)
             {
                 NavigatorFieldMappings fieldMappings;
-                if (!o.BusinessObjects.TryGetValue(businessObject, out fieldMappings))
+                if (!other.BusinessObjects.TryGetValue(businessObject, out fieldMappings))
                 {
                     return false;
                 }
