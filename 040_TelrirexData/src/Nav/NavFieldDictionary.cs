@@ -131,8 +131,7 @@ class NavFieldDictionary : FieldDictionary {
         // Counts differ when the base holds several keys per field; the sorted list then yields
         // each field once.
         if (FieldNumberDictionary.Count != this.SortedDictionary.Count) {
-            var enumerator = SortedFields.GetEnumerator();
-            return enumerator;
+            return SortedFields.GetEnumerator();
         }
 
         return base.GetEnumerator();

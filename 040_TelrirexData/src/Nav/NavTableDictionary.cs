@@ -156,8 +156,7 @@ namespace Telrirex.Data.Nav
             if (this.TableNumberDictionary.Count != this.SortedDictionary.Count)
             {
                 // That list is built once and cached until another table is added.
-                IEnumerator<TableInfo> sortedEnumerator = this.SortedTables.GetEnumerator();
-                return sortedEnumerator;
+                return this.SortedTables.GetEnumerator();
             }
 
             return base.GetEnumerator();
