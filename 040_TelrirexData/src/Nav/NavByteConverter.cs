@@ -102,7 +102,7 @@ namespace Telrirex.Data.Nav
       // Zero is the stored blank date. It is returned as a fixed literal and never goes through
       // the calendar conversion.
       if (dateNumber == 0)
-        return "1/1/1753";
+        return NavLanguageModule.DefaultBlankDate;
 
       // The low bit carries a flag: an even value means a "C"-prefixed (closing) date, and an odd
       // value means a normal date.

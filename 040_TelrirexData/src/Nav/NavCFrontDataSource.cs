@@ -2679,7 +2679,7 @@ namespace Telrirex.Data.Nav
                     {
                         recordCount = Convert.ToUInt32(TelrirexFront.GetFieldData(hTable, hRec, 4));
                     }
-                    else if (tableNumber < 2000000000)
+                    else if (tableNumber < NavTableInfo.SystemTableStart)
                     {
                         recordCount = 0;
                     }
