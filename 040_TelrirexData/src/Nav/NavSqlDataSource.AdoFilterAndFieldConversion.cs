@@ -211,7 +211,7 @@ namespace Telrirex.Data.Nav
             // Only databases at or above this version number take the caller's app id for a link
             // table that has none. The assignment changes the shared schema entry, so later
             // lookups of the same table see it too.
-            if (this.NavDatabaseVersionNumber >= 130580)
+            if (this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.Bc2019W2U15)
             {
                 if (string.IsNullOrEmpty(navLinkTable.SourceAppId))
                 {

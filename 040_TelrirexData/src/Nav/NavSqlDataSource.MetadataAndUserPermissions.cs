@@ -22,7 +22,7 @@ namespace Telrirex.Data.Nav
             using (var adapter = SqlAppDataSource.CreateCommand())
             {
                 // Query the Application Object Metadata & Installed Application tables
-                if (this.NavDatabaseVersionNumber >= 130710
+                if (this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.Bc2020W1U16
                     && SqlAppDataSource.Schema.Tables.Contains("Application Object Metadata")
                     && SqlAppDataSource.Schema.Tables.Contains("Installed Application"))
                 {
@@ -303,7 +303,7 @@ namespace Telrirex.Data.Nav
 
             var hasSourceAppId = !string.IsNullOrEmpty(sourceAppId) || !string.IsNullOrEmpty(fieldSourceAppId);
             var tableSourceAppId = sourceAppId;
-            if (this.NavDatabaseVersionNumber < 130580 && hasSourceAppId && string.IsNullOrEmpty(sourceAppId))
+            if (this.NavDatabaseVersionNumber < (int)NavSqlDatabaseVersion.Bc2019W2U15 && hasSourceAppId && string.IsNullOrEmpty(sourceAppId))
             {
                 tableSourceAppId = fieldSourceAppId;
             }
@@ -311,7 +311,7 @@ namespace Telrirex.Data.Nav
             var navBCTableName = hasSourceAppId ? navTableName + "$" + tableSourceAppId : null;
             if (hasSourceAppId && fieldSourceAppId != null && fieldSourceAppId != sourceAppId)
             {
-                navBCTableName = this.NavDatabaseVersionNumber >= 131540
+                navBCTableName = this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.Bc2023W2U23
                     ? navTableName + "$" + tableSourceAppId + "$ext"
                     : navBCTableName.Replace(tableSourceAppId, fieldSourceAppId);
             }
@@ -366,7 +366,7 @@ namespace Telrirex.Data.Nav
 
         private string ConvertAdoFieldName(string navFieldName, string fieldSourceAppId)
         {
-            var adoFieldName = this.NavDatabaseVersionNumber >= 131540 ? navFieldName + "$" + fieldSourceAppId : navFieldName;
+            var adoFieldName = this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.Bc2023W2U23 ? navFieldName + "$" + fieldSourceAppId : navFieldName;
             return ConvertName(adoFieldName);
         }
 

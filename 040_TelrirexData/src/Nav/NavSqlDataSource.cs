@@ -458,7 +458,7 @@ namespace Telrirex.Data.Nav
             }
 
             // Add the system fields.
-            if (this.NavDatabaseVersionNumber >= 130670)
+            if (this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.Bc2019W2U153)
             {
                 var systemIdField = new NavFieldInfo(2000000000, "$systemId", "System ID",
                     NavFieldType.GUID, NavFieldClass.Normal, 0, true)
@@ -469,7 +469,7 @@ namespace Telrirex.Data.Nav
                 fields.Add(systemIdField);
             }
 
-            if (this.NavDatabaseVersionNumber >= 130920)
+            if (this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.Bc2020W2U17)
             {
                 var creationOrderField = new NavFieldInfo(2000000001, "$systemCreatedAt", "System Created At",
                     NavFieldType.DateTime, NavFieldClass.Normal, 0, true)
@@ -757,17 +757,17 @@ namespace Telrirex.Data.Nav
                         // first, so the check below can throw for a source configured as Business
                         // Central on an older database. Databases below 70000 are then rejected
                         // outright.
-                        if (this.NavDatabaseVersionNumber >= 130240)
+                        if (this.NavDatabaseVersionNumber >= (int)NavSqlDatabaseVersion.BcMinSupportedVersion)
                         {
                             this.Info.SetBusinessCentralType();
                         }
 
-                        if (this.Info.IsBusinessCentralDataSource && this.NavDatabaseVersionNumber < 130240)
+                        if (this.Info.IsBusinessCentralDataSource && this.NavDatabaseVersionNumber < (int)NavSqlDatabaseVersion.BcMinSupportedVersion)
                         {
                             throw new BusinessCentralDataSourceConnectingToNavException();
                         }
 
-                        if (this.NavDatabaseVersionNumber < 70000)
+                        if (this.NavDatabaseVersionNumber < (int)NavSqlDatabaseVersion.NavMinSupportedVersion)
                         {
                             throw new Nav2013DataSourceIncompatibleException();                        
                         }
