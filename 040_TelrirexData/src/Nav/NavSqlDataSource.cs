@@ -615,18 +615,18 @@ namespace Telrirex.Data.Nav
         {
             dimTable = null;
             // Tables 480 and 352 themselves never get a dimension table.
-            if (sourceTable.Number != 480 && sourceTable.Number != 352)
+            if (sourceTable.Number != NavTables.DimensionSetEntry.Id && sourceTable.Number != NavTables.DefaultDimension.Id)
             {
                 // A table that has field 480 uses table 480 directly. Otherwise table 352 is used,
                 // and only if it holds rows for this table number.
                 if (sourceTable.NavFields.Contains(480))
                 {
-                    dimTable = NavSchema.Tables[480];
+                    dimTable = NavSchema.Tables[NavTables.DimensionSetEntry.Id];
                 }
-                else if (NavSchema.Tables.TryGetSchemaObject(352, out dimTable)
+                else if (NavSchema.Tables.TryGetSchemaObject(NavTables.DefaultDimension.Id, out dimTable)
                     && TryGetAdoTable(dimTable, out var adoDimTable))
                 {
-                    var tableIdField = dimTable.NavFields[1];
+                    var tableIdField = dimTable.NavFields[NavTables.DefaultDimension.Fields.TableID];
 
                     // We also need to check if there are any rows in the table, as the table can exist but return no rows.
                     var query = new QueryInfo(QueryTypes.Aggregate, adoDimTable.Name);

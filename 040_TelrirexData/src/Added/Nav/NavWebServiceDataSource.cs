@@ -205,14 +205,14 @@ namespace Telrirex.Data.Nav
         protected override bool TryGetDimTable(NavTableInfo sourceTable, out NavTableInfo dimTable)
         {
             dimTable = null;
-            if (sourceTable.Number != 480 && sourceTable.Number != 352)
+            if (sourceTable.Number != NavTables.DimensionSetEntry.Id && sourceTable.Number != NavTables.DefaultDimension.Id)
             {
                 if (sourceTable.NavFields.Contains(480))
                 {
-                    dimTable = NavSchema.Tables[480];
+                    dimTable = NavSchema.Tables[NavTables.DimensionSetEntry.Id];
                 }
-                else if (NavSchema.Tables.TryGetSchemaObject(352, out dimTable)
-                    && ReadRecords(dimTable, new List<NavFieldInfo>(), new[] { new NavFilterInfo<string>(dimTable.NavFields[1], sourceTable.Number.ToString(CultureInfo.InvariantCulture)) }, 1).Count == 0)
+                else if (NavSchema.Tables.TryGetSchemaObject(NavTables.DefaultDimension.Id, out dimTable)
+                    && ReadRecords(dimTable, new List<NavFieldInfo>(), new[] { new NavFilterInfo<string>(dimTable.NavFields[NavTables.DefaultDimension.Fields.TableID], sourceTable.Number.ToString(CultureInfo.InvariantCulture)) }, 1).Count == 0)
                 {
                     dimTable = null;
                 }
