@@ -55,7 +55,7 @@ namespace Telrirex.Data.Nav
                     var idFieldInfo = new SpecialFieldInfo(Guid.NewGuid().ToString(), "ID", SpecialFieldType.Field, false);
 
                     queryInfo.Fields.Add("Object Type");
-                    queryInfo.StringFilters.Add("Object Type", "1|15");
+                    queryInfo.StringFilters.Add("Object Type", $"{TableObjectType}|{TableExtensionObjectType}");
 
                     // Set up Installed Application link filter attributes for LinkTable (Installed Application), Links, and LinkFilters
                     var installedApplicationLink = new LinkFilterInfo()
@@ -123,7 +123,7 @@ namespace Telrirex.Data.Nav
                     var idFieldInfo = new SpecialFieldInfo(Guid.NewGuid().ToString(), "ID", SpecialFieldType.Field, false);
 
                     queryInfo.Fields.Add("Object Type");
-                    queryInfo.StringFilters.Add("Object Type", "1|15");
+                    queryInfo.StringFilters.Add("Object Type", $"{TableObjectType}|{TableExtensionObjectType}");
 
                     // Set up App Tenant App link filter attributes for LinkTable (Package), Links, and LinkFilters
                     var appTenantAppLink = new LinkFilterInfo()
@@ -392,7 +392,7 @@ namespace Telrirex.Data.Nav
             var fieldClassString = fieldClass != null ? fieldClass.Value : NavFieldClass.Normal.ToString();
 
             var enabledAttr = fieldElement.Attribute(XmlEnabledAttribute);
-            var enabled = enabledAttr == null ? "1" : enabledAttr.Value;   //"1" enabled by default
+            var enabled = enabledAttr == null ? TrueString : enabledAttr.Value;   //"1" enabled by default
             var dataLengthAttribute = fieldElement.Attribute(XmlDataLengthAttribute);
             var sourceAppId = fieldElement.Attribute(XmlSourceAppIdAttribute);
             var type = ParseEnum<NavFieldType>(dataType, NavFieldType.Unknown);
@@ -404,7 +404,7 @@ namespace Telrirex.Data.Nav
                 int.TryParse(dataLengthAttribute.Value, out length);
             }
 
-            bool isEnabled = enabled == "1";
+            bool isEnabled = enabled == TrueString;
 
             switch (table.Number)
             {
