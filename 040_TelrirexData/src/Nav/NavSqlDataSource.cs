@@ -66,7 +66,7 @@ namespace Telrirex.Data.Nav
         private const string XmlCaptionTranslationKeyAttribute = "CaptionTranslationKey";
 
         private const int BaseEnumObjectType = 16;
-        private const int ExtensionEmumObjectType = 17;
+        private const int ExtensionEnumObjectType = 17;
 
         private const string Pathdelimiter = "//";
 
