@@ -147,11 +147,11 @@ namespace Telrirex.Data.Nav.CFront
             IntPtr intGUIDStruct = Marshal.AllocHGlobal(Marshal.SizeOf(tempGUID));
             try
             {
-                var bytrGUID = new byte[Marshal.SizeOf(tempGUID)];
+                var guidBytes = new byte[Marshal.SizeOf(tempGUID)];
                 Marshal.StructureToPtr(tempGUID, intGUIDStruct, false);
                 CFWrapper.Instance.String_To_GUID(intGUIDStruct, guidStringValue);
-                Marshal.Copy(intGUIDStruct, bytrGUID, 0, bytrGUID.Length);
-                return bytrGUID;
+                Marshal.Copy(intGUIDStruct, guidBytes, 0, guidBytes.Length);
+                return guidBytes;
             }
             finally
             {

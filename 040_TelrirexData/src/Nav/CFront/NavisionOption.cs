@@ -94,9 +94,9 @@ namespace Telrirex.Data.Nav.CFront
             int index = 0;
             // Split keeps empty entries and trims nothing, so " Released" with a leading space
             // does not match "Released".
-            foreach (string tempstring in PrivateFieldOption(tableHandle, fieldNo).Split(",".ToCharArray()))
+            foreach (string option in PrivateFieldOption(tableHandle, fieldNo).Split(",".ToCharArray()))
             {
-                if (String.Compare(tempstring, s, true, CultureInfo.CurrentCulture) == 0)
+                if (String.Compare(option, s, true, CultureInfo.CurrentCulture) == 0)
                 {
                     memberOption.memberOption = BitConverter.GetBytes(index);
                     break;
