@@ -436,11 +436,11 @@ namespace Telrirex.Data.Shared.Nav
         /// </summary>
         public static NavLanguageInfo[] ToArray()
         {
-            var arr = new NavLanguageInfo[myLanguages.Length];
+            var languages = new NavLanguageInfo[myLanguages.Length];
             // CopyTo into an array of equal length copies every entry, starting at index 0.
-            myLanguages.CopyTo(arr, 0);
+            myLanguages.CopyTo(languages, 0);
 
-            return arr;
+            return languages;
         }
 
         /// <summary>
@@ -449,12 +449,12 @@ namespace Telrirex.Data.Shared.Nav
         /// </summary>
         public static NavExtensionDetails[] GetLanguagePack()
         {
-            var arr = new NavExtensionDetails[myLanguagesExtension.Length];
+            var languagePack = new NavExtensionDetails[myLanguagesExtension.Length];
             // Copying means that writes to the returned array's slots do not reach
             // myLanguagesExtension.
-            myLanguagesExtension.CopyTo(arr, 0);
+            myLanguagesExtension.CopyTo(languagePack, 0);
 
-            return arr;
+            return languagePack;
         }
     }
 }
