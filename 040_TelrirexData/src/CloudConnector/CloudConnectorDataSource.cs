@@ -335,14 +335,14 @@ namespace Telrirex.Data.CloudConnector
                     {
                         command.CommandText = SqlQuery.BuildSumQuery(AdoSchema, query, false);
                         var reader = command.ExecuteReader();
-                        object obj = null;
+                        object sumValue = null;
 
                         if (reader.FieldCount > 0)
                             while (reader.Read())
-                                obj = reader.GetValue(0);
+                                sumValue = reader.GetValue(0);
 
-                        if (obj != null && !obj.Equals(DBNull.Value))
-                            value = Convert.ToDouble(obj);
+                        if (sumValue != null && !sumValue.Equals(DBNull.Value))
+                            value = Convert.ToDouble(sumValue);
                     }
                     catch (DbException e)
                     {
