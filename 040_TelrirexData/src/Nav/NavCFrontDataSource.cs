@@ -312,9 +312,7 @@ namespace Telrirex.Data.Nav
                 // deduplication is skipped.
                 bool useRecordKey = ContainsPrimaryKeyFields(table, new List<NavFieldInfo>(new[] { field }));
                 var records = GetRecordSet(hTable, filters, scanLimit: query.ScanLimit);
-                var values = useManualSort ? QueryValuesManualSort(records, filters, field, query.Limit, useRecordKey) : QueryValuesAutomaticSort(records, field, query.Limit, useRecordKey);
-
-                return values;
+                return useManualSort ? QueryValuesManualSort(records, filters, field, query.Limit, useRecordKey) : QueryValuesAutomaticSort(records, field, query.Limit, useRecordKey);
             }
             finally
             {
