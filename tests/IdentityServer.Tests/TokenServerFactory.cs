@@ -103,12 +103,12 @@ namespace IdentityServer.Tests
         private static string FindContentRoot()
         {
             var directory = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(directory.FullName, "050_TelrirexIdentityServer")))
+            while (!Directory.Exists(Path.Combine(directory.FullName, "Telrirex.IdentityServer")))
             {
                 directory = directory.Parent;
             }
 
-            return Path.Combine(directory.FullName, "050_TelrirexIdentityServer");
+            return Path.Combine(directory.FullName, "Telrirex.IdentityServer");
         }
 
         /// <summary>

@@ -1,1 +1,0 @@
-<%@ Application Codebehind="src/Added/App_Start/MvcApplication.cs" Inherits="PririNor.Web.MvcApplication" Language="C#" %>
