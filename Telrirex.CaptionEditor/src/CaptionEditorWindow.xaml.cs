@@ -89,12 +89,12 @@ namespace Telrirex.CaptionEditor
                 }
                 else if (result == JetDialogResult.Cancel)
                 {
-                    return false;
+                    return true;
                 }
                 else if (result == JetDialogResult.No)
                 {
                     //Do nothing
-                    return true;
+                    return false;
                 }
             }
             return false;

@@ -13,7 +13,7 @@ namespace Telrirex.Settings.ViewModels
 	internal class RibbonItemsViewModel : PageViewModel
 	{
 		/// <summary>
-		/// Builds every group's view models once, reading their visibility from the saved settings
+		/// Builds every group's view models, reading their visibility from the saved settings
 		/// at construction.
 		/// </summary>
 		public RibbonItemsViewModel() : base(StringResources.RibbonItemsApplicationSettingsHeader, StringResources.RibbonItemsApplicationSettingsCaption)
@@ -126,11 +126,11 @@ namespace Telrirex.Settings.ViewModels
 		}
 
 		/// <summary>
-		/// Raises only the collection; the group and item objects are kept and are not rebuilt from
-		/// settings.
+		/// Rebuilds the groups and items from the settings, so an import shows on this page.
 		/// </summary>
 		public override void Refresh()
 		{
+			RibbonItemGroups = new RibbonItemsViewModel().RibbonItemGroups;
 			OnPropertyChanged(nameof(RibbonItemGroups));
 		}
 	}

@@ -71,10 +71,10 @@ namespace Telrirex.Snippets.ViewModels
                         // subscribe to collection changed event for children
                         myChildren.CollectionChanged += Children_CollectionChanged;
                     }
-                    // add loaded childlren to breadcrumb children collection
-                    children.ForEach(child => myChildren.Add(child));
                     // set the flag
                     ChildrenLoaded = true;
+                    // add loaded childlren to breadcrumb children collection
+                    children.ForEach(child => myChildren.Add(child));
                 }
                 // ChildrenLoaded stays true from here on, so ChildrenRequested fires once per
                 // instance and later reads return this same collection.

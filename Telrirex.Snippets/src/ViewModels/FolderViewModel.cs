@@ -136,6 +136,7 @@ namespace Telrirex.Snippets.ViewModels
 		public void SetName(string name, bool moveFolder)
 		{
 			ValidateFolderName(name);
+			var oldName = Name;
 
 			// The folder keeps its parent: for example, C:\Snippets\Old renamed to "New" becomes
 			// C:\Snippets\New.
@@ -164,7 +165,6 @@ namespace Telrirex.Snippets.ViewModels
 				}
 			}
 
-			var oldName = Name;
 			OnPropertyChanged(nameof(Name));
 			OnRenamed(new RenamedEventArgs(oldName, name));
 		}

@@ -3,6 +3,7 @@ using GartaDex;
 using GartaDex.Resources;
 using System;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Reflection;
 
 namespace Telrirex.TableUI.ViewModels
@@ -39,8 +40,8 @@ namespace Telrirex.TableUI.ViewModels
 				base.LinksAreValid = value;
 
 				// Validity propagates up the chain, so one unlinked child marks every ancestor
-				// invalid.
-				ParentTable.LinksAreValid = base.LinksAreValid;
+				// invalid; a valid child leaves the parent invalid while a sibling still is.
+				ParentTable.LinksAreValid = base.LinksAreValid && ParentTable.LinkTables.All(t => t.LinksAreValid);
 
 				NotifyPropertyChanged(this, () => LinksAreValid);
 			}

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using TalbeTia;
 using Telrirex.Settings.ViewModels;
 using Xunit;
@@ -47,6 +48,45 @@ namespace Backend.Tests.Settings
 
             Assert.Equal(0, raised);
             Assert.False(JetSettings.Instance.NoCalcValueChanged);
+        }
+    }
+
+    [Collection("JetSettings")]
+    public class RibbonItemsPageTests : System.IDisposable
+    {
+        public RibbonItemsPageTests()
+        {
+            File.Delete(JetSettings.GetSettingsFilePath());
+            JetSettings.Instance.Reload();
+        }
+
+        public void Dispose()
+        {
+            File.Delete(JetSettings.GetSettingsFilePath());
+            JetSettings.Instance.Reload();
+        }
+
+        [Fact]
+        public void AnImportedHiddenItemShowsHiddenOnceThePageIsRefreshed()
+        {
+            var exported = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".xml");
+            try
+            {
+                JetSettings.Instance.HideRibbonItem(RibbonItems.Drilldown);
+                JetSettings.Instance.Export(exported);
+                JetSettings.Instance.ShowRibbonItem(RibbonItems.Drilldown);
+                var page = new RibbonItemsViewModel();
+
+                JetSettings.Instance.Import(exported);
+                page.Refresh();
+
+                Assert.False(JetSettings.Instance.IsRibbonItemVisible(RibbonItems.Drilldown));
+                Assert.False(page.RibbonItemGroups.SelectMany(g => g.RibbonItems).Single(i => i.RibbonItem == RibbonItems.Drilldown).IsVisible);
+            }
+            finally
+            {
+                File.Delete(exported);
+            }
         }
     }
 }

@@ -88,5 +88,24 @@ namespace Backend.Tests.TableBuilder
                 Assert.True(primary.LinksAreValid);
             }
         }
+
+        [Fact]
+        public void Primary_table_stays_invalid_while_one_of_its_two_link_tables_has_no_link()
+        {
+            using (var dataSource = Open())
+            {
+                var report = NewReport(dataSource, "Name");
+                var primary = report.PrimaryTable;
+                var unlinked = new ReportLinkTableViewModel(dataSource.Schema, primary.DataSourceTable, primary, report.IsReportField, false);
+                var linked = new ReportLinkTableViewModel(dataSource.Schema, primary.DataSourceTable, primary, report.IsReportField, false);
+                primary.LinkTables.Add(unlinked);
+                primary.LinkTables.Add(linked);
+
+                linked.Links.AddCommand.Execute(null);
+
+                Assert.True(linked.LinksAreValid);
+                Assert.False(primary.LinksAreValid);
+            }
+        }
     }
 }
