@@ -49,7 +49,7 @@ namespace PririNor.EPPlus
                 throw new ArgumentNullException(nameof(range));
 
             // Extract ExcelRange from IJetRange
-            var excelRange = range as ExcelRange;
+            var excelRange = (range as ExcelRangeJetWrapper)?.ExcelRange;
             myEpplusNames.Add(name, excelRange);
         }
 

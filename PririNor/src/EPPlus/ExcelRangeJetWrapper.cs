@@ -26,6 +26,11 @@ namespace PririNor.EPPlus
 		}
 
 		/// <summary>
+		/// Gets the wrapped EPPlus range.
+		/// </summary>
+		internal ExcelRange ExcelRange => _excelRange;
+
+		/// <summary>
 		/// Gets the cell at the given one-based position relative to the upper left cell of this range.
 		/// </summary>
 		public IJetRange this[int row, int column, bool @unchecked]

@@ -727,8 +727,8 @@ namespace PririNor.Engine
 
         /// <summary>
         /// Remaps conditional formatting target ranges and formula references from template
-        /// positions to their expanded positions. X14 formulas are transformed both before and
-        /// after their addresses are remapped.
+        /// positions to their expanded positions. X14 formulas are transformed once, before their
+        /// addresses are remapped.
         /// </summary>
         private static void UpdateConditionalFormattingRules(ExcelWorksheet worksheet)
         {
@@ -747,8 +747,6 @@ namespace PririNor.Engine
                 {
                     rule.Address = MapConditionalFormattingTargetAddress(rule.Address, worksheet.Name).Address;
                 }
-
-                x14Collection.TransformFormulaReferences(val => UpdateConditionalFormattingFormulaReferences(worksheet.Name, val));
             }
         }
 

@@ -199,7 +199,7 @@ namespace Telrirex.Excel.Models
         {
             int hashCode = 0;
 
-            hashCode ^= this.Value.GetHashCode();
+            hashCode ^= StringComparer.CurrentCultureIgnoreCase.GetHashCode(this.Value);
             hashCode ^= this.Location.GetHashCode();
             hashCode ^= this.Format.GetHashCode();
 

@@ -157,5 +157,48 @@ namespace Backend.Tests.PririNorTests
                 Assert.Equal(4d, Convert.ToDouble(sheet.Cells["B2"].Value));
             }
         }
+
+        [Fact]
+        public void Run_MapsTheReferencesOfAnX14ConditionalFormatOnceForTheReplicatedRows()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B3"].Formula = "\"a\"";
+                sheet.Cells["B5"].Value = "Total";
+                // An Excel 2010 conditional format on C5 that reads B5, kept by EPPlus only as XML.
+                var extList = new System.Xml.XmlDocument();
+                extList.LoadXml("<extLst xmlns='http://schemas.openxmlformats.org/spreadsheetml/2006/main'><ext uri='{78C0D931-6437-407d-A8EE-F0AAD7539E65}'>" +
+                    "<x14:conditionalFormattings xmlns:x14='http://schemas.microsoft.com/office/spreadsheetml/2009/9/main'><x14:conditionalFormatting xmlns:xm='http://schemas.microsoft.com/office/excel/2006/main'>" +
+                    "<x14:cfRule type='expression' priority='1'><xm:f>$B$5&gt;1</xm:f></x14:cfRule><xm:sqref>C5</xm:sqref></x14:conditionalFormatting></x14:conditionalFormattings></ext></extLst>");
+                sheet.WorksheetXml.DocumentElement.AppendChild(sheet.WorksheetXml.ImportNode(extList.DocumentElement, true));
+
+                var status = Run(package, report =>
+                {
+                    report.Sheets[0].RowReplicators.Add(new ReplicatorModel { Type = FunctionType.RowReplicator, SheetName = "Report", Row = 3, Column = 2, Region = 1 });
+                    ExecutionContext.Instance.LastResult = new object[] { "a", "b", "c" };
+                });
+
+                Assert.Equal(ReportStatus.Complete, status);
+                Assert.Equal("Total", sheet.Cells["B7"].Value);
+                Assert.Equal("C7", sheet.WorksheetXml.GetElementsByTagName("sqref", "http://schemas.microsoft.com/office/excel/2006/main")[0].InnerText);
+                Assert.Equal("$B$7>1", sheet.WorksheetXml.GetElementsByTagName("f", "http://schemas.microsoft.com/office/excel/2006/main")[0].InnerText);
+            }
+        }
+
+        [Fact]
+        public void Names_AddNamesTheCellsOfTheGivenRange()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                var worksheet = new PririNor.EPPlus.ExcelWorksheetJetWrapper(sheet);
+
+                worksheet.Names.Add("Total", worksheet.GetReplicationRange("B5"), GartaDex.AddressMode.Absolute);
+
+                Assert.Equal("B5", sheet.Names["Total"].Address);
+                Assert.Equal("B5", worksheet.Names["Total"].Range.GetAddress(GartaDex.AddressMode.Relative));
+            }
+        }
     }
 }

@@ -179,5 +179,31 @@ namespace Backend.Tests.WebAreas
                 Assert.Equal("Boom", controller.ViewBag.ErrorMessage);
             }
         }
+
+        [Fact]
+        public void SavingTheAppPermissionsIsRefusedWithoutThePagesAntiForgeryToken()
+        {
+            // A signed-in administrator's post that carries no token of the permissions page.
+            var controller = new PririNor.Web.Areas.Settings.Controllers.SettingController();
+            var context = Context("/Setting/SaveAppPermissions", authenticated: true);
+            Mock.Get(context.Object.Response).Setup(r => r.Cache).Returns(new Mock<HttpCachePolicyBase>().Object);
+            var controllerContext = new ControllerContext(context.Object, new RouteData(), controller);
+            var action = new ReflectedActionDescriptor(controller.GetType().GetMethod("SaveAppPermissions"), "SaveAppPermissions",
+                new ReflectedControllerDescriptor(controller.GetType()));
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/Setting/SaveAppPermissions", ""), new HttpResponse(new System.IO.StringWriter()));
+            try
+            {
+                // The authorization filters of the action, as MVC runs them before the action.
+                Assert.Throws<HttpAntiForgeryException>(() =>
+                {
+                    foreach (var filter in new FilterAttributeFilterProvider().GetFilters(controllerContext, action).Select(f => f.Instance).OfType<IAuthorizationFilter>())
+                        filter.OnAuthorization(new AuthorizationContext(controllerContext, action));
+                });
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
+        }
     }
 }

@@ -382,6 +382,7 @@ namespace PririNor.Web.Areas.Settings.Controllers
         /// </summary>
         /// <param name="permissions">An array of <see cref="IdentityPermissionViewModel" />.</param>
         [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult SaveAppPermissions(IdentityPermissionViewModel[] permissions)
         {
             DataSourceServiceClient client;
