@@ -90,34 +90,33 @@ namespace BelviDor.Accounts.Client
 			switch (error.Code)
 			{
 				case (int)ErrorCode.ServiceNotRunning:
-					// This returns true only when a callback is set and returns false. A null
-					// callback or a true return gives false, so the caller's callback decides the
-					// result.
-					return ServiceNotRunning?.Invoke(error) == false;
+					// The callback's own answer is the result: true when it handled the error. A
+					// null callback gives false.
+					return ServiceNotRunning?.Invoke(error) == true;
 				case (int)ErrorCode.UserNotFound:
-					return UserNotFound?.Invoke(error) == false;
+					return UserNotFound?.Invoke(error) == true;
 				case (int)ErrorCode.TenantNotFound:
-					return TenantNotFound?.Invoke(error) == false;
+					return TenantNotFound?.Invoke(error) == true;
 				case (int)ErrorCode.GroupExists:
-					return GroupExists?.Invoke(error) == false;
+					return GroupExists?.Invoke(error) == true;
 				case (int)ErrorCode.DuplicateLogin:
-					return DuplicateLogin?.Invoke(error) == false;
+					return DuplicateLogin?.Invoke(error) == true;
 				case (int)ErrorCode.InvalidLoginType:
-					return InvalidLoginType?.Invoke(error) == false;
+					return InvalidLoginType?.Invoke(error) == true;
 				case (int)ErrorCode.DeleteSelf:
-					return DeleteSelf?.Invoke(error) == false;
+					return DeleteSelf?.Invoke(error) == true;
 				case (int)ErrorCode.InvalidEmail:
-					return InvalidEmail?.Invoke(error) == false;
+					return InvalidEmail?.Invoke(error) == true;
 				case (int)ErrorCode.LoginCannotBeDeleted:
-					return LoginCannotBeDeleted?.Invoke(error) == false;
+					return LoginCannotBeDeleted?.Invoke(error) == true;
 				case (int)ErrorCode.GroupNotFound:
-					return GroupNotFound?.Invoke(error) == false;
+					return GroupNotFound?.Invoke(error) == true;
 				case (int)ErrorCode.UnsupportedLanguage:
-					return UnsupportedLanguage?.Invoke(error) == false;
+					return UnsupportedLanguage?.Invoke(error) == true;
 				// The InvalidPassword code maps to the InvalidPasswordFormat callback; the names
 				// differ.
 				case (int)ErrorCode.InvalidPassword:
-					return InvalidPasswordFormat?.Invoke(error) == false;
+					return InvalidPasswordFormat?.Invoke(error) == true;
 				// Codes with no callback, including any unknown code, always return false.
 				default:
 					return false;

@@ -99,7 +99,18 @@ namespace Telrirex.AI.Shared
                     ["embeddingMode"] = "CONTENT_AND_HINTS",
                     ["entitiesPrompt"] = entitiesPrompt
                 }.ToString(Newtonsoft.Json.Formatting.None);
-                var responseString = this.ExecuteAPIRequest("/collections", "POST", parameters);
+                // ExecuteAPIRequest turns every error status into its own exceptions, never a
+                // WebException, so the status is read here.
+                var (responseString, statusCode) = this.ExecuteAPIRequestWithStatus("/collections", "POST", parameters);
+                if (statusCode == HttpStatusCode.BadRequest) {
+                    // Falls back to a lookup by the deployment name just generated; that lookup
+                    // returns an empty string when nothing matches.
+                    return this.GetCollectionIdByDeploymentName(deploymentName);
+                }
+                if (statusCode != HttpStatusCode.OK && statusCode != HttpStatusCode.Created) {
+                    TelrirexLogger.Instance.Log(() => $"CreateCollection failed for deploymentName '{deploymentName}'. StatusCode: {statusCode}. Message: {responseString}");
+                    return string.Empty;
+                }
                 dynamic response = JObject.Parse(responseString);
                 return response.id;
             }

@@ -573,16 +573,16 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
             bool databaseUpgradeRequired;
             
             ConvertGroupUsersRequired = convertGroupUsers = false;
-            // Start from the current values so a failed or cancelled check leaves the stored state
-            // unchanged. The properties are written back only after every check passes.
-            databaseUpgradeRequired = DatabaseUpgradeRequired;
+            // Start from no upgrade, so an earlier choice made on this page does not carry over.
+            // The property is written back only after every check passes.
+            databaseUpgradeRequired = false;
             PerformDatabaseBackup = ExistingDatabaseConfigurationPage.PerformDatabaseBackup;
             
             if (!PerformDatabaseBackup && !ExistingDatabaseConfigurationPage.PerformDatabaseUpgrade)
             {
                 var dialogResult = JetMessageBox.Show(BootstrapperResources.DatabaseOverwriteWarningDialogMessage,
                     JetBootstrapperApplication.View, JetDialogIcon.Question, null, null, JetBootstrapperApplication.MessageBoxTitle, JetDialogButtons.YesNo);
-                if (dialogResult == JetDialogResult.Cancel)
+                if (dialogResult != JetDialogResult.Yes)
                     return false;
             }
 
@@ -630,6 +630,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                     // overwrite database
                     Engine.StringVariables["DatabaseOverwrite"] = "True";
                     Engine.StringVariables["DatabaseCreate"] = "True";
+                    UseExistingDatabase = false;
                     if (AuthTypeConfigurationPage.Office365OrSsoSelected || AuthTypeConfigurationPage.AuthenticationType == ServiceAuthenticationType.Unauthenticated)
                     {
                         // Under Office 365/SSO or unauthenticated sign-in, skip only the
@@ -770,7 +771,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                 Mouse.OverrideCursor = null;
                 var dialogResult = JetMessageBox.Show(string.Format(BootstrapperResources.AuthenticationTypeChangeMessage, "Jet", ChangeAuthTypeGoLink, Environment.NewLine),
                     JetBootstrapperApplication.View, JetDialogIcon.Warning, null, null, JetBootstrapperApplication.MessageBoxTitle, JetDialogButtons.YesNo);
-                if (dialogResult == JetDialogResult.Cancel)
+                if (dialogResult != JetDialogResult.Yes)
                     return false;
             }
 

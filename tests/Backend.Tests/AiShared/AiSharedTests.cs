@@ -1,6 +1,8 @@
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using GartaDex;
 using Moq;
@@ -59,6 +61,50 @@ namespace Backend.Tests.AiShared
             {
                 Assert.False(service.IsCollectionExists("c1"));
                 Assert.Throws<JobCompletionException>(() => service.IsCollectionExists("c2"));
+            }
+            finally
+            {
+                serving.Wait(5000);
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void Collection_create_answered_400_returns_the_collection_found_by_its_deployment_name()
+        {
+            var port = new TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            port.Stop();
+            var server = new HttpListener();
+            server.Prefixes.Add(url);
+            server.Start();
+            Task serving = Task.Run(() =>
+            {
+                // The create is refused with 400; the list then holds a collection of the name it sent.
+                string deploymentName = null;
+                for (int i = 0; i < 2; i++)
+                {
+                    HttpListenerContext context = server.GetContext();
+                    string answer = "";
+                    if (context.Request.HttpMethod == "POST")
+                    {
+                        using (var reader = new StreamReader(context.Request.InputStream))
+                            deploymentName = (string)JObject.Parse(reader.ReadToEnd())["deploymentName"];
+                        context.Response.StatusCode = 400;
+                    }
+                    else
+                        answer = new JArray(new JObject { ["product"] = "telrirex", ["deploymentName"] = deploymentName, ["id"] = "c7" }).ToString();
+                    byte[] body = Encoding.UTF8.GetBytes(answer);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            var service = new AiCollectionService(Mock.Of<IAiTokenProvider>(p => p.AiReportAssistUrl == url.TrimEnd('/') && p.GetAiToken(true) == "token"));
+
+            try
+            {
+                Assert.Equal("c7", service.CreateCollection("Sales", true));
             }
             finally
             {

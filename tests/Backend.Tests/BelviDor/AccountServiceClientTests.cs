@@ -79,8 +79,8 @@ namespace Backend.Tests.BelviDor
             BelviDorServiceError seen = null;
             using (var service = new OneShotService(404, notFound))
             {
-                // A callback that returns false marks the error as handled: the call yields null.
-                Assert.Null(await ClientFor(service.BaseUrl).GetUser("x", e => e.UserNotFound = error => { seen = error; return false; }));
+                // A callback that returns true marks the error as handled: the call yields null.
+                Assert.Null(await ClientFor(service.BaseUrl).GetUser("x", e => e.UserNotFound = error => { seen = error; return true; }));
                 Assert.Equal(120, seen.Code);
             }
 
@@ -91,12 +91,24 @@ namespace Backend.Tests.BelviDor
         }
 
         [Fact]
+        public async Task A_callback_that_returns_false_leaves_the_error_unhandled()
+        {
+            var called = false;
+            using (var service = new OneShotService(404, "{\"Code\":120,\"DefaultMessage\":\"not found\",\"Parameters\":[\"x\"]}"))
+            {
+                await Assert.ThrowsAsync<BelviDorServiceException>(() => ClientFor(service.BaseUrl).GetUser("x", e => e.UserNotFound = error => { called = true; return false; }));
+            }
+
+            Assert.True(called);
+        }
+
+        [Fact]
         public void Unreachable_service_is_reported_as_service_not_running_with_its_address()
         {
             var baseUrl = $"http://127.0.0.1:{FreePort()}/";
             BelviDorServiceError seen = null;
 
-            var groups = ClientFor(baseUrl).GetGroups(e => e.ServiceNotRunning = error => { seen = error; return false; });
+            var groups = ClientFor(baseUrl).GetGroups(e => e.ServiceNotRunning = error => { seen = error; return true; });
 
             Assert.Null(groups);
             Assert.Equal(ClientErrorCodes.ServiceTierNotRunning, seen.Code);
@@ -108,7 +120,7 @@ namespace Backend.Tests.BelviDor
         {
             var baseUrl = $"http://127.0.0.1:{FreePort()}/";
 
-            Assert.Null(ClientFor(baseUrl).GetMyProfile(e => e.ServiceNotRunning = error => false));
+            Assert.Null(ClientFor(baseUrl).GetMyProfile(e => e.ServiceNotRunning = error => true));
         }
     }
 }

@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Telrirex.Services.Shared.Models;
+using Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates._2_2_to_2_3;
 using Telrirex.Setup.BootstrapperLibrary.Models;
 using Telrirex.Setup.BootstrapperLibrary.ViewModels;
 using Xunit;
@@ -114,6 +116,22 @@ namespace Backend.Tests.ServicesManagement
             var page = new ComponentSelectionViewModel("Components", components);
 
             Assert.Equal(new bool?[] { true, null }, page.AvailableComponentItems.Select(g => g.IsChecked));
+        }
+
+        [Fact]
+        public void Upgrading_a_pie_chart_keeps_the_reverse_sign_of_its_value_member()
+        {
+            var options = new PieChartOptions();
+            options.ReverseSigns.Add(new MemberOption<bool> { Name = "Amount", Value = true });
+            var chart = new ChartBase(ChartType.PieChart) { DataVisualOptions = options };
+            chart.ValueAxisMembers.Add("Amount");
+            chart.CategoryAxisMembers.Add("Customer");
+
+            new PieChartOptionsTransform().Transform(chart);
+
+            var reverseSign = Assert.Single(options.ReverseSigns);
+            Assert.Equal("Amount", reverseSign.Name);
+            Assert.True(reverseSign.Value);
         }
     }
 }

@@ -31,11 +31,12 @@ namespace Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates._2_2_to_2_3
             var percentageLabel = new List<MemberOption<bool>>(options.DataLabels).Find(x => x.Name == "PercentagePlaceholder");
             var dataLabel = new List<MemberOption<bool>>(options.DataLabels).Find(x => x.Name == categoryAxisMemberName);
             var numberFormat = new List<MemberOption<NumberFormat>>(options.NumberFormats).Find(x => x.Name == valueAxisMemberName);
+            var reverseSign = new List<MemberOption<bool>>(options.ReverseSigns).Find(x => x.Name == valueAxisMemberName);
 
             // clear current options.
             options.DataLabels.Clear();
             options.NumberFormats.Clear();
-            // Reverse signs are dropped entirely and are not rebuilt.
+            // Only the value member's reverse sign is kept; it is added back below.
             options.ReverseSigns.Clear();
 
             // build new options list.
@@ -45,6 +46,8 @@ namespace Telrirex.Setup.BootstrapperLibrary.DashboardSchemaUpdates._2_2_to_2_3
                 // recreated with default settings.
                 if (numberFormat != null) options.NumberFormats.Add(numberFormat);
                 else options.NumberFormats.Add(new MemberOption<NumberFormat> { Name = valueAxisMemberName });
+
+                if (reverseSign != null) options.ReverseSigns.Add(reverseSign);
 
                 if (valueLabel != null) options.DataLabels.Add(valueLabel);
                 else options.DataLabels.Add(new MemberOption<bool> { Name = "ValuePlaceholder" });
