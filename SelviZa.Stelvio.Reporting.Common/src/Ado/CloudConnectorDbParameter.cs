@@ -43,10 +43,10 @@ namespace SelviZa.Stelvio.Reporting.Common.Ado
         /// <inheritdoc />
         public override void ResetDbType()
         {
-            // Both types are cleared, so DbType reads as String until Value is assigned again,
-            // even if a value is still held.
+            // The explicit type is cleared and the type is inferred again from the held value, so
+            // DbType reads as String only when no value is held.
             _dbType = null;
-            _valueType = null;
+            _valueType = GetValueType(_value);
         }
 
         /// <inheritdoc />

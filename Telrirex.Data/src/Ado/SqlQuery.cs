@@ -1147,12 +1147,13 @@ namespace Telrirex.Data.Ado {
             }
 
             if (linkFilter.MatchesBlanks) {
+                FilterInfo<string> lastFilter = null;
                 if (linkFilter.Filters.Count > 0) {
                     // With MatchesBlanks, the last filter is removed before the second subselect
                     // is built. The NOT EXISTS branch is therefore the subquery without that
-                    // filter, and the first subselect was already built with it. This changes
-                    // linkFilter.Filters in place, so calling this twice on the same filter
-                    // removes one more filter each time.
+                    // filter, and the first subselect was already built with it. The filter is
+                    // put back afterwards, so a filter built again gives the same subqueries.
+                    lastFilter = linkFilter.Filters[linkFilter.Filters.Count - 1];
                     linkFilter.Filters.RemoveAt(linkFilter.Filters.Count - 1);
                 }
 
@@ -1160,6 +1161,9 @@ namespace Telrirex.Data.Ado {
                 // Rows pass when a filtered match exists, or when no related row exists at all
                 // under the remaining filters.
                 whereTerm.AppendFormat("(EXISTS ({0}) OR NOT EXISTS ({1}))", linkFilterQuery, BuildLinkFilterSubSelect(schema, linkFilter, baseLinkFilters));
+                if (lastFilter != null) {
+                    linkFilter.Filters.Add(lastFilter);
+                }
             }
             else {
                 whereTerm.AppendFormat("EXISTS ({0})", linkFilterQuery);

@@ -87,8 +87,9 @@ namespace Telrirex.Data.Ado
 							if (InsertCommand != null)
 							{
 								EnsureConnectionOpen(InsertCommand.Connection);
-								// The command is run as configured; row values are not bound to
-								// its parameters here.
+								// Parameters that name a source column take the row's value
+								// before the command runs.
+								BindParameters(InsertCommand, row, tableMapping);
 								InsertCommand.ExecuteNonQuery();
 								// The connection is closed after every row, including a connection
 								// that was already open before the call.
@@ -104,6 +105,7 @@ namespace Telrirex.Data.Ado
 							if (UpdateCommand != null)
 							{
 								EnsureConnectionOpen(UpdateCommand.Connection);
+								BindParameters(UpdateCommand, row, tableMapping);
 								UpdateCommand.ExecuteNonQuery();
 								EnsureConnectionClosed(UpdateCommand.Connection);
 								rowsAffected++;
@@ -117,6 +119,7 @@ namespace Telrirex.Data.Ado
 							if (DeleteCommand != null)
 							{
 								EnsureConnectionOpen(DeleteCommand.Connection);
+								BindParameters(DeleteCommand, row, tableMapping);
 								DeleteCommand.ExecuteNonQuery();
 								EnsureConnectionClosed(DeleteCommand.Connection);
 								rowsAffected++;
@@ -133,6 +136,21 @@ namespace Telrirex.Data.Ado
 			}
 
 			return rowsAffected;
+		}
+
+		private static void BindParameters(SqliteCommand command, DataRow row, DataTableMapping tableMapping)
+		{
+			foreach (SqliteParameter parameter in command.Parameters)
+			{
+				if (string.IsNullOrEmpty(parameter.SourceColumn))
+				{
+					continue;
+				}
+
+				var columnName = tableMapping?.ColumnMappings.Contains(parameter.SourceColumn) == true ? tableMapping.ColumnMappings[parameter.SourceColumn].DataSetColumn : parameter.SourceColumn;
+				// A deleted row holds only its original values.
+				parameter.Value = row[columnName, row.RowState == DataRowState.Deleted ? DataRowVersion.Original : parameter.SourceVersion];
+			}
 		}
 
 		private void EnsureConnectionOpen(DbConnection connection)

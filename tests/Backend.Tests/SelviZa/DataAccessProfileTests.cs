@@ -31,6 +31,16 @@ namespace Backend.Tests.SelviZa
         }
 
         [Fact]
+        public void AParameterWhoseTypeIsResetTakesTheTypeOfItsValue()
+        {
+            var parameter = new CloudConnectorDbParameter { ParameterName = "@count", Value = 5, DbType = System.Data.DbType.Int64 };
+
+            parameter.ResetDbType();
+
+            Assert.Equal(System.Data.DbType.Int32, parameter.DbType);
+        }
+
+        [Fact]
         public void ADateTimeParameterTravelsUnderACultureWithOtherSeparators()
         {
             var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();

@@ -137,6 +137,66 @@ namespace Backend.Tests.TelrirexData
         }
 
         [Fact]
+        public void Update_writes_the_values_of_each_added_row()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                var insert = new SqliteCommand("INSERT INTO Customer (No, Name) VALUES (@No, @Name)", connection);
+                insert.Parameters.Add(new SqliteParameter { ParameterName = "@No", SourceColumn = "No" });
+                insert.Parameters.Add(new SqliteParameter { ParameterName = "@Name", SourceColumn = "Name" });
+                var adapter = new SqliteDataAdapter("SELECT No, Name FROM Customer", connection) { InsertCommand = insert };
+                var table = new DataTable("Customer");
+                table.Columns.Add("No");
+                table.Columns.Add("Name");
+                table.Rows.Add("C4", "Dee");
+                table.Rows.Add("C5", "Eve");
+
+                Assert.Equal(2, adapter.Update(table));
+
+                var read = new DataTable();
+                new SqliteDataAdapter("SELECT No, Name FROM Customer WHERE No IN ('C4', 'C5') ORDER BY No", connection).Fill(read);
+                Assert.Equal(new object[] { "C4", "Dee", "C5", "Eve" }, read.Rows.Cast<DataRow>().SelectMany(row => row.ItemArray).ToArray());
+            }
+        }
+
+        [Fact]
+        public void A_nested_link_filter_that_matches_blanks_keeps_its_filters_in_every_subquery()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText =
+                    "CREATE TABLE Entry (No TEXT PRIMARY KEY, CustNo TEXT, Kind TEXT);" +
+                    "CREATE TABLE Line (EntryNo TEXT, Code TEXT, Grade TEXT);" +
+                    "INSERT INTO Entry VALUES ('E1', 'C1', 'B');" +
+                    "INSERT INTO Line VALUES ('E1', 'X', '9');";
+                command.ExecuteNonQuery();
+            }
+
+            using (var dataSource = Open())
+            {
+                var lines = new LinkFilterInfo { LinkTable = "Line", MatchesBlanks = true };
+                lines.Links.Add("EntryNo", "No");
+                lines.StringFilters.Add("Code", "X");
+                lines.StringFilters.Add("Grade", "2");
+                var entries = new LinkFilterInfo { LinkTable = "Entry", MatchesBlanks = true };
+                entries.Links.Add("CustNo", "No");
+                entries.StringFilters.Add("Kind", "A");
+                entries.NestedLinks.Add(lines);
+                var query = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "No" });
+                query.LinkFilters.Add(entries);
+
+                // C1's only entry is not of kind A, and that entry has a line of code X but
+                // none of grade 2, so C1 passes the blank branch like the customers without
+                // entries.
+                var rows = (object[,])dataSource.ExecuteQuery(query);
+
+                Assert.Equal(new object[] { "C1", "C2", "C3" }, rows.Cast<object>().OrderBy(no => no).ToArray());
+            }
+        }
+
+        [Fact]
         public void Lookups_before_and_after_a_field_query_are_unioned_for_the_cache()
         {
             var union = new QueryUnion(1000, (string table, string field, string filter1, string filter2, out int result) =>
