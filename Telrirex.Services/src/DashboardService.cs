@@ -132,8 +132,6 @@ namespace Telrirex.Services
                     LoadDashboardLock(currentUser, dashboardEntity, dashboard);
                     LoadDashboardViewerUsers(entities, dashboardEntity, dashboard);
                     LoadDashboardViewerGroups(entities, dashboardEntity, dashboard);
-                    // Saves the lock that LoadDashboardLock may have set on the entity.
-                    entities.SaveChanges();
 
                     // Check for version compatibility
                     var clientVersion = GetClientVersion();
@@ -145,6 +143,9 @@ namespace Telrirex.Services
                     {
                         throw new FaultException<IncompatibleDashboardFault>(new IncompatibleDashboardFault(dashboard.Name));
                     }
+
+                    // Saves the lock that LoadDashboardLock may have set on the entity.
+                    entities.SaveChanges();
 
                     return dashboard;
                 }

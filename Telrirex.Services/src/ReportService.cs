@@ -697,6 +697,7 @@ namespace Telrirex.Services
                     if (reportVersion == null) throw new FaultException<ReportNotFoundFault>(new ReportNotFoundFault());
 
                     var authorizationManager = new AuthorizationManager(GetClaimsPrincipal(), jetEntities);
+                    ValidateReportAuthorization(reportVersion.Report, authorizationManager);
 
                     IEnumerable<UserReportOption> userReportOptions = authorizationManager.CurrentUser.UserReportOptions.Where(
                         uro => reportVersion.Options.Any(o => o.Id == uro.OptionId));
@@ -822,6 +823,7 @@ namespace Telrirex.Services
                     ReportOptionEntity option = jetEntities.ReportOptionEntities.Find(optionId);
                     if (option == null) throw new FaultException<ReportOptionNotFoundFault>(new ReportOptionNotFoundFault());
                     if (!option.HasLookup) throw new FaultException<ReportOptionLookupNotDefinedFault>(new ReportOptionLookupNotDefinedFault());
+                    ValidateReportAuthorization(option.ReportVersion.Report, authorizationManager);
 
                     // Convert if required.
                     reportVersion = option.ReportVersion;

@@ -142,9 +142,8 @@ namespace Telrirex.Services.Shared.Models
             hashcode ^= Version.GetHashCode();
             hashcode ^= ReportId.GetHashCode();
             hashcode ^= Publisher != null ? Publisher.GetHashCode() : 0;
-            // PublishTime is hashed in full while Equals compares it with precision 3, so two
-            // equal versions can hash differently when their times differ below that precision.
-            hashcode ^= PublishTime.GetHashCode();
+            // The hash uses PublishTime only to the millisecond, matching the precision used by Equals.
+            hashcode ^= (PublishTime.Ticks / TimeSpan.TicksPerMillisecond).GetHashCode();
             hashcode ^= LastRunInfo != null ? LastRunInfo.GetHashCode() : 0;
             hashcode ^= Exception != null ? Exception.GetHashCode() : 0;
             hashcode ^= Status.GetHashCode();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.ServiceModel;
@@ -121,6 +122,18 @@ namespace Backend.Tests.ServicesSharedPart
             Assert.Equal(3, schedule.RecurrenceInterval);
             Assert.Equal(180, schedule.RecurrenceIntervalInMinutes);
             Assert.Equal(start, schedule.StartTime);
+        }
+
+        [Fact]
+        public void Report_versions_published_within_the_same_millisecond_are_one_entry_in_a_hash_set()
+        {
+            var reportId = Guid.NewGuid();
+            var published = new DateTime(2024, 3, 4, 8, 0, 0, 250, DateTimeKind.Utc);
+            var first = new ReportVersion(7, 2, reportId, "ann", published, ReportVersionStatus.Ready, null, "xlsx");
+            var second = new ReportVersion(7, 2, reportId, "ann", published.AddTicks(4000), ReportVersionStatus.Ready, null, "xlsx");
+
+            Assert.Equal(first, second);
+            Assert.Single(new HashSet<ReportVersion> { first, second });
         }
 
         [Fact]
