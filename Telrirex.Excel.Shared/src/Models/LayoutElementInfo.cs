@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
@@ -192,7 +193,7 @@ namespace Telrirex.Excel.Shared.Models
         /// hash table.</returns>
         public override int GetHashCode()
         {
-            return 0 ^ Value.GetHashCode() ^ Location.GetHashCode() ^ Format.GetHashCode();
+            return 0 ^ StringComparer.CurrentCultureIgnoreCase.GetHashCode(Value) ^ Location.GetHashCode() ^ Format.GetHashCode();
         }
     }
 }

@@ -50,5 +50,15 @@ namespace Backend.Tests.ExcelSharedPart
             Assert.Equal(format, loaded);
             Assert.Equal(format.GetHashCode(), loaded.GetHashCode());
         }
+
+        [Fact]
+        public void Layout_elements_whose_values_differ_only_in_case_are_equal_and_hash_the_same()
+        {
+            var element = new LayoutElementInfo("=nl(\"Rows\")", new Location(1, 2, 3));
+            var other = new LayoutElementInfo("=NL(\"Rows\")", new Location(1, 2, 3));
+
+            Assert.Equal(element, other);
+            Assert.Equal(element.GetHashCode(), other.GetHashCode());
+        }
     }
 }
