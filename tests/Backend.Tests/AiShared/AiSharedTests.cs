@@ -35,16 +35,22 @@ namespace Backend.Tests.AiShared
             Assert.Empty(options.Sort);
         }
 
-        [Fact]
-        public void Collection_check_reads_404_as_missing_and_throws_on_401()
+        private static HttpListener StartServer(out string url)
         {
             var port = new TcpListener(IPAddress.Loopback, 0);
             port.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
+            url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
             port.Stop();
             var server = new HttpListener();
             server.Prefixes.Add(url);
             server.Start();
+            return server;
+        }
+
+        [Fact]
+        public void Collection_check_reads_404_as_missing_and_throws_on_401()
+        {
+            HttpListener server = StartServer(out string url);
             Task serving = Task.Run(() =>
             {
                 for (int i = 0; i < 2; i++)
@@ -72,13 +78,7 @@ namespace Backend.Tests.AiShared
         [Fact]
         public void Collection_create_answered_400_returns_the_collection_found_by_its_deployment_name()
         {
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)port.LocalEndpoint).Port + "/";
-            port.Stop();
-            var server = new HttpListener();
-            server.Prefixes.Add(url);
-            server.Start();
+            HttpListener server = StartServer(out string url);
             Task serving = Task.Run(() =>
             {
                 // The create is refused with 400; the list then holds a collection of the name it sent.

@@ -7,9 +7,9 @@ using Xunit;
 namespace Backend.Tests.Settings
 {
     [Collection("JetSettings")]
-    public class PerformancePageTests : System.IDisposable
+    public class SettingsPageTests : System.IDisposable
     {
-        public PerformancePageTests()
+        public SettingsPageTests()
         {
             File.Delete(JetSettings.GetSettingsFilePath());
             JetSettings.Instance.Reload();
@@ -49,25 +49,9 @@ namespace Backend.Tests.Settings
             Assert.Equal(0, raised);
             Assert.False(JetSettings.Instance.NoCalcValueChanged);
         }
-    }
-
-    [Collection("JetSettings")]
-    public class RibbonItemsPageTests : System.IDisposable
-    {
-        public RibbonItemsPageTests()
-        {
-            File.Delete(JetSettings.GetSettingsFilePath());
-            JetSettings.Instance.Reload();
-        }
-
-        public void Dispose()
-        {
-            File.Delete(JetSettings.GetSettingsFilePath());
-            JetSettings.Instance.Reload();
-        }
 
         [Fact]
-        public void AnImportedHiddenItemShowsHiddenOnceThePageIsRefreshed()
+        public void AnImportedHiddenItemShowsHiddenOnceTheRibbonItemsPageIsRefreshed()
         {
             var exported = Path.Combine(Path.GetTempPath(), System.Guid.NewGuid().ToString("N") + ".xml");
             try
