@@ -251,8 +251,11 @@ namespace Telrirex.Scheduler.ViewModels
 					TestConnection(stopWatch);
 
 				// Companies load only after the test connection succeeds; setting the default
-				// company here also reloads the tables.
+				// company here also reloads the tables. A load that failed has already shown its
+				// error and cleared IsConnectedWithDatasource.
 				LoadCompanies();
+				if (!IsConnectedWithDatasource)
+					return false;
 
 				var message = StringResources.TestConnectionSucceededMessage + "\n\n" + string.Format(StringResources.ResponseTimeCaption, stopWatch.ElapsedMilliseconds);
 				JetMessageBoxNoHeader.Show(message, null, JetDialogIcon.Ok, null, null, StringResources.TestConnectionSucceededCaption);
@@ -455,8 +458,11 @@ namespace Telrirex.Scheduler.ViewModels
                         Companies.AddRange(dataSource.GetCompanies());
 
                     // For a source without companies, Companies stays empty and Company is still
-                    // set to the default, which triggers a table load.
-                    Company = DataSourceInfo.DefaultCompany;
+                    // set to the default; the tables load even when the company is unchanged.
+                    if (Company == DataSourceInfo.DefaultCompany)
+                        LoadTables();
+                    else
+                        Company = DataSourceInfo.DefaultCompany;
                 }
                 finally
                 {

@@ -223,12 +223,9 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
             GpDataSource.DynamicsDb.Scope = info.DynamicsDb.Scope;
             GpDataSource.UseNoLockHint.Scope = info.UseNoLockHint.Scope;
 
-            // The authentication mode picks which scopes are reset. With Windows authentication
-            // only that flag is reset; otherwise the user id and password are reset.
-            if (WindowsAuthentication)
-            {
-                GpDataSource.WindowsAuthentication.Scope = info.WindowsAuthentication.Scope;
-            }
+            // The authentication mode flag is always reset; the user id and password are reset
+            // only when SQL authentication is selected.
+            GpDataSource.WindowsAuthentication.Scope = info.WindowsAuthentication.Scope;
 
             if (!WindowsAuthentication)
             {

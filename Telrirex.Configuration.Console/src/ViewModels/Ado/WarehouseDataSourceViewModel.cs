@@ -170,9 +170,9 @@ namespace Telrirex.Configuration.Console.ViewModels.Ado
             var defaultDataSource = new WarehouseDataSourceInfo(new Services.Shared.Models.DataSourceSettings(Name, DataSourceType.Warehouse, IsShared, false));
             WarehouseDataSource.Server.Scope = defaultDataSource.Server.Scope;
             WarehouseDataSource.Database.Scope = defaultDataSource.Database.Scope;
-            // Only the fields of the active login mode get their scope reset.
-            if (WindowsAuthentication)
-                WarehouseDataSource.WindowsAuthentication.Scope = defaultDataSource.WindowsAuthentication.Scope;
+            // The login mode flag always gets its scope reset; the SQL login fields only when
+            // that mode is active.
+            WarehouseDataSource.WindowsAuthentication.Scope = defaultDataSource.WindowsAuthentication.Scope;
             if (!WindowsAuthentication)
             {
                 WarehouseDataSource.UserId.Scope = defaultDataSource.UserId.Scope;
