@@ -409,11 +409,10 @@ namespace Telrirex.Services.Client
         exception = ex;
       }
 
-      // Failures here are only logged and not rethrown. Callers of WriteCubeConnection therefore
-      // get no exception when the write itself fails.
       if (exception != null)
       {
         JetLogger.Instance.Log(exception);
+        throw new BelroTiaException(string.Format(StringResources.OfficeDataConnectionFileNotCreatedMessage, odcPath, Environment.NewLine, exception.Message), exception);
       }
     }
 

@@ -3,6 +3,7 @@ using System.IdentityModel.Tokens.Jwt;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.ServiceModel;
 using System.Text;
 using System.Threading;
@@ -249,6 +250,29 @@ namespace Backend.Tests.ServicesClientPart
 
             Assert.Throws<ArgumentOutOfRangeException>(() => client.SaveBudgetAssignment(assignment(0, -1)));
             Assert.Throws<ArgumentOutOfRangeException>(() => client.SaveBudgetAssignment(assignment(-1, -2)));
+        }
+
+        [Fact]
+        public void A_connection_file_that_cannot_be_written_fails_the_cube_connection_with_a_BelroTia_error()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            // A folder in the place of the file makes opening the file for writing fail.
+            Directory.CreateDirectory(Path.Combine(folder, "Sales.odc"));
+            try
+            {
+                var type = typeof(SystemServiceClient).Assembly.GetType("Telrirex.Services.Client.OfficeDataConnectionWriter");
+                var writer = Activator.CreateInstance(type, 16);
+                type.GetProperty("OdcDirectory", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(writer, folder);
+
+                var error = Assert.Throws<TargetInvocationException>(() =>
+                    type.GetMethod("WriteCubeConnection").Invoke(writer, new object[] { "Sales", "Sales cube", "Provider=MSOLAP;Data Source=cube" }));
+
+                Assert.IsType<BelroTiaException>(error.InnerException);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         private class OAuthServiceClientProviderProbe : OAuthServiceClientProvider
