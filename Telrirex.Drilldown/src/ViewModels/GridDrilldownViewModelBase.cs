@@ -649,11 +649,10 @@ namespace Telrirex.Drilldown.ViewModels
          if (LoadingComplete && !QueryErrored)
          {
             e.Count = QueryItems(e.CollectionView, e.GroupPath).Count();
-            // When nothing matches, the view is replaced and every table column is registered as
-            // an item property, so the grid still shows its column headers.
+            // When nothing matches, every table column missing from the shown view is registered
+            // as an item property, so the grid still shows its column headers.
             if (e.Count == 0)
             {
-               DataView = new DataGridVirtualizingCollectionView(Data, false, 10, 1000);
                foreach (DataColumn column in Data.Columns)
                {
                   if (DataView.ItemProperties.All(itemProperty => itemProperty.Name != column.ColumnName))

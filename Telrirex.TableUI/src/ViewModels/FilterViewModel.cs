@@ -159,14 +159,14 @@ namespace Telrirex.TableUI.ViewModels
         /// </returns>
         public object Clone()
         {
-            // The values and the operator are copied by reference, so the clone shares its
-            // FilterValue lookups with this filter. IsReportOption is not copied.
+            // The values are copied into new lookups, so the clone shares no FilterValue lookup
+            // with this filter. IsReportOption is not copied.
             return new FilterViewModel(((FieldLookupViewModel)FilterFieldLookup).Clone() as FieldLookupViewModel)
                        {
                            // Assigning the values reads the clone's lazy defaults first, which
                            // builds value lookups for the cloned selection.
-                           FilterValue1 = FilterValue1,
-                           FilterValue2 = FilterValue2,
+                           FilterValue1 = new FilterLookupViewModel(((FilterLookupViewModel)FilterValue1).ReportField) { SelectedValue = FilterValue1.SelectedValue },
+                           FilterValue2 = new FilterLookupViewModel(((FilterLookupViewModel)FilterValue2).ReportField) { SelectedValue = FilterValue2.SelectedValue },
                            Operator = Operator
                        };
         }

@@ -71,6 +71,26 @@ namespace Backend.Tests.TableBuilder
         }
 
         [Fact]
+        public void Changing_the_field_of_a_cloned_filter_leaves_the_original_filter_values_on_their_field()
+        {
+            using (var dataSource = Open())
+            {
+                var report = NewReport(dataSource, "Name");
+                var filter = new FilterViewModel(report.PrimaryTable.AllFields);
+                filter.FilterFieldLookup.SelectedObject = report.PrimaryTable.AllFields.Single(f => f.FieldId == "City");
+                filter.FilterValue1.SelectedValue = "Paris";
+
+                var clone = (FilterViewModel)filter.Clone();
+                clone.FilterFieldLookup.SelectedObject = clone.FilterFieldLookup.AvailableObjects.Cast<ReportFieldViewModel>().Single(f => f.FieldId == "Name");
+
+                Assert.Equal("City", ((FilterLookupViewModel)filter.FilterValue1).ReportField.FieldId);
+                Assert.Equal("Paris", filter.FilterValue1.SelectedValue);
+                Assert.Equal("Name", ((FilterLookupViewModel)clone.FilterValue1).ReportField.FieldId);
+                Assert.Equal("Paris", clone.FilterValue1.SelectedValue);
+            }
+        }
+
+        [Fact]
         public void Primary_table_is_valid_again_once_its_only_unlinked_table_is_removed()
         {
             using (var dataSource = Open())
