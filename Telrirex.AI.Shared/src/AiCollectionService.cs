@@ -7,6 +7,7 @@ namespace Telrirex.AI.Shared
     using System.Diagnostics;
     using System.IO;
     using System.Net;
+    using System.Runtime.ExceptionServices;
     using System.Threading;
 
     /// <summary>
@@ -263,13 +264,23 @@ namespace Telrirex.AI.Shared
 
             // The token is fetched on a separate STA thread, and Join blocks until the header is
             // set. The Authorization header must be added before GetRequestStream below, because
-            // HttpWebRequest rejects header changes once the request stream is opened.
+            // HttpWebRequest rejects header changes once the request stream is opened. A failure
+            // to get the token is thrown again here, on the caller's thread.
+            Exception tokenError = null;
             var clipboardThread = new Thread(() => {
-                webRequest.Headers.Add("Authorization", "Bearer " + myTokenProvider.GetAiToken(true));
+                try {
+                    webRequest.Headers.Add("Authorization", "Bearer " + myTokenProvider.GetAiToken(true));
+                }
+                catch (Exception ex) {
+                    tokenError = ex;
+                }
             });
             clipboardThread.SetApartmentState(ApartmentState.STA);
             clipboardThread.Start();
             clipboardThread.Join();
+            if (tokenError != null) {
+                ExceptionDispatchInfo.Capture(tokenError).Throw();
+            }
 
             // GET and DELETE pass no parameters, so no body is written for them.
             if (!string.IsNullOrEmpty(parameters)) {

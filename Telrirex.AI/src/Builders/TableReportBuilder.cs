@@ -140,10 +140,10 @@ namespace Telrirex.AI.Builders
             }
             if (SheetPerCo)
             {
-                // The company list goes in the cell below the field row, and the main formula
-                // reads the company from there.
-                sheet.Cells[DataRow + 1, 5].Formula = $"=NL(\"Sheets\",\"Company\",\"Name\")";
-                formula.Append($",\"Company=\",R{DataRow + 1}C5");
+                // The company list goes in column D of the links row, clear of the rows the
+                // table's results fill, and the main formula reads the company from there.
+                sheet.Cells[LinksLabelRow, 4].Formula = $"=NL(\"Sheets\",\"Company\",\"Name\")";
+                formula.Append($",\"Company=\",R{LinksLabelRow}C4");
             }
 
             // This closing argument also ends the formula, so it must come last.

@@ -3,8 +3,7 @@ namespace Telrirex.Telemetry.Entities
     using System;
     
     /// <summary>
-    /// SessionId is a short here, unlike the Guid session ids on other tables, so it cannot hold a
-    /// session Guid.
+    /// SessionId is the Guid of the session, as on the other tables.
     /// </summary>
     public class DragDrop
     {
@@ -12,7 +11,7 @@ namespace Telrirex.Telemetry.Entities
         public string Item { get; set; }
         public string EventVersion { get; set; }
         public System.DateTime EventDate { get; set; }
-        public short SessionId { get; set; }
+        public System.Guid SessionId { get; set; }
         public byte Success { get; set; }
         public string ActionType { get; set; }
         public string ResultType { get; set; }

@@ -112,5 +112,18 @@ namespace Backend.Tests.AiShared
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void Token_provider_failure_is_thrown_to_the_caller()
+        {
+            var provider = new Mock<IAiTokenProvider>();
+            provider.Setup(p => p.AiReportAssistUrl).Returns("http://127.0.0.1:1");
+            provider.Setup(p => p.GetAiToken(true)).Throws(new System.InvalidOperationException("Sign-in failed"));
+            var service = new AiCollectionService(provider.Object);
+
+            var error = Assert.Throws<System.InvalidOperationException>(() => service.DeleteCollection("c1"));
+
+            Assert.Equal("Sign-in failed", error.Message);
+        }
     }
 }

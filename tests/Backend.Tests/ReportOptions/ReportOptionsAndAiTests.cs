@@ -1,8 +1,11 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using GartaDex.Resources;
 using Newtonsoft.Json.Linq;
 using Telrirex.AI;
+using Telrirex.AI.Builders;
+using Telrirex.AI.Shared.Models;
 using Telrirex.AI.Utils;
 using Telrirex.Excel;
 using Telrirex.Framework;
@@ -115,6 +118,27 @@ namespace Backend.Tests.ReportOptions
             Assert.Equal("Company", options.Cell(2, 2).ValueString);
             Assert.Equal("CRONUS", options.Cell(2, 3).ValueString);
             Assert.Equal($"='{options.Name}'!C2", sheet.Cell(2, 3).FormulaString);
+        }
+
+        [Fact]
+        public void Table_report_per_company_keeps_the_company_cell_out_of_the_result_row()
+        {
+            ExcelContext.Init(new Excel.ApplicationClass());
+            ExcelThreadUtility.SetMainThread();
+            var sheet = ExcelContext.Instance.Application.AddWorkbook().ActiveWorksheet;
+            var builder = new TableReportBuilder(new[] { new TableSpec(JObject.Parse(@"{ ""tableName"": ""Customer"", ""fields"": [ ""No."", ""Name"" ] }")) },
+                new JoinSpec[0], new FilterSpec[0], true, false, 0, () => { },
+                (bool purge, bool restore, bool publish, bool deleteHidden, bool scheduled, out bool canceled) => canceled = false);
+
+            builder.WriteHeadersAndFields(sheet);
+            builder.WriteMainFormula(sheet);
+
+            // No filters or links: headers on row 6, fields on row 7, the table formula in D8 and its results from E8 on.
+            var company = Regex.Match(sheet.Cell(8, 4).FormulaString, @"""Company="",R(\d+)C(\d+)");
+            Assert.Equal("", sheet.Cell(8, 5).FormulaString);
+            Assert.True(int.Parse(company.Groups[1].Value) < 8);
+            Assert.Equal("=NL(\"Sheets\",\"Company\",\"Name\")",
+                sheet.Cell(int.Parse(company.Groups[1].Value), int.Parse(company.Groups[2].Value)).FormulaString);
         }
     }
 }

@@ -76,5 +76,18 @@ namespace Backend.Tests.TelemetryPart
 
             Assert.Single(client.Sent);
         }
+
+        [Fact]
+        public void Drag_drop_event_sent_in_a_session_reads_into_its_table_row_with_the_session_id()
+        {
+            var client = new RecordingClient();
+            typeof(EventHubClientManager).GetProperty("Client", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, client);
+            var sessionId = Guid.NewGuid();
+
+            new Manager().LogAndWait(new DragDropEvent("Browser_DoTableDragDrop", true, "Table", "Report"), sessionId);
+
+            var row = client.Sent.Single().ToObject<Telrirex.Telemetry.Entities.DragDrop>();
+            Assert.Equal(("Browser_DoTableDragDrop", sessionId.ToString()), (row.Item, row.SessionId.ToString()));
+        }
     }
 }
