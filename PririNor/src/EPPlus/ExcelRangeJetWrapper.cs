@@ -301,8 +301,8 @@ namespace PririNor.EPPlus
 		}
 
 		/// <summary>
-		/// Tries a plain write through the R1C1 property first, then an A1 write with a per-cell
-		/// retry, and throws only when both report failure. Nothing is rolled back, so cells
+		/// Tries a plain A1 write first, then an A1 write with a per-cell retry, and throws only
+		/// when both report failure. Nothing is rolled back, so cells
 		/// written before a failed attempt keep their new formulas.
 		/// </summary>
 		public void AddTag(string tag, bool translate, params string[] values)
@@ -339,7 +339,7 @@ namespace PririNor.EPPlus
 			}
 
 			// Update the cells with the new formulas
-			if (!TrySetFormulaList(formulas, true, false) && !TrySetFormulaList(formulas, false, true))
+			if (!TrySetFormulaList(formulas, false, false) && !TrySetFormulaList(formulas, false, true))
 			{
 				throw new InvalidOperationException(
 					$"Tag {tag} could not be added to cell {GetAddress()}.");
@@ -1341,8 +1341,7 @@ namespace PririNor.EPPlus
 			{
 				// Check if this is a formula cell
 				var formula = cell._excelRange.Formula;
-				// Formula and value are checked one after the other, so one cell can have both
-				// rewritten.
+				// A formula cell has only its formula rewritten; its value is the formula's result.
 				if (!string.IsNullOrEmpty(formula) && formula.IndexOf(toReplace, StringComparison.OrdinalIgnoreCase) >= 0)
 				{
 					cell._excelRange.Formula = formula.Replace(toReplace, replacement);
@@ -1350,7 +1349,7 @@ namespace PririNor.EPPlus
 
 				// Check if this is a value cell
 				var value = cell._excelRange.Value;
-				if (value is string stringValue && stringValue.IndexOf(toReplace, StringComparison.OrdinalIgnoreCase) >= 0)
+				if (string.IsNullOrEmpty(formula) && value is string stringValue && stringValue.IndexOf(toReplace, StringComparison.OrdinalIgnoreCase) >= 0)
 				{
 					cell._excelRange.Value = stringValue.Replace(toReplace, replacement);
 				}

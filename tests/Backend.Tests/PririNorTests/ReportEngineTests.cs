@@ -200,5 +200,34 @@ namespace Backend.Tests.PririNorTests
                 Assert.Equal("B5", worksheet.Names["Total"].Range.GetAddress(GartaDex.AddressMode.Relative));
             }
         }
+
+        [Fact]
+        public void AddTag_KeepsTheCellReferencesOfTheFormula()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["A5"].Formula = "C1*2";
+
+                new PririNor.EPPlus.ExcelRangeJetWrapper(sheet.Cells["A5"]).AddTag("Tag", false);
+
+                Assert.Equal("C1*2+Tag", sheet.Cells["A5"].Formula);
+            }
+        }
+
+        [Fact]
+        public void ReplaceAll_KeepsAFormulaWhoseResultHoldsTheText()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Report");
+                sheet.Cells["B2"].Formula = "\"to\"&\"tal\"";
+                sheet.Calculate();
+
+                new PririNor.EPPlus.ExcelRangeJetWrapper(sheet.Cells["B2"]).ReplaceAll("total", "sum");
+
+                Assert.Equal("\"to\"&\"tal\"", sheet.Cells["B2"].Formula);
+            }
+        }
     }
 }
