@@ -715,7 +715,7 @@ namespace Telrirex.Services
                         var currentUser = jetEntities.FindUser(authorizationManager.CurrentUser.Id);
                         DataSourceSettings[] allDataSourceConnectionStrings = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
                         var report = jetEntities.Reports.First(r => r.Id == reportVersion.Report.Id);
-                        int lcid = GetReportCulture().LCID;
+                        int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
 
                         var args = new NimbusApplicationArgs(
                             lcid,
@@ -760,7 +760,7 @@ namespace Telrirex.Services
                             Report reportEntity = reportVersion.Report;
                             string dataSourceName = reportEntity.DataSource.Name;
                             string company = reportEntity.Company;
-                            int lcid = GetReportCulture().LCID;
+                            int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
 
                             var args = new NimbusApplicationArgs(
                                 lcid,
@@ -835,7 +835,7 @@ namespace Telrirex.Services
                         var currentUser = jetEntities.FindUser(authorizationManager.CurrentUser.Id);
                         var report = jetEntities.Reports.First(r => r.Id == reportVersion.Report.Id);
                         DataSourceSettings[] allDataSourceConnectionStrings = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
-                        int lcid = GetReportCulture().LCID;
+                        int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
 
                         var args = new NimbusApplicationArgs(
                             lcid,
@@ -1598,7 +1598,7 @@ namespace Telrirex.Services
 
                     // Convert the new version.
 
-                    int lcid = GetReportCulture().LCID;
+                    int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
                     DataSourceSettings[] allDataSources = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
 
                     var args = new NimbusApplicationArgs(
@@ -2628,7 +2628,7 @@ namespace Telrirex.Services
                         {
                             Report report =
                                 jetEntities.Reports.First(r => r.Id == newVersion.Report.Id);
-                            int lcid = GetReportCulture().LCID;
+                            int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
                             DataSourceSettings[] allDataSourceConnectionStrings = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
 
                             var args = new NimbusApplicationArgs(
@@ -3151,7 +3151,7 @@ namespace Telrirex.Services
                     jetEntities.SaveChanges();
 
                     // Start conversion.
-                    int lcid = GetReportCulture().LCID;
+                    int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
                     DataSourceSettings[] allDataSourceConnectionStrings = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
 
                     var args = new NimbusApplicationArgs(
@@ -3261,7 +3261,7 @@ namespace Telrirex.Services
                     // Convert if required.
                     if (reportVersionEntity.Status == (int) ReportVersionStatus.Uploaded)
                     {
-                        int lcid = GetReportCulture().LCID;
+                        int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
                         DataSourceSettings[] allDataSourceConnectionStrings = authorizationManager.GetDataSourceSettings(AuthorizationManager.DataSourceTarget.Internal);
 
                         var args = new NimbusApplicationArgs(
@@ -3309,7 +3309,7 @@ namespace Telrirex.Services
 
                 string connection = reportEntity.DataSource.Name;
                 string company = reportEntity.Company;
-                int lcid = GetReportCulture().LCID;
+                int lcid = (GetReportCulture() ?? EnvironmentUtility.CurrentOSCulture).LCID;
 
                 var args = new NimbusApplicationArgs(
                     lcid,

@@ -151,11 +151,11 @@ namespace Telrirex.Data.Shared.Ado
 		protected GpRemoteServiceDataSourceInfo(string name, GpRemoteServiceDataSourceInfo copyFrom)
 			: base(name, copyFrom)
 		{
-			Port = copyFrom.Port;
-			Instance = copyFrom.Instance;
-			Timeout = copyFrom.Timeout;
-			Domain = copyFrom.Domain;
-			AllowedCertificateThumbprint = copyFrom.AllowedCertificateThumbprint;
+			Port = copyFrom.Port.Clone();
+			Instance = copyFrom.Instance.Clone();
+			Timeout = copyFrom.Timeout.Clone();
+			Domain = copyFrom.Domain.Clone();
+			AllowedCertificateThumbprint = copyFrom.AllowedCertificateThumbprint.Clone();
 		}
 
 		#endregion

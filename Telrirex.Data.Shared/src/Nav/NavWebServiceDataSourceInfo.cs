@@ -626,11 +626,11 @@ namespace Telrirex.Data.Shared.Nav
         private object UpgradePageSize(object previousValue)
         {
             var previousDoubleValue = (double)previousValue;
-            // A stored page size of 1000 on a cloud source becomes 0.1; every other value and
-            // every other source type passes through unchanged.
+            // A stored page size of 1000 on a cloud source becomes the cloud default of 10; every
+            // other value and every other source type passes through unchanged.
             if (this.Type == DataSourceType.BusinessCentralWebServicesCloud && previousDoubleValue == 1000)
             {
-                return 0.1;
+                return 10.0;
             }
 
             return previousDoubleValue;

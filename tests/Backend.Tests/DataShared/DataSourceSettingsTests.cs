@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Reflection;
+using GartaDex;
 using Telrirex.Data.Shared;
 using Telrirex.Data.Shared.Ado;
 using Telrirex.Data.Shared.Nav;
@@ -33,6 +35,28 @@ namespace Backend.Tests.DataShared
             Assert.Equal(info, clone);
             Assert.Equal(300, clone.MaxRequestDuration.Value);
             Assert.Equal(TableListFilter.Tables, clone.TableListFilter.Value);
+        }
+
+        [Fact]
+        public void Remote_service_source_clone_edits_leave_the_original_alone()
+        {
+            var info = new GpRemoteServiceDataSourceInfo("Sales");
+            info.Port.Value = 8443;
+
+            var clone = (GpRemoteServiceDataSourceInfo)info.Clone("Sales");
+            clone.Port.Value = 9443;
+
+            Assert.Equal(8443, info.Port.Value);
+            Assert.Equal(9443, clone.Port.Value);
+        }
+
+        [Fact]
+        public void Cloud_source_stored_page_size_of_1000_upgrades_to_10()
+        {
+            var info = new NavWebServiceDataSourceInfo("Sales", type: DataSourceType.BusinessCentralWebServicesCloud);
+            var upgrade = typeof(NavWebServiceDataSourceInfo).GetMethod("UpgradePageSize", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            Assert.Equal(10.0, upgrade.Invoke(info, new object[] { 1000.0 }));
         }
 
         [Fact]
