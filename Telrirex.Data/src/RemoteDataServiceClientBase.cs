@@ -697,7 +697,8 @@ namespace Telrirex.Data
     }
 
     /// <summary>
-    /// The Disposed flag is set in finally, so later calls do nothing even if teardown threw.
+    /// The certificate handler is removed and the Disposed flag set in finally, so both happen and
+    /// later calls do nothing even if teardown threw or the channel had faulted.
     /// Exceptions are swallowed so that Dispose and the finalizer never throw.
     /// </summary>
     protected void Dispose(bool disposing)
@@ -721,13 +722,12 @@ namespace Telrirex.Data
             }
             
             Channel.Dispose();
-
-            ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
           }
         }
         catch { }
         finally
         {
+          ServicePointManager.ServerCertificateValidationCallback -= ValidateServerCertificate;
           Disposed = true;
         }
       }

@@ -691,10 +691,10 @@ namespace Telrirex.Data.Ado {
                         linkFilter.Fields.Add(queryField);
                     }
                     // Nested filters are built against this filter's link table. A nested info
-                    // with no links or fields adds a null entry here, because only the top level
-                    // filters out nulls.
+                    // with no links or fields produces no filter and is dropped, as at the top level.
                     linkFilter.NestedLinks.AddRange(linkFilterInfo.NestedLinks.Select(
-                        nestedLink => ConvertLinkFilter(linkFilter.LinkTable, nestedLink, linkFilterInfo.NestedLinks, schemaName)));
+                        nestedLink => ConvertLinkFilter(linkFilter.LinkTable, nestedLink, linkFilterInfo.NestedLinks, schemaName))
+                        .Where(nestedLink => nestedLink != null));
 
                     return linkFilter;
                 }

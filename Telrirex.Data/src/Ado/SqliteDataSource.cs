@@ -52,6 +52,8 @@ namespace Telrirex.Data.Ado
 
 		private object ConnectionLock { get; } = new object();
 
+		private readonly System.Threading.ThreadLocal<DbConnection> threadConnection = new System.Threading.ThreadLocal<DbConnection>();
+
 		private DbTransaction tableTransaction;
 
 		protected override DbDataAdapter CreateDataAdapter(string query, DbConnection connection)
@@ -80,17 +82,21 @@ namespace Telrirex.Data.Ado
 
 				lock (ConnectionLock)
 				{
-					// Every read of Connection creates and opens a fresh connection and keeps it
-					// in SqliteConnections until Close; callers that read Connection twice get two
-					// different connections.
-					DbConnection connection = CreateConnection();
+					// Each thread gets its own connection, created and opened on first use and
+					// kept in SqliteConnections until Close; later reads on that thread reuse it.
+					DbConnection connection = threadConnection.Value;
+
+					if (connection == null || !SqliteConnections.Contains(connection))
+					{
+						connection = threadConnection.Value = CreateConnection();
+						SqliteConnections.Add(connection);
+					}
 
 					if (connection.State == ConnectionState.Closed)
 					{
 						connection.Open();
 					}
 
-					SqliteConnections.Add(connection);
 					return connection;
 				}
 			}
@@ -113,7 +119,8 @@ namespace Telrirex.Data.Ado
 
 		public override void Close()
 		{
-			if (State == DataSourceState.Open)
+			// Connections read while the source was closed are released too.
+			if (State == DataSourceState.Open || SqliteConnections.Count > 0)
 			{
 				lock (ConnectionLock)
 				{
@@ -193,9 +200,9 @@ namespace Telrirex.Data.Ado
 			}
 			finally
 			{
-				// Reading Connection here opens and registers a new connection rather than
-				// checking an existing one, so this test is normally true once the source was
-				// opened by this method.
+				// Reading Connection here returns this thread's connection, opening it if
+				// needed, so this test is normally true once the source was opened by this
+				// method.
 				if (state == DataSourceState.Closed && Connection.State == ConnectionState.Open)
 				{
 					Close();
@@ -631,8 +638,8 @@ namespace Telrirex.Data.Ado
 					}
 					catch (DbException exception)
 					{
-						// The table is dropped on a fresh connection outside the transaction
-						// before the error is rethrown.
+						// The drop is tried outside the transaction before the error is rethrown;
+						// the uncommitted transaction is rolled back when it is disposed.
 						DropTable(name);
 
 						// Data could not get inserted

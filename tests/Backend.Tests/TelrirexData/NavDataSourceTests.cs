@@ -2,6 +2,8 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Reflection;
 using System.Xml;
 using GartaDex;
 using Telrirex.Data;
@@ -46,6 +48,21 @@ namespace Backend.Tests.TelrirexData
             }
 
             Assert.Throws<ArgumentNullException>(() => JetDataSourceFactory.CreateDataSource(null));
+        }
+
+        [Fact]
+        public void A_disposed_remote_client_removes_its_certificate_handler()
+        {
+            var info = new NavRemoteServiceDataSourceInfo("NavRemote");
+            info.Server.Value = "localhost";
+            var clientType = typeof(NavRemoteServiceDataSource).GetNestedType("NavRemoteServiceClient", BindingFlags.NonPublic);
+            var client = (IDisposable)Activator.CreateInstance(clientType, info);
+
+            // The reliable-session channel cannot be built on this runtime, so teardown throws here.
+            client.Dispose();
+
+            Assert.DoesNotContain(ServicePointManager.ServerCertificateValidationCallback?.GetInvocationList() ?? new Delegate[0],
+                handler => ReferenceEquals(handler.Target, client));
         }
 
         [Fact]

@@ -197,6 +197,51 @@ namespace Backend.Tests.TelrirexData
         }
 
         [Fact]
+        public void A_nested_link_filter_without_links_or_fields_is_left_out()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText =
+                    "CREATE TABLE Entry (No TEXT PRIMARY KEY, CustNo TEXT);" +
+                    "INSERT INTO Entry VALUES ('E1', 'C1');";
+                command.ExecuteNonQuery();
+            }
+
+            using (var dataSource = Open())
+            {
+                var entries = new LinkFilterInfo { LinkTable = "Entry" };
+                entries.Links.Add("CustNo", "No");
+                entries.NestedLinks.Add(new LinkFilterInfo { LinkTable = "Entry" });
+                var query = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "No" });
+                query.LinkFilters.Add(entries);
+
+                var rows = (object[,])dataSource.ExecuteQuery(query);
+
+                Assert.Equal(new object[] { "C1" }, rows.Cast<object>().ToArray());
+            }
+        }
+
+        [Fact]
+        public void Reads_share_one_connection_and_close_releases_the_ones_read_while_closed()
+        {
+            var info = new AdoDataSourceInfo("Local");
+            info.AdoConnectionString.Value = "Data Source=" + myPath;
+            using (var dataSource = new SqliteDataSource(info, string.Empty))
+            {
+                Assert.Equal(4, dataSource.Schema.Tables["Customer"].Fields.Count);
+                dataSource.Close();
+                Assert.Empty(dataSource.SqliteConnections);
+
+                dataSource.Open();
+                dataSource.ExecuteQuery(new QueryInfo(QueryTypes.Count, "Customer"));
+                dataSource.ExecuteQuery(new QueryInfo(QueryTypes.Count, "Customer"));
+                Assert.Single(dataSource.SqliteConnections);
+            }
+        }
+
+        [Fact]
         public void Lookups_before_and_after_a_field_query_are_unioned_for_the_cache()
         {
             var union = new QueryUnion(1000, (string table, string field, string filter1, string filter2, out int result) =>
