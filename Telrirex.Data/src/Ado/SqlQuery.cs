@@ -229,6 +229,9 @@ namespace Telrirex.Data.Ado {
                 }
 
                 var linkFilters = ConvertLinkFilters(table, query.LinkFilters, query.Schema);
+                if (query.JoinTables.Count > 0) {
+                    SqlQueryContext.Current.FieldFormat = FieldFormats.Qualified;
+                }
                 var selectClause = string.Format(GetSelectFormatString(QueryTypes.Count, false), SelectAll);
                 var fromClause = BuildFrom(SqlQueryContext.Current.Schema, table);
                 var joinClause = BuildJoin(SqlQueryContext.Current.Schema, query.Schema, table, fromClause, query.JoinTables);
@@ -587,7 +590,7 @@ namespace Telrirex.Data.Ado {
             List<QueryField> groupByFields, IEnumerable<FilterInfo<string>> havingFilters, 
             FieldFormats format, IEnumerable<LinkFilter> linkFilters) {
             var groupByClause = new StringBuilder("GROUP BY ");
-            groupByClause.Append(BuildFieldString(schema, table, groupByFields, format, false, linkFilters));
+            groupByClause.Append(BuildFieldString(schema, table, groupByFields, format, false, linkFilters, false));
             var formatter = new SqlWhereTerm(schema);
             // An empty HAVING term leaves only a trailing space before ORDER BY.
             var havingStatement = formatter.Build(havingFilters, null, FieldFormats.None);
@@ -1599,7 +1602,7 @@ namespace Telrirex.Data.Ado {
         }
 
         private static string BuildFieldString(AdoDataSourceSchema schema, QueryTable table, IList<QueryField> fields,
-            FieldFormats format, bool allowBinary, IEnumerable<LinkFilter> linkFilters = null) {
+            FieldFormats format, bool allowBinary, IEnumerable<LinkFilter> linkFilters = null, bool alias = true) {
             var selectFieldsBuilder = new StringBuilder();
 
             // An empty or null field list gives "*".
@@ -1619,7 +1622,7 @@ namespace Telrirex.Data.Ado {
                     if (!string.IsNullOrEmpty(field.TableId)) {
                         queryTable = SqlQueryContext.Current.QueryTables[field.TableId];
                     }
-                    selectFieldsBuilder.Append(GetFormattedFieldString(schema, queryTable, field, format, linkFilters, true));
+                    selectFieldsBuilder.Append(GetFormattedFieldString(schema, queryTable, field, format, linkFilters, alias));
                 }
             }
 

@@ -263,5 +263,42 @@ namespace Backend.Tests.TelrirexData
             Assert.Contains("Paris", filter.Value);
             Assert.Contains("Oslo", filter.Value);
         }
+
+        [Fact]
+        public void Grouped_and_joined_queries_build_sql_the_database_accepts()
+        {
+            using (var connection = new SqliteConnection("Data Source=" + myPath))
+            {
+                connection.Open();
+                var command = connection.CreateCommand();
+                command.CommandText =
+                    "CREATE TABLE Entry (No TEXT PRIMARY KEY, CustNo TEXT, Amount NUMERIC);" +
+                    "INSERT INTO Entry VALUES ('E1', 'C1', 5), ('E2', 'C1', 7), ('E3', 'C2', 1);" +
+                    "CREATE TABLE Address (CustNo TEXT, City TEXT);" +
+                    "INSERT INTO Address VALUES ('C1', 'Rome'), ('C2', 'Paris'), ('C3', 'Paris');";
+                command.ExecuteNonQuery();
+            }
+
+            using (var dataSource = Open())
+            {
+                // A selected link field and a Sum sort on another field give a GROUP BY.
+                var entries = new LinkFilterInfo { LinkTable = "Entry", IsInclusive = true };
+                entries.Links.Add("CustNo", "No");
+                entries.Fields.Add(new SpecialFieldInfo("EntrySum", "Amount", SpecialFieldType.Sum));
+                var grouped = new QueryInfo(QueryTypes.Lookup, "Customer", new[] { "No", "EntrySum" });
+                grouped.LinkFilters.Add(entries);
+                grouped.SortFields.Add("Balance", SortTypes.Sum);
+
+                // City is a column of both joined tables.
+                var join = new TableJoin("Customer", "Address");
+                join.FieldLinks.Add(new FieldLink("No", "CustNo"));
+                var count = new QueryInfo(QueryTypes.Count, "Customer");
+                count.JoinTables.Add(join);
+                count.ArrayFilters.Add("City", new[] { "Oslo" });
+
+                Assert.Equal(new object[] { "C1", 12L, "C2", 1L, "C3", null }, ((object[,])dataSource.ExecuteQuery(grouped)).Cast<object>().ToArray());
+                Assert.Equal(1, dataSource.ExecuteQuery(count));
+            }
+        }
     }
 }
