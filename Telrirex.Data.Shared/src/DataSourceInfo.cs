@@ -150,15 +150,15 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                // PropertyChanged is raised before the field is assigned, so handlers that read
-                // the property still see the old value. Every setter in this type keeps that
-                // order.
-                if (this.myFavoriteTablesPath != value)
+                // PropertyChanged is raised after the field is assigned, so handlers that read
+                // the property see the new value. Every setter in this type keeps that order.
+                var changed = this.myFavoriteTablesPath != value;
+                this.myFavoriteTablesPath = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("FavoriteTablesPath");
                 }
-
-                this.myFavoriteTablesPath = value;
             }
         }
 
@@ -178,12 +178,13 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                if (this.myDrilldownViewsPath != value)
+                var changed = this.myDrilldownViewsPath != value;
+                this.myDrilldownViewsPath = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("DrilldownViewsPath");
                 }
-
-                this.myDrilldownViewsPath = value;
             }
         }
 
@@ -216,12 +217,13 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                if (this.myDisplayEmptyTables != value)
+                var changed = this.myDisplayEmptyTables != value;
+                this.myDisplayEmptyTables = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("DisplayEmptyTables");
                 }
-
-                this.myDisplayEmptyTables = value;
             }
         }
 
@@ -236,12 +238,13 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                if (this.myDisplayRecordCount != value)
+                var changed = this.myDisplayRecordCount != value;
+                this.myDisplayRecordCount = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("DisplayRecordCount");
                 }
-
-                this.myDisplayRecordCount = value;
             }
         }
 
@@ -263,12 +266,13 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                if (this.myDisplayFavorites != value)
+                var changed = this.myDisplayFavorites != value;
+                this.myDisplayFavorites = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("DisplayFavorites");
                 }
-
-                this.myDisplayFavorites = value;
             }
         }
 
@@ -283,12 +287,13 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                if (this.myBlankFilterMatchesNull != value)
+                var changed = this.myBlankFilterMatchesNull != value;
+                this.myBlankFilterMatchesNull = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("BlankFilterMatchesNull");
                 }
-
-                this.myBlankFilterMatchesNull = value;
             }
         }
 
@@ -303,12 +308,13 @@ namespace Telrirex.Data.Shared
 
             set
             {
-                if (this.myTableListFilter != value)
+                var changed = this.myTableListFilter != value;
+                this.myTableListFilter = value;
+
+                if (changed)
                 {
                     this.OnPropertyChanged("TableListFilter");
                 }
-
-                this.myTableListFilter = value;
             }
         }
 

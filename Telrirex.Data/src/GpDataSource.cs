@@ -152,10 +152,11 @@ using System; using System.Collections.Generic; using System.Data; using System.
                     }
                 } catch (Exception) {
                     dataTable.Clear();
+                    throw;
                 } finally {
                     // Gives an empty result its schema columns so callers still see the expected
-                    // shape.
-                    if (dataTableRowCount == 0) {
+                    // shape; a query that failed to execute leaves no reader to take them from.
+                    if (dataTableRowCount == 0 && reader != null) {
                         if (UseCustomColumnNames(query)) {
                             AddDataColumns(reader, table, query, dataTable);
                         } else {

@@ -85,12 +85,13 @@ namespace Telrirex.Data.Shared.Nav
             get { return myCFrontDirectory; }
             set
             {
-                // Change notification is raised before the field is updated, so handlers reading
-                // the property during the event still see the old value. The other setters follow
-                // the same order.
-                if (myCFrontDirectory != value)
-                { OnPropertyChanged("CFrontDirectory"); }
+                // Change notification is raised after the field is updated, so handlers reading
+                // the property during the event see the new value. The other setters follow the
+                // same order.
+                var changed = myCFrontDirectory != value;
                 myCFrontDirectory = value;
+                if (changed)
+                { OnPropertyChanged("CFrontDirectory"); }
             }
         }
 
@@ -101,9 +102,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myServer; }
             set
             {
-                if (myServer != value)
-                { OnPropertyChanged("Server"); }
+                var changed = myServer != value;
                 myServer = value;
+                if (changed)
+                { OnPropertyChanged("Server"); }
             }
         }
         [Serialize(SerializeMemberType.ServerSetting, "")]
@@ -113,9 +115,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myServerType; }
             set
             {
-                if (myServerType != value)
-                { OnPropertyChanged("ServerType"); }
+                var changed = myServerType != value;
                 myServerType = value;
+                if (changed)
+                { OnPropertyChanged("ServerType"); }
             }
         }
 
@@ -126,9 +129,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myNetType; }
             set
             {
-                if (myNetType != value)
-                { OnPropertyChanged("NetType"); }
+                var changed = myNetType != value;
                 myNetType = value;
+                if (changed)
+                { OnPropertyChanged("NetType"); }
             }
         }
         
@@ -139,9 +143,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myDatabaseName; }
             set
             {
-                if (myDatabaseName != value)
-                { OnPropertyChanged("DatabaseName"); }
+                var changed = myDatabaseName != value;
                 myDatabaseName = value;
+                if (changed)
+                { OnPropertyChanged("DatabaseName"); }
             }
         }
 
@@ -154,8 +159,9 @@ namespace Telrirex.Data.Shared.Nav
                 // Zero or negative sizes are replaced by DefaultCacheSize (8192), so CacheSize is
                 // always positive after assignment.
                 if (value <= 0) { value = DefaultCacheSize; }
-                if (myCacheSize != value) { OnPropertyChanged("CacheSize"); }
+                var changed = myCacheSize != value;
                 myCacheSize = value;
+                if (changed) { OnPropertyChanged("CacheSize"); }
             }
         }
 
@@ -166,9 +172,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myCommitCache; }
             set
             {
-                if (myCommitCache != value)
-                { OnPropertyChanged("CommitCache"); }
+                var changed = myCommitCache != value;
                 myCommitCache = value;
+                if (changed)
+                { OnPropertyChanged("CommitCache"); }
             }
         }
 
@@ -179,9 +186,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myLanguageModuleDirectory; }
             set
             {
-                if (myLanguageModuleDirectory != value)
-                { OnPropertyChanged("LanguageModuleDirectory"); }
+                var changed = myLanguageModuleDirectory != value;
                 myLanguageModuleDirectory = value;
+                if (changed)
+                { OnPropertyChanged("LanguageModuleDirectory"); }
             }
         }
 
@@ -192,9 +200,10 @@ namespace Telrirex.Data.Shared.Nav
             get { return myBudgetUploadForm; }
             set
             {
-                if (myBudgetUploadForm != value)
-                { OnPropertyChanged("BudgetUploadForm"); }
+                var changed = myBudgetUploadForm != value;
                 myBudgetUploadForm = value;
+                if (changed)
+                { OnPropertyChanged("BudgetUploadForm"); }
             }
         }
         
@@ -219,12 +228,13 @@ namespace Telrirex.Data.Shared.Nav
                 // lookup reads the new file. Setting the same path keeps the cache.
                 if (value == null || !value.Equals(myDrilldownFormsPath)) myDrilldownForms = null;
 
-                if (myDrilldownFormsPath != value)
+                var changed = myDrilldownFormsPath != value;
+                myDrilldownFormsPath = value;
+
+                if (changed)
                 {
                     OnPropertyChanged("DrilldownFormsPath");
                 }
-
-                myDrilldownFormsPath = value;
             }
         }
         
@@ -254,8 +264,9 @@ namespace Telrirex.Data.Shared.Nav
             }
             set
             {
-                if (myClientExeName != value) { OnPropertyChanged("ClientExeName"); }
+                var changed = myClientExeName != value;
                 myClientExeName = value;
+                if (changed) { OnPropertyChanged("ClientExeName"); }
             }
         }
         

@@ -49,13 +49,14 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myWindowsAuthentication; }
 			set
 			{
-				// The change event fires before the field is assigned, so handlers still read the
-				// old value.
-				if (myWindowsAuthentication != value)
+				// The change event fires after the field is assigned, so handlers read the new
+				// value.
+				var changed = myWindowsAuthentication != value;
+				myWindowsAuthentication = value;
+				if (changed)
 				{
 					OnPropertyChanged( "WindowsAuthentication" );
 				}
-				myWindowsAuthentication = value;
 			}
 		}
 
@@ -65,11 +66,12 @@ namespace Telrirex.Data.Shared.Nav
 			get => mySqlAuthenticationMethod;
 			set
 			{
-				if (mySqlAuthenticationMethod != value)
+				var changed = mySqlAuthenticationMethod != value;
+				mySqlAuthenticationMethod = value;
+				if (changed)
 				{
 					OnPropertyChanged("SqlAuthenticationMethod");
 				}
-				mySqlAuthenticationMethod = value;
 			}
 		}
 
@@ -79,11 +81,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myLCID; }
 			set
 			{
-				if (myLCID != value)
+				var changed = myLCID != value;
+				myLCID = value;
+				if (changed)
 				{
 					OnPropertyChanged( "LCID" );
 				}
-				myLCID = value;
 			}
 		}
 
@@ -93,11 +96,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myDropFormat; }
 			set
 			{
-				if (myDropFormat != value)
+				var changed = myDropFormat != value;
+				myDropFormat = value;
+				if (changed)
 				{
 					OnPropertyChanged( "DropFormat" );
 				}
-				myDropFormat = value;
 			}
 		}
 
@@ -107,11 +111,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myWebServiceServer; }
 			set
 			{
-				if (myWebServiceServer != value)
+				var changed = myWebServiceServer != value;
+				myWebServiceServer = value;
+				if (changed)
 				{
 					OnPropertyChanged( "WebServiceServer" );
 				}
-				myWebServiceServer = value;
 			}
 		}
 
@@ -121,11 +126,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myWebServicePort; }
 			set
 			{
-				if (myWebServicePort != value)
+				var changed = myWebServicePort != value;
+				myWebServicePort = value;
+				if (changed)
 				{
 					OnPropertyChanged("WebServicePort");
 				}
-				myWebServicePort = value;
 			}
 		}
 
@@ -135,11 +141,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myWebServiceInstance; }
 			set
 			{
-				if (myWebServiceInstance != value)
+				var changed = myWebServiceInstance != value;
+				myWebServiceInstance = value;
+				if (changed)
 				{
 					OnPropertyChanged( "WebServiceInstance" );
 				}
-				myWebServiceInstance = value;
 			}
 		}
 
@@ -149,11 +156,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myWebServiceTimeout; }
 			set
 			{
-				if (myWebServiceTimeout != value)
+				var changed = myWebServiceTimeout != value;
+				myWebServiceTimeout = value;
+				if (changed)
 				{
 					OnPropertyChanged("WebServiceTimeout");
 				}
-				myWebServiceTimeout = value;
 			}
 		}
 
@@ -163,11 +171,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myWebServiceUsesSsl; }
 			set
 			{
-				if (myWebServiceUsesSsl != value)
+				var changed = myWebServiceUsesSsl != value;
+				myWebServiceUsesSsl = value;
+				if (changed)
 				{
 					OnPropertyChanged( "WebServiceUsesSsl" );
 				}
-				myWebServiceUsesSsl = value;
 			}
 		}
 
@@ -177,11 +186,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myKeyAlgorithm; }
 			set
 			{
-				if (myKeyAlgorithm != value)
+				var changed = myKeyAlgorithm != value;
+				myKeyAlgorithm = value;
+				if (changed)
 				{
 					OnPropertyChanged("KeyAlgorithm");
 				}
-				myKeyAlgorithm = value;
 			}
 		}
 
@@ -201,11 +211,12 @@ namespace Telrirex.Data.Shared.Nav
 			}
 			set
 			{
-				if (myDrilldownType != value)
+				var changed = myDrilldownType != value;
+				myDrilldownType = value;
+				if (changed)
 				{
 					OnPropertyChanged( "DrilldownType" );
 				}
-				myDrilldownType = value;
 			}
 		}
 
@@ -226,11 +237,12 @@ namespace Telrirex.Data.Shared.Nav
 			}
 			set
 			{
-				if (myClientPath != value)
+				var changed = myClientPath != value;
+				myClientPath = value;
+				if (changed)
 				{
 					OnPropertyChanged( "ClientPath" );
 				}
-				myClientPath = value;
 			}
 		}
 
@@ -240,11 +252,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myUserId; }
 			set
 			{
-				if (myUserId != value)
+				var changed = myUserId != value;
+				myUserId = value;
+				if (changed)
 				{
 					OnPropertyChanged( "UserId" );
 				}
-				myUserId = value;
 			}
 		}
 
@@ -254,11 +267,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myPassword; }
 			set
 			{
-				if (myPassword != value)
+				var changed = myPassword != value;
+				myPassword = value;
+				if (changed)
 				{
 					OnPropertyChanged("Password");
 				}
-				myPassword = value;
 			}
 		}
 
@@ -268,8 +282,7 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myUseSoapEnabled; }
 			set
 			{
-				// Unlike the other setters, the field is assigned before the change event fires,
-				// and only when the value differs.
+				// Unlike the other setters, the field is assigned only when the value differs.
 				if (myUseSoapEnabled != value)
 				{
 					myUseSoapEnabled = value;
@@ -311,11 +324,12 @@ namespace Telrirex.Data.Shared.Nav
 			}
 			set
 			{
-				if (myTableDetailsPath != value)
+				var changed = myTableDetailsPath != value;
+				myTableDetailsPath = value;
+				if (changed)
 				{
 					OnPropertyChanged( "TableDetailsPath" );
 				}
-				myTableDetailsPath = value;
 			}
 		}
 
@@ -393,11 +407,12 @@ namespace Telrirex.Data.Shared.Nav
 			get { return myDefaultCompany; }
 			set
 			{
-				if (myDefaultCompany != value)
+				var changed = myDefaultCompany != value;
+				myDefaultCompany = value;
+				if (changed)
 				{
 					OnPropertyChanged( "DefaultCompany" );
 				}
-				myDefaultCompany = value;
 			}
 		}
 

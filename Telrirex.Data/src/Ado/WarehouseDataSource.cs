@@ -141,13 +141,14 @@ namespace Telrirex.Data.Ado
                     catch (Exception)
                     {
                         // On any failure the partial rows are dropped and the exception is
-                        // swallowed, so callers receive an empty table rather than an error.
+                        // rethrown, so callers receive the error rather than an empty table.
                         if (reader != null)
                         {
                             reader.Close();
                         }
                         result.Clear();
                         GC.Collect();
+                        throw;
                     }
                     finally
                     {

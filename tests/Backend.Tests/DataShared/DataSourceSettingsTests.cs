@@ -68,5 +68,17 @@ namespace Backend.Tests.DataShared
             Assert.Equal(first, second);
             Assert.Equal(first.GetHashCode(), second.GetHashCode());
         }
+
+        [Fact]
+        public void CFront_source_change_handler_reads_the_new_server()
+        {
+            var info = new NavCFrontDataSourceInfo("Sales");
+            string seen = null;
+            info.PropertyChanged += (sender, e) => seen = info.Server;
+
+            info.Server = "NAV01";
+
+            Assert.Equal("NAV01", seen);
+        }
     }
 }
