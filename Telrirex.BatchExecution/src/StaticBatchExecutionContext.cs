@@ -851,8 +851,8 @@ namespace Telrirex.BatchExecution
 
 			if (disposing)
 			{
-				// Cached ranges and report sheets are released before the thread's current context
-				// is cleared.
+				// Cached ranges, worksheets and report sheets are released before the thread's
+				// current context is cleared.
 				foreach (var range in Cells.Values)
 				{
 					range.Dispose();
@@ -866,6 +866,13 @@ namespace Telrirex.BatchExecution
 				}
 
 				Ranges.Clear();
+
+				foreach (var worksheet in Worksheets.Values)
+				{
+					worksheet.Dispose();
+				}
+
+				Worksheets.Clear();
 
 				foreach (var worksheet in ReportSheets.Values)
 				{

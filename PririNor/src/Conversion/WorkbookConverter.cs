@@ -114,9 +114,9 @@ namespace PririNor.Conversion
 
         private void SetReportOptionIds(Guid[] reportOptionIds)
         {
-            // Ids are assigned by position. The array must not be longer than the options list, or
-            // the indexing throws.
-            for (var reportOption = 0; reportOption < (reportOptionIds?.Length ?? 0); ++reportOption)
+            // Ids are assigned by position. Ids beyond the options found are ignored, and options
+            // beyond the ids keep an empty id.
+            for (var reportOption = 0; reportOption < Math.Min(reportOptionIds?.Length ?? 0, CurrentReport.ReportOptions.Count); ++reportOption)
                 CurrentReport.ReportOptions[reportOption].Id = reportOptionIds[reportOption];
         }
 

@@ -1,9 +1,14 @@
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Threading;
 using Telrirex.BatchExecution;
+using Telrirex.Excel.Shared.Interfaces;
 using Telrirex.Functions;
 using Xunit;
 
@@ -47,6 +52,50 @@ namespace Backend.Tests.AddIn
             finally
             {
                 Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void Disposing_the_context_releases_the_worksheets_it_looked_up_by_name()
+        {
+            var disposed = new List<string>();
+            var sheet = Fake<IJetWorksheet>.Create(name =>
+            {
+                if (name == "get_Name")
+                    return "Sheet1";
+                disposed.Add(name);
+                return null;
+            });
+            var sheets = Fake<IJetWorksheetCollection>.Create(name => name == "GetEnumerator" ? new List<IJetWorksheet> { sheet }.GetEnumerator() : null);
+            var reportSheets = Fake<IJetWorksheetCollection>.Create(name => name == "GetEnumerator" ? new List<IJetWorksheet>().GetEnumerator() : null);
+            var workbook = Fake<IJetWorkbook>.Create(name => name == "get_Worksheets" ? sheets : name == "get_ReportSheets" ? reportSheets : null);
+
+            using (StaticBatchExecutionContext.Begin(workbook, null))
+            {
+                Assert.Same(sheet, StaticBatchExecutionContext.Current.GetSheet("Sheet1"));
+            }
+
+            Assert.Equal(new[] { "Dispose" }, disposed);
+        }
+
+        /// <summary>
+        /// Answers each call on the interface with the result for the method's name.
+        /// </summary>
+        private class Fake<T> : RealProxy
+        {
+            private readonly Func<string, object> myResult;
+
+            private Fake(Func<string, object> result) : base(typeof(T))
+            {
+                myResult = result;
+            }
+
+            public static T Create(Func<string, object> result) => (T)new Fake<T>(result).GetTransparentProxy();
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                return new ReturnMessage(myResult(call.MethodName), null, 0, call.LogicalCallContext, call);
             }
         }
     }

@@ -105,6 +105,25 @@ namespace Backend.Tests.PririNorTests
         }
 
         [Fact]
+        public void Convert_GivesTheIdsToTheOptionsFoundWhenMoreIdsArePassed()
+        {
+            using (var package = new ExcelPackage())
+            {
+                ExcelWorksheet sheet = package.Workbook.Worksheets.Add("Options");
+                sheet.Cells["B1"].Value = "Title";
+                sheet.Cells["C1"].Value = "Value";
+                sheet.Cells["A2"].Value = "Option";
+                sheet.Cells["B2"].Value = "Year";
+                sheet.Cells["C2"].Value = 2020;
+                Guid[] ids = { Guid.NewGuid(), Guid.NewGuid() };
+
+                ReportOptionModel option = Assert.Single(new WorkbookConverter().Convert(package.Workbook, ids).ReportOptions);
+
+                Assert.Equal(ids[0], option.Id);
+            }
+        }
+
+        [Fact]
         public void Run_ColumnReplicatorWithNoResultsExpandsEachOfItsChildReplicators()
         {
             using (var package = new ExcelPackage())
