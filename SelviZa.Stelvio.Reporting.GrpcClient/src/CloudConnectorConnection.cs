@@ -295,8 +295,9 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
             var response = dataAccess.GetSchema(request);
             ResultMetaData resultMetaData = null;
             // The stream starts with column metadata; data rows that arrive before it are skipped
-            // by GetSchemaPopulateSchemaTable.
-            while (TryReadStream(response))
+            // by GetSchemaPopulateSchemaTable. The reads are not guarded by TryReadStream, so a
+            // stream error reaches the caller instead of giving a short or empty table.
+            while (AsyncContext.Run(() => response.MoveNext()))
             {
                 var currentResult = response.Current;
                 if (currentResult.ActionCase == QueryResult.ActionOneofCase.MetaData)

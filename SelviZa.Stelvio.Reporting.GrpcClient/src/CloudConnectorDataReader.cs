@@ -77,7 +77,9 @@ namespace SelviZa.Stelvio.Reporting.GrpcClient
                 throw new InvalidOperationException("The reader is closed.");
             }
 
-            while (CloudConnectorConnection.TryReadStream(_stream))
+            // Not read through TryReadStream, so an error in the middle of the stream reaches the
+            // caller instead of cutting the rows short.
+            while (AsyncContext.Run(() => _stream.MoveNext(CancellationToken.None)))
             {
                 if (_stream.Current.ActionCase != QueryResult.ActionOneofCase.DataRow)
                 {

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using GartaDex;
 using Microsoft.Data.Sqlite;
+using SelviZa.Stelvio.Reporting.GrpcClient;
 using Telrirex.Data;
 using Telrirex.Data.Shared.CloudConnector;
 using Telrirex.Functions;
@@ -73,6 +74,13 @@ namespace Backend.Tests.TelrirexData
                 return dataSource;
             }
 
+            internal CloudConnectorConnection Connect()
+            {
+                var connection = new CloudConnectorConnection(new CloudConnectorConnectionStringBuilder { Host = "localhost", Port = myServer.Port.ToString(), Authenticate = true }.ConnectionString);
+                connection.Open();
+                return connection;
+            }
+
             public void Dispose()
             {
                 myServer.Dispose();
@@ -108,6 +116,16 @@ namespace Backend.Tests.TelrirexData
             {
                 Assert.Throws<InvalidTableException>(() => NL(dataSource, "Rows", "Vendor", "Name"));
                 Assert.Equal("Brandt GmbH", NL(dataSource, "First", "Customer", "Name", "City", "Bremen"));
+            }
+        }
+
+        [Fact]
+        public void A_schema_collection_the_server_refuses_fails_instead_of_giving_an_empty_table()
+        {
+            using (var connection = myServer.Connect())
+            {
+                var error = Assert.ThrowsAny<Exception>(() => connection.GetSchema("Vendors"));
+                Assert.Contains("'Vendors' is not supported", error.ToString());
             }
         }
     }
