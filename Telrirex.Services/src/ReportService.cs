@@ -3121,7 +3121,7 @@ namespace Telrirex.Services
                             TaskManager.CancelTask(existingConflictingReportVersion.Id, TaskType.Conversion);
                         }
 
-                        newVersion.Version = reportEntity.Versions.Count + 1;
+                        newVersion.Version = reportEntity.Versions.Select(v => v.Version).DefaultIfEmpty().Max() + 1;
 
                         // Update data source and company.
                         reportEntity.DataSource = authorizationManager.GetDataSource(context.DataSourceId.Value);

@@ -90,11 +90,10 @@ namespace Telrirex.CaptionEditor.ViewModels
                         myDataSources = new ObservableCollection<DataSourceViewModel>(dataSources);
 
                         // Prefers the configured default data source and falls back to the first
-                        // one. If no data source passes the filter, First throws
-                        // InvalidOperationException.
+                        // one. If no data source passes the filter, none is selected.
                         CurrentDataSource = dataSources.Any(dataSource => dataSource.Name == JetDataSourceSettings.DataSources.Default.Name)
                             ? myDataSources.Where(dataSource => JetDataSourceSettings.DataSources.Default.Name == dataSource.Name).First()
-                            : myDataSources.First();
+                            : myDataSources.FirstOrDefault();
                     }
                 }
 

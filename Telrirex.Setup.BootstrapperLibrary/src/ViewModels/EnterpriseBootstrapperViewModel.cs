@@ -741,6 +741,7 @@ namespace Telrirex.Setup.BootstrapperLibrary.ViewModels
                 Engine.StringVariables["DatabaseOverwrite"] = "False";
                 Engine.StringVariables["DatabaseCreate"] = "True";
                 DatabaseExists = false;
+                UseExistingDatabase = false;
                 if (AuthTypeConfigurationPage.Office365OrSsoSelected || AuthTypeConfigurationPage.AuthenticationType == ServiceAuthenticationType.Unauthenticated)
                 {
                     // A new database has no existing-database or converter page to show. Skip two

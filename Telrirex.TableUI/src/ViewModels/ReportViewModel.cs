@@ -306,27 +306,28 @@ namespace Telrirex.TableUI.ViewModels
         if (e.Action == NotifyCollectionChangedAction.Add)
         {
           IColumnViewModel fieldAddded = e.NewItems[0] as IColumnViewModel;
-          if (fieldAddded is INotifyPropertyChanged fieldNotifier)
-          {
-            fieldNotifier.PropertyChanged += Field_PropertyChanged;
-          }
           SelectedField = fieldAddded;
           if (fieldAddded is ReportFieldViewModel reportField)
           {
             NotifyPropertyChanged(reportField.Table, () => reportField.Table.IsReportField);
           }
 
-          // The header is made unique before the field is linked to the shared list. For example,
-          // adding a second "Amount" gives it the header "Amount_1".
+          // The header is made unique before the field is linked to the shared list and before its
+          // rename listener is attached, so the suffix does not rewrite formulas that refer to the
+          // original. For example, adding a second "Amount" gives it the header "Amount_1".
           fieldAddded.Header = GetUniqueHeader(fieldAddded);
+          if (fieldAddded is INotifyPropertyChanged fieldNotifier)
+          {
+            fieldNotifier.PropertyChanged += Field_PropertyChanged;
+          }
           fieldAddded.Columns = ReportFields;
         }
         else if(e.Action == NotifyCollectionChangedAction.Remove)
         {
           IColumnViewModel removedField = e.OldItems[0] as IColumnViewModel;
-          if (removedField is FormulaFieldViewModel formulaField)
+          if (removedField is INotifyPropertyChanged fieldNotifier)
           {
-            formulaField.PropertyChanged -= Field_PropertyChanged;
+            fieldNotifier.PropertyChanged -= Field_PropertyChanged;
           }
 
           if (removedField is ReportFieldViewModel removedReportField)

@@ -91,6 +91,23 @@ namespace Backend.Tests.TableBuilder
         }
 
         [Fact]
+        public void Adding_a_field_with_a_duplicate_header_leaves_formulas_on_the_original_field()
+        {
+            using (var dataSource = Open())
+            {
+                var report = NewReport(dataSource, "Name");
+                var first = new FormulaFieldViewModel();
+                report.ReportFields.Add(first);
+                var total = new FormulaFieldViewModel { Formula = "=[@[" + first.Header + "]]*2" };
+                report.ReportFields.Add(total);
+
+                report.ReportFields.Add(new FormulaFieldViewModel());
+
+                Assert.Equal("=[@[" + first.Header + "]]*2", total.Formula);
+            }
+        }
+
+        [Fact]
         public void Primary_table_is_valid_again_once_its_only_unlinked_table_is_removed()
         {
             using (var dataSource = Open())
